@@ -1,0 +1,16 @@
+using org.symefen.lumos.Kernel.Input.v2;
+using org.symefen.lumos.Kernel.Naming;
+using System;
+
+namespace Lumos.GUI.Facade.Input
+{
+    /// <summary>
+    /// An input endpoint whose display name and category can change.
+    /// </summary>
+    public interface IInputSinkFacade : IInputSink, ILookupable
+    {
+        event EventHandler DisplayNameChanged;
+
+        event EventHandler CategoryChanged;
+    }
+}

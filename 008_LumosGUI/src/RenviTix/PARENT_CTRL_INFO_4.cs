@@ -1,0 +1,7 @@
+namespace RenviTix
+{
+    /// <summary>
+    /// Handler for an event that carries cancel arguments.
+    /// </summary>
+    public delegate void MWCancelEventHandler(object sender,MWCancelEventArgs e);
+}
