@@ -154,15 +154,15 @@ namespace org.symefen.lumos.Kernel.DMX
                     using (var comm = CommunicationFactory.CreateChannel())
                     {
                         comm.Topic = string.IsNullOrWhiteSpace(IPAddress) ? T._("\"{0}\" not set!") : T._("\"{0}\" invalid!");
-                        comm.Urgency = EChannelUrgency.Critical;
-                        comm.Type = ECommunicationChannelType.Message;
+                        comm.Urgency = EChannelUrgency.ERROR;
+                        comm.Type = ECommunicationChannelType.MESSAGE_BOX;
                         if (string.IsNullOrWhiteSpace(IPAddress))
                             comm.SendMessage(T._("Please set \"{0}\" in advanced interface settings."), null, PARA_IP);
                         else
                             comm.SendMessage(T._("Please correct \"{0}\" value in advanced interface settings."), null, PARA_IP);
                     }
                 }
-                throw new EnableException(PARA_IP + " not configured.", EnableException.EReason.ImplementationSpecific);
+                throw new EnableException(PARA_IP + " not configured.", EnableException.EReason.CONFIG_ERROR);
             }
 
             // Four nodes only when the version and the library allow joining nodes and bind
@@ -340,34 +340,34 @@ namespace org.symefen.lumos.Kernel.DMX
                     Logger.Error("The used IP Address {0} is not included in the List of used IPAddresses... WHY!", IPAddress);
                 possibilities.RemoveAll(c => used.Contains((string) c.Tag));
                 yield return
-                    new DMXInterfaceParameter(PARA_IP, typeof (string), EDMXInterfaceParameterType.Selectable,
+                    new DMXInterfaceParameter(PARA_IP, typeof (string), EDMXInterfaceParameterType.PERSISTENT,
                                               possibilities.ToArray());
                 yield return
-                    new DMXInterfaceParameter(PARA_ARTNET, typeof (string), EDMXInterfaceParameterType.Selectable,
+                    new DMXInterfaceParameter(PARA_ARTNET, typeof (string), EDMXInterfaceParameterType.PERSISTENT,
                                               new object[] {PARA_ARTNET_4, PARA_ARTNET_1});
                 yield return
-                    new DMXInterfaceParameter(PARA_BCAST_LIMIT, typeof (string), EDMXInterfaceParameterType.Selectable,
+                    new DMXInterfaceParameter(PARA_BCAST_LIMIT, typeof (string), EDMXInterfaceParameterType.PERSISTENT,
                                               PARA_BCAST_LIMIT_ENUM);
                 if (_wrapper.Supports_set_receive_local)
-                    yield return new DMXInterfaceParameter(PARA_RECEIVE_LOCAL, typeof (bool), EDMXInterfaceParameterType.Selectable);
+                    yield return new DMXInterfaceParameter(PARA_RECEIVE_LOCAL, typeof (bool), EDMXInterfaceParameterType.PERSISTENT);
                 for (int vd = 1; vd <= VIRTUAL_DEVICE_COUNT; vd++)
                 {
                     var config_root = new DMXInterfaceParameterCategory(String.Format("Virtual Device {0}", vd));
                     if (_wrapper.Supports_set_net_addr)
                     {
-                        yield return new DMXInterfaceParameter(String.Format("{0} {1}", PARA_NET, vd), typeof (byte), EDMXInterfaceParameterType.Selectable, PARA_NET_ENUM) {RootCategory = config_root};
+                        yield return new DMXInterfaceParameter(String.Format("{0} {1}", PARA_NET, vd), typeof (byte), EDMXInterfaceParameterType.PERSISTENT, PARA_NET_ENUM) {RootCategory = config_root};
                     }
 
-                    yield return new DMXInterfaceParameter(String.Format("{0} {1}", PARA_SUBNET, vd), typeof (byte), EDMXInterfaceParameterType.Selectable, PARA_SUB_ENUM) {RootCategory = config_root};
+                    yield return new DMXInterfaceParameter(String.Format("{0} {1}", PARA_SUBNET, vd), typeof (byte), EDMXInterfaceParameterType.PERSISTENT, PARA_SUB_ENUM) {RootCategory = config_root};
                     // Parameters are numbered across devices. Virtual device 2 gets "Send Universe
                     // 5" to "Send Universe 8", matching the flat port index plus one.
                     for (int p = (vd - 1) * ARTNET_PORT_COUNT + 1, i = 0; i < ARTNET_PORT_COUNT; i++)
                     {
-                        yield return new DMXInterfaceParameter(String.Format("{0} {1}", PARA_SEND, p++), typeof (byte), EDMXInterfaceParameterType.Selectable, PARA_SUB_ENUM) {RootCategory = config_root};
+                        yield return new DMXInterfaceParameter(String.Format("{0} {1}", PARA_SEND, p++), typeof (byte), EDMXInterfaceParameterType.PERSISTENT, PARA_SUB_ENUM) {RootCategory = config_root};
                     }
                     for (int p = (vd - 1) * ARTNET_PORT_COUNT + 1, i = 0; i < ARTNET_PORT_COUNT; i++)
                     {
-                        yield return new DMXInterfaceParameter(String.Format("{0} {1}", PARA_RECEIVE, p++), typeof (byte), EDMXInterfaceParameterType.Selectable, PARA_SUB_ENUM) {RootCategory = config_root};
+                        yield return new DMXInterfaceParameter(String.Format("{0} {1}", PARA_RECEIVE, p++), typeof (byte), EDMXInterfaceParameterType.PERSISTENT, PARA_SUB_ENUM) {RootCategory = config_root};
                     }
                 }
             }
@@ -682,17 +682,17 @@ namespace org.symefen.lumos.Kernel.DMX
 
         public override EInterfaceOptions Options
         {
-            get { return EInterfaceOptions.none; }
+            get { return EInterfaceOptions.NONE; }
         }
 
         public override ESendMode SendMode
         {
-            get { return ESendMode.none; }
+            get { return ESendMode.FULL_UNIVERSE; }
         }
 
         public override EReceiveMode ReceiveMode
         {
-            get { return EReceiveMode.none; }
+            get { return EReceiveMode.DELTA_UNIVERSE; }
         }
     }
 }

@@ -18,13 +18,12 @@ namespace DDFAPIClient.jsonModels
         public int AuthType { get; set; }
 
         /// <summary>
-        /// Compares Expires with the seconds component of the elapsed time, which is only 0 to 59,
-        /// not the total Unix seconds.
+        /// True while Expires (Unix seconds) lies ahead of now.
         /// </summary>
         public bool TokenValid()
         {
             var t = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            return !(Expires >= t.Seconds);
+            return Expires > (long)t.TotalSeconds;
         }
 
         /// <summary>

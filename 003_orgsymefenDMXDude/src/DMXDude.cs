@@ -117,7 +117,9 @@ namespace org.symefen.DMXDude
 
             var rect = new Rectangle(0, 0, width, height);
 
-            using (var bmp = new Bitmap(width, height, outPixelFormat))
+            // libgdiplus (Mono) can neither draw on nor lock a 16bpp 565 bitmap: draw in 24bpp and pack to 565 below
+            bool pack565 = outPixelFormat == System.Drawing.Imaging.PixelFormat.Format16bppRgb565;
+            using (var bmp = new Bitmap(width, height, pack565 ? System.Drawing.Imaging.PixelFormat.Format24bppRgb : outPixelFormat))
             {
                 // make sure our bitmap is of PixelFormat.Format24bppRgb, so we can blit data into it
                 using (var inBmp = new Bitmap(keyBitmap.Width, keyBitmap.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
@@ -151,7 +153,7 @@ namespace org.symefen.DMXDude
                         }
                     }
 
-                    var outData = bmp.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly, outPixelFormat);
+                    var outData = bmp.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly, bmp.PixelFormat);
 
                     try
                     {
@@ -177,7 +179,15 @@ namespace org.symefen.DMXDude
                         }
 
                         var outBytes = new byte[width * height * numBytesPerPixel];
-                        Marshal.Copy(outData.Scan0, outBytes, 0, outBytes.Length);
+                        if (!pack565) Marshal.Copy(outData.Scan0, outBytes, 0, outBytes.Length);
+                        else for (int p = 0; p < width * height; p++)
+                        {
+                            // 24bpp rows are padded to 4 bytes, pixels are B, G, R; 565 is stored as a little-endian ushort
+                            IntPtr px = outData.Scan0 + (p / width) * outData.Stride + (p % width) * 3;
+                            int c = (Marshal.ReadByte(px, 2) >> 3 << 11) | (Marshal.ReadByte(px, 1) >> 2 << 5) | (Marshal.ReadByte(px) >> 3);
+                            outBytes[2 * p] = (byte)c;
+                            outBytes[2 * p + 1] = (byte)(c >> 8);
+                        }
 
                         return outBytes;
                     }

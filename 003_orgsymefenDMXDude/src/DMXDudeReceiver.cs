@@ -92,9 +92,9 @@ namespace org.symefen.DMXDude
             int i = 0;
             foreach (byte[] package in castedData.ToArray())
             {
-                Encoding.UTF8.GetBytes("KEY_BITMAP;" + i + ";" + keyId + ";")
+                sendUDPPackage(Encoding.UTF8.GetBytes("KEY_BITMAP;" + i + ";" + keyId + ";")
                     .Concat(package)
-                    .ToArray();
+                    .ToArray(), DudeIP);
                 i++;
             }
 

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using DMXLIB;
 using DMXLIB.I18N;
-using DMXLIB.TransferComponents;
 using System.Timers;
 
 namespace org.symefen.lumos.Kernel.DMX
@@ -108,21 +107,21 @@ namespace org.symefen.lumos.Kernel.DMX
 
         public override EInterfaceOptions Options
         {
-            get { return EInterfaceOptions.None; }
+            get { return EInterfaceOptions.NONE; }
         }
 
         public override ESendMode SendMode
         {
-            get { return ESendMode.Parallel; }
+            get { return ESendMode.DELTA_UNIVERSE; }
         }
 
         protected override IEnumerable<DMXInterfaceParameter> ParametersInternal
         {
             get
             {
-                yield return new DMXInterfaceParameter(PARA_IP, typeof(string), EDMXInterfaceParameterType.Changeable);
-                yield return new DMXInterfaceParameter(PARA_PORT, typeof(ushort), EDMXInterfaceParameterType.Changeable);
-                yield return new DMXInterfaceParameter(PARA_QUALITY, typeof(byte), EDMXInterfaceParameterType.ReadOnly);
+                yield return new DMXInterfaceParameter(PARA_IP, typeof(string), EDMXInterfaceParameterType.PERSISTENT);
+                yield return new DMXInterfaceParameter(PARA_PORT, typeof(ushort), EDMXInterfaceParameterType.PERSISTENT);
+                yield return new DMXInterfaceParameter(PARA_QUALITY, typeof(byte), EDMXInterfaceParameterType.READONLY);
             }
         }
 

@@ -25,12 +25,12 @@ namespace org.symefen.lumos.Kernel.DMX
 
 		public override EInterfaceOptions Options
 		{
-			get { return EInterfaceOptions.None; }
+			get { return EInterfaceOptions.NONE; }
 		}
 
 		public override ESendMode SendMode
 		{
-			get { return ESendMode.Channel; }
+			get { return ESendMode.FULL_UNIVERSE; }
 		}
 
 		private static readonly string PComPort = T._("Serial Port");
@@ -43,9 +43,9 @@ namespace org.symefen.lumos.Kernel.DMX
 			{
 				// The port choices are read once per enumeration, so an adapter plugged in later
 				// appears only when the parameters are listed again.
-				yield return new DMXInterfaceParameter(PComPort, typeof(string), EDMXInterfaceParameterType.Other, SerialPort.GetPortNames());
-				yield return new DMXInterfaceParameter(PStartbyte, typeof(byte), EDMXInterfaceParameterType.Other);
-				yield return new DMXInterfaceParameter(PUniverseSize, typeof(UInt16), EDMXInterfaceParameterType.Other);
+				yield return new DMXInterfaceParameter(PComPort, typeof(string), EDMXInterfaceParameterType.PERSISTENT, SerialPort.GetPortNames());
+				yield return new DMXInterfaceParameter(PStartbyte, typeof(byte), EDMXInterfaceParameterType.PERSISTENT);
+				yield return new DMXInterfaceParameter(PUniverseSize, typeof(UInt16), EDMXInterfaceParameterType.PERSISTENT);
 			}
 		}
 
@@ -169,13 +169,13 @@ namespace org.symefen.lumos.Kernel.DMX
 						using (var channel = CommunicationFactory.CreateChannel())
 						{
 							channel.Topic = T._("\"{0}\" not set!");
-							channel.Urgency = EChannelUrgency.Critical;
-							channel.Type = ECommunicationChannelType.Popup;
+							channel.Urgency = EChannelUrgency.ERROR;
+							channel.Type = ECommunicationChannelType.MESSAGE_BOX;
 							channel.SendMessage(
 								T._("Please set \"{0}\" in advanced interface settings."), null, PComPort);
 						}
 					}
-					throw new EnableException(PComPort + " not set in Properties.", EnableException.EReason.Parameter);
+					throw new EnableException(PComPort + " not set in Properties.", EnableException.EReason.CONFIG_ERROR);
 				}
 				// Failures while disabling are logged and swallowed; only enabling rethrows.
 				if (enabled)

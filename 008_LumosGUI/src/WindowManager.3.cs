@@ -4,36 +4,24 @@ using log4net;
 using log4net.Core;
 
 using Lumos.GUI.Actions;
-using Lumos.GUI.Configuration;
 using Lumos.GUI.Connection;
-using Lumos.GUI.DDFToolbox;
-using Lumos.GUI.Docking;
 using Lumos.GUI.Exceptions;
-using Lumos.GUI.Facade.Exceptions;
-using Lumos.GUI.Facade.File.Settings;
 using Lumos.GUI.Facade.GUISession;
 using Lumos.GUI.Facade.SceneList;
 using Lumos.GUI.GuiActions;
 using Lumos.GUI.Project;
 using Lumos.GUI.Resource;
 using Lumos.GUI.Run;
-using Lumos.GUI.Server;
 using Lumos.GUI.Windows;
-using Lumos.GUI.Windows.DDF;
 using Lumos.GUI.Windows.ExecutorPanel;
-using Lumos.GUI.Windows.FixtureGroupsView;
 
 using Lumos.GUI.Windows.Info;
-using Lumos.GUI.Windows.LampControl;
 using Lumos.GUI.Windows.Programmer;
 using Lumos.GUI.Windows.SceneList;
 using Lumos.GUI.WindowManagement;
 
 using LumosControls;
 using LumosControls.Controls.ToolStrip;
-using LumosControls.Editors;
-using LumosControls.PropertyGrids;
-using LumosControls.Test_Controls;
 
 using LumosLIB.GUI;
 using LumosLIB.GUI.Config;
@@ -49,19 +37,11 @@ using LumosLIB.Kernel.Project;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
 
-using org.symefen.lumos.GUI.Base;
-using org.symefen.lumos.GUI.Settings;
-using org.symefen.lumos.GUI.Windows.ProjectSetting;
-using org.symefen.lumos.Kernel.Addressing;
 using org.symefen.lumos.Kernel.Command;
-using org.symefen.lumos.Kernel.Event;
-using org.symefen.lumos.Kernel.Fixtures;
-using org.symefen.lumos.Kernel.Fixtures.EventArgs;
 using org.symefen.lumos.Kernel.GUISession;
 using org.symefen.lumos.Kernel.Project;
 using org.symefen.lumos.Kernel.Resource;
 using org.symefen.lumos.Kernel.Run;
-using org.symefen.lumos.Kernel.Sequence;
 using org.symefen.lumos.Kernel.SceneList;
 
 using System;
@@ -80,7 +60,6 @@ using System.Windows.Forms;
 using Console = System.Console;
 using DragDropEffects = System.Windows.Forms.DragDropEffects;
 using KeyEventArgs = System.Windows.Forms.KeyEventArgs;
-using ProgressBar = LumosControls.Controls.ProgressBarEx.ProgressBar;
 
 namespace Lumos.GUI
 {
@@ -97,7 +76,7 @@ namespace Lumos.GUI
                 || button.DropDownButtonPressed
                 || button.DropDownItems.Count <= 0
                 || !(button.DropDownItems[0] is LumosToolStripTrackBar)
-                || buttons != EMouseButtons.LEFT)
+                || buttons != EMouseButtons.Left)
             {
                 return;
             }
@@ -140,7 +119,7 @@ namespace Lumos.GUI
             Console.WriteLine("Slide: " + trackBar.Value);
 
 
-            if (trackBar != null && buttons == EMouseButtons.LEFT)
+            if (trackBar != null && buttons == EMouseButtons.Left)
             {
                 var brightness = (byte) LumosTools.RuleOfThree(
                     trackBar.Value,
@@ -536,7 +515,7 @@ namespace Lumos.GUI
             var button = sender as LumosToolStripSplitButton;
             // Only the release of a left click on the button face acts, and a second click while
             // store mode is on turns it off.
-            if (button != null && !button.DropDownButtonPressed && !down && buttons == EMouseButtons.LEFT)
+            if (button != null && !button.DropDownButtonPressed && !down && buttons == EMouseButtons.Left)
             {
                 _storeButton = button;
 
@@ -666,7 +645,7 @@ namespace Lumos.GUI
 
         private void StoreDestination_Action(object sender, ActionItemMetadata m, EMouseButtons buttons, bool down)
         {
-            if (buttons == EMouseButtons.LEFT && !down)
+            if (buttons == EMouseButtons.Left && !down)
             {
                 // Remembers the chosen destination for the next store click.
                 AddButtonDestination = m.ActionID;

@@ -145,7 +145,7 @@ namespace Lumos.GUI
 
 			// Actually closing
 			LumosResource layout = new LumosResource(DockDefaultFilename.Name, getCurrentLayoutStream());
-			ResourceManager.getInstance().saveResource(org.symefen.lumos.Kernel.Resource.EResourceType.Layout, layout);
+			ResourceManager.getInstance().saveResource(org.symefen.lumos.Kernel.Resource.EResourceType.LAYOUT, layout);
 
 			if (dialog.SaveProject == true)
 			{
@@ -472,7 +472,9 @@ namespace Lumos.GUI
 		private void loadDefaultGuiWindows()
 		{
 			Assembly assembly = Assembly.GetExecutingAssembly();
-			var types = assembly.GetTypes();
+			Type[] types;
+			try { types = assembly.GetTypes(); }
+			catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
 
 			int count = 0;
 
@@ -606,9 +608,9 @@ namespace Lumos.GUI
 
 		private void loadDefaultLayout(bool check4File, bool storeOld)
 		{
-			if (check4File && ResourceManager.getInstance().existsResource(org.symefen.lumos.Kernel.Resource.EResourceType.Layout, DockDefaultFilename))
+			if (check4File && ResourceManager.getInstance().existsResource(org.symefen.lumos.Kernel.Resource.EResourceType.LAYOUT, DockDefaultFilename))
 			{
-				var layout = ResourceManager.getInstance().loadResource(EResourceAccess.Kernel, org.symefen.lumos.Kernel.Resource.EResourceType.Layout, DockDefaultFilename);
+				var layout = ResourceManager.getInstance().loadResource(EResourceAccess.Kernel, org.symefen.lumos.Kernel.Resource.EResourceType.LAYOUT, DockDefaultFilename);
 				loadLayout(layout.RawData, storeOld);
 			}
 			else

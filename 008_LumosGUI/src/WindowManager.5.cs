@@ -7,7 +7,6 @@ using org.symefen.lumos.Kernel.Project;
 using org.symefen.lumos.Kernel.Resource;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
-using org.symefen.lumos.Kernel.Debug.Server.Message;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Actions;
 using Lumos.GUI.Windows.Error;
@@ -197,7 +196,7 @@ namespace Lumos.GUI
 
         private void loadRecentlyUsed_Click(object sender, ActionItemMetadata meta, EMouseButtons buttons, bool down)
         {
-            if (!down && buttons == EMouseButtons.ButtonLeft)
+            if (!down && buttons == EMouseButtons.Left)
             {
                 if (meta.Tag is RecentlyUsedFile recfile)
                 {

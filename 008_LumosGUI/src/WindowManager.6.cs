@@ -18,14 +18,10 @@ using Lumos.GUI.Resource;
 using org.symefen.lumos.Kernel.Settings;
 using System.Drawing.Drawing2D;
 using System.Reflection;
-using Lumos.GUI.Windows.PreviewWindows;
 using org.symefen.lumos.Kernel.GUISession;
 using Lumos.GUI.Exceptions;
-using Lumos.GUI.Facade.Exceptions;
 using LumosLIB.Tools.Debug;
 using WeifenLuo.WinFormsUI.Docking;
-using Lumos.GUI.Settings.PropertyGridSmartEditor;
-using Lumos.GUI.Windows.PE;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using LumosLIB.GUI.Windows.UIComponents;
 using System.Runtime.Remoting;
@@ -259,7 +255,7 @@ namespace Lumos.GUI
 
 		private void HandleException(LumosGUIIOContext context, MethodInvoker invoker, string name, Exception e)
 		{
-			IOError err = new IOError(EErrorType.Warning, Translatable.CreateTranslated(T._("Unable to {0} in Window {1}", invoker.Method.Name, name)), ManagerName, e);
+			IOError err = new IOError(EErrorType.WARNING, Translatable.CreateTranslated(T._("Unable to {0} in Window {1}", invoker.Method.Name, name)), ManagerName, e);
 			context.PushIOError(err);
 		}
 

@@ -14,13 +14,10 @@ using Lumos.GUI.Actions;
 using Lumos.GUI.AssemblyScan;
 using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Connection;
-using Lumos.GUI.Controls.Docking;
-using Lumos.GUI.Events;
 using Lumos.GUI.Facade;
 using Lumos.GUI.Facade.GUISession;
 using Lumos.GUI.Facade.SceneList;
 using Lumos.GUI.GuiActions;
-using Lumos.GUI.GUIRemote;
 using Lumos.GUI.Resource;
 using Lumos.GUI.Run;
 using Lumos.GUI.Settings;
@@ -34,11 +31,9 @@ using LumosLIB.Tools;
 using org.symefen.lumos.Kernel;
 using org.symefen.lumos.Kernel.Devices;
 using org.symefen.lumos.Kernel.DeviceProperties;
-using org.symefen.lumos.Kernel.Import;
 using org.symefen.lumos.Kernel.Project;
 using org.symefen.lumos.Kernel.Resource;
 using org.symefen.lumos.Kernel.Run;
-using org.symefen.lumos.Kernel.Service;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace Lumos.GUI {

@@ -248,7 +248,7 @@ namespace Lumos.GUI
 				var action = new ActionItemMetadata("ActProjectDDFDifferences", ((IActionProvider)this).ID, I18n.T._("Project DDFs"), displayType: EActionItemDisplayType.Menu, sortOrder: 6, group: "" + (int.MaxValue - 1) + "_Menu_Prop", actionParent: rootMenus[MenuType.File], defaultClick: this.setProjectDDFsClick);
 				// Enabled only when connected, a project is loaded and not closing, and the kernel
 				// reports at least one DDF resource difference.
-				action.CheckEnabledFunction = (o, s, t) => ConnectionManager.getInstance().Connected && ProjectManager.getInstance().IsProjectLoadedNonClosing && ResourceManager.getInstance().diffResources(EResourceDataType.Ddf, true).NotEmpty();
+				action.CheckEnabledFunction = (o, s, t) => ConnectionManager.getInstance().Connected && ProjectManager.getInstance().IsProjectLoadedNonClosing && ResourceManager.getInstance().diffResources(EResourceDataType.DDF, true).NotEmpty();
 				rootMenus[MenuType.File].AddSubAction(action);
 			}
 

@@ -38,7 +38,7 @@ namespace org.symefen.lumos.Kernel.DMX
 				if (_cnt510 > 0)
 					yield return new DMXInterfaceMetadata(VendorID, "DMX-510USB", "DMX-510USB", "IMG Stageline", "DMX-510USB", String.Empty, new List<DMXPortMetadata> { DMXPortMetadata.GetOutputPort(0) }.AsReadOnly(), false, true);
 				if (_cnt120 > 0)
-					yield return new DMXInterfaceMetadata(VendorID, "DMX-120", "DMX-120USB", "IMG Stageline", "DMX-120", String.Empty, new List<DMXPortMetadata> { DMXPortMetadata.GetOutputPort(0) }.AsReadOnly(), false, true);
+					yield return new DMXInterfaceMetadata(VendorID, "DMX-120", "DMX-120", "IMG Stageline", "DMX-120", String.Empty, new List<DMXPortMetadata> { DMXPortMetadata.GetOutputPort(0) }.AsReadOnly(), false, true);
 				if (_cnt60 > 0)
 					yield return new DMXInterfaceMetadata(VendorID, "DMX-60", "DMX-60", "IMG Stageline", "DMX-60", String.Empty, new List<DMXPortMetadata> { DMXPortMetadata.GetOutputPort(0) }.AsReadOnly(), false, true);
 

@@ -88,7 +88,7 @@ namespace org.symefen.lumos.Kernel.DMX
 		/// </summary>
 		public override ESendMode SendMode
 		{
-			get { return ESendMode.Standard; }
+			get { return ESendMode.FULL_UNIVERSE; }
 		}
 
 		#endregion

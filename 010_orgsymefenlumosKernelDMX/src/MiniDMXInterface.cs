@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO.Ports;
 using DMXLIB;
-using DMXLIB.Util;
 
 namespace org.symefen.lumos.Kernel.DMX
 {
@@ -22,7 +21,7 @@ namespace org.symefen.lumos.Kernel.DMX
 
         public override ESendMode SendMode
         {
-            get { return ESendMode.Asynchronous; }
+            get { return ESendMode.SINGLE_DMX; }
         }
 
         protected override void SendDMXInternal(int port, int address, byte value)
@@ -68,8 +67,8 @@ namespace org.symefen.lumos.Kernel.DMX
                 // Port names are read each time the parameters are listed, so newly attached
                 // adapters appear.
                 var p = SerialPort.GetPortNames().Cast<Object>().ToArray();
-                yield return new DMXInterfaceParameter(P_SERIAL_PORT, typeof(String), EDMXInterfaceParameterType.Select, p);
-                yield return new DMXInterfaceParameter(P_SERIAL_MODE, typeof(Int32), EDMXInterfaceParameterType.Select);
+                yield return new DMXInterfaceParameter(P_SERIAL_PORT, typeof(String), EDMXInterfaceParameterType.PERSISTENT, p);
+                yield return new DMXInterfaceParameter(P_SERIAL_MODE, typeof(Int32), EDMXInterfaceParameterType.PERSISTENT);
             }
         }
 

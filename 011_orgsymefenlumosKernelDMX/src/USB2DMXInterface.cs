@@ -11,10 +11,12 @@ namespace org.symefen.lumos.Kernel.DMX
 		public USB2DMXInterface(DMXInterfaceMetadata meta)
 			: base(meta, false)
 		{
-			// One byte per channel for a full 512-channel universe, freed in DisposeHook.
+			// One byte per channel for a full 512-channel universe, zeroed here and freed in
+			// DisposeHook.
 			_buffer = Marshal.AllocHGlobal(512);
 			if( _buffer == NULL )
 				throw new Exception("Could not allocate memory for buffer");
+			Marshal.Copy(new byte[512], 0, _buffer, 512);
 		}
 
 		protected override void DisposeHook()
@@ -25,7 +27,7 @@ namespace org.symefen.lumos.Kernel.DMX
 
 		public override ESendMode SendMode
 		{
-            get { return ESendMode.SPEED_LIMITED; }
+            get { return ESendMode.FULL_UNIVERSE; }
 		}
 
 		protected override void OnEnable()

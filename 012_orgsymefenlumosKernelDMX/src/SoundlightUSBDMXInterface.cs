@@ -140,7 +140,7 @@ namespace org.symefen.lumos.Kernel.DMX
                 Logger.Error(error + " ID: {0}, Model: {1}", Metadata.InterfaceID, _interfaceModel);
             }
 
-            public override ESendMode SendMode => ESendMode.SYNC_LIVE;
+            public override ESendMode SendMode => ESendMode.FULL_UNIVERSE;
 
             protected override void SendDMXInternal(int port, int address, byte[] values)
             {

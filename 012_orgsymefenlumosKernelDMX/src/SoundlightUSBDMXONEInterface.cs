@@ -73,10 +73,10 @@ namespace org.symefen.lumos.Kernel.DMX
             {
                 get
                 {
-                    yield return new DMXInterfaceParameter(PBreaktime, typeof (int), EDMXInterfaceParameterType.WRITE);
-                    yield return new DMXInterfaceParameter(PMarktime, typeof (int), EDMXInterfaceParameterType.WRITE);
-                    yield return new DMXInterfaceParameter(PStartbyte, typeof (byte), EDMXInterfaceParameterType.WRITE);
-                    yield return new DMXInterfaceParameter(PUniversesize, typeof (ushort), EDMXInterfaceParameterType.WRITE);
+                    yield return new DMXInterfaceParameter(PBreaktime, typeof (int), EDMXInterfaceParameterType.PERSISTENT);
+                    yield return new DMXInterfaceParameter(PMarktime, typeof (int), EDMXInterfaceParameterType.PERSISTENT);
+                    yield return new DMXInterfaceParameter(PStartbyte, typeof (byte), EDMXInterfaceParameterType.PERSISTENT);
+                    yield return new DMXInterfaceParameter(PUniversesize, typeof (ushort), EDMXInterfaceParameterType.PERSISTENT);
                 }
             }
 

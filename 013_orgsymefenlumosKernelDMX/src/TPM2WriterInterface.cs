@@ -31,11 +31,11 @@ namespace org.symefen.lumos.Kernel.DMX {
         }
 
         public override EInterfaceOptions Options {
-            get { return EInterfaceOptions.AsynchronousSend; }
+            get { return EInterfaceOptions.NONE; }
         }
 
         public override ESendMode SendMode {
-            get { return ESendMode.OnceEveryNFrames; }
+            get { return ESendMode.FULL_UNIVERSE; }
         }
 
         protected override void OnEnable() {
@@ -157,9 +157,9 @@ namespace org.symefen.lumos.Kernel.DMX {
 
         protected override IEnumerable<DMXInterfaceParameter> ParametersInternal {
             get {
-                yield return new DMXInterfaceParameter(PARA_OUT_DIR, typeof (string), EDMXInterfaceParameterType.ReadWrite);
-                yield return new DMXInterfaceParameter(PARA_FRAME_RATE, typeof (byte), EDMXInterfaceParameterType.ReadWrite);
-                yield return new DMXInterfaceParameter(PARA_START_DELAY, typeof (int), EDMXInterfaceParameterType.ReadWrite);
+                yield return new DMXInterfaceParameter(PARA_OUT_DIR, typeof (string), EDMXInterfaceParameterType.PERSISTENT);
+                yield return new DMXInterfaceParameter(PARA_FRAME_RATE, typeof (byte), EDMXInterfaceParameterType.PERSISTENT);
+                yield return new DMXInterfaceParameter(PARA_START_DELAY, typeof (int), EDMXInterfaceParameterType.PERSISTENT);
             }
         }
 

@@ -244,9 +244,9 @@ namespace DDFAPIClient
 
                     if (upload_ddf.DeviceId == 0 && devices.Count(c => c.Name == upload_ddf.Device.Name) == 0)
                     {
-                        upload_ddf.DeviceId = asyn ? await UploadDataAsync(upload_ddf.Device) : UploadData(upload_ddf.Device);
+                        upload_ddf.DeviceId = asyn ? await CreateObjectAsync(upload_ddf.Device) : CreateObject(upload_ddf.Device);
                     }
-                    else
+                    else if (upload_ddf.DeviceId == 0)
                     {
                         upload_ddf.DeviceId = devices.First(c => c.Name == upload_ddf.Device.Name).Id;
                     }

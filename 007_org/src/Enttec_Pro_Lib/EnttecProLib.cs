@@ -42,7 +42,7 @@ namespace Enttec_Pro_Lib
             {
                 myMode = value;
 
-                if (myMode == InterfaceMode.Serial)
+                if (myMode == InterfaceMode.COM)
                 {
                     if (myFTDI != null)
                     {
@@ -296,7 +296,7 @@ namespace Enttec_Pro_Lib
             // Output mode stops any input reader and then sends label 6 with 25 zero bytes.
             if (!input)
             {
-                if (myMode == InterfaceMode.Serial)
+                if (myMode == InterfaceMode.COM)
                 {
                     mySP.DataReceived -= mySP_DataReceived;
                 }
@@ -317,7 +317,7 @@ namespace Enttec_Pro_Lib
             }
             else
             {
-                if (myMode == InterfaceMode.Serial)
+                if (myMode == InterfaceMode.COM)
                 {
                     mySP.DataReceived += mySP_DataReceived;
                 }
@@ -346,12 +346,19 @@ namespace Enttec_Pro_Lib
 
         public bool CloseInterface()
         {
-            if (myMode == InterfaceMode.Serial)
+            if (myMode == InterfaceMode.COM)
             {
                 mySP.Close();
             }
             else
             {
+                // The input reader polls the device until cancelled, so it stops with the device.
+                if (myFTDIDataHandler != null)
+                {
+                    myFTDIDataHandler.CancelAsync();
+                    myFTDIDataHandler.Dispose();
+                    myFTDIDataHandler = null;
+                }
                 myFTDI.Close();
             }
 
@@ -492,7 +499,7 @@ namespace Enttec_Pro_Lib
                 }
 
                 pos++;
-                if (myMode == InterfaceMode.Serial)
+                if (myMode == InterfaceMode.COM)
                 {
                     rec = (byte)mySP.ReadByte();
                 }
@@ -623,7 +630,7 @@ namespace Enttec_Pro_Lib
             // searches for on the way back.
             data = Chr(126) + data + Chr(231);
 
-            if (myMode == InterfaceMode.Serial)
+            if (myMode == InterfaceMode.COM)
             {
                 if (mySP.IsOpen)
                 {
@@ -741,7 +748,7 @@ namespace Enttec_Pro_Lib
 
             // Loops while bytes are waiting, so several frames queued together are all handled in
             // one call.
-            while ((myMode == InterfaceMode.Serial && mySP.BytesToRead != 0) || (myMode == InterfaceMode.D2XX && start > 0))
+            while ((myMode == InterfaceMode.COM && mySP.BytesToRead != 0) || (myMode == InterfaceMode.D2XX && start > 0))
             {
 
                 byte[] data = ReadPort();
@@ -773,7 +780,7 @@ namespace Enttec_Pro_Lib
                         }
                     }
 
-                    if (myMode == InterfaceMode.Serial)
+                    if (myMode == InterfaceMode.COM)
                     {
                         // Leftover bytes after a full frame are dropped, so the next read starts
                         // at a fresh frame.
@@ -815,7 +822,7 @@ namespace Enttec_Pro_Lib
 
         private bool SetInterface(string ID)
         {
-            if (myMode == InterfaceMode.Serial)
+            if (myMode == InterfaceMode.COM)
             {
                 mySP.PortName = ID;
                 try

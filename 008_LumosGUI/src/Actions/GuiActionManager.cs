@@ -369,8 +369,8 @@ namespace Lumos.GUI.Actions
                                 i.Value.Metadata.Invoke();
                             else if (i.Value.Metadata.IsCallbackSet)
                             {
-                                i.Value.Metadata.Invoke(i.Value.Item, EMouseButtons.LEFT, true);
-                                i.Value.Metadata.Invoke(i.Value.Item, EMouseButtons.LEFT, false);
+                                i.Value.Metadata.Invoke(i.Value.Item, EMouseButtons.Left, true);
+                                i.Value.Metadata.Invoke(i.Value.Item, EMouseButtons.Left, false);
                             }
                             return true;
                         }
@@ -1790,8 +1790,8 @@ namespace Lumos.GUI.Actions
                         actionBag.Invoke();
                     else if (actionBag.IsCallbackSet)
                     {
-                        actionBag.Invoke(controlItem, EMouseButtons.LEFT, true);
-                        actionBag.Invoke(controlItem, EMouseButtons.LEFT, false);
+                        actionBag.Invoke(controlItem, EMouseButtons.Left, true);
+                        actionBag.Invoke(controlItem, EMouseButtons.Left, false);
                     }
 
                     controlBag.PerformAfterAction(aliasContainerId, actionBag);

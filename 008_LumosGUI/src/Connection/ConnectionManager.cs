@@ -43,7 +43,7 @@ namespace Lumos.GUI.Connection {
 	/// <summary>
 	/// The ConnectionManager connects the GUI with the Kernel.
 	/// </summary>
-	public sealed class ConnectionManager : AbstractManagerAndService, IConnectionManager
+	public sealed class ConnectionManager : AbstractManagerAndService, IConnectionManager, IGuiProjectManager, IActionProvider
 	{
 	    public static readonly string SESSION_HANDLING_SETTING = "CONNECTION_MANAGER.SESSION_HANDLING";
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lumos.GUI.Controls.PropertyGrid.DrawHandler;
-using Lumos.GUI.Controls.PropertyGrid.EditorHandling;
-using Lumos.GUI.Tools;
 using LumosLIB.GUI.Windows.PropertyGrid;
 using VisualHint.SmartPropertyGrid;
 

@@ -10,15 +10,12 @@ using VisualHint.SmartPropertyGrid;
 
 using org.symefen.lumos.Kernel;
 using org.symefen.lumos.Kernel.Devices;
-using org.symefen.lumos.Kernel.Groups;
-using org.symefen.lumos.Kernel.Services;
 using org.symefen.lumos.Kernel.DeviceProperties;
 using org.symefen.lumos.Kernel.Command;
 using Lumos.GUI.Controls.PropertyGrid.DrawHandler;
 using Lumos.GUI.Controls.PropertyGrid;
 using Lumos.GUI.Facade.Devices;
 using Lumos.GUI.Facade.DeviceProperties;
-using Lumos.GUI.Facade.WorkingValue;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Facade.PropertyValue;
 

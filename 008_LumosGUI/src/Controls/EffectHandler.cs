@@ -7,19 +7,12 @@ using System.Windows.Forms;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Controls.PropertyGrid;
 using Lumos.GUI.Controls.PropertyGrid.DrawHandler;
-using Lumos.GUI.Controls.Values;
 using Lumos.GUI.Facade.DeviceProperties;
 using Lumos.GUI.Facade.Devices;
-using Lumos.GUI.Facade.Sequence;
 using LumosLIB.Tools;
 using log4net;
-using org.symefen.lumos.Kernel.BlockRubric;
 using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.Devices;
-using org.symefen.lumos.Kernel.Property;
-using org.symefen.lumos.Kernel.Subprocess;
-using org.symefen.lumos.Kernel.Values;
-using org.symefen.lumos.Kernel.Debug;
 using org.symefen.lumos.Kernel.DeviceProperties;
 
 namespace Lumos.GUI.Controls {

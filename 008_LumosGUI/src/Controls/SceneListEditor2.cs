@@ -411,13 +411,13 @@ namespace Lumos.GUI.Controls {
                 sl.SceneListChanged -= SceneList_SceneListChanged;
             else {
                 switch (e.Type) {
-                    case ScenelistChangedMessage.EChangeType.ADD:
+                    case ScenelistChangedMessage.EChangeType.ADDED:
                         if (InvokeRequired)
                             Invoke(new Action<int, string>(OnSceneAdded), e.SceneIndex, e.SceneID);
                         else
                             OnSceneAdded(e.SceneIndex, e.SceneID);
                         break;
-                    case ScenelistChangedMessage.EChangeType.REMOVE:
+                    case ScenelistChangedMessage.EChangeType.REMOVED:
                         if (InvokeRequired)
                             Invoke(new Action<string>(OnSceneRemoved), e.SceneID);
                         else

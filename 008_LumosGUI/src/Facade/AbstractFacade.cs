@@ -11,17 +11,13 @@ using LumosLIB.Kernel;
 using org.symefen.lumos.Kernel.Messaging.Message;
 using org.symefen.lumos.Kernel.Naming;
 using Lumos.GUI.Connection;
-using Lumos.GUI.Rendering;
 using org.symefen.lumos.Kernel.Command;
 using Lumos.GUI.Exceptions;
 using System.Runtime.CompilerServices;
 using LumosLIB.Tools.I18n;
-using org.symefen.lumos.Kernel.Fixture.Channel;
 using org.symefen.lumos.Kernel.Devices;
 using LumosProtobuf;
 using LumosProtobuf.Fixture;
-using org.symefen.lumos.Kernel.Fixture.Motor;
-using org.symefen.lumos.Kernel.Fixture.Group;
 
 namespace Lumos.GUI.Facade {
     /// <summary>

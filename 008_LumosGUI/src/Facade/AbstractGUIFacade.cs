@@ -7,12 +7,6 @@ using LumosLIB.Tools.I18n;
 
 namespace Lumos.GUI.Facade {
 
-    /// <summary>
-    /// Handler signature for GUI-side facade parameter changes, giving the sender, the parameter
-    /// name and the new value.
-    /// </summary>
-    public delegate void FacadeParameterChangedEvent<in T>(T sender, string name, object value);
-
     public abstract class AbstractGUIFacade : IGUIFacade
     {
         protected AbstractGUIFacade() {}

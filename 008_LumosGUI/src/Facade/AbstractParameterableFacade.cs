@@ -7,9 +7,6 @@ using LumosLIB.Kernel;
 using LumosLIB.Kernel.Log;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
-using org.symefen.lumos.Kernel.Fixture.Channel;
-using org.symefen.lumos.Kernel.Fixture.Group;
-using org.symefen.lumos.Kernel.Fixture.Motor;
 using org.symefen.lumos.Kernel.Naming;
 
 namespace Lumos.GUI.Facade {

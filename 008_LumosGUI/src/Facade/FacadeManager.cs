@@ -26,7 +26,7 @@ namespace Lumos.GUI.Facade
         /// Settings are stored as a project resource, so they are saved with the open project and
         /// discarded with it in closeProject.
         /// </summary>
-        private static readonly LumosResourceMetadata facadeSettingsFile = new LumosResourceMetadata("GuiFacadeParameter.xml", ELumosResourceType.Project);
+        private static readonly LumosResourceMetadata facadeSettingsFile = new LumosResourceMetadata("GuiFacadeParameter.xml", ELumosResourceType.PROJECT);
 
         /// <summary>
         /// Created eagerly when the type initializes, so every caller of getInstance shares this
@@ -356,9 +356,9 @@ namespace Lumos.GUI.Facade
         {
             lock (facadeParameters)
             {
-                if (ResourceManager.getInstance().existsResource(EResourceType.Project, facadeSettingsFile))
+                if (ResourceManager.getInstance().existsResource(EResourceType.PROJECT, facadeSettingsFile))
                 {
-                    LumosResource resource = ResourceManager.getInstance().loadResource(EResourceAccess.Read, EResourceType.Project, facadeSettingsFile);
+                    LumosResource resource = ResourceManager.getInstance().loadResource(EResourceAccess.Read, EResourceType.PROJECT, facadeSettingsFile);
                     // An absent settings file is not an error, and the store is left as it was.
                     foreach (ManagedTreeItem facade in resource.ManagedData.GetChildren("Facade"))
                     {
@@ -417,7 +417,7 @@ namespace Lumos.GUI.Facade
                     if (facadeItem.Children.Count > 0) rootManagedTree.AddChild(facadeItem);
                 }
                 // The whole file is rewritten from memory, replacing the previous resource.
-                ResourceManager.getInstance().saveResource(EResourceType.Project, new LumosResource(facadeSettingsFile.Name, rootManagedTree));
+                ResourceManager.getInstance().saveResource(EResourceType.PROJECT, new LumosResource(facadeSettingsFile.Name, rootManagedTree));
             }
             if (context.ResetDirty)
                 _dirty = false;

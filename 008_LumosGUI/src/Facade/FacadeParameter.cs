@@ -17,7 +17,7 @@ namespace Lumos.GUI.Facade
         public readonly string CategoryID;
 
         public FacadeParameter(String name, String category, String categoryID, Type paraType)
-            : this(name, category, categoryID, paraType, EGenericParameterOptions.DEFAULT) { }
+            : this(name, category, categoryID, paraType, EGenericParameterOptions.Default) { }
 
         public FacadeParameter(String name, String category, String categoryID, Type paraType, EGenericParameterOptions options)
             : this(name, category, categoryID, paraType, options, null) { }

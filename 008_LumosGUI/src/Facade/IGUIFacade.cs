@@ -29,6 +29,10 @@ namespace Lumos.GUI.Facade
 
         object getFacadeParameter(FacadeParameter parameter);
 
+        /// <summary>
+        /// Each parameter can be set by name or by descriptor, and both overloads take the value
+        /// untyped as Object.
+        /// </summary>
         void setFacadeParameter(String name, Object value);
 
         void setFacadeParameter(GenericParameter parameter, object value);
@@ -37,6 +41,10 @@ namespace Lumos.GUI.Facade
 
         void clearFacadeParameter(String name);
 
+        /// <summary>
+        /// Lets a caller check whether a value would be accepted for the parameter before setting
+        /// it.
+        /// </summary>
         bool testFacadeParameter(String name, Object value);
 
         bool testFacadeParameter(GenericParameter parameter, Object value);

@@ -596,13 +596,13 @@ namespace Lumos.GUI.Input
 				{
 					switch (fm.Type)
 					{
-						case AbstractChangedMessage.EChangeType.ADD:
+						case AbstractChangedMessage.EChangeType.ADDED:
 							// The kernelEvent flag is true so that, if the local registration does
 							// not take it, the request is not echoed back to the kernel that sent
 							// it.
 							registerListenerFeedback(getInputListenerByID(fm.ListenerMetadataID.MetadataID), getInputChannelByID(fm.InputChannelID), true);
 							break;
-						case AbstractChangedMessage.EChangeType.REMOVE:
+						case AbstractChangedMessage.EChangeType.REMOVED:
 							deregisterListenerFeedback(getInputListenerByID(fm.ListenerMetadataID.MetadataID), getInputChannelByID(fm.InputChannelID), true);
 							break;
 					}

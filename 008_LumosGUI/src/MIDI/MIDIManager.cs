@@ -138,10 +138,10 @@ namespace Lumos.GUI.MIDI
     private void Load()
     {
       // find resource.
-      if (ResourceManager.getInstance().existsResource(EResourceType.CONFIGURATION, myMetaData))
+      if (ResourceManager.getInstance().existsResource(EResourceType.CONFIG, myMetaData))
       {
         var resource = ResourceManager.getInstance().loadResource(
-          EResourceAccess.PROJECT, EResourceType.CONFIGURATION, myMetaData);
+          EResourceAccess.PROJECT, EResourceType.CONFIG, myMetaData);
         var mngdCfg = resource.ManagedData;
 
         foreach (ManagedTreeItem child in mngdCfg.GetChildren("RuleSet"))
@@ -169,7 +169,7 @@ namespace Lumos.GUI.MIDI
       }
 
       var resource = new LumosResource(myMetaData.Name, midi);
-      ResourceManager.getInstance().saveResource(EResourceType.CONFIGURATION, resource);
+      ResourceManager.getInstance().saveResource(EResourceType.CONFIG, resource);
     }
 
     public ReadOnlyCollection<System.Type> DeviceRuleTypes => _deviceRuleTypes.AsReadOnly();

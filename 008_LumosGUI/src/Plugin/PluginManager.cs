@@ -124,7 +124,7 @@ namespace Lumos.GUI.Plugin {
 				List<Type> l = new List<Type>();
 				l.Add(typeof(AssemblyManager));
 				l.Add(typeof(ResourceManager));
-				l.Add(typeof(Lumos.GUI.BaseWindow.WindowManager));
+				l.Add(typeof(Lumos.GUI.WindowManager));
 				l.Add(typeof(ConnectionManager));
 				l.Add(typeof(GuiNetManager));
 				return l.AsReadOnly();

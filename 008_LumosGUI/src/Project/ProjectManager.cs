@@ -20,7 +20,7 @@ namespace Lumos.GUI.Project
     /// reduce the count of remote calls to the kernel. Normaly it doesnt matter wether calles are local or remote but in the case 
     /// it matters we use this cache
     /// </summary>
-    public sealed class ProjectManager : AbstractManagerAndService, IGuiProjectManager
+    public sealed class ProjectManager : AbstractManagerAndService, IGuiProjectManager, IGUIProjectManager
     {
         private static readonly ProjectManager instance = new ProjectManager();
         private IProjectFacade currentProject = null;

@@ -19,7 +19,7 @@ namespace Lumos.GUI.Resource
 
         public bool existsResource(EResourceDataType type, string name)
         {
-            return type == EResourceDataType.Image && NUMERIC_GOBO_REGEX.IsMatch(name);
+            return type == EResourceDataType.IMAGE && NUMERIC_GOBO_REGEX.IsMatch(name);
         }
 
         public ReadOnlyCollection<LumosDataMetadata> allResources(EResourceDataType type)

@@ -130,11 +130,11 @@ namespace Lumos.GUI.Resource
                 var krm = KernelResourceManager;
                 if(krm == null)
                     return null;
-                string handle = krm.openBinaryFileHandle(EResourceAccess.READ, type, name);
+                string handle = krm.openBinaryFileHandle(EResourceAccess.Read, type, name);
                 // The handle string comes from the server, and every read, write and close is
                 // routed back to it through the delegates, which look up the server again on each
                 // call.
-                return new FileHandle (handle, EResourceAccess.READ, WriteToKernelHandel, ReadFromKernelHandel, DisposeKernelHandel, type, name);
+                return new FileHandle (handle, EResourceAccess.Read, WriteToKernelHandel, ReadFromKernelHandel, DisposeKernelHandel, type, name);
             }
 
             // Local handles get a fresh GUID because no server handle exists for them.
@@ -144,7 +144,7 @@ namespace Lumos.GUI.Resource
             {
                 // The stream is owned by the returned handle and is closed by its Dispose.
                 var stream = File.OpenRead(usedFile);
-                return new FileHandle(fh, EResourceAccess.READ, stream, type, name);
+                return new FileHandle(fh, EResourceAccess.Read, stream, type, name);
             }
             // File does not exist, so we cannot read from it
             return null;
@@ -496,7 +496,7 @@ namespace Lumos.GUI.Resource
             /// </summary>
             public byte[] Read(int length)
             {
-                if(Access == EResourceAccess.READ)
+                if(Access == EResourceAccess.Read)
                 {
                     if(stream != null)
                     {

@@ -29,7 +29,7 @@ namespace Lumos.GUI.Settings
     /// <summary>
     /// Manages the settings by sending them to the server.
     /// </summary>
-    public sealed class SettingsManager : AbstractSettingsManager, IGuiProjectManager, IMessageListener
+    public sealed class SettingsManager : AbstractSettingsManager, IGuiProjectManager, IGuiService, IMessageListener
     {
         #region Member
 
@@ -63,7 +63,7 @@ namespace Lumos.GUI.Settings
         private string _settingsBranchId;
 
         private static readonly LumosResourceMetadata guiSettingsFile = new LumosResourceMetadata("GuiConfig.xml",
-                                                                                                  LumosResourceType.XML);
+                                                                                                  ELumosResourceType.MANAGED_TREE);
 
         private LumosResource settingsGui;
         #endregion
@@ -92,7 +92,7 @@ namespace Lumos.GUI.Settings
         void IManager.initialize()
         {
             if (ResourceManager.getInstance().existsResource(EResourceType.SETTINGS, guiSettingsFile))
-                settingsGui = ResourceManager.getInstance().loadResource(EResourceAccess.READ,
+                settingsGui = ResourceManager.getInstance().loadResource(EResourceAccess.Read,
                                                                          EResourceType.SETTINGS, guiSettingsFile);
             else
                 settingsGui = new LumosResource(guiSettingsFile.Name, new ManagedTreeItem("GuiConfig"));

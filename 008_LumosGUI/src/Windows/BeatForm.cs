@@ -11,7 +11,7 @@ using Lumos.GUI.Connection;
 using org.symefen.lumos.Kernel.Command;
 using System.Text.RegularExpressions;
 using LumosControls.Controls;
-using static LumosLIB.Tools.I18n;
+using LumosLIB.Tools.I18n;
 
 namespace Lumos.GUI.Windows
 {

@@ -174,7 +174,7 @@ namespace Lumos.GUI.Windows
             if (selectedDeviceGroup != null)
             {
                 //HSV Wheel
-                _colorFacade = selectedDeviceGroup.GUIProperties.FirstOrDefault(c => c.PropertyType == EPropertyType.ColorPropertyType);
+                _colorFacade = selectedDeviceGroup.GUIProperties.FirstOrDefault(c => c.PropertyType == EPropertyType.COLOR);
                 bool removeColorTab = true;
 
                 if (_colorFacade != null)
@@ -183,7 +183,7 @@ namespace Lumos.GUI.Windows
                     colorFacade_ProgrammerValueChanged(_colorFacade, _colorFacade.ProgrammerValue);
 
                     List<EnumColor> colors = new List<EnumColor>();
-                    foreach (IDevicePropertyFacade colorProp in _colorFacade.GUISubProperties.Where(c => c.PropertyType == EPropertyType.ColorPropertyType))
+                    foreach (IDevicePropertyFacade colorProp in _colorFacade.GUISubProperties.Where(c => c.PropertyType == EPropertyType.COLOR))
                     {
                         IEnumerable<IEnumObject> enumColors = colorProp.EnumValues;
                         if (enumColors.NotEmpty())

@@ -65,7 +65,7 @@ namespace Lumos.GUI.Windows
             get
             {
                 if (ParentBranch is DeviceGroupBranch)
-                    return base.NodeOptions | ENodeOptions.eNO_COPYABLE;
+                    return base.NodeOptions | ENodeOptions.Copy;
                 // Outside the device-group branch the node offers no options at all.
                 return 0;
             }
@@ -73,7 +73,7 @@ namespace Lumos.GUI.Windows
 
         public override EPropertiesMode PropertiesMode
         {
-            get { return EPropertiesMode.epSingleProperties; }
+            get { return EPropertiesMode.Single; }
         }
 
         public override IConfigurable PropertiesElement
@@ -279,7 +279,7 @@ namespace Lumos.GUI.Windows
 
         private void OnGroupNameChanged(object sender, string newName)
         {
-            OnNodePropertyChanged(this, ENodeChangedProperty.eNCP_NAME, newName);
+            OnNodePropertyChanged(this, ENodeChangedProperty.Name, newName);
         }
 
         private void OnDeviceListChanged(object sender, IEnumerable<IDeviceFacade> list)

@@ -331,7 +331,7 @@ namespace Lumos.GUI.Windows
 
         void OnDeviceNameChanged(object sender, String newName)
         {
-            OnNodePropertyChanged(this, ENodeChangedProperty.NAME, newName);
+            OnNodePropertyChanged(this, ENodeChangedProperty.Name, newName);
         }
 
         #endregion
@@ -408,10 +408,10 @@ namespace Lumos.GUI.Windows
         {
             switch (args.Type)
             {
-                case AbstractChangedMessage.EChangeType.Add:
+                case AbstractChangedMessage.EChangeType.ADDED:
                     AddSubNode(new SubDeviceNode(device.GetSubDeviceByID(args.ID), ID));
                     break;
-                case AbstractChangedMessage.EChangeType.Remove:
+                case AbstractChangedMessage.EChangeType.REMOVED:
                     // Removal uses the ID the sub-node was built with, combining the parent ID
                     // from the event with the sub-fixture ID.
                     RemoveRecursive(CreateID(args.ID, args.ParentID));

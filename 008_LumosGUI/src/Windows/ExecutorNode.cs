@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using org.symefen.lumos.Kernel.Data.Item;
 using org.symefen.lumos.Kernel.Executor;
 using Lumos.GUI.Facade;
 using Lumos.GUI.Connection;

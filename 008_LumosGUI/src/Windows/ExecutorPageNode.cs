@@ -69,7 +69,7 @@ namespace Lumos.GUI.Windows {
             get {
                 // Copy is offered only when the node sits directly under an ExecutorPageBranch;
                 // elsewhere the node allows no options at all.
-                if (this.ParentBranch is ExecutorPageBranch) return base.NodeOptions | ENodeOptions.CanBeCopied;
+                if (this.ParentBranch is ExecutorPageBranch) return base.NodeOptions | ENodeOptions.Copy;
                 else return ENodeOptions.None;
             }
         }

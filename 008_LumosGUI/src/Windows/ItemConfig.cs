@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using Lumos.GUI.Controls.PropertyGrid.Tools;
 using Lumos.GUI.Controls.PropertyGrid.UIEditor;
 using LumosLIB.GUI.Facade;
-using Lumos.GUI.Tools;
-using Lumos.GUI.Windows.Tools;
 using LumosLIB.Kernel;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;

@@ -18,7 +18,6 @@ namespace Lumos.GUI.Windows
 
     using IPEPlayItem = ProjectExplorerPlayListNode.IPEPlayItem;
     using PlayFormat = LumosLIB.BoolFlags<LumosLIB.GUI.Windows.ProjectExplorer.EFormatType>;
-    using Lumos.GUI.Tools;
     using LumosLIB.GUI.Controls;
     using LumosLIB.Loggers;
 
@@ -160,9 +159,9 @@ namespace Lumos.GUI.Windows
                         if (item.ParentBranch != null)
                         {
                             IProjectExplorerBranch parentBranch = item.ParentBranch;
-                            SortByNameEnabledListView = (parentBranch.AllowedNodeSorting & ENodeSort.Name) == ENodeSort.Name;
-                            SortByNumberEnabledListView = (parentBranch.AllowedNodeSorting & ENodeSort.Numeric) == ENodeSort.Numeric;
-                            SortByShuffleEnabledListView = (parentBranch.AllowedNodeSorting & ENodeSort.Shuffle) == ENodeSort.Shuffle;
+                            SortByNameEnabledListView = (parentBranch.AllowedNodeSorting & ENodeSorting.Name) == ENodeSorting.Name;
+                            SortByNumberEnabledListView = (parentBranch.AllowedNodeSorting & ENodeSorting.Numeric) == ENodeSorting.Numeric;
+                            SortByShuffleEnabledListView = (parentBranch.AllowedNodeSorting & ENodeSorting.Shuffle) == ENodeSorting.Shuffle;
                         }
                     }
                     break;
@@ -231,9 +230,9 @@ namespace Lumos.GUI.Windows
                         // New folders are allowed only on a directory or branch whose parent
                         // branch permits adding directories.
                         NewDirectoryEnabledTree = parentBranch.CanAddDir && (item is DirectoryNode || (item is IProjectExplorerBranch));
-                        SortByNameEnabledTree = (parentBranch.AllowedNodeSorting & ENodeSort.Name) == ENodeSort.Name;
-                        SortByNumberEnabledTree = (parentBranch.AllowedNodeSorting & ENodeSort.Numeric) == ENodeSort.Numeric;
-                        SortByShuffleEnabledTree = (parentBranch.AllowedNodeSorting & ENodeSort.Shuffle) == ENodeSort.Shuffle;
+                        SortByNameEnabledTree = (parentBranch.AllowedNodeSorting & ENodeSorting.Name) == ENodeSorting.Name;
+                        SortByNumberEnabledTree = (parentBranch.AllowedNodeSorting & ENodeSorting.Numeric) == ENodeSorting.Numeric;
+                        SortByShuffleEnabledTree = (parentBranch.AllowedNodeSorting & ENodeSorting.Shuffle) == ENodeSorting.Shuffle;
                     }
                     break;
                 default:

@@ -578,8 +578,8 @@ namespace Lumos.GUI.Windows
                 {
                     // Children hidden by the parent's display mode get no TreeNode. They still
                     // restart the activation timer below.
-                    if (parent.ShowSubNodesMode == EDisplayMode.ShowAll ||
-                        (parent.ShowSubNodesMode == EDisplayMode.ShowDirectories && node is DirectoryNode) ||
+                    if (parent.ShowSubNodesMode == EDisplayMode.All ||
+                        (parent.ShowSubNodesMode == EDisplayMode.Directories && node is DirectoryNode) ||
                         (parent.ShowSubNodesMode == EDisplayMode.ShowSpecified && parent.ShowSubNode(node)))
                     {
                         CreateNewNode(node, parent, parentNode, out newNode);

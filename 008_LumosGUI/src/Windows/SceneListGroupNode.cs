@@ -57,7 +57,7 @@ namespace Lumos.GUI.Windows {
         public override ENodeOptions NodeOptions {
             get {
                 // Unlike the executor page node, copy is always offered, whatever the parent is.
-                return base.NodeOptions | ENodeOptions.CanBeCopied;
+                return base.NodeOptions | ENodeOptions.Copy;
             }
         }
 

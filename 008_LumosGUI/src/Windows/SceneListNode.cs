@@ -15,7 +15,6 @@ using Lumos.GUI.Windows.SceneList;
 
 using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.SceneList;
-using org.symefen.lumos.Kernel.Components.Executor;
 using org.symefen.lumos.Kernel.Naming;
 
 namespace Lumos.GUI.Windows
@@ -316,7 +315,7 @@ namespace Lumos.GUI.Windows
         private void OnScenelistNameChanged(object sender, string newName)
         {
             //manually fire node property changed event, to comply with the interface
-            this.OnNodePropertyChanged(this, ENodeChangedProperty.DISPLAY_NAME, newName);
+            this.OnNodePropertyChanged(this, ENodeChangedProperty.DisplayName, newName);
         }
 
         /// <summary>

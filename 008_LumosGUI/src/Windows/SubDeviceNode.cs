@@ -5,7 +5,6 @@ using Lumos.GUI.Facade.GUISession;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using System;
 using org.symefen.lumos.Kernel.Command;
-using MNotificationHandler = Lumos.GUI.Util.MNotificationHandler;
 
 
 namespace Lumos.GUI.Windows

@@ -8,7 +8,6 @@ using LumosLIB.Kernel.Scene.Fanning;
 
 using Lumos.GUI.Controls.PropertyGrid;
 using Lumos.GUI.Controls.PropertyGrid.Validator;
-using Lumos.GUI.Controls.PropertyGrid.Editor;
 using Lumos.GUI.Controls.PropertyGrid.Converter;
 
 using NativeLumosTools = LumosLIB.Tools.LumosTools;

@@ -1,6 +1,5 @@
 using System;
 using LumosLIB.GUI.Windows.PropertyGrid;
-using Lumos.GUI.Tools;
 
 namespace Lumos.GUI.Controls.PropertyGrid
 {

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using org.symefen.lumos.Kernel.DefaultConfiguration;
 using LumosLIB.GUI.Facade;
 using LumosLIB.Kernel;
-using org.symefen.wpg;
 using org.symefen.lumos.Kernel.Settings;
 using org.symefen.lumos.Kernel.Messaging.Message;
 using LumosLIB.Tools.I18n;
@@ -21,9 +20,9 @@ namespace Lumos.GUI.Facade.DefaultConfiguration
         public DefaultConfigurationFacade(IGUIDefaultConfiguration defaultConfiguration)
             : base(defaultConfiguration)
         {
-            if (ConfigurationType == ESettingsType.Application)
+            if (ConfigurationType == ESettingsType.APPLICATION)
                 _configName = "Application Default Configuration";
-            else if (ConfigurationType == ESettingsType.Project)
+            else if (ConfigurationType == ESettingsType.PROJECT)
                 _configName = "Project Default Configuration";
         }
 

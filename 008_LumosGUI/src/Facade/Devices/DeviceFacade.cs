@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Facade.GUISession;
-using Lumos.GUI.Facade.Scenes;
 using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.Devices;
 using org.symefen.lumos.Kernel.DeviceProperties;
@@ -997,11 +996,11 @@ namespace Lumos.GUI.Facade.Devices
                 // no event.
                 switch (m.Type)
                 {
-                    case EListChangeType.ADDED:
+                    case EListChangeType.ADD:
                         foreach (string id in m.CollectionIDs)
                             this.OnSubDeviceChanged(new SubDeviceChangedEventArgs(id, this.ID, AbstractChangedMessage.EChangeType.CREATED));
                         break;
-                    case EListChangeType.REMOVED:
+                    case EListChangeType.REMOVE:
                         foreach (string id in m.CollectionIDs)
                             this.OnSubDeviceChanged(new SubDeviceChangedEventArgs(id, this.ID, AbstractChangedMessage.EChangeType.DELETED));
                         break;

@@ -482,7 +482,7 @@ namespace Lumos.GUI.Facade.Devices
                     return (EDeviceDisplayType)value;
             }
 
-            return EDeviceDisplayType.Normal;
+            return EDeviceDisplayType.DEFAULT;
         }
 
         /// <summary>

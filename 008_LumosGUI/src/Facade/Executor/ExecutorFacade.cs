@@ -1423,6 +1423,31 @@ namespace Lumos.GUI.Facade.Executor
 
         #endregion
 
+        #region Override default facade methods
+
+        /// <summary>
+        /// Two executor facades are equal when their IDs match. GetHashCode follows the same rule,
+        /// so facades can be used as keys in dictionaries and sets.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            if (obj is ExecutorFacade)
+            {
+                ExecutorFacade fac = (ExecutorFacade)obj;
+
+                return fac.ID.Equals(ID);
+            }
+            else
+                return base.Equals(obj);
+        }
+
+        public override int GetHashCode()
+        {
+            return ID.GetHashCode();
+        }
+
+        #endregion
+
         #region Messaging
 
         protected override void OnPropertyChangedMessage(PropertyChangedMessage m)

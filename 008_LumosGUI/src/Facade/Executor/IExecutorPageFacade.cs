@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using LumosLIB.GUI.Facade;
 using LumosLIB.Kernel;
@@ -10,7 +11,7 @@ namespace Lumos.GUI.Facade.Executor
 	/// <summary>
 	/// Provides GUI specific methods for accessing ExecutorPages
 	/// </summary>
-	public interface IExecutorPageFacade : IGUIExecutorPage
+	public interface IExecutorPageFacade : IGUIExecutorPage, IExecutorPageDefaultableParameter, ILookupable, IGUIFacade, IConfigurable
 	{
 		/// <summary>
 		/// Event which gets fired, after the page number of this page has changed.
@@ -22,8 +23,12 @@ namespace Lumos.GUI.Facade.Executor
 		/// </summary>
 		event FacadeChangedEvent<ReadOnlyCollection<IExecutorFacade>> ExecutorListChanged;
 
+		event FacadeChangedEvent<string> NameChanged;
+		event FacadeParameterChangedEvent<Object> ParameterChanged;
+
 		/// <summary>
 		/// Gets or sets the UI order index.
+		/// This sets the display order of the page, apart from its page number.
 		/// </summary>
 		int UIOrderIndex { get; set; }
 

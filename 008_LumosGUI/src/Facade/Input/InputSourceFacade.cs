@@ -1,9 +1,7 @@
 using System;
-using org.symefen.lumos.Frame.Activity;
 using org.symefen.lumos.Kernel.Input.v2;
 using org.symefen.lumos.Kernel.Naming;
 using LumosLIB.Kernel;
-using org.symefen.lumos.Kernel.Framework;
 
 namespace Lumos.GUI.Facade.Input
 {

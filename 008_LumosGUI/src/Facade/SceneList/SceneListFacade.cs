@@ -11,7 +11,6 @@ using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.Plugin;
 using LumosLIB.GUI.Facade;
 using Lumos.GUI.Facade.Scene;
-using org.symefen.lumos.Kernel.Config;
 using LumosLIB.GUI.Windows.Programmer;
 using LumosLIB.Kernel.Log;
 using LumosLIB.Kernel;

@@ -1,7 +1,6 @@
 using Lumos.GUI.Connection;
 using Lumos.GUI.Facade.GUISession;
 using LumosLIB.Kernel.Log;
-using org.symefen.lumos.Kernel.Data.Monitor;
 using org.symefen.lumos.Kernel.Messaging;
 using org.symefen.lumos.Kernel.Messaging.Message;
 using org.symefen.lumos.Kernel.Timecode;

@@ -19,7 +19,6 @@ using org.symefen.lumos.Kernel.Input.v2.Bank;
 using org.symefen.lumos.Kernel.Messaging.Listener;
 using org.symefen.lumos.Kernel.Messaging.Message;
 using org.symefen.lumos.Kernel.Run;
-using LogManager = Lumos.GUI.Log.LogManager;
 
 namespace Lumos.GUI.Input.v2
 {

@@ -29,22 +29,22 @@ namespace LumosControls.Controls
         private void InitializeComponent()
         {
             this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
-            this.lgbPropertys = new LumosLIB.Tools.LumosGroupBox();
+            this.lgbPropertys = new LumosControls.Controls.LumosGroupBox();
             this.tlpPropertys = new System.Windows.Forms.TableLayoutPanel();
-            this.lgbNumber = new LumosLIB.Tools.LumosGroupBox();
+            this.lgbNumber = new LumosControls.Controls.LumosGroupBox();
             this.tableLayoutPanel2 = new System.Windows.Forms.TableLayoutPanel();
-            this.lMin = new LumosLIB.Tools.LumosLabel();
-            this.lnudMax = new LumosLIB.Tools.LumosNumericUpDown();
-            this.lMax = new LumosLIB.Tools.LumosLabel();
-            this.lnudMin = new LumosLIB.Tools.LumosNumericUpDown();
-            this.lgbSetting = new LumosLIB.Tools.LumosGroupBox();
-            this.lrbPropertys = new LumosLIB.Tools.LumosRadioButton();
-            this.lrbNumber = new LumosLIB.Tools.LumosRadioButton();
-            this.lrbName = new LumosLIB.Tools.LumosRadioButton();
-            this.lrbNone = new LumosLIB.Tools.LumosRadioButton();
-            this.lgbName = new LumosLIB.Tools.LumosGroupBox();
-            this.ltbName = new LumosLIB.Tools.LumosTextBox_v2();
-            this.lbOK = new LumosLIB.Tools.LumosButton();
+            this.lMin = new LumosControls.Controls.LumosLabel();
+            this.lnudMax = new LumosControls.Controls.LumosNumericUpDown();
+            this.lMax = new LumosControls.Controls.LumosLabel();
+            this.lnudMin = new LumosControls.Controls.LumosNumericUpDown();
+            this.lgbSetting = new LumosControls.Controls.LumosGroupBox();
+            this.lrbPropertys = new LumosControls.Controls.LumosRadioButton();
+            this.lrbNumber = new LumosControls.Controls.LumosRadioButton();
+            this.lrbName = new LumosControls.Controls.LumosRadioButton();
+            this.lrbNone = new LumosControls.Controls.LumosRadioButton();
+            this.lgbName = new LumosControls.Controls.LumosGroupBox();
+            this.ltbName = new LumosControls.Controls.LumosTextBox_v2();
+            this.lbOK = new LumosControls.Controls.LumosButton();
             this.tableLayoutPanel1.SuspendLayout();
             this.lgbPropertys.SuspendLayout();
             this.lgbNumber.SuspendLayout();
@@ -364,20 +364,20 @@ namespace LumosControls.Controls
         }
         #endregion
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel1;
-        private LumosLIB.Tools.LumosGroupBox lgbPropertys;
-        private LumosLIB.Tools.LumosGroupBox lgbNumber;
-        private LumosLIB.Tools.LumosNumericUpDown lnudMax;
-        private LumosLIB.Tools.LumosNumericUpDown lnudMin;
-        private LumosLIB.Tools.LumosLabel lMax;
-        private LumosLIB.Tools.LumosLabel lMin;
-        private LumosLIB.Tools.LumosGroupBox lgbSetting;
-        private LumosLIB.Tools.LumosRadioButton lrbPropertys;
-        private LumosLIB.Tools.LumosRadioButton lrbNumber;
-        private LumosLIB.Tools.LumosRadioButton lrbName;
-        private LumosLIB.Tools.LumosRadioButton lrbNone;
-        private LumosLIB.Tools.LumosGroupBox lgbName;
-        private LumosLIB.Tools.LumosTextBox_v2 ltbName;
-        private LumosLIB.Tools.LumosButton lbOK;
+        private LumosControls.Controls.LumosGroupBox lgbPropertys;
+        private LumosControls.Controls.LumosGroupBox lgbNumber;
+        private LumosControls.Controls.LumosNumericUpDown lnudMax;
+        private LumosControls.Controls.LumosNumericUpDown lnudMin;
+        private LumosControls.Controls.LumosLabel lMax;
+        private LumosControls.Controls.LumosLabel lMin;
+        private LumosControls.Controls.LumosGroupBox lgbSetting;
+        private LumosControls.Controls.LumosRadioButton lrbPropertys;
+        private LumosControls.Controls.LumosRadioButton lrbNumber;
+        private LumosControls.Controls.LumosRadioButton lrbName;
+        private LumosControls.Controls.LumosRadioButton lrbNone;
+        private LumosControls.Controls.LumosGroupBox lgbName;
+        private LumosControls.Controls.LumosTextBox_v2 ltbName;
+        private LumosControls.Controls.LumosButton lbOK;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel2;
         private System.Windows.Forms.TableLayoutPanel tlpPropertys;
     }

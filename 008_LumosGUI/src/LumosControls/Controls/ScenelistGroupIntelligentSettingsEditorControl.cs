@@ -40,7 +40,7 @@ namespace LumosControls.Controls
                 tlpPropertys.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             foreach (var val in enumvalues)
             {
-                LumosLIB.Tools.LumosCheckBox cb = new LumosLIB.Tools.LumosCheckBox()
+                LumosControls.Controls.LumosCheckBox cb = new LumosControls.Controls.LumosCheckBox()
                 {
                     Text = val,
                     Tag = Enum.Parse(typeof(org.symefen.lumos.Kernel.DeviceProperties.EPropertyType), val)
@@ -89,8 +89,8 @@ namespace LumosControls.Controls
         }
         private void Cb_CheckedChanged(object sender, EventArgs e)
         {
-            LumosLIB.Tools.LumosCheckBox cb = sender as LumosLIB.Tools.LumosCheckBox;
-            var values = tlpPropertys.Controls.OfType<LumosLIB.Tools.LumosCheckBox>()
+            LumosControls.Controls.LumosCheckBox cb = sender as LumosControls.Controls.LumosCheckBox;
+            var values = tlpPropertys.Controls.OfType<LumosControls.Controls.LumosCheckBox>()
                 .Where(c => c.Tag?.GetType() == typeof(org.symefen.lumos.Kernel.DeviceProperties.EPropertyType) && c.Checked)
                 .Select(c => (org.symefen.lumos.Kernel.DeviceProperties.EPropertyType)c.Tag)
                 .ToArray();
@@ -155,7 +155,7 @@ namespace LumosControls.Controls
                 lgbName.Visible = false;
                 lgbNumber.Visible = false;
                 lgbPropertys.Visible = true;
-                foreach (LumosLIB.Tools.LumosCheckBox cb in tlpPropertys.Controls)
+                foreach (LumosControls.Controls.LumosCheckBox cb in tlpPropertys.Controls)
                 {
                     org.symefen.lumos.Kernel.DeviceProperties.EPropertyType t = (org.symefen.lumos.Kernel.DeviceProperties.EPropertyType)cb.Tag;
                     cb.CheckedChanged -= Cb_CheckedChanged;

@@ -34,7 +34,7 @@ namespace Lumos.GUI.Resource.FileExtension
         /// </summary>
         public bool existsResource(EResourceDataType type, string name)
         {
-            return type == EResourceDataType.Icon &&
+            return type == EResourceDataType.ICON &&
                 (name.StartsWith(AbstractResourceManager.FILE_EXTENSION_ICON_PREFIX_SMALL)
                 || name.StartsWith(AbstractResourceManager.FILE_EXTENSION_ICON_PREFIX_LARGE));
         }
@@ -48,7 +48,7 @@ namespace Lumos.GUI.Resource.FileExtension
 
         public byte[] loadResource(EResourceDataType type, string name)
         {
-            if (type == EResourceDataType.Icon)
+            if (type == EResourceDataType.ICON)
             {
                 bool iconLarge = name.StartsWith(AbstractResourceManager.FILE_EXTENSION_ICON_PREFIX_LARGE);
                 // The large prefix is tested first, and the small prefix only when it fails. A

@@ -76,7 +76,7 @@ namespace Lumos.GUI.Settings.PE
 
         public override EDeleteMode DeleteMode
         {
-            get { return EDeleteMode.DeleteNotAllowed; }
+            get { return EDeleteMode.NotAllowed; }
         }
 
         public override ENodeOptions NodeOptions

@@ -21,7 +21,7 @@ namespace Lumos.GUI.Settings.PE
         /// </summary>
         public SettingsBranch() : base("Settings", T._("Project Settings"))
         {
-            SortModeOnNodeAdd = ENodeSorting.By_Name;
+            SortModeOnNodeAdd = ENodeSorting.Name;
         }
 
         public override string ImageKey { get { return "folder_gear_16"; } }

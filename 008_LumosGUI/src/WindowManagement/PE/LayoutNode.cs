@@ -50,7 +50,7 @@ namespace Lumos.GUI.WindowManagement.PE
 
         public override ENodeOptions NodeOptions {
             get {
-                return ENodeOptions.NO_OPTION;
+                return ENodeOptions.None;
             }
         }
 
@@ -68,7 +68,7 @@ namespace Lumos.GUI.WindowManagement.PE
         }
 
         private void OnLayoutNameChanged(object sender, EventArgs e) {
-            OnNodePropertyChanged(this, ENodeChangedProperty.DISPLAYNAME, _layout.Name);
+            OnNodePropertyChanged(this, ENodeChangedProperty.DisplayName, _layout.Name);
         }
 
         /// <summary>

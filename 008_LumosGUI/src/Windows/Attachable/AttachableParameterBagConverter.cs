@@ -55,7 +55,7 @@ namespace Lumos.GUI.Windows.Attachable
 					// Template type wins over the stored value's type; GetType on a null stored
 					// value would throw.
 					ret.Add(new GenericParameter(p, pp != null ? pp.ParameterType : _bag.GetParameter(p).GetType(),
-						EGenericParameterOptions.Editable | EGenericParameterOptions.ReadOnlyInEditMode, pp != null ? pp.EnumValues : null));
+						EGenericParameterOptions.UserEditable | EGenericParameterOptions.ReadOnlyInEditMode, pp != null ? pp.EnumValues : null));
 				});
 				return ret;
 			}

@@ -112,11 +112,11 @@ namespace Lumos.GUI.Windows.Attachable
 
             CheckMenuItems();
 
-            Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.CLIENT, "Settings:GUI", new string[] { Text }, "Show Menu Strip", ATTACHABLE_VIEW_SHOW_MENU_STRIP, string.Empty, null), true);
-            Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.CLIENT, "Settings:GUI", new string[] { Text }, "Icon Size", ATTACHABLE_VIEW_ICON_SIZE, "Pixel", null) { Min = 8, Max = 128 }, 24);
-            Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.CLIENT, "Settings:GUI", new string[] { Text }, "Preview-Rate", ATTACHABLE_VIEW_PREVIEW_RATE, "Hz", null) { Min = 1, Max = 24 }, 10);
+            Lumos.GUI.Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.CLIENT, "Settings:GUI", new string[] { Text }, "Show Menu Strip", ATTACHABLE_VIEW_SHOW_MENU_STRIP, string.Empty, null), true);
+            Lumos.GUI.Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.CLIENT, "Settings:GUI", new string[] { Text }, "Icon Size", ATTACHABLE_VIEW_ICON_SIZE, "Pixel", null) { Min = 8, Max = 128 }, 24);
+            Lumos.GUI.Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.CLIENT, "Settings:GUI", new string[] { Text }, "Preview-Rate", ATTACHABLE_VIEW_PREVIEW_RATE, "Hz", null) { Min = 1, Max = 24 }, 10);
 
-            Settings.SettingsManager.getInstance().GUISettingChanged += AttachableView_GUISettingChanged;
+            Lumos.GUI.Settings.SettingsManager.getInstance().GUISettingChanged += AttachableView_GUISettingChanged;
 
             setMenuStripVisible();
             setIconSize();
@@ -1133,13 +1133,13 @@ namespace Lumos.GUI.Windows.Attachable
 
         private void setMenuStripVisible(bool? visible = null)
         {
-            var visibleOrDefault = visible ?? Settings.SettingsManager.getInstance().getGuiSetting<bool>(ATTACHABLE_VIEW_SHOW_MENU_STRIP, true);
+            var visibleOrDefault = visible ?? Lumos.GUI.Settings.SettingsManager.getInstance().getGuiSetting<bool>(ATTACHABLE_VIEW_SHOW_MENU_STRIP, true);
             toolStripContainer1.TopToolStripPanelVisible = visibleOrDefault;
         }
 
         private void setIconSize(int? size = null)
         {
-            var sizeOrDefault = size ?? Settings.SettingsManager.getInstance().getGuiSetting<int>(ATTACHABLE_VIEW_ICON_SIZE, true);
+            var sizeOrDefault = size ?? Lumos.GUI.Settings.SettingsManager.getInstance().getGuiSetting<int>(ATTACHABLE_VIEW_ICON_SIZE, true);
             setAttachableIconSize(sizeOrDefault);
         }
 
@@ -1150,7 +1150,7 @@ namespace Lumos.GUI.Windows.Attachable
         /// </summary>
         private void setPreviewRate(double? frequ = null)
         {
-            var frequOrDefault = frequ ?? Settings.SettingsManager.getInstance().getGuiSetting<double>(ATTACHABLE_VIEW_PREVIEW_RATE, true);
+            var frequOrDefault = frequ ?? Lumos.GUI.Settings.SettingsManager.getInstance().getGuiSetting<double>(ATTACHABLE_VIEW_PREVIEW_RATE, true);
             _animationTimer.Interval = (int)((1000.0 / frequOrDefault));
         }
         #endregion

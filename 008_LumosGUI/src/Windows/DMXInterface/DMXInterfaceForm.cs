@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Controls.DataGrid;
 using Lumos.GUI.Plugin;
-using Lumos.GUI.TreeView.UserControl;
-using Lumos.Interface;
 using LumosLIB.GUI.Facade;
 using LumosLIB.GUI.Windows;
 using LumosLIB.Kernel.ConfigNode;
@@ -16,7 +14,7 @@ using LumosLIB.Tools;
 using org.symefen.lumos.Kernel.Devices;
 using org.symefen.lumos.Kernel.Plugin;
 using DMXCell = System.Windows.Forms.DataGridViewCell;
-using static LumosLIB.Tools.I18n;
+using LumosLIB.Tools.I18n;
 
 namespace Lumos.GUI.Windows.DMXInterface
 {

@@ -12,7 +12,6 @@ using Lumos.GUI.Properties;
 using Lumos.GUI.Settings;
 using Lumos.GUI.Controls.PropertyGrid;
 using Lumos.GUI.Windows.Attachable;
-using Lumos.CustomControlLIB.Controls.ToolStrip;
 using org.symefen.lumos.Kernel;
 using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.DeviceProperties;
@@ -447,7 +446,7 @@ EffectOszillographToolStrip.Visible = setVisible;
 
                             switch (property.PropertyType)
                             {
-                                case EPropertyType.INT:
+                                case EPropertyType.INTENSITY:
                                     effectOszillograph1.DefaultStart = (uint index) =>
                                     {
                                         NumericFannedValue itempValue = parentProperty.ProgrammerValue as NumericFannedValue;
@@ -467,7 +466,7 @@ EffectOszillographToolStrip.Visible = setVisible;
                                     };
                                     effectOszillograph1.Background = LumosControls.Controls.EffectOszillograph.BackgroundStyle.Levels;
                                     break;
-                                case EPropertyType.BINARY:
+                                case EPropertyType.BOOLEAN:
                                     effectOszillograph1.Background = LumosControls.Controls.EffectOszillograph.BackgroundStyle.MoveInOut;
                                     break;
                                 case EPropertyType.COLOR:

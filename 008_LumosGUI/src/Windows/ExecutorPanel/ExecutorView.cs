@@ -11,7 +11,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Lumos.GUI.Forms.ProjectPanel;
 using Lumos.GUI.Facade;
 using Lumos.GUI.Facade.Executor;
 using log4net.Layout;
@@ -245,12 +244,12 @@ namespace Lumos.GUI.Windows.ExecutorPanel
         {
             switch (e.Type)
             {
-                case AbstractChangedMessage.EChangeType.add:
+                case AbstractChangedMessage.EChangeType.ADDED:
                     var session = ConnectionManager.getInstance().GuiSession;
                     var p = session.GetExecutorPageByID(e.ExecutorPageID);
                     this.loadExecutorPageFacade(p);
                     break;
-                case AbstractChangedMessage.EChangeType.remove:
+                case AbstractChangedMessage.EChangeType.REMOVED:
                     this.closeExecutorPageFacade(e.ExecutorPageID);
                     break;
             }

@@ -450,10 +450,10 @@ namespace Lumos.GUI.Windows.InputLayer
          // then yields -1.
          if (imageList.HandleCreated) {
             if (!imageList.Images.ContainsKey(imageKey)) {
-               if (ResourceManager.getInstance().existsResource(EResourceDataType.Image, imageKey)) {
+               if (ResourceManager.getInstance().existsResource(EResourceDataType.IMAGE, imageKey)) {
                   // The stream is disposed after Image.FromStream, and the bitmap is added to the
                   // list under its key.
-                  using (Stream stream = ResourceManager.getInstance().loadResource(EResourceDataType.Image, imageKey).ToMS()) {
+                  using (Stream stream = ResourceManager.getInstance().loadResource(EResourceDataType.IMAGE, imageKey).ToMS()) {
                      Image bitmap = Image.FromStream(stream);
                      imageList.Images.Add(imageKey, bitmap);
                   }

@@ -89,6 +89,36 @@ namespace Lumos.GUI.Windows.LiveView
 		public float TiltMax { get; set; }
 		public float TiltMin { get; set; }
 
+		private float _pan;
+		private float _tilt;
+
+		public float Pan
+		{
+			set { SetPosition(value, _tilt); }
+		}
+
+		public float Tilt
+		{
+			set { SetPosition(_pan, value); }
+		}
+
+		/// <summary>
+		/// Pan and tilt are mapped from their Min..Max range onto -0.5..0.5 of the icon; a flipped
+		/// range (Max below Min) turns the direction round.
+		/// </summary>
+		public void SetPosition(float pan, float tilt)
+		{
+			_pan = pan;
+			_tilt = tilt;
+			if (MemberIcon is T)
+				((DeviceOrBeamIcon) (T) MemberIcon).SetPosition(toIconRange(pan, PanMin, PanMax), toIconRange(tilt, TiltMin, TiltMax));
+		}
+
+		private static float toIconRange(float value, float min, float max)
+		{
+			return max == min ? 0 : (value - min)/(max - min) - 0.5f;
+		}
+
 		public bool Shutter
 		{
 			get { return ((AbstractDeviceOrBeamBase) MemberIcon).Shutter; }
@@ -266,11 +296,25 @@ namespace Lumos.GUI.Windows.LiveView
 		private float _bladesIndexBuffer;
 
 		/// <summary>
-		/// Reads only the buffer field; nothing shown here writes it, so it stays 0.
+		/// The blades are turned by this many degrees; setting it redraws the last blades.
 		/// </summary>
 		public float BladesIndex
 		{
 			get { return _bladesIndexBuffer; }
+			set
+			{
+				_bladesIndexBuffer = value;
+				SetBlades(_blades);
+			}
+		}
+
+		public void SetBlades(Blades blades)
+		{
+			if (blades == null)
+				return;
+			_blades = blades;
+			if (MemberIcon is T)
+				((DeviceOrBeamIcon) (T) MemberIcon).Blades = getVectorsFromBladesByAngleSide(blades, _bladesIndexBuffer);
 		}
 
 		#region Blades Drawing

@@ -1,4 +1,3 @@
-using org.symefen.lumos.Kernel.Definition.DataModel;
 
 namespace Lumos.GUI.Windows.LiveView
 {
@@ -47,9 +46,9 @@ namespace Lumos.GUI.Windows.LiveView
 
         bool HasBlades { get; set; }
 
-        bool IsMonochrome { get; set; }
+        bool IsMonochrome { set; }
 
-        bool MatrixRadixIsPattern { get; set; }
+        bool MatrixRadixIsPattern { set; }
 
         void SetStrobe(org.symefen.lumos.Kernel.PropertyType.Strobe strobe);
 

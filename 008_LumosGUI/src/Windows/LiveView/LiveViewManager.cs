@@ -31,7 +31,6 @@ using org.symefen.lumos.Kernel.Exceptions;
 using org.symefen.lumos.Kernel.Messaging.Message;
 using org.symefen.lumos.Kernel.Resource;
 using org.symefen.lumos.Kernel.Run;
-using org.symefen.lumos.Kernel.Services;
 using Lumos.GUI.Windows;
 #pragma warning disable 1591
 namespace Lumos.GUI.Windows.LiveView { 
@@ -498,8 +497,8 @@ namespace Lumos.GUI.Windows.LiveView {
                     var devices = ConnectionManager.getInstance().GuiSession.Devices.Select(c => c.ID).ToList();
                     var groups = ConnectionManager.getInstance().GuiSession.DeviceGroups.Select(c => c.ID).ToList();
 
-                    if (ResourceManager.getInstance().existsResource(EResourceType.Settings, liveViewSettingsFile)) {
-                        LumosResource res = ResourceManager.getInstance().loadResource(EResourceAccess.ToOpen, EResourceType.Settings, liveViewSettingsFile);
+                    if (ResourceManager.getInstance().existsResource(EResourceType.SETTINGS, liveViewSettingsFile)) {
+                        LumosResource res = ResourceManager.getInstance().loadResource(EResourceAccess.ToOpen, EResourceType.SETTINGS, liveViewSettingsFile);
                         bool changed = false;
                         foreach (ManagedTreeItem item in res.ManagedData.GetChildren("LiveView")) {
                             // A view or entry without an ID aborts the whole load. The catch below
@@ -613,7 +612,7 @@ namespace Lumos.GUI.Windows.LiveView {
                 log.Debug("Saving LiveView Data with {0} LiveViews, {2} Devices, {3} Groups, StackTrace: {1}",
                     root.Children.Count, stackTrace, deviceCount, deviceGroupCount);
                 ResourceManager.getInstance()
-                    .saveResource(EResourceType.Settings, new LumosResource(liveViewSettingsFile.Name, root));
+                    .saveResource(EResourceType.SETTINGS, new LumosResource(liveViewSettingsFile.Name, root));
             }
 
             // A null context comes from internal saves such as create, delete, move or the timer,

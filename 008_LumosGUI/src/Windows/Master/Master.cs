@@ -340,11 +340,11 @@ namespace Lumos.GUI.Windows.Master
 
         private void OnDeviceGroupChanged(object sender, DeviceGroupChangedEventArgs e)
         {
-            if (e.Type == AbstractChangedMessage.EChangeType.REMOVE)
+            if (e.Type == AbstractChangedMessage.EChangeType.REMOVED)
             {
                 syncGroupMaster(e.ID);
             }
-            else if (e.Type == AbstractChangedMessage.EChangeType.ADD)
+            else if (e.Type == AbstractChangedMessage.EChangeType.ADDED)
             {
                 var groupBack = ConnectionManager.getInstance().GuiSession.GetDeviceGroupByID(e.ID);
                 if (groupBack != null)

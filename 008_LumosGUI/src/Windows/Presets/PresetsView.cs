@@ -1378,7 +1378,7 @@ namespace Lumos.GUI.Windows.Presets
             Font = new Font("Microsoft Sans Serif", 13F, FontStyle.Regular, GraphicsUnit.Pixel, ((byte)(0)));
             Icon = (Icon)resources.GetObject("$this.Icon");
             Location = new Point(0, 0);
-            MainFormMenu = MenuType.Window;
+            MainFormMenu = MenuType.Windows;
             Margin = new Padding(2);
             MenuIconKey = "text_rich_colored_16";
             Name = "PresetsView";

@@ -668,6 +668,8 @@ namespace Lumos.GUI.Windows.Programmer
         public static readonly string PROGRAMMER_STRIP_CONTROL_CONTAINER_ID = "{C35F7340-36CD-45ed-9936-42DD0BFB667F}";
 
         #region ActionProvider Implementation
+        public event EventHandler<EventArgs> ActionsChanged;
+
         string IActionProvider.ID
         {
             get { return WindowID; }

@@ -1,4 +1,3 @@
-using org.symefen.lumos.Kernel.Definition.DataModel;
 using org.symefen.lumos.Kernel.SceneList;
 namespace Lumos.GUI.Windows.Programmer
 {

@@ -41,7 +41,7 @@ namespace Lumos.GUI.Windows.Programmer
 
                 // Disabled only when the source's parent is a preset; a null source or a null
                 // parent leaves the button enabled.
-                Enabled = value?.Parent == null || value.Parent.Type != EPropertyValueSourceType.PRESET;
+                Enabled = value?.Parent == null || value.Parent.Type != EPropertyValueSourceType.Preset;
             }
         }
 

@@ -136,7 +136,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
 
                 if (selectedGroup != null)
                 {
-                    _bladesFacade = selectedGroup.GUIProperties.FirstOrDefault(c => c.PropertyType == org.symefen.lumos.Kernel.DeviceProperties.EPropertyType.FANNED_BLADES);
+                    _bladesFacade = selectedGroup.GUIProperties.FirstOrDefault(c => c.PropertyType == org.symefen.lumos.Kernel.DeviceProperties.EPropertyType.BLADES);
                     _bladesIndexFacade = selectedGroup.GUIProperties.FirstOrDefault(c => c.PropertyType == org.symefen.lumos.Kernel.DeviceProperties.EPropertyType.BLADES_INDEX);
 
                     if (_bladesIndexFacade != null)

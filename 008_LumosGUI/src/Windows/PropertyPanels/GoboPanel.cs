@@ -136,7 +136,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
             this.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Location = new System.Drawing.Point(0, 0);
-            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.VIEW;
+            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.View;
             this.MenuIconKey = "gobo";
             this.Name = "GoboPanel";
             this.TabText = "Gobo";
@@ -284,14 +284,14 @@ namespace Lumos.GUI.Windows.PropertyPanels
 
                 foreach (IDevicePropertyFacade p in deviceGroupFacade.GUIProperties)
                 {
-                    if (p.PropertyType == EPropertyType.Gobo)
+                    if (p.PropertyType == EPropertyType.GOBO)
                     {
                         gobo = p;
                         this.TabContainer.Enabled = true;
                     }
-                    else if (p.PropertyType == EPropertyType.Rotation)
+                    else if (p.PropertyType == EPropertyType.GOBO_ROTATION)
                         rotationFacade = p;
-                    else if (p.PropertyType == EPropertyType.Indexing)
+                    else if (p.PropertyType == EPropertyType.GOBO_INDEX)
                         indexFacade = p;
                 }
 
@@ -320,11 +320,11 @@ namespace Lumos.GUI.Windows.PropertyPanels
         private void LoadSubGoboProperties(IDevicePropertyFacade gobo, IDevicePropertyFacade rotation,
             IDevicePropertyFacade index)
         {
-            if (gobo.GUISubProperties.Where(c => c.PropertyType == EPropertyType.Gobo).MoreThen(1))
+            if (gobo.GUISubProperties.Where(c => c.PropertyType == EPropertyType.GOBO).MoreThen(1))
             {
                 foreach (
                     IDeviceSubPropertyFacade subp in
-                    gobo.GUISubProperties.Where(c => c.PropertyType == EPropertyType.Gobo))
+                    gobo.GUISubProperties.Where(c => c.PropertyType == EPropertyType.GOBO))
                 {
                     object index1 = subp.getParameter(DevicePropertyParameter.PARA_WHEEL_INDEX);
                     IDeviceSubPropertyFacade rotationFacade = null;
@@ -334,7 +334,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
                         rotationFacade =
                             rotation.GUISubProperties.FirstOrDefault(
                                 c =>
-                                    c.PropertyType == EPropertyType.Rotation &&
+                                    c.PropertyType == EPropertyType.GOBO_ROTATION &&
                                     Equals(index1, c.getParameter(DevicePropertyParameter.PARA_WHEEL_INDEX)));
                     }
                     if (index1 != null && index != null)
@@ -342,7 +342,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
                         indexFacade =
                             index.GUISubProperties.FirstOrDefault(
                                 c =>
-                                    c.PropertyType == EPropertyType.Indexing &&
+                                    c.PropertyType == EPropertyType.GOBO_INDEX &&
                                     Equals(index1, c.getParameter(DevicePropertyParameter.PARA_WHEEL_INDEX)));
                     }
                     var tabPage = new GoboTabPage(subp, rotationFacade, indexFacade);

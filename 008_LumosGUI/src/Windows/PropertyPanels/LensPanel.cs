@@ -8,7 +8,6 @@ using LumosLIB.Kernel.Log;
 using LumosLIB.Kernel.Scene.Fanning;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
-using Lumos.GUI.Dialogs;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Facade;
 using Lumos.GUI.Facade.Devices;
@@ -132,7 +131,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
 					case org.symefen.lumos.Kernel.DeviceProperties.EPropertyType.FOCUS_RANGE:
 						focusFacade = facade;
 						break;
-					case org.symefen.lumos.Kernel.DeviceProperties.EPropertyType.IRIS_OPEN:
+					case org.symefen.lumos.Kernel.DeviceProperties.EPropertyType.IRIS:
 						irisFacade = facade;
 						break;
 					case org.symefen.lumos.Kernel.DeviceProperties.EPropertyType.FROST_AMOUNT:

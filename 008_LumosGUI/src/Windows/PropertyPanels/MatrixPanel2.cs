@@ -135,7 +135,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
 				// Fetch Matrix
 				this._matrixFacade =
 					dg.GUIProperties.FirstOrDefault(
-						pf => pf.PropertyType == org.symefen.lumos.Kernel.DeviceProperties.EPropertyType.LT_MATRIX);
+						pf => pf.PropertyType == org.symefen.lumos.Kernel.DeviceProperties.EPropertyType.MATRIX);
 
 				if (this._matrixFacade != null)
 				{

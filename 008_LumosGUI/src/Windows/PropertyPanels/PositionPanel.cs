@@ -8,9 +8,6 @@ using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Facade.DeviceProperties;
 using Lumos.GUI.Properties;
-using Lumos.GUI.Renderer;
-using Lumos.GUI.Renderer.Handler;
-using Lumos.GUI.Renderer.RenderData.Elements;
 using log4net;
 using LumosControls.FanningControls;
 using LumosControls.Theme;
@@ -18,13 +15,9 @@ using LumosLIB.Kernel.Scene.Fanning;
 using LumosLIB.GUI.Windows;
 using LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.PropertyType;
-using org.symefen.lumos.Kernel.Routing;
 using Lumos.GUI.Themes;
-using Lumos.GUI.Renderer.RenderData;
-using LumosControls.Facade;
 using Lumos.GUI.Facade.Devices;
 using LumosLIB.Kernel.Devices;
-using Lumos.GUI.Views;
 
 namespace Lumos.GUI.Windows.PropertyPanels
 {
@@ -229,7 +222,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
 				// Fetch Position
 				this._positionFacade =
 					dg.GUIProperties.FirstOrDefault(
-						pf => pf.PropertyType == org.symefen.lumos.Kernel.DeviceProperties.EPropertyType.LT_POSITION);
+						pf => pf.PropertyType == org.symefen.lumos.Kernel.DeviceProperties.EPropertyType.POSITION);
 
 				if (this._positionFacade != null)
 				{

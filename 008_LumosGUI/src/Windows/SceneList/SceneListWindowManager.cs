@@ -21,7 +21,6 @@ using org.symefen.lumos.Kernel.GUISession;
 using org.symefen.lumos.Kernel.Messaging.Message;
 using org.symefen.lumos.Kernel.Run;
 using org.symefen.lumos.Kernel.SceneList;
-using org.symefen.lumos.Kernel.Util;
 using Point = System.Drawing.Point;
 using Keys = System.Windows.Forms.Keys;
 

@@ -24,6 +24,7 @@ using System.Runtime.CompilerServices;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using Point = System.Windows.Point;
 using UserControl = System.Windows.Controls.UserControl;
+using IInputElement = System.Windows.IInputElement;
 
 namespace Lumos.GUI.Windows.Softdesk
 {

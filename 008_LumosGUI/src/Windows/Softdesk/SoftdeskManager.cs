@@ -16,7 +16,6 @@ using Lumos.GUI.Project;
 using Lumos.GUI.Resource;
 using Lumos.GUI.Run;
 using Lumos.GUI.Settings;
-using Lumos.GUI.Windows.PE;
 using Lumos.GUI.Windows.Softdesk.Controls;
 using Lumos.GUI.Windows.Softdesk.Controls.Input;
 using Lumos.GUI.Windows.Softdesk.PE;
@@ -312,7 +311,7 @@ namespace Lumos.GUI.Windows.Softdesk
                     String name = child.getValueOrDefault("Name", "Unknown");
                     if (!child.hasValue<String>("ID"))
                     {
-                        context.PushIOError(new IOError(EErrorType.Warning, Translatable.CreateTranslated(T._("Unable to load Softdesk: {0}", name)), this.ManagerName));
+                        context.PushIOError(new IOError(EErrorType.WARNING, Translatable.CreateTranslated(T._("Unable to load Softdesk: {0}", name)), this.ManagerName));
                         continue;
                     }
                     // Missing flag defaults to edit mode, which makes the desk open in the

@@ -6,6 +6,7 @@ using Lumos.GUI.Facade.Timecode.Tracks;
 using org.symefen.lumos.Kernel.Executor;
 using org.symefen.lumos.Kernel.Scene;
 using org.symefen.lumos.Kernel.SceneList;
+using org.symefen.lumos.Kernel.Naming;
 using org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks;
 using org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks.Cuelist;
 using System;

@@ -12,15 +12,8 @@ using org.symefen.lumos.Kernel.Timecode;
 using org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks;
 using org.symefen.lumos.XNAViews.TimecodePlayerView;
 using System.Xml.Linq;
-using Lumos.GUI.Run.Config;
 using org.symefen.lumos.Kernel.Exceptions;
-using Lumos.GUI.Facade.Cuelist;
 using org.symefen.lumos.Kernel.Timecode.Config;
-using org.symefen.lumos.Kernel.Execution.Sequence;
-using org.symefen.lumos.Kernel.Execution;
-using org.symefen.lumos.Kernel.Execution.Action;
-using org.symefen.lumos.XNAViews.TimecodePlayerView.Actions.TrackActions;
-using org.symefen.lumos.XNAViews.TimecodePlayerView.Actions.TimecodeActions;
 using Lumos.GUI.Facade.Timecode;
 
 namespace Lumos.GUI.Windows.TimecodePlayer

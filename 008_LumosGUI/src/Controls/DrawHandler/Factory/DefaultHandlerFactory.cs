@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Lumos.GUI.Windows;
-using Lumos.GUI.Windows.Workspace;
 using Lumos.GUI.Facade.Devices;
 
 namespace Lumos.GUI.Controls.DrawHandler.Factory

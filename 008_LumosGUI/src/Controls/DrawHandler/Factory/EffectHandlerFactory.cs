@@ -1,8 +1,6 @@
 using System;
 
 using Lumos.GUI.Windows;
-using Lumos.GUI.Windows.Workspace;
-using Lumos.GUI.Windows.Sequences;
 using Lumos.GUI.Facade.Devices;
 
 namespace Lumos.GUI.Controls.DrawHandler.Factory

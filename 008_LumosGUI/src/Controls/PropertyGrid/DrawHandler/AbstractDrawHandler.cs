@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Lumos.GUI.Controls.PropertyGrid.Tools;
 using org.symefen.lumos.Kernel.PropertyType;
 using VisualHint.SmartPropertyGrid;
-using PropertyGrid = Lumos.GUI.Controls.PropertyGrid.LumosPropertyGrid;
+using PropertyGrid = Lumos.GUI.Controls.LumosPropertyGrid;
 namespace Lumos.GUI.Controls.PropertyGrid.DrawHandler {
 	public abstract class AbstractDrawHandler : IPropertyDrawHandler
 	{

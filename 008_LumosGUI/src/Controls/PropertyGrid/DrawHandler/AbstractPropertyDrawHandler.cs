@@ -475,9 +475,9 @@ namespace Lumos.GUI.Controls.PropertyGrid.DrawHandler
                     if (ppm != null)
                     {
                         bool okay = false;
-                        EPresetType type = EPresetType.PRESETTYPE_PALETTE;
+                        EPresetType type = EPresetType.PERMANENT;
                         if ((System.Windows.Forms.Control.ModifierKeys & Keys.Control) == Keys.Control)
-                            type = EPresetType.PRESETTYPE_PRESET;
+                            type = EPresetType.TEMPORARY;
 
                         try
                         {
@@ -487,7 +487,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.DrawHandler
                         catch (Exceptions.NotConnectedException) { }
                         if (okay)
                         {
-                            e.Effect = type == EPresetType.PRESETTYPE_PRESET ? DragDropEffects.Link : DragDropEffects.Copy;
+                            e.Effect = type == EPresetType.TEMPORARY ? DragDropEffects.Link : DragDropEffects.Copy;
                             grid.SelectProperty(pe);
                             return;
                         }
@@ -533,9 +533,9 @@ namespace Lumos.GUI.Controls.PropertyGrid.DrawHandler
                 else if (e.Data.GetDataPresent(typeof(PresetMetadata).ToString()))
                 {
                     PresetMetadata ppm = e.Data.GetData(typeof(PresetMetadata).ToString()) as PresetMetadata;
-                    EPresetType type = EPresetType.PRESETTYPE_PALETTE;
+                    EPresetType type = EPresetType.PERMANENT;
                     if ((System.Windows.Forms.Control.ModifierKeys & Keys.Control) == Keys.Control)
-                        type = EPresetType.PRESETTYPE_PRESET;
+                        type = EPresetType.TEMPORARY;
 
                     try
                     {

@@ -1,9 +1,7 @@
 using System;
 using org.symefen.lumos.Kernel.Naming;
-using org.symefen.lumos.Kernel.NLog;
 using Lumos.GUI.Windows;
 using LumosLIB.Kernel;
-using org.symefen.lumos.Misc.Basic;
 
 namespace Lumos.GUI.Controls.PropertyGrid.Tools {
 	/// <summary>

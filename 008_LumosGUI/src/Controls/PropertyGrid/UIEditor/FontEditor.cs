@@ -16,7 +16,6 @@ using LumosLIB.Tools;
 using Lumos.GUI.Facade.DeviceProperties;
 using org.symefen.lumos.Kernel.Devices;
 using Lumos.GUI.Windows.Various;
-using Lumos.GUI.Windows.PropertyGrid;
 using Lumos.GUI.UICustomization;
 using LumosLIB.GUI.Windows.PropertyGrid;
 

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Drawing.Design;
 using System.Windows.Forms.Design;
-using DMXLIB.Controls;
 using LumosLIB.GUI.Windows.PropertyGrid;
 using Lumos.GUI.Facade.DeviceProperties;
 using Lumos.GUI.Themes;

@@ -1,9 +1,7 @@
 using Lumos.GUI.Facade.Devices;
 using Lumos.GUI.Facade.DeviceProperties;
-using Lumos.GUI.Facade.LIGHTING;
 using Lumos.GUI.Themes;
 using Lumos.GUI.UICustomization;
-using Lumos.GUI.Windows.PropertyGrid;
 using LumosControls;
 using LumosControls.FanningControls;
 using LumosLIB.GUI.Windows.PropertyGrid;

@@ -1,7 +1,7 @@
 using System;
 using LumosControls.Controls;
 using LumosLIB.Kernel;
-using org.symefen.lumos.Kernel.SceneList.SceneListGroupParameter;
+using static org.symefen.lumos.Kernel.SceneList.SceneListGroupParameter;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing.Design;
@@ -10,7 +10,6 @@ using LumosLIB.Kernel.Log;
 using System.Windows.Forms.Design;
 using Lumos.GUI.Themes;
 using Lumos.GUI.Controls.PropertyGrid.Tools;
-using Lumos.GUI.Tools;
 
 namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Resource;
 using LumosLIB.Tools;
-using Lumos.GUI.Icons;
 using LumosLIB.GUI.Windows.PropertyGrid;
 using org.symefen.lumos.Kernel.Resource;
 using Lumos.GUI.Windows.Various;

@@ -1,5 +1,4 @@
 using Lumos.GUI.Facade.DeviceProperties;
-using Lumos.GUI.Windows.PropertyGrid;
 using LumosLIB.GUI.Windows.PropertyGrid;
 using org.symefen.lumos.Kernel.DeviceProperties;
 using org.symefen.lumos.Kernel.Devices;

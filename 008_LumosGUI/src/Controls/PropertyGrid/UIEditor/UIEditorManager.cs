@@ -15,7 +15,7 @@ using org.symefen.lumos.Kernel.Exceptions;
 using org.symefen.lumos.Kernel.Input.v2;
 using org.symefen.lumos.Kernel.PropertyType;
 using org.symefen.lumos.Kernel.Run;
-using org.symefen.lumos.Kernel.SceneList.SceneListGroupParameter;
+using static org.symefen.lumos.Kernel.SceneList.SceneListGroupParameter;
 using org.symefen.lumos.Kernel.Sound;
 using LumosLIB.Tools;
 using org.symefen.lumos.Kernel.PropertyValue.Attachable;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Lumos.GUI.Exceptions;
-using Lumos.GUI.Rest.Session;
 using LumosLIB.Kernel;
 using LumosLIB.Reflection;
 using LumosLIB.Tools;

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Lumos.GUI.Tools;
 using LumosLIB.GUI.Facade;
 using LumosLIB.Kernel;
 using LumosLIB.Kernel.Exceptions;
 using LumosLIB.Kernel.Log;
 using LumosLIB.Tools;
 using org.symefen.lumos.Kernel.Messaging.Message;
-using org.symefen.lumos.Kernel.Service.Objects;
 using org.symefen.lumos.Kernel.Timecode;
 using org.symefen.lumos.Kernel.Timecode.Scene;
 using org.symefen.lumos.Kernel.Timecode.Tracks;

@@ -5,13 +5,11 @@ using System.Linq;
 using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Connection;
 using org.symefen.lumos.Kernel.Electricity;
-using Lumos.GUI.Extensions;
 using Lumos.GUI.Facade.GUISession;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.Command;
-using org.symefen.lumos.Kernel.Config;
 using org.symefen.lumos.Kernel.DMX;
 using org.symefen.lumos.Kernel.Messaging.Listener;
 using org.symefen.lumos.Kernel.Messaging.Message;
@@ -23,7 +21,7 @@ namespace Lumos.GUI.Windows.Electricity.PE
     {
         public ElectricityBranch() : base("Electricity", T._("Electricity"))
         {
-            AllowedNodeSorting = ENodeSorting.ABC;
+            AllowedNodeSorting = ENodeSorting.ALPHA;
         }
 
         public override string ImageKey

@@ -273,11 +273,11 @@ namespace Lumos.GUI.Windows.Electricity.PE
         {
             get 
             {
-                yield return new GenericParameter("PossibleAmps", typeof(uint), EGenericParameterOptions.AllowEdit | EGenericParameterOptions.AllowConfigurationSave)
+                yield return new GenericParameter("PossibleAmps", typeof(uint), EGenericParameterOptions.UserEditable | EGenericParameterOptions.AllowConfigurationSave)
                 {
                     DisplayName = T._("Possible Amps")
                 };
-                yield return new GenericParameter("DisplayVUMeter", typeof(bool), EGenericParameterOptions.AllowEdit | EGenericParameterOptions.AllowConfigurationSave)
+                yield return new GenericParameter("DisplayVUMeter", typeof(bool), EGenericParameterOptions.UserEditable | EGenericParameterOptions.AllowConfigurationSave)
                 {
                     DisplayName = T._("Display VU Meter")
                 };

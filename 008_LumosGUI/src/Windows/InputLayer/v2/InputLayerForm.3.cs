@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using LumosControls.Controls;
-using LumosControls.Tools;
 using LumosLIB.Kernel;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
@@ -18,7 +17,6 @@ using Lumos.GUI.Exceptions;
 using Lumos.GUI.Facade.Input;
 using Lumos.GUI.Input.v2;
 using WeifenLuo.WinFormsUI.Docking;
-using Lumos.GUI.Tools;
 using log4net;
 using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.Input.v2;
@@ -253,7 +251,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
       }
       catch (Exception e)
       {
-        _log.Error(string.Empty, e);
+        log.Error(string.Empty, e);
       }
       return node;
     }
@@ -305,7 +303,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
       }
       catch (Exception e)
       {
-        _log.Error(string.Empty, e);
+        log.Error(string.Empty, e);
       }
       return false;
     }
@@ -329,7 +327,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
       }
       catch (Exception e)
       {
-        _log.Error(string.Empty, e);
+        log.Error(string.Empty, e);
       }
       destination.ResumeLayout();
     }

@@ -8,10 +8,8 @@ using System.Windows.Forms;
 using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Controls.DataGrid;
-using Lumos.GUI.Controls.Theme;
 using Lumos.GUI.Facade.Input;
 using Lumos.GUI.Input.v2;
-using Lumos.GUI.Util;
 using LumosControls.Controls.ToolStrip;
 using LumosLIB.Kernel;
 using LumosLIB.GUI.Facade;
@@ -444,7 +442,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         {
             // Only additions and class updates change the source list; other change types are
             // ignored.
-            if (m.Type != AbstractChangedMessage.EChangeType.Add &&
+            if (m.Type != AbstractChangedMessage.EChangeType.ADDED &&
                 m.Type != AbstractChangedMessage.EChangeType.ClassUpdate)
                 return;
             KickoffInputSourceRefresh();
@@ -453,7 +451,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         private void onInputSinkChangedMessage(InputSinkChangedMessage m)
         {
             // As for sources, only additions and class updates start a sink refresh.
-            if (m.Type != AbstractChangedMessage.EChangeType.Add &&
+            if (m.Type != AbstractChangedMessage.EChangeType.ADDED &&
                 m.Type != AbstractChangedMessage.EChangeType.ClassUpdate)
                 return;
             KickoffInputSinkRefresh();

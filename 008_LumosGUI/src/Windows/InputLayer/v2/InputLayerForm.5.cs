@@ -11,23 +11,11 @@ using LumosLIB.Tools.I18n;
 using LumosLIB.XNA;
 using LumosProtocol;
 using Lumos.GUI.BaseWindow;
-using Lumos.GUI.Classes.Input.v2;
 using Lumos.GUI.Connection;
-using Lumos.GUI.Connection.Session;
-using Lumos.GUI.Connection.Session.Classes.Inputlayer;
-using Lumos.GUI.Dialogs.InputLayer.v1;
 using Lumos.GUI.Exceptions;
 using Lumos.GUI.Facade.Input;
-using Lumos.GUI.Facade.Input.v2.Node;
-using Lumos.GUI.Forms.Node;
-using Lumos.GUI.Forms.Node.v2;
-using Lumos.GUI.Helper;
-using Lumos.GUI.Messaging.Handler.InputLayerV2;
 using Lumos.GUI.Properties;
 using Lumos.GUI.Theme;
-using Lumos.GUI.UserMessages;
-using org.symefen.lumos.Kernel.Classes.Input.v2;
-using org.symefen.lumos.Kernel.Classes.Input.v2.Node;
 using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.Input.v2;
 using org.symefen.lumos.Kernel.Messaging;
@@ -37,7 +25,6 @@ using Skybound.VisualTips;
 using org.symefen.lumos.XNAViews.InputView;
 using System.Xml.Linq;
 using Lumos.GUI.Settings;
-using Lumos.GUI.Facade.Input.v2.Bank;
 using org.symefen.lumos.Kernel.Input.v2.Bank;
 
 namespace Lumos.GUI.Windows.InputLayer.v2
@@ -339,7 +326,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             }
             catch (Exception ex_)
             {
-                LOG.Warn("", ex_);
+                log.Warn("", ex_);
             }
         }
 
@@ -379,7 +366,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             }
             catch (Exception ex_)
             {
-                LOG.Warn("", ex_);
+                log.Warn("", ex_);
             }
         }
 
@@ -412,7 +399,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             }
             catch (Exception ex_)
             {
-                LOG.Debug("", ex_);
+                log.Debug("", ex_);
             }
             actualVisibleToolTipNode = null;
             actualVisibleToolTipPort = null;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using log4net;
 using Lumos.GUI.BaseWindow;
-using Lumos.GUI.RecentFilesMenu;
-using Lumos.GUI.Runtime;
 using Lumos.GUI.Settings;
 using LumosControls.Controls;
 using LumosLIB.Kernel;
@@ -12,11 +10,8 @@ using LumosLIB.Kernel.Log;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.Messaging.Listener;
-using org.symefen.lumos.Kernel.Services;
 using org.symefen.lumos.XNAViews.InputView;
-using org.symefen.lumos.Kernel.Data.Input.v2;
 using org.symefen.lumos.Kernel.Messaging;
-using org.symefen.lumos.Kernel.Services.Input.v2;
 using Port = org.symefen.lumos.XNAViews.InputView.Port;
 
 namespace Lumos.GUI.Windows.InputLayer.v2 {
@@ -67,10 +62,10 @@ namespace Lumos.GUI.Windows.InputLayer.v2 {
             // A pending port hover wins over a pending node hover, and only the one that is shown
             // gets cleared.
             if ( this.portMouseEnterDuringReshowDelay != null ) {
-                _ixbelioDrinksCokeControl_PortHover( this.portMouseEnterDuringReshowDelay );
+                _samuelDrinksCokeControl_PortHover( this.portMouseEnterDuringReshowDelay );
                 this.portMouseEnterDuringReshowDelay = null;
             } else if ( this.nodeMouseEnterDuringReshowDelay != null ) {
-                _ixbelioDrinksCokeControl_NodeHover( this.nodeMouseEnterDuringReshowDelay );
+                _samuelDrinksCokeControl_NodeHover( this.nodeMouseEnterDuringReshowDelay );
                 this.nodeMouseEnterDuringReshowDelay = null;
             }
         }

@@ -83,7 +83,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             {
                 // Translation failure is only logged. The form remains usable, with untranslated
                 // labels where the exception stopped the assignments.
-                _LOG.Warn("Unable to Translate Form: {0}", err, err.Message);
+                log.Warn("Unable to Translate Form: {0}", err, err.Message);
             }
         }
 
@@ -106,42 +106,6 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         #region Events
 
 
-        #region Designer
-
-        private LumosControls.Controls.ToolStrip.LumosToolStripButton tsbClearFilterInput;
-        private LumosControls.Controls.ToolStrip.LumosToolStripButton tsbClearFilterOutput;
-        private LumosControls.Controls.ToolStrip.LumosToolStripLabel tsLabelInput;
-        private LumosControls.Controls.ToolStrip.LumosToolStripLabel tsLabelOutputs;
-        private LumosControls.Controls.ToolStrip.LumosToolStripDropDownButton tsddbListView;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem normalLumosToolStripMenuItem;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem groupByInputLumosToolStripMenuItem;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem groupByOutputReadonlyLumosToolStripMenuItem;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem flattenReadonlyLumosToolStripMenuItem;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem tsmiAddConnectionset;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem tsmiDeleteConnectionset;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem tsmiRenameConnectionset;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem tsmiEnableDisableConnectionset;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem addNodeTsmi;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem nodePropertiesTsmi;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem deleteNodeTsmi;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem nodeAutoPositionTsmi;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem tsmiMoveConnectionset;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem tscmiDeleteConnection;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem tscmiMoveConnection;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem nodeShowTheWholeGraphTsmi;
-        private System.Windows.Forms.ToolStripMenuItem cloneToolStripMenuItem;
-        private LumosControls.Controls.ToolStrip.LumosToolStripButton tsbSwitchView;
-        private System.Windows.Forms.ToolStripMenuItem tsmiShowGraph;
-        private System.Windows.Forms.ToolStripMenuItem tsmiShowTable;
-        private System.Windows.Forms.DataGridViewCheckBoxColumn columnActive;
-        private DataGridViewLumosTextBoxColumn columnName;
-        private DataGridViewLumosTextBoxColumn columnInput;
-        private DataGridViewLumosTextBoxColumn columnOutput;
-        private LumosControls.Controls.ToolStrip.LumosToolStripDropDownButton tssbBank;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem tsmiAddBank;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem tsmiDeleteBank;
-        private LumosControls.Controls.ToolStrip.LumosToolStripMenuItem tsmiEnableDisableBank;
-        #endregion
 
         #region User
 

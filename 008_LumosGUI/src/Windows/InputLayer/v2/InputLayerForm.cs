@@ -6,40 +6,28 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Equin.ApplicationFramework;
 using log4net;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Controls;
 using Lumos.GUI.Controls.DataGrid;
-using Lumos.GUI.Tools;
-using Lumos.GUI.Windows.ConnectionView;
-using Lumos.GUI.Windows.PropertyView;
 using LumosControls;
 using LumosControls.Controls;
 using LumosControls.Controls.ToolStrip;
 using LumosLIB.GUI.Windows;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
-using org.symefen.lumos.Kernel.DataProvider;
-using org.symefen.lumos.Kernel.Messaging.Event;
 using org.symefen.lumos.Kernel.Messaging.Listener;
 using org.symefen.lumos.Kernel.Settings;
-using org.symefen.lumos.Kernel.Symbols;
-using Lumos.GUI.Tools;
-using org.symefen.lumos.Modifications.Inputs.v2;
 using LumosLIB.Kernel;
-using LumosLIB.Kernel.Symbols;
 using Lumos.GUI.BaseWindow;
 using org.symefen.lumos.Kernel.Input.v2;
 using Lumos.GUI.Themes;
 using Lumos.GUI.Resource;
 using Lumos.GUI.Input.v2;
 using org.symefen.lumos.XNAViews.InputView;
-using DDF.Dotnet.ApiClient.Exceptions;
 using Microsoft.Xna.Framework;
 using org.symefen.lumos.Kernel;
 using Lumos.GUI.Settings;
-using org.symefen.lumos.Kernel.Types;
 using System.Xml.Linq;
 using RenviTix;
 
@@ -398,141 +386,9 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 		/// <summary>
 		/// Fills the banks (pages/tabs) and input / output trees with data. 
 		/// </summary>
-		private async void FillEverything()
+		private void FillEverything()
 		{
-			var connected = ConnectionManager.getInstance().Connected;
-			tsMain.Enabled = connected;
-			if (!connected) return;
-
-			_fillRun = true;
-			RegisterMessages(false);
-
-			var selectNodeMessages = new List<Tuple<IInputElement, String, Exception>>();
-
-			using (new SuppressManager(treeViewInput, o => o.SelectedNodeChanged = this.treeInput_AfterSelect))
-			using (new SuppressManager(treeViewOutput, o => o.SelectedNodeChanged = this.treeInput_AfterSelect))
-			using (new SuppressManager(tcBanks, o => o.SelectedIndexChanged = this.tcInputEditor_SelectedIndexChanged))
-			{
-				using (EmptyRowCreator.getInstance().ProblemLock.GetLock(this))
-				{
-					bool refreshUi = false;
-
-					bool buildTreeViews = true;
-					if (_inputSinkRefreshTask != null)
-					{
-#if DEBUG
-						Debug.WriteLine($"{nameof(InputLayerForm)}: Waiting for Input Lock  - {nameof(FillEverything)}");
-#endif
-						refreshUi = true;
-						buildTreeViews = false;
-						await _inputSinkRefreshTask.ConfigureAwait(true);
-					}
-					if (_inputSourceRefreshTask != null)
-					{
-#if DEBUG
-						Debug.WriteLine($"{nameof(InputLayerForm)}: Waiting for Output Lock - {nameof(FillEverything)}");
-#endif
-						refreshUi = true;
-						buildTreeViews = false;
-						await _inputSourceRefreshTask.ConfigureAwait(true);
-					}
-					if (refreshUi)
-					{
-#if DEBUG
-						Debug.WriteLine($"{nameof(InputLayerForm)}: Done WaitingLocks - refresh UI - {nameof(FillEverything)}");
-#endif
-						refreshUi = false;
-						InvokeIfNecessary(() =>
-						{
-							treeViewInput.BeginUpdate();
-							treeViewOutput.BeginUpdate();
-
-							int position = treeViewInput.VerticalScroll.Value;
-							treeViewInput.VerticalScroll.Value = 0;
-							treeViewInput.PerformLayout();
-							treeViewInput.VerticalScroll.Value = position;
-
-							position = treeViewOutput.VerticalScroll.Value;
-							treeViewOutput.VerticalScroll.Value = 0;
-							treeViewOutput.PerformLayout();
-							treeViewOutput.VerticalScroll.Value = position;
-
-							treeViewOutput.EndUpdate();
-							treeViewInput.EndUpdate();
-						});
-					}
-					if (buildTreeViews)
-					{
-#if DEBUG
-						Debug.WriteLine($"{nameof(InputLayerForm)}: Building Tree Views - {nameof(FillEverything)}");
-#endif
-						BuildInputTreeView(selectNodeMessages);
-						BuildOutputTreeView(selectNodeMessages);
-					}
-
-					if (InputProvider.getInstance().InputSinkSymbols.Count == 0
-						&& InputProvider.getInstance().ClassInfo.InputSinkInfoList.Count == 0)
-					{
-						selectNodeMessages.add(null, T._("I am unable to read the list of available inputs from the hardware.\r\nMake sure that the hardware is connected."), null);
-					}
-
-					if (InputProvider.getInstance().InputSourceSymbols.Count == 0
-						&& InputProvider.getInstance().ClassInfo.InputSourceInfoList.Count == 0)
-					{
-						selectNodeMessages.add(null, T._("I am unable to read the list of available outputs from the hardware.\r\nMake sure that the hardware is connected."), null);
-					}
-
-#if DEBUG
-					Debug.WriteLine($"{nameof(InputLayerForm)}: Clearing and Selecting Nodes - {nameof(FillEverything)}");
-#endif
-					ClearAndSelectNodeText(selectNodeMessages);
-					ClearAndSelectNodeText();
-
-					tcBanks.BeginUpdate();
-					int tabPageCnt = tcBanks.TabCount;
-					int tabsInModel = Math.Max(1, Graph.getInstance().ModelMetadata.ActiveConnectionSetIndex + 1);
-					for (int i = tabsInModel; i > tabPageCnt; --i)
-					{
-						var tp = new LumosTabPage();
-						tp.Text = Graph.getInstance().ModelMetadata.ConnectionSetsMetadata.Select(p => p.Name).ElementAtOrDefault(i - 1);
-
-						if (string.IsNullOrEmpty(tp.Text))
-							tp.Text = T._("Connections {0}", i);
-						else
-							tp.Text = T._(tp.Text);
-
-						tcBanks.TabPages.Add(tp);
-					}
-					int idx = Graph.getInstance().ModelMetadata.ActiveConnectionSetIndex;
-					if (idx < 0) idx = tcBanks.TabCount - 1;
-					tcBanks.SelectedIndex = idx;
-					tcBanks.EndUpdate();
-
-					SetPropertiesToLoadingControl(this, KnownProperties.Fill);
-					try
-					{
-						FillInputGridView(); // this also calls UpdateGridView() and FillConnectionSetComboBox();
-					}
-					finally
-					{
-						SetPropertiesToLoadingControl(this, KnownProperties.Fill, false);
-					}
-
-					tssbConnectionset.Enabled = ConnectionManager.getInstance().Connected;
-
-					SetColumnNames(null, null);
-#if DEBUG
-					Debug.WriteLine($"{nameof(InputLayerForm)}: Finished waiting Issue - {nameof(FillEverything)}");
-#endif
-				}
-			}
-			RegisterMessages(true);
-
-			NotificationIndicatorService.RemoveNotification(typeof(Graph), null, null, true);
-
-			_fillRun = false;
-
-			UpdateGridView();
+			FillWithContent_Bank();
 		}
 
 		/// <summary>
@@ -601,26 +457,6 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 				ConnectionManager.getInstance().deregisterMessageListener(this, "KernelInputManager", "InputSinkChanged");
 				ConnectionManager.getInstance().deregisterMessageListener(this, "KernelInputManager", "InputClassProviderChanged");
 			}
-		}
-
-		/// <summary>
-		/// Constructs the context menu, taking classes into account.
-		/// </summary>
-		private async void RefreshContextMenu()
-		{
-			var sources = from input in InputProvider.getInstance().Categories
-						  where input.Visibility < EParameterVisibility.Advanced
-						  orderby input.Category.Slot
-						  select input;
-			var sinks = from output in OutputProvider.getInstance().Categories
-						where output.Visibility < EParameterVisibility.Advanced
-						orderby output.Category.Slot
-						select output;
-
-			Task.WaitAll(
-				Task.Run(() => RefreshNodeContextMenu(addSourceTsmi, sources, 0)),
-				Task.Run(() => RefreshNodeContextMenu(addSinkTsmi, sinks, 0))
-			);
 		}
 
 		/// <summary>

@@ -23,7 +23,7 @@ namespace Lumos.GUI.Windows.ItemList.PE
 	{
 		public ItemListBranch() : base("Item Lists", T._("Item Lists"))
 		{
-			AllowedNodeSorting = ENodeSorting.ALLOW_CUSTOM_ORDER;
+			AllowedNodeSorting = ENodeSorting.Custom;
 		}
 
 		public override string ImageKey

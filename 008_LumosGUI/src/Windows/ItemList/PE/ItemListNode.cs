@@ -73,14 +73,14 @@ namespace Lumos.GUI.Windows.ItemList.PE
 				if (SetNameAllowed)
 				{
 					list.Name = value;
-					OnNodePropertyChanged(this, ENodeChangedProperty.NAME, value);
+					OnNodePropertyChanged(this, ENodeChangedProperty.Name, value);
 				}
 			}
 		}
 
 		public override ENodeOptions NodeOptions
 		{
-			get { return base.NodeOptions | ENodeOptions.ALLOW_COPY; }
+			get { return base.NodeOptions | ENodeOptions.Copy; }
 		}
 
 		/// <summary>
@@ -108,7 +108,7 @@ namespace Lumos.GUI.Windows.ItemList.PE
 		{
 			var dlg = new ItemListView(list);
 			dlg.ShowDialog(WindowManager.getInstance().MainFormWindow);
-			OnNodePropertyChanged(this, ENodeChangedProperty.CONTENT, string.Empty);
+			OnNodePropertyChanged(this, ENodeChangedProperty.Content, string.Empty);
 		}
 
 		public override bool deleteItem()

@@ -34,8 +34,8 @@ namespace Lumos.GUI.Windows.LiveView.PE
 			manager.LiveViewRemoved += new EventHandler<LiveViewEventArgs>(OnLiveViewRemoved);
 
 			// Both alphabetic and manual ordering are offered for the stage view nodes.
-			AllowedNodeSorting = ENodeSorting.enableAlpha 
-				| ENodeSorting.enableManSorted;
+			AllowedNodeSorting = ENodeSorting.ALPHA 
+				| ENodeSorting.Custom;
 		}
 
 		#endregion

@@ -11,18 +11,17 @@ using Lumos.GUI.Facade.GUISession;
 using Lumos.GUI.GuiActions;
 using Lumos.GUI.Windows;
 using Lumos.GUI.Windows.LiveView;
-using Lumos.GUI.Windows.ProjectExplorer.TreeBranches.DeviceList;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using LumosLIB.Tools;
 using org.symefen.lumos.Kernel.Devices;
-using org.symefen.lumos.Kernel.Messaging.Message.AbstractChangedMessage;
+using static org.symefen.lumos.Kernel.Messaging.Message.AbstractChangedMessage;
 
 namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 {
 	class DeviceBranch : AbstractExplorerBranch
 	{
 		public DeviceBranch() : base("Devices", I18n.T._("Devices")) {
-			this.AllowedNodeSorting = ENodeSorting.SortAlphabetical | ENodeSorting.SortByID;
+			this.AllowedNodeSorting = ENodeSorting.ALPHA | ENodeSorting.SortByID;
 		}
 		public override string ImageKey {
 			get { return KnownIcons.DEVICES_PE + "_16"; }
@@ -107,14 +106,14 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 		{
 			switch (e.Type)
 			{
-				case EChangeType.CREATE:
+				case EChangeType.CREATED:
 					ISessionFacade session = ConnectionManager.getInstance().GuiSession;
 					// The device is looked up by ID when the create message arrives, so it must
 					// already be known to the session at that point.
 					IDeviceFacade device = session.GetDeviceByID(e.ID);
 					this.AddSubNode(new DeviceNode(device));
 					break;
-				case EChangeType.REMOVE:
+				case EChangeType.REMOVED:
 					// Removal is by ID through the whole subtree, so nodes of nested devices go as
 					// well.
 					this.RemoveRecursive(e.ID);
@@ -216,7 +215,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 		{
 			// The action runs on mouse release, unlike Add Device and Properties, which run on
 			// press.
-			if (!down && buttons == EMouseButtons.LEFT_BUTTON)
+			if (!down && buttons == EMouseButtons.Left)
 			{
 				var senderPair = sender as Pair<object, ProjectExplorerView>;
 				if (senderPair != null)
@@ -239,7 +238,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 
 		private void CreateSubDevices_Invoke(object sender, ActionItemMetadata meta, EMouseButtons buttons, bool down)
 		{
-			if (!down && buttons == EMouseButtons.LEFT_BUTTON)
+			if (!down && buttons == EMouseButtons.Left)
 			{
 				var senderPair = sender as Pair<object, ProjectExplorerView>;
 				if (senderPair != null)
@@ -310,7 +309,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 			// Opening the dialog while disconnected would have no session to create devices in.
 			if (!ConnectionManager.getInstance().Connected) return;
 
-			if (down && buttons == EMouseButtons.LEFT_BUTTON)
+			if (down && buttons == EMouseButtons.Left)
 			{
 				// Only the live view context entry passes true. This lets the added devices be
 				// placed according to where the dialog was opened from.
@@ -349,7 +348,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 
 		private void ShowProperties_Click(object sender, ActionItemMetadata meta, EMouseButtons buttons, bool down)
 		{
-			if (down && buttons == EMouseButtons.LEFT_BUTTON)
+			if (down && buttons == EMouseButtons.Left)
 			{
 				var senderPair = sender as Pair<object, ProjectExplorerView>;
 				if (senderPair == null) return;
@@ -379,7 +378,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 			return false;
 		}
 
-		public static void SortNodesInternalS(ref List<IProjectExplorerNode> nodes, ENodeSorting sortMode, Tools.ESortOrder sortOrder)
+		public static void SortNodesInternalS(ref List<IProjectExplorerNode> nodes, ENodeSorting sortMode, ESortOrder sortOrder)
 		{
 			if (sortMode == ENodeSorting.SortByID)
 			{
@@ -408,7 +407,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 									 // Negating the comparison gives descending order. Nodes with
 									 // equal numbers have no set order, because List.Sort is not
 									 // stable.
-									 if (sortOrder == Tools.ESortOrder.SORT_DESCENDING) return -ret;
+									 if (sortOrder == ESortOrder.Descending) return -ret;
 									 return ret;
 								 });
 				nodes = devices.Select(d => d.Right).ToList();
@@ -416,7 +415,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 			else nodes = null;
 		}
 
-		public override void SortNodesInternal(ref List<IProjectExplorerNode> nodes, ENodeSorting sortMode, Tools.ESortOrder sortOrder)
+		public override void SortNodesInternal(ref List<IProjectExplorerNode> nodes, ENodeSorting sortMode, ESortOrder sortOrder)
 		{
 			SortNodesInternalS(ref nodes, sortMode, sortOrder);
 		}

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Forms;
-using org.symefen.lumos.Kernel.Channel;
 using org.symefen.lumos.Kernel.Command;
-using org.symefen.lumos.Kernel.Data;
 using org.symefen.lumos.Kernel.Devices;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Exceptions;
@@ -37,7 +35,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
     {
       // Only number, type and availability sorting are offered for this branch; SortNodesInternal
       // handles number ordering itself.
-      AllowedNodeSorting = ENodeSorting.NS_ID | ENodeSorting.NS_Type | ENodeSorting.NS_Availablility;
+      AllowedNodeSorting = ENodeSorting.SortByID | ENodeSorting.Type | ENodeSorting.NS_Availablility;
     }
 
     public override string ImageKey
@@ -141,7 +139,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
     {
       switch (e.Type)
       {
-        case AbstractChangedMessage.EChangeType.CT_ADD:
+        case AbstractChangedMessage.EChangeType.ADDED:
           {
             var session = ConnectionManager.getInstance().GuiSession;
             // The node is built from the session's current group looked up by the ID in the event.
@@ -151,11 +149,11 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
           }
           break;
 
-        case AbstractChangedMessage.EChangeType.CT_DELETE:
+        case AbstractChangedMessage.EChangeType.REMOVED:
           RemoveRecursive(e.ID);
           break;
 
-        case AbstractChangedMessage.EChangeType.CT_UPDATE:
+        case AbstractChangedMessage.EChangeType.MODIFIED:
           var dgn = FindNode(e.ID) as DeviceGroupNode;
           // An update for an ID not shown as a group node is ignored.
           dgn?.RefreshDevices();
@@ -263,7 +261,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
     {
       // The action runs on release of the left button only, so a press or any other button does
       // nothing.
-      if(down == false && buttons == EMouseButtons.MB_Left)
+      if(down == false && buttons == EMouseButtons.Left)
       {
         var pair = sender as Pair<object, ProjectExplorerView>;
         if (pair == null)
@@ -300,7 +298,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 
     public override void SortNodesInternal(ref List<IProjectExplorerNode> nodes, ENodeSorting sortMode, ESortOrder sortOrder)
     {
-      if (sortMode == ENodeSorting.NS_ID)
+      if (sortMode == ENodeSorting.SortByID)
       {
         if (!ConnectionManager.getInstance().Connected)
         {
@@ -329,7 +327,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
           int comp = u.Left.CompareTo(v.Left);
           // Negating the comparison reverses the order. Group numbers are uint, so the result of
           // CompareTo stays in a range where negation is exact.
-          return sortOrder == ESortOrder.SO_Descending ? -comp : comp;
+          return sortOrder == ESortOrder.Descending ? -comp : comp;
         });
 
         // sort devices that are not in a group
@@ -342,7 +340,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
         nodes.Clear();
         // Descending order puts ungrouped devices before groups, and ascending order puts groups
         // first, so flipping the order mirrors the whole list.
-        if (sortOrder == ESortOrder.SO_Descending)
+        if (sortOrder == ESortOrder.Descending)
         {
           // The cleared list is replaced by the sorted device list, so the caller's ref receives a
           // new list instance.

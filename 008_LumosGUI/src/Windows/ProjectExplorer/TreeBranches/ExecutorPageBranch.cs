@@ -129,7 +129,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
         {
             switch (e.Type)
             {
-                case org.symefen.lumos.Kernel.Messaging.Message.AbstractChangedMessage.EChangeType.Added:
+                case org.symefen.lumos.Kernel.Messaging.Message.AbstractChangedMessage.EChangeType.ADDED:
                     ISessionFacade session = ConnectionManager.getInstance().GuiSession;
                     IExecutorPageFacade epc = session.GetExecutorPageByID(e.ExecutorPageID);
                     // The page is fetched from the session by the message's ID to build the new
@@ -137,11 +137,11 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
                     this.AddSubNode(new ExecutorPageNode(epc));
                     break;
 
-                case org.symefen.lumos.Kernel.Messaging.Message.AbstractChangedMessage.EChangeType.Removed:
+                case org.symefen.lumos.Kernel.Messaging.Message.AbstractChangedMessage.EChangeType.REMOVED:
                     this.RemoveRecursive(e.ExecutorPageID);
                     break;
 
-                case org.symefen.lumos.Kernel.Messaging.Message.AbstractChangedMessage.EChangeType.Changed:
+                case org.symefen.lumos.Kernel.Messaging.Message.AbstractChangedMessage.EChangeType.MODIFIED:
                     // Only the page's executors are refreshed. IDs with no matching page node are
                     // ignored.
                     ExecutorPageNode n = this.FindNode(e.ExecutorPageID) as ExecutorPageNode;

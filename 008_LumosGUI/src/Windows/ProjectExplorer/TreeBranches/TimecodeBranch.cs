@@ -4,7 +4,6 @@ using Lumos.GUI.Connection;
 using Lumos.GUI.Exceptions;
 using Lumos.GUI.Facade.GUISession;
 using Lumos.GUI.GuiActions;
-using Lumos.GUI.Komponents;
 using LumosLIB.GUI.Facade;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using org.symefen.lumos.Kernel.Command;

@@ -195,12 +195,12 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                 List<GenericParameter> list = new List<GenericParameter>();
                 list.Add(new GenericParameter("X", typeof(int)));
                 list.Add(new GenericParameter("Y", typeof(int)));
-                list.Add(new GenericParameter("Height", typeof(int), EGenericParameterOptions.Read_Only));
-                list.Add(new GenericParameter("Width", typeof(int), EGenericParameterOptions.Read_Only));
-                list.Add(new GenericParameter("Rotation", typeof(double), EGenericParameterOptions.Read_Only));
-                list.Add(new GenericParameter("IsEnabled", typeof(bool), EGenericParameterOptions.Read_Only));
-                list.Add(new GenericParameter("DisplayName", typeof(string), EGenericParameterOptions.Read_Write));
-                list.Add(new GenericParameter("Style",typeof(string),EGenericParameterOptions.Read_Write,Styles.ToArray()));
+                list.Add(new GenericParameter("Height", typeof(int), EGenericParameterOptions.Readable));
+                list.Add(new GenericParameter("Width", typeof(int), EGenericParameterOptions.Readable));
+                list.Add(new GenericParameter("Rotation", typeof(double), EGenericParameterOptions.Readable));
+                list.Add(new GenericParameter("IsEnabled", typeof(bool), EGenericParameterOptions.Readable));
+                list.Add(new GenericParameter("DisplayName", typeof(string), EGenericParameterOptions.Readable | EGenericParameterOptions.Writeable));
+                list.Add(new GenericParameter("Style",typeof(string),EGenericParameterOptions.Readable | EGenericParameterOptions.Writeable,Styles.ToArray()));
                 return list;
             }
         }

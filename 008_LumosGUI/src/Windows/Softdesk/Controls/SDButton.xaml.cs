@@ -8,23 +8,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Lumos.GUI.Windows.Softdesk.Designer;
-using LumosControls.Tools;
 using LumosLIB.GUI.Windows.PropertyGrid;
 using LumosLIB.Kernel;
-using org.symefen.lumos.IO.v3.server;
-using org.symefen.lumos.Kernel.Description;
 using org.symefen.lumos.Kernel.Input.v2;
-using org.symefen.lumos.net;
 using org.symefen.lumos.Kernel.SceneList;
-using org.symefen.wrp.types;
 using LumosLIB.Tools;
-using org.symefen.wkit.net;
-using org.symefen.wrp;
 using Color = System.Drawing.Color;
 using FontFamily = System.Windows.Media.FontFamily;
 using DescRWType = System.Int32;
-using DescVarRO = org.symefen.lumos.Kernel.Description.Variable<System.Int32, org.symefen.lumos.Kernel.Description.VariableAttributes>;
-using org.symefen.wrp.types.constructed;
 using Menu = System.Windows.Controls.Menu;
 using Image = System.Windows.Controls.Image;
 
@@ -129,7 +120,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
         private object _valueActivated;
         private object _valueDeactivated;
 
-        private SceneList.ESceneListState lastState;
+        private ESceneListState lastState;
 
         /// <summary>
         /// der wert der beim klicken oder toggeln gewählt wird
@@ -305,16 +296,16 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                 BaseColor = color;
                 OnColor = color;
             }
-            else if (newValue is SceneList.ESceneListState)
+            else if (newValue is ESceneListState)
             {
                 {
                     Dispatcher.Invoke(() =>
                     {
-                        SceneList.ESceneListState state = (SceneList.ESceneListState)newValue;
+                        ESceneListState state = (ESceneListState)newValue;
                         if (IsToggleButton)
                         {
                             // Any scene state other than ON counts as off.
-                            if (state == SceneList.ESceneListState.ON)
+                            if (state == ESceneListState.ON)
                             {
                                 IsToggleDown = true;
                                 if (PassThrough)

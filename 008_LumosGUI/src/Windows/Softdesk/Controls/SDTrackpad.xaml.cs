@@ -127,7 +127,7 @@ namespace Lumos.GUI.src.Windows.Softdesk.Controls
                     if (this.deviceFacade != null)
                     {
                         IDevicePropertyFacade property =
-                            deviceFacade.GUIProperties.FirstOrDefault(n => n.PropertyType == EPropertyType.PAN_TILT);
+                            deviceFacade.GUIProperties.FirstOrDefault(n => n.PropertyType == EPropertyType.POSITION);
 
                         if (property != null)
                         {

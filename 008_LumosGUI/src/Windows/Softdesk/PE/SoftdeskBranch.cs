@@ -13,7 +13,7 @@ namespace Lumos.GUI.Windows.Softdesk.PE {
     internal class SoftdeskBranch: AbstractExplorerBranch {
         public SoftdeskBranch( ) :
             base( "Softdesk", T._( "Softdesk" ) ) {
-            AllowedNodeSorting = ENodeSorting.Alphabetical;
+            AllowedNodeSorting = ENodeSorting.ALPHA;
 
             // Nodes are added and removed only through these manager events, so create and delete
             // from the menu reach the tree the same way.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using DMXLIB;
-using LumosLIB.Tools;
 using FTD2XX_NET;
 
 namespace org.symefen.lumos.Kernel.DMX {
@@ -55,17 +54,17 @@ namespace org.symefen.lumos.Kernel.DMX {
 
         #region Properties
         /// <summary>
-        /// Device can't send
+        /// Values are written at their address into the device's universe
         /// </summary>
         public override ESendMode SendMode {
-            get { return ESendMode.Cant; }
+            get { return ESendMode.DELTA_UNIVERSE; }
         }
 
         /// <summary>
-        /// Device can't receive
+        /// Values are read from the received universe as a block
         /// </summary>
         public override EReceiveMode ReceiveMode {
-            get { return EReceiveMode.Cant; }
+            get { return EReceiveMode.DELTA_UNIVERSE; }
         }
         #endregion
 
@@ -81,10 +80,9 @@ namespace org.symefen.lumos.Kernel.DMX {
             // Before OpenDevice succeeds the output pointer is IntPtr.Zero, and values sent in
             // that state are dropped without error.
             if (_dmxOutUniverse == IntPtr.Zero) return;
-            // The native out-universe has 513 bytes, and byte 0 is not transmitted. The library's
-            // own notes say not to change byte 0 or write past 512, so address plus values.Length
-            // must stay within those bounds.
-            Marshal.Copy(values, 0, LumosTools.Offset(_dmxOutUniverse, address), values.Length);
+            // The native out-universe has 513 bytes, and byte 0 is not transmitted, so channel
+            // address 0 is byte 1.
+            Marshal.Copy(values, 0, DMXTools.Offset(_dmxOutUniverse, address + 1), values.Length);
         }
 
         /// <summary>
@@ -108,7 +106,7 @@ namespace org.symefen.lumos.Kernel.DMX {
         /// <summary>
         /// Called when the interface shuts down
         /// </summary>
-        protected override void OnDisposing() {
+        protected override void DisposeHook() {
             CloseDevice();
         }
 
@@ -158,9 +156,9 @@ namespace org.symefen.lumos.Kernel.DMX {
                 if (_devMeta != null)  ftdiDevices.Add(_devMeta);
                 var devices = ftdiDevices.Cast<object>().ToObjectContainer().Cast<object>().ToArray();
                 yield return new DMXInterfaceParameter(PDevice, typeof (string),
-                    EDMXInterfaceParameterType.Options, devices);
-                yield return new DMXInterfaceParameter(PUniverseSize_, typeof(ushort), EDMXInterfaceParameterType.Options);
-                yield return new DMXInterfaceParameter(PRefreshRate_, typeof(byte), EDMXInterfaceParameterType.Options);
+                    EDMXInterfaceParameterType.PERSISTENT, devices);
+                yield return new DMXInterfaceParameter(PUniverseSize_, typeof(ushort), EDMXInterfaceParameterType.PERSISTENT);
+                yield return new DMXInterfaceParameter(PRefreshRate_, typeof(byte), EDMXInterfaceParameterType.PERSISTENT);
             }
         }
 
@@ -277,11 +275,10 @@ namespace org.symefen.lumos.Kernel.DMX {
 
         private void EnableReceive() {
             if (_handle < 0) return;
-            // Both buffers are freshly zeroed 512-byte areas. The native side is documented as
-            // expecting 513 bytes, with index 0 unused.
+            // The native side expects 513 bytes, with index 0 unused; channels start at byte 1.
             _dmxInUniverseM = new byte[512];
-            _dmxInUniverse = Marshal.AllocHGlobal(512);
-            Marshal.Copy(_dmxInUniverseM, 0, _dmxInUniverse, 512);
+            _dmxInUniverse = Marshal.AllocHGlobal(513);
+            Marshal.Copy(new byte[513], 0, _dmxInUniverse, 513);
             EnttecOpenDmxWrapper.ODMX_StopSending(_handle);
             EnttecOpenDmxWrapper.ODMX_StartReceiving(_handle, _dmxInUniverse,_changedChannel);
         }
@@ -302,7 +299,7 @@ namespace org.symefen.lumos.Kernel.DMX {
         private void OnChangedChannel(int channel, byte value) {
             // On any changed channel the whole 512-byte block is copied back, and the full
             // universe from address 0 is reported instead of only the one channel.
-            Marshal.Copy(_dmxInUniverse, _dmxInUniverseM, 0, 512);
+            Marshal.Copy(DMXTools.Offset(_dmxInUniverse, 1), _dmxInUniverseM, 0, 512);
             OnDMXInChanged(0, 0, _dmxInUniverseM);
         }
         #endregion

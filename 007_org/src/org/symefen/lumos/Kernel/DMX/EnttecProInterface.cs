@@ -33,12 +33,10 @@ namespace org.symefen.lumos.Kernel.DMX {
         /// <summary>
         /// Disposes the device and the class
         /// </summary>
-        public override void Dispose() {
-            // The interface is closed before the library object is disposed, and both happen
-            // before the base cleanup.
+        protected override void DisposeHook() {
+            // The interface is closed before the library object is disposed.
             enttec.CloseInterface();
             enttec.Dispose();
-            base.Dispose();
         }
 
         /// <summary>
@@ -99,12 +97,12 @@ namespace org.symefen.lumos.Kernel.DMX {
             get {
                 yield return new DMXInterfaceParameter(PBreaktime,
                     typeof(int),
-                    EDMXInterfaceParameterType.Options);
+                    EDMXInterfaceParameterType.PERSISTENT);
                 yield return new DMXInterfaceParameter(PMarktime,
                     typeof(int),
-                    EDMXInterfaceParameterType.Options);
+                    EDMXInterfaceParameterType.PERSISTENT);
                 yield return new DMXInterfaceParameter(PFPS, typeof(int),
-                    EDMXInterfaceParameterType.Options);
+                    EDMXInterfaceParameterType.PERSISTENT);
             }
         }
 

@@ -1,4 +1,0 @@
-namespace org.symefen.lumos.XNAViews.StageView
-{
-	public enum EDeviceIconDisplayType { Image, Preview }
-}
