@@ -1,0 +1,9 @@
+using System;
+
+namespace org.symefen.lumos.XNAViews
+{
+	/// <summary>
+	/// info text overlay delegate
+	/// </summary>
+	public delegate String DebugOverlayDelegate();
+}

@@ -1,0 +1,4 @@
+namespace org.symefen.lumos.XNAViews.StageView
+{
+	public enum EDeviceIconDisplayType { Image, Preview }
+}
