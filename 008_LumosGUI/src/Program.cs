@@ -16,7 +16,6 @@ using ICSharpCode.SharpZipLib.Zip;
 using System.Globalization;
 using Lumos.GUI.Windows;
 using LumosLIB.Kernel;
-using LumosLIB.Tools.Forms;
 using System.Linq;
 using org.symefen.lumos.Kernel.Resource;
 using org.symefen.lumos.Kernel.Exceptions;
@@ -174,7 +173,7 @@ namespace Lumos.GUI
                 // load status calls below have a target.
                 AutoResetEvent autoEvent = new AutoResetEvent(false);
                 // Create the splashscreen.
-                LumosSplashScreenWPF.ShowSplashScreen(autoEvent);
+                Splash(() => LumosSplashScreenWPF.ShowSplashScreen(autoEvent));
 
                 // Wait till splashscreen window (and thread) is started
                 autoEvent.WaitOne();
@@ -194,7 +193,7 @@ namespace Lumos.GUI
 
                 // The splash screen closes before the Windows Forms message loop takes over the
                 // main window.
-                LumosSplashScreenWPF.CloseSplashScreen();
+                Splash(() => LumosSplashScreenWPF.CloseSplashScreen());
                 // Welchselt von WPF zur GH wieder zurück                 
                 Application.Run(WindowManager.getInstance().MainFormWindow);
             }
@@ -212,7 +211,7 @@ namespace Lumos.GUI
             // Progress across managers only, truncated to int for the splash screen; 3 of 12
             // managers gives 25.
             double perc = ((double)managerCounter / (double)e.Total) * 100.0;
-            LumosSplashScreenWPF.setLoadStatus((int)perc, e.Instance.ManagerName);
+            Splash(() => LumosSplashScreenWPF.setLoadStatus((int)perc, e.Instance.ManagerName));
         }
 
         private static void Program_ServiceStarting(object sender, RunEventArgs<IGuiService> e)
@@ -224,7 +223,16 @@ namespace Lumos.GUI
             int total = managerCounter + e.Total;
             int current = managerCounter + serviceCounter;
             double perc = ((double)current / (double)total) * 100.0;
-            LumosSplashScreenWPF.setLoadStatus((int)perc, e.Instance.ServiceName);
+            Splash(() => LumosSplashScreenWPF.setLoadStatus((int)perc, e.Instance.ServiceName));
+        }
+
+        /// <summary>
+        /// Runs a call of the WPF splash screen, but not under Mono: Mono has no WPF and cannot
+        /// compile a method that names a WPF type, so those calls stay in lambdas run only here.
+        /// </summary>
+        internal static void Splash(Action call)
+        {
+            if (!OSTools.IsRunningOnMono) call();
         }
     }
 }

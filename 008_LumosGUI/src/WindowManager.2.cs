@@ -7,7 +7,6 @@ using LumosControls.Controls.ToolStrip;
 using LumosLIB.Attributes;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
-using LumosLIB.Tools.Extensions;
 using Lumos.GUI.Actions;
 using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Connection;

@@ -24,15 +24,8 @@ using LumosControls;
 using LumosControls.Controls.ToolStrip;
 
 using LumosLIB.GUI;
-using LumosLIB.GUI.Config;
-using LumosLIB.GUI.Dialogs;
-using LumosLIB.GUI.Settings;
-using LumosLIB.GUI.Settings.Network;
-using LumosLIB.GUI.Windows.ConnectionDialog;
 using LumosLIB.GUI.Windows.Programmer;
-using LumosLIB.GUI.Windows.VisualizerWindow;
 using LumosLIB.Kernel;
-using LumosLIB.Kernel.Event;
 using LumosLIB.Kernel.Project;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using LumosLIB.GUI.Windows;
 using LumosLIB.Tools;
+using I18n = LumosLIB.Tools.I18n;
 using LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.Run;
 using org.symefen.lumos.Kernel.Resource;

@@ -848,7 +848,7 @@ namespace Lumos.GUI.Connection {
             }
         }
 
-	    private readonly WriteOnce<IGUISessionManager> embededSessionManager = new WriteOnce<IGUISessionManager>("SessionManager", true, null);
+	    private readonly DMXLIB.WriteOnce<IGUISessionManager> embededSessionManager = new DMXLIB.WriteOnce<IGUISessionManager>("SessionManager", true, null);
 
 	    public IGUISessionManager SessionManager {
 			private get {

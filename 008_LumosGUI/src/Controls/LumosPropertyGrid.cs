@@ -10,15 +10,12 @@ using LumosControls.Theme;
 using LumosLIB.GUI.Windows.PropertyGrid;
 using LumosLIB.Kernel.Log;
 using Lumos.GUI.Themes;
-using LumosLIB.Kernel.Exceptions;
 using LumosLIB.Tools;
-using LumosLIB.Kernel.Frameworks.Xml;
 using VisualHint.SmartPropertyGrid;
 using Lumos.GUI.Controls.DrawHandler.Factory;
 using Skybound.VisualTips;
 using org.symefen.lumos.Kernel.PropertyValue.Attachable;
 using LumosControls;
-using LumosLIB.GUI.Windows.PropertyGrid.ObjectEditors;
 using LumosLIB.Kernel.Scene.Fanning;
 using Lumos.GUI.Theme;
 using org.symefen.lumos.Kernel.DeviceProperties;
@@ -26,7 +23,6 @@ using Lumos.GUI.Facade.Scene.Fanning;
 using Lumos.GUI.Facade.DeviceProperties;
 using Lumos.GUI.Facade.PropertyValue;
 using Lumos.GUI.Controls.PropertyGrid;
-using LumosLIB.Tools.WPF;
 
 namespace Lumos.GUI.Controls
 {

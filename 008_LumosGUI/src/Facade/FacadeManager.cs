@@ -2,7 +2,6 @@ using Lumos.GUI.Connection;
 using Lumos.GUI.Project;
 using Lumos.GUI.Resource;
 using Lumos.GUI.Run;
-using LumosLIB.Reference;
 using LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.Exceptions;
 using org.symefen.lumos.Kernel.Resource;

@@ -10,6 +10,10 @@ namespace Lumos.GUI.Facade
     /// </summary>
     public delegate void FacadeEvent(object sender);
     /// <summary>
+    /// Raised by a facade when one of its values changed, with the new value.
+    /// </summary>
+    public delegate void FacadeChangedEvent<T>(object sender, T newValue);
+    /// <summary>
     /// Handler signature for GUI-side facade parameter changes, giving the sender, the parameter
     /// name and the new value.
     /// </summary>

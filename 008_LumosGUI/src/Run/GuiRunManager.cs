@@ -167,7 +167,7 @@ namespace Lumos.GUI.Run
             else if (isTerminating && !getInstance().IsDebug)
             {
                 // The splash screen is closed first so it does not cover the crash dialog.
-                Windows.LumosSplashScreenWPF.CloseSplashScreen();
+                Program.Splash(() => Windows.LumosSplashScreenWPF.CloseSplashScreen());
 
                 System.Windows.Forms.MessageBox.Show(
                     T._("DMXControl (GUI) just crashed. This should not have happened. Please restart DMXControl, export the log files (Help->Export Logs) and create a bug at https://bugs.example explaining what you just did. Sorry for the inconvenience."),

@@ -1,4 +1,3 @@
-using Lumos.GUI.ThirdPartyControls;
 using LumosLIB.Tools;
 using Skybound.VisualTips;
 using Skybound.VisualTips.Rendering;

@@ -17,9 +17,6 @@ namespace Lumos.GUI.Windows
     using Lumos.GUI.Actions;
 
     using IPEPlayItem = ProjectExplorerPlayListNode.IPEPlayItem;
-    using PlayFormat = LumosLIB.BoolFlags<LumosLIB.GUI.Windows.ProjectExplorer.EFormatType>;
-    using LumosLIB.GUI.Controls;
-    using LumosLIB.Loggers;
 
     public partial class ProjectExplorerView : ToolWindow, IActionProvider, IActionContainerProvider
     {

@@ -16,9 +16,7 @@ using LumosLIB.Kernel.Log;
 using Lumos.GUI.Actions;
 using ICSharpCode.SharpZipLib;
 using Lumos.GUI.BaseWindow;
-using LumosLIB.GUI.Windows.ProjectExplorer.Factories;
 using RenviTix;
-using LumosLIB.Tools.Busy.Delegates;
 
 namespace Lumos.GUI.Windows
 {

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using LumosLIB.GUI.Facade;
 using LumosLIB.Tools;
+using I18n = LumosLIB.Tools.I18n;
 
 using Lumos.GUI.Connection;
 using Lumos.GUI.Facade;

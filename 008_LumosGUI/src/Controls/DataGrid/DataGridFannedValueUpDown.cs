@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 
-using LumosLIB.Kernel.Time;
 using LumosLIB.Kernel.Scene.Fanning;
 
 using Lumos.GUI.Controls.PropertyGrid;

@@ -6,8 +6,6 @@ using LumosLIB.GUI.Facade;
 using LumosLIB.GUI.UICustomization;
 using LumosLIB.GUI.Windows.PropertyGrid;
 using LumosLIB.Kernel.Log;
-using LumosLIB.Kernel.Messaging;
-using LumosLIB.Kernel.Parameters;
 using LumosLIB.Kernel.Scene.Fanning;
 using LumosLIB.Tools;
 using Lumos.GUI.Connection;

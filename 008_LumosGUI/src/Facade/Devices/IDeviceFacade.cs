@@ -2,8 +2,6 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using org.symefen.lumos.Kernel.Devices;
 using LumosLIB.GUI.Facade;
-using org.symefen.lumos.Kernel.Devices.ArtNet;
-using org.symefen.lumos.Kernel.Devices.sACN;
 using LumosLIB.GUI.Windows.LiveView;
 using LumosLIB.Kernel;
 using System;

@@ -800,6 +800,26 @@ namespace Lumos.GUI.Facade.Executor
 
                 return val;
             }
+            set
+            {
+                try
+                {
+                    try
+                    {
+                        this["Name"] = value;
+                        Value.Name = value;
+                    }
+                    catch (Exception e)
+                    {
+                        if (!reload(e)) throw;
+                        Name = value;
+                    }
+                }
+                finally
+                {
+                    reloadSuccess();
+                }
+            }
         }
 
         public string Button1Key

@@ -119,6 +119,11 @@ namespace Lumos.GUI.Facade.GUISession
         /// </summary>
         IDeviceGroupFacade SelectedDeviceGroup { get; }
 
+        /// <summary>
+        /// gets the selected executor page of this session
+        /// </summary>
+        IExecutorPageFacade SelectedExecutorPage { get; }
+
         #region DeviceManager
         /// <summary>
         /// The raw kernel manager, alongside the facade lists and lookups below.

@@ -8,8 +8,6 @@ using Lumos.GUI.Controls.DataGrid;
 using Lumos.GUI.Plugin;
 using LumosLIB.GUI.Facade;
 using LumosLIB.GUI.Windows;
-using LumosLIB.Kernel.ConfigNode;
-using LumosLIB.Kernel.Service;
 using LumosLIB.Tools;
 using org.symefen.lumos.Kernel.Devices;
 using org.symefen.lumos.Kernel.Plugin;

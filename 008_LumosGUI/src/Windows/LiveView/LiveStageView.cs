@@ -24,7 +24,6 @@ using Lumos.GUI.Facade.GUISession;
 using Lumos.GUI.Facade.Scene.Preset;
 using org.symefen.lumos.Kernel;
 using org.symefen.lumos.Kernel.Command;
-using org.symefen.lumos.Kernel.Command.ParseResult;
 using org.symefen.lumos.Kernel.DeviceProperties;
 using org.symefen.lumos.Kernel.Devices;
 using org.symefen.lumos.Kernel.Exceptions;

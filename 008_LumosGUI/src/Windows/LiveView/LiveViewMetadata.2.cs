@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using LumosLIB.GUI.Facade;
 using LumosLIB.Kernel;
-using LumosLIB.Tools.Saving;
 
 using Lumos.GUI.Connection;
 using System.Windows.Forms;

@@ -13,6 +13,7 @@ using Lumos.GUI.Facade.GUISession;
 using LumosControls.Controls;
 using LumosLIB.GUI.Windows;
 using LumosLIB.Tools;
+using I18n = LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.Devices;
 using org.symefen.lumos.Kernel.Master;

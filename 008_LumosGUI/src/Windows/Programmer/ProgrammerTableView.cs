@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using AdvancedDataGridView;
-using LumosLIB.Kernel.Scene.Entry.Impl;
 using LumosLIB.Kernel.Scene.Fanning;
 using Lumos.GUI.Facade.GUISession;
 using Lumos.GUI.Facade.Scene;

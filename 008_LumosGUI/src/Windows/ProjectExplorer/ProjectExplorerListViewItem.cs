@@ -65,7 +65,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer
         {
             // Detail texts come from the owning node, or from the branch when there is no parent
             // node.
-            IProjectExplorerItem parent = this.item.ParentNode ?? this.item.ParentBranch;
+            IProjectExplorerItem parent = (IProjectExplorerItem)this.item.ParentNode ?? this.item.ParentBranch;
             List<string> list = parent.GetDetailInfo(this.item).ToList();
             // SubItems[0] is the item's own text, so the detail columns are SubItems[1..]. With 5
             // subitems and 2 details, extraItems is 2 and subitems 4 and 3 are removed.

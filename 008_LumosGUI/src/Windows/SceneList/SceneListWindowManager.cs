@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using LumosLIB.Tools;
+using I18n = LumosLIB.Tools.I18n;
 using Lumos.GUI.Actions;
 using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Connection;

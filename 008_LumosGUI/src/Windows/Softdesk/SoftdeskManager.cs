@@ -7,7 +7,7 @@ using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
 using Lumos.GUI;
 using Lumos.GUI.Actions;
-using Lumos.GUI.Annotations;
+using JetBrains.Annotations;
 using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Connection;
 using Lumos.GUI.GuiActions;

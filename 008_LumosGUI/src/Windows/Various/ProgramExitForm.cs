@@ -1,6 +1,7 @@
 using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Settings;
 using LumosLIB.Tools;
+using I18n = LumosLIB.Tools.I18n;
 using System;
 using System.ComponentModel;
 using System.Drawing;

@@ -1,5 +1,6 @@
 using Lumos.GUI.BaseWindow;
 using LumosLIB.Tools;
+using I18n = LumosLIB.Tools.I18n;
 using System;
 using System.ComponentModel;
 using System.Drawing;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LumosLIB.Kernel;
 using LumosLIB.Tools;
-using LumosLIB.CustomEventArgsClasses;
 namespace Lumos.GUI.Controls.PropertyGrid.Tools
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using Lumos.GUI.Connection;
 using log4net;
 using LumosLIB.Kernel;
-using LumosLIB.Kernel.Naming;
 using LumosLIB.Kernel.Scene.Fanning;
 using LumosLIB.Tools;
 using org.symefen.lumos.Kernel.DeviceProperties;

@@ -4,15 +4,12 @@ using System.Drawing;
 using System.Linq;
 using Lumos.GUI.Exceptions;
 using LumosLIB.Kernel;
-using LumosLIB.Reflection;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
 using LumosProtobuf;
 using org.symefen.lumos.Kernel.Input.v2;
 using org.symefen.lumos.Kernel.Input.v2.Types;
 using org.symefen.lumos.Kernel.Naming;
-using LumosLIB.Kernel.Fixture;
-using LumosLIB.Tools.Serialize;
 using Lumos.GUI.Connection;
 
 

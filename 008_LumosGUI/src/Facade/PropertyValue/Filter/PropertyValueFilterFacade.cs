@@ -1,5 +1,4 @@
 using Lumos.GUI.Facade.DeviceProperties;
-using org.symefen.lumos.Kernel.PropertyValue.Filter;
 
 namespace Lumos.GUI.Facade.PropertyValue.Filter
 {

@@ -10,7 +10,6 @@ using org.symefen.lumos.Kernel.Scene.Fanning.Parameter;
 using org.symefen.lumos.Kernel.Time;
 using LumosLIB.Kernel.Log;
 using LumosLIB.Kernel.Scene.Fanning;
-using LumosLIB.Localization;
 using LumosLIB.Tools;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LumosLIB.GUI.Facade;
 using LumosLIB.Kernel;
-using LumosLIB.Kernel.Exceptions;
 using LumosLIB.Kernel.Log;
 using LumosLIB.Tools;
 using org.symefen.lumos.Kernel.Messaging.Message;

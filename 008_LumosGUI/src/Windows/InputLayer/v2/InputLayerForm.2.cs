@@ -13,7 +13,6 @@ using Lumos.GUI.Exceptions;
 using Lumos.GUI.Facade.Input;
 using Lumos.GUI.Input.v2;
 using org.symefen.lumos.Kernel;
-using LumosLIB.Tools.Logging;
 using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.Input.v2;
 using org.symefen.lumos.Kernel.Input.v2.Arch;
@@ -30,7 +29,6 @@ using org.symefen.lumos.Kernel.Input;
 using org.symefen.lumos.Kernel.Input.Input;
 using LumosControls.Controls;
 using LumosControls.Controls.ToolStrip;
-using org.symefen.lumos.Kernel.Messaging.Arch;
 using org.symefen.lumos.Kernel.Messaging.Message.Input;
 
 namespace Lumos.GUI.Windows.InputLayer.v2 {

@@ -22,7 +22,6 @@ using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.Input.v2;
 using org.symefen.lumos.Kernel.Input.v2.Bank;
 using org.symefen.lumos.Kernel.Messaging.Listener;
-using org.symefen.lumos.Kernel.Messaging.Messages;
 using MessageBox = System.Windows.Forms.MessageBox;
 using TreeView = System.Windows.Forms.TreeView;
 

@@ -19,7 +19,6 @@ using Lumos.GUI.Theme;
 using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.Input.v2;
 using org.symefen.lumos.Kernel.Messaging;
-using org.symefen.lumos.Kernel.Messaging.Events;
 using org.symefen.lumos.Kernel.Messaging.Listener;
 using Skybound.VisualTips;
 using org.symefen.lumos.XNAViews.InputView;

@@ -13,6 +13,7 @@ using Lumos.GUI.Windows;
 using Lumos.GUI.Windows.LiveView;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using LumosLIB.Tools;
+using I18n = LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.Devices;
 using static org.symefen.lumos.Kernel.Messaging.Message.AbstractChangedMessage;
 

@@ -13,10 +13,8 @@ using Lumos.GUI.Facade.Devices;
 using Lumos.GUI.Facade.GUISession;
 using Lumos.GUI.GuiActions;
 using Lumos.GUI.Windows.LiveView;
-using LumosLIB.Settings;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
-using LumosLIB.Tools.IO;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using org.symefen.lumos.Kernel.Messaging.Message;
 

@@ -9,6 +9,7 @@ using Lumos.GUI.Facade.GUISession;
 using Lumos.GUI.GuiActions;
 using Lumos.GUI.Windows.ProjectExplorer.TreeNodes;
 using LumosLIB.Tools;
+using LumosLIB.GUI.Facade;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.Command;

@@ -13,7 +13,6 @@ using System.Windows.Media.Imaging;
 
 using Lumos.GUI.Windows.Softdesk.Designer;
 using LumosLIB.Kernel;
-using LumosLIB.Model;
 using LumosLIB.Tools;
 using static LumosLIB.Tools.LumosTools;
 

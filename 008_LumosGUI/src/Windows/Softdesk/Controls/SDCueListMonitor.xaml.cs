@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lumos.GUI.Annotations;
+using JetBrains.Annotations;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Facade.SceneList;
 using Lumos.GUI.Windows.Softdesk.Designer;

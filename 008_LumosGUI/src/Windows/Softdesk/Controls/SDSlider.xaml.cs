@@ -7,7 +7,7 @@ using System.Windows.Media;
 using Lumos.GUI.Windows.Softdesk.Designer;
 using LumosLIB.Kernel;
 using LumosLIB.Tools;
-using Softdesk;
+using static Lumos.GUI.Windows.Softdesk.Softdesk;
 using Color = System.Drawing.Color;
 
 namespace Lumos.GUI.Windows.Softdesk.Controls

@@ -7,8 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using LumosControls.Controls.ToolStrip;
-using LumosLIB.GUI.Tools;
-using LumosLIB.Kernel.Resource;
 using LumosLIB.Tools;
 
 using Lumos.GUI.BaseWindow;

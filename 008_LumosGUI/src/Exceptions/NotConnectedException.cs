@@ -1,0 +1,14 @@
+using System;
+
+namespace Lumos.GUI.Exceptions
+{
+	/// <summary>
+	/// The GUI has no connection to the kernel, or the connection broke during a call.
+	/// </summary>
+	public class NotConnectedException : Exception
+	{
+		public NotConnectedException(string message) : base(message) { }
+
+		public NotConnectedException(Exception innerException) : base(innerException.Message, innerException) { }
+	}
+}

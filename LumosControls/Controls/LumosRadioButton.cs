@@ -1,0 +1,9 @@
+using System.Windows.Forms;
+
+namespace LumosControls.Controls
+{
+	/// <summary>The themed radio button.</summary>
+	public class LumosRadioButton : RadioButton
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace LumosControls.Controls.ProgressBarEx
+{
+	/// <summary>The extended progress bar.</summary>
+	public class ProgressBar : System.Windows.Forms.ProgressBar
+	{
+	}
+}

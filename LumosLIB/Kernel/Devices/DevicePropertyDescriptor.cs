@@ -1,0 +1,22 @@
+using System;
+using org.symefen.lumos.Kernel.PropertyType;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using LumosLIB.Kernel;
+using org.symefen.lumos.Kernel.DeviceProperties;
+
+namespace org.symefen.lumos.Kernel.Devices
+{
+    [Serializable]
+    public class DevicePropertyDescriptor
+    {
+        public string ID { get; set; }
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
+        public EPropertyType PropertyType { get; set; }
+        public PropertyTypeDescriptor Type { get; set; }
+        public IGUIDeviceBeam ParentBeam { get; set; }
+        public object CurrentUIValue { get; set; }
+        public ReadOnlyCollection<DeviceSubPropertyDescriptor> SubProperties { get; set; }
+    }
+}

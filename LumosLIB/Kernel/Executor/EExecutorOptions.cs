@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using LumosLIB.Kernel;
+
+namespace org.symefen.lumos.Kernel.Executor
+{
+    [Flags]
+    public enum EExecutorOptions
+    {
+        NONE = 0
+    }
+}

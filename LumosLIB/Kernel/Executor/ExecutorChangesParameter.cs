@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using LumosLIB.Kernel;
+
+namespace org.symefen.lumos.Kernel.Executor
+{
+    [Serializable]
+    public class ExecutorChangesParameter
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using LumosLIB.Kernel;
+
+namespace org.symefen.lumos.Kernel.Input.v2
+{
+    public enum EFeedbackType { }
+}

@@ -1,0 +1,9 @@
+namespace org.symefen.lumos.Kernel.Input.v2
+{
+    public enum ENodeType
+    {
+        INPUT,
+        OUTPUT,
+        PROCESSOR
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using LumosLIB.Kernel;
+
+namespace org.symefen.lumos.Kernel.Naming
+{
+    public interface ILookupable
+    {
+        string FQN { get; }
+
+        event PropertyChangedEvent PropertyChanged;
+    }
+}

@@ -1,0 +1,7 @@
+namespace org.symefen.lumos.Kernel.PropertyType
+{
+    public interface IProgrammerFormattable
+    {
+        string ToProgrammerString();
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+
+namespace org.symefen.lumos.Kernel.PropertyType
+{
+    /// <summary>The gobos of a wheel, one value per slot.</summary>
+    [Serializable]
+    public class LumosGobo
+    {
+        public LumosGobo(IList<Gobo> values) { Values = values ?? new Gobo[0]; }
+
+        public IList<Gobo> Values { get; private set; }
+
+        public Gobo MinValue { get { return GetValueFor(0); } }
+
+        public Gobo GetValueFor(int index)
+        {
+            return index >= 0 && index < Values.Count ? Values[index] : null;
+        }
+    }
+}

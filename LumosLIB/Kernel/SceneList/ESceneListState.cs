@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using LumosLIB.Kernel;
+
+namespace org.symefen.lumos.Kernel.SceneList
+{
+    public enum ESceneListState
+    {
+        STOPPED,
+        PLAYING,
+        PLAYCOMPLETE,
+        ON
+    }
+}

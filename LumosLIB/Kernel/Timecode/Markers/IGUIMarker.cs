@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using LumosLIB.Kernel;
+
+namespace org.symefen.lumos.Kernel.Timecode.Markers
+{
+    public interface IGUIMarker
+    {
+    }
+}

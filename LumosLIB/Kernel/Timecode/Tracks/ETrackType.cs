@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using LumosLIB.Kernel;
+
+namespace org.symefen.lumos.Kernel.Timecode.Tracks
+{
+    public enum ETrackType
+    {
+        Unknown,
+        AUDIOTRACK,
+        EXECUTORTRACK,
+        CUELISTTRACK
+    }
+}

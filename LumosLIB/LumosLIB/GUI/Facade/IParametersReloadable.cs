@@ -1,0 +1,7 @@
+namespace LumosLIB.GUI.Facade
+{
+    public interface IParametersReloadable
+    {
+        void reloadParameters();
+    }
+}

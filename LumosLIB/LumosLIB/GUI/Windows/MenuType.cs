@@ -1,0 +1,28 @@
+namespace LumosLIB.GUI.Windows
+{
+    /// <summary>The main menu a window or action is listed in.</summary>
+    public enum MenuType
+    {
+        None,
+        File,
+        Connection,
+        ContentManagement,
+        Settings,
+        Windows,
+        View,
+        Tools,
+        Programmer,
+        Device,
+        Scenes,
+        Executor,
+        Control,
+        Properties,
+        Configuration,
+        Options,
+        TablesMenu,
+        GroupListMenu,
+        MENU_DISPLAY,
+        About,
+        Help
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LumosLIB.Kernel.Project
+{
+    [Serializable]
+    public class ProjectMetadata
+    {
+        public string ProjectName { get; set; }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Linq;
+using System.Reflection;
+
+namespace LumosLIB.Tools
+{
+    public static class ReflectionTools
+    {
+        public static bool isClassOrSubclass(this Type t, Type baseType)
+        {
+            return t != null && (t == baseType || t.IsSubclassOf(baseType));
+        }
+
+        public static bool inherritsType(this Type t, Type baseType)
+        {
+            return t != null && baseType.IsAssignableFrom(t) && t != baseType;
+        }
+
+        public static bool implementsInterface(this Type t, Type iface)
+        {
+            return t != null && t.GetInterfaces().Contains(iface);
+        }
+
+        public static bool hasEmptyPublicConstructor(this Type t, bool allowAbstract = false)
+        {
+            return t != null && (allowAbstract || !t.IsAbstract) && t.GetConstructor(Type.EmptyTypes) != null;
+        }
+
+        public static bool hasPublicConstructorWithTypes(this Type t, params Type[] types)
+        {
+            return t != null && t.GetConstructor(types) != null;
+        }
+
+        public static bool hasAttributeAttached<T>(this Type t) where T : Attribute
+        {
+            return t != null && t.GetCustomAttributes(typeof(T), true).Any();
+        }
+
+        public static T getAttribute<T>(this Type t) where T : Attribute
+        {
+            return t == null ? null : (T)t.GetCustomAttributes(typeof(T), true).FirstOrDefault();
+        }
+    }
+}
