@@ -43,7 +43,7 @@ namespace Lumos.GUI
 		/// </summary>
 		private ActionItemMetadata GetLiveViewActions(ActionItemMetadata root, int sort, string group)
 		{
-			var meta = new ActionItemMetadata("ActLiveView", ID, T._("Stage View"), KnownIcons.STAGE_VIEW, EActionItemDisplayType.Everything, sort, @group, root);
+			var meta = new ActionItemMetadata("ActLiveView", ID, T._("Stage View"), KnownIcons.STAGE_VIEW, EActionItemDisplayType.ALL, sort, @group, root);
 			var provided = LiveViewManager.getInstance().GetMenuActions(meta);
 			if (provided)
 			{
@@ -56,7 +56,7 @@ namespace Lumos.GUI
 
 		private ActionItemMetadata GetSceneListActions(ActionItemMetadata root, int sort, string group)
 		{
-			var meta = new ActionItemMetadata("ActSceneList", ID, T._("Cuelists"), KnownIcons.SCENELIST, EActionItemDisplayType.Everything, sort, @group, root);
+			var meta = new ActionItemMetadata("ActSceneList", ID, T._("Cuelists"), KnownIcons.SCENELIST, EActionItemDisplayType.ALL, sort, @group, root);
 			var provided = SceneListWindowManager.getInstance().GetMenuActions(meta);
 			if (provided)
 			{
@@ -68,7 +68,7 @@ namespace Lumos.GUI
 
 		private ActionItemMetadata GetSoftdeskActions(ActionItemMetadata root, int sort, string group)
 		{
-			var meta = new ActionItemMetadata("ActSoftdesk", ID, T._("Softdesk"), KnownIcons.SOFTDESK, EActionItemDisplayType.Everything, sort, @group, root);
+			var meta = new ActionItemMetadata("ActSoftdesk", ID, T._("Softdesk"), KnownIcons.SOFTDESK, EActionItemDisplayType.ALL, sort, @group, root);
 			var provided = SoftdeskManager.getInstance().GetMenuActions(meta);
 			if (provided)
 			{
@@ -86,7 +86,7 @@ namespace Lumos.GUI
 		{
 			// The caption is set by DisplayNameFunction and follows AddButtonDestination, so the
 			// display name passed here is null.
-			var store = new ActionItemMetadata("ActAddCue", ID, null, KnownIcons.CUE + "_add_16", EActionItemDisplayType.IconWithText, 0, "50_AddCue", null, Store_Action)
+			var store = new ActionItemMetadata("ActAddCue", ID, null, KnownIcons.CUE + "_add_16", EActionItemDisplayType.TOOL_STRIP, 0, "50_AddCue", null, Store_Action)
 			{
 				DisplayNameFunction = (() =>
 				{
@@ -126,9 +126,9 @@ namespace Lumos.GUI
 					}
 				})
 			};
-			store.AddSubAction(new ActionItemMetadata("ActAddToExecutor", ID, T._("Add to Executor"), null, EActionItemDisplayType.IconWithText, 0, "", store, StoreDestination_Action));
-			store.AddSubAction(new ActionItemMetadata("ActAddToOpenCueList", ID, T._("Add to Open Cuelist"), null, EActionItemDisplayType.IconWithText, 1, "", store, StoreDestination_Action));
-			var lists = new ActionItemMetadata("ActAddToCueList", ID, T._("Add to Cuelist"), null, EActionItemDisplayType.IconWithText, 2, "", store)
+			store.AddSubAction(new ActionItemMetadata("ActAddToExecutor", ID, T._("Add to Executor"), null, EActionItemDisplayType.TOOL_STRIP, 0, "", store, StoreDestination_Action));
+			store.AddSubAction(new ActionItemMetadata("ActAddToOpenCueList", ID, T._("Add to Open Cuelist"), null, EActionItemDisplayType.TOOL_STRIP, 1, "", store, StoreDestination_Action));
+			var lists = new ActionItemMetadata("ActAddToCueList", ID, T._("Add to Cuelist"), null, EActionItemDisplayType.TOOL_STRIP, 2, "", store)
 			{
 				CheckEnabledFunction = (o, s, t) => ConnectionManager.getInstance().Connected && ConnectionManager.getInstance().GuiSession.SceneLists.Any()
 			};
@@ -142,7 +142,7 @@ namespace Lumos.GUI
 				// again.
 				foreach (var l in ConnectionManager.getInstance().GuiSession.SceneLists.OrderBy(c=>c.Index).Take(8))
 				{
-					lists.AddSubAction(new ActionItemMetadata("ActAddToCueList#" + l.ID, ID, null, null, EActionItemDisplayType.IconWithText, index++, "", lists, StoreDestination_Action)
+					lists.AddSubAction(new ActionItemMetadata("ActAddToCueList#" + l.ID, ID, null, null, EActionItemDisplayType.TOOL_STRIP, index++, "", lists, StoreDestination_Action)
 					{
 						Tag = l.ID,
 						DisplayNameFunction = (()=>l.Name)
@@ -153,10 +153,10 @@ namespace Lumos.GUI
 
 			yield return store;
 			
-			store = new ActionItemMetadata("ActAddPreset", ID, T._("Add Preset"), KnownIcons.PRESET + "_add_16", EActionItemDisplayType.IconWithText, 1, "50_AddCue", null, StorePreset_Click);
+			store = new ActionItemMetadata("ActAddPreset", ID, T._("Add Preset"), KnownIcons.PRESET + "_add_16", EActionItemDisplayType.TOOL_STRIP, 1, "50_AddCue", null, StorePreset_Click);
 			yield return store;
 
-			var tmp = new ActionItemMetadata("ActUpdate", ID, T._("Update"), "refresh_16", EActionItemDisplayType.IconWithText, 2, "50_AddCue", null, Update_Click)
+			var tmp = new ActionItemMetadata("ActUpdate", ID, T._("Update"), "refresh_16", EActionItemDisplayType.TOOL_STRIP, 2, "50_AddCue", null, Update_Click)
 			{
 				CheckEnabledFunction = (o,s,t)=>
 				{
@@ -198,28 +198,28 @@ namespace Lumos.GUI
 			if (jev != null)
 				actions.Add(GetMenuAction(null, jev, int.MinValue, "20_Programmer"));
 
-			actions.Add(new ActionItemMetadata("ActHighlight", ID, T._("Highlight"), "flashlight_16", EActionItemDisplayType.IconWithText, 1, "30_HighlightBlackout", null, Highlight_Click, "Highlights the Selected Devices or DeviceGroups", "symefen3-highlight")
+			actions.Add(new ActionItemMetadata("ActHighlight", ID, T._("Highlight"), "flashlight_16", EActionItemDisplayType.TOOL_STRIP, 1, "30_HighlightBlackout", null, Highlight_Click, "Highlights the Selected Devices or DeviceGroups", "symefen3-highlight")
 			{
 				ItemCheckedFunction= ((o, s, t) => HighlightEnabled),
-				AutoRefresh = ERefreshFlags.DeviceManager
+				AutoRefresh = ERefreshFlags.CHECKED
 			});
 
-			actions.Add(new ActionItemMetadata("ActBlackout", ID, T._("Blackout"), null, EActionItemDisplayType.IconWithText, 2, "30_HighlightBlackout", null, Blackout_Click, "Turn off all lights", "symefen3-blackout")
+			actions.Add(new ActionItemMetadata("ActBlackout", ID, T._("Blackout"), null, EActionItemDisplayType.TOOL_STRIP, 2, "30_HighlightBlackout", null, Blackout_Click, "Turn off all lights", "symefen3-blackout")
 			{
 				IconKeyFunction = () => ConnectionManager.getInstance().Connected && ConnectionManager.getInstance().GuiSession.DeviceManager.Blackout ? "lightbulb_16" : "lightbulb_on_16",
 				ItemCheckedFunction= (o, s, t) => BlackoutEnabled,
-				AutoRefresh = ERefreshFlags.DeviceManager | ERefreshFlags.Project
+				AutoRefresh = ERefreshFlags.CHECKED | ERefreshFlags.UPDATE_IMAGE
 			});
 
-			actions.Add(new ActionItemMetadata("ActFreeze", ID, T._("Freeze"), "icecube_16", EActionItemDisplayType.IconWithText, 3, "30_HighlightBlackout", null, Freeze_Click, "Freeze the entire output.\nEx.\nProgrammer, Cuelists, ...", "symefen3-freeze")
+			actions.Add(new ActionItemMetadata("ActFreeze", ID, T._("Freeze"), "icecube_16", EActionItemDisplayType.TOOL_STRIP, 3, "30_HighlightBlackout", null, Freeze_Click, "Freeze the entire output.\nEx.\nProgrammer, Cuelists, ...", "symefen3-freeze")
 			{
 				ItemCheckedFunction= ((o, s, t) => FreezeEnabled),
-				AutoRefresh = ERefreshFlags.DeviceManager
+				AutoRefresh = ERefreshFlags.CHECKED
 			});
 
-			actions.Add(new ActionItemMetadata("ActStopAllCuelists", ID, T._("Stop all Cuelists"), "sign_stop_16", EActionItemDisplayType.IconWithText, 4, "30_HighlightBlackout", null, StopAllCuelists_Click, "Stops all cuelists", null));
+			actions.Add(new ActionItemMetadata("ActStopAllCuelists", ID, T._("Stop all Cuelists"), "sign_stop_16", EActionItemDisplayType.TOOL_STRIP, 4, "30_HighlightBlackout", null, StopAllCuelists_Click, "Stops all cuelists", null));
 
-			var fsp = new ActionItemMetadata("ActFog", ID, T._("Fog"), "fog_16", EActionItemDisplayType.IconWithText, 0, "40_SpecialFunctions", null, Fog_Click);
+			var fsp = new ActionItemMetadata("ActFog", ID, T._("Fog"), "fog_16", EActionItemDisplayType.TOOL_STRIP, 0, "40_SpecialFunctions", null, Fog_Click);
 			int bi = 0;
 			// One dropdown entry per fog state. The label comes from the state's
 			// ParameterDescriptionAttribute, or from the enum name when there is no translation.
@@ -228,7 +228,7 @@ namespace Lumos.GUI
 				var pda = EnumHelper.GetAttributeFromEnumValue<ParameterDescriptionAttribute>((Enum)sa);
 				string desc = T._(pda) ?? sa.ToString();
 
-				var a = new ActionItemMetadata("ActFog" + sa.ToString(), ID, desc, null, EActionItemDisplayType.Unknown, bi++, "Fog", fsp, FogDropdown_Change)
+				var a = new ActionItemMetadata("ActFog" + sa.ToString(), ID, desc, null, EActionItemDisplayType.NONE, bi++, "Fog", fsp, FogDropdown_Change)
 				{
 					Tag = sa
 				};
@@ -240,8 +240,8 @@ namespace Lumos.GUI
 			actions.Add(fsp);
 
 			// int.MaxValue keeps the desk lamp last in "40_SpecialFunctions".
-			var dlSP = new ActionItemMetadata("ActDeskLamp", ID, T._("DeskLamp"), "desklamp_16", EActionItemDisplayType.IconWithText, int.MaxValue, "40_SpecialFunctions", null, DeskLamp_Click);
-			ActionItemMetadata dl = new ActionItemMetadata("ActDeskLampSlider", ID, null, null, EActionItemDisplayType.SliderHorizontal, 0, "WindowManager", dlSP, DeskLampSlider_Change);
+			var dlSP = new ActionItemMetadata("ActDeskLamp", ID, T._("DeskLamp"), "desklamp_16", EActionItemDisplayType.TOOL_STRIP, int.MaxValue, "40_SpecialFunctions", null, DeskLamp_Click);
+			ActionItemMetadata dl = new ActionItemMetadata("ActDeskLampSlider", ID, null, null, EActionItemDisplayType.TRACK_BAR, 0, "WindowManager", dlSP, DeskLampSlider_Change);
 			dlSP.AddSubAction(dl);
 			dlSP.CheckDisplayFunction=((o, s, t) => _dss.IsAvailable);
 			actions.Add(dlSP);
@@ -262,13 +262,13 @@ namespace Lumos.GUI
 			// were hidden, so the oldest is leftmost.
 			foreach (var bw in GuiWindows.Where(c => c.MinimizeToStatusbar && (c.DockState == DockState.Hidden || c.DockState == DockState.Unknown)).OrderBy(c => c.LastHideTimestamp))
 			{
-				EActionItemDisplayType edt = EActionItemDisplayType.IconWithText;
+				EActionItemDisplayType edt = EActionItemDisplayType.STATUS_STRIP;
 				// Without MinimizeText the window title shows only as a tooltip, which keeps the
 				// status bar compact.
 				if (bw.MinimizeText == null)
-					edt |= EActionItemDisplayType.Tooltip;
+					edt |= EActionItemDisplayType.IMAGE_ONLY;
 				else
-					edt |= EActionItemDisplayType.Text;
+					edt |= EActionItemDisplayType.HORIZONTAL;
 
 				var meta = new ActionItemMetadata("ActShowWindowStatus/" + bw.WindowID, ID, bw.MinimizeText ?? bw.Text, bw.MinimizeIcon, edt, sortIndex++, "01_All", null, WindowOpen_Click)
 				{

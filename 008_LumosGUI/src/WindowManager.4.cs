@@ -67,7 +67,7 @@ namespace Lumos.GUI
 					// slow refresh never overlaps the next Elapsed tick on another thread pool
 					// thread.
 					_statusBarRefreshTimer.Enabled = false;
-					GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STATUS_CONTAINER_ID, ERefreshFlags.DISPLAY | ERefreshFlags.ENABLED | ERefreshFlags.META_DATA | ERefreshFlags.MODEL_DATA);
+					GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STATUS_CONTAINER_ID, ERefreshFlags.UPDATE_DISPLAY | ERefreshFlags.ENABLED | ERefreshFlags.UPDATE_NAME | ERefreshFlags.UPDATE_VALUE);
 				}
 				finally
 				{

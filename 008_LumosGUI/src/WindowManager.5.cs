@@ -297,12 +297,12 @@ namespace Lumos.GUI
             var context = new ProjectIOContext(filename);
             var task = loadProjectInKernel_Async(context);
 
-            using (var wt = new WaitScreen(T._("Loading project, please wait..."), task, 200, showProgress: true) { Picture = "FileCopy.gif" })
+            using (var wt = new WaitScreen(T._("Loading project, please wait..."), task, 200, true) { Picture = "FileCopy.gif" })
             {
                 // Progress is the percentage of the file copied so far, e.g. 5,000,000 of
                 // 20,000,000 bytes gives 25. BytesWritten is set to -1 once the copy ends, which
                 // makes the value negative.
-                wt.Wait("ProjectManager", "ProjectLoadStatus", (v, h) => { wt.Progress = (int)((100 * context.BytesWritten) / filesize); return context.Message; });
+                wt.Wait("ProjectManager", "ProjectLoadStatus", (out int? v, out string h) => { v = (int)((100 * context.BytesWritten) / filesize); h = context.Message; });
             }
             try
             {
@@ -565,11 +565,10 @@ namespace Lumos.GUI
                 var task = saveProjectInKernel_Async(context);
 
 
-                using (var wt = new WaitScreen(T._("Saving project, please wait..."), task, 200, showProgress: true) { Picture = "Compress.gif" })
+                using (var wt = new WaitScreen(T._("Saving project, please wait..."), task, 200, true) { Picture = "Compress.gif" })
                 {
-                    // Progress is computed against the project's metadata size, e.g. 3,000 of
-                    // 12,000 bytes read gives 25.
-                    wt.Wait("ProjectManager", "ProjectSaveStatus", (v, h) => { wt.Progress = (int)((100 * context.BytesRead) / ProjectManager.getInstance().CurrentProject.Metadata.Size); return context.Message; });
+                    // The save reports only a message (bytes saved so far), so the bar stays a marquee.
+                    wt.Wait("ProjectManager", "ProjectSaveStatus", (out int? v, out string h) => { v = null; h = context.Message; });
                 }
                 try
                 {

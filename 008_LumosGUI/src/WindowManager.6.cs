@@ -73,9 +73,10 @@ namespace Lumos.GUI
 			using (WaitScreen ws = new WaitScreen(T._("Saving project, please wait..."), task, 200, true))
 			{
 				ws.Picture = "Compress.gif";
-				ws.Wait("ProjectManager", "ProjectSaveStatus", delegate
+				ws.Wait("ProjectManager", "ProjectSaveStatus", delegate(out int? v, out string h)
 				{
-					return context.Message;
+					v = null;
+					h = context.Message;
 				});
 			}
 			try
@@ -202,7 +203,7 @@ namespace Lumos.GUI
             // position.
             ReassignRecentlyUsedIndex();
             OnActionsChanged();
-			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
+			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
 			// The list is written to the config on every change so it survives a restart.
 			saveWindowManagerConfig();
         }
@@ -320,8 +321,8 @@ namespace Lumos.GUI
 				}
 			}
 			OnActionsChanged();
-			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
-			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
+			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
 		}
 
 		void IGuiProjectManager.connectionClosing(LumosGUIIOContext context)
@@ -345,8 +346,8 @@ namespace Lumos.GUI
 			}
 
 			OnActionsChanged();
-			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
-			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
+			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
 		}
 
 		void IGuiProjectManager.loadProject(LumosGUIIOContext context)
@@ -360,8 +361,8 @@ namespace Lumos.GUI
 			}
 
 			OnActionsChanged();
-			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
-			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
+			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
 			// Dirty is cleared only when the context asks, after all windows have loaded.
 			if (context.ResetDirty)
 				Dirty = false;
@@ -389,8 +390,8 @@ namespace Lumos.GUI
 			}
 
 			OnActionsChanged();
-			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
-			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
+			GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
 		}
 
 		void IGuiProjectManager.saveProject(LumosGUIIOContext context)
@@ -462,7 +463,7 @@ namespace Lumos.GUI
             ProjectDDFDifferences frm = new ProjectDDFDifferences();
             if (frm.ShowDialog(MainFormWindow) == DialogResult.OK)
             {
-				GuiActionManager.getInstance().tryRefreshAction(MainForm.MAIN_MENU_CONTAINER_ID, ID, "ActProjectDDFDifferences", ERefreshFlags.Set);
+				GuiActionManager.getInstance().tryRefreshAction(MainForm.MAIN_MENU_CONTAINER_ID, ID, "ActProjectDDFDifferences", ERefreshFlags.ENABLED);
 			}
         }
 
@@ -581,7 +582,7 @@ namespace Lumos.GUI
 			MainFormWindow.initializeActionContainer();
 
             loadDefaultGuiWindows();
-            GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+            GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
 
 			initializeManager();
 
@@ -592,14 +593,14 @@ namespace Lumos.GUI
 			_dss.DeskLampAvailableChanged += (s, a) =>
 			{
 				OnActionsChanged();
-				GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+				GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
 			};
 
 			_fs.Enabled = true;
 			_fs.FogAvailableChanged += (s, a) =>
 			{	
 				OnActionsChanged();
-				GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+				GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
 			};
 
 
@@ -628,7 +629,7 @@ namespace Lumos.GUI
                 (node as LayoutNode).Layout.Dispose();
 
                 OnActionsChanged();
-				GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
+				GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
             }
         }
 

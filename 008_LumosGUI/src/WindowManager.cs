@@ -84,7 +84,7 @@ namespace Lumos.GUI
 
 
 
-		string IActionProvider.ID
+		public string ID
 		{
 			get { return "WindowManager"; }
 		}
@@ -111,7 +111,7 @@ namespace Lumos.GUI
 				// MenuType gets exactly one root, which the lookups below rely on.
 				if (menuType == MenuType.None) continue;
 
-				var root = new ActionItemMetadata("ActMainMenu/" + menuType.ToString(), ((IActionProvider)this).ID, I18n.T._(menuType.ToString()), displayType: EActionItemDisplayType.Menu, actionSortNumber: (int)menuType, group: "Menu");
+				var root = new ActionItemMetadata("ActMainMenu/" + menuType.ToString(), ((IActionProvider)this).ID, I18n.T._(menuType.ToString()), displayType: EActionItemDisplayType.MENU, sortOrder: (int)menuType, group: "Menu");
 
 				// The Connection root is hidden whenever the run manager reports no network.
 				if (menuType == MenuType.Connection) root.CheckDisplayFunction = (o, s, t) => !GuiRunManager.getInstance().NoNetwork;
@@ -144,7 +144,7 @@ namespace Lumos.GUI
 
 			//fixed actions
 			{
-				var settings = new ActionItemMetadata("ActShowSettings", ((IActionProvider)this).ID, I18n.T._("Settings"), "control_panel", EActionItemDisplayType.Menu, sortOrder: 0, group: int.MaxValue.ToString(), actionParent: rootMenus[MenuType.Settings], defaultClick: ApplicationSettingsOpen_Click);
+				var settings = new ActionItemMetadata("ActShowSettings", ((IActionProvider)this).ID, I18n.T._("Settings"), "control_panel", EActionItemDisplayType.MENU, sortOrder: 0, group: int.MaxValue.ToString(), actionParent: rootMenus[MenuType.Settings], defaultClick: ApplicationSettingsOpen_Click);
 				rootMenus[MenuType.Settings].AddSubAction(settings);
 			}
 
@@ -166,7 +166,7 @@ namespace Lumos.GUI
 			}
 
 			//layout actions
-			var layoutAction = new ActionItemMetadata("ActLayout", ((IActionProvider)this).ID, I18n.T._("Layout"), displayType: EActionItemDisplayType.Menu, sortOrder: 0, group: ((int)(EMenuGroups.Configuration)).ToString("d"), actionParent: rootMenus[MenuType.Settings]);
+			var layoutAction = new ActionItemMetadata("ActLayout", ((IActionProvider)this).ID, I18n.T._("Layout"), displayType: EActionItemDisplayType.MENU, sortOrder: 0, group: ((int)(EMenuGroups.Configuration)).ToString("d"), actionParent: rootMenus[MenuType.Settings]);
 			// The whole Layout submenu is disabled until a project is loaded.
 			layoutAction.CheckEnabledFunction = (o, s, t) => ProjectManager.getInstance().IsProjectLoaded;
 
@@ -191,7 +191,7 @@ namespace Lumos.GUI
 				// sorted by name with the shared string comparer.
 				int count = 3;
 				foreach (var layout in layoutBranch.AllLayouts.OrderBy(c => c.Name, CompareTools.StringComparer)) {
-					var loadLayout = new ActionItemMetadata("ActLoad/" + layout.Name, ((IActionProvider)this).ID, I18n.T._("Load {0}", layout.Name), displayType: EActionItemDisplayType.Menu, actionSortNumber: count++, group: "01_MenuUser", actionParent: layoutAction, defaultClick: this.loadLayout);
+					var loadLayout = new ActionItemMetadata("ActLoad/" + layout.Name, ((IActionProvider)this).ID, I18n.T._("Load {0}", layout.Name), displayType: EActionItemDisplayType.MENU, actionSortNumber: count++, group: "01_MenuUser", actionParent: layoutAction, defaultClick: this.loadLayout);
 					// The display name is recomputed on demand so the text follows the current
 					// language.
 					loadLayout.DisplayNameFunction = () => I18n.T._("Load {0}", layout.Name);
@@ -203,10 +203,10 @@ namespace Lumos.GUI
 			}
 
 			//project actions
-			rootMenus[MenuType.File].AddSubAction(new ActionItemMetadata("ActNewProject", ((IActionProvider)this).ID, I18n.T._("New Project"), "document_new_16", displayType: EActionItemDisplayType.Menu, sortOrder: 1, group: "01_Menu_NewLoad", actionParent: rootMenus[MenuType.File], defaultClick: this.newProjectInKernel_Click));
-			rootMenus[MenuType.File].AddSubAction(new ActionItemMetadata("ActLoadProject", ((IActionProvider)this).ID, I18n.T._("Load Project"), "folder_out_16", displayType: EActionItemDisplayType.Menu, sortOrder: 2, group: "01_Menu_NewLoad", actionParent: rootMenus[MenuType.File], defaultClick: this.loadProjectInKernel_Click));
+			rootMenus[MenuType.File].AddSubAction(new ActionItemMetadata("ActNewProject", ((IActionProvider)this).ID, I18n.T._("New Project"), "document_new_16", displayType: EActionItemDisplayType.MENU, sortOrder: 1, group: "01_Menu_NewLoad", actionParent: rootMenus[MenuType.File], defaultClick: this.newProjectInKernel_Click));
+			rootMenus[MenuType.File].AddSubAction(new ActionItemMetadata("ActLoadProject", ((IActionProvider)this).ID, I18n.T._("Load Project"), "folder_out_16", displayType: EActionItemDisplayType.MENU, sortOrder: 2, group: "01_Menu_NewLoad", actionParent: rootMenus[MenuType.File], defaultClick: this.loadProjectInKernel_Click));
 			{
-				var action = new ActionItemMetadata("ActCloseProject", ((IActionProvider)this).ID, I18n.T._("Close Project"), displayType: EActionItemDisplayType.Menu, sortOrder: 3, group: "03_Menu_Close", actionParent: rootMenus[MenuType.File], defaultClick: this.closeProjectInKernel_Click);
+				var action = new ActionItemMetadata("ActCloseProject", ((IActionProvider)this).ID, I18n.T._("Close Project"), displayType: EActionItemDisplayType.MENU, sortOrder: 3, group: "03_Menu_Close", actionParent: rootMenus[MenuType.File], defaultClick: this.closeProjectInKernel_Click);
 				// Closing needs a live kernel connection and a loaded project that is not already
 				// closing.
 				action.CheckEnabledFunction = (o, s, t) => ConnectionManager.getInstance().ConnectionState == EConnectionState.CONNECTED && ProjectManager.getInstance().IsProjectLoadedNonClosing;
@@ -216,13 +216,13 @@ namespace Lumos.GUI
 			rootMenus[MenuType.File].AddSubAction(this.GetSaveAction(rootMenus[MenuType.File]));
 
 			{
-				var action = new ActionItemMetadata("ActSaveProjectAs", ((IActionProvider)this).ID, I18n.T._("Save Project As..."), "save_as_16", displayType: EActionItemDisplayType.Menu, sortOrder: 5, group: "02_Menu_Save", actionParent: rootMenus[MenuType.File], defaultClick: () => { this.saveProjectAsInKernel_Click(); });
+				var action = new ActionItemMetadata("ActSaveProjectAs", ((IActionProvider)this).ID, I18n.T._("Save Project As..."), "save_as_16", displayType: EActionItemDisplayType.MENU, sortOrder: 5, group: "02_Menu_Save", actionParent: rootMenus[MenuType.File], defaultClick: () => { this.saveProjectAsInKernel_Click(); });
 				action.CheckEnabledFunction = (o, s, t) => ConnectionManager.getInstance().ConnectionState == EConnectionState.CONNECTED && ProjectManager.getInstance().IsProjectLoadedNonClosing;
 				rootMenus[MenuType.File].AddSubAction(action);
 			}
 
 			{
-				var recentlyUsedDefault = new ActionItemMetadata("ActRecentlyUsed", ((IActionProvider)this).ID, I18n.T._("Recently Used..."), displayType: EActionItemDisplayType.Menu, sortOrder: 0, group: "04_RecentlyUsed", actionParent: rootMenus[MenuType.File]);
+				var recentlyUsedDefault = new ActionItemMetadata("ActRecentlyUsed", ((IActionProvider)this).ID, I18n.T._("Recently Used..."), displayType: EActionItemDisplayType.MENU, sortOrder: 0, group: "04_RecentlyUsed", actionParent: rootMenus[MenuType.File]);
 				// The submenu stays disabled while the recently used list is empty; it is still
 				// added so its place in the File menu is kept.
 				recentlyUsedDefault.CheckEnabledFunction = (o, s, t) => _recentlyUsedFiles.Count > 0;
@@ -237,7 +237,7 @@ namespace Lumos.GUI
 				foreach (var f in _recentlyUsedFiles) {
 					// The action ID includes the file name, so two entries with the same file name
 					// would share an ID.
-					var fileItem = new ActionItemMetadata("ActLoadRecentlyUsed/" + f.Filename, ((IActionProvider)this).ID, f.ToString(), displayType: EActionItemDisplayType.Menu, actionSortNumber: i++, group: "RecentlyUsed", actionParent: recentlyUsed, defaultClick: this.loadRecentlyUsed_Click);
+					var fileItem = new ActionItemMetadata("ActLoadRecentlyUsed/" + f.Filename, ((IActionProvider)this).ID, f.ToString(), displayType: EActionItemDisplayType.MENU, actionSortNumber: i++, group: "RecentlyUsed", actionParent: recentlyUsed, defaultClick: this.loadRecentlyUsed_Click);
 					fileItem.Tag = f;
 					recentlyUsed.AddSubAction(fileItem);
 				}
@@ -246,7 +246,7 @@ namespace Lumos.GUI
 			{
 				// The group is built from int.MaxValue - 1 so it names a group that sits near the
 				// end of the File menu, ahead of the Exit group built from int.MaxValue.
-				var action = new ActionItemMetadata("ActProjectDDFDifferences", ((IActionProvider)this).ID, I18n.T._("Project DDFs"), displayType: EActionItemDisplayType.Menu, sortOrder: 6, group: "" + (int.MaxValue - 1) + "_Menu_Prop", actionParent: rootMenus[MenuType.File], defaultClick: this.setProjectDDFsClick);
+				var action = new ActionItemMetadata("ActProjectDDFDifferences", ((IActionProvider)this).ID, I18n.T._("Project DDFs"), displayType: EActionItemDisplayType.MENU, sortOrder: 6, group: "" + (int.MaxValue - 1) + "_Menu_Prop", actionParent: rootMenus[MenuType.File], defaultClick: this.setProjectDDFsClick);
 				// Enabled only when connected, a project is loaded and not closing, and the kernel
 				// reports at least one DDF resource difference.
 				action.CheckEnabledFunction = (o, s, t) => ConnectionManager.getInstance().Connected && ProjectManager.getInstance().IsProjectLoadedNonClosing && ResourceManager.getInstance().diffResources(EResourceDataType.DDF, true).NotEmpty();
@@ -254,55 +254,55 @@ namespace Lumos.GUI
 			}
 
 			{
-				var action = new ActionItemMetadata("ActProjectProperties", ((IActionProvider)this).ID, I18n.T._("Properties"), "preferences_16", displayType: EActionItemDisplayType.Menu, sortOrder: 7, group: "" + (int.MaxValue - 1) + "_Menu_Prop", actionParent: rootMenus[MenuType.File], defaultClick: this.setProjectPropertiesClick);
+				var action = new ActionItemMetadata("ActProjectProperties", ((IActionProvider)this).ID, I18n.T._("Properties"), "preferences_16", displayType: EActionItemDisplayType.MENU, sortOrder: 7, group: "" + (int.MaxValue - 1) + "_Menu_Prop", actionParent: rootMenus[MenuType.File], defaultClick: this.setProjectPropertiesClick);
 				action.CheckEnabledFunction = (o, s, t) => ConnectionManager.getInstance().Connected;
 				rootMenus[MenuType.File].AddSubAction(action);
 			}
 
-			rootMenus[MenuType.File].AddSubAction(new ActionItemMetadata("ActExitProgramm", ((IActionProvider)this).ID, I18n.T._("Exit Programm"), displayType: EActionItemDisplayType.Menu, sortOrder: 8, group: "" + (int.MaxValue) + "_Menu_Exit", actionParent: rootMenus[MenuType.File], defaultClick: this.exitProgrammClick));
+			rootMenus[MenuType.File].AddSubAction(new ActionItemMetadata("ActExitProgramm", ((IActionProvider)this).ID, I18n.T._("Exit Programm"), displayType: EActionItemDisplayType.MENU, sortOrder: 8, group: "" + (int.MaxValue) + "_Menu_Exit", actionParent: rootMenus[MenuType.File], defaultClick: this.exitProgrammClick));
 
 
 			//Connection
 			ConnectionManager.getInstance().GetConnectionActions(rootMenus[MenuType.Connection]);
 
 
-			rootMenus[MenuType.Help].AddSubAction(new ActionItemMetadata("ActToggleFullscreen", ((IActionProvider)this).ID, I18n.T._("Toggle Fullscreen"), null, 122, displayType: EActionItemDisplayType.Menu, sortOrder: 400, group: "" + int.MaxValue + "_Info", actionParent: rootMenus[MenuType.Help], defaultClick: this.ToggleFullscreen_Click));
+			rootMenus[MenuType.Help].AddSubAction(new ActionItemMetadata("ActToggleFullscreen", ((IActionProvider)this).ID, I18n.T._("Toggle Fullscreen"), null, 122, displayType: EActionItemDisplayType.MENU, sortOrder: 400, group: "" + int.MaxValue + "_Info", actionParent: rootMenus[MenuType.Help], defaultClick: this.ToggleFullscreen_Click));
 
-			rootMenus[MenuType.Help].AddSubAction(new ActionItemMetadata("ActShowInfo", ((IActionProvider)this).ID, I18n.T._("Info"), "information_16", displayType: EActionItemDisplayType.Menu, sortOrder: int.MaxValue, group: "" + int.MaxValue + "_Info", actionParent: rootMenus[MenuType.Help], defaultClick: this.Info_Click));
+			rootMenus[MenuType.Help].AddSubAction(new ActionItemMetadata("ActShowInfo", ((IActionProvider)this).ID, I18n.T._("Info"), "information_16", displayType: EActionItemDisplayType.MENU, sortOrder: int.MaxValue, group: "" + int.MaxValue + "_Info", actionParent: rootMenus[MenuType.Help], defaultClick: this.Info_Click));
 
 			{
-				var action = new ActionItemMetadata("ActShowKernel", ((IActionProvider)this).ID, I18n.T._("Show Kernel"), displayType: EActionItemDisplayType.Menu, sortOrder: 200, group: "" + int.MaxValue + "_Info", actionParent: rootMenus[MenuType.Help], defaultClick: this.ShowServer_Click);
+				var action = new ActionItemMetadata("ActShowKernel", ((IActionProvider)this).ID, I18n.T._("Show Kernel"), displayType: EActionItemDisplayType.MENU, sortOrder: 200, group: "" + int.MaxValue + "_Info", actionParent: rootMenus[MenuType.Help], defaultClick: this.ShowServer_Click);
 				action.CheckEnabledFunction = (o, s, t) => ConnectionManager.getInstance().Connected;
 				rootMenus[MenuType.Help].AddSubAction(action);
 			}
 
 
-			var logs = new ActionItemMetadata("MenuLogs", ((IActionProvider)this).ID, I18n.T._("Logfiles"), null, displayType: EActionItemDisplayType.Menu, sortOrder: 100, group: "" + int.MaxValue + "_Info", actionParent: rootMenus[MenuType.Help]);
+			var logs = new ActionItemMetadata("MenuLogs", ((IActionProvider)this).ID, I18n.T._("Logfiles"), null, displayType: EActionItemDisplayType.MENU, sortOrder: 100, group: "" + int.MaxValue + "_Info", actionParent: rootMenus[MenuType.Help]);
 			rootMenus[MenuType.Help].AddSubAction(logs);
 
 			{
-				logs.AddSubAction(new ActionItemMetadata("ActOpenKernelLog", ((IActionProvider)this).ID, I18n.T._("Open Kernel Logfile"), displayType: EActionItemDisplayType.Menu, sortOrder: 0, group: "Logs", actionParent: logs, defaultClick: this.OpenKernelLog_Click) {
+				logs.AddSubAction(new ActionItemMetadata("ActOpenKernelLog", ((IActionProvider)this).ID, I18n.T._("Open Kernel Logfile"), displayType: EActionItemDisplayType.MENU, sortOrder: 0, group: "Logs", actionParent: logs, defaultClick: this.OpenKernelLog_Click) {
 					CheckEnabledFunction = (o, s, t) => ConnectionManager.getInstance().Connected
 				});
 			}
-			logs.AddSubAction(new ActionItemMetadata("ActOpenGUILog", ((IActionProvider)this).ID, I18n.T._("Open GUI Logfile"), displayType: EActionItemDisplayType.Menu, sortOrder: 5, group: "Logs", actionParent: logs, defaultClick: this.OpenGUILog_Click));
+			logs.AddSubAction(new ActionItemMetadata("ActOpenGUILog", ((IActionProvider)this).ID, I18n.T._("Open GUI Logfile"), displayType: EActionItemDisplayType.MENU, sortOrder: 5, group: "Logs", actionParent: logs, defaultClick: this.OpenGUILog_Click));
 
-			logs.AddSubAction(new ActionItemMetadata("ActExportLogs", ((IActionProvider)this).ID, I18n.T._("Export Logfiles"), displayType: EActionItemDisplayType.Menu, sortOrder: 10, group: "Logs", actionParent: logs, defaultClick: this.ExportLogs_Click));
+			logs.AddSubAction(new ActionItemMetadata("ActExportLogs", ((IActionProvider)this).ID, I18n.T._("Export Logfiles"), displayType: EActionItemDisplayType.MENU, sortOrder: 10, group: "Logs", actionParent: logs, defaultClick: this.ExportLogs_Click));
 
 			//Screenshot
 			if (GuiRunManager.getInstance().IsDebug)
-				rootMenus[MenuType.Help].AddSubAction(new ActionItemMetadata("ActPrintScreenshots", ((IActionProvider)this).ID, "Save Screenshots", displayType: EActionItemDisplayType.Menu, sortOrder: int.MaxValue - 1, group: "17_Screenshots", actionParent: rootMenus[MenuType.Help], defaultClick: this.PrintScreenshots_Click));
+				rootMenus[MenuType.Help].AddSubAction(new ActionItemMetadata("ActPrintScreenshots", ((IActionProvider)this).ID, "Save Screenshots", displayType: EActionItemDisplayType.MENU, sortOrder: int.MaxValue - 1, group: "17_Screenshots", actionParent: rootMenus[MenuType.Help], defaultClick: this.PrintScreenshots_Click));
 
 			// The battery item is sorted one past the highest root-menu sort number, so it lands
 			// after every root menu; root sort numbers are the MenuType values cast to int.
 			menuSortNumber = rootMenus.Values.Max(c => c.ActionSortNumber);
-			var powerState = new ActionItemMetadata("ActPowerState", ((IActionProvider)this).ID, null, null, EActionItemDisplayType.ComboBoxWithIcon, sortOrder: menuSortNumber + 1, group: "Menu");
+			var powerState = new ActionItemMetadata("ActPowerState", ((IActionProvider)this).ID, null, null, EActionItemDisplayType.MENU_STRIP | EActionItemDisplayType.COMBOBOX, sortOrder: menuSortNumber + 1, group: "Menu");
 			powerState.DisplayNameFunction = GetBatteryState_Text;
 			powerState.IconKeyFunction = GetBatteryState_Icon;
 			powerState.CheckDisplayFunction = (a, s, t) => GetBatteryState_Visible();
-			// The battery item refreshes on several triggers, including a task, so its text and
-			// icon track the power state while the menu is open.
-			powerState.AutoRefresh = ERefreshFlags.BoundProperty | ERefreshFlags.OnSelect | ERefreshFlags.OnValueChanged | ERefreshFlags.Task;
+			// The refresh timer re-reads the battery item's text and icon every tick, so they
+			// track the power state.
+			powerState.AutoRefresh = ERefreshFlags.UPDATE_NAME | ERefreshFlags.UPDATE_IMAGE;
 			powerState.AddDefaultContainers(new string[] { MainForm.MAIN_MENU_CONTAINER_ID });
 
 			// The battery item is placed first in the sequence, but its position in the menu bar
@@ -316,14 +316,14 @@ namespace Lumos.GUI
 		{
 			// The window ID forms both the action ID and the Tag, so WindowOpen_Click can find the
 			// window to show.
-			var result = new ActionItemMetadata("ActShowWindow/" + window.WindowID, ((IActionProvider)this).ID, window.Text, window.MenuIconKey, group: group, actionSortNumber: sort, displayType: EActionItemDisplayType.CellWithIcon, actionParent: root, defaultClick: WindowOpen_Click);
+			var result = new ActionItemMetadata("ActShowWindow/" + window.WindowID, ((IActionProvider)this).ID, window.Text, window.MenuIconKey, group: group, actionSortNumber: sort, displayType: EActionItemDisplayType.MENU, actionParent: root, defaultClick: WindowOpen_Click);
 			result.Tag = window.WindowID;
 			return result;
 		}
 
 		private ActionItemMetadata GetSaveAction(ActionItemMetadata root)
 		{
-			var result = new ActionItemMetadata("ActSaveProject", ((IActionProvider)this).ID, I18n.T._("Save Project"), "floppy_disk_16", displayType: EActionItemDisplayType.CellWithIcon, sortOrder: 4, group: "02_Menu_Save", actionParent: root, defaultClick: () => { saveProjectInKernel_Click(); });
+			var result = new ActionItemMetadata("ActSaveProject", ((IActionProvider)this).ID, I18n.T._("Save Project"), "floppy_disk_16", displayType: EActionItemDisplayType.MENU, sortOrder: 4, group: "02_Menu_Save", actionParent: root, defaultClick: () => { saveProjectInKernel_Click(); });
 			result.CheckEnabledFunction = (o, s, t) => ConnectionManager.getInstance().ConnectionState == EConnectionState.CONNECTED && ProjectManager.getInstance().IsProjectLoadedNonClosing;
 			return result;
 		}

@@ -12,7 +12,8 @@ namespace LumosControls.Controls
 	/// Draws the curves of an effect (value over one effect period, left to right) over a background
 	/// that shows what the value means for the property (<see cref="BackgroundStyle"/>). The *Start
 	/// and Amplitude functions give, per fanned device index, the value the effect starts from and
-	/// its amplitude; the backgrounds use those of device 0.
+	/// its amplitude; the colour backgrounds use HueStart, SaturationStart, ValueStart and
+	/// Amplitude1 of device 0 (DefaultStart and Amplitude2 are kept, not drawn).
 	/// </summary>
 	public class EffectOszillograph : Control
 	{
@@ -58,13 +59,12 @@ namespace LumosControls.Controls
 		/// <summary>The curves drawn, one per device, each running from 0 to 1 (bottom to top).</summary>
 		public IList<double[]> Curves { get { return curves.AsReadOnly(); } }
 
-		/// <summary>The devices the effect is fanned over (the kernel's list of IDs); only their number is used.</summary>
+		/// <summary>The devices the effect is fanned over (the kernel's list of IDs), as last given; the graph itself comes from <see cref="DrawGraph"/>.</summary>
 		public object FannedChildren { get; private set; }
 
 		public void SetFannedChildren(object children)
 		{
 			FannedChildren = children;
-			Invalidate();
 		}
 
 		public void ClearGraph()

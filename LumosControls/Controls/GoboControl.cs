@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using LumosLIB.Kernel.Scene.Fanning;
 using org.symefen.lumos.Kernel.PropertyType;
@@ -41,12 +42,13 @@ namespace LumosControls.Controls
 		public event EventHandler<NumericFannedEventArgs> RotationChanged;
 		public event EventHandler<NumericFannedEventArgs> IndexChanged;
 
-		public NumericFannedSlider RotationSlider { get { return rotation; } }
-		public NumericFannedSlider IndexSlider { get { return index; } }
 		public IEnumerable<Button> GoboButtons { get { foreach (Control c in gobos.Controls) if (c is Button) yield return (Button)c; } }
 
-		/// <summary>Replaces the gobo buttons; each shows the gobo's caption.</summary>
-		public void LoadGobos(IEnumerable<Gobo> list, IGUIResourceManager resources)
+		/// <summary>
+		/// Replaces the gobo buttons; each shows the gobo's caption and, when
+		/// <paramref name="resources"/> holds its image, the picture.
+		/// </summary>
+		public void LoadGobos(IEnumerable<Gobo> list, IResourceManager resources)
 		{
 			gobos.SuspendLayout();
 			foreach (Control old in gobos.Controls)
@@ -56,10 +58,34 @@ namespace LumosControls.Controls
 				if (gobo == null)
 					continue;
 				var button = new Button { Size = new Size(64, 64), Text = gobo.ToString(), Tag = gobo, Margin = new Padding(2) };
+				var image = LoadImage(gobo, resources);
+				if (image != null) {
+					button.Image = image;
+					button.TextImageRelation = TextImageRelation.ImageAboveText;
+				}
 				button.Click += (s, e) => GoboPressed?.Invoke(this, new GoboEventArgs((Gobo)((Control)s).Tag));
 				gobos.Controls.Add(button);
 			}
 			gobos.ResumeLayout(true);
+		}
+
+		/// <summary>The gobo's picture scaled to 40x40, or null when there is none.</summary>
+		private static Image LoadImage(Gobo gobo, IResourceManager resources)
+		{
+			if (resources == null || string.IsNullOrEmpty(gobo.ImageFile))
+				return null;
+			try {
+				if (!resources.existsResource(EResourceDataType.IMAGE_DATA, gobo.ImageFile))
+					return null;
+				var data = resources.loadResource(EResourceDataType.IMAGE_DATA, gobo.ImageFile);
+				if (data == null)
+					return null;
+				using (var stream = new MemoryStream(data))
+				using (var picture = Image.FromStream(stream))
+					return new Bitmap(picture, new Size(40, 40));
+			} catch (ArgumentException) {
+				return null;
+			}
 		}
 
 		public void ConfigureRotation(NumericFannedValue value, double? lower, double? upper)

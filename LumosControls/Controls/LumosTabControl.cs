@@ -7,8 +7,6 @@ namespace LumosControls.Controls
 	{
 		private int updateDepth;
 
-		public bool IsUpdating { get { return updateDepth > 0; } }
-
 		public void BeginUpdate()
 		{
 			if (updateDepth++ == 0)

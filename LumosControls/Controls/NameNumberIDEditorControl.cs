@@ -45,8 +45,6 @@ namespace LumosControls.Controls
 
 		public event EventHandler ValuesChanged;
 
-		public ListView List { get { return list; } }
-
 		/// <summary>The ID of the selected item; setting it (an ID, name or number) selects that item.</summary>
 		public object Value
 		{

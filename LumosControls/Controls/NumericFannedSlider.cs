@@ -26,8 +26,6 @@ namespace LumosControls.Controls
 		public event EventHandler<NumericFannedEventArgs> ValueChanged;
 
 		public NumericFannedValue Value { get { return value; } }
-		public double Lower { get { return lower; } }
-		public double Upper { get { return upper; } }
 
 		/// <summary>The slider position: the first fanning value, or the lower bound without a value.</summary>
 		public double Position

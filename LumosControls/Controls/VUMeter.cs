@@ -37,8 +37,8 @@ namespace LumosControls.Controls
 			set { this.value = value; Redraw(); }
 		}
 
-		public double ScaleMin { get { return AllLabels().DefaultIfEmpty(0d).Min(); } }
-		public double ScaleMax { get { var max = AllLabels().DefaultIfEmpty(1d).Max(); return max > ScaleMin ? max : ScaleMin + 1d; } }
+		private double ScaleMin { get { return AllLabels().DefaultIfEmpty(0d).Min(); } }
+		private double ScaleMax { get { var max = AllLabels().DefaultIfEmpty(1d).Max(); return max > ScaleMin ? max : ScaleMin + 1d; } }
 
 		private double[] AllLabels()
 		{
@@ -57,7 +57,7 @@ namespace LumosControls.Controls
 		}
 
 		/// <summary>Needle angle in degrees (180 = left end, 0 = right end) for a scale value, clamped to the scale.</summary>
-		public double AngleOf(double v)
+		private double AngleOf(double v)
 		{
 			double min = ScaleMin, max = ScaleMax;
 			double t = Math.Max(0d, Math.Min(1d, (v - min) / (max - min)));

@@ -42,6 +42,10 @@ namespace LumosControls.FanningControls
 				var row = new EnumColorControl { Dock = DockStyle.Bottom, Height = 40, WrapContents = false };
 				row.ButtonSize = new Size(28, 28);
 				row.LoadColors(wheel.Colors);
+				// the wheel's current colour gets a thick frame
+				foreach (var button in row.Controls.OfType<Button>())
+					if (wheel.Selected != null && button.Tag is EnumColor && ((EnumColor)button.Tag).ID == wheel.Selected.ID)
+						button.FlatAppearance.BorderSize = 3;
 				row.ColorPressed += (s, e) => picker.CurrentColor = e.Color.ColorColor;
 				Controls.Add(row);
 				Height += row.Height;

@@ -7,7 +7,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.Remoting;
 using org.symefen.lumos.Kernel.Command;
+using org.symefen.lumos.Kernel.Devices;
+using org.symefen.lumos.Kernel.Electricity;
 using org.symefen.lumos.Kernel.Exceptions;
+using org.symefen.lumos.Kernel.GUISession;
+using org.symefen.lumos.Kernel.HAL.Lists;
+using org.symefen.lumos.Kernel.Settings;
 
 namespace Lumos.Kernel.StandIn
 {
@@ -16,6 +21,10 @@ namespace Lumos.Kernel.StandIn
         public const string KERNEL_PROVIDER = "Kernel";
         private const int DEFAULT_TIMEOUT_MS = 10000;
         private const int PROJECT_IO_TIMEOUT_MS = 300000;
+        // lookup paths that end in a name (the GUI's SessionFacade, InputManager)
+        private const string APPLICATION_DEFAULT_CONFIGURATION = "/DefaultConfigurationManager/Application/";
+        private const string PROJECT_DEFAULT_CONFIGURATION = "/DefaultConfigurationManager/Project/";
+        private const string SESSION = "/Session/";
 
         /// <summary>The messages the stand-in sends, by producer.</summary>
         public static readonly Dictionary<string, string[]> MessagesByProducer = new Dictionary<string, string[]>
@@ -23,7 +32,9 @@ namespace Lumos.Kernel.StandIn
             { "SessionManager", new[] { "OnSessionRegistered", "OnSessionDeregistered" } },
             { "CacheManager", new[] { KernelProjectManager.FQN, KernelProject.PROJECT_FQN } },
             { "ProjectManager", new[] { "ProjectLoadStatus", "ProjectSaveStatus" } },
-            { "SettingsManager", new[] { "OnSettingChangedMsg" } }
+            { "SettingsManager", new[] { "OnSettingChangedMsg" } },
+            { KernelInputLayerManager.PRODUCER, new[] { KernelInputLayerManager.CHANNEL_CHANGED, KernelInputLayerManager.INFORM_REQUIRED } },
+            { KernelInputManager.PRODUCER, new[] { KernelInputManager.SINK_CHANGED } }
         };
 
         private readonly KernelServer server;
@@ -53,6 +64,13 @@ namespace Lumos.Kernel.StandIn
                     case "closeProject":
                         return new KernelCommand(name, PROJECT_IO_TIMEOUT_MS, false, Params("sessionName", typeof(string)),
                             p => pm.CloseProject(Arg<string>(p, 0)));
+                    case "closeSession":
+                        return new KernelCommand(name, DEFAULT_TIMEOUT_MS, false, Params("sessionName", typeof(string)),
+                            p => server.CloseSession(Arg<string>(p, 0)));
+                    case "transportData":
+                        return new KernelCommand(name, DEFAULT_TIMEOUT_MS, true,
+                            Params("data", typeof(byte[]), "transportType", typeof(ESessionDataTransportType), "sourceSession", typeof(string), "destSessions", typeof(string[])),
+                            p => { TransportData(Arg<byte[]>(p, 0), Arg<string>(p, 2), p.Length > 3 ? p[3] as string[] : null); return null; });
                 }
             }
             server.Log("Session {0} asked for the unknown command {1}/{2}", session.Name, providerID, name);
@@ -62,39 +80,143 @@ namespace Lumos.Kernel.StandIn
             });
         }
 
+        /// <summary>A lookup of <paramref name="path"/>; with a null path the path is the first parameter of execute.</summary>
         public ICommand GetLookup(KernelSession session, string path)
         {
-            Func<object> lookup = FindLookup(path ?? string.Empty);
-            if (lookup == null)
-            {
-                server.Log("Session {0} looked up the unknown path {1}", session.Name, path);
-                lookup = () => { throw new NotRegisteredException("The kernel stand-in has nothing under " + path); };
-            }
-            return new KernelCommand(path, DEFAULT_TIMEOUT_MS, false, new CommandParameterList(), p => lookup());
+            if (path == null)
+                return new KernelCommand("lookup", DEFAULT_TIMEOUT_MS, false, Params("path", typeof(string)),
+                    p => Lookup(session, Arg<string>(p, 0), p.Skip(1).ToArray()));
+            return new KernelCommand(path, DEFAULT_TIMEOUT_MS, false, new CommandParameterList(), p => Lookup(session, path, p));
         }
 
-        private Func<object> FindLookup(string path)
+        private object Lookup(KernelSession session, string path, object[] parameters)
         {
-            switch (path)
+            switch (path ?? string.Empty)
             {
                 case "/ProjectManager":
-                    return () => server.ProjectManager;
+                    return server.ProjectManager;
                 case "/Project":
-                    return () => server.ProjectManager.CurrentProject;
+                    return server.ProjectManager.CurrentProject;
                 case "/SettingsManager":
-                    return () => server.SettingsManager;
+                    return server.SettingsManager;
                 case "/ResourceManager":
-                    return () => server.ResourceManager;
+                    return server.ResourceManager;
                 case "/KernelPluginManager":
-                    return () => server.PluginManager;
+                    return server.PluginManager;
+                case "/SessionManager/SessionCount":
+                    return server.GetSessionsCount(parameters.Length > 0 && parameters[0] is bool && (bool)parameters[0]);
+                case "/SessionManager/Sessions":
+                    return server.Sessions.Cast<IGUISession>().ToArray();
                 // The stand-in has no fanned values: no containers and no operators.
                 case "/FannedValueManager/Containers":
                 case "/FannedValueManager/ContainerTypes":
-                    return () => new ReadOnlyCollection<Type>(new Type[0]);
+                    return new ReadOnlyCollection<Type>(new Type[0]);
                 case "/FannedValueManager/Operators":
-                    return () => new ReadOnlyCollection<string>(new string[0]);
+                    return new ReadOnlyCollection<string>(new string[0]);
+                // The in-memory project holds no scene lists, presets, executors or timecodes.
+                case "/SceneListManager/SceneLists":
+                case "/SceneListManager/SceneListGroups":
+                case "/PresetManager/Presets":
+                case "/ExecutorManager/Executors":
+                case "/ExecutorManager/ExecutorPages":
+                case "/TimecodeManager/Timecodes":
+                    if (server.ProjectManager.CurrentProject == null)
+                        return null;
+                    return new object[0];
+                case "/InputLayerManager":
+                    return server.InputLayerManager;
+                case "/InputManager":
+                    return server.InputManager;
+                case "/DeviceManager":
+                    return server.DeviceManager;
+                case "/SceneListManager":
+                    return server.SceneListManager;
+                case "/KernelMonitoringManager":
+                    return server.MonitoringManager;
+                // The stand-in sends no DMX values.
+                case "/KernelMonitoringManager/DMXValuesPerSecond":
+                    return 0;
+                case "/LogManager/Logs":
+                    return server.LogEntries;
+                // No item lists and no power sources.
+                case "/ItemList":
+                    return new ReadOnlyCollection<IGUIItemList>(new IGUIItemList[0]);
+                case "/Electricity/PowerSources":
+                    return new PowerSource[0];
             }
-            return null;
+            object found;
+            if (TryLookupBelow(path, parameters, out found))
+                return found;
+            server.Log("Session {0} looked up the unknown path {1}", session.Name, path);
+            throw new NotRegisteredException("The kernel stand-in has nothing under " + path);
+        }
+
+        /// <summary>The paths that end in a name: input sources and sinks, a session's state, default configurations.</summary>
+        private bool TryLookupBelow(string path, object[] parameters, out object found)
+        {
+            found = null;
+            string rest;
+            if (After(path, "/Source/", out rest))
+                found = server.InputManager.GetSource(rest);
+            else if (After(path, "/Sink/", out rest))
+                found = server.InputManager.GetSink(rest);
+            else if (After(path, APPLICATION_DEFAULT_CONFIGURATION, out rest))
+                found = new KernelDefaultConfiguration(path, rest, ESettingsType.APPLICATION);
+            else if (After(path, PROJECT_DEFAULT_CONFIGURATION, out rest))
+                found = server.ProjectManager.CurrentProject == null ? null : new KernelDefaultConfiguration(path, rest, ESettingsType.PROJECT);
+            else if (After(path, SESSION, out rest))
+            {
+                int slash = rest.IndexOf('/');
+                string name = slash < 0 ? rest : rest.Substring(0, slash);
+                KernelSession owner = server.Sessions.FirstOrDefault(c => c.Name == name);
+                if (owner == null)
+                    throw new NotExistingException(name, "There is no session " + name);
+                switch (slash < 0 ? string.Empty : rest.Substring(slash))
+                {
+                    // The stand-in has no device groups and no executor pages, so nothing is selected.
+                    case "/SelectedDeviceGroup":
+                    case "/SelectedExecutorPage":
+                        return true;
+                    case "/Programmer/Scene":
+                        found = owner.ProgrammerScene;
+                        return true;
+                    // The programmer holds no values (whatever the view mode, parameter 0) and no snapshots.
+                    case "/Programmer/State":
+                        found = new GroupState[0];
+                        return true;
+                    case "/Programmer/Snapshots":
+                        found = new ReadOnlyCollection<string>(new string[0]);
+                        return true;
+                }
+                return false;
+            }
+            else
+                return false;
+            return true;
+        }
+
+        private static bool After(string path, string prefix, out string rest)
+        {
+            rest = path.StartsWith(prefix, StringComparison.Ordinal) && path.Length > prefix.Length ? path.Substring(prefix.Length) : null;
+            return rest != null;
+        }
+
+        /// <summary>Passes data of one session to the others (or to the named ones).</summary>
+        private void TransportData(byte[] data, string sourceSession, string[] destSessions)
+        {
+            foreach (KernelSession s in server.ConnectedSessions.Where(c => c.Name != sourceSession))
+            {
+                if (destSessions != null && destSessions.Length > 0 && !destSessions.Contains(s.Name))
+                    continue;
+                try
+                {
+                    s.ConnectionManager.transportData(data, sourceSession);
+                }
+                catch (Exception e)
+                {
+                    server.Log("transportData to session {0} failed: {1}", s.Name, e.Message);
+                }
+            }
         }
 
         private static CommandParameterList Params(params object[] namesAndTypes)

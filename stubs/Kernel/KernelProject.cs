@@ -159,7 +159,7 @@ namespace Lumos.Kernel.StandIn
                 {
                     project = ProjectFile.Read(server, File.ReadAllBytes(file));
                 }
-                catch (Exception e) when (e is InvalidDataException || e is System.Xml.XmlException || e is FormatException || e is InvalidOperationException)
+                catch (Exception e) when (!(e is OutOfMemoryException))
                 {
                     server.Log("Session {0}: {1} is no project file: {2}", sessionName, resourceName, e.Message);
                     throw new ProjectLoadException("The file is no project file",

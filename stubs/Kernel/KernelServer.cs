@@ -4,12 +4,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
 using System.Linq;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Serialization.Formatters;
 using System.Threading;
+using LumosLIB.Kernel.Log;
 using org.symefen.lumos.Kernel.Exceptions;
 using org.symefen.lumos.Kernel.GUISession;
 using org.symefen.lumos.Kernel.Messaging.Message;
@@ -30,7 +33,7 @@ namespace Lumos.Kernel.StandIn
         }
 
         private readonly List<KernelSession> sessions = new List<KernelSession>();
-        private readonly List<string> log = new List<string>();
+        private readonly List<LogContainer> log = new List<LogContainer>();
         private IpcChannel channel;
 
         public KernelServer()
@@ -38,8 +41,13 @@ namespace Lumos.Kernel.StandIn
             ResourceManager = new KernelResourceManager();
             SettingsManager = new KernelSettingsManager(this);
             ProjectManager = new KernelProjectManager(this);
-            PluginManager = new KernelPluginManager(this);
+            PluginManager = new KernelPluginManager(this, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, KernelPluginManager.PLUGIN_FOLDER));
             SessionManager = new KernelSessionManager(this);
+            InputLayerManager = new KernelInputLayerManager(this);
+            InputManager = new KernelInputManager(this);
+            DeviceManager = new KernelDeviceManager();
+            SceneListManager = new KernelSceneListManager();
+            MonitoringManager = new KernelMonitoringManager();
             Commands = new KernelCommands(this);
         }
 
@@ -48,6 +56,11 @@ namespace Lumos.Kernel.StandIn
         public KernelResourceManager ResourceManager { get; private set; }
         public KernelSettingsManager SettingsManager { get; private set; }
         public KernelPluginManager PluginManager { get; private set; }
+        public KernelInputLayerManager InputLayerManager { get; private set; }
+        public KernelInputManager InputManager { get; private set; }
+        public KernelDeviceManager DeviceManager { get; private set; }
+        public KernelSceneListManager SceneListManager { get; private set; }
+        public KernelMonitoringManager MonitoringManager { get; private set; }
         public KernelCommands Commands { get; private set; }
 
         /// <summary>True once the server serves its session manager.</summary>
@@ -78,7 +91,7 @@ namespace Lumos.Kernel.StandIn
         /// <summary>True if another kernel answers at <see cref="SessionManagerUrl"/>.</summary>
         public static bool IsOtherKernelRunning()
         {
-            var probe = new IpcClientChannel("LumosKernelProbe", null);
+            var probe = new IpcClientChannel("LumosKernelProbe", new BinaryClientFormatterSinkProvider());
             ChannelServices.RegisterChannel(probe, false);
             try
             {
@@ -101,6 +114,7 @@ namespace Lumos.Kernel.StandIn
         {
             foreach (KernelSession s in Sessions)
                 s.Dispose();
+            PluginManager.Shutdown();
             if (StartupFinished)
             {
                 RemotingServices.Disconnect(SessionManager);
@@ -111,7 +125,6 @@ namespace Lumos.Kernel.StandIn
                 ChannelServices.UnregisterChannel(channel);
                 channel = null;
             }
-            ResourceManager.Dispose();
         }
 
         #region Sessions
@@ -141,7 +154,7 @@ namespace Lumos.Kernel.StandIn
             KernelSession session;
             lock (sessions)
             {
-                // A session of the same name (suspended or not) is taken over by the new connection.
+                // A session of the same name (left suspended, or still open) is taken over by the new connection.
                 session = sessions.FirstOrDefault(c => c.Name == name);
                 if (session == null)
                 {
@@ -155,30 +168,39 @@ namespace Lumos.Kernel.StandIn
             return session;
         }
 
-        internal void RemoveSession(KernelSession session)
+        /// <summary>Closes the session of this name (command closeSession); false if there is none.</summary>
+        internal bool CloseSession(string name)
         {
+            KernelSession session;
             lock (sessions)
+            {
+                session = sessions.FirstOrDefault(c => c.Name == name);
+                if (session == null)
+                    return false;
                 sessions.Remove(session);
-            Log("Session {0} closed", session.Name);
-            Publish(new SessionMessage("SessionManager", "OnSessionDeregistered", session.Name));
+            }
+            session.Close();
+            InputLayerManager.deregisterAllGuiLayers(name);
+            InputManager.RemoveSession(name);
+            Log("Session {0} closed", name);
+            Publish(new SessionMessage("SessionManager", "OnSessionDeregistered", name));
+            return true;
         }
 
-        internal void SessionSuspended(KernelSession session)
-        {
-            Log("Session {0} suspended", session.Name);
-            Publish(new SessionMessage("SessionManager", "OnSessionDeregistered", session.Name));
-        }
-
+        /// <summary>
+        /// The number of sessions. A GUI that suspends its session leaves without telling the kernel, so the
+        /// kernel counts every session it has not closed, suspended or not.
+        /// </summary>
         public int GetSessionsCount(bool countSuspended)
         {
             lock (sessions)
-                return sessions.Count(c => countSuspended || !c.Suspended);
+                return sessions.Count;
         }
 
         /// <summary>The connected (not suspended) sessions that can be called back.</summary>
         internal IEnumerable<KernelSession> ConnectedSessions
         {
-            get { return Sessions.Where(c => !c.Suspended && c.ConnectionManager != null); }
+            get { return Sessions.Where(c => c.ConnectionManager != null); }
         }
 
         /// <summary>Sends the message to every session that registered for it.</summary>
@@ -194,20 +216,38 @@ namespace Lumos.Kernel.StandIn
 
         public void Log(string format, params object[] args)
         {
-            string line = string.Format("{0:HH:mm:ss.fff} {1}", DateTime.Now, args.Length == 0 ? format : string.Format(format, args));
+            var entry = new LogContainer
+            {
+                Timestamp = DateTime.Now,
+                Logger = "Kernel",
+                Message = args.Length == 0 ? format : string.Format(format, args),
+                Level = EventLogEntryType.Information,
+                System = "Kernel"
+            };
             lock (log)
             {
-                log.Add(line);
+                log.Add(entry);
                 if (log.Count > 200)
                     log.RemoveAt(0);
             }
-            Console.WriteLine(line);
+            Console.WriteLine(Line(entry));
+        }
+
+        private static string Line(LogContainer entry)
+        {
+            return string.Format("{0:HH:mm:ss.fff} {1}", entry.Timestamp, entry.Message);
         }
 
         /// <summary>The last lines the kernel logged.</summary>
         public string LastLog
         {
-            get { lock (log) return string.Join(Environment.NewLine, log); }
+            get { lock (log) return string.Join(Environment.NewLine, log.Select(Line)); }
+        }
+
+        /// <summary>The last entries the kernel logged (lookup "/LogManager/Logs").</summary>
+        public ReadOnlyCollection<LogContainer> LogEntries
+        {
+            get { lock (log) return log.ToList().AsReadOnly(); }
         }
 
         #endregion

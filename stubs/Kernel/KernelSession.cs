@@ -41,13 +41,10 @@ namespace Lumos.Kernel.StandIn
 
         public string Name { get; private set; }
 
-        /// <summary>True while the GUI is gone but the session is kept for its next connect.</summary>
-        public bool Suspended { get; private set; }
-
         public EConnectionType ConnectionType { get; private set; }
         public string[] HostsAndIPs { get; private set; }
 
-        /// <summary>The GUI's callback object, null while suspended.</summary>
+        /// <summary>The GUI's callback object (null once the session is closed).</summary>
         public IGUIConnectionManager ConnectionManager { get; private set; }
 
         /// <summary>The lines the GUI wrote to the kernel console.</summary>
@@ -63,7 +60,6 @@ namespace Lumos.Kernel.StandIn
             ConnectionManager = callback;
             HostsAndIPs = hostsAndIPs ?? new string[0];
             ConnectionType = type;
-            Suspended = false;
         }
 
         /// <summary>Called by an embedded GUI (ConnectionManager.getMainSession) with its connection manager.</summary>
@@ -77,29 +73,16 @@ namespace Lumos.Kernel.StandIn
             return ping;
         }
 
-        public int getSessionsCount(bool countSuspended)
-        {
-            return server.GetSessionsCount(countSuspended);
-        }
-
-        public void shutdown(bool closeSession)
+        /// <summary>Ends the session (command closeSession); the kernel stops calling its GUI back.</summary>
+        internal void Close()
         {
             ConnectionManager = null;
-            if (closeSession)
+            lock (listeners)
             {
-                server.RemoveSession(this);
-                Dispose();
+                listeners.Clear();
+                filters.Clear();
             }
-            else
-            {
-                Suspended = true;
-                lock (listeners)
-                {
-                    listeners.Clear();
-                    filters.Clear();
-                }
-                server.SessionSuspended(this);
-            }
+            Dispose();
         }
 
         public bool Highlight { get; set; }
@@ -120,6 +103,18 @@ namespace Lumos.Kernel.StandIn
         }
 
         #region Programmer (the stand-in has no devices, so there is no device group to ask for)
+
+        private KernelProgrammerScene programmerScene;
+
+        /// <summary>The session's programmer (lookup "/Session/&lt;name&gt;/Programmer/Scene"); it holds no entries.</summary>
+        public KernelProgrammerScene ProgrammerScene
+        {
+            get
+            {
+                lock (listeners)
+                    return programmerScene ?? (programmerScene = new KernelProgrammerScene(Name));
+            }
+        }
 
         private static Exception NoDeviceGroup(string deviceGroupID)
         {
@@ -158,6 +153,12 @@ namespace Lumos.Kernel.StandIn
         public ICommand getLookupCommand(string path)
         {
             return server.Commands.GetLookup(this, path);
+        }
+
+        /// <summary>A lookup command whose first parameter is the path.</summary>
+        public ICommand getLookupCommand()
+        {
+            return server.Commands.GetLookup(this, null);
         }
 
         #endregion
@@ -246,8 +247,6 @@ namespace Lumos.Kernel.StandIn
         /// <summary>Passes the message to the listeners registered for it whose filter lets it pass.</summary>
         internal void Deliver(IMessage message)
         {
-            if (Suspended)
-                return;
             string key = AbstractMessage.CreateMessageKey(message);
             object[] targets;
             lock (listeners)

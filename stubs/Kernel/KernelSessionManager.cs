@@ -24,10 +24,10 @@ namespace Lumos.Kernel.StandIn
             return server.RegisterSession(sessionName, hostsAndIPs, connectionType);
         }
 
-        /// <summary>True if a connected (not suspended) session has this name.</summary>
+        /// <summary>True if the kernel has a session of this name.</summary>
         public bool IsSessionUsed(string sessionName)
         {
-            return server.Sessions.Any(c => c.Name == sessionName && !c.Suspended);
+            return server.Sessions.Any(c => c.Name == sessionName);
         }
 
         public bool KernelStartupFinished

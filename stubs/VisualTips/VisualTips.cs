@@ -12,7 +12,9 @@ namespace Skybound.VisualTips
 	public enum VisualTipDisplayMode
 	{
 		Default,
-		WinFormsTool
+		WinFormsTool,
+		/// <summary>The tip stays shown when the mouse leaves its control, until HideTip is called.</summary>
+		ManualHide
 	}
 
 	public class VisualTip
@@ -24,6 +26,8 @@ namespace Skybound.VisualTips
 		public Image FooterImage { get; set; }
 		public int MaximumWidth { get; set; } = 300;
 		public bool HideFooter { get; set; }
+		/// <summary>The provider the tip was set on.</summary>
+		public VisualTipProvider Provider { get; internal set; }
 	}
 
 	public class VisualTipEventArgs : EventArgs
@@ -85,6 +89,8 @@ namespace Skybound.VisualTips
 		{
 			bool known = _tips.ContainsKey(component);
 			_tips[component] = tip;
+			if (tip != null)
+				tip.Provider = this;
 			var control = component as Control;
 			if (control == null || known)
 				return;
@@ -99,7 +105,8 @@ namespace Skybound.VisualTips
 			{
 				_timer.Stop();
 				_hovered = null;
-				HideTip();
+				if (DisplayMode != VisualTipDisplayMode.ManualHide)
+					HideTip();
 			};
 			control.KeyDown += (s, e) =>
 			{

@@ -35,6 +35,21 @@ namespace Lumos.Tests.LumosControls
 		}
 
 		[Fact]
+		public void GoboControlReportsThePressedGobo()
+		{
+			// GoboPanel writes GoboEventArgs.Gobo to the programmer.
+			using (var control = new GoboControl()) {
+				var open = new Gobo { ID = "g0", Caption = "Open", IsOpen = true };
+				var star = new Gobo { ID = "g1", Caption = "Star" };
+				control.LoadGobos(new[] { open, star }, null);
+				Gobo pressed = null;
+				control.GoboPressed += (s, e) => pressed = e.Gobo;
+				control.GoboButtons.Last().PerformClick();
+				Assert.Same(star, pressed);
+			}
+		}
+
+		[Fact]
 		public void ColorControlSetsEveryFanningValueToThePickedColour()
 		{
 			// ColorControlEditor builds the ColorFannedValue from Operator and Values on ValuesChanged.

@@ -872,7 +872,7 @@ namespace Lumos.GUI.Actions
         /// Returns false when the container is unknown, when a control is disposed, or on any other
         /// error. Only errors of the last kind are logged.
         /// </summary>
-        public bool tryRefreshActionContainer(string containerID, ERefreshFlags flags)
+        public bool tryRefreshActionContainer(string containerID, ERefreshFlags flags = ERefreshFlags.ALL)
         {
             try
             {

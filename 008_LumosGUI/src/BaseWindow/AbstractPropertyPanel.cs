@@ -45,6 +45,11 @@ namespace Lumos.GUI.BaseWindow
 
 		protected abstract void ClearAllFacades();
 
+		/// <summary>
+		/// Set by panels that follow ThemeManager.ThemeChanged themselves and colour their own controls.
+		/// </summary>
+		public bool HandleThemeChanges { get; protected set; }
+
 		public override void connectionClosing()
 		{
 			// Base teardown runs before the facades are dropped.

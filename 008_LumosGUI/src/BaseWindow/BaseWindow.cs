@@ -20,6 +20,11 @@ namespace Lumos.GUI.BaseWindow
 
 		protected readonly ILumosLog log;
 
+		protected ILumosLog Logger
+		{
+			get { return log; }
+		}
+
 		private readonly List<ShortcutKeysBag> _shortcutKeys = new List<ShortcutKeysBag>();
 		private string _minimizeIcon;
 
@@ -118,13 +123,20 @@ namespace Lumos.GUI.BaseWindow
 				_shortcutKeys.Clear();
 			}
 			else if (_shortcutKeys.Count == 0)
-			{
-				foreach (ToolStrip strip in ToolStrips)
-					foreach (ToolStripMenuItem item in AllMenuItems(strip.Items))
-						if (item.ShortcutKeys != Keys.None)
-							_shortcutKeys.Add(new ShortcutKeysBag(item, item.ShortcutKeys, (bag, keys) => ((ToolStripMenuItem)bag.Control).ShortcutKeys = keys));
-				_shortcutKeys.ForEach(c => c.ClearShortcutKeys());
-			}
+				saveShortcuts();
+		}
+
+		/// <summary>
+		/// Keeps the shortcut keys of the window's tool strips and switches them off until the
+		/// window becomes the active one.
+		/// </summary>
+		protected void saveShortcuts()
+		{
+			foreach (ToolStrip strip in ToolStrips)
+				foreach (ToolStripMenuItem item in AllMenuItems(strip.Items))
+					if (item.ShortcutKeys != Keys.None)
+						_shortcutKeys.Add(new ShortcutKeysBag(item, item.ShortcutKeys, (bag, keys) => ((ToolStripMenuItem)bag.Control).ShortcutKeys = keys));
+			_shortcutKeys.ForEach(c => c.ClearShortcutKeys());
 		}
 
 		private static IEnumerable<ToolStripMenuItem> AllMenuItems(ToolStripItemCollection items)

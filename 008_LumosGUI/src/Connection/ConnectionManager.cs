@@ -113,7 +113,7 @@ namespace Lumos.GUI.Connection {
 		/// Gets or sets a value indicating whether the connection is automatically established when the GUI starts up.
 		/// </summary>
 		public bool AutoConnect {
-			get { return SettingsManager.getInstance().getGuiSetting("ConnectionManager.AUTO_CONNECT", false); }
+			get { return SettingsManager.getInstance().getGuiSetting<bool>("ConnectionManager.AUTO_CONNECT", false); }
 			set { SettingsManager.getInstance().setGuiSetting("ConnectionManager.AUTO_CONNECT", value); }
 		}
 
@@ -705,7 +705,7 @@ namespace Lumos.GUI.Connection {
 	    private void onOwnMessage(IMessage message) {
             if (message is SessionMessage) {
                 // We might have registered a client at the session. Update the session actions. :)
-                GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STATUS_CONTAINER_ID, ERefreshFlags.PROVIDER);
+                GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STATUS_CONTAINER_ID, ERefreshFlags.UPDATE_NAME);
             }
 	    }
 
@@ -1067,7 +1067,7 @@ namespace Lumos.GUI.Connection {
 				"ActConnect",
 				((IActionProvider)this).ID,
 				T._("Connect"),
-				display: EActionItemDisplayType.MENU_ONLY,
+				display: EActionItemDisplayType.MENU,
 				sortOrder: 0,
 				groupName: "00_Connection",
 				parent: parent,
@@ -1080,7 +1080,7 @@ namespace Lumos.GUI.Connection {
 				"ActDisconnect",
 				((IActionProvider)this).ID,
 				T._("Disconnect"),
-				display: EActionItemDisplayType.MENU_ONLY,
+				display: EActionItemDisplayType.MENU,
 				sortOrder: 1,
 				groupName: "00_Connection",
 				parent: parent,
@@ -1095,7 +1095,7 @@ namespace Lumos.GUI.Connection {
 			=> GuiRunManager.getInstance().NoNetwork ? new List<ActionItemMetadata>().AsReadOnly() :
             (new List<ActionItemMetadata> {
                 new ActionItemMetadata("ActConnectionStatus", ((IActionProvider) this).ID,
-                    display: (EActionItemDisplayType) ((int) EActionItemDisplayType.MENU_AND_TOOLBAR | (int) EActionItemDisplayType.COMBINE_WITH_NEXT | (int) EActionItemDisplayType.RIGHT_TO_LEFT),
+                    display: (EActionItemDisplayType) ((int) EActionItemDisplayType.ALL | (int) EActionItemDisplayType.HORIZONTAL | (int) EActionItemDisplayType.ALIGN_RIGHT),
 				    sortOrder: 0,
 				    groupName: "01_All",
                     click: ConnectionStatus_Click

@@ -23,6 +23,7 @@ using Lumos.GUI.Facade.Scene.Fanning;
 using Lumos.GUI.Facade.DeviceProperties;
 using Lumos.GUI.Facade.PropertyValue;
 using Lumos.GUI.Controls.PropertyGrid;
+using PropertyChangingEventArgs = VisualHint.SmartPropertyGrid.PropertyChangingEventArgs;
 
 namespace Lumos.GUI.Controls
 {
@@ -586,7 +587,7 @@ namespace Lumos.GUI.Controls
 
         void SetTooltipText(string text, string title)
         {
-            VisualTip tip = GetToolTip();
+            VisualTip tip = this.GetToolTip();
             if (tip != null)
             {
                 tip.Title = title;
@@ -698,7 +699,7 @@ namespace Lumos.GUI.Controls
         protected override void OnMouseLeaveProperty(SPGMouseEventArgs e)
         {
             base.OnMouseLeaveProperty(e);
-            if (!toolTipSetByError && GetToolTipProvider()?.IsTipDisplayed == true)
+            if (!toolTipSetByError && this.GetToolTipProvider()?.IsTipDisplayed == true)
                 hideToolTip();
         }
 

@@ -7,6 +7,8 @@ namespace Lumos.GUI.Exceptions
 	/// </summary>
 	public class NotConnectedException : Exception
 	{
+		public NotConnectedException() : base("The GUI is not connected to the kernel.") { }
+
 		public NotConnectedException(string message) : base(message) { }
 
 		public NotConnectedException(Exception innerException) : base(innerException.Message, innerException) { }

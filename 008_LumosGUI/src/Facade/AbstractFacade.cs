@@ -16,8 +16,6 @@ using Lumos.GUI.Exceptions;
 using System.Runtime.CompilerServices;
 using LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.Devices;
-using LumosProtobuf;
-using LumosProtobuf.Fixture;
 
 namespace Lumos.GUI.Facade {
     /// <summary>

@@ -196,17 +196,17 @@ namespace Lumos.GUI.Monitoring
         {
             get
             {
-                // AutoRefresh calls getDMXValuesPerSec, a remote lookup, only while the main-menu
-                // container has focus.
+                // AutoRefresh calls getDMXValuesPerSec, a remote lookup, on every tick of the
+                // refresh timer.
                 ActionItemMetadata dmxProgress = new ActionItemMetadata(
                     "ActDMXProgress",                                               // id
                     ((IActionProvider)this).ID,                                     // provider
                     "DMX Values per Second",                                        // displayName
                     null,                                                           // Icon smallIconID
-                    EActionItemDisplayType.ProgressBar,                             // display type
+                    EActionItemDisplayType.MENU_STRIP | EActionItemDisplayType.PROGRESS_BAR,                             // display type
                     0,                                                              // specialButtonType
                     int.MaxValue + "_ProgressBar")                                  // group
-                { DisplayValueFunction = getDMXValuesPerSec, AutoRefresh=ERefreshFlags.WhenContainerIsFocused };
+                { DisplayValueFunction = getDMXValuesPerSec, AutoRefresh=ERefreshFlags.UPDATE_VALUE };
                 dmxProgress.AddDefaultContainers(MainForm.MAIN_MENU_CONTAINER_ID);
 
                 return new List<ActionItemMetadata> { dmxProgress }.AsReadOnly();

@@ -5,6 +5,7 @@ using LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.Net;
 using org.symefen.lumos.Kernel.Run;
 using org.symefen.lumos.Kernel.Settings;
+using Lumos.GUI.Run;
 
 namespace Lumos.GUI.Net
 {

@@ -20,7 +20,7 @@ namespace Lumos.GUI.Project
     /// reduce the count of remote calls to the kernel. Normaly it doesnt matter wether calles are local or remote but in the case 
     /// it matters we use this cache
     /// </summary>
-    public sealed class ProjectManager : AbstractManagerAndService, IGuiProjectManager, IGUIProjectManager
+    public sealed class ProjectManager : AbstractManagerAndService, IGuiProjectManager, IGUIProjectManager, IMessageListener
     {
         private static readonly ProjectManager instance = new ProjectManager();
         private IProjectFacade currentProject = null;
@@ -96,7 +96,7 @@ namespace Lumos.GUI.Project
             private set { currentProject = value; }
         }
 
-        ProjectMetadata IGUIProjectManager.ProjectData
+        public ProjectMetadata ProjectData
         {
             // Each CurrentProject read may make a remote lookup, and this getter reads it twice.
             get { return CurrentProject == null ? null : CurrentProject.ProjectData; }

@@ -14,7 +14,7 @@ namespace Lumos.GUI.Resource
 	    /// <summary>
 	    /// Matches names of the form prefix.number.rotation, where rotation is digits or -1.
 	    /// </summary>
-	    private static readonly Regex NUMERIC_GOBO_REGEX = new Regex("^" + PropertyType.Gobo.NUMERIC_GOBO_ICON_PREFIX + @"\.[0-9]+\.([0-9]+|\-1)$");
+	    private static readonly Regex NUMERIC_GOBO_REGEX = new Regex("^" + org.symefen.lumos.Kernel.PropertyType.Gobo.NUMERIC_GOBO_ICON_PREFIX + @"\.[0-9]+\.([0-9]+|\-1)$");
         public string Name => typeof(NumericGoboResourceProvider).Name;
 
         public bool existsResource(EResourceDataType type, string name)

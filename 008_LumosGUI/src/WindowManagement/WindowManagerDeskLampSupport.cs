@@ -90,7 +90,7 @@ namespace Lumos.GUI.WindowManagement
 					availableTask = Task.Factory.StartNew(() => deskLamp.VerifyAvailable);
 					newAvailableState = availableTask.Wait(50) && availableTask.Result;
 					if (newAvailableState)
-						SettingsManager.getInstance().setGuiSetting<string>(WindowManager.DESKLAMP_ID_SETTING, modifiedID);
+						SettingsManager.getInstance().setGuiSetting(WindowManager.DESKLAMP_ID_SETTING, modifiedID);
 				}
 
 				//verify that there is no external alert - timeout to prevent blocking by dll

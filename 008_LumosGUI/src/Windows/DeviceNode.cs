@@ -243,10 +243,10 @@ namespace Lumos.GUI.Windows
                 if (ParentBranch is DeviceBranch)
                 {
                     ac.Add(new ActionItemMetadata("ActReplaceDevice", ID, T._("Replace Device"), "replace2_16",
-                        EActionItemDisplayType.SmallAndLabel, 1, DEVICE_ACTION_GROUP, null, ReplaceDevice_Click) { CheckDisplayFunction = CheckReplacePatchingVisible });
+                        EActionItemDisplayType.CONTEXT_MENU, 1, DEVICE_ACTION_GROUP, null, ReplaceDevice_Click) { CheckDisplayFunction = CheckReplacePatchingVisible });
 
                     ac.Add(new ActionItemMetadata("ActPatching", ID, T._("Patching and CSV Export"), "target3_16",
-                                                    EActionItemDisplayType.SmallAndLabel, 0, DEVICE_ACTION_GROUP, null, PatchDevices_Click)
+                                                    EActionItemDisplayType.CONTEXT_MENU, 0, DEVICE_ACTION_GROUP, null, PatchDevices_Click)
                     {
                         CheckEnabledFunction = (o, s, t) => device.IsDMXDevice(),
                         CheckDisplayFunction = CheckReplacePatchingVisible

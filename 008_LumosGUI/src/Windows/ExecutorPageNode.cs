@@ -185,8 +185,8 @@ namespace Lumos.GUI.Windows {
             get {
                 List<ActionItemMetadata> menu = new List<ActionItemMetadata>();
 
-                menu.Add(new ActionItemMetadata("ActCreateExecutorEPN", ID, T._("Create Executor"), "cube_grey", EActionItemDisplayType.TreeOnly, 1, "0_ExecutorPageNode", null, new ActionItemClick(CreateExecutor_Click)));
-                menu.Add(new ActionItemMetadata("ActCreateExecutorPageSetEPN", ID, T._("Create Executor Page Set"), "cube_grey", EActionItemDisplayType.TreeOnly, 2, "0_ExecutorPageNode", null, new ActionItemClick(CreateExecutorPageSet_Click)));
+                menu.Add(new ActionItemMetadata("ActCreateExecutorEPN", ID, T._("Create Executor"), "cube_grey", EActionItemDisplayType.CONTEXT_MENU, 1, "0_ExecutorPageNode", null, new ActionItemClick(CreateExecutor_Click)));
+                menu.Add(new ActionItemMetadata("ActCreateExecutorPageSetEPN", ID, T._("Create Executor Page Set"), "cube_grey", EActionItemDisplayType.CONTEXT_MENU, 2, "0_ExecutorPageNode", null, new ActionItemClick(CreateExecutorPageSet_Click)));
                 return menu.AsReadOnly();
             }
         }

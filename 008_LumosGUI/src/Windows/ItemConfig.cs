@@ -11,6 +11,7 @@ using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
 using VisualHint.SmartPropertyGrid;
 using GenericParameter = LumosLIB.Kernel.GenericParameter;
+using PropertyChangedEventArgs = VisualHint.SmartPropertyGrid.PropertyChangedEventArgs;
 
 namespace Lumos.GUI.Windows
 {
@@ -146,7 +147,7 @@ namespace Lumos.GUI.Windows
             _wrappers.Clear();
             // The dialog closes instead of showing values when no controller is connected, unless
             // the caller opted out through ignoreNotConnected.
-            if (config == null || (!_ignoreNotConnected && !Connection.ConnectionManager.getInstance().Connected))
+            if (config == null || (!_ignoreNotConnected && !Lumos.GUI.Connection.ConnectionManager.getInstance().Connected))
             {
                 Close();
             }
@@ -191,7 +192,7 @@ namespace Lumos.GUI.Windows
                                                  READONLY
                                            : (p.IsInstant)
                                                  ? PropertyToMethodWrapper<GenericParameter>.EWrapperMode.INSTANT
-                                                 : PropertyToMethodWrapper<GenericParameter>.EWrapperMode.NORMAL;
+                                                 : PropertyToMethodWrapper<GenericParameter>.EWrapperMode.COMMIT;
 
                         var attributes = UIEditorManager.getInstance().getAttributesForParameterBase(p);
 

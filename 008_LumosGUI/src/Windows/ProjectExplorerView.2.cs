@@ -16,7 +16,6 @@ namespace Lumos.GUI.Windows
     using Lumos.GUI.GuiActions;
     using Lumos.GUI.Actions;
 
-    using IPEPlayItem = ProjectExplorerPlayListNode.IPEPlayItem;
 
     public partial class ProjectExplorerView : ToolWindow, IActionProvider, IActionContainerProvider
     {
@@ -192,8 +191,8 @@ namespace Lumos.GUI.Windows
                     break;
             }
 
-            GuiActionManager.getInstance().tryRefreshActionContainer(PE_LISTVIEW_CONTEXT_CONTAINER_ID, ERefreshFlags.Forced);
-            GuiActionManager.getInstance().tryRefreshActionContainer(PE_TOOLSTRIP_CONTAINER_ID, ERefreshFlags.Forced);
+            GuiActionManager.getInstance().tryRefreshActionContainer(PE_LISTVIEW_CONTEXT_CONTAINER_ID, ERefreshFlags.ALL);
+            GuiActionManager.getInstance().tryRefreshActionContainer(PE_TOOLSTRIP_CONTAINER_ID, ERefreshFlags.ALL);
         }
 
         private void CheckButtonStateTree()
@@ -247,8 +246,8 @@ namespace Lumos.GUI.Windows
 
             // Forced refreshes make the context menu and the shared toolstrip pick up the flags
             // set above.
-            GuiActionManager.getInstance().tryRefreshActionContainer(PE_TREE_CONTEXT_CONTAINER_ID, ERefreshFlags.Forced);
-            GuiActionManager.getInstance().tryRefreshActionContainer(PE_TOOLSTRIP_CONTAINER_ID, ERefreshFlags.Forced);
+            GuiActionManager.getInstance().tryRefreshActionContainer(PE_TREE_CONTEXT_CONTAINER_ID, ERefreshFlags.ALL);
+            GuiActionManager.getInstance().tryRefreshActionContainer(PE_TOOLSTRIP_CONTAINER_ID, ERefreshFlags.ALL);
         }
 
         private void projectTree_AfterCollapse(object sender, TreeViewEventArgs e)

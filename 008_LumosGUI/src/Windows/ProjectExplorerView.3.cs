@@ -437,10 +437,10 @@ namespace Lumos.GUI.Windows
             {
                 List<ActionContainerMetadata> actionContainers = new List<ActionContainerMetadata>
                 {
-                    new ActionContainerMetadata(PE_EDIT_TOOLSTRIP_CONTAINER_ID, EActionContainerType.ToolStrip),
-                    new ActionContainerMetadata(PE_TOOLSTRIP_CONTAINER_ID, EActionContainerType.ToolStrip),
-                    new ActionContainerMetadata(PE_TREE_CONTEXT_CONTAINER_ID, EActionContainerType.ContextMenu),
-                    new ActionContainerMetadata(PE_LISTVIEW_CONTEXT_CONTAINER_ID, EActionContainerType.ContextMenu)
+                    new ActionContainerMetadata(PE_EDIT_TOOLSTRIP_CONTAINER_ID, EActionContainerType.TOOL_STRIP),
+                    new ActionContainerMetadata(PE_TOOLSTRIP_CONTAINER_ID, EActionContainerType.TOOL_STRIP),
+                    new ActionContainerMetadata(PE_TREE_CONTEXT_CONTAINER_ID, EActionContainerType.CONTEXT_MENU),
+                    new ActionContainerMetadata(PE_LISTVIEW_CONTEXT_CONTAINER_ID, EActionContainerType.CONTEXT_MENU)
                 };
 
                 return actionContainers.AsReadOnly();
@@ -472,7 +472,7 @@ namespace Lumos.GUI.Windows
 
         #region IActionProvider
 
-        string IActionProvider.ID
+        public string ID
         {
             get { return ((IActionContainerProvider)this).ID; }
         }
@@ -511,30 +511,30 @@ namespace Lumos.GUI.Windows
             // Top-level edit, view and refresh actions share the group "-3_Edit" and are ordered
             // 1, 2, 3 inside it. Sub-actions are grouped by the string key, then ordered by
             // number.
-            ActionItemMetadata edit = new ActionItemMetadata("ActEdit", ((IActionProvider)this).ID, T._("Edit"), "copy", EActionItemDisplayType.Image | EActionItemDisplayType.Text, 1, "-3_Edit");
+            ActionItemMetadata edit = new ActionItemMetadata("ActEdit", ((IActionProvider)this).ID, T._("Edit"), "copy", EActionItemDisplayType.TOOL_STRIP, 1, "-3_Edit");
 
             //create subitems
-            edit.AddSubAction(new ActionItemMetadata("ActCutEdit", ((IActionProvider)this).ID, T._("Cut"), "cut", EActionItemDisplayType.Image | EActionItemDisplayType.Text, 1, "1_CCP", edit, cutButton_Click) { ShortcutKeys = Keys.Control | Keys.X });
-            edit.AddSubAction(new ActionItemMetadata("ActCopyEdit", ((IActionProvider)this).ID, T._("Copy"), "copy", EActionItemDisplayType.Image | EActionItemDisplayType.Text, 2, "1_CCP", edit, copyButton_Click) { ShortcutKeys = Keys.Control | Keys.C });
-            edit.AddSubAction(new ActionItemMetadata("ActPasteEdit", ((IActionProvider)this).ID, T._("Paste"), "paste", EActionItemDisplayType.Image | EActionItemDisplayType.Text, 3, "1_CCP", edit, pasteButton_Click) { ShortcutKeys = Keys.Control | Keys.V });
-            edit.AddSubAction(new ActionItemMetadata("ActDeleteEdit", ((IActionProvider)this).ID, T._("Delete"), "delete", EActionItemDisplayType.Image | EActionItemDisplayType.Text, 1, "2_Delete", edit, deleteButton_Click) { ShortcutKeys = Keys.Delete });
+            edit.AddSubAction(new ActionItemMetadata("ActCutEdit", ((IActionProvider)this).ID, T._("Cut"), "cut", EActionItemDisplayType.TOOL_STRIP, 1, "1_CCP", edit, cutButton_Click) { ShortcutKeys = (int)(Keys.Control | Keys.X) });
+            edit.AddSubAction(new ActionItemMetadata("ActCopyEdit", ((IActionProvider)this).ID, T._("Copy"), "copy", EActionItemDisplayType.TOOL_STRIP, 2, "1_CCP", edit, copyButton_Click) { ShortcutKeys = (int)(Keys.Control | Keys.C) });
+            edit.AddSubAction(new ActionItemMetadata("ActPasteEdit", ((IActionProvider)this).ID, T._("Paste"), "paste", EActionItemDisplayType.TOOL_STRIP, 3, "1_CCP", edit, pasteButton_Click) { ShortcutKeys = (int)(Keys.Control | Keys.V) });
+            edit.AddSubAction(new ActionItemMetadata("ActDeleteEdit", ((IActionProvider)this).ID, T._("Delete"), "delete", EActionItemDisplayType.TOOL_STRIP, 1, "2_Delete", edit, deleteButton_Click) { ShortcutKeys = (int)(Keys.Delete) });
 
             edit.AddDefaultContainers(PE_EDIT_TOOLSTRIP_CONTAINER_ID);
             yield return edit;
 
             // The View button's icon is computed on each query, so it always shows the list view's
             // current mode.
-            ActionItemMetadata a = new ActionItemMetadata("ActListView", ((IActionProvider)this).ID, T._("View"), null, EActionItemDisplayType.Image | EActionItemDisplayType.Text, 2, "-3_Edit") { IconKeyFunction = () => ListView_IconKey(listView.View) };
+            ActionItemMetadata a = new ActionItemMetadata("ActListView", ((IActionProvider)this).ID, T._("View"), null, EActionItemDisplayType.TOOL_STRIP, 2, "-3_Edit") { IconKeyFunction = () => ListView_IconKey(listView.View) };
             ActionItemMetadata list = a;
-            list.AddSubAction(new ActionItemMetadata("ActViewLarge", ((IActionProvider)this).ID, T._("Large Icon"), ListView_IconKey(View.LargeIcon), EActionItemDisplayType.Image | EActionItemDisplayType.Text, 1, "View", list, () => ListView_ViewModeChanged(View.LargeIcon)));
-            list.AddSubAction(new ActionItemMetadata("ActViewSmall", ((IActionProvider)this).ID, T._("Small Icon"), ListView_IconKey(View.SmallIcon), EActionItemDisplayType.Image | EActionItemDisplayType.Text, 2, "View", list, () => ListView_ViewModeChanged(View.SmallIcon)));
-            list.AddSubAction(new ActionItemMetadata("ActViewList", ((IActionProvider)this).ID, T._("List"), ListView_IconKey(View.List), EActionItemDisplayType.Image | EActionItemDisplayType.Text, 3, "View", list, () => ListView_ViewModeChanged(View.List)));
-            list.AddSubAction(new ActionItemMetadata("ActViewDetails", ((IActionProvider)this).ID, T._("Details"), ListView_IconKey(View.Details), EActionItemDisplayType.Image | EActionItemDisplayType.Text, 4, "View", list, () => ListView_ViewModeChanged(View.Details)));
+            list.AddSubAction(new ActionItemMetadata("ActViewLarge", ((IActionProvider)this).ID, T._("Large Icon"), ListView_IconKey(View.LargeIcon), EActionItemDisplayType.TOOL_STRIP, 1, "View", list, () => ListView_ViewModeChanged(View.LargeIcon)));
+            list.AddSubAction(new ActionItemMetadata("ActViewSmall", ((IActionProvider)this).ID, T._("Small Icon"), ListView_IconKey(View.SmallIcon), EActionItemDisplayType.TOOL_STRIP, 2, "View", list, () => ListView_ViewModeChanged(View.SmallIcon)));
+            list.AddSubAction(new ActionItemMetadata("ActViewList", ((IActionProvider)this).ID, T._("List"), ListView_IconKey(View.List), EActionItemDisplayType.TOOL_STRIP, 3, "View", list, () => ListView_ViewModeChanged(View.List)));
+            list.AddSubAction(new ActionItemMetadata("ActViewDetails", ((IActionProvider)this).ID, T._("Details"), ListView_IconKey(View.Details), EActionItemDisplayType.TOOL_STRIP, 4, "View", list, () => ListView_ViewModeChanged(View.Details)));
 
             list.AddDefaultContainers(PE_EDIT_TOOLSTRIP_CONTAINER_ID);
             yield return list;
 
-            ActionItemMetadata refresh = new ActionItemMetadata("ActRefresh", ((IActionProvider)this).ID, T._("Refresh"), "refresh", EActionItemDisplayType.Image | EActionItemDisplayType.Text, 3, "-3_Edit", null, refreshButton_Click);
+            ActionItemMetadata refresh = new ActionItemMetadata("ActRefresh", ((IActionProvider)this).ID, T._("Refresh"), "refresh", EActionItemDisplayType.TOOL_STRIP, 3, "-3_Edit", null, refreshButton_Click);
 
             refresh.AddDefaultContainers(PE_EDIT_TOOLSTRIP_CONTAINER_ID);
             yield return refresh;

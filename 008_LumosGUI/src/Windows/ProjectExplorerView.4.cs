@@ -17,7 +17,7 @@ namespace Lumos.GUI.Windows
         {
             List<ActionItemMetadata> actions = new List<ActionItemMetadata>
             {
-                new ActionItemMetadata("ActCutContext", ID, T._("Cut"), KnownIcons.CUT, EActionItemDisplayType.BigButton, 1, "1_CCP", null, cutButton_Click)
+                new ActionItemMetadata("ActCutContext", ID, T._("Cut"), KnownIcons.CUT, EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 1, "1_CCP", null, cutButton_Click)
                 {
                     // Each action is enabled per container: the tree context checks the tree flag,
                     // the list view context checks the list view flag, and any other container ID
@@ -25,27 +25,27 @@ namespace Lumos.GUI.Windows
                     CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && CutEnabledTree)
                         || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && CutEnabledListView)
                 },
-                new ActionItemMetadata("ActCopyContext", ID, T._("Copy"), KnownIcons.COPY, EActionItemDisplayType.BigButton, 2, "1_CCP", null, copyButton_Click)
+                new ActionItemMetadata("ActCopyContext", ID, T._("Copy"), KnownIcons.COPY, EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 2, "1_CCP", null, copyButton_Click)
                 {
                     CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && CopyEnabledTree)
                         || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && CopyEnabledListView)
                 },
-                new ActionItemMetadata("ActPasteContext", ID, T._("Paste"), KnownIcons.PASTE, EActionItemDisplayType.BigButton, 3, "1_CCP", null, pasteButton_Click)
+                new ActionItemMetadata("ActPasteContext", ID, T._("Paste"), KnownIcons.PASTE, EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 3, "1_CCP", null, pasteButton_Click)
                 {
                     CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && PasteEnabledTree)
                         || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && PasteEnabledListView)
                 },
-                new ActionItemMetadata("ActDeleteContext", ID, T._("Delete"), KnownIcons.DELETE, EActionItemDisplayType.BigButton, 1, "2_Delete", null, deleteButton_Click)
+                new ActionItemMetadata("ActDeleteContext", ID, T._("Delete"), KnownIcons.DELETE, EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 1, "2_Delete", null, deleteButton_Click)
                 {
                     CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && DeleteEnabledTree)
                         || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && DeleteEnabledListView)
                 },
-                new ActionItemMetadata("ActRenameContext", ID, T._("Rename"), null, EActionItemDisplayType.BigButton, 2, "2_Delete", null, renameButton_Click)
+                new ActionItemMetadata("ActRenameContext", ID, T._("Rename"), null, EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 2, "2_Delete", null, renameButton_Click)
                 {
                     CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && RenameEnabledTree)
                         || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && RenameEnabledListView)
                 },
-                new ActionItemMetadata("ActPropertiesContext", ID, T._("Properties"), KnownIcons.PROPERTIES, EActionItemDisplayType.BigButton, 1, $"{int.MaxValue}_Properties", null, propertiesButton_Click)
+                new ActionItemMetadata("ActPropertiesContext", ID, T._("Properties"), KnownIcons.PROPERTIES, EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 1, $"{int.MaxValue}_Properties", null, propertiesButton_Click)
                 {
                     CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && PropertiesEnabledTree)
                         || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && PropertiesEnabledListView)
@@ -59,14 +59,14 @@ namespace Lumos.GUI.Windows
                             "ActSortContext", ID,
                             T._("Sort"),
                             KnownIcons.SORT,
-                            EActionItemDisplayType.BigButton,
+                            EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU,
                             3, "-1_UpDown", null, null
                             )
             {
                 CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && SortEnabledTree) || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && SortEnabledListView)
             };
 
-            ActionItemMetadata a1 = new ActionItemMetadata("ActSortNameAsc", ID, T._("Sort by Name Ascending"), KnownIcons.SORT_NAME_ASC, EActionItemDisplayType.BigButton, 1, "Sort", sortActionsM, sortByNameAsc_Click)
+            ActionItemMetadata a1 = new ActionItemMetadata("ActSortNameAsc", ID, T._("Sort by Name Ascending"), KnownIcons.SORT_NAME_ASC, EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 1, "Sort", sortActionsM, sortByNameAsc_Click)
             {
                 CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && SortByNameEnabledTree)
                     || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && SortByNameEnabledListView)
@@ -75,28 +75,28 @@ namespace Lumos.GUI.Windows
             // container loop below reaches only the parent.
             sortActionsM.AddSubAction(a1);
 
-            ActionItemMetadata a2 = new ActionItemMetadata("ActSortNameDesc", ID, T._("Sort by Name Descending"), KnownIcons.SORT_NAME_DESC, EActionItemDisplayType.BigButton, 2, "Sort", sortActionsM, sortByNameDesc_Click)
+            ActionItemMetadata a2 = new ActionItemMetadata("ActSortNameDesc", ID, T._("Sort by Name Descending"), KnownIcons.SORT_NAME_DESC, EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 2, "Sort", sortActionsM, sortByNameDesc_Click)
             {
                 CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && SortByNameEnabledTree)
                     || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && SortByNameEnabledListView)
             };
             sortActionsM.AddSubAction(a2);
 
-            ActionItemMetadata a3 = new ActionItemMetadata("ActSortNumberAsc", ID, T._("Sort by Number Ascending"), KnownIcons.SORT_ASC, EActionItemDisplayType.BigButton, 3, "Sort", sortActionsM, sortByNumberAsc_Click)
+            ActionItemMetadata a3 = new ActionItemMetadata("ActSortNumberAsc", ID, T._("Sort by Number Ascending"), KnownIcons.SORT_ASC, EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 3, "Sort", sortActionsM, sortByNumberAsc_Click)
             {
                 CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && SortByNumberEnabledTree)
                     || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && SortByNumberEnabledListView)
             };
             sortActionsM.AddSubAction(a3);
 
-            ActionItemMetadata a4 = new ActionItemMetadata("ActSortNumberDesc", ID, T._("Sort by Number Descending"), KnownIcons.SORT_DESC, EActionItemDisplayType.BigButton, 4, "Sort", sortActionsM, sortByNumberDesc_Click)
+            ActionItemMetadata a4 = new ActionItemMetadata("ActSortNumberDesc", ID, T._("Sort by Number Descending"), KnownIcons.SORT_DESC, EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 4, "Sort", sortActionsM, sortByNumberDesc_Click)
             {
                 CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && SortByNumberEnabledTree)
                     || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && SortByNumberEnabledListView)
             };
             sortActionsM.AddSubAction(a4);
 
-            ActionItemMetadata a5 = new ActionItemMetadata("ActShuffle", ID, T._("Shuffle"), KnownIcons.SHUFFLE, EActionItemDisplayType.BigButton, 5, "Sort", sortActionsM, sortByShuffle_Click)
+            ActionItemMetadata a5 = new ActionItemMetadata("ActShuffle", ID, T._("Shuffle"), KnownIcons.SHUFFLE, EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 5, "Sort", sortActionsM, sortByShuffle_Click)
             {
                 CheckEnabledFunction = (o, s, t) => (s.Equals(PE_TREE_CONTEXT_CONTAINER_ID) && SortByShuffleEnabledTree)
                     || (s.Equals(PE_LISTVIEW_CONTEXT_CONTAINER_ID) && SortByShuffleEnabledListView)
@@ -115,15 +115,15 @@ namespace Lumos.GUI.Windows
         {
             List<ActionItemMetadata> actions = new List<ActionItemMetadata>
             {
-                new ActionItemMetadata("ActCreateDirectory", ID, T._("Create Directory"), "folder_add_16", EActionItemDisplayType.BigImageButton, 1, "-2_DIR", null, addDirButton_Click)
+                new ActionItemMetadata("ActCreateDirectory", ID, T._("Create Directory"), "folder_add_16", EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 1, "-2_DIR", null, addDirButton_Click)
                 {
                     CheckEnabledFunction = CheckDirectoryEnabledFunction
                 },
-                new ActionItemMetadata("ActUp", ID, T._("Up"), "arrow_up_blue", EActionItemDisplayType.BigImageButton, 1, "-1_UpDown", null, upButton_Click)
+                new ActionItemMetadata("ActUp", ID, T._("Up"), "arrow_up_blue", EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 1, "-1_UpDown", null, upButton_Click)
                 {
                     CheckEnabledFunction = CheckEnableUpDownButton
                 },
-                new ActionItemMetadata("ActDown", ID, T._("Down"), "arrow_down_blue", EActionItemDisplayType.BigImageButton, 2, "-1_UpDown", null, downButton_Click)
+                new ActionItemMetadata("ActDown", ID, T._("Down"), "arrow_down_blue", EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, 2, "-1_UpDown", null, downButton_Click)
                 {
                     CheckEnabledFunction = CheckEnableUpDownButton
                 }
@@ -164,11 +164,11 @@ namespace Lumos.GUI.Windows
             {
                 // Context items go into groups prefixed "0_" and menu items into "1_", so the same
                 // owner group name never merges across the two lists.
-                yield return GetBranchAction(b, mc, "0_", EActionItemDisplayType.Menu, true, false);
+                yield return GetBranchAction(b, mc, "0_", EActionItemDisplayType.MENU, true, false);
             }
             foreach (ActionItemMetadata mm in b.MenuItems)
             {
-                yield return GetBranchAction(b, mm, "1_", EActionItemDisplayType.BigButton, false, true);
+                yield return GetBranchAction(b, mm, "1_", EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU, false, true);
             }
         }
 
@@ -196,7 +196,7 @@ namespace Lumos.GUI.Windows
                 {
                     var vis = mee.IsVisible(c, s, t);
                     if ((PE_TREE_CONTEXT_CONTAINER_ID.Equals(s) || PE_LISTVIEW_CONTEXT_CONTAINER_ID.Equals(s))
-                        && t == EActionContainerType.RightClickMenu)
+                        && t == EActionContainerType.CONTEXT_MENU)
                     {
                         // context menu mode
 
@@ -254,7 +254,7 @@ namespace Lumos.GUI.Windows
                 {
                     var vis = mee.IsVisible(c, s, t);
                     if ((PE_TREE_CONTEXT_CONTAINER_ID.Equals(s) || PE_LISTVIEW_CONTEXT_CONTAINER_ID.Equals(s))
-                        && t == EActionContainerType.RightClickMenu)
+                        && t == EActionContainerType.CONTEXT_MENU)
                     {
                         // context menu mode
 

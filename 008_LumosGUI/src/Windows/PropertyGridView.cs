@@ -47,7 +47,7 @@ namespace Lumos.GUI.Windows
             }
             catch (Exception exp)
             {
-                Log.Warn("Unable to Translate Form: {0}", exp, exp.Message);
+                log.Warn("Unable to Translate Form: {0}", exp, exp.Message);
             }
         }
 
@@ -122,7 +122,7 @@ namespace Lumos.GUI.Windows
         public override void connectionEstablished()
         {
             base.connectionEstablished();
-            var sessionFacade = Connection.ConnectionManager.getInstance().GuiSession;
+            var sessionFacade = Lumos.GUI.Connection.ConnectionManager.getInstance().GuiSession;
             sessionFacade.SelectedDeviceGroupChanged += new System.EventHandler<EventArgs>(onSelectedDeviceGroupChanged);
         }
 
@@ -130,7 +130,7 @@ namespace Lumos.GUI.Windows
         {
             base.connectionClosing();
 
-            var sessionFacade = Connection.ConnectionManager.getInstance().GuiSession;
+            var sessionFacade = Lumos.GUI.Connection.ConnectionManager.getInstance().GuiSession;
             if (sessionFacade != null)
             {
                 sessionFacade.SelectedDeviceGroupChanged -= new System.EventHandler<EventArgs>(onSelectedDeviceGroupChanged);
@@ -190,7 +190,7 @@ namespace Lumos.GUI.Windows
 
         private void onSelectedDeviceGroupChanged(object o, EventArgs e)
         {
-            var sessionFacade = Connection.ConnectionManager.getInstance().GuiSession;
+            var sessionFacade = Lumos.GUI.Connection.ConnectionManager.getInstance().GuiSession;
             var device = sessionFacade.SelectedDeviceGroup;
             if (device != null && device.GUIDevices.Count > 0)
                 PropertyObject = device;
@@ -218,7 +218,7 @@ namespace Lumos.GUI.Windows
                 //somehow no handler here --> then robustness code, otherwise no property refresh resp. removed
                 if ((step1 == null || step2 == null) || stepG == null)
                 {
-                    Log.Debug("Handler is null, robust code resets selected Device Group");
+                    log.Debug("Handler is null, robust code resets selected Device Group");
                     ThreadPool.QueueUserWorkItem( o => onSelectedDeviceGroupChanged(this, EventArgs.Empty));
                 }
             }
@@ -248,7 +248,7 @@ namespace Lumos.GUI.Windows
                 //somehow no handler here --> then robustness code, otherwise no property refresh resp. removed
                 if ((pane1 == null || pane2 == null) || paneG == null)
                 {
-                    Log.Debug("Handler is null, robust code resets selected Device Group");
+                    log.Debug("Handler is null, robust code resets selected Device Group");
                     ThreadPool.QueueUserWorkItem( o => onSelectedDeviceGroupChanged(this, EventArgs.Empty));
                 }
             }

@@ -17,7 +17,8 @@ namespace org.symefen.lumos.Kernel.Devices
         public string GroupID { get; set; }
         public object Value { get; set; }
         public bool Saved { get; set; }
-        public bool FromPreset { get; set; }
+        /// <summary>Name of the preset the value comes from, or null.</summary>
+        public string FromPreset { get; set; }
         public EPropertyType PropertyType { get; set; }
     }
 }

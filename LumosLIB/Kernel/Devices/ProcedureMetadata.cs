@@ -11,5 +11,7 @@ namespace org.symefen.lumos.Kernel.Devices
         public string Name { get; set; }
         public bool IsKnownProcedure { get; set; }
         public string SmallIcon { get; set; }
+        /// <summary>The procedure may run on one device at a time only.</summary>
+        public bool SingleExecution { get; set; }
     }
 }

@@ -153,22 +153,33 @@ namespace org.symefen.lumos.Kernel.Exceptions
         {
             Filename = filename;
             ErrorMessage = errorMessage;
+            Linenumbers = new int[0];
+        }
+
+        /// <param name="linenumbers">The lines of the file that the error is in.</param>
+        public XmlParseException(string filename, string errorMessage, int[] linenumbers, Exception inner = null)
+            : this(filename, errorMessage, inner)
+        {
+            Linenumbers = linenumbers ?? new int[0];
         }
 
         protected XmlParseException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
             Filename = info.GetString("Filename");
             ErrorMessage = info.GetString("ErrorMessage");
+            Linenumbers = (int[])info.GetValue("Linenumbers", typeof(int[])) ?? new int[0];
         }
 
         public string Filename { get; private set; }
         public string ErrorMessage { get; private set; }
+        public int[] Linenumbers { get; private set; }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
             info.AddValue("Filename", Filename);
             info.AddValue("ErrorMessage", ErrorMessage);
+            info.AddValue("Linenumbers", Linenumbers, typeof(int[]));
         }
     }
 }

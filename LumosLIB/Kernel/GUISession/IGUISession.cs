@@ -18,10 +18,6 @@ namespace org.symefen.lumos.Kernel.GUISession
         string HighlightedFQN { set; }
         bool ProgrammerSourceUpdatePossible { get; }
         void WriteMessageToConsole(string message);
-        /// <summary>Number of sessions of the kernel; suspended ones only if <paramref name="countSuspended"/>.</summary>
-        int getSessionsCount(bool countSuspended);
-        /// <summary>Ends the session: closed (<paramref name="closeSession"/>) or suspended until the same name connects again.</summary>
-        void shutdown(bool closeSession);
 
         /// <summary>The programmer value of a property of a device group.</summary>
         IGUIPropertyValue getProgrammerValue(string deviceGroupID, string propertyID);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using org.symefen.lumos.Kernel.Exceptions;
 using org.symefen.lumos.Kernel.Input.Graph;
 using org.symefen.lumos.Kernel.Resource;
 using org.symefen.lumos.Kernel.Run;
@@ -135,6 +136,12 @@ namespace org.symefen.lumos.Kernel.Input
         protected bool hasInputListenerRegistered(InputID listenerID)
         {
             lock (_lock) return _listeners.Any(l => l.ID != null && Equals(l.ID.ListenerID, listenerID));
+        }
+
+        /// <summary>The top-level listener entries (of <see cref="InputListeners"/>) that belong to the listener <paramref name="listenerID"/>.</summary>
+        public virtual IEnumerable<InputListenerMetadata> getRootInputListenersByID(InputID listenerID)
+        {
+            return InputListeners.Where(l => l.ID != null && Equals(l.ID.ListenerID, listenerID)).ToList();
         }
 
         /// <summary>The registered listener entry (or child entry) with the given metadata ID, or null.</summary>
@@ -306,6 +313,144 @@ namespace org.symefen.lumos.Kernel.Input
                 if (listener == null || !_links.TryGetValue(listener, out l) || !l.Remove(data)) return false;
                 if (l.Count == 0) _links.Remove(listener);
                 return true;
+            }
+        }
+
+        // ---------- saved links ----------
+
+        /// <summary>A loaded link whose listener or channel is not known yet.</summary>
+        private class PendingLink
+        {
+            public InputListenerMetadataID Listener;
+            public InputChannelID Channel;
+            public ManagedTreeItem Item;
+            public int FileVersion;
+        }
+
+        private readonly List<PendingLink> _pending = new List<PendingLink>();
+        private readonly List<InputLayerMetadata> _specialLayers = new List<InputLayerMetadata>();
+
+        /// <summary>Writes every link (one child "Link" per listener and channel) and the loaded links still waiting.</summary>
+        protected void saveToManagedTree(ManagedTreeItem item)
+        {
+            List<KeyValuePair<InputListenerMetadata, InputChannelMetadata>> links;
+            List<PendingLink> pending;
+            lock (_lock)
+            {
+                links = _links.SelectMany(l => l.Value.Select(c => new KeyValuePair<InputListenerMetadata, InputChannelMetadata>(l.Key, c))).ToList();
+                pending = _pending.ToList();
+            }
+            foreach (var link in links)
+            {
+                var li = item.AddChild("Link");
+                li.setValue("ListenerID", link.Key.ID.ListenerID.ID);
+                li.setValue("ListenerSession", link.Key.ID.ListenerID.SessionName);
+                li.setValue("MetadataID", link.Key.ID.MetadataID);
+                li.setValue("LayerID", link.Value.ID.ParentLayer.ID);
+                li.setValue("LayerSession", link.Value.ID.ParentLayer.SessionName);
+                li.setValue("ChannelID", link.Value.ID.ChannelID);
+                saveFakeID(link.Key, li);
+            }
+            foreach (var p in pending)
+                item.AddChild(p.Item.Clone());
+        }
+
+        /// <summary>
+        /// Reads the links written by <see cref="saveToManagedTree"/> and makes those whose listener and channel are
+        /// known; the others wait for <see cref="refreshPreloadedListeners"/>.
+        /// </summary>
+        /// <exception cref="ItemLoadException">if a link lacks a value</exception>
+        protected void loadFromManagedTree(ManagedTreeItem item, int fileVersion)
+        {
+            foreach (var li in item.GetChildren("Link").ToList())
+            {
+                PendingLink p;
+                try
+                {
+                    p = new PendingLink
+                    {
+                        Listener = new InputListenerMetadataID(new InputID(li.getValue<string>("ListenerID"), li.getValueOrDefault<string>("ListenerSession", null)), li.getValue<string>("MetadataID")),
+                        Channel = new InputChannelID(new InputID(li.getValue<string>("LayerID"), li.getValueOrDefault<string>("LayerSession", null)), li.getValue<string>("ChannelID")),
+                        Item = li,
+                        FileVersion = fileVersion
+                    };
+                }
+                catch (Exception e) when (e is KeyNotFoundException || e is InvalidCastException)
+                {
+                    throw new ItemLoadException("Corrupt input link " + li, e);
+                }
+                lock (_lock) _pending.Add(p);
+            }
+            refreshPreloadedListeners();
+        }
+
+        /// <summary>Makes the loaded links whose listener and channel are known by now.</summary>
+        protected void refreshPreloadedListeners()
+        {
+            List<PendingLink> todo;
+            lock (_lock) todo = _pending.ToList();
+            if (todo.Count == 0)
+                return;
+            var listeners = FlattenListeners(InputListeners ?? new List<InputListenerMetadata>().AsReadOnly()).ToList();
+            foreach (var p in todo)
+            {
+                var listener = listeners.FirstOrDefault(l => Equals(l.ID, p.Listener));
+                var channel = listener == null ? null : getInputChannelByID(p.Channel);
+                if (channel == null)
+                    continue;
+                lock (_lock) _pending.Remove(p);
+                loadFakeID(listener, p.Item, p.FileVersion);
+                linkInputToListener(listener, channel);
+            }
+        }
+
+        /// <summary>Forgets the links of the closed project, made or still waiting.</summary>
+        protected void CloseProject()
+        {
+            lock (_lock)
+            {
+                _links.Clear();
+                _pending.Clear();
+            }
+        }
+
+        /// <summary>The layers of this process as known from the last run (see <see cref="saveSpecialLayersToManagedTree"/>) and since.</summary>
+        protected ReadOnlyCollection<InputLayerMetadata> SpecialLayers
+        {
+            get
+            {
+                lock (_lock)
+                    return _specialLayers.Where(c => !_layers.ContainsKey(c.ID)).Concat(_layers.Values.Select(l => l.Metadata)).ToList().AsReadOnly();
+            }
+        }
+
+        /// <summary>Writes the layers of this process (ID, session and name; one child "Layer" each).</summary>
+        protected void saveSpecialLayersToManagedTree(ManagedTreeItem item)
+        {
+            foreach (var layer in SpecialLayers)
+            {
+                var li = item.AddChild("Layer");
+                li.setValue("ID", layer.ID.ID);
+                li.setValue("Session", layer.ID.SessionName);
+                li.setValue("Name", layer.Name);
+            }
+        }
+
+        /// <exception cref="ItemLoadException">if a layer lacks its ID</exception>
+        protected void loadSpecialLayersFromManagedTree(ManagedTreeItem item)
+        {
+            var read = new List<InputLayerMetadata>();
+            foreach (var li in item.GetChildren("Layer"))
+            {
+                var id = li.getValueOrDefault<string>("ID", null);
+                if (id == null)
+                    throw new ItemLoadException("Input layer without ID in " + item.Name);
+                read.Add(new InputLayerMetadata(new InputID(id, li.getValueOrDefault<string>("Session", null)), li.getValueOrDefault<string>("Name", id), new InputChannelMetadata[0]));
+            }
+            lock (_lock)
+            {
+                _specialLayers.Clear();
+                _specialLayers.AddRange(read);
             }
         }
 

@@ -15,6 +15,9 @@ namespace org.symefen.lumos.Kernel.PropertyType
 
         public static explicit operator Color(EnumColor c) { return c.ColorColor; }
 
+        /// <summary>The colour alone, as a plain colour value that no longer names the wheel slot.</summary>
+        public LumosColor ToWheellessValue() { return new LumosColor { ColorValue = ColorColor }; }
+
         public override string ToString() { return Name ?? ID; }
     }
 }

@@ -28,6 +28,22 @@ namespace org.symefen.lumos.Kernel.PropertyType
             get { return ToStageViewColor().GetHue(); }
         }
 
+        /// <summary>Saturation (0..1) of the HSV model.</summary>
+        public double Saturation
+        {
+            get
+            {
+                double max = Math.Max(Red, Math.Max(Green, Blue));
+                return max <= 0 ? 0 : (max - Math.Min(Red, Math.Min(Green, Blue))) / max;
+            }
+        }
+
+        /// <summary>Value (brightness, 0..1) of the HSV model: the largest component.</summary>
+        public double Value
+        {
+            get { return Math.Max(Red, Math.Max(Green, Blue)); }
+        }
+
         public Color ToStageViewColor()
         {
             return Color.FromArgb(ToByte(Red), ToByte(Green), ToByte(Blue));

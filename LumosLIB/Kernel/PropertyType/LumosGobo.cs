@@ -11,6 +11,9 @@ namespace org.symefen.lumos.Kernel.PropertyType
 
         public IList<Gobo> Values { get; private set; }
 
+        /// <summary>A value that holds just this gobo.</summary>
+        public static explicit operator LumosGobo(Gobo gobo) { return new LumosGobo(gobo == null ? null : new[] { gobo }); }
+
         public Gobo MinValue { get { return GetValueFor(0); } }
 
         public Gobo GetValueFor(int index)

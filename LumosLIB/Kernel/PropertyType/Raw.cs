@@ -16,6 +16,11 @@ namespace org.symefen.lumos.Kernel.PropertyType
 
         public int CompareTo(Raw other) { return other == null ? 1 : Value.CompareTo(other.Value); }
 
+        /// <summary>Compares the levels; false if either side is null.</summary>
+        public static bool operator <(Raw a, Raw b) { return a != null && b != null && a.Value < b.Value; }
+
+        public static bool operator >(Raw a, Raw b) { return a != null && b != null && a.Value > b.Value; }
+
         public override bool Equals(object obj) { return obj is Raw && ((Raw)obj).Value == Value; }
 
         public override int GetHashCode() { return Value; }

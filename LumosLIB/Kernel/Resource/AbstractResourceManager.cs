@@ -177,7 +177,7 @@ namespace org.symefen.lumos.Kernel.Resource
 
         public string openBinaryFileHandle(EResourceAccess access, EResourceType type, LumosResourceMetadata name)
         {
-            IFileHandle h = (access & EResourceAccess.WRITE) != 0 ? openWriteFileHandle(type, name) : openReadFileHandle(type, name);
+            IFileHandle h = (access & (EResourceAccess.WRITE | EResourceAccess.CREATE)) != 0 ? openWriteFileHandle(type, name) : openReadFileHandle(type, name);
             if (h == null)
                 return null;
             handles[h.Handle] = h;

@@ -21,8 +21,8 @@ namespace org.symefen.lumos.Kernel.Resource
                 throw new IOException("Unable to open resource " + name);
         }
 
-        public override bool CanRead { get { return (access & EResourceAccess.WRITE) == 0; } }
-        public override bool CanWrite { get { return (access & EResourceAccess.WRITE) != 0; } }
+        public override bool CanRead { get { return (access & (EResourceAccess.WRITE | EResourceAccess.CREATE)) == 0; } }
+        public override bool CanWrite { get { return (access & (EResourceAccess.WRITE | EResourceAccess.CREATE)) != 0; } }
         public override bool CanSeek { get { return false; } }
         public override long Length { get { throw new NotSupportedException(); } }
 

@@ -33,8 +33,9 @@ namespace org.symefen.lumos.Kernel.Settings
         public string Path { get; private set; }
         public string Description { get; private set; }
         public object[] EnumValues { get; private set; }
-        public object Min { get; set; }
-        public object Max { get; set; }
+        /// <summary>Lowest and highest allowed number (none if null).</summary>
+        public double? Min { get; set; }
+        public double? Max { get; set; }
         /// <summary>Not shown in the settings views.</summary>
         public bool Hidden { get; set; }
         public string SavedID { get { return Path; } }

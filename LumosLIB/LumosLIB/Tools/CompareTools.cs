@@ -8,7 +8,7 @@ namespace LumosLIB.Tools
         /// <summary>Culture-aware, case-insensitive comparer for names shown to the user.</summary>
         public static readonly IComparer<string> StringComparer = System.StringComparer.CurrentCultureIgnoreCase;
 
-        public static int Compare<T, TKey>(T a, T b, Func<T, TKey> key)
+        public static int Compare<T, TKey>(this T a, T b, Func<T, TKey> key)
         {
             if (ReferenceEquals(a, b)) return 0;
             if (a == null) return -1;

@@ -85,13 +85,42 @@ namespace LumosLIB.Tools
             return NullToEmpty(items).Where(c => c != null);
         }
 
-        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        /// <summary>Runs the action for each item (all items are read first); true if there was at least one item.</summary>
+        public static bool ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
+            bool any = false;
             foreach (T item in NullToEmpty(items).ToList())
+            {
                 action(item);
+                any = true;
+            }
+            return any;
         }
 
-        public static void AddRange<T>(IList list, IEnumerable<T> items)
+        /// <summary>
+        /// Runs the action for each item. With <paramref name="enforceFirst"/> all items are read before the first action
+        /// runs (so the actions may change the source); without, each item is handled as it is read.
+        /// </summary>
+        public static bool ForEach<T>(this IEnumerable<T> items, Action<T> action, bool enforceFirst)
+        {
+            if (enforceFirst)
+                return ForEach(items, action);
+            bool any = false;
+            foreach (T item in NullToEmpty(items))
+            {
+                action(item);
+                any = true;
+            }
+            return any;
+        }
+
+        /// <summary>The items followed by <paramref name="more"/>.</summary>
+        public static IEnumerable<T> Append<T>(this IEnumerable<T> items, params T[] more)
+        {
+            return NullToEmpty(items).Concat(more ?? new T[0]);
+        }
+
+        public static void AddRange<T>(this IList list, IEnumerable<T> items)
         {
             foreach (T item in NullToEmpty(items))
                 list.Add(item);
@@ -122,6 +151,12 @@ namespace LumosLIB.Tools
                 foreach (T sub in Traverse(children(item), children))
                     yield return sub;
             }
+        }
+
+        /// <summary>The item and, depth first, all items below it.</summary>
+        public static IEnumerable<T> Traverse<T>(this T item, Func<T, IEnumerable<T>> children)
+        {
+            return Traverse(new[] { item }, children);
         }
 
         public static bool EqualsContent(IEnumerable a, IEnumerable b, IEqualityComparer comparer)
@@ -165,6 +200,11 @@ namespace LumosLIB.Tools
             if (skipEmpty)
                 strings = strings.Where(c => c.Length > 0);
             return string.Join(separator, strings);
+        }
+
+        public static string Implode<T>(this IEnumerable<T> items, char separator, bool skipEmpty = false)
+        {
+            return Implode(items, separator.ToString(), skipEmpty);
         }
 
         public static bool EqualsIgnoreCase(this string a, string b, bool trim = false)
@@ -249,7 +289,7 @@ namespace LumosLIB.Tools
             return o != null && TryConvertToDouble(o, out d);
         }
 
-        public static bool TryConvertToDouble(object o, out double value)
+        public static bool TryConvertToDouble(this object o, out double value)
         {
             value = 0;
             if (o == null) return false;
@@ -370,7 +410,7 @@ namespace LumosLIB.Tools
         /// <summary>
         /// Waits (spinning) until the task completes, the timeout in seconds passes or <paramref name="cancel"/> returns true.
         /// </summary>
-        public static bool SpinTillComplete(Task task, CancellationTokenSource cts, int timeoutSeconds, Func<bool> cancel)
+        public static bool SpinTillComplete(IAsyncResult task, CancellationTokenSource cts, int timeoutSeconds, Func<bool> cancel)
         {
             DateTime end = DateTime.Now.AddSeconds(timeoutSeconds);
             while (!task.IsCompleted)
@@ -419,6 +459,29 @@ namespace LumosLIB.Tools
         public static bool MoreThen<T>(this IEnumerable<T> items, int count)
         {
             return NullToEmpty(items).Skip(count).Any();
+        }
+
+        /// <summary>True if there are fewer than <paramref name="count"/> items (counts no further than needed).</summary>
+        public static bool LessThen<T>(this IEnumerable<T> items, int count)
+        {
+            return count > 0 && !NullToEmpty(items).Skip(count - 1).Any();
+        }
+
+        /// <summary>True if one of the texts equals <paramref name="value"/>, ignoring case.</summary>
+        public static bool ContainsIgnoreCase(this IEnumerable<string> items, string value)
+        {
+            return NullToEmpty(items).Any(c => string.Equals(c, value, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>Waits until the task completes, calling <paramref name="spin"/> (e.g. to pump window messages) meanwhile.</summary>
+        public static void SpinTillComplete(this Task task, Action spin)
+        {
+            while (!task.IsCompleted)
+            {
+                if (spin != null)
+                    spin();
+                Thread.Sleep(1);
+            }
         }
 
         public static void Clear<T>(this ConcurrentQueue<T> queue)

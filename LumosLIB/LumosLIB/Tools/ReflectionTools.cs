@@ -6,6 +6,17 @@ namespace LumosLIB.Tools
 {
     public static class ReflectionTools
     {
+        /// <summary>The path of the file the assembly was loaded from (from its code base if it has no location), or null.</summary>
+        public static string GetFileLocation(this Assembly assembly)
+        {
+            if (assembly == null || assembly.IsDynamic)
+                return null;
+            if (!string.IsNullOrEmpty(assembly.Location))
+                return assembly.Location;
+            Uri uri;
+            return Uri.TryCreate(assembly.CodeBase, UriKind.Absolute, out uri) && uri.IsFile ? uri.LocalPath : null;
+        }
+
         public static bool isClassOrSubclass(this Type t, Type baseType)
         {
             return t != null && (t == baseType || t.IsSubclassOf(baseType));

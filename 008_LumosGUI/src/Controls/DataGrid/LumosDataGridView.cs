@@ -9,6 +9,46 @@ namespace Lumos.GUI.Controls.DataGrid
     /// </summary>
     public class LumosDataGridView : DataGridView
     {
+        /// <summary>
+        /// The colour of the lines between the cells.
+        /// </summary>
+        public Color BorderColor
+        {
+            get { return GridColor; }
+            set { GridColor = value; }
+        }
+
+        public Color CellBackColor
+        {
+            get { return DefaultCellStyle.BackColor; }
+            set { DefaultCellStyle.BackColor = value; }
+        }
+
+        /// <summary>
+        /// The back colour of the column and row headers (their visual styles are then off).
+        /// </summary>
+        public Color HeaderBackColor
+        {
+            get { return ColumnHeadersDefaultCellStyle.BackColor; }
+            set
+            {
+                EnableHeadersVisualStyles = false;
+                ColumnHeadersDefaultCellStyle.BackColor = value;
+                RowHeadersDefaultCellStyle.BackColor = value;
+            }
+        }
+
+        /// <summary>
+        /// The back colour of selected cells.
+        /// </summary>
+        public Color HighlightColor
+        {
+            get { return DefaultCellStyle.SelectionBackColor; }
+            set { DefaultCellStyle.SelectionBackColor = value; }
+        }
+
+        public Lumos.GUI.Themes.IGUITheme Theme { get; set; }
+
         public virtual string GetCellToolTipTitle(DataGridViewCell cell)
         {
             return cell.OwningColumn != null ? cell.OwningColumn.HeaderText : null;

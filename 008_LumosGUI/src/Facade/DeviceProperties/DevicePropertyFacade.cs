@@ -516,7 +516,7 @@ namespace Lumos.GUI.Facade.DeviceProperties
                     var value = session.getProgrammerFade(DeviceGroup.ID, ID);
                     // The assignment expression caches the value and returns it in one step; a
                     // null result is not cached.
-                    return (value == null) ? null : (this["ProgrammerFade"] = value);
+                    return (value == null) ? null : (NumericFannedValue)(this["ProgrammerFade"] = value);
                 }
             }
             set
@@ -544,7 +544,7 @@ namespace Lumos.GUI.Facade.DeviceProperties
                 {
                     var session = ConnectionManager.getInstance().ProgrammerSession;
                     var value = session.getProgrammerDelay(DeviceGroup.ID, ID);
-                    return (value == null) ? null : (this["ProgrammerDelay"] = value);
+                    return (value == null) ? null : (NumericFannedValue)(this["ProgrammerDelay"] = value);
                 }
             }
             set

@@ -30,6 +30,11 @@ namespace Lumos.GUI.Facade.DeviceProperties
         ReadOnlyCollection<IDeviceSubPropertyFacade> GUISubProperties { get; }
 
         /// <summary>
+        /// this property or the first sub property (depth first) with the given ID, or null
+        /// </summary>
+        IGUIDevicePropertyBase FindDeviceProperty(string id);
+
+        /// <summary>
         /// the property value for the programmer
         /// </summary>
         IGUIPropertyValue ProgrammerPropValue { get; }

@@ -13,6 +13,7 @@ using Lumos.GUI.Facade.Scene;
 using Lumos.GUI.Facade.Scene.Preset;
 using Lumos.GUI.Facade.SceneList;
 using Lumos.GUI.Facade.Timecode;
+using Lumos.GUI.Run;
 using LumosLIB.Kernel.Log;
 using LumosLIB.Kernel.Plugin;
 using LumosLIB.Kernel.Scene.Fanning;
@@ -36,9 +37,10 @@ namespace Lumos.GUI.Facade.GUISession
 {
 	/// <summary>
 	/// The GUI side of the session the ConnectionManager opened in the kernel. The session's own
-	/// members go straight to the kernel session; the kernel's devices, groups, scene lists,
-	/// presets, executors and timecodes are read through lookups and kept as facades, which are
-	/// read again after a change message of their kernel manager (kept facades are reused by FQN).
+	/// members go straight to the kernel session, its commands and lookups come wrapped in a
+	/// CommandWrapper; the kernel's devices, groups, scene lists, presets, executors and timecodes
+	/// are read through lookups and kept as facades, which are read again after a change message
+	/// of their kernel manager (kept facades are reused by FQN).
 	/// </summary>
 	public class SessionFacade : ISessionFacade
 	{
@@ -134,7 +136,7 @@ namespace Lumos.GUI.Facade.GUISession
 				if (cache != null)
 					cache.Invalidate();
 				if (typeof(T) == typeof(DefaultConfigurationChangedEventArgs))
-					lock (_defaultConfigurations) _defaultConfigurations.Clear();
+					ClearDefaultConfigurations();
 				w.raise(this, args(m));
 			});
 			if (cache != null)
@@ -168,8 +170,17 @@ namespace Lumos.GUI.Facade.GUISession
 
 		private T Lookup<T>(string path, params object[] parameters) where T : class
 		{
-			ICommand command = Session.getLookupCommand(path);
+			ICommand command = getLookupCommand(path);
 			return command == null ? null : command.execute(parameters) as T;
+		}
+
+		/// <summary>
+		/// Kernel commands are handed out wrapped, so that a failing call reaches the caller as
+		/// NotConnectedException (or as the command's own valid exception).
+		/// </summary>
+		private static ICommand Wrap(ICommand command)
+		{
+			return command == null ? null : new CommandWrapper(command, GuiRunManager.getInstance().IsDebug, false);
 		}
 
 		#region Cache
@@ -186,14 +197,19 @@ namespace Lumos.GUI.Facade.GUISession
 		{
 			foreach (IFacadeCache cache in Caches)
 				cache.Clear();
+			ClearDefaultConfigurations();
+			(_programmerScene as IDisposable)?.Dispose();
+			_programmerScene = null;
+		}
+
+		private void ClearDefaultConfigurations()
+		{
 			lock (_defaultConfigurations)
 			{
 				foreach (IDefaultConfigurationFacade c in _defaultConfigurations.Values)
 					(c as IDisposable)?.Dispose();
 				_defaultConfigurations.Clear();
 			}
-			(_programmerScene as IDisposable)?.Dispose();
-			_programmerScene = null;
 		}
 
 		private IEnumerable<IFacadeCache> Caches
@@ -467,7 +483,7 @@ namespace Lumos.GUI.Facade.GUISession
 
 		public int getSessionsCount(bool countSuspended)
 		{
-			object count = Session.getLookupCommand(SESSION_COUNT)?.execute(countSuspended);
+			object count = getLookupCommand(SESSION_COUNT)?.execute(countSuspended);
 			return count is int ? (int)count : 1;
 		}
 
@@ -520,7 +536,7 @@ namespace Lumos.GUI.Facade.GUISession
 				new BinaryFormatter().Serialize(ms, data);
 				bytes = ms.ToArray();
 			}
-			Session.getCommandInstance("Kernel", "transportData").execute(bytes, transportType, Name, destSessions);
+			getCommandInstance("Kernel", "transportData").execute(bytes, transportType, Name, destSessions);
 		}
 
 		public string LocalProjectFilename { get; set; }
@@ -617,17 +633,17 @@ namespace Lumos.GUI.Facade.GUISession
 
 		public ICommand getCommandInstance(string providerID, string commandName)
 		{
-			return Session.getCommandInstance(providerID, commandName);
+			return Wrap(Session.getCommandInstance(providerID, commandName));
 		}
 
 		public ICommand getLookupCommand(string path)
 		{
-			return Session.getLookupCommand(path);
+			return Wrap(Session.getLookupCommand(path));
 		}
 
 		public ICommand getLookupCommand()
 		{
-			return Session.getLookupCommand();
+			return Wrap(Session.getLookupCommand());
 		}
 
 		public ReadOnlyCollection<string> MessageProducers
@@ -674,7 +690,7 @@ namespace Lumos.GUI.Facade.GUISession
 			{
 				try
 				{
-					Session.getCommandInstance("Kernel", "closeSession")?.execute(Name);
+					getCommandInstance("Kernel", "closeSession")?.execute(Name);
 				}
 				catch (Exception e)
 				{

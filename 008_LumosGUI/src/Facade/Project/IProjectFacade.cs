@@ -10,5 +10,6 @@ namespace Lumos.GUI.Facade.Project
     public interface IProjectFacade: IGUIProject, ILookupable
     {
         event EventHandler ToDosChanged;
+        bool IsDisposed { get; }
     }
 }

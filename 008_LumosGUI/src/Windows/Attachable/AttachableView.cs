@@ -64,7 +64,7 @@ namespace Lumos.GUI.Windows.Attachable
             }
             catch (Exception ex)
             {
-                Log.Warn("Unable to Translate Form: {0}", ex, ex.Message);
+                log.Warn("Unable to Translate Form: {0}", ex, ex.Message);
             }
         }
         #endregion
@@ -277,7 +277,7 @@ namespace Lumos.GUI.Windows.Attachable
 
                 lcmd = session.getLookupCommand("/AttachableManager/AvailableAttachables");
                 ReadOnlyCollection<AttachableMetadata> tempList = (ReadOnlyCollection<AttachableMetadata>)lcmd.execute();
-                Log.Debug("Refreshing All Attachable Groups: {0} Attachables recieved. {1}", tempList.Count, new System.Diagnostics.StackTrace(true));
+                log.Debug("Refreshing All Attachable Groups: {0} Attachables recieved. {1}", tempList.Count, new System.Diagnostics.StackTrace(true));
 
                 foreach (AttachableMetadata meta in tempList)
                     createOrAddAttachable(meta);
@@ -330,7 +330,7 @@ namespace Lumos.GUI.Windows.Attachable
         /// </summary>
         private void clearView()
         {
-            Log.Debug("Clearing View.");
+            log.Debug("Clearing View.");
             attachableViews.Clear();
             for (var i = attachableTabControl.Controls.Count - 1; i >= 0; i--)
                 attachableTabControl.Controls.RemoveAt(i);
@@ -351,7 +351,7 @@ namespace Lumos.GUI.Windows.Attachable
             ISessionFacade session = ConnectionManager.getInstance().GuiSession;
             ICommand lcmd = session.getLookupCommand("/AttachableManager/AvailableAttachables/" + name);
             ReadOnlyCollection<AttachableMetadata> tempList = (ReadOnlyCollection<AttachableMetadata>)lcmd.execute();
-            Log.Debug("Refreshing Attachable Group {0}: {1} Attachables recieved", name, tempList.Count);
+            log.Debug("Refreshing Attachable Group {0}: {1} Attachables recieved", name, tempList.Count);
             foreach (AttachableMetadata meta in tempList)
                 createOrAddAttachable(meta);
 
@@ -809,7 +809,7 @@ namespace Lumos.GUI.Windows.Attachable
             var lv = attachableViews[f.GroupName];
             if (lv.Items.Cast<ListViewItem>().Any(c => c.Text == f.DisplayName))
             {
-                Log.Warn("Adding Attachable that's already in the List: {0}", f.DisplayName);
+                log.Warn("Adding Attachable that's already in the List: {0}", f.DisplayName);
             }
             lv.Items.Add(listViewItem);
             string group;

@@ -47,7 +47,7 @@ namespace Lumos.GUI.Windows.DMXInterface
             }
             catch (Exception e)
             {
-                LOG.Warn("Unable to Translate Form: {0}",e, e.Message);
+                log.Warn("Unable to Translate Form: {0}",e, e.Message);
             }
         }
         #endregion

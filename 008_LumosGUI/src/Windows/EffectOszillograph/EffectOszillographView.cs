@@ -298,7 +298,7 @@ TabText = T._p("EffectOszillographView.TabText", "Effect Visualizer");
 
         private void setMenuStripVisible(bool? visible)
         {
-            bool setVisible = visible ?? SettingsManager.getInstance().getGuiSetting(EFFECTOSZILLOGRAPH_VIEW_SHOW_MENU_STRIP, true);       
+            bool setVisible = visible ?? SettingsManager.getInstance().getGuiSetting<bool>(EFFECTOSZILLOGRAPH_VIEW_SHOW_MENU_STRIP, true);       
 EffectOszillographToolStrip.Visible = setVisible;
         }
 

@@ -21,5 +21,9 @@ namespace Lumos.GUI.Windows.LiveView
 		{
 			get { return ((IMasterBeam) MemberIcon).SlavesVisible; }
 		}
+
+		System.Drawing.PointF IMasterBeam.Location { get { return ((IMasterBeam) MemberIcon).Location; } }
+		System.Drawing.RectangleF IMasterBeam.Bounds { get { return ((IMasterBeam) MemberIcon).Bounds; } }
+		System.Drawing.RectangleF IMasterBeam.TextNameBounds { get { return ((IMasterBeam) MemberIcon).TextNameBounds; } }
 	}
 }

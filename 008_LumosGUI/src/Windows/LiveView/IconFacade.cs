@@ -61,7 +61,7 @@ namespace Lumos.GUI.Windows.LiveView
 				// A value with no matching display type falls back to a plain icon instead of
 				// storing an undefined enum.
 				if (!Enum.IsDefined(typeof (EDeviceIconDisplayType), enumVal))
-					MemberIcon.DisplayType = EDeviceIconDisplayType.Icon;
+					MemberIcon.DisplayType = EDeviceIconDisplayType.Image;
 				else
 					MemberIcon.DisplayType = (EDeviceIconDisplayType) enumVal;
 			}

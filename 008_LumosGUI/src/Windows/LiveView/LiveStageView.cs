@@ -180,7 +180,7 @@ namespace Lumos.GUI.Windows.LiveView {
             }
             catch (Exception ex)
             {
-                _log.Warn("Unable to Translate Form: {0}", ex, ex.Message);
+                log.Warn("Unable to Translate Form: {0}", ex, ex.Message);
             }
         }
 
@@ -288,7 +288,7 @@ namespace Lumos.GUI.Windows.LiveView {
 					toolStripContainer1.TopToolStripPanel.Controls.Add(toolbar);
 					Actions.GuiActionManager.getInstance().tryRefreshActionContainer(Metadata.LiveViewID, GuiActions.ERefreshFlags.ALL);
 				} catch (Exception ex) {
-					_log.Error("Error when adding ToolStrip to LiveView: {0}", ex, ex.Message);
+					log.Error("Error when adding ToolStrip to LiveView: {0}", ex, ex.Message);
 				}
 			}
 		}
@@ -340,11 +340,11 @@ namespace Lumos.GUI.Windows.LiveView {
 
 		private void LoadStatusIcons() {
 			StatusOverlayManager som = StatusOverlayManager.getInstance();
-			som.AddStatusIcon(StatusOverlayIcon.StatusIconType.ICON_DISABLED, "IconDisabled", Properties.ResourceImages128.sign_forbidden);
-			som.AddStatusIcon(StatusOverlayIcon.StatusIconType.ICON_WARNING, "IconWarning", Properties.ResourceImages128.sign_warning);
-			som.AddStatusIcon(StatusOverlayIcon.StatusIconType.ICON_AS_ERASE_LAMP, "IconEraseLamp", Properties.ResourceImages128.lightbulb);
-			som.AddStatusIcon(StatusOverlayIcon.StatusIconType.ICON_AS_START_LAMP, "IconStartLamp", Properties.ResourceImages128.lightbulb_on);
-			som.AddStatusIcon(StatusOverlayIcon.StatusIconType.ICON_RESET, "IconReset", Properties.ResourceImages128.recycle);
+			som.AddStatusIcon(StatusOverlayIcon.StatusIconType.Disabled, "IconDisabled", Properties.ResourceImages128.sign_forbidden);
+			som.AddStatusIcon(StatusOverlayIcon.StatusIconType.Warning, "IconWarning", Properties.ResourceImages128.sign_warning);
+			som.AddStatusIcon(StatusOverlayIcon.StatusIconType.EraseLamp, "IconEraseLamp", Properties.ResourceImages128.lightbulb);
+			som.AddStatusIcon(StatusOverlayIcon.StatusIconType.StartLamp, "IconStartLamp", Properties.ResourceImages128.lightbulb_on);
+			som.AddStatusIcon(StatusOverlayIcon.StatusIconType.Reset, "IconReset", Properties.ResourceImages128.recycle);
 		}
 
 		private bool DestroyLiveViewControl() {
@@ -409,7 +409,7 @@ namespace Lumos.GUI.Windows.LiveView {
 			{
 				LiveViewControl = new org.symefen.lumos.XNAViews.StageView.StageView();
 			} catch (Exception ex) {
-				_log.Fatal("Could not open Stage View {0}: {1}\r\n{2}\r\n{3}\r\n{4}", ex, Metadata.LiveViewID, ex.Message, ex.InnerException, ex.StackTrace, ex.Source);
+				log.Fatal("Could not open Stage View {0}: {1}\r\n{2}\r\n{3}\r\n{4}", ex, Metadata.LiveViewID, ex.Message, ex.InnerException, ex.StackTrace, ex.Source);
 				if (showMessageBox)
 					System.Windows.Forms.MessageBox.Show(this, T._("Could not open Stage View. See LumosGUI.log for details"), 
 										T._("Error opening Stage View"), 
@@ -558,7 +558,7 @@ namespace Lumos.GUI.Windows.LiveView {
 				// Once this reaches 5, no further attempts run until recreateFailures is reset,
 				// which only a successful recreate does.
 				if (recreateFailures >= 5) {
-					_log.Error("Error when recreating LiveView Control in LV: {0}", Metadata.Name);
+					log.Error("Error when recreating LiveView Control in LV: {0}", Metadata.Name);
 					resetTimer.Enabled = false;
 				}
 			}
@@ -795,7 +795,7 @@ namespace Lumos.GUI.Windows.LiveView {
             try {
                 ico = LiveViewControl.GetIconAtPosition((int)p.X, (int)p.Y);
             } catch (Exception ex) {
-                _log.Error(ex.Message, ex);
+                log.Error(ex.Message, ex);
             }
 			if (ico != null) {
                 // When the icon under the cursor is selected, the drop or drag applies to the
@@ -1200,13 +1200,13 @@ namespace Lumos.GUI.Windows.LiveView {
 						var content = Resource.ResourceManager.getInstance().loadResource(EResourceDataType.IMAGE_DATA, image);
 						if (content != null) TextureManager.getInstance().AddTexture(LiveViewControl.GraphicsDevice, image, content.ToMS());
 						else {
-							_log.Warn("Unable to load Image \"{0}\" in ResourceManager.", image);
+							log.Warn("Unable to load Image \"{0}\" in ResourceManager.", image);
 							ret = false;
 						}
 					}
 				} else {
 					// Resource not found - maybe failed to load during the startup?
-					_log.Info("Image \"{0}\" doesn't exist in ResourceManager.", image);
+					log.Info("Image \"{0}\" doesn't exist in ResourceManager.", image);
 					ret = false;
 				}
 			}
@@ -1229,7 +1229,7 @@ namespace Lumos.GUI.Windows.LiveView {
 			}
 			// The toolbar follows the option even when there is no control.
 			toolStripContainer1.TopToolStripPanelVisible = sender.HasOption(ELiveViewOptions.SHOW_TOOLBAR);
-			Actions.GuiActionManager.getInstance().tryRefreshActionContainer(Metadata.LiveViewID, GuiActions.ERefreshFlags.CHECK_STATE);
+			Actions.GuiActionManager.getInstance().tryRefreshActionContainer(Metadata.LiveViewID, GuiActions.ERefreshFlags.CHECKED);
 		}
 
 		private void setColors(LiveViewMetadata sender) {
@@ -1382,7 +1382,7 @@ namespace Lumos.GUI.Windows.LiveView {
 					return _fixture_icon;
 				}
 			} catch (Exception ex) {
-				_log.Error(ex.Message, ex);
+				log.Error(ex.Message, ex);
 				return null;
 			}
 
@@ -1733,7 +1733,7 @@ namespace Lumos.GUI.Windows.LiveView {
 
 				Point position = getPositionForNewIcon(startX: 0, startY: 0);
 				var ico = new GroupIcon(group.ID, position, group.Name);
-				ico.DisplayType = EDeviceIconDisplayType.IMAGE;
+				ico.DisplayType = EDeviceIconDisplayType.Image;
 				// The icon must be added to the control before the facade sets location and size
 				// on it.
 				LiveViewControl.AddNewIcon(ico);
@@ -1785,7 +1785,7 @@ namespace Lumos.GUI.Windows.LiveView {
 
                 Point position = getPositionForNewIcon(startX: 0, startY: 0);
                 var ico = new GroupBeamIcon(group.ID, position, group.Name);
-                ico.DisplayType = EDeviceIconDisplayType.IMAGE;
+                ico.DisplayType = EDeviceIconDisplayType.Image;
                 LiveViewControl.AddNewIcon(ico);
 
                 var ico2 = new GroupIconFacade(ico);
@@ -2092,7 +2092,7 @@ namespace Lumos.GUI.Windows.LiveView {
 				WindowManager.getInstance().HighlightedFQN = fqn;
 			} else
 				WindowManager.getInstance().HighlightedFQN = null;
-			Actions.GuiActionManager.getInstance().tryRefreshActionContainer(Metadata.LiveViewID, GuiActions.ERefreshFlags.ENABLED_STATE);
+			Actions.GuiActionManager.getInstance().tryRefreshActionContainer(Metadata.LiveViewID, GuiActions.ERefreshFlags.ENABLED);
 		}
 
 		private void onDeviceOrGroupNameChanged(object sender, String newValue) {
@@ -2217,7 +2217,7 @@ namespace Lumos.GUI.Windows.LiveView {
                     if (type.HasValue == true && type.Value == EDeviceDisplayType.CUSTOM_IMAGE)
                     {
                         //This should be done by setDisplayTypeForLiveView
-                        _log.Error("Setting Custom Image for Device {0}", device.ID);
+                        log.Error("Setting Custom Image for Device {0}", device.ID);
                     }
                 }
                 else
@@ -2237,7 +2237,7 @@ namespace Lumos.GUI.Windows.LiveView {
 		/// </summary>
 		/// <param name="m"></param>
 		private void processPropertyMessage(PropertyValueChangeMessage m) {
-			_log.Debug("Received Message {0}", m);
+			log.Debug("Received Message {0}", m);
 
 			PropertyBag bag;
 			if (m == null || !_property_bag_mapping.TryGetValue(m.PropertyID, out bag))
@@ -2250,7 +2250,7 @@ namespace Lumos.GUI.Windows.LiveView {
 					var prop =
 						device.GUIProperties.Traverse(c => c.GUISubProperties).FirstOrDefault(c => c.ID.Equals(m.PropertyID)
 						);
-					if (prop == null) _log.Debug("Could not find PropertyFacade for Property {0}, Device: {1}", m.PropertyID, device);
+					if (prop == null) log.Debug("Could not find PropertyFacade for Property {0}, Device: {1}", m.PropertyID, device);
 					return prop;
 				};
 			// Locking on the bag serialises updates to the same property.
@@ -2325,7 +2325,7 @@ namespace Lumos.GUI.Windows.LiveView {
 						break;
 				}
 			} catch (Exception ex) {
-				_log.Error("Error in LiveView: {0}", ex, ex.Message);
+				log.Error("Error in LiveView: {0}", ex, ex.Message);
 			}
 		}
 		#endregion
@@ -2487,7 +2487,7 @@ namespace Lumos.GUI.Windows.LiveView {
 				// positions and stops listening.
 				connectionClosing();
 			} catch (Exception ex) {
-				_log.Error("Error when Disposing LiveStageView: {0}", ex, ex.Message);
+				log.Error("Error when Disposing LiveStageView: {0}", ex, ex.Message);
 			}
 		}
 

@@ -117,8 +117,8 @@ namespace Lumos.GUI.Windows.LiveView {
             // reads LiveViews and takes the lock again, does not run while it is held.
             if (changed) {
                 OnActionsChanged();
-                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
-                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
+                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
             }
             // Saving happens even when the ID already existed and nothing changed.
             if (save) ((IGuiProjectManager) this).saveProject(null);
@@ -138,8 +138,8 @@ namespace Lumos.GUI.Windows.LiveView {
                 if (refresh) {
                     #region Refresh ServiceControls
                     OnActionsChanged();
-                    GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
-                    GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+                    GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
+                    GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
                     #endregion
                 }
 
@@ -237,8 +237,8 @@ namespace Lumos.GUI.Windows.LiveView {
             if (changed) {
                 #region Refresh ActionContainers
                 OnActionsChanged();
-                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
-                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
+                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
                 #endregion
             }
             ((IGuiProjectManager)this).saveProject(null);
@@ -559,8 +559,8 @@ namespace Lumos.GUI.Windows.LiveView {
                     if (dirty && Dirty)
                         Dirty = false;
                 } else {
-                    GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
-                    GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+                    GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
+                    GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
                 }
             }
             // free Actions
@@ -639,11 +639,11 @@ namespace Lumos.GUI.Windows.LiveView {
             ContextMenuStrip lvContainer = (ContextMenuStrip)GuiActionManager.getInstance().getActionContainerProviderContainer(this,LIVEVIEW_CONTEXT_CONTAINER_ID);
             ContextMenuStrip iconContainer = (ContextMenuStrip) GuiActionManager.getInstance().getActionContainerProviderContainer(this, ICON_CONTEXT_CONTAINER_ID);
             lvContainer.Opening += (o,e) => {
-                GuiActionManager.getInstance().tryRefreshActionContainer(LIVEVIEW_CONTEXT_CONTAINER_ID, ERefreshFlags.All);
+                GuiActionManager.getInstance().tryRefreshActionContainer(LIVEVIEW_CONTEXT_CONTAINER_ID, ERefreshFlags.ALL);
             };
             iconContainer.Opening += (o, e) => {
                 OnActionsChanged();
-                GuiActionManager.getInstance().tryRefreshActionContainer(ICON_CONTEXT_CONTAINER_ID, ERefreshFlags.All);
+                GuiActionManager.getInstance().tryRefreshActionContainer(ICON_CONTEXT_CONTAINER_ID, ERefreshFlags.ALL);
             };
         }
 
@@ -710,8 +710,8 @@ namespace Lumos.GUI.Windows.LiveView {
             if (refreshActionContainer)
             {
                 OnActionsChanged();
-                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
-                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
+                GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
             }
        }
 
@@ -759,12 +759,12 @@ namespace Lumos.GUI.Windows.LiveView {
         ReadOnlyCollection<ActionContainerMetadata> IActionContainerProvider.ActionContainers {
             get {
                 List<ActionContainerMetadata> result = new List<ActionContainerMetadata> {
-                    new ActionContainerMetadata(LIVEVIEW_CONTEXT_CONTAINER_ID, EActionContainerType.RightClickMenu),
-                    new ActionContainerMetadata(ICON_CONTEXT_CONTAINER_ID, EActionContainerType.RightClickMenu)
+                    new ActionContainerMetadata(LIVEVIEW_CONTEXT_CONTAINER_ID, EActionContainerType.CONTEXT_MENU),
+                    new ActionContainerMetadata(ICON_CONTEXT_CONTAINER_ID, EActionContainerType.CONTEXT_MENU)
                 };
                 lock (_liveViewIds) {
                     foreach (String id in _liveViewIds) {
-                        result.Add(new ActionContainerMetadata(id, EActionContainerType.MDI_Child));
+                        result.Add(new ActionContainerMetadata(id, EActionContainerType.MENU_STRIP));
                     }
                 }
                 return result.AsReadOnly();
@@ -909,13 +909,13 @@ namespace Lumos.GUI.Windows.LiveView {
                 "ActSortMenu",((IActionProvider)this).ID,
                 T._("Sort Selection"),
                 KnownIcons.SORT,
-                EActionItemDisplayType.MenuStripOnly,
+                EActionItemDisplayType.MENU_STRIP,
                     2,
                     "4_Sort");
             sortMenu.AddSubAction(
                 new ActionItemMetadata("ActSortByName", ((IActionProvider)this).ID, T._("Sort by Name"),
                     KnownIcons.SORT_NAME_ASC, 
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     1,
                     "",
                     sortMenu,
@@ -925,7 +925,7 @@ namespace Lumos.GUI.Windows.LiveView {
             sortMenu.AddSubAction(
                 new ActionItemMetadata("ActSortByDMXAddress", ((IActionProvider)this).ID, T._("Sort by DMXAddress"),
                     KnownIcons.SORT_UP, 
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     2,
                     "",
                     sortMenu,
@@ -935,7 +935,7 @@ namespace Lumos.GUI.Windows.LiveView {
             sortMenu.AddSubAction(
                 new ActionItemMetadata("ActSortByDeviceNumber", ((IActionProvider)this).ID, T._("Sort by Device Number"),
                     KnownIcons.SORT_ASC, 
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     3,
                     "",
                     sortMenu,
@@ -945,7 +945,7 @@ namespace Lumos.GUI.Windows.LiveView {
             sortMenu.AddSubAction(
                 new ActionItemMetadata("ActSortByHorizon", ((IActionProvider)this).ID, T._("Sort by Horizon"),
                     KnownIcons.SORT_LEFT_RIGHT,
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     4,
                     "",
                     sortMenu,
@@ -955,7 +955,7 @@ namespace Lumos.GUI.Windows.LiveView {
             sortMenu.AddSubAction(
                 new ActionItemMetadata("ActSortByVertical", ((IActionProvider)this).ID, T._("Sort by Vertical"),
                     KnownIcons.SORT_UP_DOWN, 
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     5,
                     "",
                     sortMenu,
@@ -965,7 +965,7 @@ namespace Lumos.GUI.Windows.LiveView {
             sortMenu.AddSubAction(
                 new ActionItemMetadata("ActSortByShuffle", ((IActionProvider)this).ID, T._("Shuffle"),
                     KnownIcons.SHUFFLE, 
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     6,
                     "",
                     sortMenu,
@@ -975,7 +975,7 @@ namespace Lumos.GUI.Windows.LiveView {
             sortMenu.AddSubAction(
                 new ActionItemMetadata("ActSortByFlip", ((IActionProvider)this).ID, T._("Flip"),
                     "replace2",
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     7,
                     "",
                     sortMenu,
@@ -987,7 +987,7 @@ namespace Lumos.GUI.Windows.LiveView {
             List<ActionItemMetadata> result = new List<ActionItemMetadata> {
                 new ActionItemMetadata("ActNewGroupFromSelection", ((IActionProvider)this).ID, T._("Create Group from Selection"),
                     KnownIcons.DEVICE_GROUPS_PE +"_add_16",
-                    EActionItemDisplayType.Toolbar,
+                    EActionItemDisplayType.MENU_STRIP,
                     1,
                     "3_DIR",
                     null,
@@ -995,7 +995,7 @@ namespace Lumos.GUI.Windows.LiveView {
 
                 new ActionItemMetadata("ActNewGroupFromSelectionInLVContext", ((IActionProvider)this).ID, T._("Create Group from Selection"),
                     KnownIcons.DEVICE_GROUPS_PE +"_add_16",
-                    EActionItemDisplayType.RightClickMenu,
+                    EActionItemDisplayType.CONTEXT_MENU,
                     1,
                     "3_DIR",
                     null,
@@ -1003,14 +1003,14 @@ namespace Lumos.GUI.Windows.LiveView {
 
                 new ActionItemMetadata("ActCopyValues", ((IActionProvider)this).ID, T._("Copy Values"),
                     KnownIcons.COPY+"_16",
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     1,
                     "1_Copy",
                     null,
                     DoCopy_Action,null,null) {CheckEnabledFunction = (o, st, t) => iconsSelected(o as LiveStageView)},
                 new ActionItemMetadata("ActSelectAll", ((IActionProvider)this).ID, T._("Select All"),
                     KnownIcons.SELECT_ALL+"_16",
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     1,
                     "1_Generic",
                     null,
@@ -1018,7 +1018,7 @@ namespace Lumos.GUI.Windows.LiveView {
                 ),
                 new ActionItemMetadata("ActResetView", ((IActionProvider)this).ID, T._("Reset View"),
                     "rotate_left_16",
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     2,
                     "1_Generic",
                     null,
@@ -1026,7 +1026,7 @@ namespace Lumos.GUI.Windows.LiveView {
                 ),
                 new ActionItemMetadata("ActShowNavigation", ((IActionProvider)this).ID, T._("Camera Controls"),
                     "signpost_16",
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     3,
                     "1_Generic",
                     null,
@@ -1034,14 +1034,14 @@ namespace Lumos.GUI.Windows.LiveView {
                 ),
                 new ActionItemMetadata("ActPasteValues", ((IActionProvider)this).ID, T._("Paste Values"),
                     KnownIcons.PASTE+"_16",
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     2,
                     "1_Copy",
                     null,
                     DoPaste_Action,null,null) {CheckEnabledFunction = (o, st, t) => iconsSelected(o as LiveStageView) && o is LiveStageView ? ((LiveStageView)o).ValuePasteBufferOK : false}
                  ,new ActionItemMetadata("ActCreateVisualCopy", ((IActionProvider)this).ID, T._("Create visual copy"),
                     "",
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     1,
                     "2_VisCop",
                     null,
@@ -1049,7 +1049,7 @@ namespace Lumos.GUI.Windows.LiveView {
                 { CheckEnabledFunction = (o, st, t) => o is LiveStageView && ((LiveStageView)o).SelectedDevices.Exactly(1)},
                  new ActionItemMetadata("ActDeleteVisualCopy", ((IActionProvider)this).ID, T._("Delete visual copy"),
                     "",
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     1,
                     "2_VisCop",
                     null,
@@ -1073,39 +1073,39 @@ namespace Lumos.GUI.Windows.LiveView {
                     "ActShowMenu",((IActionProvider)this).ID,
                     T._("Show / Hide"),
                     "view",
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     1,
                     "4_Show");
 
             // add Show-Submenus
 
             parent.AddSubAction(new ActionItemMetadata("ActShowDevNumber", ((IActionProvider)this).ID, T._("Device / Group Number"),
-                    null,EActionItemDisplayType.MenuStripOnly,1,"1_ShowHide",
+                    null,EActionItemDisplayType.MENU_STRIP,1,"1_ShowHide",
                     parent,
                     ShowDevNumber_Action)
             {ItemCheckedFunction = (o, s, t) => getOptionState(ELiveViewOptions.DEVICE_NUMBER, s)});
             parent.AddSubAction(new ActionItemMetadata("ActShowSelNumber", ((IActionProvider)this).ID, T._("Selection Number"),
-                    null,EActionItemDisplayType.MenuStripOnly,2,"1_ShowHide",
+                    null,EActionItemDisplayType.MENU_STRIP,2,"1_ShowHide",
                     parent,
                     ShowSelNumber_Action)
             {ItemCheckedFunction = (o, s, t) => getOptionState(ELiveViewOptions.SEL_NUMBER,s)});
             parent.AddSubAction(new ActionItemMetadata("ActShowDevName", ((IActionProvider)this).ID, T._("Device Name"),
-                    null,EActionItemDisplayType.MenuStripOnly,3,"1_ShowHide",
+                    null,EActionItemDisplayType.MENU_STRIP,3,"1_ShowHide",
                     parent,
                     ShowDevName_Action)
             {ItemCheckedFunction = (o, s, t) => getOptionState(ELiveViewOptions.DEVICE_NAME, s)});
             parent.AddSubAction(new ActionItemMetadata("ActShowInt", ((IActionProvider)this).ID, T._("Intensity"),
-                    null,EActionItemDisplayType.MenuStripOnly,4,"1_ShowHide",
+                    null,EActionItemDisplayType.MENU_STRIP,4,"1_ShowHide",
                     parent,
                     ShowInt_Action)
             {ItemCheckedFunction = (o, s, t) => getOptionState(ELiveViewOptions.INTENSITY, s)});
             parent.AddSubAction(new ActionItemMetadata("ActShowGrid", ((IActionProvider)this).ID, T._("Grid"),
-                    null,EActionItemDisplayType.MenuStripOnly,5,"1_ShowHide",
+                    null,EActionItemDisplayType.MENU_STRIP,5,"1_ShowHide",
                     parent,
                     ShowGrid_Action)
             {ItemCheckedFunction = (o, s, t) => getOptionState(ELiveViewOptions.GRID, s)});
             parent.AddSubAction(new ActionItemMetadata("ActShowMenuStrip", ((IActionProvider)this).ID, T._("Menu Strip"),
-                    null,EActionItemDisplayType.RightClickMenu,6,"1_ShowHide",
+                    null,EActionItemDisplayType.CONTEXT_MENU,6,"1_ShowHide",
                     parent,
                     ShowMenuStrip_Action)
             {ItemCheckedFunction = (o, s, t) => getOptionState(ELiveViewOptions.SHOW_MENU_STRIP, s)});
@@ -1117,14 +1117,14 @@ namespace Lumos.GUI.Windows.LiveView {
             var topLevel = new List<ActionItemMetadata> {
                 new ActionItemMetadata("ActEditBackround", ((IActionProvider)this).ID, T._("Edit Background"),
                     "window_edit",
-                    EActionItemDisplayType.MenuStripOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     1,
                     "2_BG",
                     null,
                     EditBackground_Action),
                 new ActionItemMetadata("ActLockIcon", ((IActionProvider)this).ID, T._("Lock icon position"),
                         "_lock",
-                        EActionItemDisplayType.RightClickMenu,
+                        EActionItemDisplayType.CONTEXT_MENU,
                         1,
                         "3_Lock",
                         null,
@@ -1133,7 +1133,7 @@ namespace Lumos.GUI.Windows.LiveView {
                 parent,
                 new ActionItemMetadata("ActShowProperties", ((IActionProvider)this).ID, "Properties",
                     KnownIcons.PROPERTIES,
-                    EActionItemDisplayType.RightClickMenu,
+                    EActionItemDisplayType.CONTEXT_MENU,
                     0,
                     int.MaxValue+"_prop",
                     null,
@@ -1149,7 +1149,7 @@ namespace Lumos.GUI.Windows.LiveView {
                 return Enumerable.Empty<ActionItemMetadata>();
             ISessionFacade session = ConnectionManager.getInstance().GuiSession;
 
-            var procedures = new ActionItemMetadata("ActProcedures", ((IActionProvider)this).ID, T._("Procedures"), null, EActionItemDisplayType.RightClickMenu,1, "3_Procedures");
+            var procedures = new ActionItemMetadata("ActProcedures", ((IActionProvider)this).ID, T._("Procedures"), null, EActionItemDisplayType.CONTEXT_MENU,1, "3_Procedures");
             // dynamic load
             procedures.CheckEnabledFunction = (o, st, t) => procedures.SubActions.Count > 0;
             var topLevel = new List<ActionItemMetadata> {procedures};
@@ -1165,7 +1165,7 @@ namespace Lumos.GUI.Windows.LiveView {
             // name, and i is the sort position.
             foreach (ActionItemMetadata m in devs.SelectMany(c => c.Procedures).Concat(gr.SelectMany(c => c.Procedures)).Distinct().OrderBy(c => c.Name,CompareTools.StringComparer).Select((c,i) => new  ActionItemMetadata(
                     "ActCallProcedure/" + c.Name, ((IActionProvider)this).ID, c.IsKnownProcedure ? T._(c.Name) : c.Name, c.SmallIcon,
-                    EActionItemDisplayType.RightClickMenu, i, "3_Procedure", procedures,
+                    EActionItemDisplayType.CONTEXT_MENU, i, "3_Procedure", procedures,
                     CallProcedure_Action) {Tag = c, CheckEnabledFunction = (o,st,t) => !c.SingleExecution | only1Device}))
                 procedures.AddSubAction(m);
 
@@ -1498,7 +1498,7 @@ namespace Lumos.GUI.Windows.LiveView {
                         "ActShowWindow/"+tmpm.LiveViewID, ((IActionProvider)this).ID,
                         null,
                         KnownIcons.STAGE_VIEW,
-                        EActionItemDisplayType.MainMenuOnly,
+                        EActionItemDisplayType.MENU_STRIP,
                         tmppos,
                         "01_LiveViews",
                         parent,
@@ -1510,7 +1510,7 @@ namespace Lumos.GUI.Windows.LiveView {
                     "ActAddLiveView",((IActionProvider)this).ID,
                     T._("Add Stage View"),
                     "add",
-                    EActionItemDisplayType.MainMenuOnly,
+                    EActionItemDisplayType.MENU_STRIP,
                     i++,
                     "02_Management",
                     parent,

@@ -699,19 +699,19 @@ namespace Lumos.GUI.Windows.Programmer
         {
             List<ActionItemMetadata> actions = new List<ActionItemMetadata>()
             {
-                new ActionItemMetadata("ActUndoClearProgrammer", ((IActionProvider) this).ID, "Undo Clear", "undo", EActionItemDisplayType.Toolbar, 1, "20_Programmer", null, this.UndoClear_Click)
+                new ActionItemMetadata("ActUndoClearProgrammer", ((IActionProvider) this).ID, "Undo Clear", "undo", EActionItemDisplayType.TOOL_STRIP, 1, "20_Programmer", null, this.UndoClear_Click)
             };
 
-            ActionItemMetadata clear = new ActionItemMetadata("ActClearProgrammer", ((IActionProvider)this).ID, "Clear Programmer", "form_blue_delete_16", EActionItemDisplayType.Toolbar, 0, "20_Programmer", null, this.Clear_Click);
-            clear.AddSubAction(new ActionItemMetadata("ActClearInputListenerRegister", ((IActionProvider)this).ID, "Clear Input", "form_blue_delete_16", EActionItemDisplayType.MenuItem, 0, "Item", clear, this.ClearInput_Click));
+            ActionItemMetadata clear = new ActionItemMetadata("ActClearProgrammer", ((IActionProvider)this).ID, "Clear Programmer", "form_blue_delete_16", EActionItemDisplayType.TOOL_STRIP, 0, "20_Programmer", null, this.Clear_Click);
+            clear.AddSubAction(new ActionItemMetadata("ActClearInputListenerRegister", ((IActionProvider)this).ID, "Clear Input", "form_blue_delete_16", EActionItemDisplayType.MENU, 0, "Item", clear, this.ClearInput_Click));
 
             actions.Add(clear);
 
             // Int32.MaxValue as the order value puts this item after the other items in its group.
-            ActionItemMetadata outputMode = new ActionItemMetadata("ActOutputMode", ((IActionProvider)this).ID, "Output Mode", "uninstall_16", EActionItemDisplayType.Toolbar, Int32.MaxValue, "20_Programmer", null);
-            outputMode.AddSubAction(new ActionItemMetadata("ActOutputAll", ((IActionProvider)this).ID, "All", null, EActionItemDisplayType.MenuItem, 0, "Item", outputMode, this.OutputMode_Click) { Tag = EOutputMode.All });
-            outputMode.AddSubAction(new ActionItemMetadata("ActOutputFiltered", ((IActionProvider)this).ID, "Filtered", "funnel_16", EActionItemDisplayType.MenuItem, 1, "Item", outputMode, this.OutputMode_Click) { Tag = EOutputMode.Filtered });
-            outputMode.AddSubAction(new ActionItemMetadata("ActOutputBlind", ((IActionProvider)this).ID, "Blind", "sign_warning_16", EActionItemDisplayType.MenuItem, 2, "Item", outputMode, this.OutputMode_Click) { Tag = EOutputMode.Blind });
+            ActionItemMetadata outputMode = new ActionItemMetadata("ActOutputMode", ((IActionProvider)this).ID, "Output Mode", "uninstall_16", EActionItemDisplayType.TOOL_STRIP, Int32.MaxValue, "20_Programmer", null);
+            outputMode.AddSubAction(new ActionItemMetadata("ActOutputAll", ((IActionProvider)this).ID, "All", null, EActionItemDisplayType.MENU, 0, "Item", outputMode, this.OutputMode_Click) { Tag = EOutputMode.All });
+            outputMode.AddSubAction(new ActionItemMetadata("ActOutputFiltered", ((IActionProvider)this).ID, "Filtered", "funnel_16", EActionItemDisplayType.MENU, 1, "Item", outputMode, this.OutputMode_Click) { Tag = EOutputMode.Filtered });
+            outputMode.AddSubAction(new ActionItemMetadata("ActOutputBlind", ((IActionProvider)this).ID, "Blind", "sign_warning_16", EActionItemDisplayType.MENU, 2, "Item", outputMode, this.OutputMode_Click) { Tag = EOutputMode.Blind });
 
             actions.Add(outputMode);
 
@@ -738,7 +738,7 @@ namespace Lumos.GUI.Windows.Programmer
             {
                 List<ActionContainerMetadata> containers = new List<ActionContainerMetadata>()
                 {
-                    new ActionContainerMetadata(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, EActionContainerType.ToolStrip)
+                    new ActionContainerMetadata(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, EActionContainerType.TOOL_STRIP)
                 };
 
                 return containers.AsReadOnly();
@@ -753,7 +753,7 @@ namespace Lumos.GUI.Windows.Programmer
             this.toolStripContainer1.TopToolStripPanel.Controls.Add(GuiActionManager.getInstance().getActionContainerProviderContainer(this, PROGRAMMER_STRIP_CONTROL_CONTAINER_ID));
             // COMPLETE rebuilds the whole container. Connection changes later refresh only the
             // ENABLED state.
-            GuiActionManager.getInstance().tryRefreshActionContainer(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.COMPLETE);
+            GuiActionManager.getInstance().tryRefreshActionContainer(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.UPDATE_DISPLAY);
         }
 
         bool IActionContainerProvider.getVisible(string containerId)

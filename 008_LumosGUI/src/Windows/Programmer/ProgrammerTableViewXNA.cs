@@ -249,7 +249,7 @@ namespace Lumos.GUI.Windows.Programmer
             base.connectionEstablished();
             BeginInvoke(new MethodInvoker(this.RefreshComboBox));
             BeginInvoke(new MethodInvoker(this.RefreshSnapshotList));
-            GuiActionManager.getInstance().tryRefreshActionContainer(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ITEM_STATE);
+            GuiActionManager.getInstance().tryRefreshActionContainer(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ENABLED | ERefreshFlags.CHECKED);
             ISessionFacade s = ConnectionManager.getInstance().GuiSession;
 
             if (s != null)
@@ -263,7 +263,7 @@ namespace Lumos.GUI.Windows.Programmer
             base.connectionClosing();
             this.sessionComboBox.Items.Clear();
             this.SelectedSession = null;
-            GuiActionManager.getInstance().tryRefreshActionContainer(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ITEM_STATE);
+            GuiActionManager.getInstance().tryRefreshActionContainer(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ENABLED | ERefreshFlags.CHECKED);
             ISessionFacade s = ConnectionManager.getInstance().GuiSession;
             if (s != null) s.SelectedDeviceGroupChanged -= GuiSession_SelectedDeviceGroupChanged;
         }
@@ -324,8 +324,8 @@ namespace Lumos.GUI.Windows.Programmer
 
         private void GuiSession_SelectedDeviceGroupChanged(object sender, EventArgs e)
         {
-            GuiActionManager.getInstance().tryRefreshAction(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, ((IActionProvider)this).ID, "ActClearProgrammer", ERefreshFlags.ITEM_ENABLED);
-            GuiActionManager.getInstance().tryRefreshAction(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ((IActionProvider)this).ID, "ActClearProgrammer", ERefreshFlags.ITEM_ENABLED);
+            GuiActionManager.getInstance().tryRefreshAction(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, ((IActionProvider)this).ID, "ActClearProgrammer", ERefreshFlags.ENABLED);
+            GuiActionManager.getInstance().tryRefreshAction(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ((IActionProvider)this).ID, "ActClearProgrammer", ERefreshFlags.ENABLED);
         }
 
         private void sessionComboBox_SelectedValueChanged(object sender, EventArgs e)
@@ -698,16 +698,16 @@ namespace Lumos.GUI.Windows.Programmer
             #region global actions
             temp = new List<ActionItemMetadata>
                 {
-                    new ActionItemMetadata("ActUndoClearProgrammer", ((IActionProvider)this).ID, T.@_("Undo Clear"), "undo", EActionItemDisplayType.IMAGE, 1, "20_Programmer", null, new ActionItemCallback(UndoClear_Click)),
+                    new ActionItemMetadata("ActUndoClearProgrammer", ((IActionProvider)this).ID, T.@_("Undo Clear"), "undo", EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.IMAGE_ONLY, 1, "20_Programmer", null, new ActionItemCallback(UndoClear_Click)),
                 };
 
-            miClear = new ActionItemMetadata("ActClearProgrammer", ((IActionProvider)this).ID, T.@_("Clear"), "form_blue_delete_16", EActionItemDisplayType.IMAGE, 0, "20_Programmer", null, new ActionItemCallback(Clear_Click));
+            miClear = new ActionItemMetadata("ActClearProgrammer", ((IActionProvider)this).ID, T.@_("Clear"), "form_blue_delete_16", EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.IMAGE_ONLY, 0, "20_Programmer", null, new ActionItemCallback(Clear_Click));
             if (ConnectionManager.getInstance().Connected)
             {
                 try
                 {
                     var session = ConnectionManager.getInstance().GuiSession;
-                    miClearSelected = new ActionItemMetadata("ActClearSelected", ((IActionProvider)this).ID, T.@_("Clear Selected"), null, EActionItemDisplayType.TEXT, 0, "ClearSelected", miClear, new ActionItemCallback(ClearSelected_Click));
+                    miClearSelected = new ActionItemMetadata("ActClearSelected", ((IActionProvider)this).ID, T.@_("Clear Selected"), null, EActionItemDisplayType.TEXT_ONLY, 0, "ClearSelected", miClear, new ActionItemCallback(ClearSelected_Click));
                     miClearSelected.CheckEnabledFunction = (o, s2, t) => ConnectionManager.getInstance().Connected && ConnectionManager.getInstance().GuiSession != null && ConnectionManager.getInstance().GuiSession.SelectedDeviceGroup != null;
                     var i2 = miClearSelected;
                     IDeviceGroupFacade group;
@@ -716,7 +716,7 @@ namespace Lumos.GUI.Windows.Programmer
                         index = 0;
                         foreach (var dpfacade in group.GUIProperties)
                         {
-                            ActionItemMetadata meta = new ActionItemMetadata("ActClearSelected_" + dpfacade.Name, ((IActionProvider)this).ID, dpfacade.Name, null, EActionItemDisplayType.TEXT, index++, "ClearSelected", i2, new ActionItemCallback(ClearSelected_Click));
+                            ActionItemMetadata meta = new ActionItemMetadata("ActClearSelected_" + dpfacade.Name, ((IActionProvider)this).ID, dpfacade.Name, null, EActionItemDisplayType.TEXT_ONLY, index++, "ClearSelected", i2, new ActionItemCallback(ClearSelected_Click));
                             meta.Tag = dpfacade;
                             i2.AddSubAction(meta);
                         }
@@ -730,14 +730,14 @@ namespace Lumos.GUI.Windows.Programmer
             }
             temp.Add(miClear);
 
-            miClear = new ActionItemMetadata("ActOutputMode", ((IActionProvider)this).ID, T.@_("Output Mode"), "uninstall_16", EActionItemDisplayType.IMAGE, int.MaxValue, "20_Programmer");
-            i = new ActionItemMetadata("ActOutputAll", ((IActionProvider)this).ID, T.@_("All"), null, EActionItemDisplayType.TEXT, 0, "Item", miClear, new ActionItemCallback(OutputMode_Click));
+            miClear = new ActionItemMetadata("ActOutputMode", ((IActionProvider)this).ID, T.@_("Output Mode"), "uninstall_16", EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.IMAGE_ONLY, int.MaxValue, "20_Programmer");
+            i = new ActionItemMetadata("ActOutputAll", ((IActionProvider)this).ID, T.@_("All"), null, EActionItemDisplayType.TEXT_ONLY, 0, "Item", miClear, new ActionItemCallback(OutputMode_Click));
             i.Tag = EOutputMode.Default;
             miClear.AddSubAction(i);
-            i = new ActionItemMetadata("ActOutputFiltered", ((IActionProvider)this).ID, T.@_("Filtered"), "funnel_16", EActionItemDisplayType.TEXT, 1, "Item", miClear, new ActionItemCallback(OutputMode_Click));
+            i = new ActionItemMetadata("ActOutputFiltered", ((IActionProvider)this).ID, T.@_("Filtered"), "funnel_16", EActionItemDisplayType.TEXT_ONLY, 1, "Item", miClear, new ActionItemCallback(OutputMode_Click));
             i.Tag = EOutputMode.Filtered;
             miClear.AddSubAction(i);
-            i = new ActionItemMetadata("ActOutputBlind", ((IActionProvider)this).ID, T.@_("Blind"), "sign_warning_16", EActionItemDisplayType.TEXT, 2, "Item", miClear, new ActionItemCallback(OutputMode_Click));
+            i = new ActionItemMetadata("ActOutputBlind", ((IActionProvider)this).ID, T.@_("Blind"), "sign_warning_16", EActionItemDisplayType.TEXT_ONLY, 2, "Item", miClear, new ActionItemCallback(OutputMode_Click));
             i.Tag = EOutputMode.Blind;
             miClear.AddSubAction(i);
             temp.Add(miClear);
@@ -770,7 +770,7 @@ namespace Lumos.GUI.Windows.Programmer
             {
                 List<ActionContainerMetadata> temp = new List<ActionContainerMetadata>
                 {
-                    new ActionContainerMetadata(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, EActionContainerType.TOOLSTRIP)
+                    new ActionContainerMetadata(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, EActionContainerType.TOOL_STRIP)
                 };
 
                 return temp.AsReadOnly();
@@ -783,7 +783,7 @@ namespace Lumos.GUI.Windows.Programmer
             GuiActionManager.getInstance().registerActionProvider(this);
 
             toolStripContainer1.TopToolStripPanel.Controls.Add(GuiActionManager.getInstance().getActionContainerProviderContainer(this, PROGRAMMER_STRIP_CONTROL_CONTAINER_ID));
-            GuiActionManager.getInstance().tryRefreshActionContainer(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL_ITEM_STATES | ERefreshFlags.ITEMS);
+            GuiActionManager.getInstance().tryRefreshActionContainer(PROGRAMMER_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ENABLED | ERefreshFlags.CHECKED | ERefreshFlags.UPDATE_DISPLAY);
         }
 
         bool IActionContainerProvider.getVisible(string containerId)

@@ -439,8 +439,8 @@ namespace Lumos.GUI.Windows.SceneList
     private void RefreshMenuOnSceneListCreatedOrDeleted()
     {
       OnActionsChanged();
-      GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.RefreshContent);
-      GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.RefreshContent);
+      GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.UPDATE_DISPLAY);
+      GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.UPDATE_DISPLAY);
     }
 
     /// <summary>
@@ -541,7 +541,7 @@ namespace Lumos.GUI.Windows.SceneList
                                             ((IActionProvider)this).ID,
                                             null,
                                             KnownIcons.SCENELIST,
-                                            EActionItemDisplayType.Small,
+                                            EActionItemDisplayType.MENU,
                                             i++,
                                             "01_SceneLists",
                                             parent,
@@ -555,7 +555,7 @@ namespace Lumos.GUI.Windows.SceneList
 
         var add = new ActionItemMetadata("ActAddSceneList", ((IActionProvider)this).ID, I18n.T._("Add Cuelist"),
                                          KnownIcons.ADD,
-                                         EActionItemDisplayType.Small,
+                                         EActionItemDisplayType.MENU,
                                          i++,
                                          "02_Management",
                                          parent,

@@ -50,7 +50,7 @@ namespace Lumos.GUI.Windows.Settings
             }
             catch (Exception ex)
             {
-                LOG.Warn("Unable to Translate Form: {0}", ex, ex.Message);
+                log.Warn("Unable to Translate Form: {0}", ex, ex.Message);
             }
         }
 
@@ -109,14 +109,14 @@ namespace Lumos.GUI.Windows.Settings
                 string settingsBranchID = SettingsManager.getInstance().GetSettignsBranchID();
                 if (string.IsNullOrEmpty(settingsBranchID))
                 {
-                    LOG.Warn("Unable to find Settings Branch ID");
+                    log.Warn("Unable to find Settings Branch ID");
                     return;
                 }
 
                 IProjectExplorerSettingsBranch branch = PEManager.getInstance().GetBranchByID(settingsBranchID) as IProjectExplorerSettingsBranch;
                 if (branch == null)
                 {
-                    LOG.Warn("Unable to find Settings Branch");
+                    log.Warn("Unable to find Settings Branch");
                     return;
                 }
 
@@ -131,14 +131,14 @@ namespace Lumos.GUI.Windows.Settings
                                             .OrderBy(c => c.DisplayName, CompareTools.StringComparer)
                                             .ToList();
 
-                LOG.Debug("{0} Application Settings found for Settings View.", subNodes.Count);
+                log.Debug("{0} Application Settings found for Settings View.", subNodes.Count);
 
                 ListViewGroup group = lstSettings.Groups.Add(EDisplayCategory.ApplicationSettings.ToString(), T._("Application Settings"));
 
                 foreach (IProjectExplorerSettingsNode node in subNodes)
                 {
                     ListViewItem item = new ListViewItem(node.DisplayName,
-                                            _imageList.loadImage(node.LargeImageKey, onLazyImageLoaded: null),
+                                            _imageList.loadImage(node.LargeImageKey),
                                             group);
 
                     // The tag keeps the category next to the node because the same node type can
@@ -155,14 +155,14 @@ namespace Lumos.GUI.Windows.Settings
                                             .OrderBy(c => c.DisplayName, CompareTools.StringComparer)
                                             .ToList();
 
-                LOG.Debug("{0} New Project Defaults found for Settings View.", subNodes.Count);
+                log.Debug("{0} New Project Defaults found for Settings View.", subNodes.Count);
 
                 group = lstSettings.Groups.Add(EDisplayCategory.NewProjectSettings.ToString(), T._("New Project Default Settings"));
 
                 foreach (IProjectExplorerSettingsNode node in subNodes)
                 {
                     ListViewItem item = new ListViewItem(node.DisplayName,
-                                            _imageList.loadImage(node.LargeImageKey, onLazyImageLoaded: null),
+                                            _imageList.loadImage(node.LargeImageKey),
                                             group);
 
                     item.Tag = Pair.Create(EDisplayCategory.NewProjectSettings, node);
@@ -176,14 +176,14 @@ namespace Lumos.GUI.Windows.Settings
                                             .OrderBy(c => c.DisplayName, CompareTools.StringComparer)
                                             .ToList();
 
-                LOG.Debug("{0} Current Project Settings found for Settings View.", subNodes.Count);
+                log.Debug("{0} Current Project Settings found for Settings View.", subNodes.Count);
 
                 group = lstSettings.Groups.Add(EDisplayCategory.CurrentProjectSettings.ToString(), T._("Current Project Settings"));
 
                 foreach (IProjectExplorerSettingsNode node in subNodes)
                 {
                     ListViewItem item = new ListViewItem(node.DisplayName,
-                                            _imageList.loadImage(node.LargeImageKey, onLazyImageLoaded: null),
+                                            _imageList.loadImage(node.LargeImageKey),
                                             group);
 
                     item.Tag = Pair.Create(EDisplayCategory.CurrentProjectSettings, node);
@@ -194,7 +194,7 @@ namespace Lumos.GUI.Windows.Settings
             }
             catch (Exception ex)
             {
-                LOG.Error("Error when refreshing list: {0}", ex, ex.Message);
+                log.Error("Error when refreshing list: {0}", ex, ex.Message);
             }
             finally
             {

@@ -25,6 +25,7 @@ using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using Point = System.Windows.Point;
 using UserControl = System.Windows.Controls.UserControl;
 using IInputElement = System.Windows.IInputElement;
+using InputManager = Lumos.GUI.Input.v2.InputManager;
 
 namespace Lumos.GUI.Windows.Softdesk
 {

@@ -162,12 +162,12 @@ namespace Lumos.GUI.Windows.Softdesk
                     var tmpsd = sd;
                     // The desk ID travels in Tag so the handler finds the desk again without
                     // holding the model.
-                    ActionItemMetadata meta = new ActionItemMetadata("ActShowSoftdesk/" + sd.SoftdeskID, ((IActionProvider)this).ID, null, KnownIcons.SOFTDESK, EActionItemDisplayType.DisplayBarAndMenu, idx++, "01_Softdesks", parent, ShowSoftdesk_Action, null, null) { Tag = sd.SoftdeskID };
+                    ActionItemMetadata meta = new ActionItemMetadata("ActShowSoftdesk/" + sd.SoftdeskID, ((IActionProvider)this).ID, null, KnownIcons.SOFTDESK, EActionItemDisplayType.ALL, idx++, "01_Softdesks", parent, ShowSoftdesk_Action, null, null) { Tag = sd.SoftdeskID };
                     meta.DisplayNameFunction = () => tmpsd.SoftdeskName;
                     parent.AddSubAction(meta);
                 }
 
-                ActionItemMetadata actAdd = new ActionItemMetadata("ActAddSoftdesk", ((IActionProvider)this).ID, T._("Add Softdesk"), KnownIcons.ADD, EActionItemDisplayType.DisplayBarAndMenu, idx++, "02_Management", parent, CreateSoftdesk_Click, null, null);
+                ActionItemMetadata actAdd = new ActionItemMetadata("ActAddSoftdesk", ((IActionProvider)this).ID, T._("Add Softdesk"), KnownIcons.ADD, EActionItemDisplayType.ALL, idx++, "02_Management", parent, CreateSoftdesk_Click, null, null);
                 parent.AddSubAction(actAdd);
                 // Always true here, because the add entry alone increments idx.
                 return idx > 0;
@@ -470,8 +470,8 @@ namespace Lumos.GUI.Windows.Softdesk
         private void RefreshMenuOnSoftdeskCreatedOrDeleted()
         {
             OnActionsChanged();
-            GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.All);
-            GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.All);
+            GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);
+            GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
         }
         #region IActionProvider
         public event EventHandler<EventArgs> ActionsChanged;

@@ -13,7 +13,6 @@ using org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks;
 using org.symefen.lumos.XNAViews.TimecodePlayerView;
 using System.Xml.Linq;
 using org.symefen.lumos.Kernel.Exceptions;
-using org.symefen.lumos.Kernel.Timecode.Config;
 using Lumos.GUI.Facade.Timecode;
 
 namespace Lumos.GUI.Windows.TimecodePlayer

@@ -60,7 +60,7 @@ namespace Lumos.GUI.Windows.TimecodePlayer
       }
       catch (Exception ex)
       {
-        _log.Warn("Unable to Translate Form: {0}", ex, ex.Message);
+        log.Warn("Unable to Translate Form: {0}", ex, ex.Message);
       }
     }
 
@@ -181,7 +181,7 @@ namespace Lumos.GUI.Windows.TimecodePlayer
       }
       catch (Exception ex)
       {
-        _log.Error("Error creating instance of TimecodePlayerWindow: {0}", ex, ex.Message);
+        log.Error("Error creating instance of TimecodePlayerWindow: {0}", ex, ex.Message);
       }
     }
 
@@ -246,7 +246,7 @@ namespace Lumos.GUI.Windows.TimecodePlayer
       }
       catch (Exception ex)
       {
-        _log.Fatal("Could not open TimecodePlayerView {0}: {1}\r\n{2}\r\n{3}\r\n{4}", ex, SelectedTimecodeID, ex.Message, ex.InnerException, ex.StackTrace, ex.Source);
+        log.Fatal("Could not open TimecodePlayerView {0}: {1}\r\n{2}\r\n{3}\r\n{4}", ex, SelectedTimecodeID, ex.Message, ex.InnerException, ex.StackTrace, ex.Source);
         if(showMessageBox)
           MessageBox.Show(this, "Could not open TimecodePlayerView. See LumosGUI.log for details", "Error opening TimecodePlayerView", MessageBoxButtons.OK, MessageBoxIcon.Warning);
       }

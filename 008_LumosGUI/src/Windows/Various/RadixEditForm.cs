@@ -44,7 +44,7 @@ namespace Lumos.GUI.Windows.Various
 
         private void InitializeComponent()
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(MatrixEditForm));
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(RadixEditForm));
             this.tbDescription = new LumosControls.Controls.LumosTextBox_v2();
             this.tableLayoutPanel3 = new TableLayoutPanel();
             this.buttonOK = new LumosControls.Controls.LumosButton();

@@ -95,5 +95,23 @@ namespace org.symefen.lumos.Kernel.Input.v2
             if (dispose) (sink as IDisposable)?.Dispose();
             return true;
         }
+
+        /// <summary>Unregisters each of the sources (through <see cref="UnregisterSource"/>); true if all were registered.</summary>
+        public bool UnregisterSources(IEnumerable<IInputSource> sources, bool dispose = true)
+        {
+            bool all = true;
+            foreach (var source in (sources ?? Enumerable.Empty<IInputSource>()).ToList())
+                all &= UnregisterSource(source, dispose);
+            return all;
+        }
+
+        /// <summary>Unregisters each of the sinks (through <see cref="UnregisterSink"/>); true if all were registered.</summary>
+        public bool UnregisterSinks(IEnumerable<IInputSink> sinks, bool dispose = true)
+        {
+            bool all = true;
+            foreach (var sink in (sinks ?? Enumerable.Empty<IInputSink>()).ToList())
+                all &= UnregisterSink(sink, dispose);
+            return all;
+        }
     }
 }

@@ -5,7 +5,9 @@ using LumosLIB.Kernel;
 
 namespace org.symefen.lumos.Kernel.Input.v2
 {
+    /// <summary>A grid row that shows an image in its row header.</summary>
     public interface IRowHeaderImage
     {
+        System.Drawing.Image Image { get; }
     }
 }

@@ -178,7 +178,7 @@ namespace org.symefen.lumos.Kernel.Messaging.Message
         public InputLinkChangedMessage(string producerID, string messageID) : base(producerID, messageID) { }
 
         public EChangeType Type { get; set; }
-        public object Listener { get; set; }
+        public InputListenerMetadataID Listener { get; set; }
     }
 
     [Serializable]
@@ -189,7 +189,8 @@ namespace org.symefen.lumos.Kernel.Messaging.Message
         public InputListenerChangedMessage(string producerID, string messageID) : base(producerID, messageID) { }
 
         public EChangeType Type { get; set; }
-        public object ID { get; set; }
+        /// <summary>The listener (its ListenerID) that was added or removed.</summary>
+        public InputID ID { get; set; }
     }
 
     [Serializable]
@@ -200,7 +201,7 @@ namespace org.symefen.lumos.Kernel.Messaging.Message
         public InputLayerChangedMessage(string producerID, string messageID) : base(producerID, messageID) { }
 
         public EChangeType Type { get; set; }
-        public string ID { get; set; }
+        public InputID ID { get; set; }
     }
 
     /// <summary>Feedback of an input listener to an input channel was registered (ADDED) or removed (REMOVED).</summary>
@@ -252,7 +253,8 @@ namespace org.symefen.lumos.Kernel.Messaging.Message
 
         public int[] DMXAddresses { get; set; }
         public byte[] DMXValues { get; set; }
-        public string[] Sources { get; set; }
+        /// <summary>The sources that sent the values.</summary>
+        public org.symefen.lumos.Kernel.DMX.DMXSourceMetadata[] Sources { get; set; }
     }
 
     /// <summary>A setting of the kernel changed.</summary>
@@ -331,6 +333,16 @@ namespace org.symefen.lumos.Kernel.Messaging.Message
 
         public bool Reset { get; set; }
     }
+
+    /// <summary>An input sink of the kernel changed (e.g. its name).</summary>
+    [Serializable]
+    public class InputSinkChangedMessage : AbstractChangedMessage
+    {
+        public InputSinkChangedMessage(string producerID, string messageID) : base(producerID, messageID) { }
+
+        public string SinkID { get; set; }
+        public object Value { get; set; }
+    }
 }
 
 namespace org.symefen.lumos.Kernel.Messaging.Message.Input.v2
@@ -354,15 +366,6 @@ namespace org.symefen.lumos.Kernel.Messaging.Message.Input.v2
             string v;
             return Values != null && Values.TryGetValue(port, out v) ? v : null;
         }
-    }
-
-    [Serializable]
-    public class InputSinkChangedMessage : AbstractChangedMessage
-    {
-        public InputSinkChangedMessage(string producerID, string messageID) : base(producerID, messageID) { }
-
-        public string SinkID { get; set; }
-        public object Value { get; set; }
     }
 
     [Serializable]

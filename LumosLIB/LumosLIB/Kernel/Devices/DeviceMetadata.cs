@@ -45,6 +45,26 @@ namespace LumosLIB.Kernel.Devices
             return string.IsNullOrEmpty(Mode) ? Vendor + " " + Model : Vendor + " " + Model + " (" + Mode + ")";
         }
 
+        /// <summary>The data as lines "label: value"; <paramref name="translate"/> translates the labels.</summary>
+        public string ToDisplayString(Func<string, string> translate)
+        {
+            Func<string, string> t = translate ?? (c => c);
+            var sb = new System.Text.StringBuilder();
+            Action<string, object> line = (label, value) =>
+            {
+                if (value != null && value.ToString().Length > 0)
+                    sb.Append(t(label)).Append(": ").Append(value).Append(Environment.NewLine);
+            };
+            line("Vendor", Vendor);
+            line("Model", Model);
+            line("Mode", Mode);
+            line("DMX Channels", DMXAddressCount);
+            line("Source", DDFSource);
+            line("File", XmlFile);
+            line("Comment", Comment);
+            return sb.ToString().TrimEnd();
+        }
+
         public override string ToString()
         {
             return ToDisplayString();

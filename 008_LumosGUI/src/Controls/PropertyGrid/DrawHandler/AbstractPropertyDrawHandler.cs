@@ -12,7 +12,6 @@ using org.symefen.lumos.Kernel.Devices;
 using VisualHint.SmartPropertyGrid;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Controls.PropertyGrid.UIEditor;
-using Lumos.GUI.Controls.PropertyGrid.Tags;
 using Lumos.GUI.Facade.PropertyValue;
 using org.symefen.lumos.Kernel.PropertyValue.Attachable;
 using LumosLIB.Tools.Collections;

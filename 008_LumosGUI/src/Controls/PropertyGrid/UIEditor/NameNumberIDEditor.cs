@@ -155,7 +155,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                             }
                             break;
                         case "bank":
-                            foreach (var c in Input.v2.InputManager.getInstance().RegisteredBanks.OrderBy(c => c.Name))
+                            foreach (var c in Lumos.GUI.Input.v2.InputManager.getInstance().RegisteredBanks.OrderBy(c => c.Name))
                             {
                                 values.Add(c.Name);
                                 ids.Add(c.ID);

@@ -20,7 +20,6 @@ using org.symefen.lumos.Kernel.Sound;
 using LumosLIB.Tools;
 using org.symefen.lumos.Kernel.PropertyValue.Attachable;
 using LumosLIB.Kernel;
-using org.symefen.lumos.Kernel.Scene.Fanning;
 using LumosLIB.Kernel.Scene.Fanning;
 using LumosLIB.GUI.Windows.PropertyGrid;
 using DMXLIB.ValueTypes;

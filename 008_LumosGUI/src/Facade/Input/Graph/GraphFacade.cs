@@ -6,9 +6,7 @@ using Lumos.GUI.Exceptions;
 using LumosLIB.Kernel;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
-using LumosProtobuf;
 using org.symefen.lumos.Kernel.Input.v2;
-using org.symefen.lumos.Kernel.Input.v2.Types;
 using org.symefen.lumos.Kernel.Naming;
 using Lumos.GUI.Connection;
 

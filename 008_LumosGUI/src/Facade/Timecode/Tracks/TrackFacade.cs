@@ -6,7 +6,6 @@ using LumosLIB.Kernel.Log;
 using LumosLIB.Tools;
 using org.symefen.lumos.Kernel.Messaging.Message;
 using org.symefen.lumos.Kernel.Timecode;
-using org.symefen.lumos.Kernel.Timecode.Scene;
 using org.symefen.lumos.Kernel.Timecode.Tracks;
 
 namespace Lumos.GUI.Facade.Timecode.Tracks

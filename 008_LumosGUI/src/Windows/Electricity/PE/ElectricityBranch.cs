@@ -13,7 +13,6 @@ using org.symefen.lumos.Kernel.Command;
 using org.symefen.lumos.Kernel.DMX;
 using org.symefen.lumos.Kernel.Messaging.Listener;
 using org.symefen.lumos.Kernel.Messaging.Message;
-using SysExtensions.Threading;
 
 namespace Lumos.GUI.Windows.Electricity.PE
 {
@@ -156,7 +155,7 @@ namespace Lumos.GUI.Windows.Electricity.PE
                         ID,
                         T._("Add Power Source"),
                         KnownIcons.POWER_SOURCE + "_add_16",
-                        GuiActions.EActionItemDisplayType.MENU_AND_TOOLSTRIP_BUTTON,
+                        GuiActions.EActionItemDisplayType.ALL,
                         0,
                         "0_PowerSource",
                         null,

@@ -11,6 +11,7 @@ using Lumos.GUI.Exceptions;
 using LumosLIB.Tools.I18n;
 using LumosLIB.GUI.Facade;
 using Lumos.GUI.Facade.Devices;
+using Lumos.GUI.Facade.GUISession;
 
 namespace Lumos.GUI.Windows.Electricity.PE
 {

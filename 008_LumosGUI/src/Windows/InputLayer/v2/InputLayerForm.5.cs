@@ -9,7 +9,6 @@ using LumosControls.Controls.ToolStrip;
 using LumosLIB.Tools;
 using LumosLIB.Tools.I18n;
 using LumosLIB.XNA;
-using LumosProtocol;
 using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Exceptions;

@@ -154,7 +154,7 @@ namespace Lumos.GUI.Windows.ItemList.PE
 				{
 					new ActionItemMetadata("ActCreateItemList", ID,
 						T._("Create Item List"), KnownIcons.ITEMLIST + "_add_16",
-						EActionItemDisplayType.Menu_Toolbar, 0, "0_ItemListBranch", null,
+						EActionItemDisplayType.ALL, 0, "0_ItemListBranch", null,
 						ItemList_AddItemList, null, null)
 				}.AsReadOnly();
 			}

@@ -128,7 +128,7 @@ namespace Lumos.GUI.Windows.LiveView.PE
 				List<ActionItemMetadata> result = new List<ActionItemMetadata>();
 				result.Add(new ActionItemMetadata("ActAddLiveView", ID,
                     T._("Create Stage View"), KnownIcons.STAGE_VIEW + "_add_16",
-					EActionItemDisplayType.menu, 0, "0_LiveViewBranch", null,
+					EActionItemDisplayType.MENU, 0, "0_LiveViewBranch", null,
 					LiveView_AddLiveView));
 				return result.AsReadOnly();
 			}

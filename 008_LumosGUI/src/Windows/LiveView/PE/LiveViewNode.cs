@@ -7,7 +7,6 @@ using Lumos.GUI.Connection;
 using Lumos.GUI.Facade.Devices;
 using Lumos.GUI.Facade.GUISession;
 using Lumos.GUI.GuiActions;
-using Lumos.GUI.Windows.GuiOutput;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 
 namespace Lumos.GUI.Windows.LiveView.PE

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Lumos.GUI.Actions;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Exceptions;
+using Lumos.GUI.Facade;
 using Lumos.GUI.Facade.Devices;
 using Lumos.GUI.Facade.GUISession;
 using Lumos.GUI.GuiActions;
@@ -138,7 +139,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 				res.Add(new ActionItemMetadata("ActDeviceManager", this.ID,
 														I18n.T._("Add Device"),
 														KnownIcons.DEVICES_PE + "_add_16",
-														EActionItemDisplayType.TOOLBAR_STRIP,
+														EActionItemDisplayType.TOOL_STRIP,
 														0,
 														"0_DeviceBranch",
 														null,
@@ -153,7 +154,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 			res.Add(new ActionItemMetadata("ActCreateGroupFromSelection", this.ID,
 													I18n.T._("Create Group from Selection"),
 													KnownIcons.DEVICE_GROUPS_PE + "_add_16",
-													EActionItemDisplayType.LIVEVIEW_CONTEXT | EActionItemDisplayType.MENU_STRIP,
+													EActionItemDisplayType.CONTEXT_MENU | EActionItemDisplayType.MENU_STRIP,
 													-2,
 													"DeviceNode",
 													null,
@@ -164,7 +165,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 			res.Add(new ActionItemMetadata("ActCreateSubDevices", this.ID,
 													I18n.T._("Create Subdevice"),
 													KnownIcons.DEVICES_PE + "_add_16",
-													EActionItemDisplayType.LIVEVIEW_CONTEXT | EActionItemDisplayType.MENU_STRIP,
+													EActionItemDisplayType.CONTEXT_MENU | EActionItemDisplayType.MENU_STRIP,
 													-1,
 													"DeviceNode",
 													null,
@@ -340,7 +341,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
 		private bool CheckShowDeviceManager(object context, string containerID, EActionContainerType type)
 		{
 			if (LiveViewManager.LIVEVIEW_CONTEXT_CONTAINER_ID.Equals(containerID) &&
-					type == EActionContainerType.CONTEXT)
+					type == EActionContainerType.CONTEXT_MENU)
 			{
 				if (context is LiveStageView) return true;
 			}

@@ -174,7 +174,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
         string containerID =  ID;
 
         ActionItemMetadata createGroup = new ActionItemMetadata("ActCreateDeviceGroup", containerID, T._("Create Device Group"),
-          KnownIcons.DEVICE_GROUPS_PE + "_add_16", EActionItemDisplayType.AIDT_Button, 0, "0_DeviceGroupBranch", null, CreateDeviceGroup_Click);
+          KnownIcons.DEVICE_GROUPS_PE + "_add_16", EActionItemDisplayType.TOOL_STRIP, 0, "0_DeviceGroupBranch", null, CreateDeviceGroup_Click);
 
         menu.Add(createGroup);
         #endregion
@@ -194,7 +194,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
       var menu = new List<ActionItemMetadata>()
       {
         new ActionItemMetadata("ActShowProperties", this.ID, T._("Properties"), KnownIcons.PROPERTIES,
-          EActionItemDisplayType.AIDT_Button, 0, int.MaxValue.ToString() + "_Properties", null, ShowProperties_Click)
+          EActionItemDisplayType.TOOL_STRIP, 0, int.MaxValue.ToString() + "_Properties", null, ShowProperties_Click)
         {
           CheckDisplayFunction = CheckShowProperties,
         },

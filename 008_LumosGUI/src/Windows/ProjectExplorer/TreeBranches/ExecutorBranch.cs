@@ -126,7 +126,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches {
         /// </summary>
         public override ReadOnlyCollection<ActionItemMetadata> MenuItems {
             get{ return new List<ActionItemMetadata>(){
-                        new ActionItemMetadata("ActCreateExecutorEB", ID, T._("Create Executor"), ImageKey, EActionItemDisplayType.MENU_ONLY, 0, "0_ExecutorBranch", null, CreateExecutor_Click ),  
+                        new ActionItemMetadata("ActCreateExecutorEB", ID, T._("Create Executor"), ImageKey, EActionItemDisplayType.MENU, 0, "0_ExecutorBranch", null, CreateExecutor_Click ),  
                 }.AsReadOnly();
             }
         }

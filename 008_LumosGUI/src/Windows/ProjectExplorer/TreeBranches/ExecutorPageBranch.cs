@@ -162,7 +162,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
                     this.ID,
                     T._("Create Executor Page"),
                     KnownIcons.EXECUTOR_PAGE + "_add_16",
-                    EActionItemDisplayType.ToolStripMenu | EActionItemDisplayType.ContextMenu,
+                    EActionItemDisplayType.TOOL_STRIP | EActionItemDisplayType.CONTEXT_MENU,
                     1,
                     "0_ExecutorPageBranch",
                     null,

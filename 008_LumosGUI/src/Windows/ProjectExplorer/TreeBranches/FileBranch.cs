@@ -113,7 +113,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches {
         public override ReadOnlyCollection<ActionItemMetadata> MenuItems {
             get {
                 List<ActionItemMetadata> ret = new List<ActionItemMetadata>();
-                ret.Add(new ActionItemMetadata("ActImportExport", this.ID, T._("Import Files"), this.ImageKey, EActionItemDisplayType.CONTEXTMENU, 0, "0_FileBranch",
+                ret.Add(new ActionItemMetadata("ActImportExport", this.ID, T._("Import Files"), this.ImageKey, EActionItemDisplayType.CONTEXT_MENU, 0, "0_FileBranch",
                     null, new ActionItemClick(ImportExport_Click), null, null));
 
                 return ret.AsReadOnly();

@@ -146,7 +146,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
                 var menuItems = new List<ActionItemMetadata>();
 
                 // The only menu entry; it starts cuelist creation in the cuelist window manager.
-                menuItems.Add(new ActionItemMetadata("ActCreateScenelist", ID, T._("Create Cuelist"), KnownIcons.SCENELIST + "_add_16", EActionItemDisplayType.TOOLSTRIPBUTTON, 0, "0_SceneListBranch", null, CreateScenelist_Click));
+                menuItems.Add(new ActionItemMetadata("ActCreateScenelist", ID, T._("Create Cuelist"), KnownIcons.SCENELIST + "_add_16", EActionItemDisplayType.TOOL_STRIP, 0, "0_SceneListBranch", null, CreateScenelist_Click));
 
                 return menuItems.AsReadOnly();
             }

@@ -135,7 +135,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches {
         public override ReadOnlyCollection<ActionItemMetadata> MenuItems{
             get{ 
                 return new List<ActionItemMetadata>(){
-                    new ActionItemMetadata("ActCreateScenelistGroup", ID, T._("Create Cuelist Group"), KnownIcons.SCENELISTGROUP + "_add_16", EActionItemDisplayType.BOTH, 0, "0_SceneListGroupBranch", null, CreateScenelistGroup_Click ),  
+                    new ActionItemMetadata("ActCreateScenelistGroup", ID, T._("Create Cuelist Group"), KnownIcons.SCENELISTGROUP + "_add_16", EActionItemDisplayType.ALL, 0, "0_SceneListGroupBranch", null, CreateScenelistGroup_Click ),  
                 }.AsReadOnly();
             }
         }

@@ -127,7 +127,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches {
 
         public override ReadOnlyCollection<ActionItemMetadata> MenuItems {
             get{ return new List<ActionItemMetadata>(){
-                    new ActionItemMetadata("ActCreateTimecode", ID, T._("Create Timecode"), KnownIcons.TIMECODE + "_add_16", EActionItemDisplayType.BOTH, 1, "0_TimecodeBranch", null, CreateTimecode_Click ),
+                    new ActionItemMetadata("ActCreateTimecode", ID, T._("Create Timecode"), KnownIcons.TIMECODE + "_add_16", EActionItemDisplayType.ALL, 1, "0_TimecodeBranch", null, CreateTimecode_Click ),
                 }.AsReadOnly();
             }
         }

@@ -237,7 +237,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                 case nameof(Dimmable):
                     return value is bool;
                 // Text is type-checked here but is set through the base implementation.
-                case nameof(Text):
+                case "Text":
                     return value is string;
                 case nameof(OffValue):
                 case nameof(OnValue):

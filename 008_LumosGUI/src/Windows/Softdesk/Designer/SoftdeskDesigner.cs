@@ -11,7 +11,6 @@ using LumosLIB.Tools;
 
 using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Controls;
-using Lumos.GUI.Controls.PropertyGrid.Editoren;
 using Lumos.GUI.Controls.PropertyGrid.Tools;
 using Lumos.GUI.Controls.PropertyGrid.UIEditor;
 using Lumos.GUI.Settings;
@@ -203,7 +202,7 @@ namespace Lumos.GUI.Windows.Softdesk.Designer {
                     }
                     foreach (var p in group) {
                         var wrapper = new PropertyToMethodWrapper<Kernel.GenericParameter>(p, GetParameter, SetParameter, SetParameter, TestParameter, p);
-                        wrapper.Mode = p.IsReadonly ? PropertyToMethodWrapper<Kernel.GenericParameter>.EWrapperMode.ROnly : PropertyToMethodWrapper<Kernel.GenericParameter>.EWrapperMode.RW;
+                        wrapper.Mode = p.IsReadonly ? PropertyToMethodWrapper<Kernel.GenericParameter>.EWrapperMode.READONLY : PropertyToMethodWrapper<Kernel.GenericParameter>.EWrapperMode.INSTANT;
                         var attributes = UIEditorManager.getInstance().getAttributesForParameterBase(p);
                         var name2 = p.DisplayName;
                         if (!String.IsNullOrWhiteSpace(p.Unit))
@@ -245,7 +244,7 @@ namespace Lumos.GUI.Windows.Softdesk.Designer {
                     }
                     foreach (var p in group) {
                         var wrapper = new PropertyToMethodWrapper<Kernel.GenericParameter>(p, GetParameter, SetParameter, SetParameter, TestParameter, p);
-                        wrapper.Mode = p.IsReadonly ? PropertyToMethodWrapper<Kernel.GenericParameter>.EWrapperMode.ROnly : PropertyToMethodWrapper<Kernel.GenericParameter>.EWrapperMode.RW;
+                        wrapper.Mode = p.IsReadonly ? PropertyToMethodWrapper<Kernel.GenericParameter>.EWrapperMode.READONLY : PropertyToMethodWrapper<Kernel.GenericParameter>.EWrapperMode.INSTANT;
                         var attributes = UIEditorManager.getInstance().getAttributesForParameterBase(p);
                         var name2 = p.DisplayName;
                         if (!String.IsNullOrWhiteSpace(p.Unit))

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using External;
 using Lumos.GUI.Windows.Softdesk.Commands;
 using Lumos.GUI.Windows.Softdesk.Controls;
 

@@ -41,7 +41,7 @@ namespace Lumos.GUI.Windows.Softdesk.PE {
                     new ActionItemMetadata( "ActCreateSoftdesk", ID,
                         T._( "Create Softdesk" ),
                         KnownIcons.SOFTDESK + "_add_16",
-                        EActionItemDisplayType.Button, 0, "0_SoftdeskBranch", null,
+                        EActionItemDisplayType.TOOL_STRIP, 0, "0_SoftdeskBranch", null,
                         CreateSoftdeskClicked, null, null )
                 };
 

@@ -79,11 +79,11 @@ namespace Lumos.GUI.Windows.Softdesk.PE {
         public override ReadOnlyCollection<ActionItemMetadata> MenuItems {
             get {
                 var res = new List<ActionItemMetadata> {
-                    new ActionItemMetadata( "ActOpenSoftdesk", ID, T._( "Open Softdesk" ), ImageKey, EActionItemDisplayType.Gui, 0,
+                    new ActionItemMetadata( "ActOpenSoftdesk", ID, T._( "Open Softdesk" ), ImageKey, EActionItemDisplayType.CONTEXT_MENU, 0,
                         "1_Softdesk",
                         null, Open_Click, null, null ),
                     new ActionItemMetadata( "ActOpenInDesigner", ID, T._( "Open in Designer" ), null,
-                        EActionItemDisplayType.Gui, 1,
+                        EActionItemDisplayType.CONTEXT_MENU, 1,
                         "1_Softdesk", null, OpenInDesigner_Click, null, null )
                 };
 

@@ -28,7 +28,8 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         }
 
         public override string ID { get { return id; } }
-        public override string DisplayName { get { return displayName; } }
+        /// <summary>A branch keeps the name it was made with; setting it does nothing.</summary>
+        public override string DisplayName { get { return displayName; } set { } }
         public override IProjectExplorerBranch ParentBranch { get { return null; } }
         public override IProjectExplorerItem Parent { get { return null; } }
         public override bool InTree { get { return true; } }

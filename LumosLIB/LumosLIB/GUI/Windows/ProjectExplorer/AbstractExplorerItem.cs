@@ -18,7 +18,7 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         private static readonly ReadOnlyCollection<ActionItemMetadata> noActions = new List<ActionItemMetadata>().AsReadOnly();
 
         public abstract string ID { get; }
-        public abstract string DisplayName { get; }
+        public abstract string DisplayName { get; set; }
         public abstract IProjectExplorerBranch ParentBranch { get; }
         public abstract IProjectExplorerItem Parent { get; }
         public abstract bool InTree { get; }

@@ -19,20 +19,38 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
             this.imageKeys = imageKeys ?? new string[0];
         }
 
+        /// <summary>A node whose small and large image keys are worked out when they are asked for.</summary>
+        protected AbstractExplorerNode(Func<string> imageKey, Func<string> largeImageKey)
+            : this((string)null)
+        {
+            imageKeyFunc = imageKey;
+            largeImageKeyFunc = largeImageKey;
+        }
+
+        private readonly Func<string> imageKeyFunc;
+        private readonly Func<string> largeImageKeyFunc;
+
         public override string ID
         {
             get { return id ?? (id = Guid.NewGuid().ToString()); }
         }
 
+        /// <summary>The name shown; nodes that keep their name elsewhere override both accessors.</summary>
         public override string DisplayName
         {
             get { return displayName ?? ID; }
+            set { SetDisplayName(value); }
         }
 
-        string IProjectExplorerNode.DisplayName
+        /// <summary>Raised by <see cref="showProperties"/>: the view that shows properties subscribes to it.</summary>
+        public static event Action<IProjectExplorerNode> ShowPropertiesRequested;
+
+        /// <summary>Asks the view that shows properties to show this node's properties.</summary>
+        public virtual void showProperties()
         {
-            get { return DisplayName; }
-            set { SetDisplayName(value); }
+            var handler = ShowPropertiesRequested;
+            if (handler != null)
+                handler(this);
         }
 
         /// <summary>Renames the node (if allowed); tells the change.</summary>
@@ -51,7 +69,7 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
 
         public override string ImageKey { get { return UsedImageKeyNative; } }
 
-        protected virtual string UsedImageKeyNative { get { return imageKey; } }
+        protected virtual string UsedImageKeyNative { get { return imageKeyFunc != null ? imageKeyFunc() : imageKey; } }
 
         protected void SetImageKey(string key)
         {
@@ -60,7 +78,7 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         }
 
         public string[] ImageKeys { get { return imageKeys; } }
-        public virtual string LargeImageKey { get { return null; } }
+        public virtual string LargeImageKey { get { return largeImageKeyFunc != null ? largeImageKeyFunc() : null; } }
         public bool UsesMultipleImages { get { return imageKeys.Length > 0; } }
 
         public override IProjectExplorerItem Parent { get { return parent; } }

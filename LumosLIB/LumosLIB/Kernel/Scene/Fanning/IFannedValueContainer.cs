@@ -65,13 +65,13 @@ namespace LumosLIB.Kernel.Scene.Fanning
         protected AbstractFannedValueContainer(string op, object[] values, IFormatProvider format = null)
         {
             Operator = op ?? string.Empty;
-            Values = values ?? new object[0];
-            var typed = new object[Values.Length];
-            bool valid = Values.Length > 0;
-            for (int i = 0; i < Values.Length; i++)
+            rawValues = values ?? new object[0];
+            var typed = new object[rawValues.Length];
+            bool valid = rawValues.Length > 0;
+            for (int i = 0; i < rawValues.Length; i++)
             {
                 T v;
-                if (TryConvert(Values[i], format ?? CultureInfo.InvariantCulture, out v))
+                if (TryConvert(rawValues[i], format ?? CultureInfo.InvariantCulture, out v))
                     typed[i] = v;
                 else
                     valid = false;
@@ -81,7 +81,13 @@ namespace LumosLIB.Kernel.Scene.Fanning
         }
 
         public string Operator { get; private set; }
-        public object[] Values { get; private set; }
+        private object[] rawValues;
+
+        /// <summary>The values as given (texts, numbers or values).</summary>
+        object[] IFannedValueContainer.Values { get { return rawValues; } }
+
+        /// <summary>The values as <typeparamref name="T"/> (those that could be converted).</summary>
+        public T[] Values { get { return TypedValues; } }
         public object[] FanningValues { get; private set; }
         public bool isValid { get; private set; }
         public virtual bool HasParameter { get { return false; } }
@@ -207,7 +213,7 @@ namespace LumosLIB.Kernel.Scene.Fanning
         public object Clone()
         {
             var copy = (AbstractFannedValueContainer<T>)MemberwiseClone();
-            copy.Values = (object[])Values.Clone();
+            copy.rawValues = (object[])rawValues.Clone();
             copy.FanningValues = (object[])FanningValues.Clone();
             return copy;
         }
@@ -228,7 +234,7 @@ namespace LumosLIB.Kernel.Scene.Fanning
 
         public override string ToString()
         {
-            return string.Join(Operator.Length > 0 ? Operator : " ", Values.Select(c => Convert.ToString(c, CultureInfo.InvariantCulture)));
+            return string.Join(Operator.Length > 0 ? Operator : " ", rawValues.Select(c => Convert.ToString(c, CultureInfo.InvariantCulture)));
         }
     }
 }

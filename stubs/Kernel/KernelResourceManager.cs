@@ -1,0 +1,204 @@
+// Stand-in for the kernel server (Lumos.exe): its resource manager (lookup "/ResourceManager"). Resources are
+// files below the kernel's profile folder (FileDatasourceConstants.LUMOS_PROFILE_PATH_KERNEL); the GUI reads
+// and writes binary resources through file handles, and the project files saveProject writes are resources
+// of the kind PROJECT whose name is their full path (the GUI on this machine reads them from there).
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using org.symefen.lumos.Kernel.Resource;
+using org.symefen.lumos.Kernel.Resource.Provider;
+
+namespace Lumos.Kernel.StandIn
+{
+    public sealed class KernelResourceManager : AbstractResourceManager
+    {
+        private readonly Xml2ManagedTreeConverter converter;
+        private readonly FileAccessUtil fau;
+
+        internal KernelResourceManager()
+        {
+            converter = new Xml2ManagedTreeConverter(this);
+            fau = new FileAccessUtil(FileDatasourceConstants.LUMOS_PROFILE_PATH_KERNEL, converter, () => StartupPath);
+        }
+
+        protected override IEnumerable<ResourceBundleBag> ResourceBundles
+        {
+            get { return Enumerable.Empty<ResourceBundleBag>(); }
+        }
+
+        protected override string StartupPath
+        {
+            get { return AppDomain.CurrentDomain.BaseDirectory; }
+        }
+
+        /// <summary>The path below the profile folder; binary resources have folders of their own here.</summary>
+        private static string RelativePath(EResourceType type, string name)
+        {
+            switch (type)
+            {
+                case EResourceType.BINARY:
+                    return Path.Combine("Binary", name ?? string.Empty);
+                case EResourceType.FIXTURE_BINARIES:
+                    return Path.Combine("FixtureBinaries", name ?? string.Empty);
+                default:
+                    return FileDatasourceConstants.getRelativePath(type, name);
+            }
+        }
+
+        /// <summary>
+        /// The file of a resource the GUI uploaded: a full path, the kernel's own temporary resource, or the GUI's
+        /// temporary resource of that name (the GUI on this machine keeps its uploads in its profile's Temp folder).
+        /// </summary>
+        public string FindUploadedFile(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+                return null;
+            if (Path.IsPathRooted(name))
+                return File.Exists(name) ? name : null;
+            string own = fau.getUsedFilenameForRead(RelativePath(EResourceType.TEMP, name));
+            if (own != null)
+                return own;
+            string gui = Path.Combine(FileDatasourceConstants.LUMOS_PROFILE_PATH_GUI, RelativePath(EResourceType.TEMP, name));
+            return File.Exists(gui) ? gui : null;
+        }
+
+        /// <summary>Deletes a temporary file of the kernel's own profile once it was read.</summary>
+        public void DeleteOwnTempFile(string file)
+        {
+            string tempDir = Path.GetFullPath(Path.Combine(FileDatasourceConstants.LUMOS_PROFILE_PATH_KERNEL, RelativePath(EResourceType.TEMP, null)));
+            if (Path.GetFullPath(file).StartsWith(tempDir + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                File.Delete(file);
+        }
+
+        protected override IFileHandle openReadFileHandle(EResourceType type, LumosResourceMetadata name)
+        {
+            string file = type == EResourceType.TEMP ? FindUploadedFile(name.Name) : fau.getUsedFilenameForRead(RelativePath(type, name.Name));
+            return file == null ? null : new FileHandle(File.OpenRead(file), EResourceAccess.Read, type, name);
+        }
+
+        protected override IFileHandle openWriteFileHandle(EResourceType type, LumosResourceMetadata name)
+        {
+            string rel = RelativePath(type, name.Name);
+            if (rel == null)
+                return null;
+            string file = Path.Combine(fau.getAppProfilePath(), rel);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            return new FileHandle(File.Create(file), EResourceAccess.WRITE, type, name);
+        }
+
+        public override LumosResource loadResource(EResourceAccess access, EResourceType type, ELoadFlags flags, LumosResourceMetadata name)
+        {
+            string rel = RelativePath(type, name.Name);
+            byte[] data = rel == null ? null : fau.loadResourceFromFile(rel, access);
+            if (data == null)
+                return null;
+            if (name.Type == ELumosResourceType.MANAGED_TREE)
+            {
+                IEnumerable<IOError> errors;
+                var resource = new LumosResource(name.Name, converter.GenerateManagedTree(data, flags, out errors));
+                foreach (IOError e in errors ?? Enumerable.Empty<IOError>())
+                    resource.PushIOError(e);
+                return resource;
+            }
+            return new LumosResource(name.Name, data);
+        }
+
+        /// <returns>the full path of the file written</returns>
+        protected override string saveResourceInternal(EResourceType type, LumosResource data)
+        {
+            string rel = RelativePath(type, data.Name);
+            if (rel == null)
+                return null;
+            MemoryStream ms = data.Type == ELumosResourceType.MANAGED_TREE ? converter.GenerateData(data.ManagedData) : new MemoryStream(data.RawData ?? new byte[0]);
+            return ms == null ? null : fau.saveResourceToFile(rel, ms);
+        }
+
+        protected override bool saveResourceInternal(EResourceDataType type, string name, byte[] data)
+        {
+            string rel = FileDatasourceConstants.getRelativePath(type, name).FirstOrDefault();
+            if (rel == null || data == null)
+                return false;
+            fau.saveResourceToFile(rel, new MemoryStream(data));
+            return true;
+        }
+
+        protected override bool existsResourceInternal(EResourceDataType type, string name)
+        {
+            return base.existsResourceInternal(type, name) || FileDatasourceConstants.getRelativePath(type, name).Any(fau.existsResourceInFile);
+        }
+
+        protected override byte[] loadResourceInternal(EResourceDataType type, string name)
+        {
+            string rel = FileDatasourceConstants.getRelativePath(type, name).FirstOrDefault(fau.existsResourceInFile);
+            return rel != null ? fau.loadResourceFromFile(rel, EResourceAccess.Read) : base.loadResourceInternal(type, name);
+        }
+
+        public override bool existsResource(EResourceType type, LumosResourceMetadata name)
+        {
+            string rel = RelativePath(type, name.Name);
+            return rel != null && fau.existsResourceInFile(rel);
+        }
+
+        public override ReadOnlyCollection<LumosResourceMetadata> allResources(EResourceType type)
+        {
+            string rel = RelativePath(type, null);
+            if (rel == null)
+                return new List<LumosResourceMetadata>().AsReadOnly();
+            return fau.allResourcesInStorage(rel)
+                .Select(c => new LumosResourceMetadata(Path.GetFileName(c.Name), ELumosResourceType.BINARY) { ChangeDate = c.ChangeDate })
+                .ToList().AsReadOnly();
+        }
+
+        /// <summary>The stand-in's project references no library resources, so there are no differences.</summary>
+        protected override IEnumerable<LumosDataMetadata> diffResourcesInternal(EResourceDataType type, bool compareContent)
+        {
+            return new List<LumosDataMetadata>();
+        }
+
+        /// <summary>The stand-in's project references no resources, so there is no reference to delete.</summary>
+        public override bool deleteResourceReference(EResourceDataType type, string name)
+        {
+            return false;
+        }
+
+        private sealed class FileHandle : IFileHandle
+        {
+            private readonly Stream stream;
+
+            public FileHandle(Stream stream, EResourceAccess access, EResourceType type, LumosResourceMetadata name)
+            {
+                this.stream = stream;
+                Handle = Guid.NewGuid().ToString();
+                Access = access;
+                Type = type;
+                Name = name;
+            }
+
+            public string Handle { get; private set; }
+            public EResourceAccess Access { get; private set; }
+            public EResourceType Type { get; private set; }
+            public LumosResourceMetadata Name { get; private set; }
+
+            public void Write(byte[] data)
+            {
+                stream.Write(data, 0, data.Length);
+            }
+
+            public byte[] Read(int length)
+            {
+                var buffer = new byte[length];
+                int read = stream.Read(buffer, 0, length);
+                if (read != length)
+                    Array.Resize(ref buffer, read);
+                return buffer;
+            }
+
+            public void Dispose()
+            {
+                stream.Dispose();
+            }
+        }
+    }
+}
