@@ -160,6 +160,8 @@ namespace Lumos.GUI
 				var display = this.GetSceneListActions(rootMenus[MenuType.Windows], menuSortNumber++, ((int)(EMenuGroups.Display)).ToString("d"));
 				if (display != null) rootMenus[MenuType.Windows].AddSubAction(display);
 			}
+			// The softdesk is WPF, which Mono doesn't have.
+			if (!OSTools.IsRunningOnMono)
 			{
 				var display = this.GetSoftdeskActions(rootMenus[MenuType.Windows], menuSortNumber++, ((int)(EMenuGroups.Display)).ToString("d"));
 				if (display != null) rootMenus[MenuType.Windows].AddSubAction(display);

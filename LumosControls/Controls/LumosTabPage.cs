@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace LumosControls.Controls
@@ -5,5 +6,7 @@ namespace LumosControls.Controls
 	/// <summary>The themed tab page.</summary>
 	public class LumosTabPage : TabPage
 	{
+		/// <summary>Colour of the line the tab control draws under this page's tab; Empty for none.</summary>
+		public Color UnderlignColor { get; set; } = Color.Empty;
 	}
 }

@@ -19,5 +19,10 @@ namespace LumosControls.Controls
 		public event EventHandler ToolTipContentChanged;
 		/// <summary>Colour of the text cursor; the native caret keeps the system colour.</summary>
 		public Color CursorColor { get; set; } = Color.Black;
+
+		public void SelectAllText()
+		{
+			SelectAll();
+		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using XnaColor = Microsoft.Xna.Framework.Color;
 using XnaRectangle = Microsoft.Xna.Framework.Rectangle;
+using XnaVector2 = Microsoft.Xna.Framework.Vector2;
 
 namespace LumosLIB.XNA
 {
@@ -26,6 +27,11 @@ namespace LumosLIB.XNA
 		public static System.Drawing.Rectangle Grow(this System.Drawing.Rectangle r, int by) => new System.Drawing.Rectangle(r.X - by, r.Y - by, r.Width + 2 * by, r.Height + 2 * by);
 
 		public static System.Drawing.RectangleF Grow(this System.Drawing.RectangleF r, float by) => new System.Drawing.RectangleF(r.X - by, r.Y - by, r.Width + 2 * by, r.Height + 2 * by);
+
+		/// <summary>The whole-pixel point of a position (fractions are cut off).</summary>
+		public static System.Drawing.Point ToPoint(this XnaVector2 v) => new System.Drawing.Point((int)v.X, (int)v.Y);
+
+		public static XnaVector2 ToVector2(this System.Drawing.Point p) => new XnaVector2(p.X, p.Y);
 
 		public static XnaColor FromWindowsColor(this System.Drawing.Color c) => new XnaColor(c.R, c.G, c.B, c.A);
 	}

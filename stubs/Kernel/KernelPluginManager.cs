@@ -200,7 +200,7 @@ namespace Lumos.Kernel.StandIn
                     var found = Safe(() => f.Interfaces).ToList();
                     result.AddRange(found.Select(m => new DMXInterfaceMetadataContainer { Metadata = m, Available = true }));
                     result.AddRange(Safe(() => f.SupportedInterfaces).Where(m => !found.Contains(m))
-                        .Select(m => new DMXInterfaceMetadataContainer { Metadata = m, Available = m.GenericInterface ? (bool?)true : false }));
+                        .Select(m => new DMXInterfaceMetadataContainer { Metadata = m, Available = m.GenericInterface }));
                 }
                 return result.AsReadOnly();
             }
@@ -211,7 +211,7 @@ namespace Lumos.Kernel.StandIn
             get
             {
                 lock (used)
-                    return used.Values.Select(u => new DMXInterfaceMetadataContainer { Metadata = u.Interface.Metadata, Available = Working(u.Interface) }).ToList().AsReadOnly();
+                    return used.Values.Select(u => new DMXInterfaceMetadataContainer { Metadata = u.Interface.Metadata, Available = Working(u.Interface) ?? true }).ToList().AsReadOnly();
             }
         }
 
@@ -272,7 +272,7 @@ namespace Lumos.Kernel.StandIn
                 itf.initialize();
                 used[itf.Metadata.InterfaceID] = new UsedInterface { Interface = itf };
                 server.Log("DMX interface {0} added", itf.Metadata.InterfaceID);
-                return new DMXInterfaceMetadataContainer { Metadata = itf.Metadata, Available = Working(itf) };
+                return new DMXInterfaceMetadataContainer { Metadata = itf.Metadata, Available = Working(itf) ?? true };
             }
         }
 

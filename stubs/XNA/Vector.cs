@@ -19,7 +19,6 @@ namespace Microsoft.Xna.Framework
 		public static float Distance(Vector2 a, Vector2 b) => (a - b).Length();
 		public void Normalize() { float l = Length(); if (l > 0) { X /= l; Y /= l; } }
 		public static Vector2 Normalize(Vector2 v) { v.Normalize(); return v; }
-		public Point ToPoint() => new Point((int)X, (int)Y);
 
 		public static Vector2 Transform(Vector2 p, Matrix m)
 		{

@@ -131,7 +131,7 @@ namespace Lumos.GUI.Monitoring
         void IManager.initialize()
         {
             SettingsManager settingsManager = SettingsManager.getInstance();
-            SettingsMetadata setStatusBarMax = new SettingsMetadata(ESettingsRegisterType.PerUser, "Settings:GUI",
+            SettingsMetadata setStatusBarMax = new SettingsMetadata(ESettingsRegisterType.APPLICATION, "Settings:GUI",
                 T._("DMX Status Max"),
                 STATUS_BAR_MAX_SETTING,
                 string.Empty,

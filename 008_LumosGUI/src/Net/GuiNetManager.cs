@@ -37,7 +37,7 @@ namespace Lumos.GUI.Net
             
             // The broadcast setting is registered here so it exists before startService reads it
             // with a default of true.
-            Settings.SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.DefaultCategory,
+            Settings.SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.APPLICATION,
                 "Settings:General", new string[] { T._("Network") }, T._("GUI send Broadcast"),
                 GUI_UDP_BROADCAST, string.Empty, null), true);
         }

@@ -57,9 +57,9 @@ namespace Lumos.GUI.Theme
             initializeTipProvider(visualTipProvider);
             initializeManager();
             SettingsManager.getInstance().GUISettingChanged += settingChanged;
-            SettingsManager.getInstance().registerGuiSetting(new Kernel.Settings.SettingsMetadata(Kernel.Settings.ESettingsRegisterType.Default, "Settings:GUI", (T._("ToolTip")).ToEnumerable(), T._("Enabled"), TOOLTIP_SETTING_ENABLED, string.Empty), true);
-            SettingsManager.getInstance().registerGuiSetting(new Kernel.Settings.SettingsMetadata(Kernel.Settings.ESettingsRegisterType.Default, "Settings:GUI", (T._("ToolTip")).ToEnumerable(), T._("InitialDelay"), TOOLTIP_SETTING_INITIAL, string.Empty), 3000);
-            SettingsManager.getInstance().registerGuiSetting(new Kernel.Settings.SettingsMetadata(Kernel.Settings.ESettingsRegisterType.Default, "Settings:GUI", (T._("ToolTip")).ToEnumerable(), T._("ReshowDelay"), TOOLTIP_SETTING_RESHOW, string.Empty), 2000);
+            SettingsManager.getInstance().registerGuiSetting(new Kernel.Settings.SettingsMetadata(Kernel.Settings.ESettingsRegisterType.APPLICATION, "Settings:GUI", (T._("ToolTip")).ToEnumerable(), T._("Enabled"), TOOLTIP_SETTING_ENABLED, string.Empty), true);
+            SettingsManager.getInstance().registerGuiSetting(new Kernel.Settings.SettingsMetadata(Kernel.Settings.ESettingsRegisterType.APPLICATION, "Settings:GUI", (T._("ToolTip")).ToEnumerable(), T._("InitialDelay"), TOOLTIP_SETTING_INITIAL, string.Empty), 3000);
+            SettingsManager.getInstance().registerGuiSetting(new Kernel.Settings.SettingsMetadata(Kernel.Settings.ESettingsRegisterType.APPLICATION, "Settings:GUI", (T._("ToolTip")).ToEnumerable(), T._("ReshowDelay"), TOOLTIP_SETTING_RESHOW, string.Empty), 2000);
             _cleanupThread = new Thread(CleanupThreadRun)
             {
                 Name = "VisualToolTipManager-Cleanup",

@@ -298,7 +298,7 @@ namespace Lumos.GUI.Themes
             initializeManager();
             registerTheme(new DefaultTheme());
             // Registers the theme setting with "Default" as its initial value.
-            SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.ONE_PROP_ONE_GENERAL_UI, "Settings:GUI", T._("Theme").ToEnumerable(), T._("Theme"), THEME_SETTING, string.Empty, null), "Default");
+            SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.APPLICATION, "Settings:GUI", T._("Theme").ToEnumerable(), T._("Theme"), THEME_SETTING, string.Empty, null), "Default");
             SettingsManager.getInstance().SettingEnumValuesResolve += ThemeManager_SettingEnumValuesResolve;
 
             isInitialized = true;

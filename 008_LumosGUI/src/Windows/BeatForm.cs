@@ -75,7 +75,7 @@ namespace Lumos.GUI.Windows
             InitializeComponent();
             TranslateForm();
 
-            MainFormMenu = MenuType.Tools;
+            MainFormMenu = MenuType.Windows;
             MenuIconKey = "window_equalizer";
             TabText = this.Text;
             Multi = 1.00;

@@ -391,7 +391,7 @@ namespace Lumos.GUI.Windows
             Font = new Font("Microsoft Sans Serif", 13F, FontStyle.Regular, GraphicsUnit.Pixel, ((byte)(0)));
             Icon = (Icon)resources.GetObject("$this.Icon");
             Location = new Point(0, 0);
-            MainFormMenu = MenuType.Programmer;
+            MainFormMenu = MenuType.Windows;
             MenuIconKey = "color_wheel";
             Name = "ColorPanel";
             TabText = "Color";

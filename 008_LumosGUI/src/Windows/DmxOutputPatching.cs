@@ -1409,7 +1409,7 @@ namespace Lumos.GUI.Windows
             Font = new Font ( "Microsoft Sans Serif", 13F, FontStyle.Regular, GraphicsUnit.Pixel, ( (byte)( 0 ) ) );
             Icon = (Icon)resources.GetObject ( "$this.Icon" );
             Location = new Point ( 0, 0 );
-            MainFormMenu = MenuType.View;
+            MainFormMenu = MenuType.Windows;
             Margin = new Padding ( 2 );
             MaximizeBox = false;
             MenuIconKey = "table2_16";

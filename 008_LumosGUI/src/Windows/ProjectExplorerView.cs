@@ -38,7 +38,7 @@ namespace Lumos.GUI.Windows
 
             // The help toolbox visibility is a boolean GUI setting filed under this window's
             // title. Text is translated above, so the translated title is registered.
-            SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.Boolean, "Settings:GUI", new[] { Text }, T._("Show Help Toolbox"), PROJECT_EXPLORER_SHOW_HELP_TEXTBOX, string.Empty), true);
+            SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.APPLICATION, "Settings:GUI", new[] { Text }, T._("Show Help Toolbox"), PROJECT_EXPLORER_SHOW_HELP_TEXTBOX, string.Empty), true);
             SettingsManager.getInstance().GUISettingChanged += new SettingEvent(ProjectExplorerView_GUISettingChanged);
 
             SetListViewHelpToolbox();

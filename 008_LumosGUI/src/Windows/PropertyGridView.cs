@@ -96,7 +96,7 @@ namespace Lumos.GUI.Windows
 
             SettingsManager.getInstance().registerGuiSetting(
                 new SettingsMetadata(
-                    ESettingsRegisterType.GUI,
+                    ESettingsRegisterType.APPLICATION,
                     "Settings:GUI",
                     new string[] { this.Text },
                     "Show Help Toolbox",

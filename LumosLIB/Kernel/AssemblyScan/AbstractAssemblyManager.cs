@@ -165,7 +165,20 @@ namespace org.symefen.lumos.Kernel.AssemblyScan
         private static IEnumerable<Type> MatchingTypes(IAssemblyListener l, Entry e)
         {
             Type[] listening = l.ListeningTypes ?? new Type[0];
-            return e.Types.Where(t => listening.Any(lt => lt != t && lt.IsAssignableFrom(t))).ToList();
+            return e.Types.Where(t => listening.Any(lt => lt != t && IsAssignable(lt, t))).ToList();
+        }
+
+        /// <summary>A type that can't be loaded (it names a type of an assembly this runtime lacks, e.g. WPF under Mono) matches nothing.</summary>
+        private static bool IsAssignable(Type listening, Type t)
+        {
+            try
+            {
+                return listening.IsAssignableFrom(t);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
 
         private Type[] GetLoadableTypes(Assembly a)

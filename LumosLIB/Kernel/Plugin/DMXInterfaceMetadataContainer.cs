@@ -11,7 +11,7 @@ namespace org.symefen.lumos.Kernel.Plugin
     {
         public DMXInterfaceMetadata Metadata { get; set; }
         public bool UnusableInterface { get; set; }
-        /// <summary>Whether the interface is attached and working; null when not known.</summary>
-        public bool? Available { get; set; }
+        /// <summary>Whether the interface is attached and working.</summary>
+        public bool Available { get; set; }
     }
 }

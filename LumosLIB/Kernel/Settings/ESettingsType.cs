@@ -20,14 +20,6 @@ namespace org.symefen.lumos.Kernel.Settings
         PROJECT,
         SERVER,
         CLIENT,
-        GUI,
-        ALL,
-        PerUser,
-        Default,
-        DefaultCategory,
-        View,
-        Boolean,
-        BACK,
-        ONE_PROP_ONE_GENERAL_UI
+        ALL
     }
 }

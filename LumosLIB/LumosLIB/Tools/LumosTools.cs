@@ -375,7 +375,7 @@ namespace LumosLIB.Tools
         /// <summary>
         /// Maps <paramref name="value"/> from the range [srcMin, srcMax] to [dstMin, dstMax].
         /// </summary>
-        public static double RuleOfThree(double value, double srcMax, double srcMin, double dstMax, double dstMin, ERuleOfThreeBehavior behavior = ERuleOfThreeBehavior.Default)
+        public static double RuleOfThree(this double value, double srcMax, double srcMin, double dstMax, double dstMin, ERuleOfThreeBehavior behavior = ERuleOfThreeBehavior.Default)
         {
             if (behavior != ERuleOfThreeBehavior.ReturnValueWhenOutside)
                 value = Math.Max(Math.Min(value, Math.Max(srcMax, srcMin)), Math.Min(srcMax, srcMin));

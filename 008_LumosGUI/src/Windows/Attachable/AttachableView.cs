@@ -112,9 +112,9 @@ namespace Lumos.GUI.Windows.Attachable
 
             CheckMenuItems();
 
-            Lumos.GUI.Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.CLIENT, "Settings:GUI", new string[] { Text }, "Show Menu Strip", ATTACHABLE_VIEW_SHOW_MENU_STRIP, string.Empty, null), true);
-            Lumos.GUI.Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.CLIENT, "Settings:GUI", new string[] { Text }, "Icon Size", ATTACHABLE_VIEW_ICON_SIZE, "Pixel", null) { Min = 8, Max = 128 }, 24);
-            Lumos.GUI.Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.CLIENT, "Settings:GUI", new string[] { Text }, "Preview-Rate", ATTACHABLE_VIEW_PREVIEW_RATE, "Hz", null) { Min = 1, Max = 24 }, 10);
+            Lumos.GUI.Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.APPLICATION, "Settings:GUI", new string[] { Text }, "Show Menu Strip", ATTACHABLE_VIEW_SHOW_MENU_STRIP, string.Empty, null), true);
+            Lumos.GUI.Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.APPLICATION, "Settings:GUI", new string[] { Text }, "Icon Size", ATTACHABLE_VIEW_ICON_SIZE, "Pixel", null) { Min = 8, Max = 128 }, 24);
+            Lumos.GUI.Settings.SettingsManager.getInstance().registerGuiSetting(new org.symefen.lumos.Kernel.Settings.SettingsMetadata(org.symefen.lumos.Kernel.Settings.ESettingsRegisterType.APPLICATION, "Settings:GUI", new string[] { Text }, "Preview-Rate", ATTACHABLE_VIEW_PREVIEW_RATE, "Hz", null) { Min = 1, Max = 24 }, 10);
 
             Lumos.GUI.Settings.SettingsManager.getInstance().GUISettingChanged += AttachableView_GUISettingChanged;
 
@@ -1371,7 +1371,7 @@ namespace Lumos.GUI.Windows.Attachable
             this.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Location = new System.Drawing.Point(0, 0);
-            this.MainFormMenu = MenuType.Configuration;
+            this.MainFormMenu = MenuType.Settings;
             this.MenuIconKey = "flash_yellow";
             this.Name = "AttachableView";
             this.TabText = "Effects and Filters";

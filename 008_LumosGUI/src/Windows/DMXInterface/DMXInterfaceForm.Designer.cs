@@ -244,7 +244,7 @@ namespace Lumos.GUI.Windows.DMXInterface
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Location = new System.Drawing.Point(0, 0);
-            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Configuration;
+            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Settings;
             this.Margin = new System.Windows.Forms.Padding(2);
             this.MenuIconKey = "pci_card";
             this.Name = "DMXInterfaceForm";

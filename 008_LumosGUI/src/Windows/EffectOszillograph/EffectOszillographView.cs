@@ -106,7 +106,7 @@ TabText = T._p("EffectOszillographView.TabText", "Effect Visualizer");
             InitializeComponent();
             TranslateForm();
 
-            SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.BACK,
+            SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.APPLICATION,
                                                                         "Settings:GUI",
                                                                         new[] {Text},
                                                                         LumosLIB.Tools.I18n.T.@_("Show Menu Strip"),

@@ -76,7 +76,7 @@ namespace Lumos.GUI.Windows.ExecutorPanel
             this.InitializeComponent();
             this.TranslateForm();
 
-            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Executor;
+            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Windows;
             ExecutorImageList.ColorDepth = ColorDepth.Depth16Bit;
             ExecutorImageList.ImageSize = new Size(16, 16);
             ExecutorImageList.Images.Add("bullet_ball_blue", ResourceImages16.bullet_ball_blue);

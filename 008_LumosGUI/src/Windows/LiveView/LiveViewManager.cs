@@ -1449,8 +1449,7 @@ namespace Lumos.GUI.Windows.LiveView {
             if (!down && s != null) {
                 var one = s.SelectedDevices.FirstOrDefault();
                 if (one == null) return;
-                // ForEach with false goes over Aliases while RemoveAlias changes it.
-                one.Aliases.ForEach(a => one.RemoveAlias(a),false);
+                one.Aliases.ForEach(a => one.RemoveAlias(a),true);
             }
         }
 

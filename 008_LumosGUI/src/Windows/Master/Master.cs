@@ -870,7 +870,7 @@ namespace Lumos.GUI.Windows.Master
             this.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Location = new System.Drawing.Point(0, 0);
-            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Control;
+            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.ContentManagement;
             this.Margin = new System.Windows.Forms.Padding(2);
             this.MenuIconKey = "sort_up_down";
             this.MinimumSize = new System.Drawing.Size(42, 47);

@@ -49,7 +49,7 @@ namespace Lumos.GUI.Windows.MidiConsole
 			gbMessages.Text = T._("Messages");
 			bClear.Text = T._("Clear");
 
-			MainFormMenu = MenuType.Tools;
+			MainFormMenu = MenuType.Windows;
 		}
 
 		protected override void OnVisibleChangedHook()

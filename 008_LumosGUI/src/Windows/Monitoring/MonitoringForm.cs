@@ -275,7 +275,7 @@ namespace Lumos.GUI.Windows.Monitoring
             this.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Location = new System.Drawing.Point(0, 0);
-            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Options;
+            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Settings;
             this.Name = "MonitoringForm";
             this.TabText = "Monitoring";
             this.Text = "Monitoring";

@@ -1268,7 +1268,7 @@ namespace Lumos.GUI.Windows.Programmer
             this.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Location = new System.Drawing.Point(0, 0);
-            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Programmer;
+            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Windows;
             this.MenuIconKey = "form_blue_16";
             this.Name = "ProgrammerTableView";
             this.TabText = "Programmer";

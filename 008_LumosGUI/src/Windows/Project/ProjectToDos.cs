@@ -24,7 +24,7 @@ namespace Lumos.GUI.Windows.Project
 
 		public ProjectToDos()
 		{
-			MainFormMenu = MenuType.Tools;
+			MainFormMenu = MenuType.Windows;
 			grid = new DataGridView
 			{
 				Dock = DockStyle.Fill,

@@ -338,7 +338,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
 			this.Font = new Font("Microsoft Sans Serif", 13F, FontStyle.Regular, GraphicsUnit.Pixel, ((byte)(0)));
 			this.Icon = ((Icon)(resources.GetObject("$this.Icon")));
 			this.Location = new Point(0, 0);
-			this.MainFormMenu = MenuType.Properties;
+			this.MainFormMenu = MenuType.Windows;
 			this.MenuIconKey = "position";
 			this.Name = "PositionPanel";
 			this.TabText = "Position";

@@ -179,7 +179,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
             this.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Location = new System.Drawing.Point(0, 0);
-            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Device;
+            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Windows;
             this.MenuIconKey = "Radix";
             this.Name = "RadixPanel";
             this.TabText = "Radial matrix";

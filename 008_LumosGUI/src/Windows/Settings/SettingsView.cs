@@ -353,7 +353,7 @@ namespace Lumos.GUI.Windows.Settings
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.IsModalWindow = true;
             this.Location = new System.Drawing.Point(0, 0);
-            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.About;
+            this.MainFormMenu = LumosLIB.GUI.Windows.MenuType.Help;
             this.MenuIconKey = "control_panel";
             this.Name = "SettingsView";
             this.ShowInTaskbar = false;

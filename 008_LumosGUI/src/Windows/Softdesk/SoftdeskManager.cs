@@ -48,7 +48,9 @@ namespace Lumos.GUI.Windows.Softdesk
         /// <summary>
         /// Shared between desks so copied controls can be pasted into another desk.
         /// </summary>
-        public readonly List<AbstractSDControl> SoftdeskClipboard = new List<AbstractSDControl>();
+        public List<AbstractSDControl> SoftdeskClipboard => (List<AbstractSDControl>)(_softdeskClipboard ?? (_softdeskClipboard = new List<AbstractSDControl>()));
+        // Typed object so that Mono, which has no WPF, can load this manager.
+        private object _softdeskClipboard;
         private SoftdeskBranch _sdBranch;
 
         private SoftdeskManager() : base()

@@ -9,20 +9,6 @@ namespace LumosLIB.GUI.Windows
         ContentManagement,
         Settings,
         Windows,
-        View,
-        Tools,
-        Programmer,
-        Device,
-        Scenes,
-        Executor,
-        Control,
-        Properties,
-        Configuration,
-        Options,
-        TablesMenu,
-        GroupListMenu,
-        MENU_DISPLAY,
-        About,
         Help
     }
 }

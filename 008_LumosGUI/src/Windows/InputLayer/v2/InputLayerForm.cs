@@ -188,7 +188,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 			// clear all tab pages
 			tcBanks.Controls.Clear();
 
-			MainFormMenu = MenuType.TablesMenu;
+			MainFormMenu = MenuType.Windows;
 
 			#region ControlEvents
 			KeyDown += _samuelDrinksCokeControl_KeyDown;
@@ -244,9 +244,9 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 
 			columnNode.Visible = false;
 
-			SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.View, "Settings:GUI", new[] { Text + T._(" Visible Columns") }, T._("Input"), INPUT_LAYER_FORM_INPUT_COLUMN), true);
-			SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.View, "Settings:GUI", new[] { Text + T._(" Visible Columns") }, T._("Node"), INPUT_LAYER_FORM_NODE_COLUMN), false);
-			SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.View, "Settings:GUI", new[] { Text + T._(" Visible Columns") }, T._("Output"), INPUT_LAYER_FORM_OUTPUT_COLUMN), true);
+			SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.APPLICATION, "Settings:GUI", new[] { Text + T._(" Visible Columns") }, T._("Input"), INPUT_LAYER_FORM_INPUT_COLUMN), true);
+			SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.APPLICATION, "Settings:GUI", new[] { Text + T._(" Visible Columns") }, T._("Node"), INPUT_LAYER_FORM_NODE_COLUMN), false);
+			SettingsManager.getInstance().registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.APPLICATION, "Settings:GUI", new[] { Text + T._(" Visible Columns") }, T._("Output"), INPUT_LAYER_FORM_OUTPUT_COLUMN), true);
 			SettingsManager.getInstance().GUISettingChanged += InputLayerForm_GUISettingChanged;
 
 			var vis = SettingsManager.getInstance().getGuiSetting<bool>(INPUT_LAYER_FORM_INPUT_COLUMN, true);

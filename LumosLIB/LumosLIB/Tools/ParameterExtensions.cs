@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LumosLIB.Kernel;
 
-namespace LumosLIB.Kernel
+namespace LumosLIB.Tools
 {
     public static class ParameterExtensions
     {
@@ -10,6 +11,12 @@ namespace LumosLIB.Kernel
         public static T WithName<T>(this IEnumerable<T> parameters, string name) where T : ParameterBase
         {
             return parameters == null ? null : parameters.FirstOrDefault(c => c.Name == name);
+        }
+
+        /// <summary>The parameter of the object with the name, or null.</summary>
+        public static T WithName<T>(this IParameterable<T> parameterable, string name) where T : ParameterBase
+        {
+            return WithName(parameterable, name, false);
         }
 
         /// <summary>The parameter of the object with the name.</summary>
