@@ -9,6 +9,7 @@ using Lumos.GUI.Connection;
 using Lumos.GUI.GuiActions;
 using Lumos.GUI.Run;
 using Lumos.GUI.Settings;
+using org.symefen.lumos.Kernel.Settings;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace Lumos.GUI
@@ -134,12 +135,14 @@ namespace Lumos.GUI
 		}
 
 		/// <summary>
-		/// Restores the bounds the WindowManager saved at the last shutdown.
+		/// Registers (hidden) and restores the bounds the WindowManager saves at shutdown.
 		/// </summary>
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
 			SettingsManager sm = SettingsManager.getInstance();
+			foreach (string path in new[] { "MainForm.LEFT", "MainForm.TOP", "MainForm.WIDTH", "MainForm.HEIGHT", "MainForm.WINDOW_STATE" })
+				sm.registerGuiSetting(new SettingsMetadata(ESettingsRegisterType.APPLICATION, "Settings:GUI", path, path) { Hidden = true }, 0);
 			int width = sm.getGuiSetting<int>("MainForm.WIDTH", false);
 			int height = sm.getGuiSetting<int>("MainForm.HEIGHT", false);
 			if (width > 0 && height > 0)

@@ -188,8 +188,9 @@ namespace Lumos.GUI
                 selectedFile = files.FirstOrDefault();
             if (selectedFile != null)
             {
-                // The log opens in whatever program the shell has linked to its extension.
-                Process.Start(selectedFile.Name);
+                // The log opens in whatever program the shell has linked to its extension (Mono's shell
+                // start runs only executables, so there it goes through xdg-open).
+                if (OSTools.IsRunningOnMono) Process.Start("xdg-open", "\"" + selectedFile.Name + "\""); else Process.Start(selectedFile.Name);
             }
         }
 
@@ -210,7 +211,7 @@ namespace Lumos.GUI
                 selectedFile = files.FirstOrDefault();
             if (selectedFile != null)
             {
-                Process.Start(selectedFile.Name);
+                if (OSTools.IsRunningOnMono) Process.Start("xdg-open", "\"" + selectedFile.Name + "\""); else Process.Start(selectedFile.Name);
             }
         }
 

@@ -254,9 +254,10 @@ namespace Lumos.Kernel.StandIn
             closing = true;
             try
             {
+                // The GUIs clear what they show of the project when told, so it no longer counts as loaded.
+                current = null;
                 foreach (KernelSession s in server.ConnectedSessions)
                     Call(s, "closeProject", cm => cm.closeProject());
-                current = null;
                 server.Publish(new PropertyObjectDisposedMessage("CacheManager", KernelProject.PROJECT_FQN) { FQN = KernelProject.PROJECT_FQN });
                 ProjectChanged();
                 System.Runtime.Remoting.RemotingServices.Disconnect(old);

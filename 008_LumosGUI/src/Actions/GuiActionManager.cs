@@ -436,11 +436,20 @@ namespace Lumos.GUI.Actions
         #region MenuManager
 
         /// <summary>
-        /// Command-line commands are never handled here; this always returns false.
+        /// Hands a typed line to the command-line actions whose prefix starts it (case ignored, longest
+        /// prefix first, so "disconnect" is not taken for "d"); each gets the rest of the line. Returns
+        /// whether one of them handled it.
         /// </summary>
         public bool processCommandLineCommand(string command)
         {
-            return false;
+            if (string.IsNullOrWhiteSpace(command)) return false;
+            command = command.Trim();
+            List<CommandLineActionMetadata> actions;
+            lock (actionProviders)
+                actions = actionProviders.Values.SelectMany(c => c.CommandLineActions.NullToEmpty()).ToList();
+            return actions.Where(c => command.StartsWith(c.Prefix, StringComparison.OrdinalIgnoreCase))
+                          .OrderByDescending(c => c.Prefix.Length)
+                          .Any(c => c.Command != null && c.Command(this, command.Substring(c.Prefix.Length)));
         }
 
         public ReadOnlyCollection<string> AllowedPrefixes

@@ -113,8 +113,8 @@ namespace Lumos.GUI.Connection {
 		/// Gets or sets a value indicating whether the connection is automatically established when the GUI starts up.
 		/// </summary>
 		public bool AutoConnect {
-			get { return SettingsManager.getInstance().getGuiSetting<bool>("ConnectionManager.AUTO_CONNECT", false); }
-			set { SettingsManager.getInstance().setGuiSetting("ConnectionManager.AUTO_CONNECT", value); }
+			get { return SettingsManager.getInstance().getUnregisteredGuiSetting("ConnectionManager.AUTO_CONNECT", false); }
+			set { SettingsManager.getInstance().setUnregisteredGuiSetting("ConnectionManager.AUTO_CONNECT", value); }
 		}
 
 		/// <summary>
@@ -422,7 +422,7 @@ namespace Lumos.GUI.Connection {
             try {
                 _connectionLockSlim.EnterUpgradeableReadLock();
 
-                if (ConnectionState == EConnectionState.NOT_CONNECTED) {
+                if (ConnectionState == EConnectionState.NOT_CONNECTED || ConnectionState == EConnectionState.UNKNOWN) {
                     return false;
                 }
 
@@ -481,7 +481,7 @@ namespace Lumos.GUI.Connection {
 					settings["name"] = string.Empty; //if empty uses default name "tcp".
 					settings["secure"] = false;
 					remoteChannel = new TcpChannel(settings, null, null);
-					ChannelServices.RegisterChannel(remoteChannel, remoteChannel.IsSecured);
+					ChannelServices.RegisterChannel(remoteChannel, false); // settings["secure"] is false; Mono's TcpChannel has no IsSecured
 					log.Info("ConnectionManager started on TCP Port: {0}", NetConstants.CONNECTIONMANAGER_LISTEN_PORT);
 				}
 				else {

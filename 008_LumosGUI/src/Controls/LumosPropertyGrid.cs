@@ -782,8 +782,10 @@ namespace Lumos.GUI.Controls
         #region Disposing
         private void LumosPropertyGrid_HandleCreated(object sender, EventArgs e)
         {
-            // BeginInvoke needs a handle, so the worker starts only once one exists.
-            setObjectThread.Start();
+            // BeginInvoke needs a handle, so the worker starts only once one exists (and only once:
+            // the handle is created again when the grid is re-parented, e.g. by the DockPanel).
+            if ((setObjectThread.ThreadState & System.Threading.ThreadState.Unstarted) != 0)
+                setObjectThread.Start();
         }
 
         private void LumosPropertyGrid_Disposed(object sender, EventArgs e)

@@ -364,13 +364,16 @@ namespace Lumos.GUI.Themes
 
         /// <summary>
         /// These are WPF brushes for the WPF-hosted parts of the interface. They are separate from
-        /// the System.Drawing colours above and must be overridden on their own.
+        /// the System.Drawing colours above; a theme sets them by overriding WpfBrush, because Mono
+        /// (no PresentationCore) can't load a class that overrides a WPF-typed member.
         /// </summary>
-        public virtual System.Windows.Media.Brush BrushPrimary { get { return DefaultTheme.BrushPrimary; } }
+        public System.Windows.Media.Brush BrushPrimary { get { return (System.Windows.Media.Brush)WpfBrush(nameof(BrushPrimary)) ?? DefaultTheme.BrushPrimary; } }
 
-        public virtual System.Windows.Media.Brush BrushAccent { get { return DefaultTheme.BrushAccent; } }
+        public System.Windows.Media.Brush BrushAccent { get { return (System.Windows.Media.Brush)WpfBrush(nameof(BrushAccent)) ?? DefaultTheme.BrushAccent; } }
 
-        public virtual System.Windows.Media.Brush BrushBackground { get { return DefaultTheme.BrushBackground; } }
+        public System.Windows.Media.Brush BrushBackground { get { return (System.Windows.Media.Brush)WpfBrush(nameof(BrushBackground)) ?? DefaultTheme.BrushBackground; } }
+
+        protected virtual object WpfBrush(string name) { return null; }
 
         #endregion
         #region Implementation details

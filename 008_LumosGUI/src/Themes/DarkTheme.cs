@@ -435,9 +435,9 @@ namespace Lumos.GUI.Themes
             }
         }
 
-        public override System.Windows.Media.Brush BrushPrimary => System.Windows.Media.Brushes.White;
-        public override System.Windows.Media.Brush BrushAccent => System.Windows.Media.Brushes.Maroon;
-        public override System.Windows.Media.Brush BrushBackground => new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(20, 20, 20));
+        protected override object WpfBrush(string name) => name == nameof(BrushPrimary) ? System.Windows.Media.Brushes.White
+            : name == nameof(BrushAccent) ? System.Windows.Media.Brushes.Maroon
+            : new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(20, 20, 20));
 
 
 

@@ -40,7 +40,20 @@ namespace org.symefen.lumos.Kernel.Resource
 
         public string Name { get; private set; }
         public ELumosResourceType Type { get; private set; }
-        public ManagedTreeItem ManagedData { get; private set; }
+        private ManagedTreeItem managedData;
+
+        /// <summary>The tree; loaded as raw bytes (a resource type other than MANAGED_TREE), a saved tree is read from them when asked for.</summary>
+        public ManagedTreeItem ManagedData
+        {
+            get
+            {
+                if (managedData == null && RawData != null && RawData.Length > 0)
+                    try { using (var ms = new MemoryStream(RawData)) managedData = ManagedTreeItem.ReadXml(ms); }
+                    catch (InvalidOperationException) { }
+                return managedData;
+            }
+            private set { managedData = value; }
+        }
         public byte[] RawData { get; private set; }
 
         public IEnumerable<IOError> Errors

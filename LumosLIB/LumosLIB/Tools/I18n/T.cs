@@ -38,7 +38,8 @@ namespace LumosLIB.Tools.I18n
 
         public static string DefaultLanguageOnSystem
         {
-            get { return CultureInfo.InstalledUICulture.TwoLetterISOLanguageName; }
+            // The invariant culture (Mono under LANG=C) names no language ("iv"): then the default.
+            get { return CultureInfo.InstalledUICulture.Equals(CultureInfo.InvariantCulture) ? DefaultLanguage : CultureInfo.InstalledUICulture.TwoLetterISOLanguageName; }
         }
 
         public static IEnumerable<string> AvailableLanguages

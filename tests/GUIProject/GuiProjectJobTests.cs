@@ -1,0 +1,393 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Lumos.GUI;
+using Lumos.GUI.Actions;
+using Lumos.GUI.Connection;
+using Lumos.GUI.Project;
+using Lumos.GUI.Run;
+using Lumos.GUI.Windows.Project;
+using Lumos.GUI.Windows.Various;
+using org.symefen.lumos.Kernel.GUISession;
+using Xunit;
+
+namespace Lumos.Tests.GUIProject
+{
+    /// <summary>
+    /// Runs the GUI (Program.runGui) in its own AppDomain whose base is the GUI's output folder, so that
+    /// GuiRunManager.startLocalServer finds ../Kernel/Lumos.exe and starts the kernel stand-in itself. The
+    /// jobs are done the way the menus do them: GuiActionManager.InvokeAliasClick on the GUI thread, and the
+    /// dialogs that come up are answered through their own buttons.
+    /// </summary>
+    public sealed class GuiDriver : MarshalByRefObject
+    {
+        private Control ui;
+        private Thread thread;
+        private MainForm main;
+
+        public override object InitializeLifetimeService() { return null; }
+
+        private T OnGui<T>(Func<T> f)
+        {
+            IAsyncResult ar = ui.BeginInvoke(f);
+            if (!ar.AsyncWaitHandle.WaitOne(30000))
+                throw new TimeoutException("The GUI thread did not answer");
+            return (T)ui.EndInvoke(ar);
+        }
+
+        private static T WaitFor<T>(Func<T> f, int ms = 20000) where T : class
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(ms);
+            while (DateTime.UtcNow < end)
+            {
+                T t = f();
+                if (t != null)
+                    return t;
+                Thread.Sleep(100);
+            }
+            return null;
+        }
+
+        private static IEnumerable<Control> All(Control c)
+        {
+            return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+        }
+
+        public bool Start()
+        {
+            var created = new ManualResetEventSlim();
+            thread = new Thread(() =>
+            {
+                ui = new Control();
+                ui.CreateControl();
+                created.Set();
+                typeof(GuiRunManager).Assembly.GetType("Lumos.GUI.Program").GetMethod("runGui", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            }) { IsBackground = true, Name = "Main GUI" };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            created.Wait();
+            main = WaitFor(() => OnGui(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible)));
+            return main != null;
+        }
+
+        public string TryConnect() { return ConnectionManager.getInstance().tryConnect().ToString(); }
+        public bool Connected => ConnectionManager.getInstance().Connected;
+
+        /// <summary>Text of the status bar's connection item (the session count).</summary>
+        public string StatusText => OnGui(() => string.Join("|", All(main).OfType<StatusStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Select(i => i.Text)));
+
+        public string ProjectName => ProjectManager.getInstance().IsProjectLoaded ? ProjectManager.getInstance().ProjectData.ProjectName : null;
+        public string Title => OnGui(() => main.Text);
+        public string ProjectID => ProjectManager.getInstance().IsProjectLoaded ? ((org.symefen.lumos.Kernel.Project.IGUIProject)ProjectManager.getInstance().CurrentProject).ID : null;
+        public string LocalProjectFilename => ConnectionManager.getInstance().GuiSession.LocalProjectFilename;
+
+        /// <summary>Clicks the main-menu action as the user does; the GUI thread is not waited for (dialogs may come up).</summary>
+        public void Click(string actionID)
+        {
+            ui.BeginInvoke(new Action(() => GuiActionManager.getInstance().InvokeAliasClick(actionID, MainForm.MAIN_MENU_CONTAINER_ID)));
+        }
+
+        /// <summary>Waits until the GUI thread is idle again (all dialogs answered).</summary>
+        public void Idle() { OnGui(() => true); }
+
+        private Form WaitForDialog(Func<Form, bool> match)
+        {
+            return WaitFor(() => OnGui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Modal && match(f))));
+        }
+
+        private static Button ButtonOf(Form f, string text)
+        {
+            return All(f).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == text);
+        }
+
+        /// <summary>Answers the first modal dialog (a message box: Mono draws its text) that has the button <paramref name="button"/>.</summary>
+        public bool Answer(string button, int ms = 20000)
+        {
+            Form f = WaitFor(() => OnGui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(d => d.Visible && d.Modal && ButtonOf(d, button) != null)), ms);
+            if (f == null)
+                return false;
+            ui.BeginInvoke(new Action(() => ButtonOf(f, button).PerformClick()));
+            return true;
+        }
+
+        /// <summary>Types <paramref name="file"/> into the open or save file dialog and presses its button.</summary>
+        public bool FillFileDialog(string file)
+        {
+            Form f = WaitFor(() => OnGui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(d => d.Visible && (ButtonOf(d, "Save") ?? ButtonOf(d, "Open")) != null && All(d).OfType<ComboBox>().Any())));
+            if (f == null)
+                return false;
+            ui.BeginInvoke(new Action(() =>
+            {
+                All(f).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                (ButtonOf(f, "Save") ?? ButtonOf(f, "Open")).PerformClick();
+            }));
+            return true;
+        }
+
+        /// <summary>Sets the name in the project properties dialog and presses OK.</summary>
+        public bool FillProjectProperties(string name)
+        {
+            Form f = WaitForDialog(d => d is ProjectProperties);
+            if (f == null)
+                return false;
+            ui.BeginInvoke(new Action(() =>
+            {
+                All(f).OfType<TextBox>().First().Text = name;
+                All(f).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+            }));
+            return true;
+        }
+
+        /// <summary>WindowManager.loadProjectInKernel on the GUI thread; the "load the last layout?" question is answered No.</summary>
+        public bool? LoadProject(string file)
+        {
+            Func<bool?> load = () => WindowManager.getInstance().loadProjectInKernel(file, false);
+            IAsyncResult ar = ui.BeginInvoke(load);
+            Answer("No", 5000);
+            return ar.AsyncWaitHandle.WaitOne(30000) ? (bool?)ui.EndInvoke(ar) : null;
+        }
+
+        /// <summary>File -> Exit Programm, answered with Yes and the given shutdown options; true when the GUI thread ended.</summary>
+        public bool Exit(bool shutdownKernel)
+        {
+            Click("ActExitProgramm");
+            var ask = (ProgramExitForm)WaitForDialog(d => d is ProgramExitForm);
+            if (ask == null)
+                return false;
+            ui.BeginInvoke(new Action(() =>
+            {
+                ask.SaveProject = false;
+                ask.ShutdownKernel = shutdownKernel;
+                All(ask).OfType<IButtonControl>().First(b => b.DialogResult == DialogResult.Yes).PerformClick();
+            }));
+            return thread.Join(30000);
+        }
+    }
+
+    /// <summary>One GUI and the kernel stand-in that it starts; a temporary profile; nothing left running.</summary>
+    public sealed class GuiWithKernel : IDisposable
+    {
+        public readonly string Profile = Path.Combine(Path.GetTempPath(), "lumos-guiproject-" + Guid.NewGuid().ToString("N"));
+        public readonly GuiDriver Gui;
+        private readonly AppDomain domain;
+        private readonly string profileBefore = Environment.GetEnvironmentVariable("LUMOS_PROFILE_DIR");
+        public string FirstConnect;
+        private bool exited;
+
+        public GuiWithKernel()
+        {
+            Directory.CreateDirectory(Profile);
+            Environment.SetEnvironmentVariable("LUMOS_PROFILE_DIR", Profile);
+            string testDir = Path.GetDirectoryName(typeof(GuiDriver).Assembly.Location);
+            string guiDir = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "008_LumosGUI", "bin", "Debug"));
+            domain = AppDomain.CreateDomain("LumosGUI-" + Guid.NewGuid().ToString("N"), null, new AppDomainSetup { ApplicationBase = guiDir });
+            Gui = (GuiDriver)domain.CreateInstanceFromAndUnwrap(typeof(GuiDriver).Assembly.Location, typeof(GuiDriver).FullName);
+            if (!Gui.Start())
+                throw new InvalidOperationException("The GUI did not show its main window");
+            // The first try starts ../Kernel/Lumos.exe. Under Mono the kernel's named mutex can't be seen from
+            // here, so that try reports KERNEL_NOT_STARTED; the next one finds the kernel running.
+            FirstConnect = Gui.TryConnect();
+            if (!Gui.Connected)
+                Gui.TryConnect();
+        }
+
+        /// <summary>The kernel stand-in started with this profile, or 0.</summary>
+        public int KernelPid
+        {
+            get
+            {
+                foreach (string dir in Directory.GetDirectories("/proc"))
+                {
+                    int pid;
+                    if (!int.TryParse(Path.GetFileName(dir), out pid))
+                        continue;
+                    try
+                    {
+                        if (File.ReadAllText(Path.Combine(dir, "cmdline")).Contains("Kernel/Lumos.exe")
+                            && File.ReadAllText(Path.Combine(dir, "environ")).Split('\0').Contains("LUMOS_PROFILE_DIR=" + Profile))
+                            return pid;
+                    }
+                    catch (IOException) { }
+                    catch (UnauthorizedAccessException) { }
+                }
+                return 0;
+            }
+        }
+
+        public bool WaitForKernelExit(int ms)
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(ms);
+            while (KernelPid != 0 && DateTime.UtcNow < end)
+                Thread.Sleep(100);
+            return KernelPid == 0;
+        }
+
+        public bool Exit(bool shutdownKernel)
+        {
+            exited = Gui.Exit(shutdownKernel);
+            return exited;
+        }
+
+        public void Dispose()
+        {
+            if (!exited)
+                try { Exit(true); } catch (Exception) { }
+            if (!WaitForKernelExit(10000))
+                try { System.Diagnostics.Process.GetProcessById(KernelPid).Kill(); } catch (Exception) { }
+            // The domain is not unloaded: under Mono, finalizing its Windows Forms controls on unload fails.
+            Environment.SetEnvironmentVariable("LUMOS_PROFILE_DIR", profileBefore);
+            try { Directory.Delete(Profile, true); } catch (IOException) { }
+        }
+    }
+
+    [Collection("KernelStandIn")]
+    public class GuiProjectJobTests : IClassFixture<GuiProjectJobTests.Host>
+    {
+        public sealed class Host : IDisposable
+        {
+            public readonly GuiWithKernel Run = new GuiWithKernel();
+            public void Dispose() { Run.Dispose(); }
+        }
+
+        private readonly GuiWithKernel run;
+        private GuiDriver Gui => run.Gui;
+
+        public GuiProjectJobTests(Host host)
+        {
+            run = host.Run;
+        }
+
+        private string TempZip(string name)
+        {
+            return Path.Combine(run.Profile, name + ".zip");
+        }
+
+        private string WaitForProjectName(string name)
+        {
+            for (int i = 0; i < 100 && Gui.ProjectName != name; i++)
+                Thread.Sleep(100);
+            return Gui.ProjectName;
+        }
+
+        private string WaitForTitle(Func<string, bool> match)
+        {
+            for (int i = 0; i < 100 && !match(Gui.Title); i++)
+                Thread.Sleep(100);
+            return Gui.Title;
+        }
+
+        /// <summary>The project name in the file once it reads <paramref name="expected"/> (the save ends after the GUI's wait screen).</summary>
+        private static string ProjectNameInFile(string zip, string expected)
+        {
+            string name = null;
+            for (int i = 0; i < 100 && name != expected; i++)
+            {
+                try
+                {
+                    using (ZipArchive archive = ZipFile.OpenRead(zip))
+                    using (var reader = new StreamReader(archive.GetEntry("Project.xml").Open()))
+                    {
+                        string xml = reader.ReadToEnd();
+                        int start = xml.IndexOf("<ProjectName>", StringComparison.Ordinal) + "<ProjectName>".Length;
+                        name = xml.Substring(start, xml.IndexOf("</ProjectName>", StringComparison.Ordinal) - start);
+                    }
+                }
+                catch (IOException) { }
+                catch (InvalidDataException) { }
+                if (name != expected)
+                    Thread.Sleep(100);
+            }
+            return name;
+        }
+
+        /// <summary>A new project; one that is loaded is closed without saving.</summary>
+        private void NewProject()
+        {
+            string before = Gui.ProjectID;
+            Gui.Click("ActNewProject");
+            Gui.Answer("No", 3000);
+            for (int i = 0; i < 100 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
+                Thread.Sleep(100);
+            Gui.Idle();
+        }
+
+        private void SaveAs(string zip)
+        {
+            Gui.Click("ActSaveProjectAs");
+            Assert.True(Gui.FillFileDialog(zip));
+            for (int i = 0; i < 100 && Gui.LocalProjectFilename != zip; i++)
+                Thread.Sleep(100);
+        }
+
+        private void Rename(string name)
+        {
+            Gui.Click("ActProjectProperties");
+            Assert.True(Gui.FillProjectProperties(name));
+            Assert.Equal(name, WaitForProjectName(name));
+        }
+
+        [Fact]
+        public void ConnectStartsTheKernelItselfAndShowsTheSessionCount()
+        {
+            // The fixture connected through ConnectionManager.tryConnect, which started ../Kernel/Lumos.exe.
+            Assert.NotEqual(0, run.KernelPid);
+            Assert.Contains("(1)", Gui.StatusText.Split('|'));
+        }
+
+        [Fact]
+        public void NewProjectIsLoadedInTheKernelAndNamedInTheTitle()
+        {
+            NewProject();
+            Assert.Equal("New Project", WaitForProjectName("New Project"));
+            Assert.Contains("New Project", WaitForTitle(t => t.Contains("New Project")));
+        }
+
+        [Fact]
+        public void ProjectPropertiesRenameTheProjectInKernelAndTitle()
+        {
+            NewProject();
+            Rename("Garden Party");
+            Assert.Equal("Garden Party", WaitForProjectName("Garden Party"));
+            Assert.Contains("Garden Party", WaitForTitle(t => t.Contains("Garden Party")));
+        }
+
+        [Fact]
+        public void CloseProjectAsksToSaveAndClosesIt()
+        {
+            NewProject();
+            Gui.Click("ActCloseProject");
+            Assert.True(Gui.Answer("No"));
+            Assert.Null(WaitForProjectName(null));
+            Assert.DoesNotContain("New Project", WaitForTitle(t => !t.Contains("New Project")));
+        }
+
+        [Fact]
+        public void LoadProjectAndRecentlyUsedBringTheSavedProjectBackWithItsName()
+        {
+            NewProject();
+            Rename("Stage Left");
+            string zip = TempZip("load");
+            SaveAs(zip);
+            Assert.Equal("Stage Left", ProjectNameInFile(zip, "Stage Left"));
+            Gui.Click("ActCloseProject");
+            Assert.True(Gui.Answer("No"));
+            Assert.Null(WaitForProjectName(null));
+
+            Assert.True(Gui.LoadProject(zip));
+            Assert.Equal("Stage Left", WaitForProjectName("Stage Left"));
+            Assert.Contains("Stage Left", WaitForTitle(t => t.Contains("Stage Left")));
+
+            NewProject();
+            Gui.Click("ActLoadRecentlyUsed/" + zip);
+            Gui.Answer("No", 5000);
+            Gui.Idle();
+            Gui.Idle();
+            Assert.Equal("Stage Left", WaitForProjectName("Stage Left"));
+        }
+    }
+}
