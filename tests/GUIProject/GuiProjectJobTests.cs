@@ -58,7 +58,8 @@ namespace Lumos.Tests.GUIProject
             return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
         }
 
-        public bool Start()
+        /// <param name="viaMain">Runs Program.Main (its logging, handlers and crash dialog) instead of runGui.</param>
+        public bool Start(bool viaMain)
         {
             var created = new ManualResetEventSlim();
             thread = new Thread(() =>
@@ -66,13 +67,34 @@ namespace Lumos.Tests.GUIProject
                 ui = new Control();
                 ui.CreateControl();
                 created.Set();
-                typeof(GuiRunManager).Assembly.GetType("Lumos.GUI.Program").GetMethod("runGui", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            }) { IsBackground = true, Name = "Main GUI" };
+                Type program = typeof(GuiRunManager).Assembly.GetType("Lumos.GUI.Program");
+                // Program.Main shows the crash dialog for what runGui throws; without it that is kept here.
+                try
+                {
+                    if (viaMain)
+                        program.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
+                    else
+                        program.GetMethod("runGui", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                }
+                catch (TargetInvocationException e) { crashes += e.InnerException + "\n"; }
+            }) { IsBackground = true };
+            if (!viaMain)
+                thread.Name = "Main GUI"; // Main names its thread itself
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             created.Wait();
             main = WaitFor(() => OnGui(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible)));
             return main != null;
+        }
+
+        private string crashes = "";
+        public string Crashes => crashes;
+
+        /// <summary>Records what would reach GuiRunManager.HandleException (the crash dialog) from now on.</summary>
+        public void WatchCrashes()
+        {
+            AppDomain.CurrentDomain.UnhandledException += (s, a) => crashes += a.ExceptionObject + "\n";
+            Application.ThreadException += (s, a) => crashes += a.Exception + "\n";
         }
 
         public string TryConnect() { return ConnectionManager.getInstance().tryConnect().ToString(); }
@@ -179,7 +201,7 @@ namespace Lumos.Tests.GUIProject
         public string FirstConnect;
         private bool exited;
 
-        public GuiWithKernel()
+        public GuiWithKernel(bool viaMain = false)
         {
             Directory.CreateDirectory(Profile);
             Environment.SetEnvironmentVariable("LUMOS_PROFILE_DIR", Profile);
@@ -187,7 +209,7 @@ namespace Lumos.Tests.GUIProject
             string guiDir = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "008_LumosGUI", "bin", "Debug"));
             domain = AppDomain.CreateDomain("LumosGUI-" + Guid.NewGuid().ToString("N"), null, new AppDomainSetup { ApplicationBase = guiDir });
             Gui = (GuiDriver)domain.CreateInstanceFromAndUnwrap(typeof(GuiDriver).Assembly.Location, typeof(GuiDriver).FullName);
-            if (!Gui.Start())
+            if (!Gui.Start(viaMain))
                 throw new InvalidOperationException("The GUI did not show its main window");
             // The first try starts ../Kernel/Lumos.exe. Under Mono the kernel's named mutex can't be seen from
             // here, so that try reports KERNEL_NOT_STARTED; the next one finds the kernel running.
@@ -388,6 +410,25 @@ namespace Lumos.Tests.GUIProject
             Gui.Idle();
             Gui.Idle();
             Assert.Equal("Stage Left", WaitForProjectName("Stage Left"));
+        }
+    }
+
+    [Collection("KernelStandIn")]
+    public class GuiExitTests
+    {
+        [Fact]
+        public void ExitWithShutdownKernelEndsGuiAndKernelWithoutCrash()
+        {
+            // Through Program.Main: its crash dialog would keep the GUI thread from ending.
+            using (var run = new GuiWithKernel(true))
+            {
+                Assert.True(run.Gui.Connected);
+                Assert.NotEqual(0, run.KernelPid);
+                run.Gui.WatchCrashes();
+                Assert.True(run.Exit(true));
+                Assert.True(run.WaitForKernelExit(10000));
+                Assert.Equal("", run.Gui.Crashes);
+            }
         }
     }
 }

@@ -920,8 +920,8 @@ namespace Lumos.GUI.Actions
             }
             else
             {
-                // MainGUI not shutting down?
-                if (GuiRunManager.getInstance().RunLevel == ERunLevel.SHUTDOWN)
+                // MainGUI not shutting down (its main form not yet closed)?
+                if (GuiRunManager.getInstance().RunLevel == ERunLevel.SHUTDOWN || WindowManager.getInstance().MainFormWindow.IsDisposed)
                     return;
 
                 if (WindowManager.getInstance().MainFormWindow.InvokeRequired)
