@@ -16,7 +16,7 @@ using org.symefen.lumos.Kernel.Settings;
 
 namespace Lumos.Kernel.StandIn
 {
-    public sealed class KernelCommands
+    public sealed partial class KernelCommands
     {
         public const string KERNEL_PROVIDER = "Kernel";
         private const int DEFAULT_TIMEOUT_MS = 10000;
@@ -39,14 +39,74 @@ namespace Lumos.Kernel.StandIn
 
         private readonly KernelServer server;
 
+        // What each area of the stand-in adds (the Kernel<Area>.cs files, through their Register<Area> method):
+        // commands by name, lookups by path, and lookups of "/Session/<name><subpath>" by subpath. They come before
+        // the answers above.
+        private readonly Dictionary<string, Func<KernelSession, ICommand>> areaCommands = new Dictionary<string, Func<KernelSession, ICommand>>();
+        private readonly Dictionary<string, Func<KernelSession, object[], object>> areaLookups = new Dictionary<string, Func<KernelSession, object[], object>>();
+        private readonly List<KeyValuePair<string, Func<KernelSession, string, object[], object>>> areaLookupsBelow = new List<KeyValuePair<string, Func<KernelSession, string, object[], object>>>();
+        private readonly Dictionary<string, Func<KernelSession, KernelSession, object[], object>> areaSessionLookups = new Dictionary<string, Func<KernelSession, KernelSession, object[], object>>();
+
         internal KernelCommands(KernelServer server)
         {
             this.server = server;
+            RegisterDevices();
+            RegisterSceneLists();
+            RegisterExecutors();
+            RegisterPresets();
+            RegisterProgrammer();
+            RegisterLiveViews();
+            RegisterTimecodes();
+            RegisterInput();
+            RegisterDMX();
+            RegisterEffects();
+            RegisterSettings();
+            RegisterExplorer();
+        }
+
+        partial void RegisterDevices();
+        partial void RegisterSceneLists();
+        partial void RegisterExecutors();
+        partial void RegisterPresets();
+        partial void RegisterProgrammer();
+        partial void RegisterLiveViews();
+        partial void RegisterTimecodes();
+        partial void RegisterInput();
+        partial void RegisterDMX();
+        partial void RegisterEffects();
+        partial void RegisterSettings();
+        partial void RegisterExplorer();
+
+        /// <summary>Adds the kernel command <paramref name="name"/>; run gets the calling session and the parameters.</summary>
+        internal void AddCommand(string name, bool isVoid, CommandParameterList parameters, Func<KernelSession, object[], object> run, int timeoutInMs = DEFAULT_TIMEOUT_MS)
+        {
+            areaCommands[name] = s => new KernelCommand(name, timeoutInMs, isVoid, parameters, p => run(s, p));
+        }
+
+        /// <summary>Adds the lookup of <paramref name="path"/>.</summary>
+        internal void AddLookup(string path, Func<KernelSession, object[], object> run)
+        {
+            areaLookups[path] = run;
+        }
+
+        /// <summary>Adds the lookups of the paths below <paramref name="prefix"/>; run gets what follows the prefix.</summary>
+        internal void AddLookupBelow(string prefix, Func<KernelSession, string, object[], object> run)
+        {
+            areaLookupsBelow.Add(new KeyValuePair<string, Func<KernelSession, string, object[], object>>(prefix, run));
+        }
+
+        /// <summary>Adds the lookup of "/Session/&lt;name&gt;<paramref name="subPath"/>"; run gets the asking session and the named one.</summary>
+        internal void AddSessionLookup(string subPath, Func<KernelSession, KernelSession, object[], object> run)
+        {
+            areaSessionLookups[subPath] = run;
         }
 
         public ICommand GetCommand(KernelSession session, string providerID, string commandName)
         {
             string name = commandName ?? string.Empty;
+            Func<KernelSession, ICommand> areaCommand;
+            if (providerID == KERNEL_PROVIDER && areaCommands.TryGetValue(name, out areaCommand))
+                return areaCommand(session);
             if (providerID == KERNEL_PROVIDER)
             {
                 KernelProjectManager pm = server.ProjectManager;
@@ -91,6 +151,13 @@ namespace Lumos.Kernel.StandIn
 
         private object Lookup(KernelSession session, string path, object[] parameters)
         {
+            Func<KernelSession, object[], object> areaLookup;
+            if (path != null && areaLookups.TryGetValue(path, out areaLookup))
+                return areaLookup(session, parameters);
+            string below;
+            foreach (var l in areaLookupsBelow)
+                if (After(path ?? string.Empty, l.Key, out below))
+                    return l.Value(session, below, parameters);
             switch (path ?? string.Empty)
             {
                 case "/ProjectManager":
@@ -145,14 +212,14 @@ namespace Lumos.Kernel.StandIn
                     return new PowerSource[0];
             }
             object found;
-            if (TryLookupBelow(path, parameters, out found))
+            if (TryLookupBelow(session, path, parameters, out found))
                 return found;
             server.Log("Session {0} looked up the unknown path {1}", session.Name, path);
             throw new NotRegisteredException("The kernel stand-in has nothing under " + path);
         }
 
         /// <summary>The paths that end in a name: input sources and sinks, a session's state, default configurations.</summary>
-        private bool TryLookupBelow(string path, object[] parameters, out object found)
+        private bool TryLookupBelow(KernelSession session, string path, object[] parameters, out object found)
         {
             found = null;
             string rest;
@@ -171,6 +238,12 @@ namespace Lumos.Kernel.StandIn
                 KernelSession owner = server.Sessions.FirstOrDefault(c => c.Name == name);
                 if (owner == null)
                     throw new NotExistingException(name, "There is no session " + name);
+                Func<KernelSession, KernelSession, object[], object> sessionLookup;
+                if (areaSessionLookups.TryGetValue(slash < 0 ? string.Empty : rest.Substring(slash), out sessionLookup))
+                {
+                    found = sessionLookup(session, owner, parameters);
+                    return true;
+                }
                 switch (slash < 0 ? string.Empty : rest.Substring(slash))
                 {
                     // The stand-in has no device groups and no executor pages, so nothing is selected.
@@ -219,7 +292,7 @@ namespace Lumos.Kernel.StandIn
             }
         }
 
-        private static CommandParameterList Params(params object[] namesAndTypes)
+        internal static CommandParameterList Params(params object[] namesAndTypes)
         {
             var list = new CommandParameterList();
             for (int i = 0; i + 1 < namesAndTypes.Length; i += 2)
@@ -227,7 +300,7 @@ namespace Lumos.Kernel.StandIn
             return list;
         }
 
-        private static T Arg<T>(object[] parameters, int index)
+        internal static T Arg<T>(object[] parameters, int index)
         {
             if (parameters == null || parameters.Length <= index)
                 throw new ArgumentException("Parameter " + index + " is missing");

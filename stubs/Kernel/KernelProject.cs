@@ -25,6 +25,7 @@ namespace Lumos.Kernel.StandIn
         private readonly KernelServer server;
         private ProjectMetadata projectData;
         private ProjectToDo[] toDos;
+        private readonly Dictionary<Type, object> parts = new Dictionary<Type, object>();
 
         internal KernelProject(KernelServer server, string id, ProjectMetadata data, ProjectToDo[] toDos, int fileVersion)
         {
@@ -34,6 +35,18 @@ namespace Lumos.Kernel.StandIn
             this.toDos = toDos ?? new ProjectToDo[0];
             ProjectFileVersion = fileVersion;
             State = EProjectState.Opened;
+        }
+
+        /// <summary>What an area of the stand-in keeps in this project (its devices, scene lists...), made on first use.</summary>
+        internal T Part<T>(Func<T> create) where T : class
+        {
+            lock (parts)
+            {
+                object part;
+                if (!parts.TryGetValue(typeof(T), out part))
+                    parts[typeof(T)] = part = create();
+                return (T)part;
+            }
         }
 
         public string ID { get; private set; }

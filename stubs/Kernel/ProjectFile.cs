@@ -1,7 +1,8 @@
 // Stand-in for the kernel server (Lumos.exe): the project file it writes on saveProject and reads on
 // loadProject. A ZIP file (the GUI offers *.zip) with one entry Project.xml holding what the in-memory
-// project holds: ID, file version, project data and to-dos.
+// project holds: ID, file version, project data and to-dos, and one element for what each area keeps.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.IO.Compression;
@@ -18,6 +19,28 @@ namespace Lumos.Kernel.StandIn
         public const int FILE_VERSION = 1;
         public const string ENTRY_NAME = "Project.xml";
 
+        /// <summary>
+        /// What the areas of the stand-in keep in the file, by element name: write gives the element (or null), read
+        /// takes it back into the new project (it isn't called when the file has no such element).
+        /// </summary>
+        private static readonly Dictionary<string, KeyValuePair<Func<KernelProject, XElement>, Action<KernelProject, XElement>>> sections =
+            new Dictionary<string, KeyValuePair<Func<KernelProject, XElement>, Action<KernelProject, XElement>>>();
+
+        internal static void AddSection(string elementName, Func<KernelProject, XElement> write, Action<KernelProject, XElement> read)
+        {
+            lock (sections)
+                sections[elementName] = new KeyValuePair<Func<KernelProject, XElement>, Action<KernelProject, XElement>>(write, read);
+        }
+
+        private static KeyValuePair<string, KeyValuePair<Func<KernelProject, XElement>, Action<KernelProject, XElement>>>[] Sections
+        {
+            get
+            {
+                lock (sections)
+                    return sections.ToArray();
+            }
+        }
+
         public static byte[] Write(KernelProject project)
         {
             var dataXml = new XDocument();
@@ -33,7 +56,8 @@ namespace Lumos.Kernel.StandIn
                     new XAttribute("Name", t.Name ?? string.Empty),
                     new XAttribute("Priority", t.Priority),
                     new XAttribute("Category", t.Category ?? string.Empty),
-                    t.Text ?? string.Empty))));
+                    t.Text ?? string.Empty))),
+                Sections.Select(c => c.Value.Key(project)));
             using (var ms = new MemoryStream())
             {
                 using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
@@ -75,7 +99,14 @@ namespace Lumos.Kernel.StandIn
                     Category = (string)e.Attribute("Category"),
                     Text = e.Value
                 }).ToArray();
-            return new KernelProject(server, id, meta, toDos, version);
+            var project = new KernelProject(server, id, meta, toDos, version);
+            foreach (var c in Sections)
+            {
+                XElement element = root.Element(c.Key);
+                if (element != null)
+                    c.Value.Value(project, element);
+            }
+            return project;
         }
     }
 }

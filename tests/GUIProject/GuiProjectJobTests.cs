@@ -32,6 +32,14 @@ namespace Lumos.Tests.GUIProject
 
         public override object InitializeLifetimeService() { return null; }
 
+        /// <summary>The driver of this domain's GUI, for the area drivers (GuiWithKernel.Driver) made beside it.</summary>
+        public static GuiDriver Current { get; private set; }
+
+        /// <summary>Runs <paramref name="f"/> on the GUI thread of this domain's GUI.</summary>
+        public static T RunOnGui<T>(Func<T> f) { return Current.OnGui(f); }
+
+        public MainForm Main => main;
+
         private T OnGui<T>(Func<T> f)
         {
             IAsyncResult ar = ui.BeginInvoke(f);
@@ -61,6 +69,7 @@ namespace Lumos.Tests.GUIProject
         /// <param name="viaMain">Runs Program.Main (its logging, handlers and crash dialog) instead of runGui.</param>
         public bool Start(bool viaMain)
         {
+            Current = this;
             var created = new ManualResetEventSlim();
             thread = new Thread(() =>
             {
@@ -216,6 +225,12 @@ namespace Lumos.Tests.GUIProject
             FirstConnect = Gui.TryConnect();
             if (!Gui.Connected)
                 Gui.TryConnect();
+        }
+
+        /// <summary>A driver of an area's jobs, made in the GUI's domain beside Gui.</summary>
+        public T Driver<T>() where T : MarshalByRefObject
+        {
+            return (T)domain.CreateInstanceFromAndUnwrap(typeof(T).Assembly.Location, typeof(T).FullName);
         }
 
         /// <summary>The kernel stand-in started with this profile, or 0.</summary>
