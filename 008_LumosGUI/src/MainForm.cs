@@ -26,6 +26,8 @@ namespace Lumos.GUI
 
 		private const string TITLE = "Lumos";
 
+		// the designer's component container: the VisualToolTipManager gives a form's tool strips their tip provider in it
+		private readonly System.ComponentModel.IContainer components = new System.ComponentModel.Container();
 		private readonly DockPanel _dockPanel;
 		private string _projectName;
 		private string _fileName;

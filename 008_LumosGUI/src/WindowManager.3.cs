@@ -570,7 +570,7 @@ namespace Lumos.GUI
                                     ProjectExplorerView.PE_TOOLSTRIP_CONTAINER_ID, ESearchMode.ENDS_WITH);
                             }
                             GuiActionManager.getInstance().InvokeAliasClick(typeof(ExecutorView).FullName,
-                                MainForm.MAIN_MENU_CONTAINER_ID);
+                                MainForm.MAIN_MENU_CONTAINER_ID, ESearchMode.ENDS_WITH);
                             break;
                     }
                 }

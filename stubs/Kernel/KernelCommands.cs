@@ -140,10 +140,10 @@ namespace Lumos.Kernel.StandIn
             });
         }
 
-        /// <summary>A lookup of <paramref name="path"/>; with a null path the path is the first parameter of execute.</summary>
+        /// <summary>A lookup of <paramref name="path"/>; with a null or empty path the path is the first parameter of execute.</summary>
         public ICommand GetLookup(KernelSession session, string path)
         {
-            if (path == null)
+            if (string.IsNullOrEmpty(path))
                 return new KernelCommand("lookup", DEFAULT_TIMEOUT_MS, false, Params("path", typeof(string)),
                     p => Lookup(session, Arg<string>(p, 0), p.Skip(1).ToArray()));
             return new KernelCommand(path, DEFAULT_TIMEOUT_MS, false, new CommandParameterList(), p => Lookup(session, path, p));

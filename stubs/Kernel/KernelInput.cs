@@ -335,7 +335,7 @@ namespace Lumos.Kernel.StandIn
             this.server = server;
         }
 
-        // The kernel stand-in has no input classes, banks or graph nodes of its own.
+        // The kernel stand-in has no input classes or graph node types of its own.
         public IEnumerable<IInputClassProvider> RegisteredInputClassProviders
         {
             get { return new IInputClassProvider[0]; }
@@ -346,10 +346,21 @@ namespace Lumos.Kernel.StandIn
             get { return new NodeMetadata[0]; }
         }
 
+        /// <summary>The banks of the loaded project (KernelInputBanks.cs).</summary>
         public IEnumerable<IGUIBank> RegisteredBanks
         {
-            get { return new IGUIBank[0]; }
+            get
+            {
+                InputBanks banks = InputBanks.Of(server);
+                if (banks == null)
+                    return new IGUIBank[0];
+                lock (banks.Banks)
+                    return banks.Banks.Cast<IGUIBank>().ToList();
+            }
         }
+
+        /// <summary>Gets the values the sources produce (source ID, value).</summary>
+        internal Action<string, object> SourceValue;
 
         public IEnumerable<string> RegisteredSourceIDs
         {
@@ -381,6 +392,7 @@ namespace Lumos.Kernel.StandIn
         public IInputSourceProxy RegisterSourceProxy(string id, string displayName, ParameterCategory category, string sessionName)
         {
             var proxy = new GuiSourceProxy(id, displayName, category, sessionName);
+            proxy.ValueProduced += (s, e) => SourceValue?.Invoke(id, e.NewValue);
             lock (sources)
             {
                 GuiSourceProxy old;

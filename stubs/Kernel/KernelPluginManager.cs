@@ -9,7 +9,11 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Xml.Linq;
 using DMXLIB;
+using org.symefen.lumos.Kernel.DMX;
+using org.symefen.lumos.Kernel.Messaging.Message;
 using org.symefen.lumos.Kernel.Devices;
 using org.symefen.lumos.Kernel.Exceptions;
 using org.symefen.lumos.Kernel.Plugin;
@@ -233,7 +237,7 @@ namespace Lumos.Kernel.StandIn
             {
                 UsedInterface u;
                 if (interfaceId != null && used.TryGetValue(interfaceId, out u))
-                    return Working(u.Interface);
+                    return Working(u.Interface) ?? true;
             }
             if (EnabledFactories.Any(f => Safe(() => f.Interfaces).Any(m => m.InterfaceID == interfaceId)))
                 return true;
@@ -270,6 +274,8 @@ namespace Lumos.Kernel.StandIn
                 if (ipUser != null)
                     ipUser.AddressProvider = addresses;
                 itf.initialize();
+                itf.DMXInChanged += (s, e) => Received(itf, e.Port, e.Address, e.Value);
+                itf.DMXInSingleChanged += (s, e) => Received(itf, e.Port, e.Address, new[] { e.Value });
                 used[itf.Metadata.InterfaceID] = new UsedInterface { Interface = itf };
                 server.Log("DMX interface {0} added", itf.Metadata.InterfaceID);
                 return new DMXInterfaceMetadataContainer { Metadata = itf.Metadata, Available = Working(itf) ?? true };
@@ -348,6 +354,7 @@ namespace Lumos.Kernel.StandIn
                 return false;
             lock (u)
                 u.OutAddresses[port] = address;
+            SendFrames(u);
             return true;
         }
 
@@ -367,6 +374,7 @@ namespace Lumos.Kernel.StandIn
             try
             {
                 u.Interface.Enabled = state;
+                SendFrames(u);
                 return u.Interface.Enabled == state ? EEnableResult.SUCCESS : EEnableResult.FAILED;
             }
             catch (EnableException e)
@@ -388,7 +396,9 @@ namespace Lumos.Kernel.StandIn
 
         public EEnableResult SetOutputState(string interfaceId, int port, bool state)
         {
-            return SetPortState(interfaceId, itf => itf.SetOutputState(port, state));
+            EEnableResult result = SetPortState(interfaceId, itf => itf.SetOutputState(port, state));
+            SendFrames(Used(interfaceId));
+            return result;
         }
 
         public EEnableResult SetInputState(string interfaceId, int port, bool state)
@@ -443,6 +453,248 @@ namespace Lumos.Kernel.StandIn
             lock (u)
                 u.Comments[port] = comment;
             return true;
+        }
+
+        #endregion
+
+        #region DMX values
+
+        public const string OUT_PRODUCER = "DMXOutputUniverse";
+        public const string OUT_CHANGED = "DMXValuesChanged";
+        public const string IN_PRODUCER = "KernelPluginManager";
+        public const string IN_CHANGED = "DMXInValuesChanged";
+        /// <summary>The writer of the values the DMX-in => DMX-out mapping passes on.</summary>
+        private const string MAPPING_WRITER = "DMX-In";
+
+        private static readonly int UNIVERSE_SIZE = LumosDMXConstants.UNIVERSE_SIZE;
+        // Indexed by the 1-based absolute address (index 0 is unused), as the GUI's channel overview reads them.
+        private readonly byte[] outUniverse = new byte[LumosDMXConstants.MAX_DMX_UNIVERSES * LumosDMXConstants.UNIVERSE_SIZE + 1];
+        private readonly byte[] inUniverse = new byte[LumosDMXConstants.MAX_DMX_UNIVERSES * LumosDMXConstants.UNIVERSE_SIZE + 1];
+        /// <summary>The last writer of each output channel.</summary>
+        private readonly Dictionary<int, string> writers = new Dictionary<int, string>();
+        private DMXIn_2_OutMapping[] mappings = new DMXIn_2_OutMapping[0];
+
+        /// <summary>The output values (lookup "/DMXOutputUniverse").</summary>
+        public byte[] DMXOutUniverse
+        {
+            get { lock (outUniverse) return (byte[])outUniverse.Clone(); }
+        }
+
+        /// <summary>The values the interfaces received on their patched input ports (lookup "/KernelPluginManager/DMXInUniverse").</summary>
+        public byte[] DMXInUniverse
+        {
+            get { lock (inUniverse) return (byte[])inUniverse.Clone(); }
+        }
+
+        /// <summary>Who wrote which output channels (lookup "/DMXOutputUniverse/Source").</summary>
+        public DMXSourceMetadata[] OutSources
+        {
+            get
+            {
+                lock (outUniverse)
+                    return writers.GroupBy(c => c.Value).Select(g => new DMXSourceMetadata { SourceID = g.Key, SourceName = g.Key, DMXChannels = g.Select(c => c.Key).OrderBy(c => c).ToArray() }).ToArray();
+            }
+        }
+
+        public DMXIn_2_OutMapping[] In2OutMapping
+        {
+            get { lock (inUniverse) return mappings; }
+            set { lock (inUniverse) mappings = (value ?? new DMXIn_2_OutMapping[0]).Where(c => c != null && c.In != null && c.Out != null).ToArray(); }
+        }
+
+        /// <summary>Sets output channels (1-based absolute addresses; others are skipped), sends them to the interfaces and tells the sessions.</summary>
+        public void SetDMXChannels(int[] addresses, byte[] values, string writer)
+        {
+            var changed = new Dictionary<int, byte>();
+            lock (outUniverse)
+            {
+                for (int i = 0; i < addresses.Length; i++)
+                {
+                    if (addresses[i] <= 0 || addresses[i] >= outUniverse.Length)
+                        continue;
+                    outUniverse[addresses[i]] = values[i];
+                    writers[addresses[i]] = writer;
+                    changed[addresses[i]] = values[i];
+                }
+            }
+            if (changed.Count == 0)
+                return;
+            SendFrames(null, changed.Keys.ToArray());
+            server.Publish(new DMXValuesChangeMessage(OUT_PRODUCER, OUT_CHANGED)
+            {
+                DMXAddresses = changed.Keys.ToArray(),
+                DMXValues = changed.Values.ToArray(),
+                Sources = new[] { new DMXSourceMetadata { SourceID = writer, SourceName = writer, DMXChannels = changed.Keys.ToArray() } }
+            });
+        }
+
+        /// <summary>Sends the universes patched to the enabled output ports (of one interface, or of every one that outputs a changed address).</summary>
+        private void SendFrames(UsedInterface only, int[] changed = null)
+        {
+            List<UsedInterface> targets;
+            lock (used)
+                targets = only != null ? new List<UsedInterface> { only } : used.Values.ToList();
+            foreach (UsedInterface u in targets)
+            {
+                IDMXInterface itf = u.Interface;
+                try
+                {
+                    if (!itf.Enabled)
+                        continue;
+                    KeyValuePair<int, DMXAddress?>[] ports;
+                    lock (u)
+                        ports = u.OutAddresses.Where(c => c.Value != null).ToArray();
+                    bool sent = false;
+                    foreach (var port in ports)
+                    {
+                        int start = port.Value.Value.Value;
+                        if (!itf.GetOutputState(port.Key) || (changed != null && !changed.Any(a => a >= start && a < start + UNIVERSE_SIZE)))
+                            continue;
+                        var frame = new byte[UNIVERSE_SIZE];
+                        lock (outUniverse)
+                            Array.Copy(outUniverse, start, frame, 0, Math.Max(0, Math.Min(UNIVERSE_SIZE, outUniverse.Length - start)));
+                        itf.SendDMX(port.Key, 0, frame);
+                        itf.PortComplete(port.Key);
+                        sent = true;
+                    }
+                    if (sent)
+                        itf.InterfaceComplete();
+                }
+                catch (Exception e)
+                {
+                    server.Log("DMX interface {0}: values not sent: {1}", itf.Metadata.InterfaceID, e.Message);
+                }
+            }
+        }
+
+        /// <summary>Values an interface received on a port: kept at the port's DMX-in address, told to the sessions and passed on by the mapping.</summary>
+        private void Received(IDMXInterface itf, int port, int address, byte[] values)
+        {
+            UsedInterface u;
+            DMXAddress? inAddress;
+            lock (used)
+                if (!used.TryGetValue(itf.Metadata.InterfaceID, out u))
+                    return;
+            lock (u)
+                if (!u.InAddresses.TryGetValue(port, out inAddress) || inAddress == null)
+                    return;
+            int start = inAddress.Value.Value + address;
+            var changed = new Dictionary<int, byte>();
+            DMXIn_2_OutMapping[] passOn;
+            lock (inUniverse)
+            {
+                for (int i = 0; i < values.Length && start + i < inUniverse.Length; i++)
+                {
+                    if (start + i > 0 && inUniverse[start + i] != values[i])
+                        changed[start + i] = inUniverse[start + i] = values[i];
+                }
+                passOn = mappings.Where(m => changed.ContainsKey(m.In.Value.Value)).ToArray();
+            }
+            if (changed.Count == 0)
+                return;
+            server.Publish(new DMXValuesChangeMessage(IN_PRODUCER, IN_CHANGED) { DMXAddresses = changed.Keys.ToArray(), DMXValues = changed.Values.ToArray(), Sources = new DMXSourceMetadata[0] });
+            if (passOn.Length > 0)
+                SetDMXChannels(passOn.Select(m => m.Out.Value.Value).ToArray(), passOn.Select(m => changed[m.In.Value.Value]).ToArray(), MAPPING_WRITER);
+        }
+
+        #endregion
+
+        #region Project file
+
+        /// <summary>The interfaces in use, their settings, ports and the DMX-in => DMX-out mapping, as kept in the project file.</summary>
+        internal XElement Save()
+        {
+            List<UsedInterface> list;
+            lock (used)
+                list = used.Values.ToList();
+            return new XElement("DMXInterfaces",
+                list.Select(u =>
+                {
+                    IDMXInterface itf = u.Interface;
+                    lock (u)
+                        return new XElement("Interface",
+                            new XAttribute("ID", itf.Metadata.InterfaceID),
+                            new XAttribute("Enabled", itf.Enabled),
+                            new XElement("Metadata", Blob(itf.Metadata)),
+                            (itf.Parameters ?? Enumerable.Empty<DMXInterfaceParameter>()).Where(c => !c.IsReadonly)
+                                .Select(c => new XElement("Parameter", new XAttribute("Name", c.Name), Blob(itf.GetParameter(c.Name)))),
+                            itf.Metadata.PortMetadata.Select(c => new XElement("Port",
+                                new XAttribute("Port", c.Port),
+                                new XAttribute("Output", c.IsOutput && itf.GetOutputState(c.Port)),
+                                new XAttribute("Input", c.IsInput && itf.GetInputState(c.Port)),
+                                Attribute("Out", u.OutAddresses, c.Port),
+                                Attribute("In", u.InAddresses, c.Port),
+                                u.Comments.ContainsKey(c.Port) && u.Comments[c.Port] != null ? new XAttribute("Comment", u.Comments[c.Port]) : null)));
+                }),
+                In2OutMapping.Select(m => new XElement("Mapping", new XAttribute("In", m.In.Value.ToString("A")), new XAttribute("Out", m.Out.Value.ToString("A")))));
+        }
+
+        private static XAttribute Attribute(string name, Dictionary<int, DMXAddress?> addresses, int port)
+        {
+            DMXAddress? a;
+            return addresses.TryGetValue(port, out a) && a != null ? new XAttribute(name, a.Value.ToString("A")) : null;
+        }
+
+        private static string Blob(object value)
+        {
+            using (var ms = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(ms, value);
+                return Convert.ToBase64String(ms.ToArray());
+            }
+        }
+
+        private static object Unblob(string text)
+        {
+            using (var ms = new MemoryStream(Convert.FromBase64String(text)))
+                return new BinaryFormatter().Deserialize(ms);
+        }
+
+        /// <summary>Replaces the interfaces in use and the mapping by those of a loaded project file.</summary>
+        internal void Restore(XElement element)
+        {
+            foreach (string id in used.Keys.ToList())
+                DeleteInterface(id);
+            foreach (XElement e in element.Elements("Interface"))
+            {
+                try
+                {
+                    var meta = (DMXInterfaceMetadata)Unblob(e.Element("Metadata").Value);
+                    string id = AddNewInterface(meta).Metadata.InterfaceID;
+                    foreach (XElement p in e.Elements("Parameter"))
+                    {
+                        try
+                        {
+                            SetInterfaceParameter(id, (string)p.Attribute("Name"), Unblob(p.Value));
+                        }
+                        catch (Exception ex)
+                        {
+                            server.Log("DMX interface {0}: parameter {1} not restored: {2}", id, (string)p.Attribute("Name"), ex.Message);
+                        }
+                    }
+                    foreach (XElement p in e.Elements("Port"))
+                    {
+                        int port = (int)p.Attribute("Port");
+                        if (p.Attribute("Out") != null)
+                            SetDMXOutAddress(id, port, DMXAddress.FromStringSingle((string)p.Attribute("Out")));
+                        if (p.Attribute("In") != null)
+                            SetDMXInAddress(id, port, DMXAddress.FromStringSingle((string)p.Attribute("In")));
+                        if (p.Attribute("Comment") != null)
+                            SetComment(id, port, (string)p.Attribute("Comment"));
+                        if ((bool)p.Attribute("Output"))
+                            SetOutputState(id, port, true);
+                        if ((bool)p.Attribute("Input"))
+                            SetInputState(id, port, true);
+                    }
+                    if ((bool)e.Attribute("Enabled"))
+                        SetEnabled(id, true);
+                }
+                catch (Exception ex)
+                {
+                    server.Log("DMX interface {0} not restored: {1}", (string)e.Attribute("ID"), ex.Message);
+                }
+            }
+            In2OutMapping = element.Elements("Mapping").Select(m => new DMXIn_2_OutMapping { In = DMXAddress.FromStringSingle((string)m.Attribute("In")), Out = DMXAddress.FromStringSingle((string)m.Attribute("Out")) }).ToArray();
         }
 
         #endregion

@@ -284,7 +284,11 @@ namespace Lumos.Kernel.StandIn
         private void ProjectChanged()
         {
             server.Publish(new PropertyChangedMessage("CacheManager", FQN) { FQN = FQN, Name = "Project", NewValue = current == null ? null : current.ID });
+            CurrentChanged?.Invoke();
         }
+
+        /// <summary>A project was opened or closed (for the areas that tell the GUIs about their part of it).</summary>
+        internal event Action CurrentChanged;
 
         private void Status(string messageID, string text)
         {

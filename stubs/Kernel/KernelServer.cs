@@ -214,6 +214,8 @@ namespace Lumos.Kernel.StandIn
 
         #region Log
 
+        private static readonly log4net.ILog fileLog = log4net.LogManager.GetLogger("Kernel");
+
         public void Log(string format, params object[] args)
         {
             var entry = new LogContainer
@@ -231,6 +233,7 @@ namespace Lumos.Kernel.StandIn
                     log.RemoveAt(0);
             }
             Console.WriteLine(Line(entry));
+            fileLog.Info(entry.Message);
         }
 
         private static string Line(LogContainer entry)

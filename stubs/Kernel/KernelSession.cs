@@ -102,34 +102,44 @@ namespace Lumos.Kernel.StandIn
             server.Log("[{0}] {1}", Name, message);
         }
 
-        #region Programmer (the stand-in has no devices, so there is no device group to ask for)
+        #region Programmer (its values are kept by KernelProgrammer, see KernelProgrammer.cs)
 
         private KernelProgrammerScene programmerScene;
 
-        /// <summary>The session's programmer (lookup "/Session/&lt;name&gt;/Programmer/Scene"); it holds no entries.</summary>
+        /// <summary>The session's programmer (lookup "/Session/&lt;name&gt;/Programmer/Scene").</summary>
         public KernelProgrammerScene ProgrammerScene
         {
             get
             {
                 lock (listeners)
-                    return programmerScene ?? (programmerScene = new KernelProgrammerScene(Name));
+                    return programmerScene ?? (programmerScene = new KernelProgrammerScene(server, Name));
             }
         }
 
-        private static Exception NoDeviceGroup(string deviceGroupID)
+        private KernelProgrammer Programmer
         {
-            return new NotExistingException(deviceGroupID, "The device group " + deviceGroupID + " does not exist");
+            get { return KernelProgrammer.Get(server, Name); }
         }
 
-        public IGUIPropertyValue getProgrammerValue(string deviceGroupID, string propertyID) { throw NoDeviceGroup(deviceGroupID); }
-        public IGUIPropertyValue getRelativeProgrammerValue(string deviceGroupID, string propertyID) { throw NoDeviceGroup(deviceGroupID); }
-        public void setProgrammerValue(string deviceGroupID, string propertyID, object value, bool relative) { throw NoDeviceGroup(deviceGroupID); }
-        public void setProgrammerGroupHandling(string deviceGroupID, string propertyID, EPropertyValueGroupHandling value) { throw NoDeviceGroup(deviceGroupID); }
-        public void setProgrammerGroupSize(string deviceGroupID, string propertyID, int value) { throw NoDeviceGroup(deviceGroupID); }
-        public NumericFannedValue getProgrammerFade(string deviceGroupID, string propertyID) { throw NoDeviceGroup(deviceGroupID); }
-        public void setProgrammerFade(string deviceGroupID, string propertyID, NumericFannedValue fade) { throw NoDeviceGroup(deviceGroupID); }
-        public NumericFannedValue getProgrammerDelay(string deviceGroupID, string propertyID) { throw NoDeviceGroup(deviceGroupID); }
-        public void setProgrammerDelay(string deviceGroupID, string propertyID, NumericFannedValue delay) { throw NoDeviceGroup(deviceGroupID); }
+        public IGUIPropertyValue getProgrammerValue(string deviceGroupID, string propertyID) { return Programmer.Value(deviceGroupID, propertyID, false); }
+        public IGUIPropertyValue getRelativeProgrammerValue(string deviceGroupID, string propertyID) { return Programmer.Value(deviceGroupID, propertyID, true); }
+        public void setProgrammerValue(string deviceGroupID, string propertyID, object value, bool relative)
+        {
+            Programmer.Set(deviceGroupID, propertyID, SceneEntryChangedMessage.EChangeType.VALUE, e =>
+            {
+                if (relative)
+                    e.RelativeValue = value;
+                else
+                    e.Value = value;
+                e.FromPreset = null;
+            });
+        }
+        public void setProgrammerGroupHandling(string deviceGroupID, string propertyID, EPropertyValueGroupHandling value) { Programmer.Set(deviceGroupID, propertyID, SceneEntryChangedMessage.EChangeType.DETAILS, e => e.GroupHandling = value); }
+        public void setProgrammerGroupSize(string deviceGroupID, string propertyID, int value) { Programmer.Set(deviceGroupID, propertyID, SceneEntryChangedMessage.EChangeType.DETAILS, e => e.GroupSize = value); }
+        public NumericFannedValue getProgrammerFade(string deviceGroupID, string propertyID) { return Programmer.Get(deviceGroupID, propertyID, e => e.Fade); }
+        public void setProgrammerFade(string deviceGroupID, string propertyID, NumericFannedValue fade) { Programmer.Set(deviceGroupID, propertyID, SceneEntryChangedMessage.EChangeType.FADE, e => e.Fade = fade); }
+        public NumericFannedValue getProgrammerDelay(string deviceGroupID, string propertyID) { return Programmer.Get(deviceGroupID, propertyID, e => e.Delay); }
+        public void setProgrammerDelay(string deviceGroupID, string propertyID, NumericFannedValue delay) { Programmer.Set(deviceGroupID, propertyID, SceneEntryChangedMessage.EChangeType.DELAY, e => e.Delay = delay); }
 
         public object getAttachableParameter(AttachableParameter parameter)
         {

@@ -14,6 +14,14 @@ namespace Lumos.Kernel.StandIn
                 Console.WriteLine("A kernel already serves " + KernelServer.SessionManagerUrl);
                 return 1;
             }
+            // The kernel's log file, which the GUI lists (ResourceManager.allLogfiles) and opens as the kernel log.
+            var logFile = new log4net.Appender.FileAppender
+            {
+                File = System.IO.Path.Combine(org.symefen.lumos.Kernel.Resource.FileDatasourceConstants.LUMOS_PROFILE_PATH_KERNEL, "Logs", "Lumos.log"),
+                Layout = new log4net.Layout.PatternLayout("%date %message%newline")
+            };
+            logFile.ActivateOptions();
+            log4net.Config.BasicConfigurator.Configure(logFile);
             using (var server = new KernelServer())
             {
                 Console.CancelKeyPress += (s, e) =>

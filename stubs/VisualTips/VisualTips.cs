@@ -42,14 +42,14 @@ namespace Skybound.VisualTips
 	}
 
 	/// <summary>
-	/// Shows the tip set for a control when the mouse rests on it, and raises AccessKeyPressed
+	/// Shows the tip set for a control or tool strip item when the mouse rests on it, and raises AccessKeyPressed
 	/// when the access key is pressed while a tip is shown.
 	/// </summary>
 	public class VisualTipProvider : Component
 	{
 		private readonly Dictionary<object, VisualTip> _tips = new Dictionary<object, VisualTip>();
 		private readonly Timer _timer = new Timer();
-		private Control _hovered;
+		private object _hovered;
 		private TipWindow _window;
 		private object _shownFor;
 
@@ -91,28 +91,38 @@ namespace Skybound.VisualTips
 			_tips[component] = tip;
 			if (tip != null)
 				tip.Provider = this;
+			var item = component as ToolStripItem;
+			if (item != null && !known)
+			{
+				item.MouseHover += (s, e) => Hovered(item);
+				item.MouseLeave += (s, e) => Left();
+			}
 			var control = component as Control;
 			if (control == null || known)
 				return;
-			control.MouseHover += (s, e) =>
-			{
-				_hovered = control;
-				_timer.Interval = Math.Max(1, Math.Min(InitialDelay, int.MaxValue / 2));
-				if (InitialDelay != int.MaxValue)
-					_timer.Start();
-			};
-			control.MouseLeave += (s, e) =>
-			{
-				_timer.Stop();
-				_hovered = null;
-				if (DisplayMode != VisualTipDisplayMode.ManualHide)
-					HideTip();
-			};
+			control.MouseHover += (s, e) => Hovered(control);
+			control.MouseLeave += (s, e) => Left();
 			control.KeyDown += (s, e) =>
 			{
 				if (IsTipDisplayed && (Keys)AccessKey == e.KeyData && AccessKeyPressed != null)
 					AccessKeyPressed(this, new VisualTipEventArgs(_shownFor));
 			};
+		}
+
+		private void Hovered(object component)
+		{
+			_hovered = component;
+			_timer.Interval = Math.Max(1, Math.Min(InitialDelay, int.MaxValue / 2));
+			if (InitialDelay != int.MaxValue)
+				_timer.Start();
+		}
+
+		private void Left()
+		{
+			_timer.Stop();
+			_hovered = null;
+			if (DisplayMode != VisualTipDisplayMode.ManualHide)
+				HideTip();
 		}
 
 		/// <summary>Shows the tip beside the excluded rectangle (in screen coordinates).</summary>
@@ -325,7 +335,7 @@ namespace Skybound.VisualTips.Rendering
 		protected override void OnDrawElement(PaintEventArgs e, VisualTip tip, VisualTipLayout layout, VisualTipRenderElement element)
 		{
 			var bounds = layout.GetElementBounds(element);
-			if (bounds.IsEmpty)
+			if (bounds.Width <= 0 || bounds.Height <= 0)
 				return;
 			switch (element)
 			{

@@ -112,6 +112,7 @@ namespace Lumos.Tests.GUIProject
         /// <summary>Text of the status bar's connection item (the session count).</summary>
         public string StatusText => OnGui(() => string.Join("|", All(main).OfType<StatusStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Select(i => i.Text)));
 
+        public string LastKernelLog => ConnectionManager.getInstance().LastKernelLog;
         public string ProjectName => ProjectManager.getInstance().IsProjectLoaded ? ProjectManager.getInstance().ProjectData.ProjectName : null;
         public string Title => OnGui(() => main.Text);
         public string ProjectID => ProjectManager.getInstance().IsProjectLoaded ? ((org.symefen.lumos.Kernel.Project.IGUIProject)ProjectManager.getInstance().CurrentProject).ID : null;
@@ -210,9 +211,11 @@ namespace Lumos.Tests.GUIProject
         public string FirstConnect;
         private bool exited;
 
-        public GuiWithKernel(bool viaMain = false)
+        /// <param name="prepareProfile">Fills the new profile folder before the GUI starts (stored settings).</param>
+        public GuiWithKernel(bool viaMain = false, Action<string> prepareProfile = null)
         {
             Directory.CreateDirectory(Profile);
+            prepareProfile?.Invoke(Profile);
             Environment.SetEnvironmentVariable("LUMOS_PROFILE_DIR", Profile);
             string testDir = Path.GetDirectoryName(typeof(GuiDriver).Assembly.Location);
             string guiDir = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "008_LumosGUI", "bin", "Debug"));
@@ -401,6 +404,46 @@ namespace Lumos.Tests.GUIProject
             Assert.True(Gui.Answer("No"));
             Assert.Null(WaitForProjectName(null));
             Assert.DoesNotContain("New Project", WaitForTitle(t => !t.Contains("New Project")));
+        }
+
+        [Fact]
+        public void ShowKernelAndOpenKernelLogReachTheKernel()
+        {
+            Gui.Click("ActShowKernel");
+            for (int i = 0; i < 50 && !Gui.LastKernelLog.Contains("Show requested"); i++)
+                Thread.Sleep(100);
+            Assert.Contains("Show requested by a GUI", Gui.LastKernelLog);
+
+            // the desktop's opener (xdg-open) is a script here that writes down what it was given
+            string bin = Path.Combine(run.Profile, "bin"), opened = Path.Combine(bin, "opened.txt");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > '" + opened + "'\n");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", "+x " + Path.Combine(bin, "xdg-open")) { UseShellExecute = false }).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            try
+            {
+                Gui.Click("ActOpenKernelLog");
+                for (int i = 0; i < 50 && !File.Exists(opened); i++)
+                    Thread.Sleep(100);
+                Thread.Sleep(100);
+                Assert.Equal(Path.Combine(run.Profile, "Kernel", "Logs", "Lumos.log"), File.ReadAllText(opened).Trim());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
+        public void SaveWritesTheProjectToItsFileAgain()
+        {
+            NewProject();
+            string zip = TempZip("save");
+            SaveAs(zip);
+            Rename("Second Name");
+            Gui.Click("ActSaveProject");
+            Assert.Equal("Second Name", ProjectNameInFile(zip, "Second Name"));
         }
 
         [Fact]

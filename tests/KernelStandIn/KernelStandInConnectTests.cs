@@ -41,8 +41,8 @@ namespace Lumos.Tests.KernelStandIn
                 // ConnectionManager, SettingsManager, FannedValueManager, ProjectManager
                 Assert.Equal(1, Lookup(session, "/SessionManager/SessionCount", true));
                 Assert.NotNull((ISettingsManager)Lookup(session, "/SettingsManager"));
-                Assert.Empty((IEnumerable)Lookup(session, "/FannedValueManager/Containers"));
-                Assert.Empty((IEnumerable)Lookup(session, "/FannedValueManager/Operators"));
+                Assert.Contains(typeof(global::LumosLIB.Kernel.Scene.Fanning.NumericFannedValue), (IEnumerable<Type>)Lookup(session, "/FannedValueManager/Containers"));
+                Assert.Equal(new[] { "" }, (IEnumerable<string>)Lookup(session, "/FannedValueManager/Operators"));
                 Assert.False(((IGUIProjectManager)Lookup(session, "/ProjectManager")).IsProjectLoaded);
 
                 // InputLayerManager: the GUI's layers are registered and then known to the kernel.
@@ -103,7 +103,7 @@ namespace Lumos.Tests.KernelStandIn
                 session.getCommandInstance("Kernel", "newProject").execute("TestGUI");
                 Assert.Equal(ESettingsType.PROJECT, ((IGUIDefaultConfiguration)Lookup(session, "/DefaultConfigurationManager/Project/Cuelist")).ConfigurationType);
                 Assert.Empty((IEnumerable)Lookup(session, "/SceneListManager/SceneLists"));
-                Assert.Empty((ReadOnlyCollection<IGUIItemList>)Lookup(session, "/ItemList"));
+                Assert.Equal(new[] { "ColorpickerDefault" }, ((ReadOnlyCollection<IGUIItemList>)Lookup(session, "/ItemList")).Select(l => l.Name));
                 Assert.Empty((IEnumerable)Lookup(session, "/Electricity/PowerSources"));
             }
         }

@@ -4,7 +4,7 @@ using LumosLIB.Kernel.Scene.Fanning;
 using LumosLIB.Tools;
 using Xunit;
 
-namespace Lumos.Tests.LumosLIB
+namespace Lumos.Tests.SharedLibrary
 {
     public class ExplorerAndValueTests
     {

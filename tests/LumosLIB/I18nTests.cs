@@ -4,7 +4,7 @@ using System.IO;
 using LumosLIB.Tools.I18n;
 using Xunit;
 
-namespace Lumos.Tests.LumosLIB
+namespace Lumos.Tests.SharedLibrary
 {
     public class I18nTests : IDisposable
     {

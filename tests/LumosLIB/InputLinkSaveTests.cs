@@ -6,7 +6,7 @@ using org.symefen.lumos.Kernel.Input.Graph;
 using org.symefen.lumos.Kernel.Resource;
 using Xunit;
 
-namespace Lumos.Tests.LumosLIB
+namespace Lumos.Tests.SharedLibrary
 {
     public class InputLinkSaveTests
     {

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using org.symefen.lumos.Kernel.Resource;
 using Xunit;
 
-namespace Lumos.Tests.LumosLIB
+namespace Lumos.Tests.SharedLibrary
 {
     public class ManagedTreeItemTests
     {

@@ -2,7 +2,7 @@ using org.symefen.lumos.Kernel.Messaging;
 using org.symefen.lumos.Kernel.Messaging.Message;
 using Xunit;
 
-namespace Lumos.Tests.LumosLIB
+namespace Lumos.Tests.SharedLibrary
 {
     public class MessagingTests
     {

@@ -6,7 +6,7 @@ using org.symefen.lumos.Kernel.AssemblyScan;
 using org.symefen.lumos.Kernel.Run;
 using Xunit;
 
-namespace Lumos.Tests.LumosLIB
+namespace Lumos.Tests.SharedLibrary
 {
     public interface IOrderManager : IManager { }
     public interface IOrderService : IService { }

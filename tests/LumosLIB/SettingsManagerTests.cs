@@ -4,7 +4,7 @@ using org.symefen.lumos.Kernel.Resource;
 using org.symefen.lumos.Kernel.Settings;
 using Xunit;
 
-namespace Lumos.Tests.LumosLIB
+namespace Lumos.Tests.SharedLibrary
 {
     public class SettingsManagerTests
     {

@@ -38,6 +38,8 @@ namespace Lumos.GUI.BaseWindow
 		{
 			log = LumosLogger.getInstance(GetType());
 			MainFormMenu = MenuType.None;
+			// Closed windows are hidden, so their menu entry (or the status bar) shows them again.
+			HideOnClose = true;
 			if (createHandle)
 				CreateHandle();
 		}
@@ -153,10 +155,32 @@ namespace Lumos.GUI.BaseWindow
 
 		protected virtual void OnVisibleChangedHook() { }
 
+		private bool _hookVisible;
+
 		protected override void OnVisibleChanged(EventArgs e)
 		{
 			base.OnVisibleChanged(e);
+			_hookVisible = Visible;
 			OnVisibleChangedHook();
+		}
+
+		/// <summary>
+		/// Mono raises no VisibleChanged when a window is shown in a dock pane, so the hook is told
+		/// here when that made the window visible (or hid it).
+		/// </summary>
+		private void CheckVisibleHook()
+		{
+			if (Visible != _hookVisible)
+			{
+				_hookVisible = Visible;
+				OnVisibleChangedHook();
+			}
+		}
+
+		protected override void SetVisibleCore(bool value)
+		{
+			base.SetVisibleCore(value);
+			CheckVisibleHook();
 		}
 
 		protected override void OnDockStateChanged(EventArgs e)

@@ -48,6 +48,15 @@ namespace Lumos.GUI.Controls
         public SceneRow(ISceneFacade scene)
         {
             _scene = scene;
+            // the progress cell holds SceneProcessState values (Mono's grid formats a cell by its value type)
+            _progress.ValueType = typeof(DataGridViewSceneProgressCell.SceneProcessState);
+            // a change of the cue (renumbered, renamed elsewhere) is shown again
+            ((org.symefen.lumos.Kernel.Naming.ILookupable)scene).PropertyChanged += (s, e) =>
+            {
+                DataGridView grid = DataGridView;
+                if (grid != null && grid.IsHandleCreated && !grid.IsDisposed)
+                    grid.BeginInvoke(new Action(ResetView));
+            };
             Cells.AddRange(_progress, _number, _trigger, _triggerValue, _name, _fade, _delay, _fadeDown, _delayDown,
                 _active, _autoprepare, _takeFades, _comment);
             try

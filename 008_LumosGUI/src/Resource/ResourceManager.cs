@@ -241,6 +241,21 @@ namespace Lumos.GUI.Resource
             return retval;
         }
 
+        /// <summary>
+        /// Read from where existsResourceInternal finds it: base resources, the local files, the server.
+        /// </summary>
+        protected override byte[] loadResourceInternal(EResourceDataType type, string name)
+        {
+            var data = base.loadResourceInternal(type, name);
+            var file = FileDatasourceConstants.getRelativePath(type, name).FirstOrDefault(fau.existsResourceInFile);
+            if(data == null && file != null)
+                data = fau.loadResourceFromFile(file, EResourceAccess.Read);
+            var krm = KernelResourceManager;
+            if(data == null && krm != null && krm.existsResource(type, name))
+                data = krm.loadResource(type, name);
+            return data;
+        }
+
         public override ReadOnlyCollection<LumosResourceMetadata> allResources(EResourceType type)
         {
             // Only BINARY is listed from the server; with no connection an empty list is returned.

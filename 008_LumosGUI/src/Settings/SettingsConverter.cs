@@ -299,7 +299,7 @@ namespace Lumos.GUI.Settings
                 // each step, so each id covers only the path down to that level. For root "Kernel
                 // Settings" with subcategories [A, B], B gets id "Kernel Settings_A_B" and A gets
                 // "Kernel Settings_A".
-                foreach (string subCatDisplay in meta.SubCategories.Reverse())
+                foreach (string subCatDisplay in Enumerable.Reverse(meta.SubCategories))
                 {
                     innerCategory = new ParameterCategory(buildCategoryId(subCategoriesCopy, root), subCatDisplay, innerCategory);
                     subCategoriesCopy.RemoveAt(subCategoriesCopy.Count - 1);

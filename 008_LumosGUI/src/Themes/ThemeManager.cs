@@ -292,7 +292,6 @@ namespace Lumos.GUI.Themes
         /// </summary>
         void IManager.initialize()
         {
-            AssemblyManager.getInstance().registerAssemblyListener(this);
             SettingsManager.getInstance().GUISettingChanged += ThemeManager_GUISettingChanged;
 
             initializeManager();
@@ -304,6 +303,7 @@ namespace Lumos.GUI.Themes
             isInitialized = true;
 
             startTheme = SettingsManager.getInstance().getGuiSetting<string>(THEME_SETTING, true);
+            AssemblyManager.getInstance().registerAssemblyListener(this);
 
             using (Graphics g = Graphics.FromHwnd(IntPtr.Zero))
             {

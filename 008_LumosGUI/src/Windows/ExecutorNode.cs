@@ -105,8 +105,8 @@ namespace Lumos.GUI.Windows
                 if (ParentBranch is ExecutorBranch)
                     return EDeleteMode.Delete;
 
-                //node is below executorpage -> delete from executor page, but not on executorpage branch ;) 
-                if (ParentNode is ExecutorPageNode && !(ParentBranch is ExecutorPageBranch))
+                //node is below executorpage -> delete from executor page
+                if (ParentNode is ExecutorPageNode && ParentBranch is ExecutorPageBranch)
                     return EDeleteMode.RemoveFromParent;
                 
                 return EDeleteMode.None;

@@ -213,6 +213,10 @@ namespace Lumos.GUI.Windows
             else
                 m.CheckDisplayFunction = me.CheckDisplayFunction;
 
+            // A branch's items go into the explorer's context menus; its menu items also into its tool strip.
+            m.AddDefaultContainers(PE_TREE_CONTEXT_CONTAINER_ID, PE_LISTVIEW_CONTEXT_CONTAINER_ID);
+            if (isMenuItem)
+                m.AddDefaultContainers(PE_TOOLSTRIP_CONTAINER_ID);
             return m;
         }
 

@@ -316,6 +316,10 @@ namespace Lumos.GUI.Windows
                 nodes = nodes.OrderBy(c => c is DirectoryNode ? 0 : 1).ThenBy(c => shuffleRandom.Next()).ToList();
             else
                 branch.SortNodesInternal(ref nodes, mode, ascending ? ESortOrder.Ascending : ESortOrder.Descending);
+            // A branch that doesn't sort in this mode gives null: then by name, directories first.
+            if (nodes == null)
+                nodes = item.SubNodes.OrderBy(c => c is DirectoryNode ? 0 : 1)
+                    .ThenBy(c => ascending ? c.DisplayName : null).ThenByDescending(c => ascending ? null : c.DisplayName).ToList();
 
             for (int i = 0; i < nodes.Count; i++)
                 if (nodes[i].Index != i && nodes[i].move(i))

@@ -363,11 +363,11 @@ namespace Lumos.GUI.Windows
                 nodeNode.Tag = node;
 
                 // An Index of -1 means append at the end. Any other value is used as the insert
-                // position among the siblings.
+                // position among the siblings (past the shown ones, as the last; Mono doesn't clamp).
                 if (node.Index == -1)
                     parentNode.Nodes.Add(nodeNode);
                 else
-                    parentNode.Nodes.Insert(node.Index, nodeNode);
+                    parentNode.Nodes.Insert(Math.Min(node.Index, parentNode.Nodes.Count), nodeNode);
 
                 DrawNodes(nodeNode, node.FilteredSubNodes());
 

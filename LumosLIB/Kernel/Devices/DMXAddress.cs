@@ -13,6 +13,7 @@ namespace org.symefen.lumos.Kernel.Devices
     /// addresses are separated by commas.
     /// </summary>
     [Serializable]
+    [System.ComponentModel.TypeConverter(typeof(DMXAddressTypeConverter))]
     public struct DMXAddress : IComparable<DMXAddress>, IComparable, IEquatable<DMXAddress>
     {
         private static readonly char[] UNIVERSE_SEPARATORS = { '.', ':', '/' };
@@ -180,6 +181,21 @@ namespace org.symefen.lumos.Kernel.Devices
         public static bool operator !=(DMXAddress a, DMXAddress b)
         {
             return !a.Equals(b);
+        }
+    }
+
+    /// <summary>Reads a DMX address from its text form (designer resources hold the start value of an address field so).</summary>
+    public class DMXAddressTypeConverter : System.ComponentModel.TypeConverter
+    {
+        public override bool CanConvertFrom(System.ComponentModel.ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            var text = value as string;
+            return text != null ? DMXAddress.FromStringSingle(text) : base.ConvertFrom(context, culture, value);
         }
     }
 }

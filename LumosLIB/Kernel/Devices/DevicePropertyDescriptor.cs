@@ -15,7 +15,10 @@ namespace org.symefen.lumos.Kernel.Devices
         public string DisplayName { get; set; }
         public EPropertyType PropertyType { get; set; }
         public PropertyTypeDescriptor Type { get; set; }
-        public IGUIDeviceBeam ParentBeam { get; set; }
+        // kept as object: under Mono a remote beam deserialized straight into an interface-typed field can't be called
+        // through the interface until it is cast (the cast makes the proxy take on the interface)
+        private object parentBeam;
+        public IGUIDeviceBeam ParentBeam { get { return (IGUIDeviceBeam)parentBeam; } set { parentBeam = value; } }
         public object CurrentUIValue { get; set; }
         public ReadOnlyCollection<DeviceSubPropertyDescriptor> SubProperties { get; set; }
     }

@@ -10,7 +10,8 @@ namespace LumosLIB.Kernel
         Writeable = 2,
         Optional = 4,
         Browsable = 8,
-        UserEditable = 16,
+        // the files give it alone to what the user edits (readable, writeable, shown)
+        UserEditable = 16 | Readable | Writeable | Browsable,
         NotLinkable = 32,
         Linkable = 64,
         Input = 128,

@@ -65,7 +65,6 @@ namespace org.symefen.lumos.Kernel.Resource
                 case EResourceType.CONFIG: folder = "Config"; break;
                 case EResourceType.SETTINGS: folder = "Settings"; break;
                 case EResourceType.LAYOUT: folder = "Layouts"; break;
-                case EResourceType.INTERNAL: folder = "Internal"; break;
                 case EResourceType.DDF: folder = "DDF"; break;
                 case EResourceType.PROJECT: folder = "Project"; break;
                 case EResourceType.ProjectData: folder = Path.Combine("Project", "Data"); break;

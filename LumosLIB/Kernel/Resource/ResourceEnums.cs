@@ -10,7 +10,8 @@ namespace org.symefen.lumos.Kernel.Resource
         CONFIG,
         SETTINGS,
         LAYOUT,
-        INTERNAL,
+        // the window layouts are saved as LAYOUT and read back as INTERNAL: one store
+        INTERNAL = LAYOUT,
         DDF,
         PROJECT,
         ProjectData,

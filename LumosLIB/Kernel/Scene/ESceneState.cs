@@ -16,11 +16,13 @@ namespace org.symefen.lumos.Kernel.Scene
         PAST = 1 << 4,
         WAIT = 1 << 5,
         FADE = 1 << 6,
-        loading = 1 << 7,
-        loadFade = 1 << 8,
-        loaded = 1 << 9,
-        waitingToFade = 1 << 10,
-        delayed = 1 << 11,
-        fading = 1 << 12
+        // The cue grid's spellings of the same states (SceneListEditor2 sets them, the progress cell paints the ones above):
+        // a cue being loaded or loaded is prepared, a cue that runs is active, waiting for its delay or fading.
+        loading = ACTIVE,
+        loadFade = PREPARE,
+        loaded = PREPARE,
+        waitingToFade = WAIT,
+        delayed = WAIT,
+        fading = FADE
     }
 }

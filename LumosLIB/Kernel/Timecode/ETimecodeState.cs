@@ -5,5 +5,5 @@ using LumosLIB.Kernel;
 
 namespace org.symefen.lumos.Kernel.Timecode
 {
-    public enum ETimecodeState : uint { }
+    public enum ETimecodeState : uint { STOPPED, PLAYING, PAUSED }
 }

@@ -15,5 +15,6 @@ namespace org.symefen.lumos.Kernel.Timecode
         long Duration { get; }
         long TimeElapsed { get; }
         ETimecodeState State { get; }
+        ReadOnlyCollection<Tracks.IGUITrack> GUITracks { get; }
     }
 }

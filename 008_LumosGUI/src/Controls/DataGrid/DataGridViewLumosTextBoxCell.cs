@@ -39,8 +39,11 @@ namespace Lumos.GUI.Controls.DataGrid
 
             // Removing before adding keeps exactly one handler when the shared editor is reused
             // for another edit.
-            atb.KeyDown -= Atb_KeyDown;
-            atb.KeyDown += Atb_KeyDown;
+            if (atb != null)
+            {
+                atb.KeyDown -= Atb_KeyDown;
+                atb.KeyDown += Atb_KeyDown;
+            }
         }
 
         private void Atb_KeyDown(object sender, KeyEventArgs e)

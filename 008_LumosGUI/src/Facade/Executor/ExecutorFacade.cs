@@ -492,7 +492,7 @@ namespace Lumos.GUI.Facade.Executor
         {
             get
             {
-                object val = this["FadeValue"];
+                object val = this["FaderValue"];
 
                 if (!(val is double))
                     try

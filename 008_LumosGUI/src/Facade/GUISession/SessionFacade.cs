@@ -76,6 +76,7 @@ namespace Lumos.GUI.Facade.GUISession
 		private readonly FacadeCache<IGUITimecode, ITimecodeFacade> _timecodes;
 		private readonly Dictionary<string, IDefaultConfigurationFacade> _defaultConfigurations = new Dictionary<string, IDefaultConfigurationFacade>();
 		private ISceneFacade _programmerScene;
+		private IDeviceGroupFacade _selectedTemporaryGroup;
 
 		private readonly List<IDisposable> _wrappers = new List<IDisposable>();
 
@@ -97,15 +98,12 @@ namespace Lumos.GUI.Facade.GUISession
 		}
 
 		/// <summary>
-		/// Fetches the kernel session, then creates the event hooks; each hook of a collection also
+		/// Creates the event hooks of the collections (so that they stand even when the kernel can't be
+		/// reached), then fetches the kernel session and hooks its own events; each hook of a collection also
 		/// marks the collection to be read again, so the session keeps itself registered for them.
 		/// </summary>
 		public void initialize()
 		{
-			_session = _mainSessionProvider(_uniqueSessionID);
-			if (_session == null)
-				throw new InvalidOperationException("No kernel session for " + _uniqueSessionID);
-
 			DeviceChanged = Hook<DeviceChangedEventArgs>("DeviceManager", "DeviceChanged", m => new DeviceChangedEventArgs(Id(m), ChangeType(m)), _devices);
 			SubDeviceChanged = Hook<SubDeviceChangedEventArgs>("DeviceManager", "SubDeviceChanged", m => new SubDeviceChangedEventArgs(Id(m), m.getParameter("ParentID") as string, ChangeType(m)), _devices);
 			DeviceGroupChanged = Hook<DeviceGroupChangedEventArgs>("DeviceManager", "DeviceGroupChanged", m => new DeviceGroupChangedEventArgs(Id(m), ChangeType(m)), _deviceGroups);
@@ -119,12 +117,15 @@ namespace Lumos.GUI.Facade.GUISession
 				ScenelistGroupChangedMessage s = m as ScenelistGroupChangedMessage;
 				return s != null ? new ScenelistGroupChangedEventArgs(s.ScenelistGroupID, s.ScenelistID, s.Type) : new ScenelistGroupChangedEventArgs(Id(m), null, ScenelistGroupChangedMessage.EChangeType.CREATED);
 			}, _sceneListGroups);
-			PresetChanged = Hook<PresetChangedEventArgs>("PresetManager", "PresetChanged", m => new PresetChangedEventArgs(m is PresetChangedMessage ? ((PresetChangedMessage)m).PresetID : Id(m), ChangeType(m)), _presets);
+			PresetChanged = Hook<PresetChangedEventArgs>("PresetManager", "OnPresetChanged", m => new PresetChangedEventArgs(m is PresetChangedMessage ? ((PresetChangedMessage)m).PresetID : Id(m), PresetChangeType(m)), _presets);
 			ExecutorChanged = Hook<ExecutorChangedEventArgs>("ExecutorManager", "ExecutorChanged", m => new ExecutorChangedEventArgs(Id(m), ChangeType(m)), _executors);
 			ExecutorPageChanged = Hook<ExecutorPageChangedEventArgs>("ExecutorManager", "ExecutorPageChanged", m => new ExecutorPageChangedEventArgs(Id(m), ChangeType(m)), _executorPages);
 			TimecodeChanged = Hook<TimecodeChangedEventArgs>("TimecodeManager", "TimecodeChanged", m => new TimecodeChangedEventArgs(Id(m), ChangeType(m)), _timecodes);
 			ApplicationDefaultConfigurationChanged = Hook<DefaultConfigurationChangedEventArgs>("DefaultConfigurationManager", "ApplicationDefaultConfigurationChanged", m => new DefaultConfigurationChangedEventArgs(Id(m), m.getParameter("Name") as string, ChangeType(m)), null);
 			ProjectDefaultConfigurationChanged = Hook<DefaultConfigurationChangedEventArgs>("DefaultConfigurationManager", "ProjectDefaultConfigurationChanged", m => new DefaultConfigurationChangedEventArgs(Id(m), m.getParameter("Name") as string, ChangeType(m)), null);
+			_session = _mainSessionProvider(_uniqueSessionID);
+			if (_session == null)
+				throw new InvalidOperationException("No kernel session for " + _uniqueSessionID);
 			SelectedDeviceGroupChanged = Hook<EventArgs>("Session/" + Name, "SelectedDeviceGroupChanged", m => EventArgs.Empty, null);
 			SelectedExecutorPageChanged = Hook<EventArgs>("Session/" + Name, "SelectedExecutorPageChanged", m => EventArgs.Empty, null);
 		}
@@ -150,6 +151,18 @@ namespace Lumos.GUI.Facade.GUISession
 		private static string Id(IMessage m)
 		{
 			return m.getParameter("ID") as string;
+		}
+
+		/// <summary>
+		/// The kernel tells preset changes with the preset manager's own change types (the Presets window reads them so).
+		/// </summary>
+		private static AbstractChangedMessage.EChangeType PresetChangeType(IMessage m)
+		{
+			PresetChangedMessage p = m as PresetChangedMessage;
+			if (p == null)
+				return ChangeType(m);
+			return p.Type == PresetChangedMessage.EChangeType.Add ? AbstractChangedMessage.EChangeType.ADDED
+				: p.Type == PresetChangedMessage.EChangeType.Remove ? AbstractChangedMessage.EChangeType.REMOVED : AbstractChangedMessage.EChangeType.MODIFIED;
 		}
 
 		private static AbstractChangedMessage.EChangeType ChangeType(IMessage m)
@@ -200,6 +213,8 @@ namespace Lumos.GUI.Facade.GUISession
 			ClearDefaultConfigurations();
 			(_programmerScene as IDisposable)?.Dispose();
 			_programmerScene = null;
+			(_selectedTemporaryGroup as IDisposable)?.Dispose();
+			_selectedTemporaryGroup = null;
 		}
 
 		private void ClearDefaultConfigurations()
@@ -210,6 +225,12 @@ namespace Lumos.GUI.Facade.GUISession
 					(c as IDisposable)?.Dispose();
 				_defaultConfigurations.Clear();
 			}
+		}
+
+		private static ReadOnlyCollection<TFacade> Reloaded<TKernel, TFacade>(FacadeCache<TKernel, TFacade> cache) where TKernel : class, ILookupable where TFacade : class
+		{
+			cache.Invalidate();
+			return cache.Items;
 		}
 
 		private IEnumerable<IFacadeCache> Caches
@@ -332,7 +353,8 @@ namespace Lumos.GUI.Facade.GUISession
 
 		public IDeviceFacade GetDeviceByID(string deviceID)
 		{
-			return Devices.FirstOrDefault(d => d.ID == deviceID);
+			// a new device may be asked for before the message that announces it arrived
+			return Devices.FirstOrDefault(d => d.ID == deviceID) ?? Reloaded(_devices).FirstOrDefault(d => d.ID == deviceID);
 		}
 
 		public bool IsDeviceID(string deviceID)
@@ -347,7 +369,7 @@ namespace Lumos.GUI.Facade.GUISession
 
 		public IDeviceGroupFacade GetDeviceGroupByID(string deviceGroupID)
 		{
-			return DeviceGroups.FirstOrDefault(g => g.ID == deviceGroupID);
+			return DeviceGroups.FirstOrDefault(g => g.ID == deviceGroupID) ?? Reloaded(_deviceGroups).FirstOrDefault(g => g.ID == deviceGroupID);
 		}
 
 		public bool IsDeviceGroupID(string deviceGroupID)
@@ -363,7 +385,20 @@ namespace Lumos.GUI.Facade.GUISession
 			get
 			{
 				IGUIDeviceGroup group = Lookup<IGUIDeviceGroup>(SESSION + Name + "/SelectedDeviceGroup");
-				return group == null ? null : GetDeviceGroupByID(group.ID);
+				if (group == null)
+					return null;
+				if (!group.Temporary)
+					return GetDeviceGroupByID(group.ID);
+				// a temporary group (a selection of several devices and groups) is no project group: its facade is kept while it is selected
+				lock (_wrappers)
+				{
+					if (_selectedTemporaryGroup == null || _selectedTemporaryGroup.ID != group.ID)
+					{
+						(_selectedTemporaryGroup as IDisposable)?.Dispose();
+						_selectedTemporaryGroup = new DeviceGroupFacade(group);
+					}
+					return _selectedTemporaryGroup;
+				}
 			}
 		}
 
@@ -379,7 +414,7 @@ namespace Lumos.GUI.Facade.GUISession
 
 		public ISceneListFacade GetSceneListByID(string sceneListID)
 		{
-			return SceneLists.FirstOrDefault(s => s.ID == sceneListID);
+			return SceneLists.FirstOrDefault(s => s.ID == sceneListID) ?? Reloaded(_sceneLists).FirstOrDefault(s => s.ID == sceneListID);
 		}
 
 		public ReadOnlyCollection<ISceneListGroupFacade> SceneListGroups
@@ -389,7 +424,7 @@ namespace Lumos.GUI.Facade.GUISession
 
 		public ISceneListGroupFacade GetSceneListGroupByID(string sceneListGroupID)
 		{
-			return SceneListGroups.FirstOrDefault(g => g.ID == sceneListGroupID);
+			return SceneListGroups.FirstOrDefault(g => g.ID == sceneListGroupID) ?? Reloaded(_sceneListGroups).FirstOrDefault(g => g.ID == sceneListGroupID);
 		}
 
 		public ReadOnlyCollection<IPresetFacade> Presets
@@ -409,7 +444,8 @@ namespace Lumos.GUI.Facade.GUISession
 
 		public IExecutorFacade GetExecutorByID(string executorID)
 		{
-			return Executors.FirstOrDefault(e => e.ID == executorID);
+			// a new executor may be asked for before the message that announces it arrived
+			return Executors.FirstOrDefault(e => e.ID == executorID) ?? Reloaded(_executors).FirstOrDefault(e => e.ID == executorID);
 		}
 
 		public ReadOnlyCollection<IExecutorPageFacade> ExecutorPages
@@ -419,7 +455,7 @@ namespace Lumos.GUI.Facade.GUISession
 
 		public IExecutorPageFacade GetExecutorPageByID(string executorPageId)
 		{
-			return ExecutorPages.FirstOrDefault(p => p.ID == executorPageId);
+			return ExecutorPages.FirstOrDefault(p => p.ID == executorPageId) ?? Reloaded(_executorPages).FirstOrDefault(p => p.ID == executorPageId);
 		}
 
 		public ReadOnlyCollection<ITimecodeFacade> Timecodes
@@ -429,7 +465,7 @@ namespace Lumos.GUI.Facade.GUISession
 
 		public ITimecodeFacade GetTimecodeByID(string timecodeID)
 		{
-			return Timecodes.FirstOrDefault(t => t.ID == timecodeID);
+			return Timecodes.FirstOrDefault(t => t.ID == timecodeID) ?? Reloaded(_timecodes).FirstOrDefault(t => t.ID == timecodeID);
 		}
 
 		public IDefaultConfigurationFacade GetApplicationDefaultConfiguration(string name)

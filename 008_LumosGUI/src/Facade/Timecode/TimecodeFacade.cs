@@ -184,10 +184,9 @@ namespace Lumos.GUI.Facade.Timecode
                 if (tracks != null) return tracks.AsReadOnly();
                 try
                 {
-                    // The session is read only so that a connection failure reaches reload. The
-                    // cached list starts empty and nothing here fills it.
+                    // The session is read only so that a connection failure reaches reload.
                     ISessionFacade session = ConnectionManager.getInstance().GuiSession;
-                    tracks = new List<IGUITrack>();
+                    tracks = new List<IGUITrack>(Value.GUITracks);
                     this["Track"] = tracks;
                     return tracks.AsReadOnly();
                 }

@@ -203,6 +203,12 @@ namespace Lumos.GUI.Windows.DMXInterface
 
         private void RefreshInterfaceList()
         {
+            // The project callbacks come from the kernel on a remoting thread.
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new MethodInvoker(RefreshInterfaceList));
+                return;
+            }
             this.SuspendLayout();
             this.interfacegrid.Rows.Clear();
 

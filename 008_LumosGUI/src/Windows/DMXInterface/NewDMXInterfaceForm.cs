@@ -44,7 +44,9 @@ namespace Lumos.GUI.Windows.DMXInterface
 
             tvInterfaces.AfterSelect += (s, e) =>
             {
-                DMXInterfaceMetadataContainer selected = SelectedInterface;
+                // Kept here: Mono's TreeView forgets its selected node when the dialog closes.
+                NewDMXInterfaceNode node = e.Node as NewDMXInterfaceNode;
+                DMXInterfaceMetadataContainer selected = selectedInterface = node == null ? null : node.MetaData;
                 bOK.Enabled = selected != null && !selected.UnusableInterface;
                 lDescription.Text = selected == null || selected.UnusableInterface || selected.Metadata == null ? string.Empty : selected.Metadata.Description;
             };
@@ -63,12 +65,10 @@ namespace Lumos.GUI.Windows.DMXInterface
         /// <summary>The interface chosen; null if a vendor or model is selected.</summary>
         public DMXInterfaceMetadataContainer SelectedInterface
         {
-            get
-            {
-                NewDMXInterfaceNode node = tvInterfaces.SelectedNode as NewDMXInterfaceNode;
-                return node == null ? null : node.MetaData;
-            }
+            get { return selectedInterface; }
         }
+
+        private DMXInterfaceMetadataContainer selectedInterface;
 
         private void FillTree(List<DMXInterfaceMetadataContainer> interfaces)
         {

@@ -158,6 +158,8 @@ TabText = T._p("EffectOszillographView.TabText", "Effect Visualizer");
         public override void connectionEstablished()
         {
             base.connectionEstablished();
+            // connectionClosing emptied the modes
+            fillVisualizeDropDown();
             var session = ConnectionManager.getInstance().GuiSession;
             session.SelectedDeviceGroupChanged += onSelectedDeviceGroupChanged;
 
@@ -202,6 +204,7 @@ TabText = T._p("EffectOszillographView.TabText", "Effect Visualizer");
 
         private void fillVisualizeDropDown()
         {
+            tsddVisualize.DropDownItems.Clear();
             tsddVisualize.DropDownItems.Add(EffectOszillographMode.DeviceControl.ToString());
             tsddVisualize.DropDownItems.Add(EffectOszillographMode.Attachable.ToString());
             tsddVisualize.DropDownItems.Add(EffectOszillographMode.SavedAttachable.ToString());

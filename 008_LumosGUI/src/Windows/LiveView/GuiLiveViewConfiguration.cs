@@ -38,7 +38,7 @@ namespace Lumos.GUI.Windows.LiveView
 
 		private readonly Dictionary<string, object> values = new Dictionary<string, object>
 		{
-			{ "Name", string.Empty },
+			{ "Name", LumosLIB.Tools.I18n.T._("Stage View") },
 			{ "Background", null },
 			{ "BackgroundLayout", ImageLayout.None },
 			{ "Options", ELiveViewOptions.DEVICE_NUMBER | ELiveViewOptions.DEVICE_NAME | ELiveViewOptions.INTENSITY | ELiveViewOptions.SHOW_MENU_STRIP },

@@ -627,6 +627,7 @@ namespace Lumos.GUI.Windows.Master
         {
             this.createSpecialMaster();
             this.createSpeedMaster();
+            this.createParameterMaster();
 
             specialMasterPanel.Enabled = groupMasterPanel.Enabled = true;
             this.Refresh();

@@ -1,3 +1,4 @@
+using Lumos.GUI.Facade.Timecode.Tracks;
 using Lumos.GUI.Resource;
 using LumosLIB.Tools.AudioTools;
 using org.symefen.lumos.Kernel.Audio;
@@ -16,8 +17,12 @@ namespace Lumos.GUI.Windows.TimecodePlayer
         /// The fixed arguments are passed to AudioTrack as given; their meaning is defined by the
         /// base class.
         /// </summary>
-        public AudioTrackFacadeForXNA(string id, string name) : base(id, name, true, 12000f, -50f, 0.5f, dB.Logarithmic)
+        public AudioTrackFacadeForXNA(string id, string name, ITrackFacade trackFacade) : base(id, name, true, 12000f, -50f, 0.5f, dB.Logarithmic)
         {
+            trackFacade.NameChanged += AudioTrackFacadeForXNA_NameChanged;
+            trackFacade.ChildsChanged += AudioTrackFacadeForXNA_ChildsChanged;
+            // the audio files the track has already
+            AudioTrackFacadeForXNA_ChildsChanged(trackFacade, trackFacade.Childs);
         }
         #region private
         /// <summary>

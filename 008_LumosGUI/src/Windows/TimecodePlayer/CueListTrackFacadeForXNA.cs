@@ -37,13 +37,15 @@ namespace Lumos.GUI.Windows.TimecodePlayer
         /// <summary>
         /// Inits a new instance of CuelistTrackFacadeForXNA.
         /// </summary>
-        public CuelistTrackFacadeForXNA(string id, string name) : base(id, name)
+        public CuelistTrackFacadeForXNA(string id, string name, ITrackFacade trackFacade) : base(id, name)
         {
-            // trackFacade is never assigned in this class, so these subscriptions need it to be
-            // set before the constructor body runs.
+            this.trackFacade = trackFacade;
             trackFacade.NameChanged += CuelistTrackFacadeForXNA_NameChanged;
             trackFacade.ChildsChanged += CuelistTrackFacadeForXNA_ChildsChanged;
             _Scenelist_NameChanged = Scenelist_NameChanged;
+            // the scene list the track has already
+            if (trackFacade.Childs.Length > 0)
+                CuelistTrackFacadeForXNA_ChildsChanged(trackFacade, trackFacade.Childs);
         }
 
        #region private

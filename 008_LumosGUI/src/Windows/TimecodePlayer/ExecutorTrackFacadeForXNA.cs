@@ -3,6 +3,7 @@ using tFacadeChangedEvent = Lumos.GUI.Facade.FacadeChangedEvent<System.Collectio
 using Lumos.GUI.Facade;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Facade.Executor;
+using Lumos.GUI.Facade.Timecode.Tracks;
 using org.symefen.lumos.Kernel.Executor;
 
 namespace Lumos.GUI.Windows.TimecodePlayer
@@ -26,11 +27,16 @@ namespace Lumos.GUI.Windows.TimecodePlayer
         /// <summary>
         /// Inits a new instance of ExecutorTrackFacadeForXNA.
         /// </summary>
-        public ExecutorTrackFacadeForXNA(string id, string name) : base(id, name)
+        public ExecutorTrackFacadeForXNA(string id, string name, ITrackFacade trackFacade) : base(id, name)
         {
             // The handler is stored once so the same delegate instance can be unsubscribed when
             // the executor changes.
             _Executor_NameChanged = Executor_NameChanged;
+            trackFacade.NameChanged += ExecutorTrackFacadeForXNA_NameChanged;
+            trackFacade.ChildsChanged += ExecutorTrackFacadeForXNA_ChildsChanged;
+            // the executor the track has already
+            if (trackFacade.Childs.Length > 0)
+                ExecutorTrackFacadeForXNA_ChildsChanged(trackFacade, trackFacade.Childs);
         }
 
        #region private

@@ -14,6 +14,7 @@ using org.symefen.lumos.XNAViews.TimecodePlayerView;
 using System.Xml.Linq;
 using org.symefen.lumos.Kernel.Exceptions;
 using Lumos.GUI.Facade.Timecode;
+using Lumos.GUI.Facade.Timecode.Tracks;
 
 namespace Lumos.GUI.Windows.TimecodePlayer
 {
@@ -84,7 +85,10 @@ namespace Lumos.GUI.Windows.TimecodePlayer
 
         void IGuiProjectManager.loadProject(LumosGUIIOContext context)
         {
-            
+            // The timecodes the project brings along are mirrored like added ones.
+            foreach (var t in ConnectionManager.getInstance().GuiSession.Timecodes)
+                if (timecodes.All(c => !string.Equals(c.ID, t.ID)))
+                    onTimecodeChanged(this, new TimecodeChangedEventArgs(t.ID, AbstractChangedMessage.EChangeType.ADDED));
         }
 
         void IGuiProjectManager.closeProject(LumosGUIIOContext context)
@@ -149,6 +153,7 @@ namespace Lumos.GUI.Windows.TimecodePlayer
 
                     // Timecode tatsächlich hinzufügen
                     timecodes.Add(tc);
+                    onTrackListChanged(newtimecode, newtimecode.GUITracks);
                     break;
                 case AbstractChangedMessage.EChangeType.REMOVED:
                     // Timecode finden und entfernen
@@ -194,13 +199,13 @@ namespace Lumos.GUI.Windows.TimecodePlayer
             switch (track.TrackType)
             {
                 case ETrackType.AUDIOTRACK:
-                    trackFacade = new AudioTrackFacadeForXNA(track.ID, track.Name);
+                    trackFacade = new AudioTrackFacadeForXNA(track.ID, track.Name, new TrackFacade(track));
                     break;
                 case ETrackType.EXECUTORTRACK:
-                    trackFacade = new ExecutorTrackFacadeForXNA(track.ID, track.Name);
+                    trackFacade = new ExecutorTrackFacadeForXNA(track.ID, track.Name, new TrackFacade(track));
                     break;
                 case ETrackType.CUELISTTRACK:
-                    trackFacade = new CuelistTrackFacadeForXNA(track.ID, track.Name);
+                    trackFacade = new CuelistTrackFacadeForXNA(track.ID, track.Name, new TrackFacade(track));
                     break;
             }
 

@@ -12,8 +12,9 @@ namespace org.symefen.lumos.Kernel.Messaging.Message
         {
             ADDED,
             REMOVED,
-            CREATED,
-            DELETED,
+            // the files name the same change both ways
+            CREATED = ADDED,
+            DELETED = REMOVED,
             MODIFIED,
             PARAMETER_CHANGED,
             NameChanged,
@@ -120,6 +121,34 @@ namespace org.symefen.lumos.Kernel.Messaging.Message
         public EChangeType Type { get; set; }
         public string ScenelistGroupID { get; set; }
         public string ScenelistID { get; set; }
+    }
+
+    /// <summary>An executor or executor page (<see cref="ID"/>) was added, removed or changed.</summary>
+    [Serializable]
+    public class ExecutorChangedMessage : AbstractChangedMessage
+    {
+        public ExecutorChangedMessage(string producerID, string messageID) : base(producerID, messageID) { }
+
+        public string ID { get; set; }
+    }
+
+    /// <summary>A device, sub-device (of <see cref="ParentID"/>) or device group (<see cref="ID"/>) was added, removed or changed.</summary>
+    [Serializable]
+    public class DeviceChangedMessage : AbstractChangedMessage
+    {
+        public DeviceChangedMessage(string producerID, string messageID) : base(producerID, messageID) { }
+
+        public string ID { get; set; }
+        public string ParentID { get; set; }
+    }
+
+    /// <summary>A timecode (<see cref="ID"/>) was added, removed or changed.</summary>
+    [Serializable]
+    public class TimecodeChangedMessage : AbstractChangedMessage
+    {
+        public TimecodeChangedMessage(string producerID, string messageID) : base(producerID, messageID) { }
+
+        public string ID { get; set; }
     }
 
     [Serializable]

@@ -37,6 +37,9 @@ namespace Lumos.GUI.Windows.Softdesk.PE {
 
         public override ReadOnlyCollection<ActionItemMetadata> MenuItems {
             get {
+                // The softdesk is WPF, which Mono doesn't have (as in the Windows menu).
+                if ( LumosLIB.Tools.OSTools.IsRunningOnMono )
+                    return new List<ActionItemMetadata>( ).AsReadOnly( );
                 var res = new List<ActionItemMetadata> {
                     new ActionItemMetadata( "ActCreateSoftdesk", ID,
                         T._( "Create Softdesk" ),

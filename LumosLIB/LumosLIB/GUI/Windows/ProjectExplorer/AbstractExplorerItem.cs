@@ -50,17 +50,21 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
             return CanDrop(new[] { typeof(TNode) }, nodes);
         }
 
-        /// <summary>True if there are nodes, each of one of <paramref name="types"/>, all from the same branch as this item.</summary>
+        /// <summary>
+        /// True if there are nodes, each of one of <paramref name="types"/>; a branch takes only nodes of its own, a node
+        /// takes them from any branch (devices dropped on a power source).
+        /// </summary>
         protected bool CanDrop(Type[] types, params IProjectExplorerNode[] nodes)
         {
             IProjectExplorerBranch branch = ParentBranch ?? this as IProjectExplorerBranch;
             return nodes != null && nodes.Length > 0
-                   && nodes.All(n => n != null && n != this && types.Any(t => t.IsInstanceOfType(n)) && n.ParentBranch == branch);
+                   && nodes.All(n => n != null && n != this && types.Any(t => t.IsInstanceOfType(n)) && (ParentBranch != null || n.ParentBranch == branch));
         }
         public virtual void DropNode(params IProjectExplorerNode[] nodes) { }
         public virtual void nodeDoubleClick() { }
 
-        public IEnumerable<string> DetailHeadlines { get { return DetailHeadlinesInternal; } }
+        /// <summary>The list's columns: the name (the item's text), then the item's detail columns.</summary>
+        public IEnumerable<string> DetailHeadlines { get { return new[] { T._("Name") }.Concat(DetailHeadlinesInternal ?? Enumerable.Empty<string>()); } }
         protected virtual IEnumerable<string> DetailHeadlinesInternal { get { return Enumerable.Empty<string>(); } }
         public IEnumerable<string> GetDetailInfo(IProjectExplorerNode node) { return GetDetailInfoInternal(node); }
         protected virtual IEnumerable<string> GetDetailInfoInternal(IProjectExplorerNode node) { return Enumerable.Empty<string>(); }

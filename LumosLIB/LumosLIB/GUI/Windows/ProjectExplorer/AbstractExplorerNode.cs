@@ -78,7 +78,7 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         }
 
         public string[] ImageKeys { get { return imageKeys; } }
-        public virtual string LargeImageKey { get { return largeImageKeyFunc != null ? largeImageKeyFunc() : null; } }
+        public virtual string LargeImageKey { get { return largeImageKeyFunc != null ? largeImageKeyFunc() : imageKey; } }
         public bool UsesMultipleImages { get { return imageKeys.Length > 0; } }
 
         public override IProjectExplorerItem Parent { get { return parent; } }
@@ -136,8 +136,10 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         protected virtual void OnInTreeChanged() { }
 
         public virtual string ContentFQN { get { return null; } }
-        public virtual ENodeOptions NodeOptions { get { return ENodeOptions.None; } }
-        public virtual EDeleteMode DeleteMode { get { return EDeleteMode.None; } }
+        /// <summary>A node can be cut, copied (<see cref="copy"/>) and moved unless it says otherwise.</summary>
+        public virtual ENodeOptions NodeOptions { get { return ENodeOptions.Cut | ENodeOptions.Copy | ENodeOptions.Move; } }
+        /// <summary>A node is deleted after the user confirmed it and saw what refers to it, unless it says otherwise.</summary>
+        public virtual EDeleteMode DeleteMode { get { return EDeleteMode.AllowedConfirmationDependenceCheck; } }
 
         /// <summary>Moves the node to another position among its siblings.</summary>
         public virtual bool move(int pos)

@@ -53,14 +53,14 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         eNCP_VALUE
     }
 
-    /// <summary>The sortings a branch allows.</summary>
+    /// <summary>The sortings a branch allows. ALPHA is the sorting by name, SortByID the one by number.</summary>
     [Flags]
     public enum ENodeSorting
     {
         None = 0,
         Name = 1,
-        ALPHA = 2,
-        SortByID = 4,
+        ALPHA = Name,
+        SortByID = Numeric,
         Type = 8,
         Time = 16,
         Custom = 32,
@@ -77,56 +77,65 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         Descending
     }
 
-    /// <summary>In which settings views a settings node is shown.</summary>
+    /// <summary>In which settings views a settings node is shown: the Settings window's application settings and
+    /// new-project defaults (application store) and current project settings (project store, also the project
+    /// explorer). The files name each view several ways.</summary>
     [Flags]
     public enum EDisplayCategory
     {
         None = 0,
-        ProjectConfiguration = 1,
-        ApplicationSettings = 2,
-        NewProjectSettings = 4,
-        CurrentProjectSettings = 8,
-        Output = 16,
-        ApplicationConfiguration = 32,
         SimulationMode = 64,
         PEMaster = 128,
-        LiveMode = 256
+        LiveMode = 256,
+        ApplicationSettings = SimulationMode,
+        NewProjectSettings = LiveMode,
+        CurrentProjectSettings = PEMaster,
+        ApplicationConfiguration = ApplicationSettings,
+        ProjectConfiguration = NewProjectSettings | CurrentProjectSettings,
+        Output = CurrentProjectSettings
     }
 
-    /// <summary>Whether and how a node may be deleted.</summary>
+    /// <summary>
+    /// Whether and how a node may be deleted: not at all (None: no delete action; NotAllowed), after the user
+    /// confirmed and the references were shown, or at once (removing it from its parent only, or NO_ASK).
+    /// The files spell the same mode in several ways; each spelling is the mode it means.
+    /// </summary>
     public enum EDeleteMode
     {
         None,
         NotAllowed,
-        Delete,
-        DESTROY,
-        RemoveFromParent,
-        Normal,
-        NO_ASK,
-        NEED_DELETE_METHOD,
-        ALLOWED,
-        Force,
-        Element,
         AllowedConfirmationDependenceCheck,
         AllowedNoConfirmationNoDependenceCheck,
-        edDeleteable,
-        edRemoveable
+        Delete = AllowedConfirmationDependenceCheck,
+        DESTROY = AllowedConfirmationDependenceCheck,
+        Normal = AllowedConfirmationDependenceCheck,
+        ALLOWED = AllowedConfirmationDependenceCheck,
+        NEED_DELETE_METHOD = AllowedConfirmationDependenceCheck,
+        Element = AllowedConfirmationDependenceCheck,
+        edDeleteable = AllowedConfirmationDependenceCheck,
+        NO_ASK = AllowedNoConfirmationNoDependenceCheck,
+        RemoveFromParent = AllowedNoConfirmationNoDependenceCheck,
+        edRemoveable = AllowedNoConfirmationNoDependenceCheck,
+        Force = AllowedNoConfirmationNoDependenceCheck
     }
 
-    /// <summary>Which sub nodes of an item are shown.</summary>
+    /// <summary>
+    /// Which sub nodes of an item are shown: none, all, only the directories, or those the item accepts
+    /// (ShowSubNode). The files spell the same mode in several ways; each spelling is the mode it means.
+    /// </summary>
     public enum EDisplayMode
     {
         None,
-        ALWAYS,
         All,
         Directories,
         ShowSpecified,
-        Filtered,
-        Forced,
-        Expanded,
-        DisplayAlwaysOpened,
-        sdDetail,
-        DM_Tiles
+        Filtered = ShowSpecified,
+        ALWAYS = All,
+        Forced = All,
+        Expanded = All,
+        DisplayAlwaysOpened = All,
+        sdDetail = All,
+        DM_Tiles = All
     }
 
     /// <summary>A piece of a description text; a link calls linkClicked with its text.</summary>

@@ -4,7 +4,8 @@ namespace Lumos.GUI.Windows.LiveView
 {
 	/// <summary>
 	/// The switchable options of a live view. The SHOW_ names are the same flags as seen by the
-	/// stage view.
+	/// stage view. In the shared library, because the kernel keeps the project's stage view
+	/// defaults ("Stageview") with this type.
 	/// </summary>
 	[Flags]
 	public enum ELiveViewOptions

@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Threading;
+using Lumos.Tests.GUIProject;
+using Xunit;
+
+namespace Lumos.Tests.GUIEffects
+{
+    [Collection("KernelStandIn")]
+    public class EffectsJobTests : IClassFixture<EffectsJobTests.Host>
+    {
+        public sealed class Host : IDisposable
+        {
+            public readonly GuiWithKernel Run = new GuiWithKernel();
+            public readonly EffectsDriver Effects;
+            public Host() { Effects = Run.Driver<EffectsDriver>(); }
+            public void Dispose() { Run.Dispose(); }
+        }
+
+        private readonly GuiWithKernel run;
+        private readonly EffectsDriver fx;
+        private GuiDriver Gui => run.Gui;
+
+        public EffectsJobTests(Host host)
+        {
+            run = host.Run;
+            fx = host.Effects;
+        }
+
+        private void NewProject()
+        {
+            string before = Gui.ProjectID;
+            Gui.Click("ActNewProject");
+            Gui.Answer("No", 3000);
+            for (int i = 0; i < 100 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
+                Thread.Sleep(100);
+            Gui.Idle();
+        }
+
+        [Fact]
+        public void EffectIsAppliedToThePropertyOfTheSelectedGroup()
+        {
+            NewProject();
+            string dimmer = fx.SelectDimmer();
+            Assert.Equal(new[] { "Effect: Rectangle, Sine", "Saved: " }, fx.ShowAttachables());
+            fx.ApplyToProperty("Effect", "Sine", "Dimmer");
+            Assert.Equal(new[] { dimmer }, fx.EffectVectors("Dimmer"));
+        }
+
+        [Fact]
+        public void PresetsAreSavedRenamedEditedAndDeletedAndKeptInTheProject()
+        {
+            NewProject();
+            fx.ShowAttachables();
+            fx.DropOnSaved("Sine", 2, 0.5);
+            Assert.True(fx.WaitForTabs("Effect: Rectangle, Sine", "Saved: Sine"), string.Join("|", fx.Tabs()));
+            fx.RenameSaved("Sine", "Soft sine");
+            Assert.True(fx.WaitForTabs("Effect: Rectangle, Sine", "Saved: Soft sine"), string.Join("|", fx.Tabs()));
+            Assert.True(fx.EditSaved("Soft sine", "Amplitude", 0.25));
+            double[] curve = fx.Visualize("SavedAttachable", "Soft sine");
+            Assert.Equal(new[] { 0.375, 0.625, 1000 }, new[] { curve[0], curve[1], curve[2] }, new Rounded());
+
+            string zip = Path.Combine(run.Profile, "effects.zip");
+            Gui.Click("ActSaveProjectAs");
+            Assert.True(Gui.FillFileDialog(zip));
+            for (int i = 0; i < 100 && Gui.LocalProjectFilename != zip; i++)
+                Thread.Sleep(100);
+            NewProject();
+            Assert.Equal(new[] { "Effect: Rectangle, Sine", "Saved: " }, fx.ShowAttachables());
+            Assert.True(Gui.LoadProject(zip));
+            fx.ShowAttachables();
+            Assert.True(fx.WaitForTabs("Effect: Rectangle, Sine", "Saved: Soft sine"), string.Join("|", fx.Tabs()));
+
+            fx.DeleteSaved("Soft sine");
+            Assert.True(fx.WaitForTabs("Effect: Rectangle, Sine", "Saved: "), string.Join("|", fx.Tabs()));
+        }
+
+        [Fact]
+        public void VisualizerDrawsTheCurveOfTheEffect()
+        {
+            NewProject();
+            double[] sine = fx.Visualize("Attachable", "Sine");
+            Assert.Equal(new[] { 0d, 1d, 1000 }, new[] { sine[0], sine[1], sine[2] }, new Rounded());
+            Assert.True(sine[3] > 2);
+            Assert.Equal(new[] { 0d, 1d, 1000, 2 }, fx.Visualize("Attachable", "Rectangle"), new Rounded());
+        }
+
+        private sealed class Rounded : System.Collections.Generic.IEqualityComparer<double>
+        {
+            public bool Equals(double a, double b) { return Math.Abs(a - b) < 1e-3; }
+            public int GetHashCode(double d) { return 0; }
+        }
+    }
+}

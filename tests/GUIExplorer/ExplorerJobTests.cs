@@ -1,0 +1,174 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Lumos.Tests.GUIProject;
+using Xunit;
+
+namespace Lumos.Tests.GUIExplorer
+{
+    /// <summary>The project explorer's jobs, on the branches the GUI fills itself (stage views, settings).</summary>
+    [Collection("KernelStandIn")]
+    public class ExplorerJobTests : IClassFixture<ExplorerJobTests.Host>
+    {
+        public sealed class Host : IDisposable
+        {
+            public readonly GuiWithKernel Run = new GuiWithKernel();
+            public readonly ExplorerDriver PE;
+            public Host() { PE = Run.Driver<ExplorerDriver>(); }
+            public void Dispose() { Run.Dispose(); }
+        }
+
+        private const string SV = "Stage View";
+        private readonly GuiWithKernel run;
+        private readonly ExplorerDriver pe;
+        private GuiDriver Gui => run.Gui;
+
+        public ExplorerJobTests(Host host)
+        {
+            run = host.Run;
+            pe = host.PE;
+            NewProject();
+        }
+
+        /// <summary>A new project, with one stage view.</summary>
+        private void NewProject()
+        {
+            string before = Gui.ProjectID;
+            Gui.Click("ActNewProject");
+            Gui.Answer("No", 3000);
+            for (int i = 0; i < 100 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
+                Thread.Sleep(100);
+            Gui.Idle();
+            pe.ResetStageViews();
+            Assert.Equal("Stage View", pe.WaitTree(SV, "Stage View"));
+        }
+
+        [Fact]
+        public void BrowseShowsBranchesTheListOfTheSelectedOneAndItsHelp()
+        {
+            Assert.Contains(SV, pe.TreeChildren(null));
+            Assert.Contains("Project Settings", pe.TreeChildren(null));
+            Assert.True(pe.SelectTree(SV));
+            Assert.Equal(new[] { "Stage View|0|0" }, pe.ListRows());
+            Assert.Equal(new[] { "Name", "Devices", "Device Groups" }, pe.ListColumns().Take(3).ToArray());
+            Assert.Contains("all stage views in your project", pe.HelpText);
+
+            pe.ActAndWait("ActViewLarge", Lumos.GUI.Windows.ProjectExplorerView.PE_EDIT_TOOLSTRIP_CONTAINER_ID);
+            Assert.Equal("LargeIcon", pe.ListViewMode);
+            pe.ActAndWait("ActRefresh", Lumos.GUI.Windows.ProjectExplorerView.PE_EDIT_TOOLSTRIP_CONTAINER_ID);
+            Assert.Equal("Stage View", pe.WaitTree(SV, "Stage View"));
+        }
+
+        [Fact]
+        public void RenameInPlaceRenamesTheStageViewAndRefusesAnEmptyName()
+        {
+            Assert.True(pe.SelectTree(SV + "/Stage View"));
+            pe.ActAndWait("ActRenameContext");
+            Assert.True(pe.EndRename("Front"));
+            Assert.Equal("Front", pe.WaitTree(SV, "Front"));
+            Assert.Equal(new[] { "Front" }, pe.StageViews());
+
+            Assert.True(pe.SelectTree(SV + "/Front"));
+            pe.ActAndWait("ActRenameContext");
+            Assert.True(pe.EndRename("  "));
+            Assert.Equal(new[] { "Front" }, pe.StageViews());
+            Assert.Equal("Front", pe.WaitTree(SV, "Front"));
+        }
+
+        private void AddStageView(string expectedTree)
+        {
+            Gui.Click("ActAddLiveView");
+            Assert.Equal(expectedTree, pe.WaitTree(SV, expectedTree));
+        }
+
+        [Fact]
+        public void DeleteAsksFirstAndRemovesTheStageView()
+        {
+            AddStageView("Stage View,Stage View 1");
+            Assert.True(pe.SelectTree(SV + "/Stage View 1"));
+            pe.Act("ActDeleteContext");
+            Assert.Equal("Delete Item Stage View 1?", pe.DialogCaption("No"));
+            Assert.True(Gui.Answer("No"));
+            Gui.Idle();
+            Assert.Equal(new[] { "Stage View", "Stage View 1" }, pe.StageViews());
+
+            Assert.True(pe.SelectTree(SV + "/Stage View 1"));
+            pe.Act("ActDeleteContext");
+            Assert.True(Gui.Answer("Yes"));
+            Assert.Equal("Stage View", pe.WaitTree(SV, "Stage View"));
+            Assert.Equal(new[] { "Stage View" }, pe.StageViews());
+        }
+
+        [Fact]
+        public void CopyAndPasteMakesACopyOfTheStageView()
+        {
+            Assert.True(pe.SelectTree(SV + "/Stage View"));
+            pe.ActAndWait("ActCopyContext");
+            pe.ActAndWait("ActPasteContext");
+            Assert.Equal("Stage View,Copy of Stage View", pe.WaitTree(SV, "Stage View,Copy of Stage View"));
+            Assert.Equal(new[] { "Stage View", "Copy of Stage View" }, pe.StageViews());
+        }
+
+        [Fact]
+        public void UpDownAndSortReorderTheStageViews()
+        {
+            AddStageView("Stage View,Stage View 1");
+            Assert.True(pe.SelectTree(SV + "/Stage View 1"));
+            pe.ActAndWait("ActUp", Lumos.GUI.Windows.ProjectExplorerView.PE_TOOLSTRIP_CONTAINER_ID);
+            Assert.Equal("Stage View 1,Stage View", pe.WaitTree(SV, "Stage View 1,Stage View"));
+            Assert.Equal(new[] { "Stage View 1", "Stage View" }, pe.StageViews());
+
+            Assert.True(pe.SelectTree(SV + "/Stage View 1"));
+            pe.ActAndWait("ActDown", Lumos.GUI.Windows.ProjectExplorerView.PE_TOOLSTRIP_CONTAINER_ID);
+            Assert.Equal("Stage View,Stage View 1", pe.WaitTree(SV, "Stage View,Stage View 1"));
+
+            Assert.True(pe.SelectTree(SV));
+            pe.ActAndWait("ActSortNameDesc");
+            Assert.Equal("Stage View 1,Stage View", pe.WaitTree(SV, "Stage View 1,Stage View"));
+            Assert.Equal(new[] { "Stage View 1", "Stage View" }, pe.StageViews());
+        }
+
+        [Fact]
+        public void CreateDirectoryAddsAFolderToTheBranch()
+        {
+            Assert.True(pe.SelectTree(SV));
+            pe.ActAndWait("ActCreateDirectory", Lumos.GUI.Windows.ProjectExplorerView.PE_TOOLSTRIP_CONTAINER_ID);
+            Assert.Equal("Stage View,New Folder", pe.WaitTree(SV, "Stage View,New Folder"));
+        }
+
+        [Fact]
+        public void PropertiesShowTheStageViewsSettings()
+        {
+            Assert.True(pe.SelectTree(SV + "/Stage View"));
+            pe.Act("ActPropertiesContext");
+            Assert.True(pe.CloseForm("ItemConfig", DialogResult.Cancel));
+        }
+
+        [Fact]
+        public void HelpBoxLinkRunsItsAction()
+        {
+            Assert.True(pe.SelectTree("Devices"));
+            Assert.Contains("Add Device", pe.HelpText);
+            pe.ClickHelpLink("Add Device");
+            Assert.True(pe.CloseForm("NewDevice2", DialogResult.Cancel), string.Join(";", pe.OpenForms()));
+        }
+
+        [Fact]
+        public void DeleteShowsTheReferencesAndKeepsTheItemWhenRefused()
+        {
+            pe.MakeDeviceInGroup();
+            string group = "Front Wash";
+            for (int i = 0; i < 50 && !(pe.TreeChildren("Device Groups") ?? new string[0]).Contains(group); i++)
+                Thread.Sleep(100);
+            string device = pe.WaitTree("Device Groups/" + group, pe.TreeChildren("Device Groups/" + group).FirstOrDefault() ?? "?");
+            Assert.True(pe.SelectTree("Device Groups/" + group + "/" + device));
+            pe.Act("ActDeleteContext");
+            Assert.True(Gui.Answer("Yes"));
+            // The screen lists the item with what refers to it, then each of those (ReferenceErrorScreen.Dependencys = ToEnumerable()).
+            Assert.Equal(new[] { device, group, group }, pe.ReferenceScreenItems());
+            Assert.True(pe.CloseForm("ReferenceErrorScreen", DialogResult.No));
+            Assert.Equal(device, pe.WaitTree("Device Groups/" + group, device));
+        }
+    }
+}

@@ -1,0 +1,318 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Lumos.GUI.Actions;
+using Lumos.GUI.Windows.Presets;
+using Lumos.GUI.Windows.Programmer;
+using LumosLIB.Kernel.Devices;
+using org.symefen.lumos.Kernel.Devices;
+using Lumos.GUI;
+using Lumos.GUI.Connection;
+using Lumos.GUI.Facade.GUISession;
+using Lumos.GUI.Windows;
+using Lumos.Tests.GUIProject;
+using LumosLIB.GUI.Windows.ProjectExplorer;
+using org.symefen.lumos.Kernel.HAL.Lists;
+
+namespace Lumos.Tests.GUIProgrammer
+{
+    /// <summary>
+    /// Does the programmer, preset and item-list jobs in the GUI's domain the way the user does: the project
+    /// explorer's branch and node actions, the windows opened from the main menu and their own controls and handlers.
+    /// </summary>
+    public sealed class ProgrammerDriver : MarshalByRefObject
+    {
+        public const string ITEM_LIST_BRANCH = "Item Lists";
+
+        public override object InitializeLifetimeService() { return null; }
+
+        private static ISessionFacade Session => ConnectionManager.getInstance().GuiSession;
+
+        private static IProjectExplorerBranch Branch(string id) => PEManager.getInstance().GetBranchByID(id);
+
+        /// <summary>Clicks the entry <paramref name="actionID"/> of the branch's menu (or the node's) without waiting: a dialog may come up.</summary>
+        public void ActAsync(string actionID, string branchID, string nodeID = null)
+        {
+            GuiDriver.Current.Main.BeginInvoke(new Action(() =>
+            {
+                IProjectExplorerItem item = Branch(branchID);
+                if (nodeID != null)
+                    item = item.SubNodes.First(n => n.ID == nodeID);
+                item.MenuItems.First(m => m.ActionID == actionID).Invoke();
+            }));
+        }
+
+        /// <summary>The nodes of the branch as "ID=name".</summary>
+        public string[] Nodes(string branchID)
+        {
+            return GuiDriver.RunOnGui(() => Branch(branchID).SubNodes.Select(n => n.ID + "=" + n.DisplayName).ToArray());
+        }
+
+        /// <summary>Runs a node's own handler: copy, rename (DisplayName), delete (as the explorer does after the user confirmed).</summary>
+        public bool NodeCopy(string branchID, string nodeID) => GuiDriver.RunOnGui(() => { Node(branchID, nodeID).copy(); return true; });
+        public bool NodeRename(string branchID, string nodeID, string name) => GuiDriver.RunOnGui(() => { Node(branchID, nodeID).DisplayName = name; return true; });
+        public bool NodeDelete(string branchID, string nodeID) => GuiDriver.RunOnGui(() =>
+        {
+            IProjectExplorerNode node = Node(branchID, nodeID);
+            if (!node.deleteItem())
+                return false;
+            node.ParentBranch?.RemoveRecursive(node.ID); // the branch may have removed it already on the kernel's message
+            return true;
+        });
+
+        private static IProjectExplorerNode Node(string branchID, string nodeID) => Branch(branchID).SubNodes.First(n => n.ID == nodeID);
+
+        /// <summary>The kernel's item lists as "name:type:count".</summary>
+        public string[] KernelItemLists()
+        {
+            var lists = (ReadOnlyCollection<IGUIItemList>)Session.getLookupCommand("/ItemList").execute();
+            return lists.Select(l => l.Name + ":" + l.ListType + ":" + l.ItemsCount).ToArray();
+        }
+
+        /// <summary>Picks <paramref name="item"/> in the open item-select dialog and presses OK.</summary>
+        public bool SelectItem(string item)
+        {
+            return GuiDriver.RunOnGui(() =>
+            {
+                ItemSelectForm f = Application.OpenForms.OfType<ItemSelectForm>().FirstOrDefault(d => d.Visible);
+                if (f == null)
+                    return false;
+                ListBox l = f.Controls.OfType<ListBox>().First();
+                l.SelectedItem = l.Items.Cast<object>().First(o => o.ToString() == item);
+                f.AcceptButton.PerformClick();
+                return true;
+            });
+        }
+
+        public bool HasItemSelectForm => GuiDriver.RunOnGui(() => Application.OpenForms.OfType<ItemSelectForm>().Any(d => d.Visible));
+    
+        #region Devices (set up through the kernel's device commands, as the device windows do)
+
+        /// <summary>A group "Pars" of <paramref name="count"/> new RGB pars, selected in this session; its ID.</summary>
+        public string SetUpGroup(int count)
+        {
+            var available = (IEnumerable)Session.getLookupCommand("/DeviceManager/AvailableDevices").execute();
+            DeviceMetadata par = available.OfType<DeviceMetadata>().First(m => m.Model == "RGB Par");
+            string[] ids = Enumerable.Range(0, count).Select(i => (string)Session.getCommandInstance("Kernel", "createDevice").execute(par)).ToArray();
+            string group = (string)Session.getCommandInstance("Kernel", "createDeviceGroup").execute();
+            Session.getCommandInstance("Kernel", "addDeviceToDeviceGroup").execute(group, ids);
+            Session.DeviceManager.GUIDeviceGroups.First(g => g.ID == group).Name = "Pars";
+            Select(group);
+            return group;
+        }
+
+        public void Select(string groupID)
+        {
+            Session.getCommandInstance("Kernel", "createSelectedDeviceGroup").execute(Session.Name, new[] { groupID }, null);
+        }
+
+        #endregion
+
+        #region Windows
+
+        private static T Window<T>() => WindowManager.getInstance().GuiWindows.OfType<T>().FirstOrDefault() ?? throw new InvalidOperationException("No window " + typeof(T).Name);
+
+        /// <summary>Opens the window from the main menu (Windows → ...).</summary>
+        public bool Show<T>()
+        {
+            // a new or loaded project may make the windows anew
+            for (int i = 0; i < 100 && !GuiDriver.RunOnGui(() => WindowManager.getInstance().GuiWindows.OfType<T>().Any()); i++)
+                System.Threading.Thread.Sleep(100);
+            string id = GuiDriver.RunOnGui(() => ((Lumos.GUI.BaseWindow.BaseWindow)(object)Window<T>()).WindowID);
+            GuiDriver.Current.Click("ActShowWindow/" + id);
+            for (int i = 0; i < 100; i++)
+            {
+                if (GuiDriver.RunOnGui(() => ((Control)(object)Window<T>()).Visible))
+                    return true;
+                System.Threading.Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        public bool ShowDeviceControl() => Show<PropertyGridView>();
+        public bool ShowProgrammer() => Show<ProgrammerTableViewXNA>();
+        public bool ShowPresets() => Show<PresetsView>();
+
+        private static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
+        private static object Get(object o, string name) => o.GetType().GetProperty(name).GetValue(o);
+
+        /// <summary>The rows of Device control's property grid as "name=value".</summary>
+        public string[] DeviceControlRows()
+        {
+            return GuiDriver.RunOnGui(() => GridProperties().Where(c => c.Value != null).Select(c => c.DisplayName + "=" + c.Value.GetValue()).ToArray());
+        }
+
+        private static IEnumerable<VisualHint.SmartPropertyGrid.Property> GridProperties()
+        {
+            object grid = Field(Window<PropertyGridView>(), "detailPropertyGrid");
+            return ((IEnumerable<VisualHint.SmartPropertyGrid.Property>)typeof(VisualHint.SmartPropertyGrid.PropertyGrid)
+                .GetMethod("AllProperties", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, null)).ToList();
+        }
+
+        /// <summary>Enters the value in the row of Device control's grid (the grid's edit path: validation, then the property's setter).</summary>
+        public bool SetInDeviceControl(string property, object value)
+        {
+            return GuiDriver.RunOnGui(() => GridProperties().First(c => c.DisplayName == property && c.Value != null).Value.SetValue(value));
+        }
+
+        /// <summary>Sets the value of the selected group's property through its property facade (what Device control's grid and the panels write to).</summary>
+        public bool SetInProgrammer(string property, object value)
+        {
+            return GuiDriver.RunOnGui(() =>
+            {
+                Session.SelectedDeviceGroup.GUIProperties.First(c => c.Name == property).ProgrammerValue = value;
+                return true;
+            });
+        }
+
+        /// <summary>The programmer table's group and device rows as "row: column=value, ...".</summary>
+        public string[] ProgrammerRows()
+        {
+            return GuiDriver.RunOnGui(() =>
+            {
+                object model = Field(Window<ProgrammerTableViewXNA>(), "model");
+                var columns = ((IEnumerable)Get(model, "Columns")).Cast<object>().Select(c => (string)c.GetType().GetField("Name").GetValue(c)).ToList();
+                var rows = ((IEnumerable)Get(model, "GroupRows")).Cast<object>().SelectMany(g => new[] { g }.Concat(((IEnumerable)Get(g, "Devices")).Cast<object>()))
+                    .Concat(((IEnumerable)Get(model, "DeviceRows")).Cast<object>());
+                return rows.Select(r => (string)r.GetType().GetField("Name").GetValue(r) + ": " + string.Join(", ", columns
+                    .Select(c => new { c, v = r.GetType().GetProperty("Item").GetValue(r, new object[] { c }) })
+                    .Where(x => x.v != null).Select(x => x.c + "=" + x.v))).ToArray();
+            });
+        }
+
+        /// <summary>Runs a handler of the programmer window (a tool-strip button).</summary>
+        public void ProgrammerHandler(string handler)
+        {
+            GuiDriver.RunOnGui(() =>
+            {
+                ProgrammerTableViewXNA v = Window<ProgrammerTableViewXNA>();
+                v.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(v, new object[] { v, EventArgs.Empty });
+                return true;
+            });
+        }
+
+        private static ToolStripComboBox ProgrammerCombo(string name) => (ToolStripComboBox)Field(Window<ProgrammerTableViewXNA>(), name);
+
+        /// <summary>The entries of the snapshot list (the first is the list's caption).</summary>
+        public string[] Snapshots() => GuiDriver.RunOnGui(() => ProgrammerCombo("cbSnapshots").Items.Cast<object>().Select(o => o.ToString()).ToArray());
+
+        public bool PickSnapshot(int index) => GuiDriver.RunOnGui(() => { ProgrammerCombo("cbSnapshots").SelectedIndex = index; return true; });
+
+        /// <summary>Switches the view to Fade.</summary>
+        public void FadeView() => GuiDriver.RunOnGui(() => Window<ProgrammerTableViewXNA>().ViewMode = org.symefen.lumos.Kernel.GUISession.EViewMode.FADE);
+
+        public string ValueBox => GuiDriver.RunOnGui(() => ((ToolStripTextBox)Field(Window<ProgrammerTableViewXNA>(), "valueTextBox")).Text);
+
+        /// <summary>The fade the kernel keeps for the programmer.</summary>
+        public string KernelFade => ((org.symefen.lumos.Kernel.Scene.IGUIScene)Session.getLookupCommand("/Session/" + Session.Name + "/Programmer/Scene").execute()).GUIFade.ToString();
+
+        /// <summary>Types the text into the value box and presses Enter.</summary>
+        public void TypeInValueBox(string text)
+        {
+            GuiDriver.RunOnGui(() =>
+            {
+                ProgrammerTableViewXNA v = Window<ProgrammerTableViewXNA>();
+                var box = (ToolStripTextBox)Field(v, "valueTextBox");
+                box.Text = text;
+                v.GetType().GetMethod("valueTextBox_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(v, new object[] { box, new KeyEventArgs(Keys.Return) });
+                return true;
+            });
+        }
+
+        /// <summary>Clicks an entry of the programmer window's tool strip (its actions, as the user does).</summary>
+        public void ProgrammerAction(string actionID)
+        {
+            GuiDriver.RunOnGui(() => { GuiActionManager.getInstance().InvokeAliasClick(actionID, ProgrammerTableViewXNA.PROGRAMMER_STRIP_CONTROL_CONTAINER_ID); return true; });
+        }
+
+        #endregion
+    
+        #region Presets window
+
+        /// <summary>The kernel's presets by name.</summary>
+        public string[] KernelPresets()
+        {
+            return ((IEnumerable)Session.getLookupCommand("/PresetManager/Presets").execute()).Cast<org.symefen.lumos.Kernel.Scene.Preset.IGUIPreset>().Select(p => p.Name).ToArray();
+        }
+
+        /// <summary>Runs a handler of the Presets window (a tool-strip button or menu entry) without waiting: a dialog may come up.</summary>
+        public void PresetsHandlerAsync(string handler)
+        {
+            GuiDriver.Current.Main.BeginInvoke(new Action(() =>
+            {
+                PresetsView v = Window<PresetsView>();
+                v.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(v, new object[] { v, EventArgs.Empty });
+            }));
+        }
+
+        private static DataGridView PresetGrid => (DataGridView)Field(Window<PresetsView>(), "presetGrid");
+
+        /// <summary>The rows of the Presets window as "name|groups|properties".</summary>
+        public string[] PresetRows()
+        {
+            return GuiDriver.RunOnGui(() => PresetGrid.Rows.OfType<PresetRow>().Select(r => string.Join("|", r.Cells.Cast<DataGridViewCell>().Select(c => c.Value))).ToArray());
+        }
+
+        /// <summary>Selects the preset row.</summary>
+        public bool SelectPreset(int row)
+        {
+            return GuiDriver.RunOnGui(() =>
+            {
+                PresetGrid.ClearSelection();
+                PresetGrid.Rows[row].Selected = true;
+                return true;
+            });
+        }
+
+        /// <summary>Double-clicks the row header of the preset (applies it), as the grid raises it.</summary>
+        public bool DoubleClickPreset(int row)
+        {
+            return GuiDriver.RunOnGui(() =>
+            {
+                PresetsView v = Window<PresetsView>();
+                v.GetType().GetMethod("presetGrid_RowHeaderMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(v, new object[] { PresetGrid, new DataGridViewCellMouseEventArgs(-1, row, 0, 0, new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0)) });
+                return true;
+            });
+        }
+
+        /// <summary>Types a new name (null: keeps it) into the preset's name cell and presses Enter (a new preset's name cell is open already).</summary>
+        public bool RenamePreset(int row, string name)
+        {
+            return GuiDriver.RunOnGui(() =>
+            {
+                DataGridView g = PresetGrid;
+                if (!g.IsCurrentCellInEditMode)
+                {
+                    g.CurrentCell = g.Rows[row].Cells[0];
+                    g.BeginEdit(true);
+                }
+                if (g.CurrentCell.RowIndex != row)
+                    return false;
+                if (name != null)
+                    g.EditingControl.Text = name;
+                return g.EndEdit();
+            });
+        }
+
+        #endregion
+    
+        #region Main tool strip
+
+        /// <summary>Clicks the main tool strip's entry as the user does.</summary>
+        public bool MainStripClick(string actionID)
+        {
+            return GuiDriver.RunOnGui(() => GuiActionManager.getInstance().InvokeAliasClick(actionID, MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID));
+        }
+
+        /// <summary>What the kernel keeps: "highlight|blackout|freeze".</summary>
+        public string KernelOutputState => Session.Highlight + "|" + Session.DeviceManager.Blackout + "|" + Session.DeviceManager.Freeze;
+
+        #endregion
+    }
+}

@@ -1,0 +1,424 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Lumos.GUI;
+using Lumos.GUI.BaseWindow;
+using Lumos.GUI.Themes;
+using Lumos.GUI.Windows;
+using Lumos.GUI.Actions;
+using Lumos.GUI.Windows.Monitoring;
+using Lumos.GUI.Windows.Plugin;
+using Lumos.GUI.GuiActions;
+using Lumos.GUI.Windows.Settings;
+using Lumos.Tests.GUIProject;
+using LumosLIB.GUI.Windows.ProjectExplorer;
+using RenviTix;
+using VisualHint.SmartPropertyGrid;
+using WeifenLuo.WinFormsUI.Docking;
+using PropertyGrid = VisualHint.SmartPropertyGrid.PropertyGrid;
+
+namespace Lumos.Tests.GUISettings
+{
+    /// <summary>
+    /// Does the settings, theme, layout, window, plug-in and monitoring jobs in the GUI's domain the way the
+    /// menus do them (GuiDriver.Click), and reads back what the windows show.
+    /// </summary>
+    public sealed class SettingsDriver : MarshalByRefObject
+    {
+        public override object InitializeLifetimeService() { return null; }
+
+        private static GuiDriver Gui => GuiDriver.Current;
+
+        internal static IEnumerable<Control> All(Control c)
+        {
+            return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+        }
+
+        internal static T WaitFor<T>(Func<T> f, int ms = 20000) where T : class
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(ms);
+            while (DateTime.UtcNow < end)
+            {
+                T t = f();
+                if (t != null)
+                    return t;
+                Thread.Sleep(100);
+            }
+            return null;
+        }
+
+        internal static T OpenForm<T>() where T : Form
+        {
+            return WaitFor(() => GuiDriver.RunOnGui(() => Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible)));
+        }
+
+        internal static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        internal static object Field(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
+        }
+
+        /// <summary>Runs <paramref name="a"/> on the GUI thread without waiting (a modal dialog may come up).</summary>
+        internal static void Post(Action a)
+        {
+            Gui.Main.BeginInvoke(a);
+        }
+
+        /// <summary>File -> New Project; a loaded project is closed without saving.</summary>
+        public void NewProject()
+        {
+            string before = Gui.ProjectID;
+            Gui.Click("ActNewProject");
+            Gui.Answer("No", 3000);
+            WaitFor(() => Gui.ProjectID != null && Gui.ProjectID != before ? "" : null);
+            Gui.Idle();
+        }
+
+        /// <summary>File -> Save Project As, into <paramref name="zip"/>.</summary>
+        public void SaveProjectAs(string zip)
+        {
+            Gui.Click("ActSaveProjectAs");
+            Gui.FillFileDialog(zip);
+            WaitFor(() => Gui.LocalProjectFilename == zip ? "" : null);
+            Gui.Idle();
+        }
+
+        #region Themes and the dock panel
+        /// <summary>The selected theme's name and the theme type of the main form's DockPanel.</summary>
+        public string Theme()
+        {
+            return GuiDriver.RunOnGui(() => ThemeManager.getInstance().SelectedTheme.Name + "|" + Gui.Main.DockPanel.Theme.GetType().Name);
+        }
+
+        /// <summary>The windows in the main form's DockPanel as "type:dock state", ordered.</summary>
+        public string[] DockedWindows()
+        {
+            return GuiDriver.RunOnGui(() => Gui.Main.DockPanel.Contents.Cast<DockContent>().Where(c => c.DockState != DockState.Hidden && c.DockState != DockState.Unknown)
+                .Select(c => c.GetType().Name + ":" + c.DockState).OrderBy(x => x).ToArray());
+        }
+        #endregion
+
+        #region Tool windows and layouts
+        private static BaseWindow Window(string type)
+        {
+            return WindowManager.getInstance().GuiWindows.First(w => w.GetType().Name == type);
+        }
+
+        /// <summary>Clicks the window's menu entry (ActShowWindow/&lt;id&gt;); its dock state afterwards.</summary>
+        public string ShowWindow(string type)
+        {
+            string id = GuiDriver.RunOnGui(() => Window(type).WindowID);
+            Gui.Click("ActShowWindow/" + id);
+            Gui.Idle();
+            return GuiDriver.RunOnGui(() => Window(type).DockState.ToString());
+        }
+
+        /// <summary>Closes the window as the close button of its pane does.</summary>
+        public string CloseWindow(string type)
+        {
+            return GuiDriver.RunOnGui(() =>
+            {
+                BaseWindow w = Window(type);
+                w.Activate();
+                w.Pane.CloseActiveContent();
+                return w.DockState.ToString();
+            });
+        }
+
+        /// <summary>Settings -> Layout -> Save Current Layout, named <paramref name="name"/> in the text input dialog.</summary>
+        public void SaveLayout(string name)
+        {
+            Gui.Click("ActSaveLayout");
+            TextInputForm input = OpenForm<TextInputForm>();
+            Post(() =>
+            {
+                input.InputText = name;
+                All(input).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+            });
+            // The dialog's modal loop answers Idle before the layout is added after it.
+            WaitFor(() => Layouts().Contains(name) ? "" : null, 5000);
+        }
+
+        /// <summary>The layouts the project explorer lists under its layout branch.</summary>
+        public string[] Layouts()
+        {
+            return GuiDriver.RunOnGui(() => ((IProjectExplorerItem)Field(WindowManager.getInstance(), "layoutBranch")).SubNodes.Select(n => n.DisplayName).ToArray());
+        }
+
+        public void Click(string action)
+        {
+            Gui.Click(action);
+            Gui.Idle();
+            Gui.Idle();
+        }
+        #endregion
+
+        #region Plug-ins, monitoring
+        /// <summary>Opens the window's menu entry without waiting (a modal window blocks the GUI thread's click).</summary>
+        private T OpenWindow<T>() where T : BaseWindow
+        {
+            string id = GuiDriver.RunOnGui(() => Window(typeof(T).Name).WindowID);
+            Gui.Click("ActShowWindow/" + id);
+            return WaitFor(() => GuiDriver.RunOnGui(() => WindowManager.getInstance().GuiWindows.OfType<T>().FirstOrDefault(w => w.Visible)));
+        }
+
+        /// <summary>Settings -> Plugin Management: its rows as "group/name=checked".</summary>
+        public string[] Plugins()
+        {
+            PluginManagerForm form = OpenWindow<PluginManagerForm>();
+            return GuiDriver.RunOnGui(() => ((ListView)Field(form, "listViewPlugins")).Items.Cast<ListViewItem>()
+                .Select(i => i.Group.Header + "/" + i.Text + "=" + i.Checked).ToArray());
+        }
+
+        /// <summary>Ticks or unticks the plug-in's box in the plug-in management window.</summary>
+        public void CheckPlugin(string name, bool check)
+        {
+            PluginManagerForm form = OpenWindow<PluginManagerForm>();
+            GuiDriver.RunOnGui(() => ((ListView)Field(form, "listViewPlugins")).Items.Cast<ListViewItem>().First(i => i.Text == name).Checked = check);
+        }
+
+        /// <summary>Settings -> Monitoring: the usage graphs it draws (its check boxes) once its timer has run.</summary>
+        public string[] MonitoringGraphs()
+        {
+            MonitoringForm form = OpenWindow<MonitoringForm>();
+            return WaitFor(() => GuiDriver.RunOnGui(() =>
+            {
+                var boxes = All(form).OfType<CheckBox>().Where(b => b.Checked).Select(b => b.Text).ToArray();
+                return boxes.Length > 0 ? boxes : null;
+            }));
+        }
+        #endregion
+
+        #region Project explorer
+        private static ProjectExplorerView Explorer => All(Gui.Main).OfType<ProjectExplorerView>().First();
+        private static MWTreeView Tree => (MWTreeView)Field(Explorer, "projectTree");
+
+        /// <summary>Texts of the explorer's tree nodes below the branch <paramref name="branch"/>.</summary>
+        public string[] Branch(string branch)
+        {
+            Gui.Idle();
+            return GuiDriver.RunOnGui(() => Tree.Nodes.Cast<TreeNode>().First(n => n.Text == branch).Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+        }
+
+        /// <summary>Selects the node <paramref name="path"/> ("branch" or "branch/node") in the explorer's tree as a click does.</summary>
+        public void Select(string path)
+        {
+            GuiDriver.RunOnGui(() =>
+            {
+                TreeNode node = null;
+                TreeNodeCollection nodes = Tree.Nodes;
+                foreach (string part in path.Split('/'))
+                    nodes = (node = nodes.Cast<TreeNode>().First(n => n.Text == part)).Nodes;
+                Tree.Focus();
+                Tree.ClearSelNodes();
+                Tree.SelectNode(node, true);
+                return true;
+            });
+            Thread.Sleep(300); // the explorer's selection timer refreshes its tool strip
+            Gui.Idle();
+        }
+
+        private static ListView List => (ListView)Field(Explorer, "listView");
+
+        /// <summary>Items of the explorer's list (what the selected tree node holds).</summary>
+        public string[] ListItems()
+        {
+            Thread.Sleep(300);
+            Gui.Idle();
+            return GuiDriver.RunOnGui(() => List.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+        }
+
+        /// <summary>Selects the explorer's list item as a click does and gives the list the focus.</summary>
+        public void SelectItem(string text)
+        {
+            GuiDriver.RunOnGui(() =>
+            {
+                List.Focus();
+                foreach (ListViewItem i in List.Items)
+                    i.Selected = i.Text == text;
+                return true;
+            });
+            Thread.Sleep(300);
+            Gui.Idle();
+        }
+
+        /// <summary>Clicks the entry of the explorer list's context menu; the GUI thread is not waited for (a question may come up).</summary>
+        public void Act(string actionID)
+        {
+            Post(() => GuiActionManager.getInstance().InvokeAliasClick(actionID, ProjectExplorerView.PE_LISTVIEW_CONTEXT_CONTAINER_ID));
+        }
+
+        /// <summary>Ends the label edit of the list's selected item with the typed <paramref name="label"/>, as the list does.</summary>
+        public bool EndListRename(string label)
+        {
+            Gui.Idle();
+            return GuiDriver.RunOnGui(() =>
+            {
+                ListViewItem item = List.SelectedItems.Cast<ListViewItem>().Single();
+                Call(List, "OnAfterLabelEdit", new LabelEditEventArgs(item.Index, label));
+                return true;
+            });
+        }
+
+        public bool Answer(string button) { return Gui.Answer(button, 3000); }
+
+        /// <summary>The actions the branch offers the explorer (its tool strip and context menu).</summary>
+        public string[] BranchActions(string branch)
+        {
+            return GuiDriver.RunOnGui(() => PEManager.getInstance().ExplorerBranches.First(b => b.DisplayName == branch).MenuItems.Select(m => m.ActionID).ToArray());
+        }
+
+        /// <summary>Whether the main menu holds the action (found by the way the menus click it).</summary>
+        public bool InMainMenu(string actionID, bool idStartsWith = false)
+        {
+            return GuiDriver.RunOnGui(() => GuiActionManager.getInstance().InvokeAliasClick(actionID, MainForm.MAIN_MENU_CONTAINER_ID, idStartsWith ? ESearchMode.STARTS_WITH : ESearchMode.EXACT));
+        }
+
+        public string Crashes => Gui.Crashes;
+        #endregion
+
+        #region Desk lamp
+        private static ToolStripSplitButton DeskLampButton()
+        {
+            return All(Gui.Main).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripSplitButton>())
+                .FirstOrDefault(i => i.Visible && (i.Tag as ActionItemMetadata)?.ActionID == "ActDeskLamp");
+        }
+
+        /// <summary>Waits for the tool strip's desk lamp button (shown once the lamp is found).</summary>
+        public bool WaitForDeskLamp()
+        {
+            return WaitFor(() => GuiDriver.RunOnGui(() => DeskLampButton() != null ? "" : null), 15000) != null;
+        }
+
+        /// <summary>Sets the button's brightness slider half way, then presses the button and releases it; the
+        /// slider's value and the lamp's brightness while pressed and after the release.</summary>
+        public int[] PressDeskLamp(string lampID)
+        {
+            var lamp = new DeskLamp.DeskLampInstance(false, lampID);
+            return GuiDriver.RunOnGui(() =>
+            {
+                var slider = (TrackBar)((ToolStripControlHost)DeskLampButton().DropDownItems[0]).Control;
+                int value = slider.Value = (slider.Minimum + slider.Maximum) / 2;
+                GuiActionManager.getInstance().InvokeAliasMouseDown("ActDeskLamp", MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, EMouseButtons.Left);
+                int pressed = lamp.Brightness;
+                GuiActionManager.getInstance().InvokeAliasMouseUp("ActDeskLamp", MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, EMouseButtons.Left);
+                return new[] { value, pressed, lamp.Brightness };
+            });
+        }
+        #endregion
+
+        #region Tool tips
+        /// <summary>Rests the mouse on the main tool strip's item <paramref name="text"/>: the title of the tip that comes up
+        /// (null if none); then moves the mouse off it: whether the tip is gone.</summary>
+        public string[] HoverMainStripItem(string text)
+        {
+            ToolStripItem item = GuiDriver.RunOnGui(() => All(Gui.Main).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).First(i => i.Visible && i.Text == text));
+            Func<Form> tipWindow = () => GuiDriver.RunOnGui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "TipWindow"));
+            GuiDriver.RunOnGui(() => Call(item, "OnMouseHover", EventArgs.Empty));
+            Form tip = WaitFor(tipWindow, 8000);
+            string title = tip == null ? null : GuiDriver.RunOnGui(() => ((Skybound.VisualTips.VisualTip)Field(tip, "_tip")).Title);
+            GuiDriver.RunOnGui(() => Call(item, "OnMouseLeave", EventArgs.Empty));
+            return new[] { title, (tipWindow() == null).ToString() };
+        }
+        #endregion
+
+        #region Settings window and property grid
+        /// <summary>Settings -> Settings: the pages the window lists, as "group/page".</summary>
+        public string[] OpenSettings()
+        {
+            Gui.Click("ActShowSettings");
+            SettingsView view = OpenForm<SettingsView>();
+            if (view == null)
+                return null;
+            return GuiDriver.RunOnGui(() => ((ListView)Field(view, "lstSettings")).Items.Cast<ListViewItem>().Select(i => i.Group.Header + "/" + i.Text).ToArray());
+        }
+
+        /// <summary>Double-clicks the page <paramref name="page"/> of group <paramref name="group"/>; the rows of its property dialog.</summary>
+        public string[] OpenPage(string group, string page)
+        {
+            SettingsView view = OpenForm<SettingsView>();
+            Post(() =>
+            {
+                ListView list = (ListView)Field(view, "lstSettings");
+                list.SelectedItems.Clear();
+                list.Items.Cast<ListViewItem>().First(i => i.Group.Header == group && i.Text == page).Selected = true;
+                Call(view, "lstSettings_DoubleClick", list, EventArgs.Empty);
+            });
+            ItemConfig dialog = OpenForm<ItemConfig>();
+            return dialog == null ? null : GuiDriver.RunOnGui(() => Rows(Grid(dialog)).Select(r => r.Key).ToArray());
+        }
+
+        private static PropertyGrid Grid(Control dialog)
+        {
+            return All(dialog).OfType<PropertyGrid>().First();
+        }
+
+        /// <summary>The rows the grid shows (depth-indented name=value) with their enumerators.</summary>
+        private static List<KeyValuePair<string, PropertyEnumerator>> Rows(PropertyGrid grid)
+        {
+            grid.ExpandAllProperties(true);
+            var rows = new List<KeyValuePair<string, PropertyEnumerator>>();
+            Rectangle r;
+            for (int y = 1; y < 5000; y = r.Bottom + 1)
+            {
+                PropertyEnumerator pe = grid.PropertyItemFromPoint(new Point(5, y), out r);
+                if (pe.Property == null || r.Height <= 0)
+                    break;
+                rows.Add(new KeyValuePair<string, PropertyEnumerator>(new string(' ', pe.Depth) + pe.Property.DisplayName + (pe.Property.Value != null ? "=" + pe.Property.Value.DisplayString : ""), pe));
+            }
+            return rows;
+        }
+
+        /// <summary>Types <paramref name="value"/> into the row <paramref name="property"/> of the open property dialog (Enter),
+        /// or picks it from the row's list, then presses OK.</summary>
+        public void EditAndCommit(string property, string value)
+        {
+            ItemConfig dialog = OpenForm<ItemConfig>();
+            // The grid lists its rows once the dialog is laid out.
+            WaitFor(() => GuiDriver.RunOnGui(() => Rows(Grid(dialog)).Any(r => r.Key.Trim().StartsWith(property + "=")) ? "" : null), 5000);
+            GuiDriver.RunOnGui(() =>
+            {
+                PropertyGrid grid = Grid(dialog);
+                PropertyEnumerator pe = Rows(grid).First(r => r.Key.Trim().StartsWith(property + "=")).Value;
+                Rectangle cell = grid.GetItemRect(pe);
+                Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, cell.Right - 20, cell.Y + cell.Height / 2, 0));
+                Control editor = grid.InPlaceControl;
+                if (editor is PropInPlaceList)
+                {
+                    ((PropInPlaceList)editor).RealtimeChange = true;
+                    ((PropInPlaceList)editor).SelectedIndex = ((PropInPlaceList)editor).Items.Cast<object>().Select(Convert.ToString).ToList().IndexOf(value);
+                }
+                else
+                {
+                    editor.Text = value;
+                    typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { new KeyEventArgs(Keys.Enter) });
+                }
+                return true;
+            });
+            Post(() => All(dialog).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick());
+            WaitFor(() => GuiDriver.RunOnGui(() => dialog.Visible ? null : ""));
+        }
+
+        public void CloseSettings()
+        {
+            SettingsView view = OpenForm<SettingsView>();
+            if (view != null)
+                Post(view.Close);
+            WaitFor(() => GuiDriver.RunOnGui(() => view == null || !view.Visible ? "" : null));
+        }
+
+        public string GuiSetting(string path)
+        {
+            return Lumos.GUI.Settings.SettingsManager.getInstance().getGuiSetting<string>(path, false);
+        }
+        #endregion
+    }
+}
