@@ -200,9 +200,8 @@ namespace Lumos.Kernel.StandIn
                     return server.SceneListManager;
                 case "/KernelMonitoringManager":
                     return server.MonitoringManager;
-                // The stand-in sends no DMX values.
                 case "/KernelMonitoringManager/DMXValuesPerSecond":
-                    return 0;
+                    return server.PluginManager.ValuesPerSecond;
                 case "/LogManager/Logs":
                     return server.LogEntries;
                 // No item lists and no power sources.

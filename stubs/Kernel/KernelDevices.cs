@@ -1214,6 +1214,7 @@ namespace Lumos.Kernel.StandIn
                         KernelDeviceProperty gp;
                         if (!properties.TryGetValue(p.Name, out gp))
                             properties[p.Name] = gp = new KernelDeviceProperty(state, this, p.Name, p.PropertyType, p.Gobos);
+                        gp.Representative = p;
                         list.Add(gp);
                     }
                 return list.AsReadOnly();
@@ -1346,8 +1347,11 @@ namespace Lumos.Kernel.StandIn
         public string Name { get; private set; }
         public string DisplayName { get { return Name; } }
         public EPropertyType PropertyType { get; private set; }
-        public IGUIDevice ParentGUIDevice { get { return owner as IGUIDevice; } }
-        public IGUIDeviceBeam ParentGUIBeam { get { return owner is KernelDevice ? ((KernelDevice)owner).GUIBeams[0] : null; } }
+        /// <summary>Of a group's property: the property of the first device that has it (its device and beam stand for the group's).</summary>
+        internal KernelDeviceProperty Representative { get; set; }
+
+        public IGUIDevice ParentGUIDevice { get { return owner as IGUIDevice ?? Representative?.ParentGUIDevice; } }
+        public IGUIDeviceBeam ParentGUIBeam { get { return owner is KernelDevice ? ((KernelDevice)owner).GUIBeams[0] : Representative?.ParentGUIBeam; } }
         public ReadOnlyCollection<IGUIDeviceSubProperty> GUISubProperties { get { return new List<IGUIDeviceSubProperty>().AsReadOnly(); } }
         public bool IsGlobal { get { return false; } }
         public HALDevicePropertyMetadata HALMetadata { get { return new HALDevicePropertyMetadata(); } }

@@ -528,6 +528,23 @@ namespace Lumos.Kernel.StandIn
             });
         }
 
+        /// <summary>When values were sent, and how many (the last second's: lookup "/KernelMonitoringManager/DMXValuesPerSecond").</summary>
+        private readonly Queue<KeyValuePair<DateTime, int>> sentValues = new Queue<KeyValuePair<DateTime, int>>();
+
+        /// <summary>The number of DMX values sent to the interfaces in the last second.</summary>
+        public int ValuesPerSecond
+        {
+            get
+            {
+                lock (sentValues)
+                {
+                    while (sentValues.Count > 0 && sentValues.Peek().Key < DateTime.UtcNow.AddSeconds(-1))
+                        sentValues.Dequeue();
+                    return sentValues.Sum(c => c.Value);
+                }
+            }
+        }
+
         /// <summary>Sends the universes patched to the enabled output ports (of one interface, or of every one that outputs a changed address).</summary>
         private void SendFrames(UsedInterface only, int[] changed = null)
         {
@@ -555,6 +572,8 @@ namespace Lumos.Kernel.StandIn
                             Array.Copy(outUniverse, start, frame, 0, Math.Max(0, Math.Min(UNIVERSE_SIZE, outUniverse.Length - start)));
                         itf.SendDMX(port.Key, 0, frame);
                         itf.PortComplete(port.Key);
+                        lock (sentValues)
+                            sentValues.Enqueue(new KeyValuePair<DateTime, int>(DateTime.UtcNow, frame.Length));
                         sent = true;
                     }
                     if (sent)

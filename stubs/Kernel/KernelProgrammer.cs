@@ -455,9 +455,8 @@ namespace Lumos.Kernel.StandIn
         }
     }
 
-    /// <summary>A programmer value as the GUI reads it (a copy of the entry when it was read).</summary>
-    [Serializable]
-    public sealed class KernelPropertyValue : IGUIPropertyValue
+    /// <summary>A programmer value as the GUI reads it (a copy of the entry when it was read; the GUI holds a reference, as it can't load this assembly).</summary>
+    public sealed class KernelPropertyValue : MarshalByRefObject, IGUIPropertyValue
     {
         public KernelPropertyValue(object value, IGUIPropertyType type, EPropertyValueGroupHandling groupHandling, int groupSize)
         {

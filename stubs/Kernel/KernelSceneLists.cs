@@ -2,7 +2,8 @@
 // scene lists (cue lists, lookups "/SceneListManager/SceneLists" and "/SceneList/<id>[/Scene/<sceneId>]"), their
 // scenes (cues) and the scene list groups ("/SceneListManager/SceneListGroups", "/SceneListGroup/<id>"); the
 // commands that create, copy, delete, edit and run them; the (empty) scene trigger expressions. A cue takes the
-// entries of the programmer it is stored from. A running list steps through its cues by their delay and fade
+// entries of the programmer it is stored from; Update (updateOriginOfSceneInProgrammer) writes the programmer's
+// values into the current cue of each playing list that holds them. A running list steps through its cues by their delay and fade
 // times on a timer and reports state, current cue and progress; it drives no output.
 using System;
 using System.Collections.Generic;
@@ -68,6 +69,14 @@ namespace Lumos.Kernel.StandIn
             AddStore("mergeProgrammerSceneAt", (l, i, e) => l.Edit(i, c => Merge(c, e, true)));
             AddStore("appendProgrammerSceneAt", (l, i, e) => l.Edit(i, c => Merge(c, e, false)));
             AddStore("subtractProgrammerSceneAt", (l, i, e) => l.Edit(i, c => c.Where(x => !e.Any(y => SameTarget(x, y))).ToList()));
+            // Update: the current cue of each playing list takes the programmer's values of what it holds itself
+            AddCommand("updateOriginOfSceneInProgrammer", true, Params("sessionName", typeof(string), "merge", typeof(bool), "predicate", typeof(ProgrammerFilterPredicate)), (s, p) =>
+            {
+                List<IGUISceneEntry> programmer = ProgrammerEntries(Arg<string>(p, 0), p.Length > 2 ? p[2] as ProgrammerFilterPredicate : null);
+                foreach (KernelSceneList l in ProgrammerOrigins(programmer))
+                    l.Edit(l.Index, c => Merge(c, programmer.Where(y => c.Any(x => SameTarget(x, y))).ToList(), true));
+                return null;
+            });
             AddCommand("addSumScene", true, Params("sessionName", typeof(string), "id", typeof(string)),
                 (s, p) => { CueLists().List(Arg<string>(p, 1)).AddSum(false); return null; });
             AddCommand("addPSumScene", true, Params("sessionName", typeof(string), "id", typeof(string)),
@@ -136,6 +145,21 @@ namespace Lumos.Kernel.StandIn
                 var devices = e.GUIDeviceGroup == null ? new string[] { null } : e.GUIDeviceGroup.GUIDevices.Select(d => d.ID).ToArray();
                 return devices.Any(d => filter.Matches(d, property));
             }).ToList();
+        }
+
+        /// <summary>The playing lists whose current cue holds a value of the programmer's (where those values come from).</summary>
+        private List<KernelSceneList> ProgrammerOrigins(List<IGUISceneEntry> programmer)
+        {
+            if (server.ProjectManager.CurrentProject == null)
+                return new List<KernelSceneList>();
+            return CueLists().Lists.Where(l => l.State == ESceneListState.PLAYING && l.Index >= 0 && l.Index < l.Scenes.Length
+                && l.Scenes[l.Index].Entries.Any(x => programmer.Any(y => SameTarget(x, y)))).ToList();
+        }
+
+        /// <summary>IGUISession.ProgrammerSourceUpdatePossible: a playing cue holds a value of the session's programmer.</summary>
+        internal bool ProgrammerSourceUpdatePossible(string sessionName)
+        {
+            return ProgrammerOrigins(ProgrammerEntries(sessionName, null)).Count > 0;
         }
 
         private static bool SameTarget(IGUISceneEntry a, IGUISceneEntry b)

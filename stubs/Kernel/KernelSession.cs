@@ -89,10 +89,10 @@ namespace Lumos.Kernel.StandIn
 
         public string HighlightedFQN { set; private get; }
 
-        /// <summary>The stand-in keeps no programmer source, so there is nothing to update.</summary>
+        /// <summary>A playing cue holds a value of this session's programmer (see KernelSceneLists.cs).</summary>
         public bool ProgrammerSourceUpdatePossible
         {
-            get { return false; }
+            get { return server.Commands.ProgrammerSourceUpdatePossible(Name); }
         }
 
         public void WriteMessageToConsole(string message)

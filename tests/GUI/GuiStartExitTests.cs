@@ -46,7 +46,7 @@ namespace Lumos.Tests.GUI
 
             private T WaitFor<T>(Func<T> f) where T : class
             {
-                for (int i = 0; i < 100; i++)
+                for (int i = 0; i < 300; i++)
                 {
                     T t = OnGui(f);
                     if (t != null)

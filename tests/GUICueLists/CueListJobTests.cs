@@ -36,15 +36,10 @@ namespace Lumos.Tests.GUICueLists
 
         private void NewProject()
         {
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            Gui.Answer("No", 10000);
-            for (int i = 0; i < 100 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
-                Thread.Sleep(100);
-            Gui.Idle();
+            Assert.True(Gui.NewProject());
         }
 
-        private static T Wait<T>(Func<T> f, Func<T, bool> done, int ms = 10000)
+        private static T Wait<T>(Func<T> f, Func<T, bool> done, int ms = 30000)
         {
             T t = f();
             for (DateTime end = DateTime.UtcNow.AddMilliseconds(ms); !done(t) && DateTime.UtcNow < end; t = f())
@@ -78,10 +73,7 @@ namespace Lumos.Tests.GUICueLists
         private void SaveAndLoad()
         {
             string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
-            Gui.Click("ActSaveProjectAs");
-            Assert.True(Gui.FillFileDialog(zip));
-            Wait(() => Gui.LocalProjectFilename, zip);
-            Thread.Sleep(500);
+            Assert.True(Gui.SaveProjectAs(zip));
             NewProject();
             Assert.True(Gui.LoadProject(zip));
             Gui.Idle();

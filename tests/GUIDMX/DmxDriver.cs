@@ -64,12 +64,7 @@ namespace Lumos.Tests.GUIDMX
         /// <summary>File -> New Project; a loaded project is closed without saving.</summary>
         public void NewProject()
         {
-            var pm = Lumos.GUI.Project.ProjectManager.getInstance();
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            Gui.Answer("No", 3000);
-            WaitFor(() => pm.IsProjectLoaded && Gui.ProjectID != before ? "" : null);
-            Gui.Idle();
+            Gui.NewProject();
         }
 
         /// <summary>Opens a window from its menu entry (ActShowWindow/&lt;id&gt;).</summary>
@@ -195,6 +190,13 @@ namespace Lumos.Tests.GUIDMX
                 Field<TrackBar>(Overview, "dmxValueScrollBar").Value = value;
                 return true;
             });
+        }
+
+        /// <summary>What the main menu's "DMX Values per Second" bar shows now (its value function, in % of the maximum setting).</summary>
+        public int ValuesPerSecondBar()
+        {
+            var actions = ((Lumos.GUI.GuiActions.IActionProvider)Lumos.GUI.Monitoring.GuiMonitoringManager.getInstance()).Actions;
+            return GuiDriver.RunOnGui(() => actions.First(a => a.ActionID == "ActDMXProgress").DisplayValueFunction());
         }
 
         /// <summary>The values the matrix shows for the channels, as the selected number format writes them.</summary>

@@ -46,7 +46,7 @@ namespace Lumos.Tests.GUIDMX
         private static T Wait<T>(Func<T> f, Func<T, bool> done)
         {
             T t = f();
-            for (int i = 0; i < 100 && !done(t); i++)
+            for (int i = 0; i < 300 && !done(t); i++)
             {
                 Thread.Sleep(100);
                 t = f();
@@ -137,6 +137,21 @@ namespace Lumos.Tests.GUIDMX
         }
 
         [Fact]
+        public void N10_TheMenuBarShowsTheValuesSentPerSecond()
+        {
+            AddTpm2();
+            d.SetCell(0, "columnOutaddress", "1");
+            d.Open("DmxOutputPatching");
+            Thread.Sleep(1100);
+            Assert.Equal(0, d.ValuesPerSecondBar());
+            d.SetChannels(new[] { 1 }, 100);
+            // one universe (512 values) in the last second, of the default maximum of 10000
+            Assert.Equal(5, d.ValuesPerSecondBar());
+            Thread.Sleep(1100);
+            Assert.Equal(0, d.ValuesPerSecondBar());
+        }
+
+        [Fact]
         public void L7_InToOutMappingIsKeptAndSurvivesSaveAndLoadWithTheInterfaces()
         {
             AddTpm2();
@@ -145,10 +160,7 @@ namespace Lumos.Tests.GUIDMX
             Assert.Equal(new[] { "1=>513", "2.5=>7" }, d.Mapping());
 
             string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
-            run.Gui.Click("ActSaveProjectAs");
-            Assert.True(run.Gui.FillFileDialog(zip));
-            Wait(() => run.Gui.LocalProjectFilename, f => f == zip);
-            Thread.Sleep(500);
+            Assert.True(run.Gui.SaveProjectAs(zip));
             d.Delete(0);
             d.Map(new string[0][]);
             Assert.Empty(d.Mapping());

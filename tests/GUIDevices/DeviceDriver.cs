@@ -128,6 +128,47 @@ namespace Lumos.Tests.GUIDevices
             return GuiDriver.RunOnGui(() => d.CreatedDevicesAndGroups.ToArray());
         }
 
+        /// <summary>In the open Add Device dialog: DDF Library (once it found the library), search, select all found, Download, Close; the library's status line.</summary>
+        public string DownloadFromLibrary(string search)
+        {
+            var d = Dialog<NewDevice2>();
+            // the dialog asks every 5 s whether the library can be reached
+            WaitFor(() => GuiDriver.RunOnGui(() => Field<Button>(d, "buttonDdfLib").Enabled ? "" : null), 15000);
+            GuiDriver.RunOnGui(() => { d.BeginInvoke(new Action(() => Field<Button>(d, "buttonDdfLib").PerformClick())); return true; });
+            var lib = Dialog<DDFLibSearchForm>();
+            return GuiDriver.RunOnGui(() =>
+            {
+                Field<TextBox>(lib, "tbSearch").Text = search;
+                Field<Button>(lib, "bSearch").PerformClick();
+                foreach (ListViewItem i in Field<ListView>(lib, "lvDevices").Items)
+                    i.Selected = true;
+                Field<Button>(lib, "bDownload").PerformClick();
+                string status = Field<Label>(lib, "lStatus").Text;
+                lib.Close();
+                return status;
+            });
+        }
+
+        /// <summary>In the open Add Device dialog: right-clicks the DDF of the "All" tree and presses Add to / Remove from Favorites.</summary>
+        public bool Favourite(string model, bool add)
+        {
+            var d = Dialog<NewDevice2>();
+            return GuiDriver.RunOnGui(() =>
+            {
+                var tree = Field<TreeView>(d, "newDevicesTree");
+                TreeNode node = Traverse(tree.Nodes).First(n => n.FullPath.StartsWith("All\\") && ((DeviceMetadata)n.GetType().GetProperty("MetaData")?.GetValue(n))?.XmlFile != null
+                    && ((DeviceMetadata)n.GetType().GetProperty("MetaData").GetValue(n)).Model == model);
+                node.EnsureVisible();
+                var at = new System.Drawing.Point(node.Bounds.X + 2, node.Bounds.Y + node.Bounds.Height / 2);
+                d.GetType().GetMethod("newDevicesTree_MouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(d, new object[] { tree, new MouseEventArgs(MouseButtons.Right, 1, at.X, at.Y, 0) });
+                ToolStripMenuItem item = Field<ToolStripMenuItem>(d, add ? "addToFavoritesLumosToolStripMenuItem" : "removeFromFavoritesLumosToolStripMenuItem");
+                if (!item.Enabled)
+                    return false;
+                item.PerformClick();
+                return true;
+            });
+        }
+
         public void CloseDialog<T>() where T : Form
         {
             var d = Dialog<T>();

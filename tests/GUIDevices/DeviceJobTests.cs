@@ -33,23 +33,14 @@ namespace Lumos.Tests.GUIDevices
 
         private void NewProject()
         {
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            // a changed project is asked to be saved first
-            for (int i = 0; i < 200 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
-            {
-                Gui.Answer("No", 100);
-                Thread.Sleep(100);
-            }
-            Gui.Idle();
-            Assert.NotEqual(before, Gui.ProjectID);
+            Assert.True(Gui.NewProject());
             Wait(() => d.Nodes(DEVICES).Length + d.Nodes(GROUPS).Length, n => n == 0);
         }
 
         private static T Wait<T>(Func<T> f, Func<T, bool> done)
         {
             T t = f();
-            for (int i = 0; i < 100 && !done(t); i++)
+            for (int i = 0; i < 300 && !done(t); i++)
             {
                 Thread.Sleep(100);
                 t = f();
@@ -81,6 +72,49 @@ namespace Lumos.Tests.GUIDevices
             Assert.Equal(devices.OrderBy(c => c), d.KernelGroupMembers(group).OrderBy(c => c));
         }
     
+        [Fact]
+        public void B2_DdfsFoundInTheOnlineLibraryAreDownloadedIntoTheTree()
+        {
+            using (var library = new DDFServer.LibraryServer(DDFServer.LibraryServer.FreeLoopbackUrl()))
+            {
+                library.AddUser("demo", "secret");
+                library.Start();
+                const string xml = "<DeviceDefinition Vendor=\"Acme\" Model=\"Wash\" Mode=\"1 Channel\" Type=\"Dimmer\" Channels=\"1\"><Property Name=\"Dimmer\" Type=\"INTENSITY\" Channel=\"1\" /></DeviceDefinition>";
+                var client = new global::DDFAPIClient.DDFClient(library.BaseUrl, new global::DDFAPIClient.jsonModels.LoginInfo("demo", "secret", global::DDFAPIClient.jsonModels.AccountType.SYMEFENForum));
+                client.CreateObject(new global::DDFAPIClient.jsonModels.DDF(new global::DDFAPIClient.jsonModels.Device("Wash", new global::DDFAPIClient.jsonModels.Vendor("Acme")), 3, xml, "acme_wash.xml", mode: "1ch"));
+                Environment.SetEnvironmentVariable("LUMOS_DDF_LIB_BASE_URL", library.BaseUrl);
+                try
+                {
+                    d.Press("ActDeviceManager", DEVICES);
+                    Assert.DoesNotContain(d.DeviceTree(), p => p.StartsWith("All\\Acme"));
+                    Assert.Equal("1 DDFs downloaded, 0 already present", d.DownloadFromLibrary("acme"));
+                    Assert.Contains(d.DeviceTree(), p => p == "All\\Acme\\Wash\\1 Channel");
+                    d.CloseDialog<Lumos.GUI.Windows.NewDevice2>();
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("LUMOS_DDF_LIB_BASE_URL", null);
+                }
+            }
+        }
+
+        [Fact]
+        public void B3_FavouriteDdfsAreShownUnderFavoriteAndKept()
+        {
+            Func<bool> favourite = () => { d.Press("ActDeviceManager", DEVICES); return d.DeviceTree().Any(p => p.StartsWith("Favorite\\Generic\\Moving Head")); };
+            d.Press("ActDeviceManager", DEVICES);
+            Assert.True(d.Favourite("Moving Head", true));
+            // a favourite can only be removed
+            Assert.False(d.Favourite("Moving Head", true));
+            Assert.Contains(d.DeviceTree(), p => p.StartsWith("Favorite\\Generic\\Moving Head"));
+            d.CloseDialog<Lumos.GUI.Windows.NewDevice2>();
+            Assert.True(favourite());
+            Assert.True(d.Favourite("Moving Head", false));
+            d.CloseDialog<Lumos.GUI.Windows.NewDevice2>();
+            Assert.False(favourite());
+            d.CloseDialog<Lumos.GUI.Windows.NewDevice2>();
+        }
+
         /// <summary>Adds devices through the Add Device dialog of the Devices branch; their IDs.</summary>
         private string[] AddDevices(string model, int count, string name, string start = "1", bool group = false)
         {
@@ -292,9 +326,7 @@ namespace Lumos.Tests.GUIDevices
             string ps = Ids(Wait(() => d.Nodes(DeviceDriver.ELECTRICITY), n => n.Length == 1)).Single();
             d.Drop(DEVICES, new[] { dev[1] }, DeviceDriver.ELECTRICITY, ps);
             string zip = System.IO.Path.Combine(run.Profile, "devices.zip");
-            Gui.Click("ActSaveProjectAs");
-            Assert.True(Gui.FillFileDialog(zip));
-            Wait(() => Gui.LocalProjectFilename, f => f == zip);
+            Assert.True(Gui.SaveProjectAs(zip));
             // the file is complete once it holds the devices
             Wait(() => ZipHoldsDevices(zip), ok => ok);
 

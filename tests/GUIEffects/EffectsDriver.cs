@@ -96,20 +96,17 @@ namespace Lumos.Tests.GUIEffects
             return it;
         }
 
-        /// <summary>
-        /// Clicks the property in the menu the double-click on the item brings up (built here as the double-click
-        /// handler builds it: the item's attachable and the selected group in the menu's tag, the property in the entry's).
-        /// </summary>
+        /// <summary>Double-clicks the item and clicks the property in the menu that comes up.</summary>
         public void ApplyToProperty(string tab, string item, string property)
         {
             OnGui(() =>
             {
-                var meta = (AttachableMetadata)Lists[tab].Items.Cast<ListViewItem>().First(i => i.Text == item).Tag;
-                var group = ConnectionManager.getInstance().GuiSession.SelectedDeviceGroup;
+                ListViewItem it = Select(tab, item);
+                Call(View, "attachableListView_MouseDoubleClick", Lists[tab], new MouseEventArgs(MouseButtons.Left, 2, it.Bounds.X + 1, it.Bounds.Y + 1, 0));
                 var menu = (ContextMenuStrip)Field(View, "cmsProperties");
-                menu.Tag = global::LumosLIB.Tools.Pair.Create(meta, group.ID);
-                var entry = new ToolStripMenuItem(property) { Tag = group.GUIProperties.First(p => p.Name == property) };
-                Call(View, "handleCmsPropertiesEvent", entry, EventArgs.Empty);
+                ToolStripItem entry = menu.Items.Cast<ToolStripItem>().First(i => i.Text == property);
+                menu.Close();
+                entry.PerformClick();
                 return true;
             });
         }

@@ -29,12 +29,7 @@ namespace Lumos.Tests.GUIEffects
 
         private void NewProject()
         {
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            Gui.Answer("No", 3000);
-            for (int i = 0; i < 100 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
-                Thread.Sleep(100);
-            Gui.Idle();
+            Assert.True(Gui.NewProject());
         }
 
         [Fact]
@@ -61,10 +56,7 @@ namespace Lumos.Tests.GUIEffects
             Assert.Equal(new[] { 0.375, 0.625, 1000 }, new[] { curve[0], curve[1], curve[2] }, new Rounded());
 
             string zip = Path.Combine(run.Profile, "effects.zip");
-            Gui.Click("ActSaveProjectAs");
-            Assert.True(Gui.FillFileDialog(zip));
-            for (int i = 0; i < 100 && Gui.LocalProjectFilename != zip; i++)
-                Thread.Sleep(100);
+            Assert.True(Gui.SaveProjectAs(zip));
             NewProject();
             Assert.Equal(new[] { "Effect: Rectangle, Sine", "Saved: " }, fx.ShowAttachables());
             Assert.True(Gui.LoadProject(zip));

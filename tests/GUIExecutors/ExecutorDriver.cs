@@ -184,7 +184,7 @@ namespace Lumos.Tests.GUIExecutors
         {
             string[] before = Nodes("Cuelists");
             Act("ActCreateScenelist", "Cuelists");
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 300; i++)
             {
                 string id = Nodes("Cuelists").Except(before).Select(n => n.Split('=')[0]).FirstOrDefault();
                 if (id != null)

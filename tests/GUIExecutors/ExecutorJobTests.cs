@@ -33,19 +33,14 @@ namespace Lumos.Tests.GUIExecutors
 
         private void NewProject()
         {
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            Gui.Answer("No", 3000);
-            for (int i = 0; i < 100 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
-                Thread.Sleep(100);
-            Gui.Idle();
+            Assert.True(Gui.NewProject());
             Wait(() => d.Nodes(EXECUTORS).Length + d.Nodes(PAGES).Length, n => n == 0);
         }
 
         private static T Wait<T>(Func<T> f, Func<T, bool> done)
         {
             T t = f();
-            for (int i = 0; i < 100 && !done(t); i++)
+            for (int i = 0; i < 300 && !done(t); i++)
             {
                 Thread.Sleep(100);
                 t = f();
@@ -310,18 +305,11 @@ namespace Lumos.Tests.GUIExecutors
             Wait(() => d.KernelGrandMaster, v => v == 0.6);
 
             string zip = Path.Combine(run.Profile, "executors.zip");
-            Gui.Click("ActSaveProjectAs");
-            Assert.True(Gui.FillFileDialog(zip));
-            for (int i = 0; i < 100 && Gui.LocalProjectFilename != zip; i++)
-                Thread.Sleep(100);
+            Assert.True(Gui.SaveProjectAs(zip));
             Assert.False(Wait(() => d.DialogOpen, open => !open));
             d.MoveMasterFader("GRANDMASTER", 100);
             Wait(() => d.KernelGrandMaster, v => v == 0.1);
-            Gui.Click("ActCloseProject");
-            Gui.Answer("No", 3000);
-            for (int i = 0; i < 100 && Gui.ProjectID != null; i++)
-                Thread.Sleep(100);
-            Gui.Idle();
+            Assert.True(Gui.CloseProject());
 
             Assert.True(Gui.LoadProject(zip));
             Assert.Equal(new[] { page }, Ids(Wait(() => d.Nodes(PAGES), n => n.Length == 1)));

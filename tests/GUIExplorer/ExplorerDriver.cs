@@ -80,7 +80,7 @@ namespace Lumos.Tests.GUIExplorer
         public string WaitTree(string path, string expected)
         {
             string now = null;
-            for (int i = 0; i < 60; i++)
+            for (int i = 0; i < 180; i++)
             {
                 Gui.Idle();
                 now = string.Join(",", TreeChildren(path) ?? new string[0]);

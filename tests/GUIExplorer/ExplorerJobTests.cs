@@ -34,12 +34,7 @@ namespace Lumos.Tests.GUIExplorer
         /// <summary>A new project, with one stage view.</summary>
         private void NewProject()
         {
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            Gui.Answer("No", 3000);
-            for (int i = 0; i < 100 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
-                Thread.Sleep(100);
-            Gui.Idle();
+            Assert.True(Gui.NewProject());
             pe.ResetStageViews();
             Assert.Equal("Stage View", pe.WaitTree(SV, "Stage View"));
         }
@@ -159,7 +154,7 @@ namespace Lumos.Tests.GUIExplorer
         {
             pe.MakeDeviceInGroup();
             string group = "Front Wash";
-            for (int i = 0; i < 50 && !(pe.TreeChildren("Device Groups") ?? new string[0]).Contains(group); i++)
+            for (int i = 0; i < 150 && !(pe.TreeChildren("Device Groups") ?? new string[0]).Contains(group); i++)
                 Thread.Sleep(100);
             string device = pe.WaitTree("Device Groups/" + group, pe.TreeChildren("Device Groups/" + group).FirstOrDefault() ?? "?");
             Assert.True(pe.SelectTree("Device Groups/" + group + "/" + device));

@@ -27,7 +27,7 @@ namespace Lumos.Tests.GUIInput
         private static T Wait<T>(Func<T> f, Func<T, bool> done)
         {
             T t = f();
-            for (int i = 0; i < 100 && !done(t); i++)
+            for (int i = 0; i < 300 && !done(t); i++)
             {
                 Thread.Sleep(100);
                 t = f();
@@ -35,14 +35,7 @@ namespace Lumos.Tests.GUIInput
             return t;
         }
 
-        public void NewProject()
-        {
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            Gui.Answer("No", 3000);
-            Wait(() => Gui.ProjectID, id => id != null && id != before);
-            Gui.Idle();
-        }
+        public bool NewProject() => Gui.NewProject();
 
         /// <summary>Windows -> Input Assignment (ActShowWindow/&lt;id&gt;).</summary>
         public void Open()

@@ -30,7 +30,7 @@ namespace Lumos.Tests.GUIInput
         {
             run = host.Run;
             d = host.Driver;
-            d.NewProject();
+            Assert.True(d.NewProject());
         }
 
         [Fact]
@@ -60,12 +60,8 @@ namespace Lumos.Tests.GUIInput
             Assert.Equal(2, d.WaitRows(2));
 
             string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
-            run.Gui.Click("ActSaveProjectAs");
-            Assert.True(run.Gui.FillFileDialog(zip), d.Forms() + string.Join("\n", System.Linq.Enumerable.Where(Directory.GetFiles(run.Profile, "*", SearchOption.AllDirectories), f => f.Contains("Logs")).SelectMany(f => System.Linq.Enumerable.Where(File.ReadAllLines(f), l => l.Contains("ERROR") || l.Contains("Exception")))));
-            for (int i = 0; i < 100 && run.Gui.LocalProjectFilename != zip; i++)
-                Thread.Sleep(100);
-            Thread.Sleep(500);
-            d.NewProject();
+            Assert.True(run.Gui.SaveProjectAs(zip), d.Forms());
+            Assert.True(d.NewProject());
             Assert.Empty(d.WaitTabs(0));
             Assert.True(run.Gui.LoadProject(zip));
             run.Gui.Idle();

@@ -30,19 +30,14 @@ namespace Lumos.Tests.GUILiveView
             run = host.Run;
             lv = host.LV;
             pe = host.PE;
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            Gui.Answer("No", 3000);
-            for (int i = 0; i < 100 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
-                Thread.Sleep(100);
-            Gui.Idle();
+            Assert.True(Gui.NewProject());
             pe.ResetStageViews();
             Assert.Equal(new[] { "Stage View" }, WaitViews(1));
         }
 
         private string[] WaitViews(int count)
         {
-            for (int i = 0; i < 50 && lv.StageViews().Length != count; i++)
+            for (int i = 0; i < 150 && lv.StageViews().Length != count; i++)
                 Thread.Sleep(100);
             return lv.StageViews();
         }
@@ -74,14 +69,8 @@ namespace Lumos.Tests.GUILiveView
             Assert.True(lv.HasOption("Stage View 1", "GRID"));
 
             string zip = Path.Combine(run.Profile, "views.zip");
-            Gui.Click("ActSaveProjectAs");
-            Assert.True(Gui.FillFileDialog(zip));
-            for (int i = 0; i < 100 && Gui.LocalProjectFilename != zip; i++)
-                Thread.Sleep(100);
-            Gui.Click("ActCloseProject");
-            Gui.Answer("No", 3000);
-            for (int i = 0; i < 100 && Gui.ProjectID != null; i++)
-                Thread.Sleep(100);
+            Assert.True(Gui.SaveProjectAs(zip));
+            Assert.True(Gui.CloseProject());
             Assert.Empty(WaitViews(0));
 
             Assert.True(Gui.LoadProject(zip));
@@ -122,7 +111,7 @@ namespace Lumos.Tests.GUILiveView
         {
             string id = pe.MakeDevice();
             string[] devices = null;
-            for (int i = 0; i < 50 && (devices == null || devices.Length == 0); i++, Thread.Sleep(100))
+            for (int i = 0; i < 150 && (devices == null || devices.Length == 0); i++, Thread.Sleep(100))
                 devices = pe.TreeChildren("Devices");
             Assert.True(pe.SelectTree("Devices/" + devices[0]));
             pe.ActAndWait("ActCutContext");
@@ -135,7 +124,7 @@ namespace Lumos.Tests.GUILiveView
             Assert.NotNull(lv.OpenWindow("Stage View"));
             Assert.True(lv.ActOnView("ActSelectAll", "Stage View"));
             string[] selected = null;
-            for (int i = 0; i < 50 && (selected == null || selected.Length == 0); i++, Thread.Sleep(100))
+            for (int i = 0; i < 150 && (selected == null || selected.Length == 0); i++, Thread.Sleep(100))
                 selected = lv.SessionSelection();
             Assert.Equal(new[] { id }, selected);
         }

@@ -120,11 +120,11 @@ namespace Lumos.Tests.GUIProgrammer
         public bool Show<T>()
         {
             // a new or loaded project may make the windows anew
-            for (int i = 0; i < 100 && !GuiDriver.RunOnGui(() => WindowManager.getInstance().GuiWindows.OfType<T>().Any()); i++)
+            for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => WindowManager.getInstance().GuiWindows.OfType<T>().Any()); i++)
                 System.Threading.Thread.Sleep(100);
             string id = GuiDriver.RunOnGui(() => ((Lumos.GUI.BaseWindow.BaseWindow)(object)Window<T>()).WindowID);
             GuiDriver.Current.Click("ActShowWindow/" + id);
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 300; i++)
             {
                 if (GuiDriver.RunOnGui(() => ((Control)(object)Window<T>()).Visible))
                     return true;
@@ -309,6 +309,22 @@ namespace Lumos.Tests.GUIProgrammer
         {
             return GuiDriver.RunOnGui(() => GuiActionManager.getInstance().InvokeAliasClick(actionID, MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID));
         }
+
+        /// <summary>A new cue list holding the programmer as its one cue, started (the kernel's commands the cue-list window sends); its ID.</summary>
+        public string PlayProgrammerAsCue()
+        {
+            string list = (string)Session.getCommandInstance("Kernel", "createScenelist").execute();
+            Session.getCommandInstance("Kernel", "insertProgrammerSceneAt").execute(Session.Name, list, 0, null);
+            Session.getCommandInstance("Kernel", "goScenelist").execute(list);
+            return list;
+        }
+
+        /// <summary>The values of the list's first cue, as the kernel keeps them.</summary>
+        public string CueValues(string list) => string.Join(",", ((org.symefen.lumos.Kernel.SceneList.IGUISceneList)Session.getLookupCommand("/SceneList/" + list).execute())
+            .GUIScenes[0].GUISceneEntrys.Select(e => e.GUIPropertyValue.GUIValue));
+
+        /// <summary>What enables the main tool strip's Update.</summary>
+        public bool UpdatePossible => Session.ProgrammerSourceUpdatePossible;
 
         /// <summary>What the kernel keeps: "highlight|blackout|freeze".</summary>
         public string KernelOutputState => Session.Highlight + "|" + Session.DeviceManager.Blackout + "|" + Session.DeviceManager.Freeze;

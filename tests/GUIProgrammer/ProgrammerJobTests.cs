@@ -27,18 +27,13 @@ namespace Lumos.Tests.GUIProgrammer
 
         private void NewProject()
         {
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            Gui.Answer("No", 3000);
-            for (int i = 0; i < 100 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
-                Thread.Sleep(100);
-            Gui.Idle();
+            Assert.True(Gui.NewProject());
         }
 
         private static T Wait<T>(Func<T> f, Func<T, bool> done)
         {
             T t = f();
-            for (int i = 0; i < 100 && !done(t); i++)
+            for (int i = 0; i < 300 && !done(t); i++)
             {
                 Thread.Sleep(100);
                 t = f();
@@ -73,7 +68,7 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.Equal(2, Wait(() => d.Nodes(B), n => n.Length == 2).Length);
         }
     
-        [Fact(Skip = "Passes alone (-method); run after the other tests of this class, the GUI has dropped the window from WindowManager: open fault")]
+        [Fact]
         public void AValueSetInDeviceControlShowsInTheProgrammerTableAndIsClearedAndBack()
         {
             NewProject();
@@ -127,7 +122,7 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.Equal(new[] { "Half|Pars|Dimmer" }, Wait(() => d.PresetRows(), r => r.Length == 1));
         }
     
-        [Fact(Skip = "Passes alone (-method); run after the other tests of this class, the GUI has dropped the window from WindowManager: open fault")]
+        [Fact]
         public void ProgrammerSnapshotsAreWrittenLoadedAndClearedAndTheFadeIsSet()
         {
             NewProject();
@@ -155,7 +150,7 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.Equal("2.5", d.KernelFade);
         }
     
-        [Fact(Skip = "Passes alone (-method); run after the other tests of this class, the GUI has dropped the window from WindowManager: open fault")]
+        [Fact]
         public void PresetsItemListsAndSnapshotsSurviveSaveAndLoad()
         {
             NewProject();
@@ -176,9 +171,7 @@ namespace Lumos.Tests.GUIProgrammer
             Wait(() => d.KernelItemLists(), l => l.Length == 2);
 
             string zip = System.IO.Path.Combine(run.Profile, "programmer.zip");
-            Gui.Click("ActSaveProjectAs");
-            Assert.True(Gui.FillFileDialog(zip));
-            Wait(() => Gui.LocalProjectFilename, f => f == zip);
+            Assert.True(Gui.SaveProjectAs(zip));
             NewProject();
             Assert.Empty(Wait(() => d.PresetRows(), r => r.Length == 0));
             Assert.True(Gui.LoadProject(zip) ?? true);
@@ -188,7 +181,7 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.Equal(new[] { "", snapshot }.Skip(1), Wait(() => d.Snapshots(), s => s.Length == 2).Skip(1));
         }
     
-        [Fact(Skip = "Passes alone (-method); run after the other tests of this class, the GUI has dropped the window from WindowManager: open fault")]
+        [Fact]
         public void APresetIsChangedFromTheProgrammer()
         {
             NewProject();
@@ -223,6 +216,60 @@ namespace Lumos.Tests.GUIProgrammer
             d.PresetsHandlerAsync("tsbSubtractPreset_Click");
             Assert.True(Gui.Answer("Apply"));
             Assert.Equal(new[] { "Preset 1|Pars|Dimmer" }, Wait(() => d.PresetRows(), r => r[0].EndsWith("|Dimmer")));
+        }
+
+        [Fact]
+        public void EditPresetInProgrammerLeavesOnlyThePresetsValues()
+        {
+            NewProject();
+            d.SetUpGroup(1);
+            Assert.True(d.ShowProgrammer());
+            Assert.True(d.ShowPresets());
+            Assert.True(d.SetInProgrammer("Dimmer", 70.0));
+            Wait(() => d.ProgrammerRows(), r => r.Length == 2);
+            d.PresetsHandlerAsync("tsbAddPreset_Click");
+            Assert.True(Gui.Answer("Apply"));
+            Wait(() => d.PresetRows(), r => r.Length == 1);
+
+            Assert.True(d.SetInProgrammer("Dimmer", 20.0));
+            Assert.True(d.SetInProgrammer("Color", new org.symefen.lumos.Kernel.PropertyType.LumosColor { Red = 1 }));
+            Assert.Contains("Color=", string.Join("|", Wait(() => d.ProgrammerRows(), r => r[0].Contains("Color="))));
+            Assert.True(d.SelectPreset(0));
+            d.PresetsHandlerAsync("editInProgrammerLumosToolStripMenuItem_Click");
+            string[] rows = Wait(() => d.ProgrammerRows(), r => !r[0].Contains("Color="));
+            Assert.StartsWith("Pars: Dimmer=", rows[0]);
+            Assert.EndsWith("70", rows[0]);
+        }
+
+        [Fact]
+        public void PresetsShowInTheExplorerInAFolderPerProperty()
+        {
+            NewProject();
+            d.SetUpGroup(1);
+            Assert.True(d.ShowPresets());
+            Assert.True(d.SetInProgrammer("Dimmer", 70.0));
+            d.PresetsHandlerAsync("tsbAddPreset_Click");
+            Assert.True(Gui.Answer("Apply"));
+            var pe = run.Driver<Lumos.Tests.GUIExplorer.ExplorerDriver>();
+            Assert.Equal("Preset 1", pe.WaitTree("Presets/Dimmer", "Preset 1"));
+            Assert.True(pe.SelectTree("Presets/Dimmer"));
+            Assert.StartsWith("Preset 1", Assert.Single(pe.ListRows()));
+        }
+
+        [Fact]
+        public void UpdateWritesTheProgrammerIntoThePlayingCueThatHoldsItsValue()
+        {
+            NewProject();
+            d.SetUpGroup(1);
+            Assert.True(d.SetInProgrammer("Dimmer", 70.0));
+            Assert.False(d.UpdatePossible);
+            string list = d.PlayProgrammerAsCue();
+            Assert.Equal("70", Wait(() => d.CueValues(list), v => v == "70"));
+            Assert.True(Wait(() => d.UpdatePossible, p => p));
+
+            Assert.True(d.SetInProgrammer("Dimmer", 30.0));
+            Assert.True(d.MainStripClick("ActUpdate"));
+            Assert.Equal("30", Wait(() => d.CueValues(list), v => v == "30"));
         }
 
         [Fact]

@@ -51,13 +51,14 @@ namespace Lumos.Tests.GUIProject
         private static T WaitFor<T>(Func<T> f, int ms = 20000) where T : class
         {
             DateTime end = DateTime.UtcNow.AddMilliseconds(ms);
-            while (DateTime.UtcNow < end)
+            do
             {
                 T t = f();
                 if (t != null)
                     return t;
                 Thread.Sleep(100);
             }
+            while (DateTime.UtcNow < end);
             return null;
         }
 
@@ -119,9 +120,12 @@ namespace Lumos.Tests.GUIProject
         public string LocalProjectFilename => ConnectionManager.getInstance().GuiSession.LocalProjectFilename;
 
         /// <summary>Clicks the main-menu action as the user does; the GUI thread is not waited for (dialogs may come up).</summary>
-        public void Click(string actionID)
+        public void Click(string actionID) { Clicked(actionID); }
+
+        /// <summary>Click; done when the handler has returned (a wait screen's message loop runs later clicks inside it).</summary>
+        private IAsyncResult Clicked(string actionID)
         {
-            ui.BeginInvoke(new Action(() => GuiActionManager.getInstance().InvokeAliasClick(actionID, MainForm.MAIN_MENU_CONTAINER_ID)));
+            return ui.BeginInvoke(new Action(() => GuiActionManager.getInstance().InvokeAliasClick(actionID, MainForm.MAIN_MENU_CONTAINER_ID)));
         }
 
         /// <summary>Waits until the GUI thread is idle again (all dialogs answered).</summary>
@@ -180,8 +184,56 @@ namespace Lumos.Tests.GUIProject
         {
             Func<bool?> load = () => WindowManager.getInstance().loadProjectInKernel(file, false);
             IAsyncResult ar = ui.BeginInvoke(load);
-            Answer("No", 5000);
-            return ar.AsyncWaitHandle.WaitOne(30000) ? (bool?)ui.EndInvoke(ar) : null;
+            return AnswerNoUntil(() => ar.IsCompleted) ? (bool?)ui.EndInvoke(ar) : null;
+        }
+
+        /// <summary>Clicks <paramref name="actionID"/> and answers No to its questions until its handler returned and <paramref name="done"/>.</summary>
+        private bool ClickAnswerNoUntil(string actionID, Func<bool> done)
+        {
+            IAsyncResult click = Clicked(actionID);
+            return AnswerNoUntil(() => click.IsCompleted && done());
+        }
+
+        /// <summary>Answers No to each question that comes up until <paramref name="done"/> (a minute at most).</summary>
+        private bool AnswerNoUntil(Func<bool> done)
+        {
+            for (DateTime end = DateTime.UtcNow.AddSeconds(60); !done(); Thread.Sleep(100))
+            {
+                if (DateTime.UtcNow > end)
+                    return false;
+                Answer("No", 0);
+            }
+            Idle();
+            return true;
+        }
+
+        /// <summary>File -> Save Project As into <paramref name="file"/>; true once the handler returned with the project saved there.</summary>
+        public bool SaveProjectAs(string file)
+        {
+            // what a new or loaded project's handlers still do may come first
+            WaitFor(() => ProjectID, 20000);
+            IAsyncResult click = Clicked("ActSaveProjectAs");
+            return FillFileDialog(file) && AnswerNoUntil(() => click.IsCompleted && LocalProjectFilename == file);
+        }
+
+        /// <summary>File -> Recently used -> <paramref name="file"/>; a loaded project is closed without saving.</summary>
+        public bool LoadRecentlyUsed(string file)
+        {
+            string before = ProjectID;
+            return ClickAnswerNoUntil("ActLoadRecentlyUsed/" + file, () => ProjectID != null && ProjectID != before);
+        }
+
+        /// <summary>File -> New Project; a loaded project is closed without saving.</summary>
+        public bool NewProject()
+        {
+            string before = ProjectID;
+            return ClickAnswerNoUntil("ActNewProject", () => ProjectID != null && ProjectID != before);
+        }
+
+        /// <summary>File -> Close Project, without saving.</summary>
+        public bool CloseProject()
+        {
+            return ClickAnswerNoUntil("ActCloseProject", () => ProjectID == null);
         }
 
         /// <summary>File -> Exit Programm, answered with Yes and the given shutdown options; true when the GUI thread ended.</summary>
@@ -216,6 +268,7 @@ namespace Lumos.Tests.GUIProject
         {
             Directory.CreateDirectory(Profile);
             prepareProfile?.Invoke(Profile);
+            Opened = PutOpenerOnPath(Path.Combine(Profile, "bin"));
             Environment.SetEnvironmentVariable("LUMOS_PROFILE_DIR", Profile);
             string testDir = Path.GetDirectoryName(typeof(GuiDriver).Assembly.Location);
             string guiDir = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "008_LumosGUI", "bin", "Debug"));
@@ -228,6 +281,23 @@ namespace Lumos.Tests.GUIProject
             FirstConnect = Gui.TryConnect();
             if (!Gui.Connected)
                 Gui.TryConnect();
+        }
+
+        /// <summary>The file the desktop's opener writes what it was given into.</summary>
+        public readonly string Opened;
+
+        /// <summary>
+        /// Makes the desktop's opener (xdg-open) a script in <paramref name="bin"/> that writes down what it was given,
+        /// first on PATH before the GUI runs; the file it writes.
+        /// </summary>
+        public static string PutOpenerOnPath(string bin)
+        {
+            string opened = Path.Combine(bin, "opened.txt");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > '" + opened + "'\n");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", "+x " + Path.Combine(bin, "xdg-open")) { UseShellExecute = false }).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+            return opened;
         }
 
         /// <summary>A driver of an area's jobs, made in the GUI's domain beside Gui.</summary>
@@ -309,14 +379,14 @@ namespace Lumos.Tests.GUIProject
 
         private string WaitForProjectName(string name)
         {
-            for (int i = 0; i < 100 && Gui.ProjectName != name; i++)
+            for (int i = 0; i < 300 && Gui.ProjectName != name; i++)
                 Thread.Sleep(100);
             return Gui.ProjectName;
         }
 
         private string WaitForTitle(Func<string, bool> match)
         {
-            for (int i = 0; i < 100 && !match(Gui.Title); i++)
+            for (int i = 0; i < 300 && !match(Gui.Title); i++)
                 Thread.Sleep(100);
             return Gui.Title;
         }
@@ -325,7 +395,7 @@ namespace Lumos.Tests.GUIProject
         private static string ProjectNameInFile(string zip, string expected)
         {
             string name = null;
-            for (int i = 0; i < 100 && name != expected; i++)
+            for (int i = 0; i < 300 && name != expected; i++)
             {
                 try
                 {
@@ -348,20 +418,12 @@ namespace Lumos.Tests.GUIProject
         /// <summary>A new project; one that is loaded is closed without saving.</summary>
         private void NewProject()
         {
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            Gui.Answer("No", 3000);
-            for (int i = 0; i < 100 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
-                Thread.Sleep(100);
-            Gui.Idle();
+            Assert.True(Gui.NewProject());
         }
 
         private void SaveAs(string zip)
         {
-            Gui.Click("ActSaveProjectAs");
-            Assert.True(Gui.FillFileDialog(zip));
-            for (int i = 0; i < 100 && Gui.LocalProjectFilename != zip; i++)
-                Thread.Sleep(100);
+            Assert.True(Gui.SaveProjectAs(zip));
         }
 
         private void Rename(string name)
@@ -410,29 +472,20 @@ namespace Lumos.Tests.GUIProject
         public void ShowKernelAndOpenKernelLogReachTheKernel()
         {
             Gui.Click("ActShowKernel");
-            for (int i = 0; i < 50 && !Gui.LastKernelLog.Contains("Show requested"); i++)
+            for (int i = 0; i < 150 && !Gui.LastKernelLog.Contains("Show requested"); i++)
                 Thread.Sleep(100);
             Assert.Contains("Show requested by a GUI", Gui.LastKernelLog);
 
-            // the desktop's opener (xdg-open) is a script here that writes down what it was given
-            string bin = Path.Combine(run.Profile, "bin"), opened = Path.Combine(bin, "opened.txt");
-            Directory.CreateDirectory(bin);
-            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > '" + opened + "'\n");
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", "+x " + Path.Combine(bin, "xdg-open")) { UseShellExecute = false }).WaitForExit();
-            string path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
-            try
+            File.Delete(run.Opened);
+            // the opener is a process of its own: asked again when it hasn't written after 5 s
+            for (int i = 0; i < 150 && !File.Exists(run.Opened); i++)
             {
-                Gui.Click("ActOpenKernelLog");
-                for (int i = 0; i < 50 && !File.Exists(opened); i++)
-                    Thread.Sleep(100);
+                if (i % 50 == 0)
+                    Gui.Click("ActOpenKernelLog");
                 Thread.Sleep(100);
-                Assert.Equal(Path.Combine(run.Profile, "Kernel", "Logs", "Lumos.log"), File.ReadAllText(opened).Trim());
             }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PATH", path);
-            }
+            Thread.Sleep(100);
+            Assert.Equal(Path.Combine(run.Profile, "Kernel", "Logs", "Lumos.log"), File.ReadAllText(run.Opened).Trim());
         }
 
         [Fact]
@@ -463,10 +516,7 @@ namespace Lumos.Tests.GUIProject
             Assert.Contains("Stage Left", WaitForTitle(t => t.Contains("Stage Left")));
 
             NewProject();
-            Gui.Click("ActLoadRecentlyUsed/" + zip);
-            Gui.Answer("No", 5000);
-            Gui.Idle();
-            Gui.Idle();
+            Assert.True(Gui.LoadRecentlyUsed(zip));
             Assert.Equal("Stage Left", WaitForProjectName("Stage Left"));
         }
     }

@@ -75,20 +75,13 @@ namespace Lumos.Tests.GUISettings
         /// <summary>File -> New Project; a loaded project is closed without saving.</summary>
         public void NewProject()
         {
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            Gui.Answer("No", 3000);
-            WaitFor(() => Gui.ProjectID != null && Gui.ProjectID != before ? "" : null);
-            Gui.Idle();
+            Gui.NewProject();
         }
 
         /// <summary>File -> Save Project As, into <paramref name="zip"/>.</summary>
         public void SaveProjectAs(string zip)
         {
-            Gui.Click("ActSaveProjectAs");
-            Gui.FillFileDialog(zip);
-            WaitFor(() => Gui.LocalProjectFilename == zip ? "" : null);
-            Gui.Idle();
+            Gui.SaveProjectAs(zip);
         }
 
         #region Themes and the dock panel

@@ -32,12 +32,7 @@ namespace Lumos.Tests.GUITimecode
 
         private void NewProject()
         {
-            string before = Gui.ProjectID;
-            Gui.Click("ActNewProject");
-            Gui.Answer("No", 3000);
-            for (int i = 0; i < 100 && (Gui.ProjectID == null || Gui.ProjectID == before); i++)
-                Thread.Sleep(100);
-            Gui.Idle();
+            Assert.True(Gui.NewProject());
         }
 
         /// <summary>Half a second of a 440 Hz tone, 8 kHz 16 bit mono.</summary>
@@ -86,10 +81,7 @@ namespace Lumos.Tests.GUITimecode
             Assert.True(tc.WaitForNames("Finale", "Timecode 1"), string.Join(",", tc.Names));
 
             string zip = Path.Combine(run.Profile, "timecodes.zip");
-            Gui.Click("ActSaveProjectAs");
-            Assert.True(Gui.FillFileDialog(zip));
-            for (int i = 0; i < 100 && Gui.LocalProjectFilename != zip; i++)
-                Thread.Sleep(100);
+            Assert.True(Gui.SaveProjectAs(zip));
             NewProject();
             Assert.True(tc.WaitForNames());
             Assert.True(Gui.LoadProject(zip));

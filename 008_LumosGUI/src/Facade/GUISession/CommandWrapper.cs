@@ -218,7 +218,9 @@ namespace Lumos.GUI.Facade.GUISession
                     // The name is read before the task starts, so it is available for the timeout
                     // message.
                     string commandname = wrappedCommand.Name;
-                    Task<object> task = Task.Run<object>(() => wrappedCommand.execute(parameters));
+                    // A thread of its own (not the pool's): callers that wait here from pool threads would
+                    // otherwise starve the pool and time out commands that never started.
+                    Task<object> task = Task.Factory.StartNew<object>(() => wrappedCommand.execute(parameters), TaskCreationOptions.LongRunning);
                     // Allows 10% slack over the command's own timeout, e.g. 2000 ms becomes 2200
                     // ms. The cast truncates any fraction.
                     int timeoutinms = (int)(TimeoutInMs * 1.1);
