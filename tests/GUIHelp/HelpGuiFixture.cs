@@ -31,12 +31,8 @@ namespace Lumos.Tests.GUIHelp
         private readonly string profileBefore = Environment.GetEnvironmentVariable("LUMOS_PROFILE_DIR");
         private readonly AppDomain domain;
 
-        /// <summary>The file the desktop's opener writes what it was given into.</summary>
-        public readonly string Opened;
-
         public HelpGuiFixture()
         {
-            Opened = Lumos.Tests.GUIProject.GuiWithKernel.PutOpenerOnPath(Path.Combine(ProfileDir, "bin"));
             Environment.SetEnvironmentVariable("LUMOS_PROFILE_DIR", ProfileDir);
             domain = AppDomain.CreateDomain("LumosGUIHelp", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
             Gui = (HelpGuiHost)domain.CreateInstanceAndUnwrap(typeof(HelpGuiHost).Assembly.FullName, typeof(HelpGuiHost).FullName);

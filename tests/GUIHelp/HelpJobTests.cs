@@ -33,22 +33,27 @@ namespace Lumos.Tests.GUIHelp
         [Fact]
         public void OpenGuiLogHandsTheCurrentLogToTheShell()
         {
+            // the desktop's opener (xdg-open) is a script here that writes down what it was given
+            string bin = Path.Combine(fixture.ProfileDir, "bin"), opened = Path.Combine(bin, "opened.txt");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > '" + opened + "'\n");
+            Process.Start(new ProcessStartInfo("chmod", "+x " + Path.Combine(bin, "xdg-open")) { UseShellExecute = false }).WaitForExit();
             File.WriteAllText(fixture.LogFile + ".1", "rotated backup");
-            File.Delete(fixture.Opened);
+            // the current log (its appender creates it with the GUI's first line, which may not have come yet)
+            File.AppendAllText(fixture.LogFile, "");
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
             try
             {
-                // the opener is a process of its own: asked again when it hasn't written after 5 s
-                for (int i = 0; i < 150 && !File.Exists(fixture.Opened); i++)
-                {
-                    if (i % 50 == 0)
-                        gui.InvokeAction("ActOpenGUILog");
+                gui.InvokeAction("ActOpenGUILog");
+                for (int i = 0; i < 150 && !File.Exists(opened); i++)
                     Thread.Sleep(100);
-                }
                 Thread.Sleep(100);
-                Assert.Equal(fixture.LogFile, File.ReadAllText(fixture.Opened).Trim());
+                Assert.Equal(fixture.LogFile, File.ReadAllText(opened).Trim());
             }
             finally
             {
+                Environment.SetEnvironmentVariable("PATH", path);
                 File.Delete(fixture.LogFile + ".1");
             }
         }
