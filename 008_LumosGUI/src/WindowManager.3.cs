@@ -175,7 +175,7 @@ namespace Lumos.GUI
             List<LumosDataMetadata> files = ResourceManager.getInstance().allLogfiles(false, true).ToList();
             // Rotated backups end in a dot and a number, such as "Lumos.log.1", and are left out
             // so the current log is opened.
-            files.RemoveAll(c => Regex.IsMatch(c.Name, @".*\.\d+")); // Remove backups
+            files.RemoveAll(c => Regex.IsMatch(Path.GetFileName(c.Name), @".*\.\d+")); // Remove backups (by file name: a folder may hold ".<digit>")
             files.RemoveAll(c => c.Name.Contains(LumosConstants.INSTALLER_LOG_FILE)); // Remove installer log
             // Lookup order: exact "Lumos.log", then any name with "Lumos", then "Kernel", then the
             // first file left; nothing is opened when the list is empty.
@@ -197,7 +197,7 @@ namespace Lumos.GUI
         private void OpenGUILog_Click()
         {
             List<LumosDataMetadata> files = ResourceManager.getInstance().allLogfiles(true, false).ToList();
-            files.RemoveAll(c => Regex.IsMatch(c.Name, @".*\.\d+")); // Remove backups
+            files.RemoveAll(c => Regex.IsMatch(Path.GetFileName(c.Name), @".*\.\d+")); // Remove backups (by file name: a folder may hold ".<digit>")
             files.RemoveAll(c => c.Name.Contains(LumosConstants.INSTALLER_LOG_FILE)); // Remove installer log
 
             // Lookup order: exact "LumosGUI.log", then "LumosGUI", then "GUI", then the first file
