@@ -4,7 +4,8 @@
 // ("/Affinity/...") and each session's selected device group ("/Session/<name>/SelectedDeviceGroup"). A device
 // definition is a plain XML file (DDF/*.xml beside Lumos.exe, and the DDFs the GUI uploads into the kernel's
 // profile folder DDF/): <DeviceDefinition Vendor Model Mode Type Author Channels [SubDevice] [Watts]> with one
-// <Property Name Type(EPropertyType) Channel> per property (a GOBO property lists its <Gobo Name [Open]/>).
+// <Property Name Type(EPropertyType) Channel> per property (a GOBO property lists its <Gobo Name [Open]/>),
+// and one <Procedure Name [SingleExecution]/> per procedure the device offers.
 //
 // Shape the other areas of the stand-in build on:
 //   KernelDeviceState.Of(server)            the current project's devices and groups (null without a project)
@@ -179,6 +180,7 @@ namespace Lumos.Kernel.StandIn
         public string Author;
         public double Watts;
         public List<PropertyDefinition> Properties = new List<PropertyDefinition>();
+        public List<ProcedureMetadata> Procedures = new List<ProcedureMetadata>();
 
         internal sealed class PropertyDefinition
         {
@@ -208,6 +210,7 @@ namespace Lumos.Kernel.StandIn
                     pd.Gobos.AddRange(p.Elements("Gobo").Select(g => new Gobo { ID = (string)g.Attribute("Name"), GoboName = (string)g.Attribute("Name"), Caption = (string)g.Attribute("Name"), IsOpen = (bool?)g.Attribute("Open") ?? false }));
                     d.Properties.Add(pd);
                 }
+                d.Procedures.AddRange(root.Elements("Procedure").Select(p => new ProcedureMetadata { Name = (string)p.Attribute("Name"), SingleExecution = (bool?)p.Attribute("SingleExecution") ?? false }));
                 d.Metadata = new DeviceMetadata((string)root.Attribute("Vendor"), (string)root.Attribute("Model"), (string)root.Attribute("Mode"),
                     (int?)root.Attribute("Channels") ?? 0, fileName, source, (string)root.Attribute("Comment")) { SubDevice = (bool?)root.Attribute("SubDevice") ?? false };
             }
@@ -1037,7 +1040,7 @@ namespace Lumos.Kernel.StandIn
 
         public ReadOnlyCollection<ProcedureMetadata> Procedures
         {
-            get { return new List<ProcedureMetadata>().AsReadOnly(); }
+            get { return Definition.Procedures.AsReadOnly(); }
         }
 
         public ReadOnlyCollection<IGUIDeviceProperty> GUIProperties
@@ -1106,7 +1109,7 @@ namespace Lumos.Kernel.StandIn
         internal XElement Write()
         {
             return new XElement("Device", new XAttribute("ID", ID), new XAttribute("Name", name ?? string.Empty), new XAttribute("DDF", Definition.FileName),
-                WriteValues(), SubDevices.Select(s => s.Write()));
+                WriteValues(), properties.Select(p => p.Write()), SubDevices.Select(s => s.Write()));
         }
 
         internal static KernelDevice Read(KernelDeviceState state, XElement e, KernelDevice parent, Func<string, DeviceDefinition> definition)
@@ -1114,6 +1117,8 @@ namespace Lumos.Kernel.StandIn
             var d = new KernelDevice(state, (string)e.Attribute("ID"), definition((string)e.Attribute("DDF")), parent, 0);
             d.name = (string)e.Attribute("Name");
             d.ReadValues(e);
+            foreach (XElement p in e.Elements("Property"))
+                d.properties.FirstOrDefault(c => c.Name == (string)p.Attribute("Name"))?.Read(p);
             d.SubDevices.AddRange(e.Elements("Device").Select(s => Read(state, s, d, definition)));
             return d;
         }
@@ -1361,27 +1366,45 @@ namespace Lumos.Kernel.StandIn
 
         protected override IEnumerable<GenericParameter> AllParameters
         {
-            get { return Enumerable.Empty<GenericParameter>(); }
+            get { return Parameters; }
         }
 
+        /// <summary>A fog machine can take part in the global fog (the main tool strip's Fog button).</summary>
         public List<DevicePropertyParameter> Parameters
         {
-            get { return new List<DevicePropertyParameter>(); }
+            get
+            {
+                var list = new List<DevicePropertyParameter>();
+                if (PropertyType == EPropertyType.FOGMACHINE)
+                    list.Add(new DevicePropertyParameter(DevicePropertyParameter.PARA_ENABLE_GLOBAL_FOG, typeof(bool)));
+                return list;
+            }
         }
 
         public object getParameter(DevicePropertyParameter parameter)
         {
-            return null;
+            return parameter == null ? null : getParameter(parameter.Name);
         }
 
         public bool setParameter(DevicePropertyParameter parameter, object value)
         {
-            return false;
+            return parameter != null && setParameter(parameter.Name, value);
         }
 
         public bool testParameter(DevicePropertyParameter parameter, object value)
         {
-            return false;
+            return parameter != null && testParameter(parameter.Name, value) == true;
+        }
+
+        /// <summary>The parameters set on the property, for the device's element in the project file (null if none).</summary>
+        internal XElement Write()
+        {
+            return Values.Any() ? new XElement("Property", new XAttribute("Name", Name), WriteValues()) : null;
+        }
+
+        internal void Read(XElement e)
+        {
+            ReadValues(e);
         }
     }
 

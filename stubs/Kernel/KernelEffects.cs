@@ -5,7 +5,8 @@
 // of device groups: lookups "/AttachableManager/SavedGroupType", "/AttachableManager/AvailableAttachables[/<group>]";
 // commands canAttachToGroup, setProgrammerAttachable, saveAttachablePreset, setAttachablePresetName,
 // deleteAttachablePreset, getAttachablePreset, replaceAttachablePreset, getAttachablePrototype, getEffectCardinality,
-// getEffectGraph, getEffectGraphFromProgrammer, getEffectVectorsFromProgrammer. Nothing is output.
+// getEffectGraph, getEffectGraphFromProgrammer, getEffectVectorsFromProgrammer. The programmer values list the effects
+// attached to them; the sessions read and set their parameters. Nothing is output.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -221,6 +222,44 @@ namespace Lumos.Kernel.StandIn
                 return attached.Where(c => c.Key.SequenceEqual(key) && (effectID == null || c.Value.ID == effectID)).Select(c => c.Value).FirstOrDefault();
         }
 
+        /// <summary>The effects attached to the property in the session's programmer, as its programmer value lists them (none without a project).</summary>
+        internal static ReadOnlyCollection<AttachedAttachable> AttachedTo(KernelServer server, string sessionName, string groupID, string propertyID)
+        {
+            KernelProject project = server.ProjectManager.CurrentProject;
+            var key = new[] { sessionName, groupID, propertyID };
+            var list = new List<AttachedAttachable>();
+            if (project != null)
+            {
+                KernelEffects effects = project.Part(() => new KernelEffects(server, project));
+                lock (effects.attached)
+                    list.AddRange(effects.attached.Where(c => c.Key.SequenceEqual(key)).Select(c => new AttachedAttachable(c.Value, null)));
+            }
+            return list.AsReadOnly();
+        }
+
+        /// <summary>The effect attached in the session's programmer that the parameter belongs to.</summary>
+        internal static KernelEffect OwnerOf(KernelServer server, string sessionName, AttachableParameter parameter)
+        {
+            KernelProject project = server.ProjectManager.CurrentProject;
+            KernelEffects effects = project == null ? null : project.Part(() => new KernelEffects(server, project));
+            KernelEffect effect = null;
+            if (effects != null && parameter != null)
+                lock (effects.attached)
+                    effect = effects.attached.Where(c => c.Key[0] == sessionName && c.Value.ID == parameter.AttachableID).Select(c => c.Value).FirstOrDefault();
+            if (effect == null)
+                throw new NotExistingException(parameter == null ? null : parameter.AttachableID, "There is no effect " + (parameter == null ? null : parameter.AttachableID) + " in the programmer");
+            return effect;
+        }
+
+        /// <summary>Sets the parameter of the effect attached in the session's programmer; whether the value was taken.</summary>
+        internal static bool SetParameter(KernelServer server, string sessionName, AttachableParameter parameter, object value)
+        {
+            if (!OwnerOf(server, sessionName, parameter).setParameter(parameter, value))
+                return false;
+            server.ProjectManager.CurrentProject.Dirty = true;
+            return true;
+        }
+
         /// <summary>One period of the effect per second of Speed, sampled at maxPoints points over one second.</summary>
         internal static EffectGraphData Graph(AttachableMetadata m, AttachableParameterBag bag, int maxPoints)
         {
@@ -321,8 +360,8 @@ namespace Lumos.Kernel.StandIn
             {
                 return new List<AttachableParameter>
                 {
-                    new AttachableParameter(KernelEffects.SPEED, typeof(double)) { LowerBound = 0.01d, UpperBound = 100d },
-                    new AttachableParameter(KernelEffects.AMPLITUDE, typeof(double)) { LowerBound = 0d, UpperBound = 1d }
+                    new AttachableParameter(KernelEffects.SPEED, typeof(double)) { LowerBound = 0.01d, UpperBound = 100d, AttachableID = ID },
+                    new AttachableParameter(KernelEffects.AMPLITUDE, typeof(double)) { LowerBound = 0d, UpperBound = 1d, AttachableID = ID }
                 };
             }
         }

@@ -253,9 +253,10 @@ namespace Lumos.Kernel.StandIn
         public string FQN { get { return "/InputManager/Bank/" + ID; } }
         public event PropertyChangedEvent PropertyChanged;
 
-        public string Name { get { return name; } set { name = value; Changed("Name", value); } }
-        public uint Number { get { return number; } set { number = value; Changed("Number", value); } }
-        public bool Active { get { return active; } set { active = value; Changed("Active", value); } }
+        // A change is told only when the value differs: the GUI's rows write back what they are told.
+        public string Name { get { return name; } set { if (name != value) { name = value; Changed("Name", value); } } }
+        public uint Number { get { return number; } set { if (number != value) { number = value; Changed("Number", value); } } }
+        public bool Active { get { return active; } set { if (active != value) { active = value; Changed("Active", value); } } }
 
         public IEnumerable<IGUIGraph> Graphs
         {
@@ -306,8 +307,8 @@ namespace Lumos.Kernel.StandIn
         public string FQN { get { return "/InputManager/Graph/" + ID; } }
         public event PropertyChangedEvent PropertyChanged;
 
-        public string Name { get { return name; } set { name = value; Changed("Name", value); } }
-        public bool Active { get { return active; } set { active = value; Changed("Active", value); } }
+        public string Name { get { return name; } set { if (name != value) { name = value; Changed("Name", value); } } }
+        public bool Active { get { return active; } set { if (active != value) { active = value; Changed("Active", value); } } }
 
         public EGraphState State
         {

@@ -82,7 +82,7 @@ namespace Lumos.Kernel.StandIn
                         {
                             ID = c.ID, Name = c.Name, DisplayName = c.DisplayName, PropertyType = c.PropertyType, Type = c.MergedGUIPropertyType.getTypeDescriptor(true),
                             ParentBeam = group.GUIDevices.SelectMany(d => d.GUIProperties).Where(d => d.Name == c.Name).Select(d => d.ParentGUIBeam).FirstOrDefault(),
-                            CurrentUIValue = value != null ? value.GUIValue : c.CurrentOutputValue,
+                            CurrentUIValue = value != null && value.GUIValue != null ? value.GUIValue : c.CurrentOutputValue,
                             SubProperties = new List<DeviceSubPropertyDescriptor>().AsReadOnly()
                         };
                     }).ToList()
@@ -283,9 +283,13 @@ namespace Lumos.Kernel.StandIn
         {
             IGUIDeviceProperty property = Property(Group(server, groupID), propertyID);
             ProgrammerEntry entry = Find(groupID, propertyID);
-            if (entry == null)
+            // a property with an effect attached has a programmer value that lists it (without a value of its own if none was set)
+            ReadOnlyCollection<AttachedAttachable> attached = KernelEffects.AttachedTo(server, SessionName, groupID, propertyID);
+            if (entry == null && attached.Count == 0)
                 return null;
-            return new KernelPropertyValue(relative ? entry.RelativeValue : entry.Value, property.MergedGUIPropertyType, entry.GroupHandling, entry.GroupSize);
+            if (entry == null)
+                return new KernelPropertyValue(null, property.MergedGUIPropertyType, default(EPropertyValueGroupHandling), 1) { GUIValueAttachables = attached };
+            return new KernelPropertyValue(relative ? entry.RelativeValue : entry.Value, property.MergedGUIPropertyType, entry.GroupHandling, entry.GroupSize) { GUIValueAttachables = attached };
         }
 
         /// <summary>Puts the entries into the programmer, in place of those of the same group and property.</summary>
@@ -468,7 +472,7 @@ namespace Lumos.Kernel.StandIn
 
         public object GUIValue { get; private set; }
         public IGUIPropertyType GUIType { get; private set; }
-        public ReadOnlyCollection<AttachedAttachable> GUIValueAttachables { get { return new List<AttachedAttachable>().AsReadOnly(); } }
+        public ReadOnlyCollection<AttachedAttachable> GUIValueAttachables { get; internal set; } = new List<AttachedAttachable>().AsReadOnly();
         public bool IsReadOnly { get { return false; } }
         public EPropertyValueGroupHandling GUIGroupHandling { get; private set; }
         public int GUIFanningGroupSize { get; private set; }
@@ -490,6 +494,7 @@ namespace Lumos.Kernel.StandIn
 
         public string ID { get; private set; }
         public string FQN { get; private set; }
+        internal ProgrammerEntry Entry { get { return entry; } }
         public event PropertyChangedEvent PropertyChanged;
         public ESceneEntryType Type { get { return ESceneEntryType.Device; } }
         public EPresetType? GUIPresetType { get { return null; } }

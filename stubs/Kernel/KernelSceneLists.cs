@@ -2,7 +2,8 @@
 // scene lists (cue lists, lookups "/SceneListManager/SceneLists" and "/SceneList/<id>[/Scene/<sceneId>]"), their
 // scenes (cues) and the scene list groups ("/SceneListManager/SceneListGroups", "/SceneListGroup/<id>"); the
 // commands that create, copy, delete, edit and run them; the (empty) scene trigger expressions. A cue takes the
-// entries of the programmer it is stored from; Update (updateOriginOfSceneInProgrammer) writes the programmer's
+// entries of the programmer it is stored from (or of a preset, or the sum of another list's cues; an audio cue is
+// named by its file) and keeps them in the project file; Update (updateOriginOfSceneInProgrammer) writes the programmer's
 // values into the current cue of each playing list that holds them. A running list steps through its cues by their delay and fade
 // times on a timer and reports state, current cue and progress; it drives no output.
 using System;
@@ -69,6 +70,22 @@ namespace Lumos.Kernel.StandIn
             AddStore("mergeProgrammerSceneAt", (l, i, e) => l.Edit(i, c => Merge(c, e, true)));
             AddStore("appendProgrammerSceneAt", (l, i, e) => l.Edit(i, c => Merge(c, e, false)));
             AddStore("subtractProgrammerSceneAt", (l, i, e) => l.Edit(i, c => c.Where(x => !e.Any(y => SameTarget(x, y))).ToList()));
+            // a new cue named after what it comes from: a preset's values, the sum of another list's cues, an audio file;
+            // an index below 0 (a drop below the rows) puts it at the end
+            AddCommand("insertPresetSceneAt", true, Params("id", typeof(string), "index", typeof(int), "presetId", typeof(string)), (s, p) =>
+            {
+                KernelPreset preset = Presets().Get(Arg<string>(p, 2));
+                CueLists().List(Arg<string>(p, 0)).Insert(AtEnd(Arg<int>(p, 1)), preset.GUISceneEntrys.ToList(), preset.Name);
+                return null;
+            });
+            AddCommand("insertScenelistSceneAt", true, Params("id", typeof(string), "index", typeof(int), "scenelistId", typeof(string), "action", typeof(EScenelistAction)), (s, p) =>
+            {
+                KernelSceneList source = CueLists().List(Arg<string>(p, 2));
+                CueLists().List(Arg<string>(p, 0)).Insert(AtEnd(Arg<int>(p, 1)), source.Sum(source.Scenes.Length - 1), source.Name);
+                return null;
+            });
+            AddCommand("insertAudioSceneAt", true, Params("id", typeof(string), "index", typeof(int), "audioRescourceName", typeof(string), "action", typeof(org.symefen.lumos.Kernel.Audio.EAudioAction)),
+                (s, p) => { CueLists().List(Arg<string>(p, 0)).Insert(AtEnd(Arg<int>(p, 1)), null, Arg<string>(p, 2)); return null; });
             // Update: the current cue of each playing list takes the programmer's values of what it holds itself
             AddCommand("updateOriginOfSceneInProgrammer", true, Params("sessionName", typeof(string), "merge", typeof(bool), "predicate", typeof(ProgrammerFilterPredicate)), (s, p) =>
             {
@@ -109,6 +126,11 @@ namespace Lumos.Kernel.StandIn
             if (project == null)
                 throw new NotExistingException(null, "No project is loaded");
             return CueLists(project);
+        }
+
+        private static int AtEnd(int index)
+        {
+            return index < 0 ? int.MaxValue : index;
         }
 
         /// <summary>A void command on the scene list named by parameter 0.</summary>
@@ -162,7 +184,7 @@ namespace Lumos.Kernel.StandIn
             return ProgrammerOrigins(ProgrammerEntries(sessionName, null)).Count > 0;
         }
 
-        private static bool SameTarget(IGUISceneEntry a, IGUISceneEntry b)
+        internal static bool SameTarget(IGUISceneEntry a, IGUISceneEntry b)
         {
             return Equals(a.GUIDeviceGroup == null ? null : a.GUIDeviceGroup.ID, b.GUIDeviceGroup == null ? null : b.GUIDeviceGroup.ID)
                 && Equals(a.GUIDeviceProperty == null ? null : a.GUIDeviceProperty.ID, b.GUIDeviceProperty == null ? null : b.GUIDeviceProperty.ID);
@@ -674,15 +696,20 @@ namespace Lumos.Kernel.StandIn
         /// <summary>A cue that holds the entries of all cues (psum: up to the current one), later cues winning.</summary>
         internal void AddSum(bool untilCurrent)
         {
+            Insert(int.MaxValue, Sum(untilCurrent && Index >= 0 ? Index : Scenes.Length - 1), untilCurrent ? "PSum" : "Sum");
+        }
+
+        /// <summary>The entries of the cues up to the index, later cues winning.</summary>
+        internal List<IGUISceneEntry> Sum(int last)
+        {
             KernelScene[] all = Scenes;
-            int last = untilCurrent && Index >= 0 ? Index : all.Length - 1;
             var sum = new List<IGUISceneEntry>();
             for (int i = 0; i <= last; i++)
             {
                 List<IGUISceneEntry> entries = all[i].Entries;
-                sum = sum.Where(x => !entries.Any(y => Equals(x.FQN, y.FQN))).Concat(entries).ToList();
+                sum = sum.Where(x => !entries.Any(y => KernelCommands.SameTarget(x, y))).Concat(entries).ToList();
             }
-            Insert(all.Length, sum, untilCurrent ? "PSum" : "Sum");
+            return sum;
         }
 
         internal void DeleteScene(string sceneId)
@@ -1101,10 +1128,10 @@ namespace Lumos.Kernel.StandIn
         public string WaitText { get { return null; } }
         public ESceneWaitField LastWaitField { get { return default(ESceneWaitField); } }
 
-        // The entries come from the programmer, which the stand-in doesn't write to the file: a loaded cue keeps what the grid shows.
         internal XElement Write()
         {
             return new XElement("Scene",
+                new XElement("Entries", StoredValue.Write(Entries.OfType<KernelSceneEntry>().Select(c => c.Entry).ToArray())),
                 new XAttribute("ID", ID),
                 new XAttribute("Name", name),
                 new XAttribute("Number", number.Number),
@@ -1120,7 +1147,10 @@ namespace Lumos.Kernel.StandIn
 
         internal static KernelScene Read(KernelSceneList list, KernelCueLists owner, XElement e)
         {
-            return new KernelScene(list, owner, (string)e.Attribute("ID"), (string)e.Attribute("Name"), (uint)e.Attribute("Number"), null)
+            string id = (string)e.Attribute("ID");
+            var entries = (ProgrammerEntry[])StoredValue.Read((string)e.Element("Entries")) ?? new ProgrammerEntry[0];
+            return new KernelScene(list, owner, id, (string)e.Attribute("Name"), (uint)e.Attribute("Number"),
+                entries.Select(c => (IGUISceneEntry)new KernelSceneEntry(owner.Server, list.FQN + "/Scene/" + id, c)).ToList())
             {
                 comment = (string)e.Attribute("Comment"),
                 enabled = (bool)e.Attribute("Enabled"),

@@ -141,15 +141,9 @@ namespace Lumos.Kernel.StandIn
         public NumericFannedValue getProgrammerDelay(string deviceGroupID, string propertyID) { return Programmer.Get(deviceGroupID, propertyID, e => e.Delay); }
         public void setProgrammerDelay(string deviceGroupID, string propertyID, NumericFannedValue delay) { Programmer.Set(deviceGroupID, propertyID, SceneEntryChangedMessage.EChangeType.DELAY, e => e.Delay = delay); }
 
-        public object getAttachableParameter(AttachableParameter parameter)
-        {
-            throw new NotExistingException(null, "No attachable in the kernel stand-in");
-        }
+        public object getAttachableParameter(AttachableParameter parameter) { return KernelEffects.OwnerOf(server, Name, parameter).getParameter(parameter); }
 
-        public bool setAttachableParameter(AttachableParameter parameter, object value)
-        {
-            throw new NotExistingException(null, "No attachable in the kernel stand-in");
-        }
+        public bool setAttachableParameter(AttachableParameter parameter, object value) { return KernelEffects.SetParameter(server, Name, parameter, value); }
 
         #endregion
 

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Lumos.GUI;
 using Lumos.GUI.Actions;
 using Lumos.GUI.Connection;
 using Lumos.GUI.Controls;
+using Lumos.GUI.Facade.Scene.Preset;
 using Lumos.GUI.Facade.SceneList;
 using Lumos.GUI.Windows;
 using Lumos.GUI.Windows.SceneList;
@@ -16,7 +19,9 @@ using LumosLIB.GUI.Windows.ProjectExplorer;
 using LumosLIB.Kernel.Scene.Fanning;
 using LumosLIB.Tools;
 using GenericParameter = global::LumosLIB.Kernel.GenericParameter;
+using org.symefen.lumos.Kernel.Audio;
 using org.symefen.lumos.Kernel.Scene;
+using org.symefen.lumos.Kernel.SceneList;
 using static org.symefen.lumos.Kernel.SceneList.SceneListGroupParameter;
 
 namespace Lumos.Tests.GUICueLists
@@ -186,6 +191,37 @@ namespace Lumos.Tests.GUICueLists
         {
             Gui(() => { ((SceneRow)Grid(name).Rows[row]).Scene.GUIFade = new NumericFannedValue(string.Empty, new object[] { ms }); return true; });
         }
+
+        /// <summary>Drops a preset onto a row of the list's grid (below the rows: row -1), as a drag from the Presets window does; false if the preset isn't known yet.</summary>
+        public bool DropPreset(string name, string preset, int row)
+        {
+            return Gui(() =>
+            {
+                IPresetFacade p = ConnectionManager.getInstance().GuiSession.Presets.FirstOrDefault(c => c.Name == preset);
+                if (p == null)
+                    return false;
+                DataGridView g = Grid(name);
+                Rectangle r = row < 0 ? new Rectangle(0, g.ClientSize.Height - 2, 1, 1) : g.GetRowDisplayRectangle(row, false);
+                Point at = g.PointToScreen(new Point(r.X + r.Width / 2, r.Y + r.Height / 2));
+                var data = new DataObject(typeof(PresetMetadata).ToString(), new PresetMetadata(p.ID));
+                typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(g, new object[] { new DragEventArgs(data, 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy) });
+                return true;
+            });
+        }
+
+        /// <summary>Inserts the cues of a list (or an audio file) at the end, through the list's facade (no window entry calls these).</summary>
+        public void InsertList(string name, string source) { Gui(() => { List(name).insertScenelistSceneAt(List(source).ID, default(EScenelistAction), -1); return true; }); }
+        public void InsertAudio(string name, string file) { Gui(() => { List(name).insertAudioSceneAt(file, default(EAudioAction), -1); return true; }); }
+
+        /// <summary>The values of a row's cue as "property=value", ","-joined.</summary>
+        public string CueValues(string name, int row)
+        {
+            return Gui(() => string.Join(",", ((SceneRow)Grid(name).Rows[row]).Scene.GUISceneEntrys.Select(e => e.GUIDeviceProperty.Name + "=" + e.GUIPropertyValue.GUIValue)));
+        }
+
+        /// <summary>The text of a row's fade cell.</summary>
+        public string Fade(string name, int row) { return Gui(() => Convert.ToString(Grid(name).Rows[row].Cells[5].FormattedValue)); }
 
         public string State(string name) { return Gui(() => List(name).State + " " + List(name).Index); }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using Lumos.Tests.GUIProgrammer;
 using Lumos.Tests.GUIProject;
 using Xunit;
 
@@ -62,12 +63,15 @@ namespace Lumos.Tests.GUICueLists
             return "Cuelist 1";
         }
 
-        /// <summary>Stores the (empty) programmer as a cue from the window's Store drop-down, answering the filter dialog.</summary>
+        /// <summary>Stores the programmer as a new cue from the window's Store drop-down, answering the filter dialog; waits for the cue's row (it comes with the kernel's message).</summary>
         private void StoreCue(string list, string entry)
         {
+            Func<int> count = () => d.Rows(list).Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Length;
+            int rows = count();
             d.Strip(list, entry);
             Assert.True(Gui.Answer("Apply"));
             Gui.Idle();
+            Assert.Equal(rows + 1, Wait(count, n => n == rows + 1));
         }
 
         private void SaveAndLoad()
@@ -121,6 +125,59 @@ namespace Lumos.Tests.GUICueLists
             SaveAndLoad();
             d.DoubleClickNode("Cuelists", list);
             Assert.Equal("2 Intro|3 Sum", Wait(() => d.Rows(list), "2 Intro|3 Sum"));
+        }
+
+        /// <summary>The group "Pars" (one par) selected, with the programmer's dimmer at the value.</summary>
+        private ProgrammerDriver Programmer(double dimmer)
+        {
+            var programmer = run.Driver<ProgrammerDriver>();
+            programmer.SetUpGroup(1);
+            Assert.True(programmer.SetInProgrammer("Dimmer", dimmer));
+            return programmer;
+        }
+
+        [Fact]
+        public void D3_InsertAPresetACuelistAndAnAudioFileAsCues()
+        {
+            ProgrammerDriver programmer = Programmer(30.0);
+            Assert.True(programmer.ShowPresets());
+            programmer.PresetsHandlerAsync("tsbAddPreset_Click");
+            Assert.True(Gui.Answer("Apply"));
+            Assert.Single(Wait(() => programmer.KernelPresets(), p => p.Length == 1));
+            Assert.True(programmer.SetInProgrammer("Dimmer", 70.0));
+            string list = OpenNewList();
+            StoreCue(list, "Insert from Programmer");
+            Assert.Equal("1 Cue 1", Wait(() => d.Rows(list), "1 Cue 1"));
+            // dropped on a cue the preset goes before it, dropped below the cues after the last one
+            Assert.True(Wait(() => d.DropPreset(list, "Preset 1", 0), r => r));
+            Assert.Equal("2 Preset 1|1 Cue 1", Wait(() => d.Rows(list), "2 Preset 1|1 Cue 1"));
+            Assert.Equal("Dimmer=30", d.CueValues(list, 0));
+            Assert.Equal("Dimmer=70", d.CueValues(list, 1));
+            d.DropPreset(list, "Preset 1", -1);
+            Assert.Equal("2 Preset 1|1 Cue 1|3 Preset 1", Wait(() => d.Rows(list), "2 Preset 1|1 Cue 1|3 Preset 1"));
+            // a list's cues go into one cue, later cues winning
+            d.InsertList(list, list);
+            d.InsertAudio(list, "intro.wav");
+            Assert.Equal("2 Preset 1|1 Cue 1|3 Preset 1|4 Cuelist 1|5 intro.wav", Wait(() => d.Rows(list), "2 Preset 1|1 Cue 1|3 Preset 1|4 Cuelist 1|5 intro.wav"));
+            Assert.Equal("Dimmer=30", d.CueValues(list, 3));
+            Assert.Equal(string.Empty, d.CueValues(list, 4));
+        }
+
+        [Fact]
+        public void D3_CuesKeepTheirValuesAndTimesThroughSaveAndLoad()
+        {
+            Programmer(70.0);
+            string list = OpenNewList();
+            StoreCue(list, "Insert from Programmer");
+            Assert.Equal("1 Cue 1", Wait(() => d.Rows(list), "1 Cue 1"));
+            string zero = d.Fade(list, 0);
+            d.SetFade(list, 0, 3000);
+            string fade = Wait(() => d.Fade(list, 0), f => f != zero);
+            SaveAndLoad();
+            d.DoubleClickNode("Cuelists", list);
+            Assert.Equal("1 Cue 1", Wait(() => d.Rows(list), "1 Cue 1"));
+            Assert.Equal("Dimmer=70", d.CueValues(list, 0));
+            Assert.Equal(fade, d.Fade(list, 0));
         }
 
         [Fact]

@@ -190,6 +190,60 @@ namespace Lumos.Tests.GUIEffects
         }
         #endregion
 
+        #region Device control's Effects tab
+        private static Lumos.GUI.Windows.PropertyGridView DeviceControl => Window<Lumos.GUI.Windows.PropertyGridView>();
+
+        private static IEnumerable<VisualHint.SmartPropertyGrid.Property> EffectGridProperties()
+        {
+            object grid = Field(DeviceControl, "effectPropertyGrid");
+            return ((IEnumerable<VisualHint.SmartPropertyGrid.Property>)typeof(VisualHint.SmartPropertyGrid.PropertyGrid)
+                .GetMethod("AllProperties", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, null)).ToList();
+        }
+
+        /// <summary>Opens Device control from the Windows menu and its Effects tab; waits for the grid to show the row <paramref name="row"/> (name=value).</summary>
+        public bool ShowEffectsTab(string row)
+        {
+            string id = OnGui(() => DeviceControl.WindowID);
+            GuiDriver.Current.Click("ActShowWindow/" + id);
+            OnGui(() =>
+            {
+                var tabs = (TabControl)Field(DeviceControl, "tabControl1");
+                tabs.SelectedTab = (TabPage)Field(DeviceControl, "tpEffects");
+                return true;
+            });
+            return Wait(() => Rows().Contains(row));
+        }
+
+        /// <summary>The rows of the Effects tab's grid as "name=value" (value left out where the row has none).</summary>
+        public string[] EffectTabRows()
+        {
+            return OnGui(Rows);
+        }
+
+        private static string[] Rows()
+        {
+            return EffectGridProperties().Select(c => c.DisplayName + (c.Value != null ? "=" + Convert.ToString(c.Value.GetValue(), System.Globalization.CultureInfo.InvariantCulture) : "")).ToArray();
+        }
+
+        /// <summary>Enters the value into the parameter's row of the Effects tab (the grid's edit path).</summary>
+        public bool SetInEffectsTab(string parameter, object value)
+        {
+            return OnGui(() => EffectGridProperties().First(c => c.DisplayName == parameter && c.Value != null).Value.SetValue(value));
+        }
+
+        /// <summary>Lowest and highest point of the curve the kernel computes for the effect on the property of the selected group in this GUI's programmer.</summary>
+        public double[] ProgrammerCurve(string property)
+        {
+            var session = ConnectionManager.getInstance().GuiSession;
+            var group = session.SelectedDeviceGroup;
+            string propertyID = group.GUIProperties.First(p => p.Name == property).ID;
+            var graph = (org.symefen.lumos.Kernel.PropertyValue.EffectVisalizationData.EffectGraphData)session.getCommandInstance("Kernel", "getEffectGraphFromProgrammer")
+                .execute(100, ConnectionManager.getInstance().ProgrammerSession.Name, group.ID, propertyID, null);
+            double[] values = graph.Values.Single();
+            return new[] { values.Min(), values.Max() };
+        }
+        #endregion
+
         #region Effect Visualizer
         private static EffectOszillographView Visualizer => Window<EffectOszillographView>();
 

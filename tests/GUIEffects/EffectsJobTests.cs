@@ -43,6 +43,20 @@ namespace Lumos.Tests.GUIEffects
         }
 
         [Fact]
+        public void EffectOfAProgrammerValueIsListedInDeviceControlsEffectsTabAndItsParameterEdited()
+        {
+            NewProject();
+            fx.SelectDimmer();
+            fx.ShowAttachables();
+            fx.ApplyToProperty("Effect", "Sine", "Dimmer");
+            Assert.True(fx.ShowEffectsTab("Amplitude=1"), string.Join("|", fx.EffectTabRows()));
+            Assert.Contains("Sine=", fx.EffectTabRows());
+            Assert.Contains("Speed=1", fx.EffectTabRows());
+            Assert.True(fx.SetInEffectsTab("Amplitude", 0.5));
+            Assert.Equal(new[] { 0.25, 0.75 }, fx.ProgrammerCurve("Dimmer"), new Rounded());
+        }
+
+        [Fact]
         public void PresetsAreSavedRenamedEditedAndDeletedAndKeptInTheProject()
         {
             NewProject();

@@ -1,11 +1,18 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Lumos.GUI;
+using Lumos.GUI.Input.v2;
+using Lumos.GUI.MIDI;
 using Lumos.GUI.Windows.InputLayer.v2;
 using Lumos.Tests.GUIProject;
+using LumosLIB.Kernel;
+using org.symefen.lumos.Kernel.Input.v2;
+using org.symefen.lumos.XNAViews.InputView;
 
 namespace Lumos.Tests.GUIInput
 {
@@ -73,5 +80,130 @@ namespace Lumos.Tests.GUIInput
         public int WaitRows(int n) => Wait(Rows, r => r == n);
 
         public string[] WaitTabs(int n) => Wait(Tabs, t => t.Length == n);
+    
+        /// <summary>A sink as a softdesk control registers it: it keeps the values it is given.</summary>
+        private sealed class TestSink : AbstractInputSink
+        {
+            public readonly List<object> Values = new List<object>();
+            public TestSink(string id) : base(id, id, new ParameterCategory("Test")) { }
+            public override EWellKnownInputType AutoGraphIOType => EWellKnownInputType.Any;
+            public override object Min => null;
+            public override object Max => null;
+            public override bool UpdateValue(object newValue) { lock (Values) Values.Add(newValue); return true; }
+        }
+
+        private sealed class TestSource : AbstractInputSource
+        {
+            public TestSource(string id) : base(id, id, new ParameterCategory("Test")) { AutofireChangedEvent = true; }
+            public override EWellKnownInputType AutoGraphIOType => EWellKnownInputType.Any;
+            public override object Min => null;
+            public override object Max => null;
+        }
+
+        private static readonly Dictionary<string, TestSink> sinks = new Dictionary<string, TestSink>();
+        private static readonly Dictionary<string, TestSource> sources = new Dictionary<string, TestSource>();
+
+        public void RegisterSink(string id) => GuiDriver.RunOnGui(() => InputManager.getInstance().RegisterSink(sinks[id] = new TestSink(id)));
+
+        public void RegisterSource(string id) => GuiDriver.RunOnGui(() => InputManager.getInstance().RegisterSource(sources[id] = new TestSource(id)));
+
+        public void SetSource(string id, object value) => GuiDriver.RunOnGui(() => sources[id].CurrentValue = value);
+
+        public string[] WaitSinkValues(string id, int n) => Wait(() => { lock (sinks[id].Values) return sinks[id].Values.Select(Convert.ToString).ToArray(); }, v => v.Length >= n);
+
+        /// <summary>Fills the trees again (as opening the window does) and waits until both elements are listed.</summary>
+        public bool WaitListed(string sourceId, string sinkId)
+        {
+            for (int i = 0; i < 60; i++)
+            {
+                if (i % 10 == 0)
+                {
+                    Gui.Main.BeginInvoke(new Action(() => typeof(InputLayerForm).GetMethod("FillEverything", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, null)));
+                    Gui.Idle();
+                }
+                if (GuiDriver.RunOnGui(() => Node("treeViewInput", sourceId) != null && Node("treeViewOutput", sinkId) != null))
+                    return true;
+                Thread.Sleep(500);
+            }
+            return false;
+        }
+
+        private static TreeNode Node(string tree, string id) =>
+            Field<TreeView>(tree).Nodes.Cast<TreeNode>().SelectMany(Flatten).FirstOrDefault(n => (n.Tag as IInputElement)?.ID == id);
+
+        private static IEnumerable<TreeNode> Flatten(TreeNode n) => new[] { n }.Concat(n.Nodes.Cast<TreeNode>().SelectMany(Flatten));
+
+        /// <summary>Drops the source's node of the input tree on the sink's node of the output tree.</summary>
+        public void Drop(string sourceId, string sinkId)
+        {
+            GuiDriver.RunOnGui(() =>
+            {
+                TreeView output = Field<TreeView>("treeViewOutput");
+                TreeNode target = Node("treeViewOutput", sinkId);
+                target.EnsureVisible();
+                Point p = output.PointToScreen(new Point(target.Bounds.X + 2, target.Bounds.Y + target.Bounds.Height / 2));
+                var data = new DataObject(typeof(IInputSource).ToString(), Node("treeViewInput", sourceId).Tag);
+                typeof(InputLayerForm).GetMethod("treeViewOutput_DragDrop", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(Form, new object[] { output, new DragEventArgs(data, 0, p.X, p.Y, DragDropEffects.Link, DragDropEffects.Link) });
+                return true;
+            });
+            Gui.Idle();
+        }
+
+        private static InputViewControl GraphView => Field<InputViewControl>("_samuelDrinksCokeControl");
+
+        /// <summary>The nodes and edges the graph view shows ("nodes/edges"), or null when the table shows.</summary>
+        public string GraphShown() => GuiDriver.RunOnGui(() =>
+            Field<DataGridView>("ldgvEditor").Parent != null || GraphView.ConnectionSet == null ? null : GraphView.ConnectionSet.Nodes.Count + "/" + GraphView.ConnectionSet.Edges.Count);
+
+        private static Edge removed;
+
+        /// <summary>The view takes its edge away (as dragging its end off a port does) or puts it back: the view's EdgeDeleting/EdgeAdding.</summary>
+        public void ViewEdge(bool add) => GuiDriver.RunOnGui(() =>
+        {
+            Edge edge = add ? removed : removed = GraphView.ConnectionSet.Edges.First();
+            typeof(InputLayerForm).GetMethod(add ? "_samuelDrinksCokeControl_EdgeAdding" : "_samuelDrinksCokeControl_EdgeDeleting", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Form, new object[] { GraphView, new EdgeEventArgs(edge) });
+            return true;
+        });
+
+        /// <summary>Adds a MIDI rule set (the first commit has no window that makes one).</summary>
+        public void AddRuleSet(string name) => MIDIManager.getInstance().MidiInfo.RuleSets.Add(new RuleSet(name));
+
+        public string[] WaitRuleSets(int n) => Wait(() => MIDIManager.getInstance().MidiInfo.RuleSets.Select(c => c.Name).ToArray(), r => r.Length == n);
+
+        private static Lumos.GUI.Windows.MidiConsole.MidiConsole Console => WindowManager.getInstance().GuiWindows.OfType<Lumos.GUI.Windows.MidiConsole.MidiConsole>().First();
+
+        private static string[] ListItems(string list) => GuiDriver.RunOnGui(() =>
+            ((ListBox)typeof(Lumos.GUI.Windows.MidiConsole.MidiConsole).GetField(list, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Console)).Items.Cast<object>().Select(Convert.ToString).ToArray());
+
+        /// <summary>Windows -> MIDI Console; the ports it lists.</summary>
+        public string[] OpenMidiConsole()
+        {
+            Gui.Click("ActShowWindow/" + GuiDriver.RunOnGui(() => Console.WindowID));
+            Gui.Idle();
+            return ListItems("lbPorts");
+        }
+
+        public string[] WaitMidiMessages(int n) => Wait(() => ListItems("lbMessages"), m => m.Length >= n);
+
+        /// <summary>
+        /// Presses and releases the key in the main window: its key-down and key-up messages are posted into the
+        /// program's message loop, as the window system delivers them (under Mono's X11 driver without a window
+        /// manager, SendKeys reaches no window).
+        /// </summary>
+        public void PressKey(Keys key)
+        {
+            MethodInfo post = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage",
+                BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static, null,
+                new[] { typeof(IntPtr), typeof(Form).Assembly.GetType("System.Windows.Forms.Msg"), typeof(IntPtr), typeof(IntPtr) }, null);
+            GuiDriver.RunOnGui(() =>
+            {
+                foreach (int msg in new[] { 0x100, 0x101 })
+                    post.Invoke(null, new object[] { Gui.Main.Handle, msg, (IntPtr)(int)key, IntPtr.Zero });
+                return true;
+            });
+            Gui.Idle();
+        }
     }
 }

@@ -13,21 +13,32 @@ namespace Lumos.Tests.GUIInput
     {
         public sealed class Host : IDisposable
         {
-            public readonly GuiWithKernel Run = new GuiWithKernel();
+            /// <summary>The MIDI port stand-in reads what its input port receives from here (MIDI.in).</summary>
+            public readonly string MidiDir = Path.Combine(Path.GetTempPath(), "lumos-midi-" + Guid.NewGuid().ToString("N"));
+            public readonly GuiWithKernel Run;
             public readonly InputDriver Driver;
             public Host()
             {
+                Directory.CreateDirectory(MidiDir);
+                Environment.SetEnvironmentVariable("DMXSTUB_DIR", MidiDir);
+                Run = new GuiWithKernel();
                 Driver = Run.Driver<InputDriver>();
                 Driver.Open();
             }
-            public void Dispose() { Run.Dispose(); }
+            public void Dispose()
+            {
+                Run.Dispose();
+                Directory.Delete(MidiDir, true);
+            }
         }
 
         private readonly GuiWithKernel run;
         private readonly InputDriver d;
+        private readonly string midiDir;
 
         public InputJobTests(Host host)
         {
+            midiDir = host.MidiDir;
             run = host.Run;
             d = host.Driver;
             Assert.True(d.NewProject());
@@ -72,6 +83,86 @@ namespace Lumos.Tests.GUIInput
             d.SelectAllRows();
             d.Do("tsmiDeleteConnectionset_Click");
             Assert.Equal(0, d.WaitRows(0));
+        }
+
+        [Fact]
+        public void J2_DroppingASourceOnASinkConnectsThemAndTheSourcesValuesReachTheSink()
+        {
+            d.RegisterSource("J2.Source");
+            d.RegisterSink("J2.Sink");
+            d.Do("tsmiAddBank_Click");
+            d.WaitTabs(1);
+            d.SelectTab(0);
+            Assert.True(d.WaitListed("J2.Source", "J2.Sink"));
+            d.Drop("J2.Source", "J2.Sink");
+            Assert.Equal(1, d.WaitRows(1));
+            d.SetSource("J2.Source", 0.25);
+            Assert.Equal(new[] { "0.25" }, d.WaitSinkValues("J2.Sink", 1));
+        }
+
+        [Fact]
+        public void J6_AKeyPressedReachesTheSinkItIsConnectedTo()
+        {
+            d.RegisterSink("J6.Sink");
+            d.Do("tsmiAddBank_Click");
+            d.WaitTabs(1);
+            d.SelectTab(0);
+            // A key becomes a source when it is first pressed.
+            d.PressKey(System.Windows.Forms.Keys.K);
+            Assert.True(d.WaitListed("Keyboard/K", "J6.Sink"), d.Forms());
+            d.Drop("Keyboard/K", "J6.Sink");
+            Assert.Equal(1, d.WaitRows(1));
+            d.PressKey(System.Windows.Forms.Keys.K);
+            Assert.Equal(new[] { "True", "False" }, d.WaitSinkValues("J6.Sink", 2));
+        }
+
+        [Fact]
+        public void J5_TheGraphViewShowsTheConnectionAndItsEdgeIsTakenAwayAndPutBack()
+        {
+            d.RegisterSource("J5.Source");
+            d.RegisterSink("J5.Sink");
+            d.Do("tsmiAddBank_Click");
+            d.WaitTabs(1);
+            d.SelectTab(0);
+            Assert.True(d.WaitListed("J5.Source", "J5.Sink"));
+            d.Drop("J5.Source", "J5.Sink");
+            d.WaitRows(1);
+            d.SelectAllRows();
+            d.Do("tsbSwitchView_SwitchToGraph_Click");
+            Assert.Equal("2/1", d.GraphShown());
+
+            d.ViewEdge(false);
+            Assert.Equal("2/0", d.GraphShown());
+            d.SetSource("J5.Source", 1);
+            d.ViewEdge(true);
+            Assert.Equal("2/1", d.GraphShown());
+            d.SetSource("J5.Source", 2);
+            // Only the value sent while the edge was there reaches the sink.
+            Assert.Equal(new[] { "2" }, d.WaitSinkValues("J5.Sink", 1));
+        }
+
+        [Fact]
+        public void J8_MidiRuleSetsAreSavedWithTheProjectAndLoadedWithIt()
+        {
+            d.AddRuleSet("J8 Controller");
+            string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
+            Assert.True(run.Gui.SaveProjectAs(zip), d.Forms());
+            // The GUI's resource manager keeps MidiSettings.xml in its own profile (GUI/Config), not in the project file.
+            Assert.True(File.Exists(Path.Combine(run.Profile, "GUI", "Config", "MidiSettings.xml")));
+            Assert.True(run.Gui.CloseProject());
+            Assert.Empty(d.WaitRuleSets(0));
+            Assert.True(run.Gui.LoadProject(zip));
+            Assert.Equal(new[] { "J8 Controller" }, d.WaitRuleSets(1));
+        }
+
+        [Fact]
+        public void J8_TheMidiConsoleListsThePortsAndShowsTheMessagesAPortReceives()
+        {
+            Assert.Equal(new[] { "In/0  MIDI In (stand-in)", "Out/0  MIDI Out (stand-in)" }, d.OpenMidiConsole());
+            File.WriteAllText(Path.Combine(midiDir, "MIDI.in"), "90 3C 7F\n");
+            string[] messages = d.WaitMidiMessages(1);
+            Assert.Single(messages);
+            Assert.EndsWith("In/0  90 ch1 60 127", messages[0]);
         }
     }
 }

@@ -206,6 +206,9 @@ namespace Lumos.Tests.GUIProgrammer
         /// <summary>Switches the view to Fade.</summary>
         public void FadeView() => GuiDriver.RunOnGui(() => Window<ProgrammerTableViewXNA>().ViewMode = org.symefen.lumos.Kernel.GUISession.EViewMode.FADE);
 
+        /// <summary>Switches the view to Value.</summary>
+        public void ValueView() => GuiDriver.RunOnGui(() => Window<ProgrammerTableViewXNA>().ViewMode = org.symefen.lumos.Kernel.GUISession.EViewMode.VALUE);
+
         public string ValueBox => GuiDriver.RunOnGui(() => ((ToolStripTextBox)Field(Window<ProgrammerTableViewXNA>(), "valueTextBox")).Text);
 
         /// <summary>The fade the kernel keeps for the programmer.</summary>
@@ -229,6 +232,83 @@ namespace Lumos.Tests.GUIProgrammer
         {
             GuiDriver.RunOnGui(() => { GuiActionManager.getInstance().InvokeAliasClick(actionID, ProgrammerTableViewXNA.PROGRAMMER_STRIP_CONTROL_CONTAINER_ID); return true; });
         }
+
+        private static org.symefen.lumos.XNAViews.ListView.Mode.TreeGridMode TreeGrid => (org.symefen.lumos.XNAViews.ListView.Mode.TreeGridMode)typeof(ProgrammerTableViewXNA)
+            .GetProperty("treeGrid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window<ProgrammerTableViewXNA>());
+
+        /// <summary>Expands the table's group row and selects the cell of the column in it (<paramref name="device"/> &lt; 0) or in the row of its device, as a click does.</summary>
+        public bool SelectProgrammerCell(string group, int device, string column)
+        {
+            // the grid follows the table's model a little later
+            for (int i = 0; i < 300; i++, System.Threading.Thread.Sleep(100))
+                if (GuiDriver.RunOnGui(() =>
+                {
+                    var grid = TreeGrid;
+                    var node = grid.Nodes.LastOrDefault(n => n.Parent == null && n.Name == group);
+                    if (node != null && device >= 0)
+                    {
+                        node.IsExpanded = true;
+                        node = node.Nodes.Skip(device).FirstOrDefault();
+                    }
+                    var cell = node?.Cells.FirstOrDefault(c => c.OwnerColumn != null && c.OwnerColumn.Name == column && c.Value?.Value != null);
+                    if (cell == null)
+                        return false;
+                    grid.SelectedCells.ToList().ForEach(c => c.Unselect());
+                    cell.Select();
+                    return true;
+                }))
+                    return true;
+            return false;
+        }
+
+        /// <summary>Presses Del in the table, as the grid raises it.</summary>
+        public void ProgrammerDeleteKey()
+        {
+            GuiDriver.RunOnGui(() =>
+            {
+                ProgrammerTableViewXNA v = Window<ProgrammerTableViewXNA>();
+                v.GetType().GetMethod("progDataGrid_KeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(v, new object[] { Field(v, "progDataGrid"), new KeyEventArgs(Keys.Delete) });
+                return true;
+            });
+        }
+
+        /// <summary>Runs a handler of the programmer window without waiting: a dialog may come up.</summary>
+        public void ProgrammerHandlerAsync(string handler)
+        {
+            GuiDriver.Current.Main.BeginInvoke(new Action(() =>
+            {
+                ProgrammerTableViewXNA v = Window<ProgrammerTableViewXNA>();
+                v.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(v, new object[] { v, EventArgs.Empty });
+            }));
+        }
+
+        /// <summary>The entries of the open programmer filter's list (0: devices, 1: properties) as "name:ticked"; unticks <paramref name="untick"/> first.</summary>
+        public string[] FilterList(int list, string untick)
+        {
+            for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => Application.OpenForms.OfType<ProgrammerFilter>().Any(f => f.Visible)); i++)
+                System.Threading.Thread.Sleep(100);
+            return GuiDriver.RunOnGui(() =>
+            {
+                CheckedListBox l = (CheckedListBox)Field(Application.OpenForms.OfType<ProgrammerFilter>().First(f => f.Visible), list == 0 ? "_devices" : "_properties");
+                for (int i = 0; i < l.Items.Count; i++)
+                    if (l.Items[i].ToString() == untick)
+                        l.SetItemChecked(i, false);
+                return l.Items.Cast<object>().Select((o, i) => o + ":" + l.GetItemChecked(i)).ToArray();
+            });
+        }
+
+        /// <summary>The checked entries of the programmer strip's Output Mode menu, and whether Clear Filter shows.</summary>
+        public string OutputModeShown => GuiDriver.RunOnGui(() =>
+        {
+            ProgrammerTableViewXNA v = Window<ProgrammerTableViewXNA>();
+            var items = Items(((ToolStripContainer)Field(v, "toolStripContainer1")).TopToolStripPanel.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()));
+            ToolStripDropDownItem mode = items.OfType<ToolStripDropDownItem>().First(i => (i.Tag as Lumos.GUI.GuiActions.ActionItemMetadata)?.ActionID == "ActOutputMode");
+            return string.Join(",", mode.DropDownItems.OfType<ToolStripMenuItem>().Where(i => i.Checked).Select(i => i.Text))
+                + "|" + ((ToolStripItem)Field(v, "tsbClearFilter")).Visible;
+        });
+
+        private static IEnumerable<ToolStripItem> Items(IEnumerable<ToolStripItem> items) =>
+            items.SelectMany(i => new[] { i }.Concat(i is ToolStripDropDownItem d ? Items(d.DropDownItems.Cast<ToolStripItem>()) : Enumerable.Empty<ToolStripItem>()));
 
         #endregion
     
@@ -325,6 +405,99 @@ namespace Lumos.Tests.GUIProgrammer
 
         /// <summary>What enables the main tool strip's Update.</summary>
         public bool UpdatePossible => Session.ProgrammerSourceUpdatePossible;
+
+        /// <summary>A group "Heads" of <paramref name="count"/> new moving heads, selected in this session; its ID.</summary>
+        public string SetUpHeads(int count)
+        {
+            var available = (IEnumerable)Session.getLookupCommand("/DeviceManager/AvailableDevices").execute();
+            DeviceMetadata head = available.OfType<DeviceMetadata>().First(m => m.Model == "Moving Head");
+            string[] ids = Enumerable.Range(0, count).Select(i => (string)Session.getCommandInstance("Kernel", "createDevice").execute(head)).ToArray();
+            string group = (string)Session.getCommandInstance("Kernel", "createDeviceGroup").execute();
+            Session.getCommandInstance("Kernel", "addDeviceToDeviceGroup").execute(group, ids);
+            Session.DeviceManager.GUIDeviceGroups.First(g => g.ID == group).Name = "Heads";
+            Select(group);
+            return group;
+        }
+
+        public bool ShowLensPanel() => Show<Lumos.GUI.Windows.PropertyPanels.LensPanel>();
+
+        /// <summary>Presses the mouse at the far end of the Beam panel's zoom slider, as the user does.</summary>
+        public bool LensZoomToEnd()
+        {
+            Func<global::LumosControls.Controls.NumericFannedSlider> zoom = () => ((global::LumosControls.Controls.LensControl)Field(Window<Lumos.GUI.Windows.PropertyPanels.LensPanel>(), "lensControl1")).ZoomSlider;
+            // the panel takes the selected group's zoom when it learns of the selection
+            for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => Field(Window<Lumos.GUI.Windows.PropertyPanels.LensPanel>(), "zoomFacade") != null); i++)
+                System.Threading.Thread.Sleep(100);
+            return GuiDriver.RunOnGui(() =>
+            {
+                var slider = zoom();
+                typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(slider, new object[] { new MouseEventArgs(MouseButtons.Left, 1, Math.Max(slider.Width, 10000), slider.Height / 2, 0) });
+                return slider.Enabled;
+            });
+        }
+
+        public bool ShowPositionPanel() => Show<Lumos.GUI.Windows.PropertyPanels.PositionPanel>();
+
+        /// <summary>Moves the Position panel's points by <paramref name="pan"/> on the pan axis (from the lower bound if it has none), as its control does.</summary>
+        public bool PositionPanShift(double pan)
+        {
+            for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => Field(Window<Lumos.GUI.Windows.PropertyPanels.PositionPanel>(), "_positionFacade") != null); i++)
+                System.Threading.Thread.Sleep(100);
+            return GuiDriver.RunOnGui(() =>
+            {
+                var control = (global::LumosControls.FanningControls.PositionControl2)Field(Window<Lumos.GUI.Windows.PropertyPanels.PositionPanel>(), "posControl");
+                if (control.Values.Length == 0)
+                    control.SetValuesDirect(new object[] { control.Min });
+                control.shift(0, pan);
+                return control.Enabled;
+            });
+        }
+
+        /// <summary>A new fog machine; with <paramref name="globalFog"/> its fog property takes part in the global fog, set as the device's settings grid sets it.</summary>
+        public string SetUpFogMachine(bool globalFog)
+        {
+            var available = (IEnumerable)Session.getLookupCommand("/DeviceManager/AvailableDevices").execute();
+            string id = (string)Session.getCommandInstance("Kernel", "createDevice").execute(available.OfType<DeviceMetadata>().First(m => m.Model == "Fog Machine"));
+            // the GUI learns of the new device a little later
+            for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => Session.Devices.Any(c => c.ID == id)); i++)
+                System.Threading.Thread.Sleep(100);
+            if (globalFog)
+                GuiDriver.RunOnGui(() =>
+                {
+                    var device = (LumosLIB.GUI.Facade.IConfigurable)Session.Devices.First(c => c.ID == id);
+                    var para = device.ConfigParameters.First(c => c.Name == org.symefen.lumos.Kernel.DeviceProperties.DevicePropertyParameter.PARA_ENABLE_GLOBAL_FOG);
+                    device.setConfigParameter(para, true);
+                    return true;
+                });
+            return id;
+        }
+
+        private static ToolStripSplitButton FogButton() => GuiDriver.Current.Main.Controls.Cast<Control>().SelectMany(AllControls).OfType<ToolStrip>()
+            .SelectMany(t => t.Items.OfType<ToolStripSplitButton>()).FirstOrDefault(i => (i.Tag as Lumos.GUI.GuiActions.ActionItemMetadata)?.ActionID == "ActFog");
+
+        private static IEnumerable<Control> AllControls(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(AllControls));
+
+        /// <summary>Whether the main tool strip shows the Fog button, after waiting up to <paramref name="ms"/> for it to come or go.</summary>
+        public bool FogShown(bool expected, int ms)
+        {
+            for (int i = 0; i < ms / 100 && GuiDriver.RunOnGui(() => FogButton() != null) != expected; i++)
+                System.Threading.Thread.Sleep(100);
+            return GuiDriver.RunOnGui(() => FogButton() != null);
+        }
+
+        /// <summary>Chooses the state in the Fog button's list (null: none), then presses the button and releases it; the checked entries.</summary>
+        public string PressFog(string state)
+        {
+            return GuiDriver.RunOnGui(() =>
+            {
+                if (state != null)
+                    GuiActionManager.getInstance().InvokeAliasClick("ActFog" + state, MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID);
+                GuiActionManager.getInstance().InvokeAliasMouseDown("ActFog", MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, Lumos.GUI.GuiActions.EMouseButtons.Left);
+                GuiActionManager.getInstance().InvokeAliasMouseUp("ActFog", MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, Lumos.GUI.GuiActions.EMouseButtons.Left);
+                return string.Join(",", FogButton().DropDownItems.OfType<ToolStripMenuItem>().Where(i => i.Checked).Select(i => i.Text));
+            });
+        }
 
         /// <summary>What the kernel keeps: "highlight|blackout|freeze".</summary>
         public string KernelOutputState => Session.Highlight + "|" + Session.DeviceManager.Blackout + "|" + Session.DeviceManager.Freeze;

@@ -273,6 +273,96 @@ namespace Lumos.Tests.GUIProgrammer
         }
 
         [Fact]
+        public void SelectedProgrammerValuesAreDeletedByDelAndDeleteSelection()
+        {
+            NewProject();
+            d.SetUpGroup(2);
+            Assert.True(d.ShowProgrammer());
+            d.ValueView(); // values are deleted in the value view
+            Assert.True(d.SetInProgrammer("Dimmer", 50.0));
+            Assert.True(d.SetInProgrammer("Color", new org.symefen.lumos.Kernel.PropertyType.LumosColor { Red = 1 }));
+            Wait(() => d.ProgrammerRows(), r => r.Length == 3 && r.All(x => x.Contains("Color=") && x.Contains("Dimmer=")));
+
+            // Del on the second device's dimmer: only that device loses it
+            Assert.True(d.SelectProgrammerCell("Pars", 1, "Dimmer"));
+            d.ProgrammerDeleteKey();
+            string[] rows = Wait(() => d.ProgrammerRows(), r => r.Length == 3 && !r[2].Contains("Dimmer="));
+            Assert.DoesNotContain("Dimmer=", rows[2]);
+            Assert.Contains("Dimmer=", rows[1]);
+            Assert.Contains("Color=", rows[2]);
+
+            // Delete Selection on the group's colour: the colour leaves the programmer
+            Assert.True(d.SelectProgrammerCell("Pars", -1, "Color"));
+            d.ProgrammerHandler("tsbDeleteSelection_Click");
+            rows = Wait(() => d.ProgrammerRows(), r => !string.Join("|", r).Contains("Color="));
+            Assert.DoesNotContain("Color=", string.Join("|", rows));
+            Assert.Contains("Dimmer=", rows[0]);
+        }
+
+        [Fact]
+        public void TheFilterSetsFilteredOutputAndClearFilterAllAndBlindIsChosenInTheMenu()
+        {
+            NewProject();
+            d.SetUpGroup(1);
+            Assert.True(d.ShowProgrammer());
+            d.ValueView();
+            Assert.True(d.SetInProgrammer("Dimmer", 50.0));
+            Assert.True(d.SetInProgrammer("Color", new org.symefen.lumos.Kernel.PropertyType.LumosColor { Red = 1 }));
+            Wait(() => d.ProgrammerRows(), r => r.Length == 2 && r[0].Contains("Color=") && r[0].Contains("Dimmer="));
+
+            // the filter lists the programmer's properties as the kernel keeps them
+            d.ProgrammerHandlerAsync("tsbFilter_Click");
+            Assert.Equal(new[] { "Color:False", "Dimmer:True" }, d.FilterList(1, "Color"));
+            Assert.True(Gui.Answer("Apply"));
+            Assert.Equal("Filtered|True", Wait(() => d.OutputModeShown, m => m == "Filtered|True"));
+            d.ProgrammerHandlerAsync("tsbFilter_Click");
+            Assert.Equal(new[] { "Color:False", "Dimmer:True" }, d.FilterList(1, null));
+            Assert.True(Gui.Answer("Cancel"));
+
+            d.ProgrammerHandler("tsbClearFilter_Click");
+            Assert.Equal("All|False", Wait(() => d.OutputModeShown, m => m == "All|False"));
+            d.ProgrammerAction("ActOutputBlind");
+            Assert.Equal("Blind|False", Wait(() => d.OutputModeShown, m => m == "Blind|False"));
+        }
+
+        [Fact]
+        public void TheFogButtonShowsForAFogMachineInTheGlobalFogAndIsPressedWithTheChosenState()
+        {
+            NewProject();
+            d.SetUpFogMachine(false);
+            Assert.False(d.FogShown(true, 5000));
+            d.SetUpFogMachine(true);
+            Assert.True(d.FogShown(true, 30000));
+            Assert.Equal("", d.PressFog(null));
+            Assert.Equal("TurnOn", d.PressFog("TurnOn"));
+            NewProject();
+            Assert.False(d.FogShown(false, 30000));
+        }
+
+        [Fact]
+        public void TheBeamPanelsZoomSliderSetsTheProgrammerValueOfTheSelectedGroup()
+        {
+            NewProject();
+            d.SetUpHeads(2);
+            Assert.True(d.ShowLensPanel());
+            Assert.True(d.ShowProgrammer());
+            Assert.True(d.LensZoomToEnd());
+            // the programmer window in front (the panels share its place): the table refreshes while it shows
+            Assert.Equal("Heads: Zoom=100", Wait(() => d.ProgrammerRows(), r => r.Length == 3)[0]);
+        }
+
+        [Fact]
+        public void ThePositionPanelSetsTheProgrammerPositionOfTheSelectedGroup()
+        {
+            NewProject();
+            d.SetUpHeads(1);
+            Assert.True(d.ShowPositionPanel());
+            Assert.True(d.ShowProgrammer());
+            Assert.True(d.PositionPanShift(30));
+            Assert.StartsWith("Heads: Position=", Wait(() => d.ProgrammerRows(), r => r.Length == 2)[0]);
+        }
+
+        [Fact]
         public void HighlightBlackoutAndFreezeAreSwitchedFromTheMainToolStrip()
         {
             Assert.Equal("False|False|False", d.KernelOutputState);

@@ -372,7 +372,7 @@ namespace Lumos.Tests.GUISettings
 
         /// <summary>Types <paramref name="value"/> into the row <paramref name="property"/> of the open property dialog (Enter),
         /// or picks it from the row's list, then presses OK.</summary>
-        public void EditAndCommit(string property, string value)
+        public void EditAndCommit(string property, string value, bool waitForClose = true)
         {
             ItemConfig dialog = OpenForm<ItemConfig>();
             // The grid lists its rows once the dialog is laid out.
@@ -397,7 +397,80 @@ namespace Lumos.Tests.GUISettings
                 return true;
             });
             Post(() => All(dialog).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick());
+            if (waitForClose)
+                WaitFor(() => GuiDriver.RunOnGui(() => dialog.Visible ? null : ""));
+        }
+
+        /// <summary>The title of the message box that comes up; presses its button <paramref name="button"/>.</summary>
+        public string AnswerMessage(string button)
+        {
+            Form box = WaitFor(() => GuiDriver.RunOnGui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Modal && f.GetType().Name == "MessageBoxForm")));
+            string title = box == null ? null : GuiDriver.RunOnGui(() => box.Text);
+            Gui.Answer(button, 3000);
+            return title;
+        }
+
+        /// <summary>Input: a dimmer created in the kernel; its ID.</summary>
+        public string CreateDimmer()
+        {
+            var session = Lumos.GUI.Connection.ConnectionManager.getInstance().GuiSession;
+            var dimmer = ((IEnumerable<LumosLIB.Kernel.Devices.DeviceMetadata>)session.getLookupCommand("/DeviceManager/AvailableDevices").execute()).First(m => m.Model == "Dimmer");
+            string id = (string)session.getCommandInstance("Kernel", "createDevice").execute(dimmer);
+            WaitFor(() => Branch("Devices").Length > 0 ? "" : null);
+            return id;
+        }
+
+        /// <summary>Opens the properties dialog of the explorer's node <paramref name="node"/> of branch <paramref name="branch"/>, as its Properties entry does.</summary>
+        public void OpenProperties(string branch, string node)
+        {
+            Post(() => ProjectExplorerView.ShowProperties(new[] { PEManager.getInstance().ExplorerBranches.First(b => b.DisplayName == branch).SubNodes.First(n => n.DisplayName == node) }));
+            WaitFor(() => OpenForm<ItemConfig>());
+        }
+
+        /// <summary>Clicks the "..." of the row <paramref name="property"/> of the open properties dialog (the row's UITypeEditor opens its dialog);
+        /// the type of the dialog that comes up.</summary>
+        public string OpenValueEditor(string property)
+        {
+            ItemConfig dialog = OpenForm<ItemConfig>();
+            WaitFor(() => GuiDriver.RunOnGui(() => Rows(Grid(dialog)).Any(r => r.Key.Trim().StartsWith(property)) ? "" : null), 5000);
+            var editor = GuiDriver.RunOnGui(() =>
+            {
+                PropertyGrid grid = Grid(dialog);
+                PropertyEnumerator pe = Rows(grid).First(r => r.Key.Trim().StartsWith(property)).Value;
+                Rectangle cell = grid.GetItemRect(pe);
+                Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, cell.Right - 20, cell.Y + cell.Height / 2, 0));
+                return (PropInPlaceUITypeEditor)grid.InPlaceControl;
+            });
+            Post(editor.RunEditor);
+            Form opened = WaitFor(() => GuiDriver.RunOnGui(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal && !(f is ItemConfig))));
+            return opened == null ? null : opened.GetType().Name;
+        }
+
+        /// <summary>Picks the colour in the open device colour dialog and presses OK.</summary>
+        public void PickDeviceColor(int argb)
+        {
+            var picker = OpenForm<Lumos.GUI.Controls.ColorPickDialog2.ColorPickDialog2>();
+            Post(() =>
+            {
+                picker.SetSelectedDeviceColor(new org.symefen.lumos.Kernel.Devices.DeviceColor(Color.FromArgb(argb)));
+                All(picker).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+            });
+            WaitFor(() => GuiDriver.RunOnGui(() => picker.Visible ? null : ""));
+        }
+
+        /// <summary>Presses OK in the open properties dialog.</summary>
+        public void CommitProperties()
+        {
+            ItemConfig dialog = OpenForm<ItemConfig>();
+            Post(() => All(dialog).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick());
             WaitFor(() => GuiDriver.RunOnGui(() => dialog.Visible ? null : ""));
+        }
+
+        /// <summary>The colour (ARGB) the kernel keeps for the device.</summary>
+        public int KernelDeviceColor(string id)
+        {
+            var device = Lumos.GUI.Connection.ConnectionManager.getInstance().GuiSession.DeviceManager.GUIDevices.First(c => c.ID == id);
+            return ((org.symefen.lumos.Kernel.Devices.DeviceColor)device.getParameter(org.symefen.lumos.Kernel.Devices.DeviceParameter.PARA_DEVICE_COLOR)).Color.ToArgb();
         }
 
         public void CloseSettings()

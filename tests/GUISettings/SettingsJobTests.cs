@@ -33,13 +33,21 @@ namespace Lumos.Tests.GUISettings
             {
                 Run.Dispose();
                 Environment.SetEnvironmentVariable("DESKLAMP_IDS", null);
+                File.Delete(LanguageFile);
+                try { Directory.Delete(Path.GetDirectoryName(LanguageFile)); } catch (IOException) { }
             }
+
+            /// <summary>A German catalog beside the GUI (its Languages folder), so that the language setting offers German.</summary>
+            public static readonly string LanguageFile = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Host).Assembly.Location),
+                "..", "..", "..", "008_LumosGUI", "bin", "Debug", "Languages", "de.po"));
 
             /// <summary>The GUI's settings file (profile GUI/Settings/GuiConfig.xml) with the theme setting "Dark";
             /// a desk lamp attached.</summary>
             private static void PrepareProfile(string profile)
             {
                 Environment.SetEnvironmentVariable("DESKLAMP_IDS", "LAMP-7");
+                Directory.CreateDirectory(Path.GetDirectoryName(LanguageFile));
+                File.WriteAllText(LanguageFile, "msgid \"Restart required\"\nmsgstr \"Neustart erforderlich\"\n");
                 var tree = new ManagedTreeItem("GuiConfig");
                 tree.setValue("GUI.THEME_SETTING", "Dark");
                 Directory.CreateDirectory(Path.Combine(profile, "GUI", "Settings"));
@@ -75,6 +83,28 @@ namespace Lumos.Tests.GUISettings
             driver.EditAndCommit("CSV Export Format", "#{0};{1}");
             driver.CloseSettings();
             Assert.Equal("#{0};{1}", driver.GuiSetting("DEVICE_PATCHING.CSV_EXPORT_FORMAT"));
+        }
+
+        [Fact]
+        public void LanguageSettingAsksForARestartAndIsKept()
+        {
+            driver.OpenSettings();
+            Assert.Contains("  Language=en - English", driver.OpenPage("Application Settings", "GUI"));
+            driver.EditAndCommit("Language", "de - Deutsch", false);
+            Assert.Equal("Restart required", driver.AnswerMessage("OK"));
+            driver.CloseSettings();
+            Assert.Equal("de - Deutsch", driver.GuiSetting("GUI.UI_LOCALE_SETTING"));
+        }
+
+        [Fact]
+        public void DeviceColourIsPickedInItsValueDialogAndKeptByTheKernel()
+        {
+            string dimmer = driver.CreateDimmer();
+            driver.OpenProperties("Devices", "Dimmer");
+            Assert.Equal("ColorPickDialog2", driver.OpenValueEditor("Device Color"));
+            driver.PickDeviceColor(unchecked((int)0xFFFF8000));
+            driver.CommitProperties();
+            Assert.Equal(unchecked((int)0xFFFF8000), driver.KernelDeviceColor(dimmer));
         }
 
         [Fact]

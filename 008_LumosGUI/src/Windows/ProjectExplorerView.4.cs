@@ -213,8 +213,10 @@ namespace Lumos.GUI.Windows
             else
                 m.CheckDisplayFunction = me.CheckDisplayFunction;
 
-            // A branch's items go into the explorer's context menus; its menu items also into its tool strip.
+            // A branch's items go into the explorer's context menus (and the containers the branch names, e.g. the
+            // stage view's icon context); its menu items also into its tool strip.
             m.AddDefaultContainers(PE_TREE_CONTEXT_CONTAINER_ID, PE_LISTVIEW_CONTEXT_CONTAINER_ID);
+            m.AddDefaultContainers(me.DefaultActionContainers.ToArray());
             if (isMenuItem)
                 m.AddDefaultContainers(PE_TOOLSTRIP_CONTAINER_ID);
             return m;

@@ -369,7 +369,9 @@ namespace Lumos.GUI.Facade.GUISession
 
 		public IDeviceGroupFacade GetDeviceGroupByID(string deviceGroupID)
 		{
-			return DeviceGroups.FirstOrDefault(g => g.ID == deviceGroupID) ?? Reloaded(_deviceGroups).FirstOrDefault(g => g.ID == deviceGroupID);
+			IDeviceGroupFacade selected = _selectedTemporaryGroup;
+			return DeviceGroups.FirstOrDefault(g => g.ID == deviceGroupID) ?? Reloaded(_deviceGroups).FirstOrDefault(g => g.ID == deviceGroupID)
+				?? (selected != null && selected.ID == deviceGroupID ? selected : null);
 		}
 
 		public bool IsDeviceGroupID(string deviceGroupID)

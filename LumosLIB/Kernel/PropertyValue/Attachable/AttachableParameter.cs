@@ -15,5 +15,8 @@ namespace org.symefen.lumos.Kernel.PropertyValue.Attachable
         public object UpperBound { get; set; }
         public bool IsDevicePropertyType { get; set; }
         public bool Readonly { get; set; }
+
+        /// <summary>ID of the attachable the parameter belongs to: the session's get/setAttachableParameter are given the parameter alone.</summary>
+        public string AttachableID { get; set; }
     }
 }

@@ -6,13 +6,17 @@ namespace org.symefen.lumos.Kernel.PropertyValue.Attachable
     [Serializable]
     public class AttachedAttachable
     {
+        // Kept as object and cast on reading: under Mono a remote attachable that came in a field is known as the
+        // interface only once it is cast (storing it uncast into a list of the interface fails).
+        private readonly object attachable;
+
         public AttachedAttachable(IGUIPropertyAttachable attachable, string attachedToSubProperty)
         {
-            Attachable = attachable;
+            this.attachable = attachable;
             AttachedToSubProperty = attachedToSubProperty;
         }
 
-        public IGUIPropertyAttachable Attachable { get; private set; }
+        public IGUIPropertyAttachable Attachable { get { return (IGUIPropertyAttachable)attachable; } }
 
         public string AttachedToSubProperty { get; private set; }
     }

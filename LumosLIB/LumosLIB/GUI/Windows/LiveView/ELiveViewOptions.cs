@@ -3,7 +3,7 @@ using System;
 namespace Lumos.GUI.Windows.LiveView
 {
 	/// <summary>
-	/// The switchable options of a live view. The SHOW_ names are the same flags as seen by the
+	/// The switchable options of a live view. The SHOW_ names (and LOCK_MOVEMENT) are the same flags as seen by the
 	/// stage view. In the shared library, because the kernel keeps the project's stage view
 	/// defaults ("Stageview") with this type.
 	/// </summary>
@@ -12,7 +12,7 @@ namespace Lumos.GUI.Windows.LiveView
 	{
 		NONE = 0,
 		LOCK_MOVEMENT = 1,
-		LOCK_ICON_POSITON = 2,
+		LOCK_ICON_POSITON = LOCK_MOVEMENT,
 		DEVICE_NUMBER = 4,
 		SHOW_DEVICE_NUMBER = DEVICE_NUMBER,
 		SEL_NUMBER = 8,
@@ -24,6 +24,6 @@ namespace Lumos.GUI.Windows.LiveView
 		GRID = 64,
 		SHOW_GRID = GRID,
 		SHOW_MENU_STRIP = 128,
-		SHOW_TOOLBAR = 256,
+		SHOW_TOOLBAR = SHOW_MENU_STRIP,
 	}
 }
