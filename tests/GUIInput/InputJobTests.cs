@@ -85,16 +85,22 @@ namespace Lumos.Tests.GUIInput
             Assert.Equal(0, d.WaitRows(0));
         }
 
-        [Fact]
-        public void J2_DroppingASourceOnASinkConnectsThemAndTheSourcesValuesReachTheSink()
+        /// <summary>Registers the source and the sink, adds a bank and drops the source on the sink in its table.</summary>
+        private void DropSourceOnSinkInANewBank(string source, string sink)
         {
-            d.RegisterSource("J2.Source");
-            d.RegisterSink("J2.Sink");
+            d.RegisterSource(source);
+            d.RegisterSink(sink);
             d.Do("tsmiAddBank_Click");
             d.WaitTabs(1);
             d.SelectTab(0);
-            Assert.True(d.WaitListed("J2.Source", "J2.Sink"));
-            d.Drop("J2.Source", "J2.Sink");
+            Assert.True(d.WaitListed(source, sink));
+            d.Drop(source, sink);
+        }
+
+        [Fact]
+        public void J2_DroppingASourceOnASinkConnectsThemAndTheSourcesValuesReachTheSink()
+        {
+            DropSourceOnSinkInANewBank("J2.Source", "J2.Sink");
             Assert.Equal(1, d.WaitRows(1));
             d.SetSource("J2.Source", 0.25);
             Assert.Equal(new[] { "0.25" }, d.WaitSinkValues("J2.Sink", 1));
@@ -119,13 +125,7 @@ namespace Lumos.Tests.GUIInput
         [Fact]
         public void J5_TheGraphViewShowsTheConnectionAndItsEdgeIsTakenAwayAndPutBack()
         {
-            d.RegisterSource("J5.Source");
-            d.RegisterSink("J5.Sink");
-            d.Do("tsmiAddBank_Click");
-            d.WaitTabs(1);
-            d.SelectTab(0);
-            Assert.True(d.WaitListed("J5.Source", "J5.Sink"));
-            d.Drop("J5.Source", "J5.Sink");
+            DropSourceOnSinkInANewBank("J5.Source", "J5.Sink");
             d.WaitRows(1);
             d.SelectAllRows();
             d.Do("tsbSwitchView_SwitchToGraph_Click");

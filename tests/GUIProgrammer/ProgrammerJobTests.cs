@@ -150,18 +150,24 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.Equal("2.5", d.KernelFade);
         }
     
-        [Fact]
-        public void PresetsItemListsAndSnapshotsSurviveSaveAndLoad()
+        /// <summary>A new project whose programmer holds the group's dimmer at <paramref name="dimmer"/>, stored as a preset (the presets window's Add).</summary>
+        private void NewProjectWithAPresetOfTheProgrammer(double dimmer)
         {
             NewProject();
             d.SetUpGroup(1);
             Assert.True(d.ShowProgrammer());
             Assert.True(d.ShowPresets());
-            Assert.True(d.SetInProgrammer("Dimmer", 40.0));
+            Assert.True(d.SetInProgrammer("Dimmer", dimmer));
             Wait(() => d.ProgrammerRows(), r => r.Length == 2);
             d.PresetsHandlerAsync("tsbAddPreset_Click");
             Assert.True(Gui.Answer("Apply"));
             Wait(() => d.PresetRows(), r => r.Length == 1);
+        }
+
+        [Fact]
+        public void PresetsItemListsAndSnapshotsSurviveSaveAndLoad()
+        {
+            NewProjectWithAPresetOfTheProgrammer(40.0);
             Assert.True(d.RenamePreset(0, "Forty"));
             d.ProgrammerHandler("tsbWriteSnapshot_Click");
             string snapshot = Wait(() => d.Snapshots(), s => s.Length == 2)[1];
@@ -184,15 +190,7 @@ namespace Lumos.Tests.GUIProgrammer
         [Fact]
         public void APresetIsChangedFromTheProgrammer()
         {
-            NewProject();
-            d.SetUpGroup(1);
-            Assert.True(d.ShowProgrammer());
-            Assert.True(d.ShowPresets());
-            Assert.True(d.SetInProgrammer("Dimmer", 20.0));
-            Wait(() => d.ProgrammerRows(), r => r.Length == 2);
-            d.PresetsHandlerAsync("tsbAddPreset_Click");
-            Assert.True(Gui.Answer("Apply"));
-            Wait(() => d.PresetRows(), r => r.Length == 1);
+            NewProjectWithAPresetOfTheProgrammer(20.0);
             Assert.True(d.RenamePreset(0, null));
             Assert.True(d.SelectPreset(0));
 
@@ -221,15 +219,7 @@ namespace Lumos.Tests.GUIProgrammer
         [Fact]
         public void EditPresetInProgrammerLeavesOnlyThePresetsValues()
         {
-            NewProject();
-            d.SetUpGroup(1);
-            Assert.True(d.ShowProgrammer());
-            Assert.True(d.ShowPresets());
-            Assert.True(d.SetInProgrammer("Dimmer", 70.0));
-            Wait(() => d.ProgrammerRows(), r => r.Length == 2);
-            d.PresetsHandlerAsync("tsbAddPreset_Click");
-            Assert.True(Gui.Answer("Apply"));
-            Wait(() => d.PresetRows(), r => r.Length == 1);
+            NewProjectWithAPresetOfTheProgrammer(70.0);
 
             Assert.True(d.SetInProgrammer("Dimmer", 20.0));
             Assert.True(d.SetInProgrammer("Color", new org.symefen.lumos.Kernel.PropertyType.LumosColor { Red = 1 }));
