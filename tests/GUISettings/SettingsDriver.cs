@@ -345,8 +345,16 @@ namespace Lumos.Tests.GUISettings
                 list.Items.Cast<ListViewItem>().First(i => i.Group.Header == group && i.Text == page).Selected = true;
                 Call(view, "lstSettings_DoubleClick", list, EventArgs.Empty);
             });
-            ItemConfig dialog = OpenForm<ItemConfig>();
+            ItemConfig dialog = FilledItemConfig();
             return dialog == null ? null : GuiDriver.RunOnGui(() => Rows(Grid(dialog)).Select(r => r.Key).ToArray());
+        }
+
+        /// <summary>The open properties dialog once its grid is filled: it fills under the wait cursor, and a kernel
+        /// call on the way lets other GUI work (a test's read) run in between.</summary>
+        private static ItemConfig FilledItemConfig()
+        {
+            ItemConfig dialog = OpenForm<ItemConfig>();
+            return dialog == null ? null : WaitFor(() => GuiDriver.RunOnGui(() => dialog.Cursor == Cursors.WaitCursor ? null : dialog));
         }
 
         private static PropertyGrid Grid(Control dialog)
@@ -374,7 +382,7 @@ namespace Lumos.Tests.GUISettings
         /// or picks it from the row's list, then presses OK.</summary>
         public void EditAndCommit(string property, string value, bool waitForClose = true)
         {
-            ItemConfig dialog = OpenForm<ItemConfig>();
+            ItemConfig dialog = FilledItemConfig();
             // The grid lists its rows once the dialog is laid out.
             WaitFor(() => GuiDriver.RunOnGui(() => Rows(Grid(dialog)).Any(r => r.Key.Trim().StartsWith(property + "=")) ? "" : null), 5000);
             GuiDriver.RunOnGui(() =>
@@ -431,7 +439,7 @@ namespace Lumos.Tests.GUISettings
         /// the type of the dialog that comes up.</summary>
         public string OpenValueEditor(string property)
         {
-            ItemConfig dialog = OpenForm<ItemConfig>();
+            ItemConfig dialog = FilledItemConfig();
             WaitFor(() => GuiDriver.RunOnGui(() => Rows(Grid(dialog)).Any(r => r.Key.Trim().StartsWith(property)) ? "" : null), 5000);
             var editor = GuiDriver.RunOnGui(() =>
             {
@@ -461,7 +469,7 @@ namespace Lumos.Tests.GUISettings
         /// <summary>Presses OK in the open properties dialog.</summary>
         public void CommitProperties()
         {
-            ItemConfig dialog = OpenForm<ItemConfig>();
+            ItemConfig dialog = FilledItemConfig();
             Post(() => All(dialog).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick());
             WaitFor(() => GuiDriver.RunOnGui(() => dialog.Visible ? null : ""));
         }

@@ -33,7 +33,7 @@ namespace Lumos.GUI.Settings
 
         public void reloadParameters()
         {
-            _configParametersCache.Clear();
+            _configParametersCache = new List<GenericParameter>();
         }
 
         string IConfigurable.ConfigName
@@ -47,9 +47,10 @@ namespace Lumos.GUI.Settings
             {
                 // The cache fills lazily on first read and stays until reloadParameters clears it.
                 // If a pass yields nothing, the cache stays empty and the next read queries again.
+                // It is filled whole before it is kept, so a read on another thread never sees a part of it.
                 if (LumosTools.Empty(_configParametersCache))
                 {
-                    _configParametersCache.AddRange(ConfigParametersInternal);
+                    _configParametersCache = ConfigParametersInternal.ToList();
                 }
                 return _configParametersCache;
             }
