@@ -235,6 +235,7 @@ namespace Lumos.Kernel.StandIn
         private readonly List<KernelDevice> devices = new List<KernelDevice>();
         private readonly List<KernelDeviceGroup> groups = new List<KernelDeviceGroup>();
         private readonly Dictionary<string, KernelDeviceGroup> selections = new Dictionary<string, KernelDeviceGroup>();
+        private readonly Dictionary<string, KernelDeviceGroup> retiredSelections = new Dictionary<string, KernelDeviceGroup>();
         private readonly List<PowerSource> powerSources = new List<PowerSource>();
         // reference gobo name -> the other gobos' names in affinity order (only lists the user changed)
         private readonly Dictionary<string, List<string>> affinities = new Dictionary<string, List<string>>();
@@ -280,7 +281,7 @@ namespace Lumos.Kernel.StandIn
         public KernelDeviceGroup Group(string id)
         {
             lock (this)
-                return groups.Concat(selections.Values).FirstOrDefault(g => g.ID == id);
+                return groups.Concat(selections.Values).Concat(retiredSelections.Values).FirstOrDefault(g => g.ID == id);
         }
 
         public KernelDeviceGroup SelectedGroup(string sessionName)
@@ -305,7 +306,7 @@ namespace Lumos.Kernel.StandIn
                     if (p != null)
                         return p;
                 }
-                return groups.Concat(selections.Values).FirstOrDefault(g => g.FQN == fqn);
+                return groups.Concat(selections.Values).Concat(retiredSelections.Values).FirstOrDefault(g => g.FQN == fqn);
             }
         }
 
@@ -598,8 +599,17 @@ namespace Lumos.Kernel.StandIn
                 else
                     selections[sessionName] = selected;
             }
+            // A replaced selection stays connected until the next change: a GUI handler that looked it up just before
+            // still reads it (a read of a disconnected group throws on a pool thread and ends the GUI).
+            KernelDeviceGroup gone = null;
             if (old != null && old.Temporary && old != selected)
-                old.Dispose();
+                lock (this)
+                {
+                    retiredSelections.TryGetValue(sessionName, out gone);
+                    retiredSelections[sessionName] = old;
+                }
+            if (gone != null)
+                gone.Dispose();
             Publish(new GenericMessage("Session/" + sessionName, "SelectedDeviceGroupChanged", selected == null ? null : selected.ID));
             return selected == null ? null : selected.ID;
         }

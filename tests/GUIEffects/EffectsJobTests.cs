@@ -66,7 +66,10 @@ namespace Lumos.Tests.GUIEffects
             fx.RenameSaved("Sine", "Soft sine");
             Assert.True(fx.WaitForTabs("Effect: Rectangle, Sine", "Saved: Soft sine"), string.Join("|", fx.Tabs()));
             Assert.True(fx.EditSaved("Soft sine", "Amplitude", 0.25));
+            // the edit reaches the kernel after the dialog has closed
             double[] curve = fx.Visualize("SavedAttachable", "Soft sine");
+            for (int i = 0; i < 50 && Math.Abs(curve[0] - 0.375) > 1e-3; i++, Thread.Sleep(200))
+                curve = fx.Visualize("SavedAttachable", "Soft sine");
             Assert.Equal(new[] { 0.375, 0.625, 1000 }, new[] { curve[0], curve[1], curve[2] }, new Rounded());
 
             string zip = Path.Combine(run.Profile, "effects.zip");
