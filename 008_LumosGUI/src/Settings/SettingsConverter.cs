@@ -47,7 +47,8 @@ namespace Lumos.GUI.Settings
             {
                 // The cache fills lazily on first read and stays until reloadParameters clears it.
                 // If a pass yields nothing, the cache stays empty and the next read queries again.
-                // It is filled whole before it is kept, so a read on another thread never sees a part of it.
+                // It is filled whole before it is kept, so a read in between (another thread, or GUI work that a
+                // kernel call's message pump runs) never sees a part of it.
                 if (LumosTools.Empty(_configParametersCache))
                 {
                     _configParametersCache = ConfigParametersInternal.ToList();
