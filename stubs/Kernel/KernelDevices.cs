@@ -1449,6 +1449,9 @@ namespace Lumos.Kernel.StandIn
         {
             if (Value == typeof(double))
                 return new PropertyTypeDescriptor { CheckBounds = true, IsBoundedType = true, LowerBound = 0d, UpperBound = 100d, AllowZero = true, RelativePossible = true };
+            // a moving head's pan and tilt range around the middle (0, 0), in degrees
+            if (type == EPropertyType.POSITION)
+                return new PropertyTypeDescriptor { CheckBounds = true, IsBoundedType = true, LowerBound = new Position(-270, -135), UpperBound = new Position(270, 135) };
             if (type == EPropertyType.GOBO)
                 return new PropertyTypeDescriptor { IsEnumType = true, FixedEnumValues = true, SupportsImageList = true, EnumValues = new IEnumObject[0] };
             return new PropertyTypeDescriptor();

@@ -1,13 +1,16 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using Lumos.Tests.GUIExplorer;
 using Lumos.Tests.GUIProject;
+using Lumos.Tests.GUISettings;
 using Xunit;
 
 namespace Lumos.Tests.GUILiveView
 {
-    /// <summary>The stage view jobs that need no device: create, open, keep in the project, show/hide options, camera.</summary>
+    /// <summary>The stage view jobs: create, open, keep in the project, show/hide options, camera, devices and groups on a view and
+    /// what their icons' menus, keys and drops do.</summary>
     [Collection("KernelStandIn")]
     public class LiveViewJobTests : IClassFixture<LiveViewJobTests.Host>
     {
@@ -16,13 +19,22 @@ namespace Lumos.Tests.GUILiveView
             public readonly GuiWithKernel Run = new GuiWithKernel();
             public readonly LiveViewDriver LV;
             public readonly ExplorerDriver PE;
-            public Host() { LV = Run.Driver<LiveViewDriver>(); PE = Run.Driver<ExplorerDriver>(); }
+            public readonly SettingsDriver Settings;
+            public Host()
+            {
+                // what would reach the crash dialog (Program.Main's handler) is recorded, not left to Mono's exit
+                Run.Gui.WatchCrashes();
+                LV = Run.Driver<LiveViewDriver>();
+                PE = Run.Driver<ExplorerDriver>();
+                Settings = Run.Driver<SettingsDriver>();
+            }
             public void Dispose() { Run.Dispose(); }
         }
 
         private readonly GuiWithKernel run;
         private readonly LiveViewDriver lv;
         private readonly ExplorerDriver pe;
+        private readonly SettingsDriver settings;
         private GuiDriver Gui => run.Gui;
 
         public LiveViewJobTests(Host host)
@@ -30,6 +42,7 @@ namespace Lumos.Tests.GUILiveView
             run = host.Run;
             lv = host.LV;
             pe = host.PE;
+            settings = host.Settings;
             Assert.True(Gui.NewProject());
             pe.ResetStageViews();
             Assert.Equal(new[] { "Stage View" }, WaitViews(1));
@@ -127,6 +140,109 @@ namespace Lumos.Tests.GUILiveView
             for (int i = 0; i < 150 && (selected == null || selected.Length == 0); i++, Thread.Sleep(100))
                 selected = lv.SessionSelection();
             Assert.Equal(new[] { id }, selected);
+        }
+
+        private void OpenView()
+        {
+            Assert.True(lv.ClickMenuEntry("Stage View"));
+            Assert.NotNull(lv.OpenWindow("Stage View"));
+        }
+
+        [Fact]
+        public void H10_TheViewsPropertiesFromItsMenuEditItsGridSpace()
+        {
+            OpenView();
+            lv.ContextClick("Stage View", "ActShowProperties");
+            Assert.NotNull(lv.PropertiesDialog());
+            settings.EditAndCommit("GridSpace", "25");
+            Assert.Equal(25.0, lv.GridSpace("Stage View"));
+        }
+
+        [Fact]
+        public void C5_AGroupsPropertiesOpenFromItsIconsMenuAndSetItsNumber()
+        {
+            string group = lv.MakeGroup("Front Wash");
+            OpenView();
+            Assert.True(lv.PutOn("Stage View", group));
+            Assert.NotEmpty(lv.SelectIcons("Stage View", group));
+            lv.ContextClick("Stage View", lv.GroupBranchAction("ActShowProperties"), group);
+            Assert.NotNull(lv.PropertiesDialog());
+            settings.EditAndCommit("Group Number", "7");
+            Assert.Equal(7u, lv.GroupNumber(group, 7));
+        }
+
+        [Fact]
+        public void H11_CtrlCAndCtrlVCopyTheProgrammerValuesOfOneGroupToAnother()
+        {
+            string front = lv.MakeGroup("Front"), back = lv.MakeGroup("Back");
+            OpenView();
+            Assert.True(lv.PutOn("Stage View", front));
+            Assert.True(lv.PutOn("Stage View", back));
+            Assert.NotEmpty(lv.SelectIcons("Stage View", front));
+            lv.SetInProgrammer("Dimmer", 70.0);
+            Assert.Equal("70", lv.ProgrammerValue("Dimmer"));
+            lv.CtrlKey("Stage View", Keys.C);
+
+            Assert.NotEmpty(lv.SelectIcons("Stage View", back));
+            Assert.Null(lv.ProgrammerValue("Dimmer", 1000));
+            lv.CtrlKey("Stage View", Keys.V);
+            Assert.Equal("70", lv.ProgrammerValue("Dimmer"));
+        }
+
+        [Fact]
+        public void M2_H15_AnEffectDroppedOnAGroupsIconIsAttachedToTheChosenProperty()
+        {
+            string group = lv.MakeGroup("Front");
+            OpenView();
+            Assert.True(lv.PutOn("Stage View", group));
+            string[] menu = lv.DropEffectOnIcon("Stage View", group);
+            Assert.Contains("Dimmer", menu);
+            lv.ClickDropMenu("Stage View", "Dimmer");
+            Assert.NotEmpty(lv.EffectOn(group, "Dimmer"));
+        }
+
+        [Fact]
+        public void H15_APresetDroppedOnAGroupsIconIsInvokedOnItWhole()
+        {
+            string group = lv.MakeGroup("Front");
+            OpenView();
+            Assert.True(lv.PutOn("Stage View", group));
+            Assert.NotEmpty(lv.SelectIcons("Stage View", group));
+            lv.SetInProgrammer("Dimmer", 40.0);
+            Assert.Equal("40", lv.ProgrammerValue("Dimmer"));
+            string preset = lv.StorePresetAndClear();
+            Assert.Null(lv.ProgrammerValue("Dimmer", 1000));
+
+            string[] menu = lv.DropPresetOnIcon("Stage View", group, preset);
+            Assert.Equal("All", menu[0]);
+            lv.ClickDropMenu("Stage View", "All");
+            Assert.Equal("40", lv.ProgrammerValue("Dimmer"));
+        }
+
+        [Fact]
+        public void H12_AVisualCopyOfADevicesIconIsMadeAndDeleted()
+        {
+            string device = lv.MakeDevice("RGB Par");
+            OpenView();
+            Assert.True(lv.PutOn("Stage View", device));
+            Assert.NotEmpty(lv.SelectIcons("Stage View", device));
+            Assert.True(lv.ActOnView("ActCreateVisualCopy", "Stage View"));
+            Assert.Equal(1, lv.Aliases("Stage View", device));
+            Assert.True(lv.ActOnView("ActDeleteVisualCopy", "Stage View"));
+            Assert.Equal(0, lv.Aliases("Stage View", device));
+        }
+
+        [Fact]
+        public void H13_ADevicesProcedureRunsFromItsIconsMenu()
+        {
+            string head = lv.MakeDevice("Moving Head");
+            OpenView();
+            Assert.True(lv.PutOn("Stage View", head));
+            Assert.NotEmpty(lv.SelectIcons("Stage View", head));
+            lv.ContextClick("Stage View", "ActCallProcedure/Lamp On", head);
+            for (int i = 0; i < 100 && !Gui.LastKernelLog.Contains("ran the procedure Lamp On"); i++)
+                Thread.Sleep(100);
+            Assert.Contains("ran the procedure Lamp On", Gui.LastKernelLog);
         }
     }
 }
