@@ -135,6 +135,17 @@ namespace Lumos.Kernel.StandIn
             return rel != null ? fau.loadResourceFromFile(rel, EResourceAccess.Read) : base.loadResourceInternal(type, name);
         }
 
+        /// <summary>The providers' resources of the kind and the files of the kind kept in the profile (those the GUI saved);
+        /// the log files are those of the log appenders.</summary>
+        public override ReadOnlyCollection<LumosDataMetadata> allResources(EResourceDataType type)
+        {
+            if (type == EResourceDataType.LOG)
+                return base.allResources(type);
+            string folder = Path.GetDirectoryName(FileDatasourceConstants.getRelativePath(type, "-").First());
+            return base.allResources(type).Concat(fau.allResourcesInStorage(folder)
+                .Select(c => new LumosDataMetadata(Path.GetFileName(c.Name)) { ChangeDate = c.ChangeDate })).ToList().AsReadOnly();
+        }
+
         public override bool existsResource(EResourceType type, LumosResourceMetadata name)
         {
             string rel = RelativePath(type, name.Name);

@@ -466,6 +466,37 @@ namespace Lumos.Tests.GUISettings
             WaitFor(() => GuiDriver.RunOnGui(() => picker.Visible ? null : ""));
         }
 
+        /// <summary>Saves a blank picture <paramref name="name"/> of the kind <paramref name="type"/> through the GUI's resource manager,
+        /// as the picture selector's Import does.</summary>
+        public void SavePicture(org.symefen.lumos.Kernel.Resource.EResourceDataType type, string name)
+        {
+            using (var bmp = new Bitmap(8, 8))
+            using (var ms = new System.IO.MemoryStream())
+            {
+                bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                Lumos.GUI.Resource.ResourceManager.getInstance().saveResource(type, name, ms.ToArray());
+            }
+        }
+
+        /// <summary>Selects the picture <paramref name="id"/> in the open picture selector's list and presses OK.</summary>
+        public void PickPicture(string id)
+        {
+            var selector = OpenForm<Lumos.GUI.Windows.Various.PictureSelector>();
+            Post(() =>
+            {
+                All(selector).OfType<ListView>().First().Items.Cast<ListViewItem>().First(i => i.ImageKey == id).Selected = true;
+                All(selector).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+            });
+            WaitFor(() => GuiDriver.RunOnGui(() => selector.Visible ? null : ""));
+        }
+
+        /// <summary>The images the kernel keeps for its devices.</summary>
+        public string[] KernelDeviceImages()
+        {
+            return Lumos.GUI.Connection.ConnectionManager.getInstance().GuiSession.DeviceManager.GUIDevices
+                .Select(d => Convert.ToString(d.getParameter(org.symefen.lumos.Kernel.Devices.DeviceParameter.PARA_DEVICE_IMAGE))).ToArray();
+        }
+
         /// <summary>Presses OK in the open properties dialog.</summary>
         public void CommitProperties()
         {

@@ -108,6 +108,18 @@ namespace Lumos.Tests.GUISettings
         }
 
         [Fact]
+        public void DeviceImageIsPickedInThePictureSelectorAndKeptByTheKernel()
+        {
+            driver.CreateDimmer();
+            driver.SavePicture(EResourceDataType.RESOURCE, "spot.png");
+            driver.OpenProperties("Devices", "Dimmer");
+            Assert.Equal("PictureSelector", driver.OpenValueEditor("Device Image"));
+            driver.PickPicture("spot.png");
+            driver.CommitProperties();
+            Assert.Contains("spot.png", driver.KernelDeviceImages());
+        }
+
+        [Fact]
         public void ThemeSettingSwitchesThemeAndRedocksTheWindows()
         {
             string[] before = driver.DockedWindows();

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Lumos.GUI.BaseWindow;
+using Lumos.GUI.Connection;
 using Lumos.GUI.Resource;
 using LumosControls.Controls;
 using LumosLIB.Tools;
@@ -122,8 +123,10 @@ namespace Lumos.GUI.Windows.Various
             try
             {
                 IGUIResourceManager rm = ResourceManager.getInstance();
+                // The pictures kept by the kernel (imports are saved there) are listed besides the local ones.
+                var kernel = (IResourceManager)ConnectionManager.getInstance().GuiSession.getLookupCommand("/ResourceManager").execute();
                 var metas = (pictureType.HasValue ? new[] { pictureType.Value } : PICTURE_TYPES)
-                    .SelectMany(t => rm.allResources(t).Select(m => new KeyValuePair<EResourceDataType, LumosDataMetadata>(t, m)))
+                    .SelectMany(t => rm.allResources(t).Concat(kernel.allResources(t)).Select(m => new KeyValuePair<EResourceDataType, LumosDataMetadata>(t, m)))
                     .GroupBy(p => p.Value.Name).Select(g => g.Last())
                     .OrderBy(p => p.Value.Name);
                 foreach (var pair in metas)
