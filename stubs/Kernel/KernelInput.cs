@@ -335,15 +335,16 @@ namespace Lumos.Kernel.StandIn
             this.server = server;
         }
 
-        // The kernel stand-in has no input classes or graph node types of its own.
+        // The kernel stand-in has no input classes of its own.
         public IEnumerable<IInputClassProvider> RegisteredInputClassProviders
         {
             get { return new IInputClassProvider[0]; }
         }
 
+        /// <summary>The node types the stand-in offers (KernelInputBanks.cs).</summary>
         public IEnumerable<NodeMetadata> AvailableNodes
         {
-            get { return new NodeMetadata[0]; }
+            get { return KernelNode.Types; }
         }
 
         /// <summary>The banks of the loaded project (KernelInputBanks.cs).</summary>

@@ -1,7 +1,8 @@
 // Stand-in for the kernel server (Lumos.exe): the banks and connection sets (graphs) of its input manager. A
 // connection set holds input nodes (a source of a GUI session), output nodes (a sink) and the edges between their
-// ports; a value of a source is passed along the edges of the active sets of active banks to the sinks. The kernel
-// stand-in has no processor node types of its own. The banks are kept in the project file.
+// ports; a value of a source is passed along the edges of the active sets of active banks to the sinks. The one
+// processor node type the stand-in offers passes what reaches its input on to its output. The banks are kept in the
+// project file.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -36,8 +37,7 @@ namespace Lumos.Kernel.StandIn
             AddCommand("AddEdge", false, Params("from", typeof(GraphNodePortID), "to", typeof(GraphNodePortID)), (s, p) => banks()?.GraphOf(Arg<GraphNodePortID>(p, 0).NodeID)?.Edge(Arg<GraphNodePortID>(p, 0), Arg<GraphNodePortID>(p, 1), true));
             AddCommand("DeleteEdge", false, Params("from", typeof(GraphNodePortID), "to", typeof(GraphNodePortID)), (s, p) => banks()?.GraphOf(Arg<GraphNodePortID>(p, 0).NodeID)?.Edge(Arg<GraphNodePortID>(p, 0), Arg<GraphNodePortID>(p, 1), false));
             AddCommand("DeleteNode", false, Params("node", typeof(GraphNodeID)), (s, p) => banks()?.GraphOf(Arg<GraphNodeID>(p, 0))?.DeleteNode(Arg<GraphNodeID>(p, 0)));
-            // The stand-in offers no node types (KernelInputManager.AvailableNodes is empty), so no node is added.
-            AddCommand("AddNewNode", false, Params("graph", typeof(string), "type", typeof(string)), (s, p) => (GraphNodeID?)null);
+            AddCommand("AddNewNode", false, Params("graph", typeof(string), "type", typeof(string)), (s, p) => banks()?.Graph(Arg<string>(p, 0))?.AddProcessor(Arg<string>(p, 1)));
             AddLookupBelow("/Graph/PreviewValues/", (s, rest, p) => banks()?.Graph(rest)?.PreviewValues);
             server.InputManager.SourceValue = (id, value) => banks()?.Pass(id, value);
             ProjectFile.AddSection("InputBanks", project => project.Part(() => new InputBanks(server)).Save(), (project, element) => project.Part(() => new InputBanks(server)).Load(element));
@@ -183,7 +183,8 @@ namespace Lumos.Kernel.StandIn
                     new XAttribute("ID", b.ID), new XAttribute("Name", b.Name), new XAttribute("Number", b.Number), new XAttribute("Active", b.Active),
                     b.GraphList.Select(g => new XElement("Graph",
                         new XAttribute("ID", g.ID), new XAttribute("Name", g.name), new XAttribute("Active", g.active),
-                        g.NodeList.Select(n => new XElement("Node", new XAttribute("ID", n.ID.NodeID), new XAttribute("Type", n.Type), new XAttribute("Element", n.ElementID))),
+                        g.NodeList.Select(n => new XElement("Node", new XAttribute("ID", n.ID.NodeID), new XAttribute("Type", n.Type), new XAttribute("Element", n.ElementID),
+                            n.Name == null ? null : new XAttribute("Name", n.Name))),
                         g.Edges.Select(e => new XElement("Edge", new XAttribute("From", e.Item1.NodeID.NodeID), new XAttribute("To", e.Item2.NodeID.NodeID))))))));
         }
 
@@ -196,7 +197,7 @@ namespace Lumos.Kernel.StandIn
                 {
                     var graph = new KernelGraph(bank, (string)g.Attribute("ID")) { name = (string)g.Attribute("Name"), active = (bool)g.Attribute("Active") };
                     foreach (XElement n in g.Elements("Node"))
-                        graph.NodeList.Add(new KernelNode(new GraphNodeID((string)n.Attribute("ID")), (ENodeType)Enum.Parse(typeof(ENodeType), (string)n.Attribute("Type")), (string)n.Attribute("Element")));
+                        graph.NodeList.Add(new KernelNode(new GraphNodeID((string)n.Attribute("ID")), (ENodeType)Enum.Parse(typeof(ENodeType), (string)n.Attribute("Type")), (string)n.Attribute("Element")) { Name = (string)n.Attribute("Name") });
                     foreach (XElement e in g.Elements("Edge"))
                         graph.Edges.Add(Tuple.Create(KernelNode.Port(new GraphNodeID((string)e.Attribute("From")), false), KernelNode.Port(new GraphNodeID((string)e.Attribute("To")), true)));
                     bank.GraphList.Add(graph);
@@ -206,12 +207,23 @@ namespace Lumos.Kernel.StandIn
         }
     }
 
-    /// <summary>A node of a connection set: the input of a source or the output to a sink, with its one port.</summary>
+    /// <summary>
+    /// A node of a connection set: the input of a source or the output to a sink, with its one port, or a processor
+    /// node (its element is its type) with an input and an output port.
+    /// </summary>
     internal sealed class KernelNode
     {
+        /// <summary>The node types the stand-in offers (the input manager's AvailableNodes).</summary>
+        public static readonly NodeMetadata[] Types =
+        {
+            new NodeMetadata { TypeID = "PassThrough", Name = "Pass Through", Description = "Passes the value at its input on to its output.", Type = ENodeType.PROCESSOR, Ports = new PortMetadata[0] }
+        };
+
         public readonly GraphNodeID ID;
         public readonly ENodeType Type;
         public string ElementID;
+        /// <summary>The name given in the node's properties, or null.</summary>
+        public string Name;
 
         public KernelNode(GraphNodeID id, ENodeType type, string elementID)
         {
@@ -229,6 +241,11 @@ namespace Lumos.Kernel.StandIn
         public GraphNodePortID PortID
         {
             get { return Port(ID, Type == ENodeType.OUTPUT); }
+        }
+
+        public IEnumerable<GraphNodePortID> Ports
+        {
+            get { return Type == ENodeType.PROCESSOR ? new[] { Port(ID, true), Port(ID, false) } : new[] { PortID }; }
         }
     }
 
@@ -323,36 +340,70 @@ namespace Lumos.Kernel.StandIn
                     return NodeList.Select(n => new NodeMetadata
                     {
                         ID = n.ID,
-                        Name = ElementName(n),
-                        TypeID = n.Type.ToString(),
+                        Name = NodeName(n),
+                        TypeID = n.Type == ENodeType.PROCESSOR ? n.ElementID : n.Type.ToString(),
                         Type = n.Type,
-                        Ports = new[]
+                        Description = n.Type == ENodeType.PROCESSOR ? KernelNode.Types.First(t => t.TypeID == n.ElementID).Description : null,
+                        Ports = n.Ports.Select(p => new PortMetadata
                         {
-                            new PortMetadata
-                            {
-                                ID = n.PortID,
-                                IsInput = n.Type == ENodeType.OUTPUT,
-                                DisplayName = n.PortID.PortID,
-                                ShortName = n.PortID.PortID,
-                                ConnectedPorts = Edges.Where(e => e.Item1.Equals(n.PortID)).Select(e => e.Item2)
-                                    .Concat(Edges.Where(e => e.Item2.Equals(n.PortID)).Select(e => e.Item1)).ToList()
-                            }
-                        }
+                            ID = p,
+                            IsInput = p.PortID == "In",
+                            DisplayName = p.PortID,
+                            ShortName = p.PortID,
+                            ConnectedPorts = Edges.Where(e => e.Item1.Equals(p)).Select(e => e.Item2)
+                                .Concat(Edges.Where(e => e.Item2.Equals(p)).Select(e => e.Item1)).ToList()
+                        }).ToList()
                     }).ToList().AsReadOnly();
             }
         }
 
-        /// <summary>The display name of the node's source or sink as its session registered it, else its ID.</summary>
-        private string ElementName(KernelNode n)
+        /// <summary>
+        /// The name given in the node's properties, else: the display name of the node's source or sink as its session
+        /// registered it, else its ID; the name of a processor node's type.
+        /// </summary>
+        private string NodeName(KernelNode n)
         {
+            if (n.Name != null)
+                return n.Name;
+            if (n.Type == ENodeType.PROCESSOR)
+                return KernelNode.Types.First(t => t.TypeID == n.ElementID).Name;
             IInputElement e = n.Type == ENodeType.INPUT ? (IInputElement)Bank.Server.InputManager.GetSource(n.ElementID) : Bank.Server.InputManager.GetSink(n.ElementID);
             return e != null ? e.DisplayName : n.ElementID;
         }
 
-        public List<GenericParameter> GetNodeParameters(GraphNodeID node) { return new List<GenericParameter>(); }
-        public object getNodeParameter(GraphNodeID node, GenericParameter parameter) { return null; }
-        public bool? setNodeParameter(GraphNodeID node, GenericParameter parameter, object value) { return null; }
-        public bool? testNodeParameter(GraphNodeID node, GenericParameter parameter, object value) { return null; }
+        private KernelNode Node(GraphNodeID id)
+        {
+            lock (NodeList)
+                return NodeList.FirstOrDefault(n => n.ID.Equals(id));
+        }
+
+        /// <summary>A node has one parameter, its name (the GUI shows it as the node's title).</summary>
+        public List<GenericParameter> GetNodeParameters(GraphNodeID node)
+        {
+            return new List<GenericParameter> { new GraphNodeParameter(ParameterBase.PARA_NAME, typeof(string), EGenericParameterOptions.UserEditable) };
+        }
+
+        public object getNodeParameter(GraphNodeID node, GenericParameter parameter)
+        {
+            KernelNode n = Node(node);
+            return n != null && parameter != null && parameter.Name == ParameterBase.PARA_NAME ? NodeName(n) : null;
+        }
+
+        public bool? setNodeParameter(GraphNodeID node, GenericParameter parameter, object value)
+        {
+            KernelNode n = Node(node);
+            if (n == null || testNodeParameter(node, parameter, value) != true)
+                return false;
+            n.Name = (string)value;
+            // The GUI's graph facade clears its nodes on "Nodes" and tells its view the node's parameter changed.
+            Bank.Server.Publish(new ItemParameterChangedMessage("CacheManager", FQN) { FQN = FQN, Name = "Nodes", ItemID = node.NodeID, ParameterName = parameter.Name, NewValue = null });
+            return true;
+        }
+
+        public bool? testNodeParameter(GraphNodeID node, GenericParameter parameter, object value)
+        {
+            return parameter != null && parameter.Name == ParameterBase.PARA_NAME && !string.IsNullOrWhiteSpace(value as string);
+        }
 
         internal Dictionary<GraphNodePortID, string> PreviewValues
         {
@@ -369,6 +420,18 @@ namespace Lumos.Kernel.StandIn
             if (tell)
                 Changed("Nodes", null);
             return node.PortID;
+        }
+
+        /// <summary>Adds a node of one of the offered processor types.</summary>
+        internal GraphNodeID? AddProcessor(string type)
+        {
+            if (!KernelNode.Types.Any(t => t.TypeID == type))
+                return null;
+            var node = new KernelNode(new GraphNodeID(Guid.NewGuid().ToString()), ENodeType.PROCESSOR, type);
+            lock (NodeList)
+                NodeList.Add(node);
+            Changed("Nodes", null);
+            return node.ID;
         }
 
         internal GraphNodeID? Replace(GraphNodeID id, string elementID)
@@ -395,13 +458,13 @@ namespace Lumos.Kernel.StandIn
             return true;
         }
 
-        /// <summary>Adds or deletes the edge from an output port to an input port of this set.</summary>
+        /// <summary>Adds or deletes the edge from an output port to an input port of another node of this set.</summary>
         internal bool? Edge(GraphNodePortID from, GraphNodePortID to, bool add)
         {
             lock (NodeList)
             {
-                KernelNode a = NodeList.FirstOrDefault(n => n.PortID.Equals(from)), b = NodeList.FirstOrDefault(n => n.PortID.Equals(to));
-                if (a == null || b == null || a.Type != ENodeType.INPUT || b.Type != ENodeType.OUTPUT)
+                if (from.PortID != "Out" || to.PortID != "In" || from.NodeID.Equals(to.NodeID)
+                    || !NodeList.Any(n => n.Ports.Contains(from)) || !NodeList.Any(n => n.Ports.Contains(to)))
                     return false;
                 var edge = Tuple.Create(from, to);
                 if (add == Edges.Contains(edge))
@@ -417,14 +480,23 @@ namespace Lumos.Kernel.StandIn
 
         internal void Pass(string sourceId, object value)
         {
-            List<KernelNode> sinks;
+            var sinks = new List<KernelNode>();
             lock (NodeList)
             {
                 var ports = NodeList.Where(n => n.Type == ENodeType.INPUT && n.ElementID == sourceId).Select(n => n.PortID).ToList();
-                var targets = Edges.Where(e => ports.Contains(e.Item1)).Select(e => e.Item2).ToList();
-                sinks = NodeList.Where(n => targets.Contains(n.PortID)).ToList();
+                // The value goes along the edges from each port reached; a processor node passes it on to its output.
+                for (int i = 0; i < ports.Count; i++)
+                    foreach (GraphNodePortID to in Edges.Where(e => e.Item1.Equals(ports[i])).Select(e => e.Item2).Where(p => !ports.Contains(p)).ToList())
+                    {
+                        ports.Add(to);
+                        KernelNode n = Node(to.NodeID);
+                        if (n.Type == ENodeType.OUTPUT)
+                            sinks.Add(n);
+                        else if (!ports.Contains(KernelNode.Port(n.ID, false)))
+                            ports.Add(KernelNode.Port(n.ID, false));
+                    }
                 lock (preview)
-                    foreach (GraphNodePortID p in ports.Concat(targets))
+                    foreach (GraphNodePortID p in ports)
                         preview[p] = Convert.ToString(value);
             }
             foreach (KernelNode n in sinks)
@@ -444,7 +516,7 @@ namespace Lumos.Kernel.StandIn
                 foreach (KernelNode n in NodeList)
                 {
                     ids[n.ID] = new GraphNodeID(Guid.NewGuid().ToString());
-                    clone.NodeList.Add(new KernelNode(ids[n.ID], n.Type, n.ElementID));
+                    clone.NodeList.Add(new KernelNode(ids[n.ID], n.Type, n.ElementID) { Name = n.Name });
                 }
                 clone.Edges.AddRange(Edges.Select(e => Tuple.Create(KernelNode.Port(ids[e.Item1.NodeID], false), KernelNode.Port(ids[e.Item2.NodeID], true))));
             }

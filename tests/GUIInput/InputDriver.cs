@@ -8,9 +8,11 @@ using System.Windows.Forms;
 using Lumos.GUI;
 using Lumos.GUI.Input.v2;
 using Lumos.GUI.MIDI;
+using Lumos.GUI.Windows;
 using Lumos.GUI.Windows.InputLayer.v2;
 using Lumos.Tests.GUIProject;
 using LumosLIB.Kernel;
+using LumosLIB.XNA;
 using org.symefen.lumos.Kernel.Input.v2;
 using org.symefen.lumos.XNAViews.InputView;
 
@@ -166,6 +168,71 @@ namespace Lumos.Tests.GUIInput
                 .Invoke(Form, new object[] { GraphView, new EdgeEventArgs(edge) });
             return true;
         });
+
+        private static Node ViewNode(string name) => GraphView.ConnectionSet.Nodes.First(n => n.Name == name);
+
+        /// <summary>The view connects the first output port of the node <paramref name="from"/> to the first input port of <paramref name="to"/>, as dragging from port to port does.</summary>
+        public void Connect(string from, string to) => GuiDriver.RunOnGui(() =>
+        {
+            var edge = new Edge((OutputPort)ViewNode(from).OutputHub.Ports.First(), (InputPort)ViewNode(to).InputHub.Ports.First(), GraphView.LineFactory);
+            typeof(InputLayerForm).GetMethod("_samuelDrinksCokeControl_EdgeAdding", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { GraphView, new EdgeEventArgs(edge) });
+            return true;
+        });
+
+        /// <summary>Clicks the node type <paramref name="type"/> in the Add menu of the graph's context menu (once the window has listed the kernel's types).</summary>
+        public void AddNode(string type)
+        {
+            ToolStripItem item = Wait(() => GuiDriver.RunOnGui(() => Field<ToolStripMenuItem>("addNodeTsmi").DropDownItems.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == type)), i => i != null);
+            Gui.Main.BeginInvoke(new Action(item.PerformClick));
+            Gui.Idle();
+        }
+
+        /// <summary>The names of the nodes the graph view shows, sorted.</summary>
+        public string[] ViewNodes() => GuiDriver.RunOnGui(() => GraphView.ConnectionSet.Nodes.Select(n => n.Name).OrderBy(n => n).ToArray());
+
+        /// <summary>Selects only the node <paramref name="name"/> in the graph view, as clicking it does.</summary>
+        public void SelectNode(string name) => GuiDriver.RunOnGui(() =>
+        {
+            foreach (Node n in GraphView.ConnectionSet.Nodes)
+                n.Selected = n.Name == name;
+            return true;
+        });
+
+        /// <summary>Moves every node of the view to the same place, as dragging them does.</summary>
+        public void StackNodes() => GuiDriver.RunOnGui(() =>
+        {
+            foreach (Node n in GraphView.ConnectionSet.Nodes)
+                n.Position = new Microsoft.Xna.Framework.Vector2(10, 10);
+            return true;
+        });
+
+        /// <summary>The places of the nodes in the view (x,y), and whether the graph keeps each node's place.</summary>
+        public string[] NodePlaces() => GuiDriver.RunOnGui(() =>
+        {
+            var graph = (Lumos.GUI.Facade.Input.IGraphFacade)GraphView.ConnectionSet.Tag;
+            return GraphView.ConnectionSet.Nodes.Select(n => n.Position.X + "," + n.Position.Y + (Equals(graph.getPositionForNode((GraphNodeID)n.ID), n.Position.ToPoint()) ? "" : " not kept")).ToArray();
+        });
+
+        /// <summary>Selects the node, clicks Properties in the graph's context menu and sets the name in the dialog, then OK.</summary>
+        public void RenameNode(string node, string name)
+        {
+            SelectNode(node);
+            Post("nodePropertiesTsmi_Click");
+            // the dialog fills its grid (name and position) once it is shown
+            var dialog = Wait(() => GuiDriver.RunOnGui(() => Application.OpenForms.OfType<ItemConfig>().FirstOrDefault(f => f.Visible && f.Cursor != Cursors.WaitCursor
+                && ((System.Collections.IList)typeof(ItemConfig).GetField("_wrappers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)).Count == 2)), f => f != null);
+            GuiDriver.RunOnGui(() =>
+            {
+                foreach (object w in (System.Collections.IList)typeof(ItemConfig).GetField("_wrappers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog))
+                    if (((GenericParameter)w.GetType().GetProperty("Property").GetValue(w)).Name == GenericParameter.PARA_NAME)
+                        w.GetType().GetProperty("Value").SetValue(w, name);
+                Gui.Main.BeginInvoke(new Action(((Button)typeof(ItemConfig).GetField("buttonOK", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick));
+                return true;
+            });
+            Wait(() => GuiDriver.RunOnGui(() => dialog.Visible), v => !v);
+            // the view takes the new name when the kernel tells that the node's parameter changed
+            Wait(ViewNodes, v => v.Contains(name));
+        }
 
         /// <summary>Adds a MIDI rule set (the first commit has no window that makes one).</summary>
         public void AddRuleSet(string name) => MIDIManager.getInstance().MidiInfo.RuleSets.Add(new RuleSet(name));

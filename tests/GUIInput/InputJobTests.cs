@@ -122,13 +122,19 @@ namespace Lumos.Tests.GUIInput
             Assert.Equal(new[] { "True", "False" }, d.WaitSinkValues("J6.Sink", 2));
         }
 
-        [Fact]
-        public void J5_TheGraphViewShowsTheConnectionAndItsEdgeIsTakenAwayAndPutBack()
+        /// <summary>Connects the source to the sink in a new bank and shows the connection's graph.</summary>
+        private void ShowTheGraphOfANewConnection(string source, string sink)
         {
-            DropSourceOnSinkInANewBank("J5.Source", "J5.Sink");
+            DropSourceOnSinkInANewBank(source, sink);
             d.WaitRows(1);
             d.SelectAllRows();
             d.Do("tsbSwitchView_SwitchToGraph_Click");
+        }
+
+        [Fact]
+        public void J5_TheGraphViewShowsTheConnectionAndItsEdgeIsTakenAwayAndPutBack()
+        {
+            ShowTheGraphOfANewConnection("J5.Source", "J5.Sink");
             Assert.Equal("2/1", d.GraphShown());
 
             d.ViewEdge(false);
@@ -139,6 +145,66 @@ namespace Lumos.Tests.GUIInput
             d.SetSource("J5.Source", 2);
             // Only the value sent while the edge was there reaches the sink.
             Assert.Equal(new[] { "2" }, d.WaitSinkValues("J5.Sink", 1));
+        }
+
+        [Fact]
+        public void J5_ANodeAddedFromTheGraphsMenuPassesTheSourcesValueOnToTheSink()
+        {
+            ShowTheGraphOfANewConnection("J5add.Source", "J5add.Sink");
+            d.ViewEdge(false);
+            d.AddNode("Pass Through");
+            Assert.Equal(new[] { "J5add.Sink", "J5add.Source", "Pass Through" }, d.ViewNodes());
+            d.Connect("J5add.Source", "Pass Through");
+            d.Connect("Pass Through", "J5add.Sink");
+            Assert.Equal("3/2", d.GraphShown());
+            d.SetSource("J5add.Source", 3);
+            Assert.Equal(new[] { "3" }, d.WaitSinkValues("J5add.Sink", 1));
+        }
+
+        [Fact]
+        public void J5_ADeletedNodeIsGoneFromTheGraph()
+        {
+            ShowTheGraphOfANewConnection("J5del.Source", "J5del.Sink");
+            d.SelectNode("J5del.Sink");
+            d.Do("deleteNodeTsmi_Click");
+            // the graph view shows the connection's graph anew from the kernel
+            d.Do("tsbSwitchView_SwitchToTable_Click");
+            d.Do("tsbSwitchView_SwitchToGraph_Click");
+            Assert.Equal(new[] { "J5del.Source" }, d.ViewNodes());
+            Assert.Equal("1/0", d.GraphShown());
+        }
+
+        [Fact]
+        public void J5_ANodeRenamedInItsPropertiesKeepsItsNameInTheProjectFile()
+        {
+            ShowTheGraphOfANewConnection("J5prop.Source", "J5prop.Sink");
+            d.AddNode("Pass Through");
+            d.RenameNode("Pass Through", "J5 Fader Path");
+            Assert.Equal(new[] { "J5 Fader Path", "J5prop.Sink", "J5prop.Source" }, d.ViewNodes());
+
+            string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
+            Assert.True(run.Gui.SaveProjectAs(zip), d.Forms());
+            Assert.True(run.Gui.LoadProject(zip));
+            run.Gui.Idle();
+            d.Do("tsbSwitchView_SwitchToTable_Click");
+            d.WaitTabs(1);
+            d.SelectTab(0);
+            d.WaitRows(1);
+            d.SelectAllRows();
+            d.Do("tsbSwitchView_SwitchToGraph_Click");
+            Assert.Equal(new[] { "J5 Fader Path", "J5prop.Sink", "J5prop.Source" }, d.ViewNodes());
+        }
+
+        [Fact]
+        public void J5_AutoPositionPlacesStackedNodesApartAndTheGraphKeepsTheirPlaces()
+        {
+            ShowTheGraphOfANewConnection("J5pos.Source", "J5pos.Sink");
+            d.StackNodes();
+            Assert.Single(d.NodePlaces().Distinct());
+            d.Do("nodeAutoPositionTsmi_Click");
+            string[] places = d.NodePlaces();
+            Assert.Equal(2, places.Distinct().Count());
+            Assert.DoesNotContain(places, p => p.EndsWith("not kept"));
         }
 
         [Fact]

@@ -67,7 +67,6 @@ namespace Lumos.Tests.KernelStandIn
                 Assert.Equal(0.5, source.CurrentValue);
                 Assert.Equal("Keyboard LEDs", ((IInputSink)Lookup(session, "/Sink/KeyboardSink")).DisplayName);
                 Assert.Empty(inputs.RegisteredBanks);
-                Assert.Empty(inputs.AvailableNodes);
 
                 // PluginManager, ResourceManager, WindowManager (no project yet)
                 Assert.Null(((IPluginManager)Lookup(session, "/KernelPluginManager")).EmitedKernelAssembly);
