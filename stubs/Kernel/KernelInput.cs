@@ -1,5 +1,5 @@
 // Stand-in for the kernel server (Lumos.exe): its input managers. The kernel stand-in has no input hardware,
-// input layers, listeners, banks or graph nodes of its own: it holds what the GUI sessions register (their
+// input layers, listeners or banks of its own (its one graph node type is in KernelInputBanks.cs): it holds what the GUI sessions register (their
 // input layers, lookup "/InputLayerManager"; their input sources and sinks, lookup "/InputManager" and
 // "/Source/<id>", "/Sink/<id>") and passes channel values and sink values between the sessions.
 using System;
