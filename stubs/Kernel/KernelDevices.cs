@@ -4,7 +4,8 @@
 // ("/Affinity/...") and each session's selected device group ("/Session/<name>/SelectedDeviceGroup"). A device
 // definition is a plain XML file (DDF/*.xml beside Lumos.exe, and the DDFs the GUI uploads into the kernel's
 // profile folder DDF/): <DeviceDefinition Vendor Model Mode Type Author Channels [SubDevice] [Watts]> with one
-// <Property Name Type(EPropertyType) Channel> per property (a GOBO property lists its <Gobo Name [Open]/>),
+// <Property Name Type(EPropertyType) Channel [Layout]> per property (a GOBO property lists its <Gobo Name [Open]/>;
+// Layout: a MATRIX's "rows,columns", a RADIX's segments per ring from the centre, e.g. "1,8"),
 // and one <Procedure Name [SingleExecution]/> per procedure the device offers.
 //
 // Shape the other areas of the stand-in build on:
@@ -14,7 +15,7 @@
 //   state.SelectedGroup(sessionName)        the group the session selected last (null if none)
 //   KernelDevice.Properties, KernelDeviceGroup.GUIProperties: KernelDeviceProperty (ID, PropertyType,
 //   OutputValue: the value shown as CurrentOutputValue; INTENSITY double 0..100, COLOR LumosColor,
-//   POSITION Position, GOBO LumosGobo, others double).
+//   POSITION Position, GOBO LumosGobo, MATRIX Matrix, RADIX Radix, BLADES Blades, others double).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -188,6 +189,7 @@ namespace Lumos.Kernel.StandIn
             public EPropertyType Type;
             public int Channel;
             public List<Gobo> Gobos = new List<Gobo>();
+            public int[] Layout;
         }
 
         public static DeviceDefinition Read(string fileName, string path, EDDFSource source)
@@ -206,7 +208,8 @@ namespace Lumos.Kernel.StandIn
                     EPropertyType type;
                     if (!Enum.TryParse((string)p.Attribute("Type"), out type))
                         throw new XmlParseException(fileName, "Unknown property type " + (string)p.Attribute("Type"), new[] { ((IXmlLineInfo)p).LineNumber });
-                    var pd = new PropertyDefinition { Name = (string)p.Attribute("Name") ?? type.ToString(), Type = type, Channel = (int?)p.Attribute("Channel") ?? 0 };
+                    var pd = new PropertyDefinition { Name = (string)p.Attribute("Name") ?? type.ToString(), Type = type, Channel = (int?)p.Attribute("Channel") ?? 0,
+                        Layout = ((string)p.Attribute("Layout") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray() };
                     pd.Gobos.AddRange(p.Elements("Gobo").Select(g => new Gobo { ID = (string)g.Attribute("Name"), GoboName = (string)g.Attribute("Name"), Caption = (string)g.Attribute("Name"), IsOpen = (bool?)g.Attribute("Open") ?? false }));
                     d.Properties.Add(pd);
                 }
@@ -997,7 +1000,7 @@ namespace Lumos.Kernel.StandIn
             SetValue(DeviceParameter.PARA_DDF_SOURCE_FILE, definition.FileName);
             if (properties != null)
                 properties.ForEach(p => p.Dispose());
-            properties = definition.Properties.Select(p => new KernelDeviceProperty(state, this, p.Name, p.Type, p.Gobos)).ToList();
+            properties = definition.Properties.Select(p => new KernelDeviceProperty(state, this, p.Name, p.Type, p.Gobos, p.Layout)).ToList();
             beam = new KernelDeviceBeam(state, this, properties);
         }
 
@@ -1228,7 +1231,7 @@ namespace Lumos.Kernel.StandIn
                     {
                         KernelDeviceProperty gp;
                         if (!properties.TryGetValue(p.Name, out gp))
-                            properties[p.Name] = gp = new KernelDeviceProperty(state, this, p.Name, p.PropertyType, p.Gobos);
+                            properties[p.Name] = gp = new KernelDeviceProperty(state, this, p.Name, p.PropertyType, p.Gobos, p.Layout);
                         gp.Representative = p;
                         list.Add(gp);
                     }
@@ -1325,18 +1328,20 @@ namespace Lumos.Kernel.StandIn
     {
         private readonly KernelObject owner;
 
-        internal KernelDeviceProperty(KernelDeviceState state, KernelObject owner, string name, EPropertyType type, IList<Gobo> gobos)
+        internal KernelDeviceProperty(KernelDeviceState state, KernelObject owner, string name, EPropertyType type, IList<Gobo> gobos, int[] layout)
             : base(state, owner.ID + "/" + name)
         {
             this.owner = owner;
             Name = name;
             PropertyType = type;
             Gobos = gobos;
-            MergedGUIPropertyType = new KernelPropertyType(type, gobos);
-            OutputValue = Default(type, gobos);
+            Layout = layout;
+            MergedGUIPropertyType = new KernelPropertyType(type, gobos, layout);
+            OutputValue = Default(type, gobos) ?? ((KernelPropertyType)MergedGUIPropertyType).Bound(0f);
         }
 
         internal IList<Gobo> Gobos { get; private set; }
+        internal int[] Layout { get; private set; }
 
         /// <summary>The value the property shows as output (CurrentOutputValue and CurrentGUIValue).</summary>
         public object OutputValue { get; set; }
@@ -1352,6 +1357,9 @@ namespace Lumos.Kernel.StandIn
                 case EPropertyType.GOBO:
                     return new LumosGobo(gobos.Take(1).ToList());
                 case EPropertyType.BOOLEAN:
+                case EPropertyType.MATRIX:
+                case EPropertyType.RADIX:
+                case EPropertyType.BLADES:
                     return null;
                 default:
                     return 0d;
@@ -1423,11 +1431,33 @@ namespace Lumos.Kernel.StandIn
     {
         private readonly EPropertyType type;
         private readonly List<Gobo> gobos;
+        private readonly int[] layout;
 
-        internal KernelPropertyType(EPropertyType type, IEnumerable<Gobo> gobos)
+        internal KernelPropertyType(EPropertyType type, IEnumerable<Gobo> gobos, int[] layout)
         {
             this.type = type;
             this.gobos = gobos.ToList();
+            this.layout = layout;
+        }
+
+        /// <summary>A matrix, radix or blades value whose every level is <paramref name="level"/> (0: the lower bound and the output at start, 1: the upper bound).</summary>
+        internal object Bound(float level)
+        {
+            switch (type)
+            {
+                case EPropertyType.MATRIX:
+                    return Matrix.FromColor(layout[0], layout[1], level > 0 ? System.Drawing.Color.White : System.Drawing.Color.Black);
+                case EPropertyType.RADIX:
+                    Radix r = Radix.FromRings(0, 0).ToNewRingSegments(layout);
+                    foreach (double[] ring in r.Values)
+                        for (int i = 0; i < ring.Length; i++)
+                            ring[i] = level;
+                    return r;
+                case EPropertyType.BLADES:
+                    return Blades.CreateMinMaxValue(level, level > 0 ? 45f : -45f);
+                default:
+                    return null;
+            }
         }
 
         public Type Value
@@ -1440,6 +1470,9 @@ namespace Lumos.Kernel.StandIn
                     case EPropertyType.POSITION: return typeof(Position);
                     case EPropertyType.GOBO: return typeof(LumosGobo);
                     case EPropertyType.BOOLEAN: return typeof(LumosBoolean);
+                    case EPropertyType.MATRIX: return typeof(Matrix);
+                    case EPropertyType.RADIX: return typeof(Radix);
+                    case EPropertyType.BLADES: return typeof(Blades);
                     default: return typeof(double);
                 }
             }
@@ -1450,8 +1483,8 @@ namespace Lumos.Kernel.StandIn
             if (Value == typeof(double))
                 return new PropertyTypeDescriptor { CheckBounds = true, IsBoundedType = true, LowerBound = 0d, UpperBound = 100d, AllowZero = true, RelativePossible = true };
             if (type == EPropertyType.GOBO)
-                return new PropertyTypeDescriptor { IsEnumType = true, FixedEnumValues = true, SupportsImageList = true, EnumValues = new IEnumObject[0] };
-            return new PropertyTypeDescriptor();
+                return new PropertyTypeDescriptor { IsEnumType = true, FixedEnumValues = true, SupportsImageList = true, EnumValues = gobos.Select(g => (IEnumObject)new KernelEnumGobo(g)).ToArray() };
+            return new PropertyTypeDescriptor { LowerBound = Bound(0f), UpperBound = Bound(1f) };
         }
 
         public PropertyTypeDescriptor getSubTypeDescriptor(bool forUI, string subPropertyName)
@@ -1463,6 +1496,22 @@ namespace Lumos.Kernel.StandIn
         {
             return null;
         }
+    }
+
+    /// <summary>A gobo of a wheel as an entry of the wheel's list (the Gobo panel's buttons).</summary>
+    public sealed class KernelEnumGobo : MarshalByRefObject, IEnumObject
+    {
+        private readonly Gobo gobo;
+
+        internal KernelEnumGobo(Gobo gobo)
+        {
+            this.gobo = gobo;
+        }
+
+        public string ID { get { return gobo.ID; } }
+        public string ImageFile { get { return gobo.ImageFile; } }
+        public System.Drawing.Color? ImageColor { get { return null; } }
+        public override string ToString() { return gobo.ToString(); }
     }
 
     /// <summary>A property's value as read (a new object per read, left to the remoting lease).</summary>

@@ -17,6 +17,7 @@ using Lumos.GUI.Windows;
 using Lumos.Tests.GUIProject;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using org.symefen.lumos.Kernel.HAL.Lists;
+using org.symefen.lumos.Kernel.PropertyType;
 
 namespace Lumos.Tests.GUIProgrammer
 {
@@ -501,6 +502,145 @@ namespace Lumos.Tests.GUIProgrammer
 
         /// <summary>What the kernel keeps: "highlight|blackout|freeze".</summary>
         public string KernelOutputState => Session.Highlight + "|" + Session.DeviceManager.Blackout + "|" + Session.DeviceManager.Freeze;
+
+        #endregion
+
+        #region Property panels
+        /// <summary>A group <paramref name="name"/> of <paramref name="count"/> new devices of the model, selected in this session; its ID.</summary>
+        public string SetUpDevices(string model, string name, int count)
+        {
+            var available = (IEnumerable)Session.getLookupCommand("/DeviceManager/AvailableDevices").execute();
+            DeviceMetadata definition = available.OfType<DeviceMetadata>().First(m => m.Model == model);
+            string[] ids = Enumerable.Range(0, count).Select(i => (string)Session.getCommandInstance("Kernel", "createDevice").execute(definition)).ToArray();
+            string group = (string)Session.getCommandInstance("Kernel", "createDeviceGroup").execute();
+            Session.getCommandInstance("Kernel", "addDeviceToDeviceGroup").execute(group, ids);
+            Session.DeviceManager.GUIDeviceGroups.First(g => g.ID == group).Name = name;
+            Select(group);
+            return group;
+        }
+
+        /// <summary>The panel, once it took the selected group's property (its field <paramref name="facade"/> is set).</summary>
+        private static TPanel Panel<TPanel>(string facade)
+        {
+            for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => Field(Window<TPanel>(), facade) != null); i++)
+                System.Threading.Thread.Sleep(100);
+            return GuiDriver.RunOnGui(() => Window<TPanel>());
+        }
+
+        private static void MouseDown(Control c, int x, int y)
+        {
+            var e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+            typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+        }
+
+        private static string Hex(System.Drawing.Color c) => (c.ToArgb() & 0xFFFFFF).ToString("X6");
+
+        /// <summary>The kernel's programmer value of the selected group's property as text (colours in hex, matrix cells by colour name, rows split by ';').</summary>
+        public string KernelValue(string property)
+        {
+            string[] ids = GuiDriver.RunOnGui(() => new[] { Session.SelectedDeviceGroup.ID, Session.SelectedDeviceGroup.GUIProperties.First(c => c.Name == property).ID });
+            return Text(Session.getProgrammerValue(ids[0], ids[1])?.GUIValue);
+        }
+
+        private static string Text(object v)
+        {
+            switch (v)
+            {
+                case LumosLIB.Kernel.Scene.Fanning.IFannedValueContainer f: return string.Join("|", f.FanningValues.Select(Text));
+                case LumosColor c: return Hex(c.ColorValue);
+                case LumosGobo g: return string.Join(",", g.Values.Select(x => x.ID));
+                case LumosDouble d: return string.Join(",", d.Values);
+                case Matrix m: return string.Join(";", Enumerable.Range(0, m.Rows).Select(r => string.Join(",", Enumerable.Range(0, m.Columns).Select(c => m.ColorArray[r, c].Name))));
+                case Radix r: return string.Join(";", r.Values.Select(x => string.Join(",", x)));
+                case Blades b: return string.Join(";", Enumerable.Range(0, 4).Select(i => b[i].Trust + "/" + b[i].Angle));
+                default: return Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
+            }
+        }
+
+        /// <summary>Opens the Colour panel and picks the right edge of its HSV disc; the colour picked.</summary>
+        public string ColorPickRim()
+        {
+            Show<ColorPanel>();
+            ColorPanel p = Panel<ColorPanel>("_colorFacade");
+            return GuiDriver.RunOnGui(() =>
+            {
+                var picker = (global::LumosControls.Controls.HSBColorPicker2)Field(p, "cp");
+                MouseDown(picker, picker.WheelBounds.Right - 1, picker.WheelBounds.Top + picker.WheelBounds.Height / 2);
+                return Hex(picker.CurrentColor);
+            });
+        }
+
+        /// <summary>Opens the Colour panel's Default Colors tab and presses its colour <paramref name="index"/>; that colour.</summary>
+        public string ColorPressDefault(int index)
+        {
+            ColorPanel p = Panel<ColorPanel>("_colorFacade");
+            var colors = GuiDriver.RunOnGui(() => (Control)Field(p, "eccDefault"));
+            for (int i = 0; i < 300 && GuiDriver.RunOnGui(() => colors.Controls.Count) <= index; i++)
+                System.Threading.Thread.Sleep(100);
+            return GuiDriver.RunOnGui(() =>
+            {
+                ((TabControl)Field(p, "tabControlColors")).SelectedTab = (TabPage)Field(p, "tabPageDefaultColors");
+                var button = (Button)colors.Controls[index];
+                button.PerformClick();
+                return Hex(button.BackColor);
+            });
+        }
+
+        /// <summary>Opens the Gobo panel, presses the button of the gobo, then the far end of the rotation slider.</summary>
+        public bool GoboPressAndRotate(string gobo)
+        {
+            Show<Lumos.GUI.Windows.PropertyPanels.GoboPanel>();
+            var p = Panel<Lumos.GUI.Windows.PropertyPanels.GoboPanel>("goboFacade");
+            return GuiDriver.RunOnGui(() =>
+            {
+                var control = (global::LumosControls.Controls.GoboControl)Field(p, "goboControl");
+                Button button = control.GoboButtons.FirstOrDefault(b => ((Gobo)b.Tag).ID == gobo);
+                button?.PerformClick();
+                var rotation = control.Controls.OfType<global::LumosControls.Controls.NumericFannedSlider>().First(c => c.Text == "Rotation");
+                MouseDown(rotation, 10000, rotation.Height / 2);
+                return button != null;
+            });
+        }
+
+        /// <summary>Opens the Matrix panel and paints its first cell.</summary>
+        public bool MatrixPaintFirstCell()
+        {
+            Show<Lumos.GUI.Windows.PropertyPanels.MatrixPanel2>();
+            var p = Panel<Lumos.GUI.Windows.PropertyPanels.MatrixPanel2>("_matrixFacade");
+            return GuiDriver.RunOnGui(() =>
+            {
+                var control = (global::LumosControls.Controls.MatrixControl)Field(p, "matrixControl1");
+                MouseDown(control, 1, 1);
+                return control.EditMatrix != null;
+            });
+        }
+
+        /// <summary>Opens the Radial matrix panel and presses its centre.</summary>
+        public bool RadixPressCentre()
+        {
+            Show<Lumos.GUI.Windows.PropertyPanels.RadixPanel>();
+            var p = Panel<Lumos.GUI.Windows.PropertyPanels.RadixPanel>("_radixFacade");
+            return GuiDriver.RunOnGui(() =>
+            {
+                var control = (global::LumosControls.Controls.RadixControl)Field(p, "radixControl1");
+                MouseDown(control, control.ClientSize.Width / 2, control.ClientSize.Height / 2);
+                return control.EditRadix != null;
+            });
+        }
+
+        /// <summary>Opens the Blades panel and drags the top blade in to a quarter of the beam.</summary>
+        public bool BladesPushTop()
+        {
+            Show<Lumos.GUI.Windows.PropertyPanels.BladesPanel>();
+            var p = Panel<Lumos.GUI.Windows.PropertyPanels.BladesPanel>("_bladesFacade");
+            return GuiDriver.RunOnGui(() =>
+            {
+                var control = (global::LumosControls.FanningControls.BladesControl)Field(p, "bladesControl");
+                MouseDown(control, control.BeamBounds.Left + control.BeamBounds.Width / 2, control.BeamBounds.Top + control.BeamBounds.Width / 4);
+                return control.Enabled;
+            });
+        }
 
         #endregion
     }

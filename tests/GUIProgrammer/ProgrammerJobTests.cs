@@ -352,6 +352,69 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.StartsWith("Heads: Position=", Wait(() => d.ProgrammerRows(), r => r.Length == 2)[0]);
         }
 
+        /// <summary>The programmer window in front shows the group's value of the property (the GUI has taken the kernel's change).</summary>
+        private void ProgrammerShows(string group, string property)
+        {
+            Assert.True(d.ShowProgrammer());
+            string row = Wait(() => d.ProgrammerRows(), r => r.Length == 2 && r[0].Contains(" " + property + "="))[0];
+            Assert.StartsWith(group + ":", row);
+            Assert.Contains(" " + property + "=", row);
+        }
+
+        [Fact]
+        public void TheColourPanelsHsvDiscAndDefaultColoursSetTheProgrammerColourOfTheSelectedGroup()
+        {
+            NewProject();
+            d.SetUpGroup(1);
+            string picked = d.ColorPickRim();
+            Assert.Equal(picked, Wait(() => d.KernelValue("Color"), v => v == picked));
+            string pressed = d.ColorPressDefault(1);
+            Assert.NotEqual(picked, pressed);
+            Assert.Equal(pressed, Wait(() => d.KernelValue("Color"), v => v == pressed));
+            ProgrammerShows("Pars", "Color");
+        }
+
+        [Fact]
+        public void TheGoboPanelSetsTheGoboAndItsRotationOfTheSelectedGroup()
+        {
+            NewProject();
+            d.SetUpDevices("Profile Spot", "Spots", 1);
+            Assert.True(d.GoboPressAndRotate("Star"));
+            Assert.Equal("Star", Wait(() => d.KernelValue("Gobo"), v => v == "Star"));
+            Assert.Equal("100", Wait(() => d.KernelValue("Gobo Rotation"), v => v == "100"));
+            ProgrammerShows("Spots", "Gobo Rotation");
+        }
+
+        [Fact]
+        public void TheMatrixPanelPaintsTheProgrammerMatrixOfTheSelectedGroup()
+        {
+            NewProject();
+            d.SetUpDevices("Pixel Wash", "Washes", 1);
+            Assert.True(d.MatrixPaintFirstCell());
+            Assert.Equal("Blue,0,0;0,0,0", Wait(() => d.KernelValue("Matrix"), v => v != ""));
+            ProgrammerShows("Washes", "Matrix");
+        }
+
+        [Fact]
+        public void TheRadialMatrixPanelSetsTheProgrammerRadixOfTheSelectedGroup()
+        {
+            NewProject();
+            d.SetUpDevices("Pixel Wash", "Washes", 1);
+            Assert.True(d.RadixPressCentre());
+            Assert.Equal("1;0,0,0,0,0,0,0,0", Wait(() => d.KernelValue("Radial Matrix"), v => v != ""));
+            ProgrammerShows("Washes", "Radial Matrix");
+        }
+
+        [Fact]
+        public void TheBladesPanelMovesABladeOfTheSelectedGroupInTheProgrammer()
+        {
+            NewProject();
+            d.SetUpDevices("Profile Spot", "Spots", 1);
+            Assert.True(d.BladesPushTop());
+            Assert.Matches(@"^0\.\d+/0;0/0;0/0;0/0$", Wait(() => d.KernelValue("Blades"), v => v != ""));
+            ProgrammerShows("Spots", "Blades");
+        }
+
         [Fact]
         public void HighlightBlackoutAndFreezeAreSwitchedFromTheMainToolStrip()
         {

@@ -144,7 +144,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
 					this._columns = e.Columns;
 
 					this._matrixFacade.ProgrammerValueChanged += this.matrixFacade_ProgrammerValueChanged;
-					this.matrixFacade_ProgrammerValueChanged(this._matrixFacade, this._matrixFacade.ProgrammerValue);
+					this.matrixFacade_ProgrammerValueChanged(this._matrixFacade, this._matrixFacade.ProgrammerValue ?? Matrix.FromBounds(this._rows, this._columns));
 				}// if(this._matrixFacade != null)
 			}// if(dg != null)
 

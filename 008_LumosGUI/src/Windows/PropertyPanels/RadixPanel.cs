@@ -98,7 +98,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
 					var upper = (Radix) _radixFacade.UpperBound;
 					_ringSegments = upper.RingSegments;
 					_radixFacade.ProgrammerValueChanged += radixFacade_ProgrammerValueChanged;
-					radixFacade_ProgrammerValueChanged(_radixFacade, _radixFacade.ProgrammerValue);
+					radixFacade_ProgrammerValueChanged(_radixFacade, _radixFacade.ProgrammerValue ?? Radix.FromRings(1, 6));
 				}
 			}
 			if (_radixFacade == null)
