@@ -1,5 +1,5 @@
 // Stand-in for the kernel server (Lumos.exe): the commands the stage view calls on the kernel. lumosProgrammer
-// (double-click on selected icons) makes the icons the session's selection, which the programmer works on;
+// (double-click on selected icons) logs the call and makes the icons the session's selection, which the programmer works on;
 // copyProgrammerValues copies one programmer's values of a device group to a group of another (or the same)
 // programmer, property by property name; executeProcedure checks that every device and group named has the
 // procedure and logs the run: the stand-in drives no hardware. An effect or preset dropped on an icon: the
@@ -20,8 +20,11 @@ namespace Lumos.Kernel.StandIn
     {
         partial void RegisterLiveViews()
         {
-            AddCommand("lumosProgrammer", true, Params("sessionName", typeof(string), "ids", typeof(string[])),
-                (s, p) => Devices().Select(Arg<string>(p, 0), Arg<string[]>(p, 1)));
+            AddCommand("lumosProgrammer", true, Params("sessionName", typeof(string), "ids", typeof(string[])), (s, p) =>
+                {
+                    server.Log("Session {0} opened the programmer of {1}", Arg<string>(p, 0), string.Join(", ", Arg<string[]>(p, 1)));
+                    return Devices().Select(Arg<string>(p, 0), Arg<string[]>(p, 1));
+                });
             AddCommand("copyProgrammerValues", true, Params("sourceProgrammer", typeof(string), "sourceGroupID", typeof(string),
                 "targetProgrammer", typeof(string), "targetGroupID", typeof(string)), (s, p) =>
                 {

@@ -173,6 +173,18 @@ namespace Lumos.Tests.GUILiveView
             return "ActBranchItem#" + PEManager.getInstance().ExplorerBranches.First(b => b.GetType().Name == "DeviceGroupBranch").ID + "#" + actionID;
         }
 
+        /// <summary>Double-clicks the icon: the mouse is put on it, as the view reads the icon under the cursor.</summary>
+        public void DoubleClick(string name, string iconID)
+        {
+            GuiDriver.RunOnGui(() =>
+            {
+                StageView c = Control(name);
+                Cursor.Position = c.PointToScreen(IconPoint(c, iconID));
+                Call(c, "OnDoubleClick", EventArgs.Empty);
+                return true;
+            });
+        }
+
         /// <summary>Presses Ctrl+<paramref name="key"/> in the open view.</summary>
         public void CtrlKey(string name, Keys key)
         {

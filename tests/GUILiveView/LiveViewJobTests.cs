@@ -244,5 +244,28 @@ namespace Lumos.Tests.GUILiveView
                 Thread.Sleep(100);
             Assert.Contains("ran the procedure Lamp On", Gui.LastKernelLog);
         }
+
+        [Fact]
+        public void H14_DoubleClickingASelectedIconOpensTheProgrammerOfTheSelection()
+        {
+            string device = lv.MakeDevice("RGB Par");
+            OpenView();
+            Assert.True(lv.PutOn("Stage View", device));
+            Assert.NotEmpty(lv.SelectIcons("Stage View", device));
+            lv.DoubleClick("Stage View", device);
+            for (int i = 0; i < 100 && !Gui.LastKernelLog.Contains("opened the programmer of " + device); i++)
+                Thread.Sleep(100);
+            Assert.Contains("opened the programmer of " + device, Gui.LastKernelLog);
+        }
+
+        [Fact]
+        public void H6_IconPositionsAreLockedFromTheViewsMenu()
+        {
+            OpenView();
+            Assert.False(lv.HasOption("Stage View", "LOCK_ICON_POSITON"));
+            lv.ContextClick("Stage View", "ActLockIcon");
+            Gui.Idle();
+            Assert.True(lv.HasOption("Stage View", "LOCK_ICON_POSITON"));
+        }
     }
 }
