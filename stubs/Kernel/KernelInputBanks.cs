@@ -1,6 +1,7 @@
 // Stand-in for the kernel server (Lumos.exe): the banks and connection sets (graphs) of its input manager. A
 // connection set holds input nodes (a source of a GUI session), output nodes (a sink) and the edges between their
-// ports; a value of a source is passed along the edges of the active sets of active banks to the sinks. The one
+// ports; a value of a source is passed along the edges of the active sets of active banks to the sinks, and the
+// values on a set's ports are kept for its graph view (/Graph/PreviewValues/<set>, GraphProcessed). The one
 // processor node type the stand-in offers passes what reaches its input on to its output. The banks are kept in the
 // project file.
 using System;
@@ -12,6 +13,7 @@ using LumosLIB.Kernel;
 using org.symefen.lumos.Kernel.Input.v2;
 using org.symefen.lumos.Kernel.Input.v2.Bank;
 using org.symefen.lumos.Kernel.Messaging.Message;
+using org.symefen.lumos.Kernel.Messaging.Message.Input.v2;
 using org.symefen.lumos.Kernel.Naming;
 
 namespace Lumos.Kernel.StandIn
@@ -481,9 +483,10 @@ namespace Lumos.Kernel.StandIn
         internal void Pass(string sourceId, object value)
         {
             var sinks = new List<KernelNode>();
+            List<GraphNodePortID> ports;
             lock (NodeList)
             {
-                var ports = NodeList.Where(n => n.Type == ENodeType.INPUT && n.ElementID == sourceId).Select(n => n.PortID).ToList();
+                ports = NodeList.Where(n => n.Type == ENodeType.INPUT && n.ElementID == sourceId).Select(n => n.PortID).ToList();
                 // The value goes along the edges from each port reached; a processor node passes it on to its output.
                 for (int i = 0; i < ports.Count; i++)
                     foreach (GraphNodePortID to in Edges.Where(e => e.Item1.Equals(ports[i])).Select(e => e.Item2).Where(p => !ports.Contains(p)).ToList())
@@ -499,6 +502,9 @@ namespace Lumos.Kernel.StandIn
                     foreach (GraphNodePortID p in ports)
                         preview[p] = Convert.ToString(value);
             }
+            // The graph view shows the values on its ports.
+            if (ports.Count > 0)
+                Bank.Server.Publish(new GraphProcessedMessage(KernelInputManager.PRODUCER, "GraphProcessed") { GraphID = ID, Values = PreviewValues });
             foreach (KernelNode n in sinks)
             {
                 IInputSink sink = Bank.Server.InputManager.GetSink(n.ElementID);

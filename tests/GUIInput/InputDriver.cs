@@ -234,6 +234,106 @@ namespace Lumos.Tests.GUIInput
             Wait(ViewNodes, v => v.Contains(name));
         }
 
+        /// <summary>Clicks the menu item (a field of the window) on the GUI thread and waits until the GUI is idle.</summary>
+        public void Click(string item)
+        {
+            ToolStripItem i = GuiDriver.RunOnGui(() => Field<ToolStripItem>(item));
+            Gui.Main.BeginInvoke(new Action(i.PerformClick));
+            Gui.Idle();
+        }
+
+        /// <summary>Clicks the bank's entry in the Move menu of the connection sets.</summary>
+        public void MoveToBank(string bank)
+        {
+            ToolStripItem i = GuiDriver.RunOnGui(() => Field<ToolStripMenuItem>("tsmiMoveConnectionset").DropDownItems.Cast<ToolStripItem>().First(c => c.Text == bank));
+            Gui.Main.BeginInvoke(new Action(i.PerformClick));
+            Gui.Idle();
+        }
+
+        public bool ColumnVisible(string column) => GuiDriver.RunOnGui(() => Field<DataGridViewColumn>(column).Visible);
+
+        /// <summary>The texts of the cells of the table's row.</summary>
+        public string[] RowCells(int row) => GuiDriver.RunOnGui(() => Field<DataGridView>("ldgvEditor").Rows[row].Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)).ToArray());
+
+        /// <summary>Types the text into the cell of the table's row, as editing the cell does.</summary>
+        public void EditCell(int row, int column, string text)
+        {
+            GuiDriver.RunOnGui(() => Field<DataGridView>("ldgvEditor").Rows[row].Cells[column].Value = text);
+            Gui.Idle();
+        }
+
+        /// <summary>Types the text into the filter box above the sources, once the window's refresh of the sources has run.</summary>
+        public void FilterSources(string text)
+        {
+            // A refresh fills the tree from a pool thread and gives no sign of its end: one still running when the
+            // filter is typed can fill the tree after the filter's own fill.
+            Wait(() => GuiDriver.RunOnGui(() => Field<System.Threading.Tasks.Task>("_inputSourceRefreshTask") == null), done => done);
+            Gui.Idle();
+            Thread.Sleep(1000);
+            GuiDriver.RunOnGui(() => Field<ToolStripTextBox>("tstbFilterInput").Text = text);
+            Gui.Idle();
+        }
+
+        /// <summary>Which of the sources the input tree lists, once it lists them.</summary>
+        public string[] WaitSourcesListed(int n, params string[] ids) =>
+            Wait(() => GuiDriver.RunOnGui(() => ids.Where(id => Node("treeViewInput", id) != null).ToArray()), l => l.Length == n);
+
+        /// <summary>Checks or unchecks the menu item (a field of the window), as clicking it does.</summary>
+        public void Check(string item, bool check)
+        {
+            GuiDriver.RunOnGui(() => Field<ToolStripMenuItem>(item).Checked = check);
+            Gui.Idle();
+        }
+
+        /// <summary>Clicks Rename of the bank menu and enters the name in the dialog, then OK.</summary>
+        public void RenameBank(string name)
+        {
+            Post("tsmiRenameBank_Click");
+            var dialog = Wait(() => GuiDriver.RunOnGui(() => Application.OpenForms.OfType<TextInputForm>().FirstOrDefault(f => f.Visible)), f => f != null);
+            GuiDriver.RunOnGui(() =>
+            {
+                dialog.InputText = name;
+                Gui.Main.BeginInvoke(new Action(((Button)dialog.AcceptButton).PerformClick));
+                return true;
+            });
+            Wait(() => GuiDriver.RunOnGui(() => dialog.Visible), v => !v);
+            Gui.Idle();
+        }
+
+        /// <summary>Drags the bank's tab to another place among the tabs.</summary>
+        public void MoveTab(int from, int to)
+        {
+            GuiDriver.RunOnGui(() =>
+            {
+                TabControl tabs = Field<TabControl>("tcBanks");
+                TabPage page = tabs.TabPages[from];
+                tabs.TabPages.RemoveAt(from);
+                tabs.TabPages.Insert(to, page);
+                typeof(InputLayerForm).GetMethod("tcBanks_TabsReorder", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { tabs, EventArgs.Empty });
+                return true;
+            });
+            Gui.Idle();
+        }
+
+        /// <summary>Moves the node of the graph view to the place, as dragging it does.</summary>
+        public void MoveNode(string name, float x, float y) => GuiDriver.RunOnGui(() => ViewNode(name).Position = new Microsoft.Xna.Framework.Vector2(x, y));
+
+        /// <summary>The names of the nodes that lie whole inside the graph view as its camera shows them, sorted.</summary>
+        public string[] NodesInView() => GuiDriver.RunOnGui(() =>
+        {
+            var m = GraphView.Camera.TransformMatrix;
+            return GraphView.ConnectionSet.Nodes.Where(n =>
+            {
+                var a = Microsoft.Xna.Framework.Vector2.Transform(new Microsoft.Xna.Framework.Vector2(n.BoundingRectangle.Left, n.BoundingRectangle.Top), m);
+                var b = Microsoft.Xna.Framework.Vector2.Transform(new Microsoft.Xna.Framework.Vector2(n.BoundingRectangle.Right, n.BoundingRectangle.Bottom), m);
+                return a.X >= -1 && a.Y >= -1 && b.X <= GraphView.Width + 1 && b.Y <= GraphView.Height + 1;
+            }).Select(n => n.Name).OrderBy(n => n).ToArray();
+        });
+
+        /// <summary>The values the ports of the graph view show, once each shows <paramref name="value"/>.</summary>
+        public string[] WaitPortValues(string value) =>
+            Wait(() => GuiDriver.RunOnGui(() => GraphView.ConnectionSet.Ports.Select(p => p.PreviewValue).ToArray()), v => v.All(p => p == value));
+
         /// <summary>Adds a MIDI rule set (the first commit has no window that makes one).</summary>
         public void AddRuleSet(string name) => MIDIManager.getInstance().MidiInfo.RuleSets.Add(new RuleSet(name));
 

@@ -208,6 +208,166 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
+        public void J5_ShowTheWholeGraphBringsANodeFarOffIntoTheView()
+        {
+            ShowTheGraphOfANewConnection("J5all.Source", "J5all.Sink");
+            d.MoveNode("J5all.Sink", 5000, 4000);
+            Assert.Equal(new[] { "J5all.Source" }, d.NodesInView());
+            d.Do("nodeShowTheWholeGraphTsmi_Click");
+            Assert.Equal(new[] { "J5all.Sink", "J5all.Source" }, d.NodesInView());
+        }
+
+        [Fact]
+        public void J5_TheGraphShowsTheValuesOnItsPorts()
+        {
+            DropSourceOnSinkInANewBank("J5live.Source", "J5live.Sink");
+            d.WaitRows(1);
+            d.SetSource("J5live.Source", 0.5);
+            d.WaitSinkValues("J5live.Sink", 1);
+            d.SelectAllRows();
+            d.Do("tsbSwitchView_SwitchToGraph_Click");
+            Assert.Equal(new[] { "0.5", "0.5" }, d.WaitPortValues("0.5"));
+            // a value sent while the graph shows
+            d.SetSource("J5live.Source", 0.75);
+            Assert.Equal(new[] { "0.75", "0.75" }, d.WaitPortValues("0.75"));
+        }
+
+        [Fact]
+        public void J1_TheTableShowsEachConnectionsSourceAndSink()
+        {
+            DropSourceOnSinkInANewBank("J1t.Source", "J1t.Sink");
+            d.WaitRows(1);
+            Assert.Equal(new[] { "True", "", "J1t.Source", "", "J1t.Sink" }, d.RowCells(0));
+        }
+
+        [Fact]
+        public void J1_TheSourceFilterListsOnlyTheSourcesNamedByItsWords()
+        {
+            d.RegisterSource("J1f.Fader");
+            d.RegisterSource("J1f.Button");
+            d.RegisterSink("J1f.Sink");
+            Assert.True(d.WaitListed("J1f.Button", "J1f.Sink"));
+            d.FilterSources("fader");
+            Assert.Equal(new[] { "J1f.Fader" }, d.WaitSourcesListed(1, "J1f.Fader", "J1f.Button"));
+            d.Do("tsbClearFilterInput_Click");
+            Assert.Equal(new[] { "J1f.Fader", "J1f.Button" }, d.WaitSourcesListed(2, "J1f.Fader", "J1f.Button"));
+        }
+
+        [Fact]
+        public void J1_AColumnHiddenFromTheColumnsMenuIsHiddenAndShownAgain()
+        {
+            d.Click("tsmiOutputColumnVisible");
+            Assert.False(d.ColumnVisible("columnOutput"));
+            d.Click("tsmiOutputColumnVisible");
+            Assert.True(d.ColumnVisible("columnOutput"));
+        }
+
+        [Fact]
+        public void J3_AConnectionSetMovedToAnotherBankIsListedThere()
+        {
+            d.Do("tsmiAddBank_Click");
+            d.Do("tsmiAddBank_Click");
+            d.WaitTabs(2);
+            d.SelectTab(0);
+            d.Do("tsmiAddEmptyConnectionset_Click");
+            d.WaitRows(1);
+            d.SelectAllRows();
+            d.MoveToBank("Bank 2");
+            Assert.Equal(0, d.WaitRows(0));
+            d.SelectTab(1);
+            Assert.Equal(1, d.WaitRows(1));
+        }
+
+        [Fact]
+        public void J3_ADisabledConnectionSetPassesNoValueUntilEnabledAgain()
+        {
+            DropSourceOnSinkInANewBank("J3on.Source", "J3on.Sink");
+            d.WaitRows(1);
+            d.SelectAllRows();
+            d.Check("tsmiEnableDisableConnectionset", false);
+            d.SetSource("J3on.Source", 1);
+            d.Check("tsmiEnableDisableConnectionset", true);
+            d.SetSource("J3on.Source", 2);
+            Assert.Equal(new[] { "2" }, d.WaitSinkValues("J3on.Sink", 1));
+        }
+
+        [Fact]
+        public void J3_AConnectionSetRenamedInItsCellKeepsItsNameInTheProjectFile()
+        {
+            d.Do("tsmiAddBank_Click");
+            d.WaitTabs(1);
+            d.SelectTab(0);
+            d.Do("tsmiAddEmptyConnectionset_Click");
+            d.WaitRows(1);
+            d.EditCell(0, 1, "J3 Faders");
+
+            string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
+            Assert.True(run.Gui.SaveProjectAs(zip), d.Forms());
+            Assert.True(d.NewProject());
+            Assert.True(run.Gui.LoadProject(zip));
+            run.Gui.Idle();
+            d.WaitTabs(1);
+            d.SelectTab(0);
+            d.WaitRows(1);
+            Assert.Equal("J3 Faders", d.RowCells(0)[1]);
+        }
+
+        [Fact]
+        public void J4_ABankRenamedInTheDialogKeepsItsNameInTheProjectFile()
+        {
+            d.Do("tsmiAddBank_Click");
+            d.WaitTabs(1);
+            d.SelectTab(0);
+            d.RenameBank("J4 Drums");
+            Assert.Equal(new[] { "J4 Drums" }, d.Tabs());
+
+            string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
+            Assert.True(run.Gui.SaveProjectAs(zip), d.Forms());
+            Assert.True(d.NewProject());
+            Assert.True(run.Gui.LoadProject(zip));
+            run.Gui.Idle();
+            Assert.Equal(new[] { "J4 Drums" }, d.WaitTabs(1));
+        }
+
+        [Fact]
+        public void J4_AClonedBankHoldsTheConnectionSetsOfTheBank()
+        {
+            d.Do("tsmiAddBank_Click");
+            d.WaitTabs(1);
+            d.SelectTab(0);
+            d.Do("tsmiAddEmptyConnectionset_Click");
+            d.WaitRows(1);
+            d.Do("cloneBankToolStripMenuItem_Click");
+            Assert.Equal(2, d.WaitTabs(2).Length);
+            d.SelectTab(1);
+            Assert.Equal(1, d.WaitRows(1));
+        }
+
+        [Fact]
+        public void J4_ADisabledBankPassesNoValueUntilEnabledAgain()
+        {
+            DropSourceOnSinkInANewBank("J4on.Source", "J4on.Sink");
+            d.WaitRows(1);
+            d.Check("tsmiEnableDisableBank", false);
+            d.SetSource("J4on.Source", 1);
+            d.Check("tsmiEnableDisableBank", true);
+            d.SetSource("J4on.Source", 2);
+            Assert.Equal(new[] { "2" }, d.WaitSinkValues("J4on.Sink", 1));
+        }
+
+        [Fact]
+        public void J4_BanksKeepTheOrderTheirTabsWereDraggedTo()
+        {
+            d.Do("tsmiAddBank_Click");
+            d.Do("tsmiAddBank_Click");
+            d.WaitTabs(2);
+            d.MoveTab(1, 0);
+            // adding a bank lays the tabs out anew in the banks' order
+            d.Do("tsmiAddBank_Click");
+            Assert.Equal(new[] { "Bank 2", "Bank 1", "Bank 3" }, d.WaitTabs(3));
+        }
+
+        [Fact]
         public void J8_MidiRuleSetsAreSavedWithTheProjectAndLoadedWithIt()
         {
             d.AddRuleSet("J8 Controller");
