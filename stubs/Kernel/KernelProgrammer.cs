@@ -281,7 +281,11 @@ namespace Lumos.Kernel.StandIn
 
         public IGUIPropertyValue Value(string groupID, string propertyID, bool relative)
         {
-            IGUIDeviceProperty property = Property(Group(server, groupID), propertyID);
+            // a group that a new or loaded project removed has no programmer value (a window may still read it)
+            IGUIDeviceGroup group = FindGroup(server, groupID);
+            if (group == null)
+                return null;
+            IGUIDeviceProperty property = Property(group, propertyID);
             ProgrammerEntry entry = Find(groupID, propertyID);
             // a property with an effect attached has a programmer value that lists it (without a value of its own if none was set)
             ReadOnlyCollection<AttachedAttachable> attached = KernelEffects.AttachedTo(server, SessionName, groupID, propertyID);
