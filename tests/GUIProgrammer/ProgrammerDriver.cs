@@ -138,6 +138,11 @@ namespace Lumos.Tests.GUIProgrammer
         public bool ShowProgrammer() => Show<ProgrammerTableViewXNA>();
         public bool ShowPresets() => Show<PresetsView>();
 
+        /// <summary>Hides the presets window as closing its tab does.</summary>
+        public void HidePresets() => GuiDriver.RunOnGui(() => { ((Lumos.GUI.BaseWindow.BaseWindow)(object)Window<PresetsView>()).Hide(); return true; });
+
+        public bool PresetsVisible => GuiDriver.RunOnGui(() => ((Control)(object)Window<PresetsView>()).Visible);
+
         private static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
         private static object Get(object o, string name) => o.GetType().GetProperty(name).GetValue(o);

@@ -243,7 +243,14 @@ namespace Lumos.Tests.GUIProgrammer
             var pe = run.Driver<Lumos.Tests.GUIExplorer.ExplorerDriver>();
             Assert.Equal("Preset 1", pe.WaitTree("Presets/Dimmer", "Preset 1"));
             Assert.True(pe.SelectTree("Presets/Dimmer"));
-            Assert.StartsWith("Preset 1", Assert.Single(pe.ListRows()));
+            // detail columns: the preset's groups and properties
+            Assert.Equal("Preset 1|Pars|Dimmer", Assert.Single(pe.ListRows()));
+            // the branch's help links to the presets window
+            d.HidePresets();
+            Assert.False(d.PresetsVisible);
+            Assert.True(pe.SelectTree("Presets"));
+            pe.ClickHelpLink("Preset");
+            Assert.True(Wait(() => d.PresetsVisible, v => v));
         }
 
         [Fact]

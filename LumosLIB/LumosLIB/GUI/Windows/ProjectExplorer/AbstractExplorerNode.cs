@@ -178,6 +178,17 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         public override EDeleteMode DeleteMode { get { return SubNodes.Count == 0 ? EDeleteMode.Delete : EDeleteMode.NotAllowed; } }
         public override EDisplayMode ShowSubNodesMode { get { return EDisplayMode.All; } }
 
+        /// <summary>A directory lists its branch's nodes, so it has the branch's detail columns.</summary>
+        protected override System.Collections.Generic.IEnumerable<string> DetailHeadlinesInternal
+        {
+            get { return ParentBranch == null ? base.DetailHeadlinesInternal : ParentBranch.DetailHeadlines.Skip(1); }
+        }
+
+        protected override System.Collections.Generic.IEnumerable<string> GetDetailInfoInternal(IProjectExplorerNode node)
+        {
+            return ParentBranch == null ? base.GetDetailInfoInternal(node) : ParentBranch.GetDetailInfo(node);
+        }
+
         /// <summary>Nodes of the same branch may be dropped into the directory, but not the directory into itself or below itself.</summary>
         public override bool CanDrop(params IProjectExplorerNode[] nodes)
         {
