@@ -345,6 +345,16 @@ namespace Lumos.Tests.GUIProgrammer
         }
 
         /// <summary>Selects the preset row.</summary>
+        private static ToolStripMenuItem PresetsMenu(string field) => (ToolStripMenuItem)Field(Window<PresetsView>(), field);
+
+        /// <summary>The properties in the Apply button's Property menu (one property of the selected preset on the selected group).</summary>
+        public string[] ApplyPropertyItems() => GuiDriver.RunOnGui(() => PresetsMenu("tsmiProperty").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
+
+        public void ApplyProperty(string name) => GuiDriver.Current.Main.BeginInvoke(new Action(() => PresetsMenu("tsmiProperty").DropDownItems.Cast<ToolStripItem>().First(i => i.Text == name).PerformClick()));
+
+        /// <summary>Checks or unchecks the Apply button's "Only on selected Devices".</summary>
+        public void OnlyOnSelectedDevices(bool on) => GuiDriver.RunOnGui(() => PresetsMenu("tsmiSelectedOnly").Checked = on);
+
         public bool SelectPreset(int row)
         {
             return GuiDriver.RunOnGui(() =>

@@ -232,6 +232,35 @@ namespace Lumos.Tests.GUIProgrammer
         }
 
         [Fact]
+        public void APresetIsAppliedByOnePropertyAndWholeWhenNotOnlyOnTheSelectedDevices()
+        {
+            NewProject();
+            d.SetUpGroup(1);
+            Assert.True(d.ShowProgrammer());
+            Assert.True(d.ShowPresets());
+            Assert.True(d.SetInProgrammer("Dimmer", 70.0));
+            Assert.True(d.SetInProgrammer("Color", new org.symefen.lumos.Kernel.PropertyType.LumosColor { Red = 1 }));
+            Wait(() => d.ProgrammerRows(), r => r[0].Contains("Color=") && r[0].Contains("Dimmer="));
+            d.PresetsHandlerAsync("tsbAddPreset_Click");
+            Assert.True(Gui.Answer("Apply"));
+            Wait(() => d.PresetRows(), r => r.Length == 1);
+            d.ProgrammerAction("ActClearProgrammer");
+            Wait(() => d.ProgrammerRows(), r => r.Length == 0);
+
+            // Apply > Property > Dimmer: the preset's dimmer alone on the selected group
+            Assert.True(d.SelectPreset(0));
+            Assert.Contains("Dimmer", Wait(() => d.ApplyPropertyItems(), i => i.Length == 2));
+            d.ApplyProperty("Dimmer");
+            Assert.Equal("Pars: Dimmer=(Preset 1) 70", Wait(() => d.ProgrammerRows(), r => r.Length == 2)[0]);
+
+            // not only on the selected devices: Apply puts the whole preset on its own groups
+            d.OnlyOnSelectedDevices(false);
+            Assert.Empty(Wait(() => d.ApplyPropertyItems(), i => i.Length == 0));
+            d.PresetsHandlerAsync("tssbApply_ButtonClick");
+            Assert.Contains("Color=", Wait(() => d.ProgrammerRows(), r => r[0].Contains("Color="))[0]);
+        }
+
+        [Fact]
         public void PresetsShowInTheExplorerInAFolderPerProperty()
         {
             NewProject();
