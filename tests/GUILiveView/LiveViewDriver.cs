@@ -297,6 +297,12 @@ namespace Lumos.Tests.GUILiveView
             return GuiDriver.RunOnGui(() => Meta(name).GridSpace);
         }
 
+        /// <summary>The image the open view draws as its background, or null.</summary>
+        public string Background(string name)
+        {
+            return GuiDriver.RunOnGui(() => Control(name).Background);
+        }
+
         /// <summary>Whether the camera's navigation overlay shows in the open view.</summary>
         public bool NavigationShown(string name)
         {

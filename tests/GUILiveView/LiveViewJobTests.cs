@@ -159,6 +159,17 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
+        public void H9_TheViewsBackgroundIsAnImageOfTheKernelsResourcesNamedInItsProperties()
+        {
+            settings.SavePicture(org.symefen.lumos.Kernel.Resource.EResourceDataType.IMAGE_DATA, "stage.png");
+            OpenView();
+            lv.ContextClick("Stage View", "ActShowProperties");
+            Assert.NotNull(lv.PropertiesDialog());
+            settings.EditAndCommit("Background", "stage.png");
+            Assert.Equal("stage.png", lv.Background("Stage View"));
+        }
+
+        [Fact]
         public void C5_AGroupsPropertiesOpenFromItsIconsMenuAndSetItsNumber()
         {
             string group = lv.MakeGroup("Front Wash");
