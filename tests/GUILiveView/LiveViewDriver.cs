@@ -185,6 +185,21 @@ namespace Lumos.Tests.GUILiveView
             });
         }
 
+        /// <summary>Presses the left button on the icon, moves the mouse by (dx, dy) and lets go, through the view's mouse handlers;
+        /// the icon's location afterwards.</summary>
+        public System.Drawing.PointF DragIcon(string name, string iconID, int dx, int dy)
+        {
+            return GuiDriver.RunOnGui(() =>
+            {
+                StageView c = Control(name);
+                System.Drawing.Point p = IconPoint(c, iconID);
+                Call(c, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+                Call(c, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, p.X + dx, p.Y + dy, 0));
+                Call(c, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, p.X + dx, p.Y + dy, 0));
+                return c.Icons.First(i => i.ID == iconID).Location;
+            });
+        }
+
         /// <summary>Presses Ctrl+<paramref name="key"/> in the open view.</summary>
         public void CtrlKey(string name, Keys key)
         {

@@ -270,13 +270,26 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
-        public void H6_IconPositionsAreLockedFromTheViewsMenu()
+        public void H3_H6_AClickSelectsAnIconWhichIsDraggedUnlessPositionsAreLockedFromTheViewsMenu()
         {
+            string device = lv.MakeDevice("RGB Par");
             OpenView();
+            Assert.True(lv.PutOn("Stage View", device));
+            System.Drawing.PointF start = lv.DragIcon("Stage View", device, 0, 0);
+            string[] selected = null;
+            for (int i = 0; i < 150 && (selected == null || selected.Length == 0); i++, Thread.Sleep(100))
+                selected = lv.SessionSelection();
+            Assert.Equal(new[] { device }, selected);
+
+            System.Drawing.PointF moved = lv.DragIcon("Stage View", device, 40, 0);
+            Assert.True(moved.X > start.X + 10 && moved.Y == start.Y, start + " -> " + moved);
+
+            Assert.Empty(lv.SelectIcons("Stage View"));
             Assert.False(lv.HasOption("Stage View", "LOCK_ICON_POSITON"));
             lv.ContextClick("Stage View", "ActLockIcon");
             Gui.Idle();
             Assert.True(lv.HasOption("Stage View", "LOCK_ICON_POSITON"));
+            Assert.Equal(moved, lv.DragIcon("Stage View", device, 40, 0));
         }
     }
 }
