@@ -273,9 +273,9 @@ namespace Lumos.Kernel.StandIn
         public event PropertyChangedEvent PropertyChanged;
 
         // A change is told only when the value differs: the GUI's rows write back what they are told.
-        public string Name { get { return name; } set { if (name != value) { name = value; Changed("Name", value); } } }
-        public uint Number { get { return number; } set { if (number != value) { number = value; Changed("Number", value); } } }
-        public bool Active { get { return active; } set { if (active != value) { active = value; Changed("Active", value); } } }
+        public string Name { get { return name; } set { if (name != value) { name = value; Changed("Name", null); } } }
+        public uint Number { get { return number; } set { if (number != value) { number = value; Changed("Number", null); } } }
+        public bool Active { get { return active; } set { if (active != value) { active = value; Changed("Active", null); } } }
 
         public IEnumerable<IGUIGraph> Graphs
         {
@@ -296,6 +296,9 @@ namespace Lumos.Kernel.StandIn
             Changed("Graphs", null);
         }
 
+        // A change carries no value: the GUI's facade then reads the current one. The input window writes a value it
+        // is told of back to the kernel, so a message that came after a later change would set the older value again,
+        // and two such messages would set each other's value back for ever.
         internal void Changed(string property, object value)
         {
             Server.Publish(new PropertyChangedMessage("CacheManager", FQN) { FQN = FQN, Name = property, NewValue = value });
@@ -326,8 +329,8 @@ namespace Lumos.Kernel.StandIn
         public string FQN { get { return "/InputManager/Graph/" + ID; } }
         public event PropertyChangedEvent PropertyChanged;
 
-        public string Name { get { return name; } set { if (name != value) { name = value; Changed("Name", value); } } }
-        public bool Active { get { return active; } set { if (active != value) { active = value; Changed("Active", value); } } }
+        public string Name { get { return name; } set { if (name != value) { name = value; Changed("Name", null); } } }
+        public bool Active { get { return active; } set { if (active != value) { active = value; Changed("Active", null); } } }
 
         public EGraphState State
         {
@@ -529,6 +532,7 @@ namespace Lumos.Kernel.StandIn
             return clone;
         }
 
+        // carries no value, as KernelBank.Changed
         private void Changed(string property, object value)
         {
             Bank.Server.Publish(new PropertyChangedMessage("CacheManager", FQN) { FQN = FQN, Name = property, NewValue = value });

@@ -1,6 +1,6 @@
 /* Stand-in for the MIDI part of Windows' winmm.dll, as NAudio's MidiIn/MidiOut call it (a device: the
  * computer's MIDI ports). It offers one input port and one output port. A started input port reads the
- * messages it "receives" from the file $DMXSTUB_DIR/MIDI.in (default /tmp): each line holds one short
+ * messages it "receives" from the file $DMXSTUB_DIR/MIDI.in (default /tmp; moved in whole): each line holds one short
  * message as hex bytes ("90 3C 7F"); the file is taken away when read, and each message is handed to the
  * port's callback as MIM_DATA. */
 #include <pthread.h>

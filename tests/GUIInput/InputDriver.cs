@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Lumos.GUI;
+using Lumos.GUI.Facade.Input;
 using Lumos.GUI.Input.v2;
 using Lumos.GUI.MIDI;
 using Lumos.GUI.Windows;
@@ -209,7 +210,7 @@ namespace Lumos.Tests.GUIInput
         /// <summary>The places of the nodes in the view (x,y), and whether the graph keeps each node's place.</summary>
         public string[] NodePlaces() => GuiDriver.RunOnGui(() =>
         {
-            var graph = (Lumos.GUI.Facade.Input.IGraphFacade)GraphView.ConnectionSet.Tag;
+            var graph = (IGraphFacade)GraphView.ConnectionSet.Tag;
             return GraphView.ConnectionSet.Nodes.Select(n => n.Position.X + "," + n.Position.Y + (Equals(graph.getPositionForNode((GraphNodeID)n.ID), n.Position.ToPoint()) ? "" : " not kept")).ToArray();
         });
 
@@ -283,6 +284,23 @@ namespace Lumos.Tests.GUIInput
         {
             GuiDriver.RunOnGui(() => Field<ToolStripMenuItem>(item).Checked = check);
             Gui.Idle();
+        }
+
+        /// <summary>Checks or unchecks Enable of the connection-set menu and waits until the GUI is told of the first selected
+        /// set's change: the rows write back what they are told, so a later change must not come before it.</summary>
+        public void CheckConnectionSetsActive(bool active)
+        {
+            IGraphFacade graph = GuiDriver.RunOnGui(() =>
+            {
+                DataGridViewRow row = Field<DataGridView>("ldgvEditor").SelectedRows[0];
+                return (IGraphFacade)row.GetType().GetProperty("Graph").GetValue(row);
+            });
+            var told = new ManualResetEventSlim();
+            EventHandler handler = (s, e) => told.Set();
+            graph.ActiveChanged += handler;
+            Check("tsmiEnableDisableConnectionset", active);
+            told.Wait(10000);
+            graph.ActiveChanged -= handler;
         }
 
         /// <summary>Clicks Rename of the bank menu and enters the name in the dialog, then OK.</summary>

@@ -284,9 +284,9 @@ namespace Lumos.Tests.GUIInput
             DropSourceOnSinkInANewBank("J3on.Source", "J3on.Sink");
             d.WaitRows(1);
             d.SelectAllRows();
-            d.Check("tsmiEnableDisableConnectionset", false);
+            d.CheckConnectionSetsActive(false);
             d.SetSource("J3on.Source", 1);
-            d.Check("tsmiEnableDisableConnectionset", true);
+            d.CheckConnectionSetsActive(true);
             d.SetSource("J3on.Source", 2);
             Assert.Equal(new[] { "2" }, d.WaitSinkValues("J3on.Sink", 1));
         }
@@ -385,7 +385,9 @@ namespace Lumos.Tests.GUIInput
         public void J8_TheMidiConsoleListsThePortsAndShowsTheMessagesAPortReceives()
         {
             Assert.Equal(new[] { "In/0  MIDI In (stand-in)", "Out/0  MIDI Out (stand-in)" }, d.OpenMidiConsole());
-            File.WriteAllText(Path.Combine(midiDir, "MIDI.in"), "90 3C 7F\n");
+            // written beside it and moved in whole: the port takes the file as soon as it is there
+            File.WriteAllText(Path.Combine(midiDir, "MIDI.part"), "90 3C 7F\n");
+            File.Move(Path.Combine(midiDir, "MIDI.part"), Path.Combine(midiDir, "MIDI.in"));
             string[] messages = d.WaitMidiMessages(1);
             Assert.Single(messages);
             Assert.EndsWith("In/0  90 ch1 60 127", messages[0]);
