@@ -273,9 +273,9 @@ namespace Lumos.Kernel.StandIn
         public event PropertyChangedEvent PropertyChanged;
 
         // A change is told only when the value differs: the GUI's rows write back what they are told.
-        public string Name { get { return name; } set { if (name != value) { name = value; Changed("Name", null); } } }
-        public uint Number { get { return number; } set { if (number != value) { number = value; Changed("Number", null); } } }
-        public bool Active { get { return active; } set { if (active != value) { active = value; Changed("Active", null); } } }
+        public string Name { get { return name; } set { if (name != value) { name = value; Changed("Name"); } } }
+        public uint Number { get { return number; } set { if (number != value) { number = value; Changed("Number"); } } }
+        public bool Active { get { return active; } set { if (active != value) { active = value; Changed("Active"); } } }
 
         public IEnumerable<IGUIGraph> Graphs
         {
@@ -286,22 +286,22 @@ namespace Lumos.Kernel.StandIn
         {
             lock (GraphList)
                 GraphList.Add(g);
-            Changed("Graphs", null);
+            Changed("Graphs");
         }
 
         internal void Remove(KernelGraph g)
         {
             lock (GraphList)
                 GraphList.Remove(g);
-            Changed("Graphs", null);
+            Changed("Graphs");
         }
 
         // A change carries no value: the GUI's facade then reads the current one. The input window writes a value it
         // is told of back to the kernel, so a message that came after a later change would set the older value again,
         // and two such messages would set each other's value back for ever.
-        internal void Changed(string property, object value)
+        internal void Changed(string property)
         {
-            Server.Publish(new PropertyChangedMessage("CacheManager", FQN) { FQN = FQN, Name = property, NewValue = value });
+            Server.Publish(new PropertyChangedMessage("CacheManager", FQN) { FQN = FQN, Name = property });
         }
 
         public override object InitializeLifetimeService()
@@ -329,8 +329,8 @@ namespace Lumos.Kernel.StandIn
         public string FQN { get { return "/InputManager/Graph/" + ID; } }
         public event PropertyChangedEvent PropertyChanged;
 
-        public string Name { get { return name; } set { if (name != value) { name = value; Changed("Name", null); } } }
-        public bool Active { get { return active; } set { if (active != value) { active = value; Changed("Active", null); } } }
+        public string Name { get { return name; } set { if (name != value) { name = value; Changed("Name"); } } }
+        public bool Active { get { return active; } set { if (active != value) { active = value; Changed("Active"); } } }
 
         public EGraphState State
         {
@@ -423,7 +423,7 @@ namespace Lumos.Kernel.StandIn
             lock (NodeList)
                 NodeList.Add(node);
             if (tell)
-                Changed("Nodes", null);
+                Changed("Nodes");
             return node.PortID;
         }
 
@@ -435,7 +435,7 @@ namespace Lumos.Kernel.StandIn
             var node = new KernelNode(new GraphNodeID(Guid.NewGuid().ToString()), ENodeType.PROCESSOR, type);
             lock (NodeList)
                 NodeList.Add(node);
-            Changed("Nodes", null);
+            Changed("Nodes");
             return node.ID;
         }
 
@@ -447,7 +447,7 @@ namespace Lumos.Kernel.StandIn
             if (node == null || elementID == null)
                 return null;
             node.ElementID = elementID;
-            Changed("Nodes", null);
+            Changed("Nodes");
             return node.ID;
         }
 
@@ -459,7 +459,7 @@ namespace Lumos.Kernel.StandIn
                     return false;
                 Edges.RemoveAll(e => e.Item1.NodeID.Equals(id) || e.Item2.NodeID.Equals(id));
             }
-            Changed("Nodes", null);
+            Changed("Nodes");
             return true;
         }
 
@@ -479,7 +479,7 @@ namespace Lumos.Kernel.StandIn
                 else
                     Edges.Remove(edge);
             }
-            Changed("Edges", null);
+            Changed("Edges");
             return true;
         }
 
@@ -533,9 +533,9 @@ namespace Lumos.Kernel.StandIn
         }
 
         // carries no value, as KernelBank.Changed
-        private void Changed(string property, object value)
+        private void Changed(string property)
         {
-            Bank.Server.Publish(new PropertyChangedMessage("CacheManager", FQN) { FQN = FQN, Name = property, NewValue = value });
+            Bank.Server.Publish(new PropertyChangedMessage("CacheManager", FQN) { FQN = FQN, Name = property });
         }
 
         public override object InitializeLifetimeService()
