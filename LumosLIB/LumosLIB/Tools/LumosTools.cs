@@ -409,6 +409,8 @@ namespace LumosLIB.Tools
 
         /// <summary>
         /// Waits (spinning) until the task completes, the timeout in seconds passes or <paramref name="cancel"/> returns true.
+        /// It pumps no messages: its caller is a worker thread waiting for work it invoked on the GUI thread (under Mono,
+        /// Application.DoEvents on a worker handles the GUI thread's X events there, which corrupts them).
         /// </summary>
         public static bool SpinTillComplete(IAsyncResult task, CancellationTokenSource cts, int timeoutSeconds, Func<bool> cancel)
         {
@@ -420,7 +422,6 @@ namespace LumosLIB.Tools
                     cts?.Cancel();
                     return false;
                 }
-                System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(1);
             }
             return true;
