@@ -77,7 +77,8 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.True(d.ShowProgrammer());
             Assert.Contains("Dimmer=", string.Join("|", Wait(() => d.DeviceControlRows(), r => r.Any(c => c.StartsWith("Dimmer=")))));
 
-            Assert.True(d.SetInDeviceControl("Dimmer", 50.0));
+            // the grid may be filled again for the selection once more before the value is taken
+            Assert.True(Wait(() => d.SetInDeviceControl("Dimmer", 50.0), ok => ok));
             string[] rows = Wait(() => d.ProgrammerRows(), r => r.Length == 3);
             Assert.Equal(new[] { "Pars: Dimmer=50" }, rows.Take(1));
             Assert.True(2 == rows.Count(r => r.EndsWith("Dimmer=--> 50")), string.Join("|", rows));

@@ -90,6 +90,9 @@ namespace Lumos.Tests.GUITimecode
             string id = tc.IdOf("Timecode 1");
             tc.Delete("Timecode 1");
             Assert.True(tc.WaitForNames("Finale"), string.Join(",", tc.Names));
+            // the player is told of the delete by a message of its own, which may come after the list's
+            for (int i = 0; i < 100 && Array.IndexOf(tc.PlayerTimecodes, id) >= 0; i++)
+                Thread.Sleep(100);
             Assert.DoesNotContain(id, tc.PlayerTimecodes);
         }
 
