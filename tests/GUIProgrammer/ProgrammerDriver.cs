@@ -163,7 +163,8 @@ namespace Lumos.Tests.GUIProgrammer
         /// <summary>Enters the value in the row of Device control's grid (the grid's edit path: validation, then the property's setter).</summary>
         public bool SetInDeviceControl(string property, object value)
         {
-            return GuiDriver.RunOnGui(() => GridProperties().First(c => c.DisplayName == property && c.Value != null).Value.SetValue(value));
+            // false while the grid is being filled again (it has no such row then)
+            return GuiDriver.RunOnGui(() => GridProperties().FirstOrDefault(c => c.DisplayName == property && c.Value != null)?.Value.SetValue(value) == true);
         }
 
         /// <summary>Sets the value of the selected group's property through its property facade (what Device control's grid and the panels write to).</summary>
