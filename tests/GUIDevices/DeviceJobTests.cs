@@ -88,7 +88,8 @@ namespace Lumos.Tests.GUIDevices
                     d.Press("ActDeviceManager", DEVICES);
                     Assert.DoesNotContain(d.DeviceTree(), p => p.StartsWith("All\\Acme"));
                     Assert.Equal("1 DDFs downloaded, 0 already present", d.DownloadFromLibrary("acme"));
-                    Assert.Contains(d.DeviceTree(), p => p == "All\\Acme\\Wash\\1 Channel");
+                    // the dialog reads the definitions again once the library's window has closed
+                    Assert.Contains("All\\Acme\\Wash\\1 Channel", Wait(() => d.DeviceTree(), t => t.Contains("All\\Acme\\Wash\\1 Channel")));
                     d.CloseDialog<Lumos.GUI.Windows.NewDevice2>();
                 }
                 finally

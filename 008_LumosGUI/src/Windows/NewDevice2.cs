@@ -619,8 +619,8 @@ namespace Lumos.GUI.Windows {
 
             if (doIt) {
                 try {
-                    var createAndUpdateDevices = CreateDevicesAndGroups_Async(s, n.MetaData, addToDevices);
                     _statusUpdate = Pair.Create("", 0);
+                    var createAndUpdateDevices = CreateDevicesAndGroups_Async(s, n.MetaData, addToDevices);
                     var max = Math.Max(NumberOfDevices * NumberOfRepeats, 1);
                     using (WaitScreen p = new WaitScreen(T.@_("Creating devices, please wait..."), createAndUpdateDevices, 200)) {
                         p.Wait((out int? i, out string txt) => {
