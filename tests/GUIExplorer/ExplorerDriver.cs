@@ -159,6 +159,23 @@ namespace Lumos.Tests.GUIExplorer
             Gui.Idle();
         }
 
+        /// <summary>
+        /// Selects the tree node and runs the Rename action; whether its label edit began. The action needs the tree
+        /// focused, and a late focus change of the window system can take the focus away: then it is tried again.
+        /// </summary>
+        public bool BeginRename(string path)
+        {
+            for (int i = 0; i < 10; i++, Thread.Sleep(300))
+            {
+                if (!SelectTree(path))
+                    continue;
+                ActAndWait("ActRenameContext");
+                if (GuiDriver.RunOnGui(() => Tree.SelNode != null && Tree.SelNode.IsEditing))
+                    return true;
+            }
+            return false;
+        }
+
         /// <summary>Ends the label edit that the rename action started, with the typed <paramref name="label"/>.</summary>
         public bool EndRename(string label)
         {

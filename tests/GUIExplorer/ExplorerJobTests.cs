@@ -58,14 +58,12 @@ namespace Lumos.Tests.GUIExplorer
         [Fact]
         public void RenameInPlaceRenamesTheStageViewAndRefusesAnEmptyName()
         {
-            Assert.True(pe.SelectTree(SV + "/Stage View"));
-            pe.ActAndWait("ActRenameContext");
+            Assert.True(pe.BeginRename(SV + "/Stage View"));
             Assert.True(pe.EndRename("Front"));
             Assert.Equal("Front", pe.WaitTree(SV, "Front"));
             Assert.Equal(new[] { "Front" }, pe.StageViews());
 
-            Assert.True(pe.SelectTree(SV + "/Front"));
-            pe.ActAndWait("ActRenameContext");
+            Assert.True(pe.BeginRename(SV + "/Front"));
             Assert.True(pe.EndRename("  "));
             Assert.Equal(new[] { "Front" }, pe.StageViews());
             Assert.Equal("Front", pe.WaitTree(SV, "Front"));
