@@ -47,5 +47,17 @@ namespace LumosLIB.Kernel
         {
             return DisplayName;
         }
+
+        /// <summary>Parameters are the same when their names and types are (owners make their lists anew on each read).</summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as ParameterBase;
+            return other != null && other.Name == Name && other.ParameterType == ParameterType;
+        }
+
+        public override int GetHashCode()
+        {
+            return Name == null ? 0 : Name.GetHashCode();
+        }
     }
 }

@@ -850,7 +850,7 @@ namespace Lumos.GUI.Windows.Softdesk
             {
                 var list = new List<GenericParameter>();
 
-                list.Add(new GenericParameter("Name", typeof(int), EGenericParameterOptions.Browsable | EGenericParameterOptions.Readable | EGenericParameterOptions.Writeable));
+                list.Add(new GenericParameter("Name", typeof(string), EGenericParameterOptions.Browsable | EGenericParameterOptions.Readable | EGenericParameterOptions.Writeable));
                 list.Add(new GenericParameter("Background", typeof(System.Drawing.Color), EGenericParameterOptions.Browsable | EGenericParameterOptions.Readable | EGenericParameterOptions.Writeable));
                 list.Add(new GenericParameter("Width", typeof(double), EGenericParameterOptions.Browsable | EGenericParameterOptions.Readable | EGenericParameterOptions.Writeable));
                 list.Add(new GenericParameter("Height", typeof(double), EGenericParameterOptions.Browsable | EGenericParameterOptions.Readable | EGenericParameterOptions.Writeable));
