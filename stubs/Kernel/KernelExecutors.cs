@@ -67,8 +67,13 @@ namespace Lumos.Kernel.StandIn
                 (s, p) => Executors.MoveInPage(Arg<string>(p, 0), Arg<string>(p, 1), Arg<int>(p, 2)));
             AddCommand("addSceneListExecutor", false, Params("executorID", typeof(string), "sceneListID", typeof(string)),
                 (s, p) => Executors.SetSceneList(Arg<string>(p, 0), Arg<string>(p, 1)));
-            AddCommand("removeSceneListExecutor", false, Params("executorID", typeof(string), "sceneListID", typeof(string)),
-                (s, p) => Executors.Get(Arg<string>(p, 0)).SceneListID == Arg<string>(p, 1) && Executors.SetSceneList(Arg<string>(p, 0), null));
+            // no answer: the explorer's cue-list node takes any answer but true as removed
+            AddCommand("removeSceneListExecutor", true, Params("executorID", typeof(string), "sceneListID", typeof(string)), (s, p) =>
+            {
+                if (Executors.Get(Arg<string>(p, 0)).SceneListID == Arg<string>(p, 1))
+                    Executors.SetSceneList(Arg<string>(p, 0), null);
+                return null;
+            });
             AddCommand("setSelectedExecutorPage", true, Params("sessionName", typeof(string), "executorPageID", typeof(string)),
                 (s, p) => { Executors.SelectPage(Arg<string>(p, 0), Arg<string>(p, 1)); return null; });
 

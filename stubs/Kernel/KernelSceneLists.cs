@@ -110,8 +110,9 @@ namespace Lumos.Kernel.StandIn
             AddCommand("deleteScenelistGroup", false, Params("id", typeof(string)), (s, p) => CueLists().DeleteGroup(Arg<string>(p, 0)));
             AddCommand("addScenelistToScenelistGroup", false, Params("id", typeof(string), "sceneListIds", typeof(string[])),
                 (s, p) => CueLists().Group(Arg<string>(p, 0)).Change(Arg<string[]>(p, 1), true));
-            AddCommand("deleteScenelistFromScenelistGroup", false, Params("id", typeof(string), "sceneListIds", typeof(string[])),
-                (s, p) => CueLists().Group(Arg<string>(p, 0)).Change(Arg<string[]>(p, 1), false));
+            // no answer: the explorer's cue-list node takes any answer but true as removed
+            AddCommand("deleteScenelistFromScenelistGroup", true, Params("id", typeof(string), "sceneListIds", typeof(string[])),
+                (s, p) => { CueLists().Group(Arg<string>(p, 0)).Change(Arg<string[]>(p, 1), false); return null; });
         }
 
         private KernelCueLists CueLists(KernelProject project)

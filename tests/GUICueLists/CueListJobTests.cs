@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using Lumos.Tests.GUIExplorer;
 using Lumos.Tests.GUIProgrammer;
 using Lumos.Tests.GUIProject;
 using Xunit;
@@ -260,8 +261,13 @@ namespace Lumos.Tests.GUICueLists
             Assert.Equal("Cuelist Group 1", Wait(() => d.NodesUnder("Cuelist Groups"), "Cuelist Group 1"));
             d.DropOnGroup("Cuelist Group 1", "Cuelist 1", "Cuelist 2");
             Assert.Equal("Cuelist 1|Cuelist 2", Wait(() => d.NodesUnder("Cuelist Groups", "Cuelist Group 1"), "Cuelist 1|Cuelist 2"));
-            d.DeleteNode("Cuelist Groups", "Cuelist 2", "Cuelist Group 1");
-            Assert.Equal("Cuelist 1", Wait(() => d.NodesUnder("Cuelist Groups", "Cuelist Group 1"), "Cuelist 1"));
+            // removed from the group through the explorer's Delete: its node leaves the tree
+            var pe = run.Driver<ExplorerDriver>();
+            Assert.True(pe.SelectTree("Cuelist Groups/Cuelist Group 1/Cuelist 2"));
+            pe.Act("ActDeleteContext");
+            Assert.True(Gui.Answer("Yes"));
+            Assert.True(pe.CloseForm("ReferenceErrorScreen", System.Windows.Forms.DialogResult.Yes));
+            Assert.Equal("Cuelist 1", pe.WaitTree("Cuelist Groups/Cuelist Group 1", "Cuelist 1"));
             d.SetGroupIntelligent("Cuelist Group 1", "Stage");
             Assert.Equal("Stage", Wait(() => d.GroupIntelligent("Cuelist Group 1"), "Stage"));
             d.CopyNode("Cuelist Groups", "Cuelist Group 1");
