@@ -175,6 +175,8 @@ namespace Lumos.Kernel.StandIn
     internal sealed class DeviceDefinition
     {
         public string FileName;
+        /// <summary>The library file it was read from; null for a project's copy.</summary>
+        public string FilePath;
         public DeviceMetadata Metadata;
         public XmlParseException Error;
         public string Type;
@@ -192,12 +194,13 @@ namespace Lumos.Kernel.StandIn
             public int[] Layout;
         }
 
-        public static DeviceDefinition Read(string fileName, string path, EDDFSource source)
+        /// <param name="data">the file's content, if it is no library file (a project's copy)</param>
+        public static DeviceDefinition Read(string fileName, string path, EDDFSource source, byte[] data = null)
         {
-            var d = new DeviceDefinition { FileName = fileName };
+            var d = new DeviceDefinition { FileName = fileName, FilePath = path };
             try
             {
-                XElement root = XDocument.Load(path, LoadOptions.SetLineInfo).Root;
+                XElement root = (data == null ? XDocument.Load(path, LoadOptions.SetLineInfo) : XDocument.Load(new MemoryStream(data), LoadOptions.SetLineInfo)).Root;
                 if (root == null || root.Name != "DeviceDefinition")
                     throw new XmlParseException(fileName, "The root element is no DeviceDefinition", new[] { 1 });
                 d.Type = (string)root.Attribute("Type");
@@ -247,7 +250,11 @@ namespace Lumos.Kernel.StandIn
         {
             this.server = server;
             this.project = project;
+            ProjectDefinitions = new ProjectDefinitions(this);
         }
+
+        /// <summary>The copies of the definitions the devices use, kept with the project.</summary>
+        internal ProjectDefinitions ProjectDefinitions { get; private set; }
 
         /// <summary>The devices and groups of the current project, or null without a project.</summary>
         public static KernelDeviceState Of(KernelServer server)
@@ -341,6 +348,8 @@ namespace Lumos.Kernel.StandIn
 
         internal string CreateDevice(DeviceDefinition definition, string parentID)
         {
+            definition = ProjectDefinitions.Definition(definition.FileName) ?? definition;
+            ProjectDefinitions.Keep(definition);
             KernelDevice device;
             lock (this)
             {
@@ -738,6 +747,7 @@ namespace Lumos.Kernel.StandIn
         {
             lock (this)
                 return new XElement("Devices",
+                    ProjectDefinitions.Write(),
                     devices.Select(d => d.Write()),
                     groups.Select(g => g.Write()),
                     new XElement("PowerSources", powerSources.Select(WritePowerSource)),
@@ -768,11 +778,13 @@ namespace Lumos.Kernel.StandIn
         internal void Read(XElement element, KernelDeviceManager dm)
         {
             List<DeviceDefinition> definitions = dm.Definitions();
+            ProjectDefinitions.Read(element);
             Func<string, DeviceDefinition> definition = file =>
             {
-                DeviceDefinition d = definitions.FirstOrDefault(c => c.FileName == file && c.Metadata != null);
+                DeviceDefinition d = ProjectDefinitions.Definition(file) ?? definitions.FirstOrDefault(c => c.FileName == file && c.Metadata != null);
                 if (d == null)
                     throw new InvalidDataException("The project uses the device definition " + file + ", which the kernel doesn't know");
+                ProjectDefinitions.Keep(d);
                 return d;
             };
             lock (this)

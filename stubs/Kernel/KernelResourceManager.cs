@@ -2,11 +2,15 @@
 // files below the kernel's profile folder (FileDatasourceConstants.LUMOS_PROFILE_PATH_KERNEL); the GUI reads
 // and writes binary resources through file handles, and the project files saveProject writes are resources
 // of the kind PROJECT whose name is their full path (the GUI on this machine reads them from there).
+// The project keeps a copy of each device definition (DDF file) its devices use (ProjectDefinitions): diffResources
+// lists those whose library file differs, deleteResourceReference drops the project's copy for the library's file.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
+using LumosLIB.Kernel.Devices;
 using org.symefen.lumos.Kernel.Resource;
 using org.symefen.lumos.Kernel.Resource.Provider;
 
@@ -14,11 +18,13 @@ namespace Lumos.Kernel.StandIn
 {
     public sealed class KernelResourceManager : AbstractResourceManager
     {
+        private readonly KernelServer server;
         private readonly Xml2ManagedTreeConverter converter;
         private readonly FileAccessUtil fau;
 
-        internal KernelResourceManager()
+        internal KernelResourceManager(KernelServer server)
         {
+            this.server = server;
             converter = new Xml2ManagedTreeConverter(this);
             fau = new FileAccessUtil(FileDatasourceConstants.LUMOS_PROFILE_PATH_KERNEL, converter, () => StartupPath);
         }
@@ -162,16 +168,21 @@ namespace Lumos.Kernel.StandIn
                 .ToList().AsReadOnly();
         }
 
-        /// <summary>The stand-in's project references no library resources, so there are no differences.</summary>
+        /// <summary>The device definitions the project keeps whose library file differs from the project's copy.</summary>
         protected override IEnumerable<LumosDataMetadata> diffResourcesInternal(EResourceDataType type, bool compareContent)
         {
-            return new List<LumosDataMetadata>();
+            KernelDeviceState s = type == EResourceDataType.DDF ? KernelDeviceState.Of(server) : null;
+            return s == null ? new List<LumosDataMetadata>() : s.ProjectDefinitions.Differing(server.DeviceManager, compareContent);
         }
 
-        /// <summary>The stand-in's project references no resources, so there is no reference to delete.</summary>
+        /// <summary>The project drops its copy of the device definition and keeps the library's file instead.</summary>
         public override bool deleteResourceReference(EResourceDataType type, string name)
         {
-            return false;
+            KernelDeviceState s = type == EResourceDataType.DDF ? KernelDeviceState.Of(server) : null;
+            if (s == null || !s.ProjectDefinitions.TakeLibrary(server.DeviceManager, name))
+                return false;
+            server.ProjectManager.CurrentProject.Dirty = true;
+            return true;
         }
 
         private sealed class FileHandle : IFileHandle
@@ -210,6 +221,99 @@ namespace Lumos.Kernel.StandIn
             {
                 stream.Dispose();
             }
+        }
+    }
+
+    /// <summary>
+    /// The device definitions (DDF files) a project keeps for its devices: a copy of each library file a device is made
+    /// of, with the library file's change date then, saved with the devices. The devices are made from the project's
+    /// copy (also when the project is loaded), so a changed library file is used once the project takes it.
+    /// </summary>
+    internal sealed class ProjectDefinitions
+    {
+        private readonly KernelDeviceState state;
+        // file name -> the copy and the library file's change date (UTC) when it was taken
+        private readonly Dictionary<string, KeyValuePair<byte[], DateTime>> copies = new Dictionary<string, KeyValuePair<byte[], DateTime>>(StringComparer.OrdinalIgnoreCase);
+
+        internal ProjectDefinitions(KernelDeviceState state)
+        {
+            this.state = state;
+        }
+
+        /// <summary>The file names of the definitions the devices and sub-devices use.</summary>
+        private HashSet<string> Used
+        {
+            get { return new HashSet<string>(state.Devices.SelectMany(d => d.SubDevices.Concat(new[] { d })).Select(d => d.Definition.FileName), StringComparer.OrdinalIgnoreCase); }
+        }
+
+        private static KeyValuePair<byte[], DateTime> Copy(string file)
+        {
+            return new KeyValuePair<byte[], DateTime>(File.ReadAllBytes(file), File.GetLastWriteTimeUtc(file));
+        }
+
+        /// <summary>Takes a copy of the definition's library file, unless the project has one.</summary>
+        internal void Keep(DeviceDefinition definition)
+        {
+            lock (copies)
+                if (definition.FilePath != null && !copies.ContainsKey(definition.FileName))
+                    copies[definition.FileName] = Copy(definition.FilePath);
+        }
+
+        /// <summary>The definition read from the project's copy; null if it has none (or the copy is no definition).</summary>
+        internal DeviceDefinition Definition(string fileName)
+        {
+            KeyValuePair<byte[], DateTime> copy;
+            lock (copies)
+                if (!copies.TryGetValue(fileName, out copy))
+                    return null;
+            DeviceDefinition d = DeviceDefinition.Read(fileName, null, EDDFSource.PROJECTINSTALLED, copy.Key);
+            return d.Metadata == null ? null : d;
+        }
+
+        /// <summary>The used definitions whose library file differs from the project's copy: in content, or else in its change date.</summary>
+        internal List<LumosDataMetadata> Differing(KernelDeviceManager dm, bool compareContent)
+        {
+            var result = new List<LumosDataMetadata>();
+            HashSet<string> used = Used;
+            foreach (DeviceDefinition d in dm.Definitions().Where(c => used.Contains(c.FileName)))
+            {
+                KeyValuePair<byte[], DateTime> copy;
+                lock (copies)
+                    if (!copies.TryGetValue(d.FileName, out copy))
+                        continue;
+                if (compareContent ? !File.ReadAllBytes(d.FilePath).SequenceEqual(copy.Key) : File.GetLastWriteTimeUtc(d.FilePath) != copy.Value)
+                    result.Add(new LumosDataMetadata(d.FileName) { ChangeDate = File.GetLastWriteTime(d.FilePath) });
+            }
+            return result;
+        }
+
+        /// <summary>The library's file becomes the project's copy; false if the project keeps no copy or the library has no such file.</summary>
+        internal bool TakeLibrary(KernelDeviceManager dm, string fileName)
+        {
+            DeviceDefinition d = dm.Definitions().FirstOrDefault(c => string.Equals(c.FileName, fileName, StringComparison.OrdinalIgnoreCase));
+            lock (copies)
+            {
+                if (d == null || !copies.ContainsKey(d.FileName))
+                    return false;
+                copies[d.FileName] = Copy(d.FilePath);
+            }
+            return true;
+        }
+
+        /// <summary>The copies of the used definitions, for the project file.</summary>
+        internal IEnumerable<XElement> Write()
+        {
+            HashSet<string> used = Used;
+            lock (copies)
+                return copies.Where(c => used.Contains(c.Key)).Select(c => new XElement("DDF", new XAttribute("File", c.Key),
+                    new XAttribute("LibraryDate", c.Value.Value.Ticks), Convert.ToBase64String(c.Value.Key))).ToList();
+        }
+
+        internal void Read(XElement devices)
+        {
+            lock (copies)
+                foreach (XElement e in devices.Elements("DDF"))
+                    copies[(string)e.Attribute("File")] = new KeyValuePair<byte[], DateTime>(Convert.FromBase64String(e.Value), new DateTime((long)e.Attribute("LibraryDate"), DateTimeKind.Utc));
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Lumos.Kernel.StandIn
 
         public KernelServer()
         {
-            ResourceManager = new KernelResourceManager();
+            ResourceManager = new KernelResourceManager(this);
             SettingsManager = new KernelSettingsManager(this);
             ProjectManager = new KernelProjectManager(this);
             PluginManager = new KernelPluginManager(this, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, KernelPluginManager.PLUGIN_FOLDER));

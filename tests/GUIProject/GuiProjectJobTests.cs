@@ -165,6 +165,29 @@ namespace Lumos.Tests.GUIProject
             return true;
         }
 
+        /// <summary>Whether the main menu's entry of <paramref name="actionID"/> is enabled, once the menu checked it again.</summary>
+        public bool MenuEnabled(string actionID)
+        {
+            Func<ToolStripItemCollection, IEnumerable<ToolStripItem>> items = null;
+            items = c => c.Cast<ToolStripItem>().SelectMany(i => new[] { i }.Concat(i is ToolStripMenuItem ? items(((ToolStripMenuItem)i).DropDownItems) : new ToolStripItem[0]));
+            return OnGui(() =>
+            {
+                GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, Lumos.GUI.GuiActions.ERefreshFlags.ENABLED);
+                return All(main).OfType<MenuStrip>().SelectMany(m => items(m.Items)).First(i => (i.Tag as Lumos.GUI.GuiActions.ActionItemMetadata)?.ActionID == actionID).Enabled;
+            });
+        }
+
+        /// <summary>File -> Project DDFs: the definitions the dialog lists; then OK (the checked ones take the library's file) or Cancel.</summary>
+        public string[] ProjectDDFs(bool ok)
+        {
+            Click("ActProjectDDFDifferences");
+            Form f = WaitForDialog(d => d is ProjectDDFDifferences);
+            string[] listed = OnGui(() => All(f).OfType<CheckedListBox>().Single().Items.Cast<string>().ToArray());
+            ui.BeginInvoke(new Action(() => All(f).OfType<Button>().First(b => b.DialogResult == (ok ? DialogResult.OK : DialogResult.Cancel)).PerformClick()));
+            Idle();
+            return listed;
+        }
+
         /// <summary>Sets the name in the project properties dialog and presses OK.</summary>
         public bool FillProjectProperties(string name)
         {
@@ -431,6 +454,22 @@ namespace Lumos.Tests.GUIProject
             Gui.Click("ActProjectProperties");
             Assert.True(Gui.FillProjectProperties(name));
             Assert.Equal(name, WaitForProjectName(name));
+        }
+
+        [Fact]
+        public void ProjectDdfsListAUsedDefinitionChangedInTheLibraryUntilTheLibrarysIsTaken()
+        {
+            NewProject();
+            run.Driver<GUIExplorer.ExplorerDriver>().MakeDevice(); // a device of Generic_Dimmer.xml
+            Assert.False(Gui.MenuEnabled("ActProjectDDFDifferences"));
+            // the library's file changes: the kernel profile's DDF folder comes before the installed one
+            string installed = Path.Combine(Path.GetDirectoryName(typeof(GuiDriver).Assembly.Location), "..", "..", "..", "008_LumosGUI", "bin", "Kernel", "DDF", "Generic_Dimmer.xml");
+            string library = Path.Combine(run.Profile, "Kernel", "DDF", "Generic_Dimmer.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(library));
+            File.WriteAllText(library, File.ReadAllText(installed) + "<!-- changed -->");
+            Assert.True(Gui.MenuEnabled("ActProjectDDFDifferences"));
+            Assert.Equal(new[] { "Generic_Dimmer.xml" }, Gui.ProjectDDFs(true));
+            Assert.Empty(Gui.ProjectDDFs(false));
         }
 
         [Fact]
