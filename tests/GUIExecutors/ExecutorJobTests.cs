@@ -113,7 +113,7 @@ namespace Lumos.Tests.GUIExecutors
             d.DropCueListOnExecutor(list, a);
             Assert.Equal(list, Wait(() => d.KernelSceneList(a), x => x == list));
             Assert.Equal(new[] { a + "#" + list }, Wait(() => d.ExecutorSubNodes(a), n => n.Length == 1));
-            Assert.False(d.RemoveCueListFromExecutor(a));
+            Assert.True(d.RemoveCueListFromExecutor(a));
             Assert.Null(Wait(() => d.KernelSceneList(a), x => x == null));
             Assert.Empty(Wait(() => d.ExecutorSubNodes(a), n => n.Length == 0));
 

@@ -551,6 +551,8 @@ namespace Lumos.GUI.Windows
             try
             {
                 var parentNode = FindTreeNode(parent.ID);
+                // The cleared nodes leave the tree too; those added again come back with their NodeAdded events.
+                parentNode?.Nodes.Clear();
                 // Clearing changes the list only if the cleared parent is the one being shown.
                 if (parentNode == projectTree.SelectedNode)
                     return true;
