@@ -239,9 +239,10 @@ namespace LumosLIB.Tools
         }
 
         private static readonly Regex NumberedName = new Regex(@"^(?<base>.*?)\s*(?<num>\d+)$");
+        private static readonly Regex NumberedOrBracketedName = new Regex(@"^(?<base>.*?)\s*(\((?<num>\d+)\)|(?<num>\d+))$");
 
         /// <summary>
-        /// Highest number used behind <paramref name="baseName"/> in the given names, or null if none.
+        /// Highest number used behind <paramref name="baseName"/> ("Name n" or "Name (n)") in the given names, or null if none.
         /// </summary>
         public static int? MaxName(IEnumerable<string> names, string baseName)
         {
@@ -250,7 +251,7 @@ namespace LumosLIB.Tools
             {
                 if (n == baseName)
                     max = Math.Max(max ?? 0, 0);
-                Match m = NumberedName.Match(n);
+                Match m = NumberedOrBracketedName.Match(n);
                 int num;
                 if (m.Success && m.Groups["base"].Value == baseName.Trim() && int.TryParse(m.Groups["num"].Value, out num))
                     max = Math.Max(max ?? 0, num);
