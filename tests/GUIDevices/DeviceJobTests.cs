@@ -146,6 +146,21 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
+        public void B1_DevicesAddedUnderAUsedNameAreNumberedOn()
+        {
+            AddDevices("Dimmer", 1, "Par");
+            AddDevices("Dimmer", 3, "Par", "10");
+            Assert.Equal(new[] { "Par (1)", "Par (2)", "Par (3)", "Par (4)" }, d.DeviceNames.OrderBy(n => n));
+        }
+
+        [Fact]
+        public void B1_DevicesAreAddedPastTheFirstUniverse()
+        {
+            string[] dev = AddDevices("RGB Par", 3, "Par", "2.5");
+            Assert.Equal(new[] { "517", "521", "525" }, dev.Select(d.DeviceAddress).OrderBy(a => a));
+        }
+
+        [Fact]
         public void C1_CreateEmptyGroupFromTheGroupBranch()
         {
             string group = CreateGroup();

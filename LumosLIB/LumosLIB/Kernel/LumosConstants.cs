@@ -12,7 +12,7 @@ namespace LumosLIB.Kernel
         public const string INSTDIR_REGKEY = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Lumos";
         public const string INSTALLER_LOG_FILE = "install.log";
         public const int CONNECTION_TIMEOUT_SECONDS = 30;
-        public const int MAX_DMX_OUT_CHANNEL = 512;
+        public static readonly int MAX_DMX_OUT_CHANNEL = DMXLIB.LumosDMXConstants.MAX_DMX_OUT_UNIVERSES * DMXLIB.LumosDMXConstants.UNIVERSE_SIZE;
 
         /// <summary>Version of this program (from the LumosLIB assembly).</summary>
         public static readonly LumosVersion SYMEFEN_VERSION = LumosVersion.FromVersion(typeof(LumosConstants).Assembly.GetName().Version);
