@@ -151,6 +151,20 @@ namespace Lumos.Tests.GUIDMX
             });
         }
 
+        /// <summary>Paints the grid as the screen shows it (a paint that throws fails here), then types a value into a cell through its editing control.</summary>
+        public void EditCell(int row, string column, string text)
+        {
+            GuiDriver.RunOnGui(() =>
+            {
+                using (var shown = new System.Drawing.Bitmap(Grid.Width, Grid.Height))
+                    Grid.DrawToBitmap(shown, new System.Drawing.Rectangle(0, 0, Grid.Width, Grid.Height));
+                Grid.CurrentCell = Grid.Rows[row].Cells[Grid.Columns[column].Index];
+                Grid.BeginEdit(true);
+                Grid.EditingControl.Text = text;
+                return Grid.EndEdit();
+            });
+        }
+
         public void Delete(int row)
         {
             GuiDriver.RunOnGui(() => { Grid.ClearSelection(); Grid.Rows[row].Selected = true; Field<ToolStripItem>(Interfaces, "tsbDelete").PerformClick(); return true; });
@@ -178,6 +192,12 @@ namespace Lumos.Tests.GUIDMX
         #region Channel Overview
 
         private static DmxOutputPatching Overview => Window<DmxOutputPatching>();
+
+        /// <summary>Shows the universe (1-based) in the matrix.</summary>
+        public void Universe(int universe)
+        {
+            GuiDriver.RunOnGui(() => Field<ToolStripComboBox>(Overview, "universeListBox").SelectedIndex = universe - 1);
+        }
 
         /// <summary>Selects the channels (1-based, of the shown universe) in the matrix and moves the value slider to <paramref name="value"/>.</summary>
         public void SetChannels(int[] channels, int value)

@@ -101,6 +101,17 @@ namespace Lumos.Tests.GUIDMX
         }
 
         [Fact]
+        public void L1_OutputPortPatchedInTheGridSendsTheUniversesChannels()
+        {
+            AddTpm2();
+            d.EditCell(0, "columnOutaddress", "2.1");
+            d.Open("DmxOutputPatching");
+            d.Universe(2);
+            d.SetChannels(new[] { 5 }, 77);
+            Assert.Equal((byte)77, Wait(LastFrame, f => f != null && f[8] == 77)?[8]);
+        }
+
+        [Fact]
         public void L3_AdvancedSettingsSetTheDriversParameters()
         {
             AddTpm2();

@@ -11,5 +11,9 @@ namespace Lumos.GUI.Controls.DataGrid {
         return typeof(bool);
       }
     }
+
+    protected override object GetFormattedValue(object value, int rowIndex, ref DataGridViewCellStyle cellStyle, System.ComponentModel.TypeConverter valueTypeConverter, System.ComponentModel.TypeConverter formattedValueTypeConverter, DataGridViewDataErrorContexts context) {
+      return value == null ? null : base.GetFormattedValue(value, rowIndex, ref cellStyle, valueTypeConverter, formattedValueTypeConverter, context);
+    }
   }
 }
