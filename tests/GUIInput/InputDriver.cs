@@ -243,6 +243,9 @@ namespace Lumos.Tests.GUIInput
             Gui.Idle();
         }
 
+        /// <summary>The texts of the menu items in the drop-down (a field of the window), separators left out.</summary>
+        public string[] MenuTexts(string dropDown) => GuiDriver.RunOnGui(() => Field<ToolStripDropDownItem>(dropDown).DropDownItems.OfType<ToolStripMenuItem>().Select(i => i.Text).ToArray());
+
         /// <summary>Clicks the bank's entry in the Move menu of the connection sets.</summary>
         public void MoveToBank(string bank)
         {

@@ -313,6 +313,12 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
+        public void J4_TheBankMenuNamesItsItems()
+        {
+            Assert.Equal(new[] { "Add", "Delete", "Rename", "Clone", "Active" }, d.MenuTexts("tssbBank"));
+        }
+
+        [Fact]
         public void J4_ABankRenamedInTheDialogKeepsItsNameInTheProjectFile()
         {
             d.Do("tsmiAddBank_Click");

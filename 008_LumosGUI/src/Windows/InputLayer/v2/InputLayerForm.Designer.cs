@@ -187,14 +187,19 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 			// tsMain: bank menu
 			// 
 			this.tsmiAddBank.Name = "tsmiAddBank";
+			this.tsmiAddBank.Text = "Add";
 			this.tsmiAddBank.Click += new System.EventHandler(this.tsmiAddBank_Click);
 			this.tsmiDeleteBank.Name = "tsmiDeleteBank";
+			this.tsmiDeleteBank.Text = "Delete";
 			this.tsmiDeleteBank.Click += new System.EventHandler(this.tsmiDeleteBank_Click);
 			this.tsmiRenameBank.Name = "tsmiRenameBank";
+			this.tsmiRenameBank.Text = "Rename";
 			this.tsmiRenameBank.Click += new System.EventHandler(this.tsmiRenameBank_Click);
 			this.cloneBankToolStripMenuItem.Name = "cloneBankToolStripMenuItem";
+			this.cloneBankToolStripMenuItem.Text = "Clone";
 			this.cloneBankToolStripMenuItem.Click += new System.EventHandler(this.cloneBankToolStripMenuItem_Click);
 			this.tsmiEnableDisableBank.Name = "tsmiEnableDisableBank";
+			this.tsmiEnableDisableBank.Text = "Active";
 			this.tsmiEnableDisableBank.CheckOnClick = true;
 			this.tsmiEnableDisableBank.CheckedChanged += new System.EventHandler(this.tsmiEnableDisableBank_CheckedChanged);
 			this.tssbBank.Name = "tssbBank";
