@@ -44,10 +44,10 @@ namespace LumosControls
 			return done.Task;
 		}
 
-		/// <summary>The text a menu shows for a shortcut key, e.g. "Ctrl" or "Del".</summary>
+		/// <summary>The text a menu shows for a shortcut key, e.g. "Ctrl" or "Del"; a modifier alone is named without a key ("Ctrl", not "Ctrl+None").</summary>
 		public static string GetShortcutKeyString(Keys keys)
 		{
-			return keysConverter.ConvertToString(keys);
+			return keysConverter.ConvertToString(keys).Replace("+None", string.Empty);
 		}
 
 		private static readonly KeysConverter keysConverter = new KeysConverter();

@@ -348,6 +348,9 @@ namespace Lumos.Tests.GUIProgrammer
         /// <summary>Selects the preset row.</summary>
         private static ToolStripMenuItem PresetsMenu(string field) => (ToolStripMenuItem)Field(Window<PresetsView>(), field);
 
+        /// <summary>The shortcuts the Edit menu shows beside Copy Preset and Paste Preset.</summary>
+        public string[] CopyPasteShortcuts() => GuiDriver.RunOnGui(() => new[] { PresetsMenu("tsbCopyPreset").ShortcutKeyDisplayString, PresetsMenu("tsbPastePreset").ShortcutKeyDisplayString });
+
         /// <summary>The properties in the Apply button's Property menu (one property of the selected preset on the selected group).</summary>
         public string[] ApplyPropertyItems() => GuiDriver.RunOnGui(() => PresetsMenu("tsmiProperty").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
 

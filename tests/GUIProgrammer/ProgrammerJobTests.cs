@@ -113,6 +113,7 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.True(d.DoubleClickPreset(0));
             Assert.Equal("Pars: Dimmer=(Half) 70", Wait(() => d.ProgrammerRows(), r => r.Length == 2)[0]);
 
+            Assert.Equal(new[] { "Ctrl+C", "Ctrl+V" }, d.CopyPasteShortcuts());
             Assert.True(d.SelectPreset(0));
             d.PresetsHandlerAsync("bCopyPreset_Click");
             d.PresetsHandlerAsync("bPastePreset_Click");
