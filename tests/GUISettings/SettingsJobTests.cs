@@ -240,6 +240,14 @@ namespace Lumos.Tests.GUISettings
     
 
         [Fact]
+        public void DeskLampSliderSetsTheLampsBrightness()
+        {
+            Assert.True(driver.WaitForDeskLamp());
+            int[] r = driver.ClickDeskLampSlider("LAMP-7");
+            Assert.Equal((int)(byte)global::LumosLIB.Tools.LumosTools.RuleOfThree(r[0], 255, 0), r[1]);
+        }
+
+        [Fact]
         public void MainToolStripItemShowsItsVisualTipOnHover()
         {
             // A theme switch gives the main form's controls and tool strip items their tips.

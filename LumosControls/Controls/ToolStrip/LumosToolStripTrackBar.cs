@@ -16,6 +16,10 @@ namespace LumosControls.Controls.ToolStrip
 		{
 			Name = name;
 			TrackBar.ValueChanged += (s, e) => ValueChanged?.Invoke(this, e);
+			// The item's mouse events come from its track bar. ToolStripItem.OnMouseDown/Up raise the item's events
+			// under Mono, whose host passes no mouse event on; .NET's host raises them itself and its On... raise none.
+			TrackBar.MouseDown += (s, e) => OnMouseDown(e);
+			TrackBar.MouseUp += (s, e) => OnMouseUp(e);
 		}
 
 		public TrackBar TrackBar { get { return (TrackBar)Control; } }
