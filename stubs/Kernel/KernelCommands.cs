@@ -227,9 +227,9 @@ namespace Lumos.Kernel.StandIn
             else if (After(path, "/Sink/", out rest))
                 found = server.InputManager.GetSink(rest);
             else if (After(path, APPLICATION_DEFAULT_CONFIGURATION, out rest))
-                found = new KernelDefaultConfiguration(path, rest, ESettingsType.APPLICATION);
+                found = ApplicationDefaults.Get(rest);
             else if (After(path, PROJECT_DEFAULT_CONFIGURATION, out rest))
-                found = server.ProjectManager.CurrentProject == null ? null : new KernelDefaultConfiguration(path, rest, ESettingsType.PROJECT);
+                found = server.ProjectManager.CurrentProject == null ? null : KernelDefaultConfigurations.Of(server, server.ProjectManager.CurrentProject).Get(rest);
             else if (After(path, SESSION, out rest))
             {
                 int slash = rest.IndexOf('/');

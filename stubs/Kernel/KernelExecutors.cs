@@ -269,7 +269,8 @@ namespace Lumos.Kernel.StandIn
             lock (this)
             {
                 uint number = NextNumber(executors.Select(c => c.ExecutorNumber));
-                e = new KernelExecutor(this, Guid.NewGuid().ToString(), number, "Executor " + number);
+                e = new KernelExecutor(this, Guid.NewGuid().ToString(), number, null);
+                KernelDefaultConfigurations.Of(Server, Server.ProjectManager.CurrentProject).Give("Executor", e, number);
                 executors.Add(e);
             }
             Announce(EXECUTOR_CHANGED, e.ID, AbstractChangedMessage.EChangeType.CREATED);
@@ -310,7 +311,8 @@ namespace Lumos.Kernel.StandIn
             lock (this)
             {
                 uint number = NextNumber(pages.Select(c => c.PageNumber));
-                page = new KernelExecutorPage(this, Guid.NewGuid().ToString(), number, "Executor Page " + number);
+                page = new KernelExecutorPage(this, Guid.NewGuid().ToString(), number, null);
+                KernelDefaultConfigurations.Of(Server, Server.ProjectManager.CurrentProject).Give("ExecutorPage", page, number);
                 pages.Add(page);
             }
             Announce(PAGE_CHANGED, page.ID, AbstractChangedMessage.EChangeType.ADDED);

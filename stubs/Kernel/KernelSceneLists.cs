@@ -271,6 +271,7 @@ namespace Lumos.Kernel.StandIn
             {
                 uint number = NextNumber(lists.Select(c => c.Number));
                 l = new KernelSceneList(this, NewID(), "Cuelist " + number, number);
+                KernelDefaultConfigurations.Of(Server, project).Give("Cuelist", l, number);
                 lists.Add(l);
             }
             Added(l.ID);
@@ -328,6 +329,8 @@ namespace Lumos.Kernel.StandIn
                 g = new KernelSceneListGroup(this, NewID(), source == null ? "Cuelist Group " + number : source.Name, number);
                 if (source != null)
                     g.CopyFrom(source);
+                else
+                    KernelDefaultConfigurations.Of(Server, project).Give("CuelistGroup", g, number);
                 groups.Add(g);
             }
             Dirty();

@@ -23,6 +23,11 @@ namespace Lumos.Kernel.StandIn
             });
         }
 
+        public override IEnumerable<string> RegisteredDefaultConfigurations
+        {
+            get { return KernelDefaultConfigurations.Names; }
+        }
+
         protected override LumosResource getLumosResource(ESettingsType type)
         {
             lock (stores)

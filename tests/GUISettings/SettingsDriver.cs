@@ -10,6 +10,7 @@ using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Themes;
 using Lumos.GUI.Windows;
 using Lumos.GUI.Actions;
+using Lumos.GUI.Windows.LiveView;
 using Lumos.GUI.Windows.Monitoring;
 using Lumos.GUI.Windows.Plugin;
 using Lumos.GUI.GuiActions;
@@ -535,6 +536,15 @@ namespace Lumos.Tests.GUISettings
         {
             var device = Lumos.GUI.Connection.ConnectionManager.getInstance().GuiSession.DeviceManager.GUIDevices.First(c => c.ID == id);
             return ((org.symefen.lumos.Kernel.Devices.DeviceColor)device.getParameter(org.symefen.lumos.Kernel.Devices.DeviceParameter.PARA_DEVICE_COLOR)).Color.ToArgb();
+        }
+
+        /// <summary>Windows -> Stage View -> the menu's new stage view entry (ActAddLiveView); the grid space of the view it adds.</summary>
+        public double AddStageView()
+        {
+            var before = LiveViewManager.getInstance().LiveViews.ToList();
+            Gui.Click("ActAddLiveView");
+            Gui.Idle();
+            return WaitFor(() => GuiDriver.RunOnGui(() => LiveViewManager.getInstance().LiveViews.FirstOrDefault(m => !before.Contains(m)))).GridSpace;
         }
 
         public void CloseSettings()

@@ -86,6 +86,19 @@ namespace Lumos.Tests.GUISettings
         }
 
         [Fact]
+        public void NewProjectDefaultsAreListedAndANewProjectsStageViewTakesThem()
+        {
+            string[] pages = driver.OpenSettings();
+            Assert.Equal(new[] { "Affinity", "Cuelist", "Cuelist Group", "Executor", "Executor Page", "Stage View" },
+                pages.Where(p => p.StartsWith("New Project Default Settings/")).Select(p => p.Substring(p.IndexOf('/') + 1)));
+            driver.OpenPage("New Project Default Settings", "Stage View");
+            driver.EditAndCommit("GridSpace", "35");
+            driver.CloseSettings();
+            driver.NewProject();
+            Assert.Equal(35d, driver.AddStageView());
+        }
+
+        [Fact]
         public void LanguageSettingAsksForARestartAndIsKept()
         {
             driver.OpenSettings();

@@ -95,7 +95,7 @@ namespace Lumos.Tests.KernelStandIn
                 // Default configurations: the application's always, the project's once a project is loaded.
                 var appDefault = (IGUIDefaultConfiguration)Lookup(session, "/DefaultConfigurationManager/Application/Stageview");
                 Assert.Equal(ESettingsType.APPLICATION, appDefault.ConfigurationType);
-                Assert.Empty(appDefault.Parameters);
+                Assert.Contains(appDefault.Parameters, p => p.Name == "GridSpace");
                 Assert.Null(Lookup(session, "/DefaultConfigurationManager/Project/Cuelist"));
 
                 // The project-load path: the branches read the project's (empty) lists.
