@@ -10,6 +10,7 @@ using Lumos.GUI.BaseWindow;
 using Lumos.GUI.Themes;
 using Lumos.GUI.Windows;
 using Lumos.GUI.Actions;
+using Lumos.GUI.Windows.LiveView;
 using Lumos.GUI.Windows.Monitoring;
 using Lumos.GUI.Windows.Plugin;
 using Lumos.GUI.GuiActions;
@@ -306,6 +307,31 @@ namespace Lumos.Tests.GUISettings
                 return new[] { value, pressed, lamp.Brightness };
             });
         }
+
+        /// <summary>Opens the button's drop-down and clicks the middle of the slider's track, right of its thumb (button down and up posted to
+        /// the slider as the window system delivers them); the slider's value and the lamp's brightness afterwards. The lamp is
+        /// at full brightness and the slider at its minimum before.</summary>
+        public int[] ClickDeskLampSlider(string lampID)
+        {
+            var lamp = new DeskLamp.DeskLampInstance(false, lampID) { Brightness = 255 };
+            MethodInfo post = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage",
+                BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static, null,
+                new[] { typeof(IntPtr), typeof(Form).Assembly.GetType("System.Windows.Forms.Msg"), typeof(IntPtr), typeof(IntPtr) }, null);
+            TrackBar slider = GuiDriver.RunOnGui(() =>
+            {
+                DeskLampButton().ShowDropDown();
+                var bar = (TrackBar)((ToolStripControlHost)DeskLampButton().DropDownItems[0]).Control;
+                bar.Value = bar.Minimum;
+                // drawn, the slider knows where its track and thumb are
+                bar.Refresh();
+                var point = (IntPtr)((bar.Height / 4 << 16) | (bar.Width / 2));
+                post.Invoke(null, new object[] { bar.Handle, 0x201, (IntPtr)1, point });
+                post.Invoke(null, new object[] { bar.Handle, 0x202, IntPtr.Zero, point });
+                return bar;
+            });
+            Gui.Idle();
+            return GuiDriver.RunOnGui(() => new[] { slider.Value, (int)lamp.Brightness });
+        }
         #endregion
 
         #region Tool tips
@@ -510,6 +536,15 @@ namespace Lumos.Tests.GUISettings
         {
             var device = Lumos.GUI.Connection.ConnectionManager.getInstance().GuiSession.DeviceManager.GUIDevices.First(c => c.ID == id);
             return ((org.symefen.lumos.Kernel.Devices.DeviceColor)device.getParameter(org.symefen.lumos.Kernel.Devices.DeviceParameter.PARA_DEVICE_COLOR)).Color.ToArgb();
+        }
+
+        /// <summary>Windows -> Stage View -> the menu's new stage view entry (ActAddLiveView); the grid space of the view it adds.</summary>
+        public double AddStageView()
+        {
+            var before = LiveViewManager.getInstance().LiveViews.ToList();
+            Gui.Click("ActAddLiveView");
+            Gui.Idle();
+            return WaitFor(() => GuiDriver.RunOnGui(() => LiveViewManager.getInstance().LiveViews.FirstOrDefault(m => !before.Contains(m)))).GridSpace;
         }
 
         public void CloseSettings()
