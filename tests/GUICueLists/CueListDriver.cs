@@ -173,6 +173,19 @@ namespace Lumos.Tests.GUICueLists
             });
         }
 
+        /// <summary>Types the text into a cell of a row and ends the edit (Enter), as the user does in the grid.</summary>
+        public void TypeInCell(string name, int row, int column, string text)
+        {
+            Gui(() =>
+            {
+                DataGridView g = Grid(name);
+                g.CurrentCell = g.Rows[row].Cells[column];
+                g.BeginEdit(true);
+                g.EditingControl.Text = text;
+                return g.EndEdit();
+            });
+        }
+
         /// <summary>Clicks a button of the window's tool strip, or an entry of its Store drop-down; not waited for (the filter dialog may come up).</summary>
         public void Strip(string name, string text)
         {

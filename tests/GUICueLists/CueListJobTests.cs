@@ -170,14 +170,14 @@ namespace Lumos.Tests.GUICueLists
             string list = OpenNewList();
             StoreCue(list, "Insert from Programmer");
             Assert.Equal("1 Cue 1", Wait(() => d.Rows(list), "1 Cue 1"));
-            string zero = d.Fade(list, 0);
-            d.SetFade(list, 0, 3000);
-            string fade = Wait(() => d.Fade(list, 0), f => f != zero);
+            // a fade typed in the grid (seconds)
+            d.TypeInCell(list, 0, 5, "2");
+            Assert.Equal("2s", Wait(() => d.Fade(list, 0), "2s"));
             SaveAndLoad();
             d.DoubleClickNode("Cuelists", list);
             Assert.Equal("1 Cue 1", Wait(() => d.Rows(list), "1 Cue 1"));
             Assert.Equal("Dimmer=70", d.CueValues(list, 0));
-            Assert.Equal(fade, d.Fade(list, 0));
+            Assert.Equal("2s", d.Fade(list, 0));
         }
 
         [Fact]

@@ -4,7 +4,7 @@ namespace Lumos.GUI.BaseWindow
 	/// A window that the WindowManager opens by itself at start (every ToolWindow with a public
 	/// parameterless constructor, unless its AllowOpenAttribute forbids it).
 	/// </summary>
-	public class ToolWindow : BaseWindow
+	public abstract class ToolWindow : BaseWindow
 	{
 		public ToolWindow() : this(true) { }
 

@@ -24,7 +24,7 @@ namespace LumosLIB.Tools
 
         public static bool inherritsType(this Type t, Type baseType)
         {
-            return t != null && baseType.IsAssignableFrom(t) && t != baseType;
+            return t != null && baseType.IsAssignableFrom(t);
         }
 
         public static bool implementsInterface(this Type t, Type iface)
