@@ -60,7 +60,7 @@ namespace Lumos.Kernel.StandIn
             AddLookup("/DeviceManager/AvailableDevices", (s, p) => dm.Definitions().Where(d => d.Metadata != null).Select(d => d.Metadata).ToList().AsReadOnly());
             AddLookup("/DeviceManager/ErrorDevices", (s, p) => dm.Definitions().Where(d => d.Metadata == null).Select(d => d.FileName).ToList().AsReadOnly());
             // Devices, sub-devices and groups by their FQN (the GUI looks sub-devices up with the path as parameter).
-            AddLookupBelow("/DeviceManager/", (s, rest, p) => state().ByFQN("/DeviceManager/" + rest));
+            AddLookupBelow("/DeviceManager/", (s, rest, p) => KernelDeviceState.Of(server)?.ByFQN("/DeviceManager/" + rest));
             AddLookup("", (s, p) => p.Length > 0 && p[0] is string ? state().ByFQN((string)p[0]) : null);
 
             AddCommand("createDevice", false, Params("metadata", typeof(DeviceMetadata)), (s, p) => state().CreateDevice(dm.Definition(Arg<DeviceMetadata>(p, 0)), null));
@@ -239,6 +239,8 @@ namespace Lumos.Kernel.StandIn
         private readonly List<KernelDeviceGroup> groups = new List<KernelDeviceGroup>();
         private readonly Dictionary<string, KernelDeviceGroup> selections = new Dictionary<string, KernelDeviceGroup>();
         private readonly Dictionary<string, KernelDeviceGroup> retiredSelections = new Dictionary<string, KernelDeviceGroup>();
+        // selections that programmer values (and so presets and cues) name: kept with the project
+        private readonly List<KernelDeviceGroup> kept = new List<KernelDeviceGroup>();
         private readonly List<PowerSource> powerSources = new List<PowerSource>();
         // reference gobo name -> the other gobos' names in affinity order (only lists the user changed)
         private readonly Dictionary<string, List<string>> affinities = new Dictionary<string, List<string>>();
@@ -284,7 +286,7 @@ namespace Lumos.Kernel.StandIn
         public KernelDeviceGroup Group(string id)
         {
             lock (this)
-                return groups.Concat(selections.Values).Concat(retiredSelections.Values).FirstOrDefault(g => g.ID == id);
+                return groups.Concat(selections.Values).Concat(retiredSelections.Values).Concat(kept).FirstOrDefault(g => g.ID == id);
         }
 
         public KernelDeviceGroup SelectedGroup(string sessionName)
@@ -309,7 +311,7 @@ namespace Lumos.Kernel.StandIn
                     if (p != null)
                         return p;
                 }
-                return groups.Concat(selections.Values).Concat(retiredSelections.Values).FirstOrDefault(g => g.FQN == fqn);
+                return groups.Concat(selections.Values).Concat(retiredSelections.Values).Concat(kept).FirstOrDefault(g => g.FQN == fqn);
             }
         }
 
@@ -375,7 +377,7 @@ namespace Lumos.Kernel.StandIn
                 return false;
             List<KernelDeviceGroup> holding;
             lock (this)
-                holding = groups.Concat(selections.Values).Where(g => g.Members.Contains(device)).ToList();
+                holding = groups.Concat(selections.Values).Concat(kept).Where(g => g.Members.Contains(device)).ToList();
             foreach (KernelDeviceGroup g in holding)
                 RemoveFromGroup(g.ID, new[] { id });
             lock (this)
@@ -482,7 +484,7 @@ namespace Lumos.Kernel.StandIn
                 return false;
             List<KernelDeviceGroup> holding;
             lock (this)
-                holding = groups.Concat(selections.Values).Where(c => c.Members.Contains(g)).ToList();
+                holding = groups.Concat(selections.Values).Concat(kept).Where(c => c.Members.Contains(g)).ToList();
             foreach (KernelDeviceGroup other in holding)
                 RemoveFromGroup(other.ID, new[] { id });
             lock (this)
@@ -610,11 +612,24 @@ namespace Lumos.Kernel.StandIn
                 {
                     retiredSelections.TryGetValue(sessionName, out gone);
                     retiredSelections[sessionName] = old;
+                    if (kept.Contains(gone))
+                        gone = null;
                 }
             if (gone != null)
                 gone.Dispose();
             Publish(new GenericMessage("Session/" + sessionName, "SelectedDeviceGroupChanged", selected == null ? null : selected.ID));
             return selected == null ? null : selected.ID;
+        }
+
+        /// <summary>Keeps the selection (a temporary group) that a programmer value names: what is stored from the programmer still finds it, also in the project file.</summary>
+        internal void Keep(string groupID)
+        {
+            lock (this)
+            {
+                KernelDeviceGroup g = Group(groupID);
+                if (g != null && g.Temporary && !kept.Contains(g))
+                    kept.Add(g);
+            }
         }
 
         #endregion
@@ -739,7 +754,7 @@ namespace Lumos.Kernel.StandIn
             lock (this)
                 return new XElement("Devices",
                     devices.Select(d => d.Write()),
-                    groups.Select(g => g.Write()),
+                    groups.Concat(kept).Select(g => g.Write()),
                     new XElement("PowerSources", powerSources.Select(WritePowerSource)),
                     new XElement("Affinity", affinities.Select(a => new XElement("Reference", new XAttribute("Name", a.Key), a.Value.Select(n => new XElement("Gobo", n))))));
         }
@@ -780,7 +795,10 @@ namespace Lumos.Kernel.StandIn
                 foreach (XElement e in element.Elements("Device"))
                     devices.Add(KernelDevice.Read(this, e, null, definition));
                 foreach (XElement e in element.Elements("Group"))
-                    groups.Add(KernelDeviceGroup.Read(this, e));
+                {
+                    KernelDeviceGroup g = KernelDeviceGroup.Read(this, e);
+                    (g.Temporary ? kept : groups).Add(g);
+                }
                 // members after all groups exist
                 foreach (XElement e in element.Elements("Group"))
                 {
@@ -1281,13 +1299,13 @@ namespace Lumos.Kernel.StandIn
 
         internal XElement Write()
         {
-            return new XElement("Group", new XAttribute("ID", ID), new XAttribute("Name", name ?? string.Empty), WriteValues(),
+            return new XElement("Group", new XAttribute("ID", ID), new XAttribute("Name", name ?? string.Empty), Temporary ? new XAttribute("Temporary", true) : null, WriteValues(),
                 Members.Select(m => new XElement("Member", m.ID)));
         }
 
         internal static KernelDeviceGroup Read(KernelDeviceState state, XElement e)
         {
-            var g = new KernelDeviceGroup(state, (string)e.Attribute("ID"), false, 0);
+            var g = new KernelDeviceGroup(state, (string)e.Attribute("ID"), (bool?)e.Attribute("Temporary") == true, 0);
             g.name = (string)e.Attribute("Name");
             g.ReadValues(e);
             return g;

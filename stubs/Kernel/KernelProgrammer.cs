@@ -262,6 +262,7 @@ namespace Lumos.Kernel.StandIn
         public void Set(string groupID, string propertyID, SceneEntryChangedMessage.EChangeType type, Action<ProgrammerEntry> change)
         {
             IGUIDeviceProperty property = Property(Group(server, groupID), propertyID);
+            KernelDeviceState.Of(server).Keep(groupID);
             lock (entries)
             {
                 ProgrammerEntry entry = Find(groupID, propertyID);
@@ -304,6 +305,7 @@ namespace Lumos.Kernel.StandIn
                 {
                     entries.RemoveAll(c => c.GroupID == e.GroupID && c.PropertyID == e.PropertyID);
                     ProgrammerEntry copy = e.Copy();
+                    KernelDeviceState.Of(server).Keep(e.GroupID);
                     copy.ID = "E" + nextID++;
                     entries.Add(copy);
                 }

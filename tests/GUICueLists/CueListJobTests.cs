@@ -164,6 +164,23 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
+        public void D3_InsertFromProgrammerTakesTheValuesOfEarlierSelections()
+        {
+            var programmer = run.Driver<ProgrammerDriver>();
+            string group = programmer.SetUpGroup(2);
+            string[] devices = programmer.Members(group);
+            // values set on two selections of devices (each a temporary group), then the group is selected
+            programmer.Select(devices);
+            Assert.True(programmer.SetInProgrammer("Dimmer", 60.0));
+            programmer.Select(devices[0]);
+            Assert.True(programmer.SetInProgrammer("Dimmer", 30.0));
+            programmer.Select(group);
+            string list = OpenNewList();
+            StoreCue(list, "Insert from Programmer");
+            Assert.Equal("Dimmer=60,Dimmer=30", d.CueValues(list, 0));
+        }
+
+        [Fact]
         public void D3_CuesKeepTheirValuesAndTimesThroughSaveAndLoad()
         {
             Programmer(70.0);

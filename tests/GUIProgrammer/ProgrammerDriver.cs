@@ -106,10 +106,13 @@ namespace Lumos.Tests.GUIProgrammer
             return group;
         }
 
-        public void Select(string groupID)
+        /// <summary>Selects the groups or devices (several, or one device: a temporary selection group, as a click or Select All on a stage view makes).</summary>
+        public void Select(params string[] ids)
         {
-            Session.getCommandInstance("Kernel", "createSelectedDeviceGroup").execute(Session.Name, new[] { groupID }, null);
+            Session.getCommandInstance("Kernel", "createSelectedDeviceGroup").execute(Session.Name, ids, null);
         }
+
+        public string[] Members(string groupID) => GuiDriver.RunOnGui(() => Session.GetDeviceGroupByID(groupID).GUIDevices.Select(c => c.ID).ToArray());
 
         #endregion
 

@@ -166,6 +166,30 @@ namespace Lumos.Tests.GUIProgrammer
         }
 
         [Fact]
+        public void APresetOfASingleDeviceIsListedAfterTheSelectionChanged()
+        {
+            NewProject();
+            string group = d.SetUpGroup(1);
+            string device = d.Members(group)[0];
+            d.Select(device);
+            Assert.True(d.ShowPresets());
+            Assert.True(d.SetInProgrammer("Dimmer", 70.0));
+            d.PresetsHandlerAsync("tsbAddPreset_Click");
+            Assert.True(Gui.Answer("Apply"));
+            Assert.Equal(new[] { "Preset 1|Selection|Dimmer" }, Wait(() => d.PresetRows(), r => r.Length == 1));
+            Assert.True(d.RenamePreset(0, "Single"));
+            // the device alone is a temporary group; the selection changes twice, and the rows are read again from the saved project
+            d.Select(device);
+            d.Select(group);
+            string zip = System.IO.Path.Combine(run.Profile, "single.zip");
+            Assert.True(Gui.SaveProjectAs(zip));
+            NewProject();
+            Assert.True(Gui.LoadProject(zip) ?? true);
+            Assert.True(d.ShowPresets());
+            Assert.Equal(new[] { "Single|Selection|Dimmer" }, Wait(() => d.PresetRows(), r => r.Length == 1));
+        }
+
+        [Fact]
         public void PresetsItemListsAndSnapshotsSurviveSaveAndLoad()
         {
             NewProjectWithAPresetOfTheProgrammer(40.0);

@@ -77,6 +77,7 @@ namespace Lumos.GUI.Facade.GUISession
 		private readonly Dictionary<string, IDefaultConfigurationFacade> _defaultConfigurations = new Dictionary<string, IDefaultConfigurationFacade>();
 		private ISceneFacade _programmerScene;
 		private IDeviceGroupFacade _selectedTemporaryGroup;
+		private readonly Dictionary<string, IDeviceGroupFacade> _temporaryGroups = new Dictionary<string, IDeviceGroupFacade>();
 
 		private readonly List<IDisposable> _wrappers = new List<IDisposable>();
 
@@ -215,6 +216,12 @@ namespace Lumos.GUI.Facade.GUISession
 			_programmerScene = null;
 			(_selectedTemporaryGroup as IDisposable)?.Dispose();
 			_selectedTemporaryGroup = null;
+			lock (_temporaryGroups)
+			{
+				foreach (IDeviceGroupFacade g in _temporaryGroups.Values)
+					(g as IDisposable)?.Dispose();
+				_temporaryGroups.Clear();
+			}
 		}
 
 		private void ClearDefaultConfigurations()
@@ -371,7 +378,26 @@ namespace Lumos.GUI.Facade.GUISession
 		{
 			IDeviceGroupFacade selected = _selectedTemporaryGroup;
 			return DeviceGroups.FirstOrDefault(g => g.ID == deviceGroupID) ?? Reloaded(_deviceGroups).FirstOrDefault(g => g.ID == deviceGroupID)
-				?? (selected != null && selected.ID == deviceGroupID ? selected : null);
+				?? (selected != null && selected.ID == deviceGroupID ? selected : null) ?? TemporaryGroup(deviceGroupID);
+		}
+
+		/// <summary>
+		/// A temporary group that is no longer selected, which programmer values, presets and cues still name (the kernel keeps it).
+		/// </summary>
+		private IDeviceGroupFacade TemporaryGroup(string deviceGroupID)
+		{
+			lock (_temporaryGroups)
+			{
+				IDeviceGroupFacade facade;
+				if (!_temporaryGroups.TryGetValue(deviceGroupID ?? string.Empty, out facade))
+				{
+					IGUIDeviceGroup group = Lookup<IGUIDeviceGroup>(DEVICE_MANAGER + "/DeviceGroups/" + deviceGroupID);
+					if (group == null)
+						return null;
+					_temporaryGroups[deviceGroupID] = facade = new DeviceGroupFacade(group);
+				}
+				return facade;
+			}
 		}
 
 		public bool IsDeviceGroupID(string deviceGroupID)
