@@ -165,20 +165,37 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
+        public void D3_InsertFromProgrammerTakesTheValuesOfEarlierSelections()
+        {
+            var programmer = run.Driver<ProgrammerDriver>();
+            string group = programmer.SetUpGroup(2);
+            string[] devices = programmer.Members(group);
+            // values set on two selections of devices (each a temporary group), then the group is selected
+            programmer.Select(devices);
+            Assert.True(programmer.SetInProgrammer("Dimmer", 60.0));
+            programmer.Select(devices[0]);
+            Assert.True(programmer.SetInProgrammer("Dimmer", 30.0));
+            programmer.Select(group);
+            string list = OpenNewList();
+            StoreCue(list, "Insert from Programmer");
+            Assert.Equal("Dimmer=60,Dimmer=30", d.CueValues(list, 0));
+        }
+
+        [Fact]
         public void D3_CuesKeepTheirValuesAndTimesThroughSaveAndLoad()
         {
             Programmer(70.0);
             string list = OpenNewList();
             StoreCue(list, "Insert from Programmer");
             Assert.Equal("1 Cue 1", Wait(() => d.Rows(list), "1 Cue 1"));
-            string zero = d.Fade(list, 0);
-            d.SetFade(list, 0, 3000);
-            string fade = Wait(() => d.Fade(list, 0), f => f != zero);
+            // a fade typed in the grid (seconds)
+            d.TypeInCell(list, 0, 5, "2");
+            Assert.Equal("2s", Wait(() => d.Fade(list, 0), "2s"));
             SaveAndLoad();
             d.DoubleClickNode("Cuelists", list);
             Assert.Equal("1 Cue 1", Wait(() => d.Rows(list), "1 Cue 1"));
             Assert.Equal("Dimmer=70", d.CueValues(list, 0));
-            Assert.Equal(fade, d.Fade(list, 0));
+            Assert.Equal("2s", d.Fade(list, 0));
         }
 
         [Fact]
