@@ -247,6 +247,14 @@ namespace Lumos.Tests.GUIDevices
             }));
         }
 
+        /// <summary>Texts of the tree nodes below the branch's node.</summary>
+        public string[] TreeTexts(string branchID) => GuiDriver.RunOnGui(() =>
+            Traverse(Tree.Nodes).First(c => (c.Tag as IProjectExplorerBranch)?.ID == branchID).Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+
+        /// <summary>Rows of the explorer's list as "text|detail|detail...".</summary>
+        public string[] ListRows() => GuiDriver.RunOnGui(() => Field<ListView>(View, "listView").Items.Cast<ListViewItem>()
+            .Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray());
+
         public string Delete(string branchID, string nodeID) => GuiDriver.RunOnGui(() => { var n = Node(branchID, nodeID); return n.DeleteMode + "/" + n.deleteItem(); });
 
         public void Copy(string branchID, string nodeID) => GuiDriver.RunOnGui(() => { Node(branchID, nodeID).copy(); return true; });

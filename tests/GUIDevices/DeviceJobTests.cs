@@ -227,6 +227,8 @@ namespace Lumos.Tests.GUIDevices
         public void B8_EditDeviceNumberAddressImageAndColour()
         {
             string dev = AddDevices("RGB Par", 1, "Par").Single();
+            // the list shows the device before it changes
+            Assert.True(d.Select(DEVICES));
             Assert.True(d.SetProperty(DEVICES, dev, "Device Number", 42u));
             Assert.True(d.SetProperty(DEVICES, dev, "DMX Start Addresses", org.symefen.lumos.Kernel.Devices.DMXAddress.FromInt(100)));
             Assert.True(d.SetProperty(DEVICES, dev, "Device Image", new org.symefen.lumos.Kernel.Devices.DeviceImage("par")));
@@ -236,6 +238,9 @@ namespace Lumos.Tests.GUIDevices
             Assert.Equal("42|100|par|ffff0000", d.KernelDeviceParameters(dev));
             d.Rename(DEVICES, dev, "Front Par");
             Assert.Contains(dev + "=Front Par", Wait(() => d.Nodes(DEVICES), n => n.Contains(dev + "=Front Par")));
+            // the new name and number reach the tree and the list
+            Assert.Equal(new[] { "Front Par" }, Wait(() => d.TreeTexts(DEVICES), t => t.SequenceEqual(new[] { "Front Par" })));
+            Assert.StartsWith("Front Par|42|", Wait(() => d.ListRows().Single(), r => r.StartsWith("Front Par|42|")));
         }
     
         [Fact]

@@ -37,20 +37,23 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         mbComplete
     }
 
-    /// <summary>Which property of a node changed (see ExplorerNodePropertyChangedEvent).</summary>
+    /// <summary>
+    /// Which property of a node changed (see ExplorerNodePropertyChangedEvent). The files spell the same change in
+    /// several ways (the name, the image, the detail columns); each spelling is the change it means.
+    /// </summary>
     public enum ENodeChangedProperty
     {
         DisplayName,
-        Name,
+        Name = DisplayName,
         ImageKey,
-        Picture,
+        Picture = ImageKey,
         Content,
         DETAILS,
-        SubItems,
+        SubItems = DETAILS,
         SubnodeUIDetails,
         NodeInvalidateRequest,
         CAN_VIEW,
-        eNCP_VALUE
+        eNCP_VALUE = DETAILS
     }
 
     /// <summary>The sortings a branch allows. ALPHA is the sorting by name, SortByID the one by number.</summary>
