@@ -152,6 +152,12 @@ namespace Lumos.Tests.GUIExplorer
             Gui.Main.BeginInvoke(new Action(() => GuiActionManager.getInstance().InvokeAliasClick(actionID, container ?? ProjectExplorerView.PE_TREE_CONTEXT_CONTAINER_ID)));
         }
 
+        /// <summary>Whether the explorer's action in the container is enabled (once the selection timers refreshed it).</summary>
+        public bool Enabled(string actionID, string container)
+        {
+            return WaitFor(() => GuiDriver.RunOnGui(() => GuiActionManager.getInstance().getActionToolStripItem(container, actionID).Enabled) ? "" : null, 3000) != null;
+        }
+
         /// <summary>Runs the action and waits for the GUI thread.</summary>
         public void ActAndWait(string actionID, string container = null)
         {

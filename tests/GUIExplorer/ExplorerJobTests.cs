@@ -126,6 +126,7 @@ namespace Lumos.Tests.GUIExplorer
         public void CreateDirectoryAddsAFolderToTheBranch()
         {
             Assert.True(pe.SelectTree(SV));
+            Assert.True(pe.Enabled("ActCreateDirectory", Lumos.GUI.Windows.ProjectExplorerView.PE_TOOLSTRIP_CONTAINER_ID));
             pe.ActAndWait("ActCreateDirectory", Lumos.GUI.Windows.ProjectExplorerView.PE_TOOLSTRIP_CONTAINER_ID);
             Assert.Equal("Stage View,New Folder", pe.WaitTree(SV, "Stage View,New Folder"));
         }

@@ -30,7 +30,8 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         public override string ID { get { return id; } }
         /// <summary>A branch keeps the name it was made with; setting it does nothing.</summary>
         public override string DisplayName { get { return displayName; } set { } }
-        public override IProjectExplorerBranch ParentBranch { get { return null; } }
+        /// <summary>A branch is its own branch (the explorer takes its sortings and whether it takes folders from here).</summary>
+        public override IProjectExplorerBranch ParentBranch { get { return this; } }
         public override IProjectExplorerItem Parent { get { return null; } }
         public override bool InTree { get { return true; } }
 

@@ -58,7 +58,7 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         {
             IProjectExplorerBranch branch = ParentBranch ?? this as IProjectExplorerBranch;
             return nodes != null && nodes.Length > 0
-                   && nodes.All(n => n != null && n != this && types.Any(t => t.IsInstanceOfType(n)) && (ParentBranch != null || n.ParentBranch == branch));
+                   && nodes.All(n => n != null && n != this && types.Any(t => t.IsInstanceOfType(n)) && (this is IProjectExplorerNode || n.ParentBranch == branch));
         }
         public virtual void DropNode(params IProjectExplorerNode[] nodes) { }
         public virtual void nodeDoubleClick() { }
