@@ -165,4 +165,22 @@ namespace Lumos.Tests.GUIExplorer
             Assert.Equal(device, pe.WaitTree("Device Groups/" + group, device));
         }
     }
+
+    [Collection("KernelStandIn")]
+    public class ExplorerConnectTests
+    {
+        [Fact]
+        public void ConnectingToAKernelWithAnOpenProjectShowsWhatItHolds()
+        {
+            // a GUI closed without closing its project (the kernel runs on), then started again
+            using (var first = new GuiWithKernel())
+            {
+                Assert.True(first.Gui.NewProject());
+                first.Driver<ExplorerDriver>().MakeDeviceInGroup();
+                Assert.True(first.Exit(false));
+                using (var second = new GuiWithKernel())
+                    Assert.Equal("Front Wash", second.Driver<ExplorerDriver>().WaitTree("Device Groups", "Front Wash"));
+            }
+        }
+    }
 }

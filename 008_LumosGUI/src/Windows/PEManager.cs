@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Lumos.GUI.Actions;
 using Lumos.GUI.Connection;
+using Lumos.GUI.Project;
 using Lumos.GUI.Resource;
 using Lumos.GUI.Run;
 using Lumos.GUI.Windows.Electricity.PE;
@@ -165,6 +166,8 @@ namespace Lumos.GUI.Windows
         void IGuiProjectManager.connectionEstablished(LumosGUIIOContext context)
         {
             ForEachBranch(b => b.connectionEstablished());
+            if (ProjectManager.getInstance().IsProjectLoaded)
+                ((IGuiProjectManager)this).loadProject(context);
         }
 
         void IGuiProjectManager.connectionClosing(LumosGUIIOContext context)
