@@ -158,6 +158,12 @@ namespace Lumos.Tests.GUIExplorer
             return WaitFor(() => GuiDriver.RunOnGui(() => GuiActionManager.getInstance().getActionToolStripItem(container, actionID).Enabled) ? "" : null, 3000) != null;
         }
 
+        /// <summary>Drops the files onto the tree's branch as a drag from the desktop does (the GUI thread is not waited for).</summary>
+        public void DropFiles(string branch, params string[] files)
+        {
+            Gui.Main.BeginInvoke(new Action(() => PEManager.getInstance().GetBranchByID(branch).DropData(files, DataFormats.FileDrop)));
+        }
+
         /// <summary>Runs the action and waits for the GUI thread.</summary>
         public void ActAndWait(string actionID, string container = null)
         {

@@ -132,6 +132,19 @@ namespace Lumos.Tests.GUIExplorer
         }
 
         [Fact]
+        public void RemovingAnImportedFileRemovesItsNode()
+        {
+            string file = System.IO.Path.Combine(run.Profile, "intro.wav");
+            System.IO.File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+            pe.DropFiles("Files", file);
+            Assert.Equal("intro.wav", pe.WaitTree("Files", "intro.wav"));
+            Assert.True(pe.SelectTree("Files/intro.wav"));
+            pe.Act("ActDeleteContext");
+            Assert.True(Gui.Answer("Yes"));
+            Assert.Equal("", pe.WaitTree("Files", ""));
+        }
+
+        [Fact]
         public void PropertiesShowTheStageViewsSettings()
         {
             Assert.True(pe.SelectTree(SV + "/Stage View"));
