@@ -1151,6 +1151,7 @@ namespace Lumos.Kernel.StandIn
         internal KernelDeviceGroup(KernelDeviceState state, string id, bool temporary, uint number) : base(state, id)
         {
             Temporary = temporary;
+            name = temporary ? null : "Device Group " + number;
             Members = new List<KernelObject>();
             SetValue(GroupParameter.PARA_GROUP_NUMBER, number);
             SetValue(GroupParameter.PARA_GROUP_MASTER, false);

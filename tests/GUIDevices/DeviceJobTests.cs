@@ -151,6 +151,7 @@ namespace Lumos.Tests.GUIDevices
             string group = CreateGroup();
             Assert.Empty(d.KernelGroupMembers(group));
             Assert.Empty(d.Nodes(GROUPS, group));
+            Assert.Equal(new[] { group + "=Device Group 1" }, d.Nodes(GROUPS));
         }
 
         [Fact]
