@@ -230,18 +230,24 @@ namespace Lumos.Tests.GUIDevices
             return ok;
         }
 
-        /// <summary>Clicks the explorer action in the list's context menu (on the selection); the GUI thread is not waited for.</summary>
+        /// <summary>
+        /// Right-clicks the first selected item of the list and clicks the explorer action in the list's context menu; the
+        /// GUI thread is not waited for. Mono begins the label edit of an item that is selected already on a mouse-down of
+        /// any button, then the menu opens.
+        /// </summary>
         public void Act(string actionID)
         {
             GuiDriver.Current.Main.BeginInvoke(new Action(() =>
             {
                 try
                 {
-                    // as the list's context menu does when it opens
-                    View.GetType().GetMethod("CheckButtonStateListView", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(View, null);
+                    ListView list = Field<ListView>(View, "listView");
+                    list.SelectedItems[0].BeginEdit();
+                    list.ContextMenuStrip.Show(list, list.SelectedItems[0].Position);
                     // the explorer lists the branch's and the nodes' actions as "Act...Item#<ID>#<action>"
                     if (!GuiActionManager.getInstance().InvokeAliasClick("#" + actionID, ProjectExplorerView.PE_LISTVIEW_CONTEXT_CONTAINER_ID, ESearchMode.ENDS_WITH))
                         Errors += "No action " + actionID + " in the list's context menu: " + string.Join(", ", Field<ListView>(View, "listView").ContextMenuStrip.Items.Cast<ToolStripItem>().Select(i => (i.Tag as ActionItemMetadata)?.ActionID + (i.Visible ? "" : "(hidden)"))) + "\n";
+                    list.ContextMenuStrip.Close();
                 }
                 catch (Exception e) { Errors += e + "\n"; }
             }));

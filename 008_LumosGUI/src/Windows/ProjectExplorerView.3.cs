@@ -419,6 +419,9 @@ namespace Lumos.GUI.Windows
 
         private void lcm_Opening(object sender, CancelEventArgs e)
         {
+            // Mono begins the label edit of a selected item on a right-click too, and its edit box takes the focus
+            // that the menu's actions read the list's selection by (GetSelection): the list takes it back.
+            listView.Focus();
             CheckButtonStateListView();
         }
 
