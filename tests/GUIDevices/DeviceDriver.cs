@@ -230,22 +230,36 @@ namespace Lumos.Tests.GUIDevices
             return ok;
         }
 
-        /// <summary>Clicks the explorer action in the list's context menu (on the selection); the GUI thread is not waited for.</summary>
+        /// <summary>
+        /// Right-clicks the first selected item of the list and clicks the explorer action in the list's context menu; the
+        /// GUI thread is not waited for. Mono begins the label edit of an item that is selected already on a mouse-down of
+        /// any button, then the menu opens.
+        /// </summary>
         public void Act(string actionID)
         {
             GuiDriver.Current.Main.BeginInvoke(new Action(() =>
             {
                 try
                 {
-                    // as the list's context menu does when it opens
-                    View.GetType().GetMethod("CheckButtonStateListView", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(View, null);
+                    ListView list = Field<ListView>(View, "listView");
+                    list.SelectedItems[0].BeginEdit();
+                    list.ContextMenuStrip.Show(list, list.SelectedItems[0].Position);
                     // the explorer lists the branch's and the nodes' actions as "Act...Item#<ID>#<action>"
                     if (!GuiActionManager.getInstance().InvokeAliasClick("#" + actionID, ProjectExplorerView.PE_LISTVIEW_CONTEXT_CONTAINER_ID, ESearchMode.ENDS_WITH))
                         Errors += "No action " + actionID + " in the list's context menu: " + string.Join(", ", Field<ListView>(View, "listView").ContextMenuStrip.Items.Cast<ToolStripItem>().Select(i => (i.Tag as ActionItemMetadata)?.ActionID + (i.Visible ? "" : "(hidden)"))) + "\n";
+                    list.ContextMenuStrip.Close();
                 }
                 catch (Exception e) { Errors += e + "\n"; }
             }));
         }
+
+        /// <summary>Texts of the tree nodes below the branch's node.</summary>
+        public string[] TreeTexts(string branchID) => GuiDriver.RunOnGui(() =>
+            Traverse(Tree.Nodes).First(c => (c.Tag as IProjectExplorerBranch)?.ID == branchID).Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+
+        /// <summary>Rows of the explorer's list as "text|detail|detail...".</summary>
+        public string[] ListRows() => GuiDriver.RunOnGui(() => Field<ListView>(View, "listView").Items.Cast<ListViewItem>()
+            .Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray());
 
         public string Delete(string branchID, string nodeID) => GuiDriver.RunOnGui(() => { var n = Node(branchID, nodeID); return n.DeleteMode + "/" + n.deleteItem(); });
 

@@ -126,8 +126,22 @@ namespace Lumos.Tests.GUIExplorer
         public void CreateDirectoryAddsAFolderToTheBranch()
         {
             Assert.True(pe.SelectTree(SV));
+            Assert.True(pe.Enabled("ActCreateDirectory", Lumos.GUI.Windows.ProjectExplorerView.PE_TOOLSTRIP_CONTAINER_ID));
             pe.ActAndWait("ActCreateDirectory", Lumos.GUI.Windows.ProjectExplorerView.PE_TOOLSTRIP_CONTAINER_ID);
             Assert.Equal("Stage View,New Folder", pe.WaitTree(SV, "Stage View,New Folder"));
+        }
+
+        [Fact]
+        public void RemovingAnImportedFileRemovesItsNode()
+        {
+            string file = System.IO.Path.Combine(run.Profile, "intro.wav");
+            System.IO.File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+            pe.DropFiles("Files", file);
+            Assert.Equal("intro.wav", pe.WaitTree("Files", "intro.wav"));
+            Assert.True(pe.SelectTree("Files/intro.wav"));
+            pe.Act("ActDeleteContext");
+            Assert.True(Gui.Answer("Yes"));
+            Assert.Equal("", pe.WaitTree("Files", ""));
         }
 
         [Fact]
@@ -162,6 +176,24 @@ namespace Lumos.Tests.GUIExplorer
             Assert.Equal(new[] { device, group, group }, pe.ReferenceScreenItems());
             Assert.True(pe.CloseForm("ReferenceErrorScreen", DialogResult.No));
             Assert.Equal(device, pe.WaitTree("Device Groups/" + group, device));
+        }
+    }
+
+    [Collection("KernelStandIn")]
+    public class ExplorerConnectTests
+    {
+        [Fact]
+        public void ConnectingToAKernelWithAnOpenProjectShowsWhatItHolds()
+        {
+            // a GUI closed without closing its project (the kernel runs on), then started again
+            using (var first = new GuiWithKernel())
+            {
+                Assert.True(first.Gui.NewProject());
+                first.Driver<ExplorerDriver>().MakeDeviceInGroup();
+                Assert.True(first.Exit(false));
+                using (var second = new GuiWithKernel())
+                    Assert.Equal("Front Wash", second.Driver<ExplorerDriver>().WaitTree("Device Groups", "Front Wash"));
+            }
         }
     }
 }
