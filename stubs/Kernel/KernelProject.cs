@@ -1,11 +1,14 @@
 // Stand-in for the kernel server (Lumos.exe): the in-memory project (lookup "/Project"), the project manager
 // (lookup "/ProjectManager") and the commands newProject, loadProject, saveProject and closeProject. Project
-// files are ZIP files with one Project.xml (see ProjectFile).
+// files are ZIP files with one Project.xml (see ProjectFile). The data that the GUIs of this machine keep with the
+// project (EResourceType.ProjectData: files in their profile's Project/Data folder) is kept in the project file:
+// read from that folder on save, written back into it (emptied first) when a project is opened.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using LumosLIB.Kernel.Project;
 using LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.Exceptions;
@@ -54,6 +57,8 @@ namespace Lumos.Kernel.StandIn
         public EProjectState State { get; internal set; }
         public bool Dirty { get; internal set; }
         public int ProjectFileVersion { get; private set; }
+        /// <summary>The GUIs' project data read from the project file (File elements), or null.</summary>
+        internal XElement GuiData { get; set; }
 
         public event PropertyChangedEvent PropertyChanged;
 
@@ -115,9 +120,14 @@ namespace Lumos.Kernel.StandIn
         private volatile bool loading;
         private volatile bool closing;
 
+        private static readonly string GuiDataDir = Path.Combine(FileDatasourceConstants.LUMOS_PROFILE_PATH_GUI, FileDatasourceConstants.getRelativePath(EResourceType.ProjectData, null));
+
         internal KernelProjectManager(KernelServer server)
         {
             this.server = server;
+            ProjectFile.AddSection("GuiProjectData", project => new XElement("GuiProjectData", Directory.Exists(GuiDataDir)
+                ? Directory.GetFiles(GuiDataDir).Select(f => new XElement("File", new XAttribute("Name", Path.GetFileName(f)), Convert.ToBase64String(File.ReadAllBytes(f)))) : null),
+                (project, e) => project.GuiData = e);
         }
 
         /// <summary>The loaded project, or null.</summary>
@@ -252,6 +262,11 @@ namespace Lumos.Kernel.StandIn
             loading = true;
             foreach (KernelSession s in server.ConnectedSessions)
                 Call(s, "beforeLoadProject", cm => cm.beforeLoadProject());
+            if (Directory.Exists(GuiDataDir))
+                Directory.Delete(GuiDataDir, true);
+            Directory.CreateDirectory(GuiDataDir);
+            foreach (XElement f in project.GuiData?.Elements("File") ?? Enumerable.Empty<XElement>())
+                File.WriteAllBytes(Path.Combine(GuiDataDir, Path.GetFileName((string)f.Attribute("Name"))), Convert.FromBase64String(f.Value));
             current = project;
             loading = false;
             ProjectChanged();

@@ -123,12 +123,27 @@ namespace Lumos.Tests.GUIExplorer
         }
 
         [Fact]
-        public void CreateDirectoryAddsAFolderToTheBranch()
+        public void CreateDirectoryAddsAFolderThatKeepsItsDeviceOverSaveAndLoad()
         {
-            Assert.True(pe.SelectTree(SV));
+            pe.MakeDevice();
+            string device = ExplorerDriver.WaitFor(() => pe.TreeChildren("Devices").FirstOrDefault());
+            Assert.True(pe.SelectTree("Devices"));
             Assert.True(pe.Enabled("ActCreateDirectory", Lumos.GUI.Windows.ProjectExplorerView.PE_TOOLSTRIP_CONTAINER_ID));
             pe.ActAndWait("ActCreateDirectory", Lumos.GUI.Windows.ProjectExplorerView.PE_TOOLSTRIP_CONTAINER_ID);
-            Assert.Equal("Stage View,New Folder", pe.WaitTree(SV, "Stage View,New Folder"));
+            Assert.Equal(device + ",New Folder", pe.WaitTree("Devices", device + ",New Folder"));
+            Assert.True(pe.SelectTree("Devices/" + device));
+            pe.ActAndWait("ActCutContext");
+            Assert.True(pe.SelectTree("Devices/New Folder"));
+            pe.ActAndWait("ActPasteContext");
+            Assert.Equal(device, pe.WaitTree("Devices/New Folder", device));
+
+            string zip = System.IO.Path.Combine(run.Profile, "folders.zip");
+            Assert.True(Gui.SaveProjectAs(zip));
+            NewProject();
+            Assert.Equal("", pe.WaitTree("Devices", ""));
+            Assert.True(Gui.LoadProject(zip));
+            Assert.Equal("New Folder", pe.WaitTree("Devices", "New Folder"));
+            Assert.Equal(device, pe.WaitTree("Devices/New Folder", device));
         }
 
         [Fact]

@@ -12,6 +12,7 @@ using Lumos.GUI.Windows.ItemList.PE;
 using Lumos.GUI.Windows.ProjectExplorer.TreeBranches;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using org.symefen.lumos.Kernel.Exceptions;
+using org.symefen.lumos.Kernel.Resource;
 using org.symefen.lumos.Kernel.Run;
 
 namespace Lumos.GUI.Windows
@@ -24,6 +25,8 @@ namespace Lumos.GUI.Windows
     public sealed class PEManager : AbstractManagerAndService, IGuiProjectManager
     {
         private static readonly PEManager instance = new PEManager();
+        /// <summary>The branches' directories (and which node is in which), one child per branch.</summary>
+        private static readonly LumosResourceMetadata PE_META = new LumosResourceMetadata("ProjectExplorer.xml", ELumosResourceType.ProjectData);
 
         private readonly List<IProjectExplorerBranch> _branches = new List<IProjectExplorerBranch>();
 
@@ -182,7 +185,14 @@ namespace Lumos.GUI.Windows
 
         void IGuiProjectManager.loadProject(LumosGUIIOContext context)
         {
-            ForEachBranch(b => b.loadProjectFromKernel());
+            // The directories come first, so the branches' nodes land in their saved directories.
+            ManagedTreeItem meta = ResourceManager.getInstance().existsResource(EResourceType.ProjectData, PE_META)
+                ? ResourceManager.getInstance().loadResource(EResourceAccess.Read, EResourceType.ProjectData, PE_META).ManagedData : new ManagedTreeItem();
+            ForEachBranch(b =>
+            {
+                b.loadFromManagedTree(meta.GetChildren("Branch").FirstOrDefault(c => c.getValueOrDefault<string>("ID", null) == b.ID) ?? new ManagedTreeItem(), null);
+                b.loadProjectFromKernel();
+            });
         }
 
         void IGuiProjectManager.closeProject(LumosGUIIOContext context)
@@ -192,6 +202,14 @@ namespace Lumos.GUI.Windows
 
         void IGuiProjectManager.saveProject(LumosGUIIOContext context)
         {
+            ManagedTreeItem meta = new ManagedTreeItem("ProjectExplorer");
+            ForEachBranch(b =>
+            {
+                ManagedTreeItem branch = meta.AddChild(new ManagedTreeItem("Branch"));
+                branch.setValue("ID", b.ID);
+                b.saveToManagedTree(branch);
+            });
+            ResourceManager.getInstance().saveResource(EResourceType.ProjectData, new LumosResource(PE_META.Name, meta));
         }
 
         #endregion

@@ -118,6 +118,8 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         /// <summary>Creates the saved directories and fills <paramref name="sorting"/> with the saved positions (node ID → index).</summary>
         public virtual void loadFromManagedTree(ManagedTreeItem item, Dictionary<string, int> sorting)
         {
+            lock (directoryOf)
+                directoryOf.Clear();
             foreach (ManagedTreeItem d in item.GetChildren("Directory"))
             {
                 var dir = new DirectoryNode(d.getValue<string>("ID"), d.getValueOrDefault("Name", string.Empty));
