@@ -30,6 +30,16 @@ namespace LumosControls.Controls
 			set { var box = EditBox; if (box != null) box.SelectionLength = value; }
 		}
 
+		/// <summary>
+		/// Mono's NumericUpDown leaves ChangingText set when the text is already the number's (no TextChanged clears it, e.g.
+		/// after the designer set Text), and then takes the next typed change for its own: Value ignores what was typed.
+		/// </summary>
+		protected override void UpdateEditText()
+		{
+			base.UpdateEditText();
+			ChangingText = false;
+		}
+
 		/// <summary>Selects the whole text, so typing replaces the number.</summary>
 		public void SelectAllText()
 		{

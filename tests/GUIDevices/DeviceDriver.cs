@@ -107,8 +107,11 @@ namespace Lumos.Tests.GUIDevices
             return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Traverse(n.Nodes)));
         }
 
-        /// <summary>In the open Add Device dialog: selects the DDF of the "All" tree, sets the values and presses Add; the devices' IDs.</summary>
-        public string[] AddInDialog(string model, int count, string name, string startAddress, bool autoGroup)
+        /// <summary>
+        /// In the open Add Device dialog: selects the DDF of the "All" tree, sets the values (<paramref name="typeCount"/>: the count as
+        /// typed into the box's edit box) and presses Add; the devices' IDs.
+        /// </summary>
+        public string[] AddInDialog(string model, int count, string name, string startAddress, bool autoGroup, bool typeCount = false)
         {
             var d = Dialog<NewDevice2>();
             Func<int> all = () => Session.Devices.Sum(c => 1 + c.GUISubDevices.Count);
@@ -117,7 +120,10 @@ namespace Lumos.Tests.GUIDevices
             {
                 var tree = Field<TreeView>(d, "newDevicesTree");
                 tree.SelectedNode = Traverse(tree.Nodes).First(n => n.FullPath.StartsWith("All\\") && ((DeviceMetadata)n.GetType().GetProperty("MetaData")?.GetValue(n))?.Model == model);
-                Field<NumericUpDown>(d, "upDownDevCount").Value = count;
+                if (typeCount)
+                    Field<NumericUpDown>(d, "upDownDevCount").Controls.OfType<TextBox>().Single().Text = count.ToString();
+                else
+                    Field<NumericUpDown>(d, "upDownDevCount").Value = count;
                 Field<TextBox>(d, "textBoxDeviceName").Text = name;
                 Field<global::LumosControls.Controls.DmxAddressUpDown>(d, "upDownStartAddress").Value = org.symefen.lumos.Kernel.Devices.DMXAddress.FromStringSingle(startAddress);
                 Field<CheckBox>(d, "checkBoxAutoGroup").Checked = autoGroup;

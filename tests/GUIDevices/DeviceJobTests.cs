@@ -57,7 +57,7 @@ namespace Lumos.Tests.GUIDevices
             Gui.Idle();
             Assert.Equal("", d.HandlerErrors);
             Assert.Contains(d.DeviceTree(), p => p == "All\\Generic\\Moving Head\\8 Channel");
-            string[] created = d.AddInDialog("Moving Head", 2, "Spot", "1.10", true);
+            string[] created = d.AddInDialog("Moving Head", 2, "Spot", "1.10", true, typeCount: true);
             d.CloseDialog<Lumos.GUI.Windows.NewDevice2>();
 
             string[] nodes = Wait(() => d.Nodes(DEVICES), n => n.Length == 2);
