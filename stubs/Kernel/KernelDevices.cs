@@ -1356,10 +1356,11 @@ namespace Lumos.Kernel.StandIn
                     return new Position(0, 0);
                 case EPropertyType.GOBO:
                     return new LumosGobo(gobos.Take(1).ToList());
+                case EPropertyType.BLADES:
+                    return new Blades();
                 case EPropertyType.BOOLEAN:
                 case EPropertyType.MATRIX:
                 case EPropertyType.RADIX:
-                case EPropertyType.BLADES:
                     return null;
                 default:
                     return 0d;
@@ -1440,7 +1441,7 @@ namespace Lumos.Kernel.StandIn
             this.layout = layout;
         }
 
-        /// <summary>A matrix, radix or blades value whose every level is <paramref name="level"/> (0: the lower bound and the output at start, 1: the upper bound).</summary>
+        /// <summary>A matrix, radix or blades value whose every level is <paramref name="level"/> (0: the lower bound and a matrix's or radix's output at start, 1: the upper bound).</summary>
         internal object Bound(float level)
         {
             switch (type)

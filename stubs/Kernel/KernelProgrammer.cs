@@ -3,8 +3,9 @@
 // "/Session/<name>/Programmer/Scene|State|Snapshots", the commands clearProgrammer, clearProgrammerSelective,
 // undoClearProgrammer, deleteProgrammerValue, setProgrammerOutputMode, setProgrammerFilterPredicate,
 // writeProgrammerSnapshot, loadProgrammerSnapshot, clearProgrammerSnapshots and the messages
-// Programmer/<session>/SceneChanged and SnapshotsChanged. It keeps what the GUI sets and shows it back; it
-// computes no output. The snapshots are kept in the project file.
+// Programmer/<session>/SceneChanged and SnapshotsChanged. It keeps what the GUI sets and shows it back (a single colour,
+// position, blades or number as the fanned value of its type, as the GUI reads them), a property without a value answers
+// its current value; it computes no output. The snapshots are kept in the project file.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -82,7 +83,7 @@ namespace Lumos.Kernel.StandIn
                         {
                             ID = c.ID, Name = c.Name, DisplayName = c.DisplayName, PropertyType = c.PropertyType, Type = c.MergedGUIPropertyType.getTypeDescriptor(true),
                             ParentBeam = group.GUIDevices.SelectMany(d => d.GUIProperties).Where(d => d.Name == c.Name).Select(d => d.ParentGUIBeam).FirstOrDefault(),
-                            CurrentUIValue = value != null && value.GUIValue != null ? value.GUIValue : c.CurrentOutputValue,
+                            CurrentUIValue = value != null && value.GUIValue != null ? value.GUIValue : KernelProgrammer.Fanned(c, c.CurrentOutputValue),
                             SubProperties = new List<DeviceSubPropertyDescriptor>().AsReadOnly()
                         };
                     }).ToList()
@@ -198,6 +199,10 @@ namespace Lumos.Kernel.StandIn
         private readonly List<ProgrammerEntry> entries = new List<ProgrammerEntry>();
         private List<ProgrammerEntry> cleared = new List<ProgrammerEntry>();
         private int nextID = 1;
+        // The values handed to the GUI per property: a property facade keeps the value it read until it is told to read it again,
+        // so what was handed before that stays connected until the next time (a read of a disconnected value fails in the GUI).
+        private readonly Dictionary<string, List<KernelPropertyValue>> handed = new Dictionary<string, List<KernelPropertyValue>>();
+        private readonly Dictionary<string, List<KernelPropertyValue>> retired = new Dictionary<string, List<KernelPropertyValue>>();
 
         public KernelProgrammer(KernelServer server, string sessionName)
         {
@@ -287,13 +292,64 @@ namespace Lumos.Kernel.StandIn
                 return null;
             IGUIDeviceProperty property = Property(group, propertyID);
             ProgrammerEntry entry = Find(groupID, propertyID);
-            // a property with an effect attached has a programmer value that lists it (without a value of its own if none was set)
+            // a property with an effect attached has a programmer value that lists it (without a relative value of its own if none was set)
             ReadOnlyCollection<AttachedAttachable> attached = KernelEffects.AttachedTo(server, SessionName, groupID, propertyID);
-            if (entry == null && attached.Count == 0)
+            if (entry == null && relative && attached.Count == 0)
                 return null;
+            // without a value set, the property's current value
             if (entry == null)
-                return new KernelPropertyValue(null, property.MergedGUIPropertyType, default(EPropertyValueGroupHandling), 1) { GUIValueAttachables = attached };
-            return new KernelPropertyValue(relative ? entry.RelativeValue : entry.Value, property.MergedGUIPropertyType, entry.GroupHandling, entry.GroupSize) { GUIValueAttachables = attached };
+                return Hand(propertyID, new KernelPropertyValue(relative ? null : Fanned(property, property.CurrentOutputValue), property.MergedGUIPropertyType,
+                    default(EPropertyValueGroupHandling), 1) { GUIValueAttachables = attached });
+            return Hand(propertyID, new KernelPropertyValue(relative ? entry.RelativeValue : entry.Value, property.MergedGUIPropertyType, entry.GroupHandling, entry.GroupSize)
+                { GUIValueAttachables = attached });
+        }
+
+        private KernelPropertyValue Hand(string propertyID, KernelPropertyValue value)
+        {
+            lock (handed)
+            {
+                List<KernelPropertyValue> values;
+                if (!handed.TryGetValue(propertyID, out values))
+                    handed[propertyID] = values = new List<KernelPropertyValue>();
+                values.Add(value);
+            }
+            return value;
+        }
+
+        /// <summary>The GUI is told to read the property's value again: what it read before the last time is let go.</summary>
+        private void Retire(string propertyID)
+        {
+            List<KernelPropertyValue> gone, values;
+            lock (handed)
+            {
+                retired.TryGetValue(propertyID, out gone);
+                retired.Remove(propertyID);
+                if (handed.TryGetValue(propertyID, out values))
+                    retired[propertyID] = values;
+                handed.Remove(propertyID);
+            }
+            if (gone != null)
+                gone.ForEach(v => System.Runtime.Remoting.RemotingServices.Disconnect(v));
+        }
+
+        /// <summary>A value as the GUI reads values of the property: a single colour, position, blades or number (of a property of
+        /// plain values) as a fanned value of its type; other values as they are.</summary>
+        public static object Fanned(IGUIDeviceProperty property, object value)
+        {
+            if (value is LumosColor)
+                return ColorFannedValue.FromLumosColor((LumosColor)value);
+            if (value is Position)
+                return new PositionFannedValue(string.Empty, new[] { value });
+            if (value is Blades)
+                return BladesFannedValue.FromBlades((Blades)value);
+            if (value is IConvertible && !(value is string) && property.MergedGUIPropertyType.Value == typeof(double))
+                return new NumericFannedValue(string.Empty, new[] { value });
+            return value;
+        }
+
+        public object Fanned(string groupID, string propertyID, object value)
+        {
+            return Fanned(Property(Group(server, groupID), propertyID), value);
         }
 
         /// <summary>Puts the entries into the programmer, in place of those of the same group and property.</summary>
@@ -426,8 +482,11 @@ namespace Lumos.Kernel.StandIn
             if (devices != null && propertyID == null)
                 foreach (IGUIDeviceProperty p in devices.Groups.Concat(new[] { devices.SelectedGroup(SessionName) }).Where(g => g != null).Distinct()
                     .SelectMany(g => g.GUIProperties))
+                {
+                    Retire(p.ID);
                     foreach (string cached in new[] { "ProgrammerPropValue", "ProgrammerValue", "ProgrammerFade", "ProgrammerDelay" })
                         server.Publish(new PropertyChangedMessage("CacheManager", p.FQN) { FQN = p.FQN, Name = cached });
+                }
             if (propertyID == null)
                 server.Publish(new GenericMessage(Producer, "SceneChanged", null, "SceneChanged"));
             else
@@ -463,7 +522,8 @@ namespace Lumos.Kernel.StandIn
         }
     }
 
-    /// <summary>A programmer value as the GUI reads it (a copy of the entry when it was read; the GUI holds a reference, as it can't load this assembly).</summary>
+    /// <summary>A programmer value as the GUI reads it (a copy of the entry when it was read; the GUI holds a reference, as it can't load this assembly;
+    /// the programmer lets it go, see KernelProgrammer.Retire).</summary>
     public sealed class KernelPropertyValue : MarshalByRefObject, IGUIPropertyValue
     {
         public KernelPropertyValue(object value, IGUIPropertyType type, EPropertyValueGroupHandling groupHandling, int groupSize)
@@ -480,6 +540,11 @@ namespace Lumos.Kernel.StandIn
         public bool IsReadOnly { get { return false; } }
         public EPropertyValueGroupHandling GUIGroupHandling { get; private set; }
         public int GUIFanningGroupSize { get; private set; }
+
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
     }
 
     /// <summary>A value of the programmer or of a preset (a copy of it when the GUI read the entries).</summary>

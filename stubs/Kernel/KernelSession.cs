@@ -125,6 +125,7 @@ namespace Lumos.Kernel.StandIn
         public IGUIPropertyValue getRelativeProgrammerValue(string deviceGroupID, string propertyID) { return Programmer.Value(deviceGroupID, propertyID, true); }
         public void setProgrammerValue(string deviceGroupID, string propertyID, object value, bool relative)
         {
+            value = Programmer.Fanned(deviceGroupID, propertyID, value);
             Programmer.Set(deviceGroupID, propertyID, SceneEntryChangedMessage.EChangeType.VALUE, e =>
             {
                 if (relative)

@@ -410,8 +410,8 @@ namespace VisualHint.SmartPropertyGrid
 				var std = value.StandardValues();
 				var match = std == null ? (KeyValuePair<object, string>?)null : std.Where(c => c.Value == text).Select(c => (KeyValuePair<object, string>?)c).FirstOrDefault();
 				if (match != null) newValue = match.Value.Key;
-				// an untyped value (an object property holding null) takes the text as it is
-				else if (value.ValueType == typeof(string) || value.ValueType == typeof(object)) newValue = text;
+				// an untyped value (an object property holding null) takes the text as it is, unless its converter reads text
+				else if (value.ValueType == typeof(string) || value.ValueType == typeof(object) && !value.Converter.CanConvertFrom(value.Context, typeof(string))) newValue = text;
 				else newValue = value.Converter.ConvertFromString(value.Context, CultureInfo.CurrentCulture, text);
 			}
 			catch (Exception e)

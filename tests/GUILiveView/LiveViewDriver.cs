@@ -274,14 +274,16 @@ namespace Lumos.Tests.GUILiveView
             GuiDriver.RunOnGui(() => { Session.SelectedDeviceGroup.GUIProperties.First(c => c.Name == property).ProgrammerValue = value; return true; });
         }
 
-        /// <summary>The programmer value of the session's selected group's property, waited for (at most <paramref name="ms"/>) until it is set.</summary>
-        public string ProgrammerValue(string property, int ms = 10000)
+        /// <summary>The programmer value of the session's selected group's property (its current value while none is set), waited for (at most 10 s) until it is <paramref name="expected"/>.</summary>
+        public string ProgrammerValue(string property, string expected)
         {
-            return ExplorerDriver.WaitFor(() =>
+            Func<string> value = () =>
             {
                 var group = Session.SelectedDeviceGroup;
                 return Session.getProgrammerValue(group.ID, group.GUIProperties.First(c => c.Name == property).ID)?.GUIValue?.ToString();
-            }, ms);
+            };
+            ExplorerDriver.WaitFor(() => value() == expected ? "" : null, 10000);
+            return value();
         }
 
         /// <summary>The kernel's number of the group, waited for (at most 10 s) until it is <paramref name="expected"/>.</summary>

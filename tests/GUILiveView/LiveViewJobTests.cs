@@ -191,13 +191,13 @@ namespace Lumos.Tests.GUILiveView
             Assert.True(lv.PutOn("Stage View", back));
             Assert.NotEmpty(lv.SelectIcons("Stage View", front));
             lv.SetInProgrammer("Dimmer", 70.0);
-            Assert.Equal("70", lv.ProgrammerValue("Dimmer"));
+            Assert.Equal("70", lv.ProgrammerValue("Dimmer", "70"));
             lv.CtrlKey("Stage View", Keys.C);
 
             Assert.NotEmpty(lv.SelectIcons("Stage View", back));
-            Assert.Null(lv.ProgrammerValue("Dimmer", 1000));
+            Assert.Equal("0", lv.ProgrammerValue("Dimmer", "0"));
             lv.CtrlKey("Stage View", Keys.V);
-            Assert.Equal("70", lv.ProgrammerValue("Dimmer"));
+            Assert.Equal("70", lv.ProgrammerValue("Dimmer", "70"));
         }
 
         [Fact]
@@ -220,14 +220,14 @@ namespace Lumos.Tests.GUILiveView
             Assert.True(lv.PutOn("Stage View", group));
             Assert.NotEmpty(lv.SelectIcons("Stage View", group));
             lv.SetInProgrammer("Dimmer", 40.0);
-            Assert.Equal("40", lv.ProgrammerValue("Dimmer"));
+            Assert.Equal("40", lv.ProgrammerValue("Dimmer", "40"));
             string preset = lv.StorePresetAndClear();
-            Assert.Null(lv.ProgrammerValue("Dimmer", 1000));
+            Assert.Equal("0", lv.ProgrammerValue("Dimmer", "0"));
 
             string[] menu = lv.DropPresetOnIcon("Stage View", group, preset);
             Assert.Equal("All", menu[0]);
             lv.ClickDropMenu("Stage View", "All");
-            Assert.Equal("40", lv.ProgrammerValue("Dimmer"));
+            Assert.Equal("40", lv.ProgrammerValue("Dimmer", "40"));
         }
 
         [Fact]

@@ -147,18 +147,45 @@ namespace Lumos.Tests.GUIProgrammer
 
         private static object Get(object o, string name) => o.GetType().GetProperty(name).GetValue(o);
 
-        /// <summary>The rows of Device control's property grid as "name=value".</summary>
+        /// <summary>The rows of Device control's property grid as "name=value shown".</summary>
         public string[] DeviceControlRows()
         {
-            return GuiDriver.RunOnGui(() => GridProperties().Where(c => c.Value != null).Select(c => c.DisplayName + "=" + c.Value.GetValue()).ToArray());
+            return GuiDriver.RunOnGui(() => GridProperties().Where(c => c.Value != null).Select(c => c.DisplayName + "=" + c.Value.DisplayString).ToArray());
         }
 
-        private static IEnumerable<VisualHint.SmartPropertyGrid.Property> GridProperties()
+        private static VisualHint.SmartPropertyGrid.PropertyGrid DeviceControlGrid => (VisualHint.SmartPropertyGrid.PropertyGrid)Field(Window<PropertyGridView>(), "detailPropertyGrid");
+
+        private static IEnumerable<VisualHint.SmartPropertyGrid.Property> GridProperties(VisualHint.SmartPropertyGrid.PropertyGrid grid = null)
         {
-            object grid = Field(Window<PropertyGridView>(), "detailPropertyGrid");
             return ((IEnumerable<VisualHint.SmartPropertyGrid.Property>)typeof(VisualHint.SmartPropertyGrid.PropertyGrid)
-                .GetMethod("AllProperties", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, null)).ToList();
+                .GetMethod("AllProperties", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid ?? DeviceControlGrid, null)).ToList();
         }
+
+        /// <summary>Selects the grid's row <paramref name="property"/> and enters <paramref name="text"/> as the user does: typed into its
+        /// field (Enter), or picked from its list; false if the grid has no such row (while it is filled again).</summary>
+        private static bool Enter(VisualHint.SmartPropertyGrid.PropertyGrid grid, string property, string text)
+        {
+            var row = GridProperties(grid).FirstOrDefault(c => c.DisplayName == property && c.Value != null);
+            if (row == null)
+                return false;
+            grid.SelectProperty(grid.FindProperty(row.Id));
+            Control editor = grid.InPlaceControl;
+            if (editor is ComboBox)
+            {
+                ((ComboBox)editor).SelectedIndex = ((ComboBox)editor).Items.IndexOf(text);
+                typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { EventArgs.Empty });
+            }
+            else
+            {
+                var box = editor as TextBox ?? editor.Controls.OfType<TextBox>().First();
+                box.Text = text;
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+            }
+            return row.Value.DisplayString == text;
+        }
+
+        /// <summary>Types <paramref name="text"/> into the row of Device control's grid, then Enter; false until the row shows it.</summary>
+        public bool TypeInDeviceControl(string property, string text) => GuiDriver.RunOnGui(() => Enter(DeviceControlGrid, property, text));
 
         /// <summary>Enters the value in the row of Device control's grid (the grid's edit path: validation, then the property's setter).</summary>
         public bool SetInDeviceControl(string property, object value)
@@ -190,6 +217,13 @@ namespace Lumos.Tests.GUIProgrammer
                     .Select(c => new { c, v = r.GetType().GetProperty("Item").GetValue(r, new object[] { c }) })
                     .Where(x => x.v != null).Select(x => x.c + "=" + x.v))).ToArray();
             });
+        }
+
+        /// <summary>The texts the table draws in the cells of the group's row (what each cell made of its value) as "column=text".</summary>
+        public string[] ProgrammerCellTexts(string group)
+        {
+            return GuiDriver.RunOnGui(() => TreeGrid.Nodes.LastOrDefault(n => n.Parent == null && n.Name == group)?.Cells
+                .Where(c => c.OwnerColumn != null && c.Value != null).Select(c => c.OwnerColumn.Name + "=" + c.Value.DrawString).ToArray() ?? new string[0]);
         }
 
         /// <summary>Runs a handler of the programmer window (a tool-strip button).</summary>
@@ -456,18 +490,15 @@ namespace Lumos.Tests.GUIProgrammer
 
         public bool ShowPositionPanel() => Show<Lumos.GUI.Windows.PropertyPanels.PositionPanel>();
 
-        /// <summary>Moves the Position panel's points by <paramref name="pan"/> on the pan axis (from the lower bound if it has none), as its control does.</summary>
-        public bool PositionPanShift(double pan)
+        /// <summary>Clicks the Position panel's pad a quarter from its top right corner; the pan/tilt its point took ("" if none).</summary>
+        public string PositionPadClick()
         {
-            for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => Field(Window<Lumos.GUI.Windows.PropertyPanels.PositionPanel>(), "_positionFacade") != null); i++)
-                System.Threading.Thread.Sleep(100);
+            var p = Panel<Lumos.GUI.Windows.PropertyPanels.PositionPanel>("_positionFacade");
             return GuiDriver.RunOnGui(() =>
             {
-                var control = (global::LumosControls.FanningControls.PositionControl2)Field(Window<Lumos.GUI.Windows.PropertyPanels.PositionPanel>(), "posControl");
-                if (control.Values.Length == 0)
-                    control.SetValuesDirect(new object[] { control.Min });
-                control.shift(0, pan);
-                return control.Enabled;
+                var control = (global::LumosControls.FanningControls.PositionControl2)Field(p, "posControl");
+                MouseDown(control, control.Width * 3 / 4, control.Height / 4);
+                return string.Join("|", control.Values.Select(Text));
             });
         }
 
@@ -535,10 +566,10 @@ namespace Lumos.Tests.GUIProgrammer
             return group;
         }
 
-        /// <summary>The panel, once it took the selected group's property (its field <paramref name="facade"/> is set).</summary>
+        /// <summary>The panel, once it took the selected group's property (its field <paramref name="facade"/> is that group's; a new project's group comes a little later).</summary>
         private static TPanel Panel<TPanel>(string facade)
         {
-            for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => Field(Window<TPanel>(), facade) != null); i++)
+            for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => (Field(Window<TPanel>(), facade) as Lumos.GUI.Facade.DeviceProperties.IDevicePropertyFacade)?.DeviceGroup.ID == Session.SelectedDeviceGroup?.ID); i++)
                 System.Threading.Thread.Sleep(100);
             return GuiDriver.RunOnGui(() => Window<TPanel>());
         }
@@ -574,15 +605,16 @@ namespace Lumos.Tests.GUIProgrammer
             }
         }
 
-        /// <summary>Opens the Colour panel and picks the right edge of its HSV disc; the colour picked.</summary>
-        public string ColorPickRim()
+        /// <summary>Opens the Colour panel and picks the right (else left) edge of its HSV disc; the colour picked.</summary>
+        public string ColorPickRim(bool right)
         {
             Show<ColorPanel>();
             ColorPanel p = Panel<ColorPanel>("_colorFacade");
             return GuiDriver.RunOnGui(() =>
             {
+                ((TabControl)Field(p, "tabControlColors")).SelectedTab = (TabPage)Field(p, "tabPageHsv");
                 var picker = (global::LumosControls.Controls.HSBColorPicker2)Field(p, "cp");
-                MouseDown(picker, picker.WheelBounds.Right - 1, picker.WheelBounds.Top + picker.WheelBounds.Height / 2);
+                MouseDown(picker, right ? picker.WheelBounds.Right - 1 : picker.WheelBounds.Left + 1, picker.WheelBounds.Top + picker.WheelBounds.Height / 2);
                 return Hex(picker.CurrentColor);
             });
         }
@@ -590,6 +622,7 @@ namespace Lumos.Tests.GUIProgrammer
         /// <summary>Opens the Colour panel's Default Colors tab and presses its colour <paramref name="index"/>; that colour.</summary>
         public string ColorPressDefault(int index)
         {
+            Show<ColorPanel>();
             ColorPanel p = Panel<ColorPanel>("_colorFacade");
             var colors = GuiDriver.RunOnGui(() => (Control)Field(p, "eccDefault"));
             for (int i = 0; i < 300 && GuiDriver.RunOnGui(() => colors.Controls.Count) <= index; i++)

@@ -86,12 +86,39 @@ namespace Lumos.Tests.GUIProgrammer
 
             d.ProgrammerAction("ActClearProgrammer");
             Assert.Empty(Wait(() => d.ProgrammerRows(), r => r.Length == 0));
-            string[] cleared = Wait(() => d.DeviceControlRows(), r => r.Any(c => c.StartsWith("Dimmer=")) && !r.Contains("Dimmer=50"));
-            Assert.Contains("Dimmer=", cleared);
+            // without a programmer value the row shows the dimmer's current value
+            Assert.Contains("Dimmer=0", Wait(() => d.DeviceControlRows(), r => r.Contains("Dimmer=0")));
             d.ProgrammerAction("ActUndoClearProgrammer");
             Assert.Equal(3, Wait(() => d.ProgrammerRows(), r => r.Length == 3).Length);
         }
     
+        [Fact]
+        public void ATypedDimmerAndADefaultColourShowInTheProgrammerTableAndSurviveSaveAndLoad()
+        {
+            NewProject();
+            d.SetUpGroup(1);
+            Assert.True(d.ShowDeviceControl());
+            // the grid may be filled again for the selection once more before the text is taken
+            Assert.True(Wait(() => d.TypeInDeviceControl("Dimmer", "50"), ok => ok));
+            string color = d.ColorPressDefault(1);
+            Func<string[], bool> shown = c => c.Contains("Dimmer=50") && c.Any(x => x.StartsWith("Color=R"));
+            Assert.True(d.ShowProgrammer());
+            string[] cells = Wait(() => d.ProgrammerCellTexts("Pars"), shown);
+            Assert.True(shown(cells), string.Join("|", cells));
+            Assert.Equal(color, d.KernelValue("Color"));
+
+            d.ProgrammerHandler("tsbWriteSnapshot_Click");
+            Wait(() => d.Snapshots(), s => s.Length == 2);
+            string zip = System.IO.Path.Combine(run.Profile, "typed.zip");
+            Assert.True(Gui.SaveProjectAs(zip));
+            NewProject();
+            Assert.True(Gui.LoadProject(zip) ?? true);
+            Wait(() => d.Snapshots(), s => s.Length == 2);
+            Assert.True(d.PickSnapshot(1));
+            Assert.True(d.ShowProgrammer());
+            Assert.Equal(cells, Wait(() => d.ProgrammerCellTexts("Pars"), shown));
+        }
+
         [Fact]
         public void TheProgrammerIsStoredAsPresetWhichIsRenamedAppliedCopiedAndDeleted()
         {
@@ -379,14 +406,15 @@ namespace Lumos.Tests.GUIProgrammer
         }
 
         [Fact]
-        public void ThePositionPanelSetsTheProgrammerPositionOfTheSelectedGroup()
+        public void AClickOnThePositionPadSetsPanAndTiltOfAMovingHeadWithNoneInTheProgrammer()
         {
             NewProject();
             d.SetUpHeads(1);
             Assert.True(d.ShowPositionPanel());
-            Assert.True(d.ShowProgrammer());
-            Assert.True(d.PositionPanShift(30));
-            Assert.StartsWith("Heads: Position=", Wait(() => d.ProgrammerRows(), r => r.Length == 2)[0]);
+            string clicked = d.PositionPadClick();
+            Assert.NotEqual("", clicked);
+            Assert.Equal(clicked, Wait(() => d.KernelValue("Position"), v => v == clicked));
+            ProgrammerShows("Heads", "Position");
         }
 
         /// <summary>The programmer window in front shows the group's value of the property (the GUI has taken the kernel's change).</summary>
@@ -399,15 +427,15 @@ namespace Lumos.Tests.GUIProgrammer
         }
 
         [Fact]
-        public void TheColourPanelsHsvDiscAndDefaultColoursSetTheProgrammerColourOfTheSelectedGroup()
+        public void EachPickOnTheColourPanelsHsvDiscSetsTheProgrammerColourOfTheSelectedGroup()
         {
             NewProject();
             d.SetUpGroup(1);
-            string picked = d.ColorPickRim();
+            string picked = d.ColorPickRim(true);
             Assert.Equal(picked, Wait(() => d.KernelValue("Color"), v => v == picked));
-            string pressed = d.ColorPressDefault(1);
-            Assert.NotEqual(picked, pressed);
-            Assert.Equal(pressed, Wait(() => d.KernelValue("Color"), v => v == pressed));
+            string second = d.ColorPickRim(false);
+            Assert.NotEqual(picked, second);
+            Assert.Equal(second, Wait(() => d.KernelValue("Color"), v => v == second));
             ProgrammerShows("Pars", "Color");
         }
 
@@ -420,6 +448,10 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.Equal("Star", Wait(() => d.KernelValue("Gobo"), v => v == "Star"));
             Assert.Equal("100", Wait(() => d.KernelValue("Gobo Rotation"), v => v == "100"));
             ProgrammerShows("Spots", "Gobo Rotation");
+            // Device control shows the values
+            Assert.True(d.ShowDeviceControl());
+            string[] rows = Wait(() => d.DeviceControlRows(), r => r.Contains("Gobo=Star") && r.Contains("Gobo Rotation=100"));
+            Assert.True(rows.Contains("Gobo=Star") && rows.Contains("Gobo Rotation=100"), string.Join("|", rows));
         }
 
         [Fact]
@@ -428,7 +460,8 @@ namespace Lumos.Tests.GUIProgrammer
             NewProject();
             d.SetUpDevices("Pixel Wash", "Washes", 1);
             Assert.True(d.MatrixPaintFirstCell());
-            Assert.Equal("Blue,0,0;0,0,0", Wait(() => d.KernelValue("Matrix"), v => v != ""));
+            // the panel paints on the matrix's current value
+            Assert.Equal("Blue,Black,Black;Black,Black,Black", Wait(() => d.KernelValue("Matrix"), v => v.StartsWith("Blue")));
             ProgrammerShows("Washes", "Matrix");
         }
 
@@ -438,7 +471,7 @@ namespace Lumos.Tests.GUIProgrammer
             NewProject();
             d.SetUpDevices("Pixel Wash", "Washes", 1);
             Assert.True(d.RadixPressCentre());
-            Assert.Equal("1;0,0,0,0,0,0,0,0", Wait(() => d.KernelValue("Radial Matrix"), v => v != ""));
+            Assert.Equal("1;0,0,0,0,0,0,0,0", Wait(() => d.KernelValue("Radial Matrix"), v => v.StartsWith("1")));
             ProgrammerShows("Washes", "Radial Matrix");
         }
 
@@ -448,7 +481,7 @@ namespace Lumos.Tests.GUIProgrammer
             NewProject();
             d.SetUpDevices("Profile Spot", "Spots", 1);
             Assert.True(d.BladesPushTop());
-            Assert.Matches(@"^0\.\d+/0;0/0;0/0;0/0$", Wait(() => d.KernelValue("Blades"), v => v != ""));
+            Assert.Matches(@"^0\.\d+/0;0/0;0/0;0/0$", Wait(() => d.KernelValue("Blades"), v => !v.StartsWith("0/")));
             ProgrammerShows("Spots", "Blades");
         }
 

@@ -24,6 +24,12 @@ namespace org.symefen.lumos.Kernel.PropertyType
             set { _blades[index] = value; }
         }
 
+        /// <summary>Trust/angle of each blade from the top, e.g. "0.25/0 0/0 0/0 0/0".</summary>
+        public override string ToString()
+        {
+            return string.Join(" ", Array.ConvertAll(_blades, b => b.Trust + "/" + b.Angle));
+        }
+
         /// <summary>Blades that all have the given trust and angle (used as lower/upper bounds).</summary>
         public static Blades CreateMinMaxValue(float trust, float angle)
         {

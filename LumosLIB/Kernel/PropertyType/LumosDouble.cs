@@ -17,5 +17,7 @@ namespace org.symefen.lumos.Kernel.PropertyType
         {
             return index >= 0 && index < Values.Count ? Values[index] : null;
         }
+
+        public override string ToString() { return string.Join(", ", Values); }
     }
 }

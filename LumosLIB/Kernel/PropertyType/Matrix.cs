@@ -18,6 +18,9 @@ namespace org.symefen.lumos.Kernel.PropertyType
 
         public Color[,] ColorArray { get; private set; }
 
+        /// <summary>The size, e.g. "2 x 3" (rows x columns).</summary>
+        public override string ToString() { return Rows + " x " + Columns; }
+
         public static Matrix FromBounds(int rows, int columns)
         {
             return new Matrix(rows, columns);

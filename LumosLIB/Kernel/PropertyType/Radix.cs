@@ -17,6 +17,9 @@ namespace org.symefen.lumos.Kernel.PropertyType
 
         public double[][] Values { get; private set; }
 
+        /// <summary>The levels ring by ring from the centre, e.g. "1 | 0 0 0 0 0 0 0 0".</summary>
+        public override string ToString() { return string.Join(" | ", Values.Select(r => string.Join(" ", r))); }
+
         public static Radix FromRings(int rings, int segmentsPerRing)
         {
             return new Radix(Enumerable.Repeat(segmentsPerRing, rings).ToArray());

@@ -64,6 +64,12 @@ namespace LumosLIB.Kernel.Scene.Fanning
 
         protected AbstractFannedValueContainer(string op, object[] values, IFormatProvider format = null)
         {
+            SetValues(op, values, format);
+        }
+
+        /// <summary>Takes the operator and values in place of those the container holds.</summary>
+        protected void SetValues(string op, object[] values, IFormatProvider format = null)
+        {
             Operator = op ?? string.Empty;
             rawValues = values ?? new object[0];
             var typed = new object[rawValues.Length];

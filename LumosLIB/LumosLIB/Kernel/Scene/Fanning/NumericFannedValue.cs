@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using Lumos.GUI.UICustomization;
 using org.symefen.lumos.Kernel.PropertyType;
@@ -66,8 +67,9 @@ namespace LumosLIB.Kernel.Scene.Fanning
         }
     }
 
+    /// <summary>Fanned colours; as a value of sub-values its sub-value "color" is the colour (System.Drawing.Color) of its values.</summary>
     [Serializable]
-    public class ColorFannedValue : AbstractFannedValueContainer<LumosColor>
+    public class ColorFannedValue : AbstractFannedValueContainer<LumosColor>, ILumosValue
     {
         public ColorFannedValue(FannedValueCreationContext context) : base(context) { }
 
@@ -81,6 +83,33 @@ namespace LumosLIB.Kernel.Scene.Fanning
         public static ColorFannedValue FromLumosColor(LumosColor color)
         {
             return new ColorFannedValue(string.Empty, new object[] { color });
+        }
+
+        ILumosValue ILumosValue.Clone()
+        {
+            return (ILumosValue)Clone();
+        }
+
+        public object GetSubValue(string subPropertyName)
+        {
+            return subPropertyName == "color" && TypedValues.Length > 0 ? (object)TypedValues[0].ColorValue : null;
+        }
+
+        /// <summary>The colour "color" given to every value.</summary>
+        public bool SetSubValue(string subPropertyName, object value)
+        {
+            if (subPropertyName != "color" || !(value is Color))
+                return false;
+            SetValues(Operator, FanningValues.Select(c => (object)new LumosColor { ColorValue = (Color)value }).ToArray());
+            return true;
+        }
+
+        /// <summary>Takes the operator and colours of the fanned colours given.</summary>
+        public void SetBaseValue(object value)
+        {
+            var colors = value as ColorFannedValue;
+            if (colors != null)
+                SetValues(colors.Operator, colors.FanningValues);
         }
     }
 
