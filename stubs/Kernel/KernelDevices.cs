@@ -863,9 +863,11 @@ namespace Lumos.Kernel.StandIn
             return AllParameters.FirstOrDefault(p => p.Name == name);
         }
 
+        /// <summary>The value set, else a value type's default (a bool parameter is false until set).</summary>
         public object getParameter(string name)
         {
-            return Named(name) == null ? null : Value(name);
+            GenericParameter p = Named(name);
+            return p == null ? null : Value(name) ?? (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null);
         }
 
         public bool setParameter(string name, object value)

@@ -143,6 +143,13 @@ namespace VisualHint.SmartPropertyGrid
 			base.OnSelectionChangeCommitted(e);
 			Commit();
 		}
+
+		/// <summary>Enter takes the entry chosen with the keyboard (typed or scrolled to).</summary>
+		protected override void OnKeyDown(KeyEventArgs e)
+		{
+			if (e.KeyCode == Keys.Enter) Commit();
+			base.OnKeyDown(e);
+		}
 	}
 
 	/// <summary>A text field with a button that opens the value's UITypeEditor (drop-down or

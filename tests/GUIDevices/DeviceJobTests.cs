@@ -236,6 +236,11 @@ namespace Lumos.Tests.GUIDevices
             Assert.Equal("42|100|par|ffff0000", d.KernelDeviceParameters(dev));
             d.Rename(DEVICES, dev, "Front Par");
             Assert.Contains(dev + "=Front Par", Wait(() => d.Nodes(DEVICES), n => n.Contains(dev + "=Front Par")));
+            // the device's Properties show the colour
+            var dialog = run.Driver<Lumos.Tests.GUISettings.SettingsDriver>();
+            dialog.OpenProperties(DEVICES, "Front Par");
+            Assert.Contains("Device Color=Red", dialog.DialogRows());
+            dialog.CommitProperties();
         }
     
         [Fact]

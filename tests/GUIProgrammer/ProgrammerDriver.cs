@@ -502,22 +502,24 @@ namespace Lumos.Tests.GUIProgrammer
             });
         }
 
-        /// <summary>A new fog machine; with <paramref name="globalFog"/> its fog property takes part in the global fog, set as the device's settings grid sets it.</summary>
+        /// <summary>A new fog machine; with <paramref name="globalFog"/> its fog property takes part in the global fog, set to True in the device's Properties.</summary>
         public string SetUpFogMachine(bool globalFog)
         {
             var available = (IEnumerable)Session.getLookupCommand("/DeviceManager/AvailableDevices").execute();
             string id = (string)Session.getCommandInstance("Kernel", "createDevice").execute(available.OfType<DeviceMetadata>().First(m => m.Model == "Fog Machine"));
-            // the GUI learns of the new device a little later
-            for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => Session.Devices.Any(c => c.ID == id)); i++)
+            // the explorer learns of the new device a little later
+            for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => Branch("Devices").SubNodes.Any(c => c.ID == id)); i++)
                 System.Threading.Thread.Sleep(100);
             if (globalFog)
-                GuiDriver.RunOnGui(() =>
-                {
-                    var device = (LumosLIB.GUI.Facade.IConfigurable)Session.Devices.First(c => c.ID == id);
-                    var para = device.ConfigParameters.First(c => c.Name == org.symefen.lumos.Kernel.DeviceProperties.DevicePropertyParameter.PARA_ENABLE_GLOBAL_FOG);
-                    device.setConfigParameter(para, true);
-                    return true;
-                });
+            {
+                GuiDriver.Current.Main.BeginInvoke(new Action(() => ProjectExplorerView.ShowProperties(new[] { (IProjectExplorerNode)Branch("Devices").SubNodes.First(c => c.ID == id) })));
+                Func<ItemConfig> dialog = () => Application.OpenForms.OfType<ItemConfig>().FirstOrDefault(f => f.Visible);
+                // the dialog fills its grid once shown
+                for (int i = 0; i < 300 && !GuiDriver.RunOnGui(() => dialog() != null && Enter((VisualHint.SmartPropertyGrid.PropertyGrid)Field(dialog(), "lumosPropertyGrid"),
+                    org.symefen.lumos.Kernel.DeviceProperties.DevicePropertyParameter.PARA_ENABLE_GLOBAL_FOG, "True")); i++)
+                    System.Threading.Thread.Sleep(100);
+                GuiDriver.RunOnGui(() => { dialog().Controls.Cast<Control>().SelectMany(AllControls).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick(); return true; });
+            }
             return id;
         }
 

@@ -497,6 +497,13 @@ namespace Lumos.Tests.GUISettings
                 .Select(d => Convert.ToString(d.getParameter(org.symefen.lumos.Kernel.Devices.DeviceParameter.PARA_DEVICE_IMAGE))).ToArray();
         }
 
+        /// <summary>The rows of the open properties dialog as "name=value shown".</summary>
+        public string[] DialogRows()
+        {
+            ItemConfig dialog = FilledItemConfig();
+            return GuiDriver.RunOnGui(() => Rows(Grid(dialog)).Select(r => r.Key.Trim()).ToArray());
+        }
+
         /// <summary>Presses OK in the open properties dialog.</summary>
         public void CommitProperties()
         {
