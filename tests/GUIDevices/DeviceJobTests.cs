@@ -257,6 +257,11 @@ namespace Lumos.Tests.GUIDevices
             // the new name and number reach the tree and the list
             Assert.Equal(new[] { "Front Par" }, Wait(() => d.TreeTexts(DEVICES), t => t.SequenceEqual(new[] { "Front Par" })));
             Assert.StartsWith("Front Par|42|", Wait(() => d.ListRows().Single(), r => r.StartsWith("Front Par|42|")));
+            // the device's Properties show the colour
+            var dialog = run.Driver<Lumos.Tests.GUISettings.SettingsDriver>();
+            dialog.OpenProperties(DEVICES, "Front Par");
+            Assert.Contains("Device Color=Red", dialog.DialogRows());
+            dialog.CommitProperties();
         }
     
         [Fact]
