@@ -144,6 +144,12 @@ namespace Lumos.Tests.GUIExplorer
             Assert.True(Gui.LoadProject(zip));
             Assert.Equal("New Folder", pe.WaitTree("Devices", "New Folder"));
             Assert.Equal(device, pe.WaitTree("Devices/New Folder", device));
+            // and back out of the folder onto the branch
+            Assert.True(pe.SelectTree("Devices/New Folder/" + device));
+            pe.ActAndWait("ActCutContext");
+            Assert.True(pe.SelectTree("Devices"));
+            pe.ActAndWait("ActPasteContext");
+            Assert.Equal("", pe.WaitTree("Devices/New Folder", ""));
         }
 
         [Fact]

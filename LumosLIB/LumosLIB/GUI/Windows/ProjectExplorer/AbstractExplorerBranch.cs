@@ -153,6 +153,15 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
             return base.AddSubNode(index, node);
         }
 
+        /// <summary>Nodes dropped on the branch leave their saved directory.</summary>
+        public override void DropNode(params IProjectExplorerNode[] nodes)
+        {
+            lock (directoryOf)
+                foreach (IProjectExplorerNode n in nodes)
+                    directoryOf.Remove(n.ID ?? string.Empty);
+            base.DropNode(nodes);
+        }
+
         public event ExplorerNodeEvent NodeAdded;
         public event ExplorerNodeEvent NodeRemoved;
         public event ExplorerNodeEvent NodeMoved;

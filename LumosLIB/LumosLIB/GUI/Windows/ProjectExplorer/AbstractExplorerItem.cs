@@ -60,7 +60,16 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
             return nodes != null && nodes.Length > 0
                    && nodes.All(n => n != null && n != this && types.Any(t => t.IsInstanceOfType(n)) && (this is IProjectExplorerNode || n.ParentBranch == branch));
         }
-        public virtual void DropNode(params IProjectExplorerNode[] nodes) { }
+        /// <summary>Moves the nodes from where they are into this item.</summary>
+        public virtual void DropNode(params IProjectExplorerNode[] nodes)
+        {
+            foreach (var n in nodes.Where(c => c.Parent != this).OfType<AbstractExplorerNode>())
+            {
+                var oldParent = n.Parent as AbstractExplorerItem;
+                if (oldParent != null && oldParent.RemoveSubNodeInternal(n))
+                    AddSubNode(n);
+            }
+        }
         public virtual void nodeDoubleClick() { }
 
         /// <summary>The list's columns: the name (the item's text), then the item's detail columns.</summary>

@@ -194,15 +194,5 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         {
             return nodes != null && nodes.Length > 0 && nodes.All(c => c != this && c.ParentBranch == ParentBranch && c.FindRecursive(ID) == null);
         }
-
-        public override void DropNode(params IProjectExplorerNode[] nodes)
-        {
-            foreach (var n in nodes.Where(c => c.Parent != this).OfType<AbstractExplorerNode>())
-            {
-                var oldParent = n.Parent as AbstractExplorerItem;
-                if (oldParent != null && oldParent.RemoveSubNodeInternal(n))
-                    AddSubNode(n);
-            }
-        }
     }
 }
