@@ -85,6 +85,8 @@ namespace Lumos.Tests.GUIDMX
             Assert.StartsWith("True|File|TPM2|", row);
             // The window enables the new interface and its output port.
             Assert.StartsWith("True||True|", d.Kernel(0));
+            d.Refresh();
+            Assert.Matches(@"^True\|File\|TPM2\|[^|]*\|0\|\|True\|", d.Rows()[0]);
         }
 
         [Fact]

@@ -68,19 +68,15 @@ namespace org.symefen.lumos.Kernel.Plugin
 
         public virtual EEnableResult SetInputState(string interfaceId, int port, bool state) { return EEnableResult.FAILED; }
 
-        public virtual bool GetOutputState(string interfaceId, int port) { return false; }
+        /// <summary>The port's state as <see cref="GetOutputStates"/> answers it (the GUI asks the kernel there).</summary>
+        public virtual bool GetOutputState(string interfaceId, int port) { return GetOutputStates(interfaceId, port).FirstOrDefault(); }
 
-        public virtual bool GetInputState(string interfaceId, int port) { return false; }
+        /// <summary>The port's state as <see cref="GetInputStates"/> answers it.</summary>
+        public virtual bool GetInputState(string interfaceId, int port) { return GetInputStates(interfaceId, port).FirstOrDefault(); }
 
-        public virtual bool[] GetOutputStates(string interfaceId, params int[] ports)
-        {
-            return ports.Select(p => GetOutputState(interfaceId, p)).ToArray();
-        }
+        public virtual bool[] GetOutputStates(string interfaceId, params int[] ports) { return new bool[ports.Length]; }
 
-        public virtual bool[] GetInputStates(string interfaceId, params int[] ports)
-        {
-            return ports.Select(p => GetInputState(interfaceId, p)).ToArray();
-        }
+        public virtual bool[] GetInputStates(string interfaceId, params int[] ports) { return new bool[ports.Length]; }
 
         public virtual DMXInterfaceSpecialData GetSpecialData(DMXInterfaceMetadata meta) { return null; }
 
