@@ -278,6 +278,24 @@ namespace Lumos.Tests.GUIInput
             Gui.Idle();
         }
 
+        /// <summary>
+        /// Types the filter and answers which of the sources the tree lists once it lists <paramref name="n"/> of them. The
+        /// window's searches overlap (a fill begun before the filter can end after the filter's own): when the tree doesn't
+        /// show the filtered list, a space is typed after the words, as a user would, and the filter runs again.
+        /// </summary>
+        public string[] FilterSources(string text, int n, params string[] ids)
+        {
+            FilterSources(text);
+            string[] listed = null;
+            for (int i = 0; i < 300 && (listed = GuiDriver.RunOnGui(() => ids.Where(id => Node("treeViewInput", id) != null).ToArray())).Length != n; i++)
+            {
+                Thread.Sleep(100);
+                if (i % 50 == 49)
+                    GuiDriver.RunOnGui(() => Field<ToolStripTextBox>("tstbFilterInput").Text = i % 100 == 49 ? text + " " : text);
+            }
+            return listed;
+        }
+
         /// <summary>Which of the sources the input tree lists, once it lists them.</summary>
         public string[] WaitSourcesListed(int n, params string[] ids) =>
             Wait(() => GuiDriver.RunOnGui(() => ids.Where(id => Node("treeViewInput", id) != null).ToArray()), l => l.Length == n);

@@ -247,8 +247,7 @@ namespace Lumos.Tests.GUIInput
             d.RegisterSource("J1f.Button");
             d.RegisterSink("J1f.Sink");
             Assert.True(d.WaitListed("J1f.Button", "J1f.Sink"));
-            d.FilterSources("fader");
-            Assert.Equal(new[] { "J1f.Fader" }, d.WaitSourcesListed(1, "J1f.Fader", "J1f.Button"));
+            Assert.Equal(new[] { "J1f.Fader" }, d.FilterSources("fader", 1, "J1f.Fader", "J1f.Button"));
             d.Do("tsbClearFilterInput_Click");
             Assert.Equal(new[] { "J1f.Fader", "J1f.Button" }, d.WaitSourcesListed(2, "J1f.Fader", "J1f.Button"));
         }
