@@ -194,6 +194,11 @@ namespace Lumos.Tests.GUICueLists
                 ToolStrip strip = All(View(name)).OfType<ToolStrip>().First();
                 ToolStripItem item = strip.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == text)
                     ?? strip.Items.OfType<ToolStripDropDownButton>().SelectMany(d => d.DropDownItems.Cast<ToolStripItem>()).First(i => i.Text == text);
+                // as a click finds it: a strip item shown on the strip lies on it, over no other item
+                ToolStripItem shown = item.OwnerItem ?? item;
+                Point at = new Point(shown.Bounds.X + shown.Bounds.Width / 2, shown.Bounds.Y + shown.Bounds.Height / 2);
+                if (shown.Placement == ToolStripItemPlacement.Main && (!strip.ClientRectangle.Contains(at) || strip.GetItemAt(at) != shown))
+                    throw new InvalidOperationException(shown.Text + " can't be clicked at " + shown.Bounds + " on the strip " + strip.ClientRectangle);
                 GuiDriver.Current.Main.BeginInvoke(new Action(item.PerformClick));
                 return true;
             });

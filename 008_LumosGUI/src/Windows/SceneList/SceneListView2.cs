@@ -44,6 +44,9 @@ namespace Lumos.GUI.Windows.SceneList
       MenuIconKey = KnownIcons.SCENELIST;
       DockAreas = DockAreas.Document | DockAreas.Float | DockAreas.DockBottom | DockAreas.DockTop | DockAreas.DockLeft | DockAreas.DockRight;
 
+      // The window has its handle from the start (BaseWindow): laid out at its first, narrow size,
+      // the strip kept its items wrapped under Mono once widened (Store and the rest out of reach).
+      SuspendLayout();
       _editor = new SceneListEditor2 { Dock = DockStyle.Fill };
       _editor.KeyUp += editor_KeyUp;
       _strip = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
@@ -70,6 +73,7 @@ namespace Lumos.GUI.Windows.SceneList
 
       Controls.Add(_editor);
       Controls.Add(_strip);
+      ResumeLayout(false);
       refreshTitle();
     }
 
