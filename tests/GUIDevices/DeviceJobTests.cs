@@ -57,19 +57,23 @@ namespace Lumos.Tests.GUIDevices
             Gui.Idle();
             Assert.Equal("", d.HandlerErrors);
             Assert.Contains(d.DeviceTree(), p => p == "All\\Generic\\Moving Head\\8 Channel");
-            string[] created = d.AddInDialog("Moving Head", 2, "Spot", "1.10", true, typeCount: true);
+            string[] created = d.AddInDialog("Moving Head", 2, "Spot", "1.505", true, typeCount: true);
             d.CloseDialog<Lumos.GUI.Windows.NewDevice2>();
 
             string[] nodes = Wait(() => d.Nodes(DEVICES), n => n.Length == 2);
             Assert.Equal(new[] { "Spot (1)", "Spot (2)" }, nodes.Select(n => n.Split('=')[1]).OrderBy(n => n));
             string[] devices = Ids(nodes);
             Assert.Equal(devices.OrderBy(c => c), d.KernelDeviceIDs.OrderBy(c => c));
-            // 8 channels each from 10 on: 10 and 18.
-            Assert.Equal(new[] { "10", "18" }, devices.Select(d.DeviceAddress).OrderBy(a => a));
+            // 8 channels each from 505 on: the first ends on the universe's last channel, the second goes to the next universe.
+            Assert.Equal(new[] { "505", "513" }, devices.Select(d.DeviceAddress).OrderBy(a => a));
             // The new group holds both.
             string group = Ids(Wait(() => d.Nodes(GROUPS), n => n.Length == 1)).Single();
             Assert.Contains(group, created);
             Assert.Equal(devices.OrderBy(c => c), d.KernelGroupMembers(group).OrderBy(c => c));
+            // Renamed, each new device's tree label follows (the names set while adding came before their tree nodes).
+            d.Rename(DEVICES, devices[0], "Left");
+            d.Rename(DEVICES, devices[1], "Right");
+            Assert.Equal(new[] { "Left", "Right" }, Wait(() => d.TreeTexts(DEVICES).OrderBy(t => t).ToArray(), t => t.SequenceEqual(new[] { "Left", "Right" })));
         }
     
         [Fact]

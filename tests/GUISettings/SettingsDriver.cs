@@ -308,12 +308,12 @@ namespace Lumos.Tests.GUISettings
             });
         }
 
-        /// <summary>Opens the button's drop-down and clicks the middle of the slider's track, right of its thumb (button down and up posted to
+        /// <summary>Opens the button's drop-down and clicks the right end of the slider's track (button down and up posted to
         /// the slider as the window system delivers them); the slider's value and the lamp's brightness afterwards. The lamp is
-        /// at full brightness and the slider at its minimum before.</summary>
+        /// dark and the slider at its maximum before.</summary>
         public int[] ClickDeskLampSlider(string lampID)
         {
-            var lamp = new DeskLamp.DeskLampInstance(false, lampID) { Brightness = 255 };
+            var lamp = new DeskLamp.DeskLampInstance(false, lampID) { Brightness = 0 };
             MethodInfo post = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage",
                 BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static, null,
                 new[] { typeof(IntPtr), typeof(Form).Assembly.GetType("System.Windows.Forms.Msg"), typeof(IntPtr), typeof(IntPtr) }, null);
@@ -321,10 +321,10 @@ namespace Lumos.Tests.GUISettings
             {
                 DeskLampButton().ShowDropDown();
                 var bar = (TrackBar)((ToolStripControlHost)DeskLampButton().DropDownItems[0]).Control;
-                bar.Value = bar.Minimum;
+                bar.Value = bar.Maximum;
                 // drawn, the slider knows where its track and thumb are
                 bar.Refresh();
-                var point = (IntPtr)((bar.Height / 4 << 16) | (bar.Width / 2));
+                var point = (IntPtr)((bar.Height / 4 << 16) | (bar.Width - 2));
                 post.Invoke(null, new object[] { bar.Handle, 0x201, (IntPtr)1, point });
                 post.Invoke(null, new object[] { bar.Handle, 0x202, IntPtr.Zero, point });
                 return bar;

@@ -257,7 +257,8 @@ namespace Lumos.Tests.GUISettings
         {
             Assert.True(driver.WaitForDeskLamp());
             int[] r = driver.ClickDeskLampSlider("LAMP-7");
-            Assert.Equal((int)(byte)global::LumosLIB.Tools.LumosTools.RuleOfThree(r[0], 255, 0), r[1]);
+            // the slider at its end lights the lamp fully
+            Assert.Equal(new[] { 100, 255 }, r);
         }
 
         [Fact]

@@ -689,7 +689,7 @@ namespace Lumos.GUI.Windows {
                         //if autocalc universe for >1, Still possible to have a device with more then 512 channels
                         if (meta.DMXAddressCount <= LumosDMXConstants.UNIVERSE_SIZE && meta.DMXAddressCount > 1) {
                             int univStart = (currentAddress - 1) / LumosDMXConstants.UNIVERSE_SIZE;
-                            int univEnd = ((currentAddress - 1) + meta.DMXAddressCount) / LumosDMXConstants.UNIVERSE_SIZE;
+                            int univEnd = ((currentAddress - 1) + meta.DMXAddressCount - 1) / LumosDMXConstants.UNIVERSE_SIZE;
                             if (univStart != univEnd) { 
                                 if (univEnd >= LumosDMXConstants.MAX_DMX_OUT_UNIVERSES) {
                                     BeginInvoke((MethodInvoker) (() => //Show Error in SyncUI Thread

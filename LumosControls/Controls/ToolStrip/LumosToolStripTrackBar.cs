@@ -12,7 +12,7 @@ namespace LumosControls.Controls.ToolStrip
 		{
 		}
 
-		public LumosToolStripTrackBar(string name) : base(new LumosTrackBar { TickStyle = TickStyle.None })
+		public LumosToolStripTrackBar(string name) : base(new LumosTrackBar { TickStyle = TickStyle.None, Maximum = 100 }) // a percent, as LumosTools.RuleOfThree takes it
 		{
 			Name = name;
 			TrackBar.ValueChanged += (s, e) => ValueChanged?.Invoke(this, e);

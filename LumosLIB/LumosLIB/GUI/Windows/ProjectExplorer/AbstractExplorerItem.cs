@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 using Lumos.GUI.GuiActions;
 using LumosLIB.GUI.Facade;
 using LumosLIB.Tools.I18n;
@@ -81,11 +82,38 @@ namespace LumosLIB.GUI.Windows.ProjectExplorer
         public virtual ReadOnlyCollection<ActionItemMetadata> MenuItems { get { return noActions; } }
         public virtual void MenuItemClicked(object sender, ActionItemMetadata item, EMouseButtons buttons, bool down) { }
 
-        public event ExplorerNodePropertyChangedEvent NodePropertyChanged;
+        private readonly List<KeyValuePair<ExplorerNodePropertyChangedEvent, SynchronizationContext>> propertyChangedHandlers = new List<KeyValuePair<ExplorerNodePropertyChangedEvent, SynchronizationContext>>();
+
+        /// <summary>
+        /// A change reaches each handler on the thread it subscribed from (a tree node or list item: the GUI's thread), after
+        /// the work that thread is doing: changes told by the kernel's messages come on another thread, and a tree node that
+        /// is being added to its tree would hear them before it is in the tree.
+        /// </summary>
+        public event ExplorerNodePropertyChangedEvent NodePropertyChanged
+        {
+            add { lock (propertyChangedHandlers) propertyChangedHandlers.Add(new KeyValuePair<ExplorerNodePropertyChangedEvent, SynchronizationContext>(value, SynchronizationContext.Current)); }
+            remove
+            {
+                lock (propertyChangedHandlers)
+                {
+                    int i = propertyChangedHandlers.FindLastIndex(h => h.Key == value);
+                    if (i >= 0) propertyChangedHandlers.RemoveAt(i);
+                }
+            }
+        }
 
         protected void OnNodePropertyChanged(IProjectExplorerNode node, ENodeChangedProperty changedProperty, object value = null)
         {
-            NodePropertyChanged?.Invoke(node, changedProperty, value);
+            KeyValuePair<ExplorerNodePropertyChangedEvent, SynchronizationContext>[] handlers;
+            lock (propertyChangedHandlers)
+                handlers = propertyChangedHandlers.ToArray();
+            foreach (var h in handlers)
+            {
+                if (h.Value == null || h.Value == SynchronizationContext.Current)
+                    h.Key(node, changedProperty, value);
+                else
+                    h.Value.Post(_ => h.Key(node, changedProperty, value), null);
+            }
         }
 
         /// <summary>Adds a directory (if the branch allows directories) below this item.</summary>
