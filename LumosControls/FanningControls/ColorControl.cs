@@ -46,7 +46,7 @@ namespace LumosControls.FanningControls
 				foreach (var button in row.Controls.OfType<Button>())
 					if (wheel.Selected != null && button.Tag is EnumColor && ((EnumColor)button.Tag).ID == wheel.Selected.ID)
 						button.FlatAppearance.BorderSize = 3;
-				row.ColorPressed += (s, e) => picker.CurrentColor = e.Color.ColorColor;
+				row.ColorPressed += (s, e) => { picker.CurrentColor = e.Color.ColorColor; EditorService?.CloseDropDown(); };
 				Controls.Add(row);
 				Height += row.Height;
 			}
@@ -59,6 +59,8 @@ namespace LumosControls.FanningControls
 			if (first != null)
 				picker.CurrentColor = first.ColorValue;
 			picker.SelectedColorChanged += Picker_SelectedColorChanged;
+			// a pick (a wheel colour, or the button let go on the picker) closes the drop-down
+			picker.MouseUp += (s, e) => EditorService?.CloseDropDown();
 		}
 
 		public IWindowsFormsEditorService EditorService { get; private set; }

@@ -1545,6 +1545,7 @@ namespace Lumos.Kernel.StandIn
             this.gobo = gobo;
         }
 
+        internal Gobo Gobo { get { return gobo; } }
         public string ID { get { return gobo.ID; } }
         public string ImageFile { get { return gobo.ImageFile; } }
         public System.Drawing.Color? ImageColor { get { return null; } }

@@ -334,9 +334,11 @@ namespace Lumos.Kernel.StandIn
         }
 
         /// <summary>A value as the GUI reads values of the property: a single colour, position, blades or number (of a property of
-        /// plain values) as a fanned value of its type; other values as they are.</summary>
+        /// plain values) as a fanned value of its type; an entry of a gobo property's list as its gobo; other values as they are.</summary>
         public static object Fanned(IGUIDeviceProperty property, object value)
         {
+            if (value is KernelEnumGobo)
+                return (LumosGobo)((KernelEnumGobo)value).Gobo;
             if (value is LumosColor)
                 return ColorFannedValue.FromLumosColor((LumosColor)value);
             if (value is Position)

@@ -269,7 +269,18 @@ namespace VisualHint.SmartPropertyGrid
 
 			public void CloseDropDown()
 			{
-				if (dropDown != null) dropDown.Close();
+				if (dropDown != null) Dismiss(dropDown);
+			}
+
+			private static readonly System.Reflection.MethodInfo dismiss = typeof(ToolStripDropDown).GetMethod("Dismiss",
+				System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new[] { typeof(ToolStripDropDownCloseReason) }, null);
+
+			/// <summary>Closes the drop-down as Mono's main loop does (its internal Dismiss also takes back the keyboard capture,
+			/// which Close leaves to the drop-down, disposed once closed).</summary>
+			private static void Dismiss(ToolStripDropDown dropDown)
+			{
+				if (dismiss != null) dismiss.Invoke(dropDown, new object[] { ToolStripDropDownCloseReason.CloseCalled });
+				else dropDown.Close();
 			}
 
 			public void DropDownControl(Control control)
@@ -278,12 +289,15 @@ namespace VisualHint.SmartPropertyGrid
 				var host = new ToolStripControlHost(control) { Margin = Padding.Empty, Padding = Padding.Empty, AutoSize = false, Size = control.Size };
 				dropDown.Items.Add(host);
 				dropDown.Show(owner, new Point(0, owner.Height));
-				// Modal like the editor expects: returns when the drop-down closes.
+				// Modal like the editor expects: returns when the drop-down closes; a click outside it closes it.
+				var clickOutside = new ClickOutside(dropDown);
+				Application.AddMessageFilter(clickOutside);
 				while (dropDown.Visible)
 				{
 					Application.DoEvents();
 					System.Threading.Thread.Sleep(10);
 				}
+				Application.RemoveMessageFilter(clickOutside);
 				host.Control.Parent = null;
 				dropDown.Dispose();
 				dropDown = null;
@@ -292,6 +306,28 @@ namespace VisualHint.SmartPropertyGrid
 			public DialogResult ShowDialog(Form dialog)
 			{
 				return dialog.ShowDialog(owner.FindForm());
+			}
+
+			/// <summary>Closes the drop-down when a mouse button goes down outside it: Mono's main loop does that for a drop-down,
+			/// not Application.DoEvents, which the editor's wait runs on.</summary>
+			private class ClickOutside : IMessageFilter
+			{
+				private readonly ToolStripDropDown dropDown;
+
+				public ClickOutside(ToolStripDropDown dropDown)
+				{
+					this.dropDown = dropDown;
+				}
+
+				public bool PreFilterMessage(ref Message m)
+				{
+					// WM_LBUTTONDOWN, WM_RBUTTONDOWN, WM_MBUTTONDOWN
+					if (m.Msg != 0x201 && m.Msg != 0x204 && m.Msg != 0x207) return false;
+					for (Control c = Control.FromChildHandle(m.HWnd); c != null; c = c.Parent)
+						if (c == dropDown) return false;
+					Dismiss(dropDown);
+					return false;
+				}
 			}
 		}
 	}

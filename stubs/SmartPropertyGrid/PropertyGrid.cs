@@ -717,7 +717,18 @@ namespace VisualHint.SmartPropertyGrid
 						OnPropertyButtonClicked(new PropertyButtonClickedEventArgs(pe));
 					else if (p.Look is PropertyUnitLook && p.GetValue("unit") != null && UnitRect(valueRect).Contains(e.Location))
 						EditUnit(p, valueRect);
-					if (InPlaceControl != null && InPlaceControl.Visible && valueRect.Contains(e.Location)) InPlaceControl.Focus();
+					// the value's text field takes the focus, its text selected to be typed over (Mono leaves the focus with an
+					// editor that took it while hidden, and selects a field's text only the first time it gets the focus)
+					if (InPlaceControl != null && InPlaceControl.Visible && valueRect.Contains(e.Location))
+					{
+						var field = InPlaceControl as TextBox ?? InPlaceControl.Controls.OfType<TextBox>().FirstOrDefault();
+						if (field == null) InPlaceControl.Focus();
+						else
+						{
+							field.Focus();
+							field.SelectAll();
+						}
+					}
 				}
 			}
 			base.OnMouseDown(e);

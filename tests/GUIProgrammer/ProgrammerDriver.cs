@@ -197,6 +197,84 @@ namespace Lumos.Tests.GUIProgrammer
             return GuiDriver.RunOnGui(() => GridProperties().FirstOrDefault(c => c.DisplayName == property && c.Value != null)?.Value.SetValue(value) == true);
         }
 
+        private static readonly Type XplatUI = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI");
+
+        /// <summary>Posts a window message as the window system delivers it.</summary>
+        private static void Post(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam) => XplatUI.GetMethod("PostMessage", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static,
+            null, new[] { typeof(IntPtr), typeof(Form).Assembly.GetType("System.Windows.Forms.Msg"), typeof(IntPtr), typeof(IntPtr) }, null).Invoke(null, new object[] { hwnd, msg, wParam, lParam });
+
+        /// <summary>Clicks the value of Device control's row <paramref name="property"/> (button down and up posted to the grid), then types
+        /// <paramref name="text"/> and Enter into the control that has the keyboard focus (typing replaces the text selected there); false if
+        /// that is no text field.</summary>
+        public bool ClickAndTypeInDeviceControl(string property, string text)
+        {
+            ClickInDeviceControl(property);
+            return GuiDriver.RunOnGui(() =>
+            {
+                var focused = Control.FromHandle((IntPtr)XplatUI.GetMethod("GetFocus", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)) as TextBox;
+                if (focused == null)
+                    return false;
+                focused.SelectedText = text;
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(focused, new object[] { new KeyEventArgs(Keys.Enter) });
+                return true;
+            });
+        }
+
+        private void ClickInDeviceControl(string property)
+        {
+            // once the grid shows the selected group's row
+            Func<VisualHint.SmartPropertyGrid.Property> row = () => GridProperties().FirstOrDefault(c => c.DisplayName == property && c.Value != null
+                && (c.Value.TargetInstance as Lumos.GUI.Facade.DeviceProperties.IDevicePropertyFacade)?.DeviceGroup.ID == Session.SelectedDeviceGroup?.ID);
+            // and is filled no more (the selection's values come after it)
+            VisualHint.SmartPropertyGrid.Property shown = null;
+            for (int i = 0, same = 0; i < 300 && same < 10; i++, System.Threading.Thread.Sleep(100))
+            {
+                var now = GuiDriver.RunOnGui(row);
+                same = now != null && now == shown ? same + 1 : 0;
+                shown = now;
+            }
+            GuiDriver.RunOnGui(() =>
+            {
+                var grid = DeviceControlGrid;
+                System.Drawing.Rectangle r = grid.GetItemRect(grid.FindProperty(row().Id));
+                var point = (IntPtr)(((r.Top + r.Height / 2) << 16) | (r.Right - r.Width / 4));
+                Post(grid.Handle, 0x201, (IntPtr)1, point);
+                Post(grid.Handle, 0x202, IntPtr.Zero, point);
+                return true;
+            });
+            GuiDriver.Current.Idle();
+        }
+
+        /// <summary>Opens the colour drop-down of Device control's row <paramref name="property"/> (a click on its button), then clicks its
+        /// colour picker off its centre; whether the drop-down is still open.</summary>
+        public bool PickInDeviceControlDropDown(string property)
+        {
+            // Mono's drop-down holds the keyboard while it is open
+            PropertyInfo capture = typeof(Application).GetProperty("KeyboardCapture", BindingFlags.NonPublic | BindingFlags.Static);
+            ClickInDeviceControl(property);
+            GuiDriver.RunOnGui(() =>
+            {
+                Control editor = DeviceControlGrid.InPlaceControl;
+                var point = (IntPtr)((editor.Height / 2 << 16) | (editor.Width - editor.Height / 2));
+                Post(editor.Handle, 0x201, (IntPtr)1, point);
+                Post(editor.Handle, 0x202, IntPtr.Zero, point);
+                return true;
+            });
+            ToolStripDropDown dropDown = null;
+            for (int i = 0; i < 300 && (dropDown = GuiDriver.RunOnGui(() => capture.GetValue(null) as ToolStripDropDown)) == null; i++)
+                System.Threading.Thread.Sleep(100);
+            GuiDriver.RunOnGui(() =>
+            {
+                Control picker = ((ToolStripControlHost)dropDown.Items[0]).Control.Controls.OfType<global::LumosControls.Controls.HSBColorPicker2>().First();
+                var point = (IntPtr)((picker.Height * 2 / 5 << 16) | (picker.Width * 3 / 4));
+                Post(picker.Handle, 0x201, (IntPtr)1, point);
+                Post(picker.Handle, 0x202, IntPtr.Zero, point);
+                return true;
+            });
+            GuiDriver.Current.Idle();
+            return GuiDriver.RunOnGui(() => dropDown.Visible);
+        }
+
         /// <summary>Sets the value of the selected group's property through its property facade (what Device control's grid and the panels write to).</summary>
         public bool SetInProgrammer(string property, object value)
         {

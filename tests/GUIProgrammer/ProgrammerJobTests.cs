@@ -93,6 +93,23 @@ namespace Lumos.Tests.GUIProgrammer
         }
     
         [Fact]
+        public void AValueTypedAfterAClickOnItsCellInDeviceControlIsTakenForEachNewSelection()
+        {
+            NewProject();
+            string[] pars = d.Members(d.SetUpGroup(2));
+            Assert.True(d.ShowDeviceControl());
+            // each selection as a click on the stage view makes it
+            d.Select(pars[0]);
+            Assert.True(d.ClickAndTypeInDeviceControl("Dimmer", "60"));
+            d.Select(pars[1]);
+            Assert.True(d.ClickAndTypeInDeviceControl("Dimmer", "80"));
+            Assert.True(d.ShowProgrammer());
+            string rows = string.Join("|", Wait(() => d.ProgrammerRows(), r => r.Any(c => c.EndsWith("Dimmer=80"))));
+            Assert.Contains("Dimmer=60", rows);
+            Assert.Contains("Dimmer=80", rows);
+        }
+
+        [Fact]
         public void ATypedDimmerAndADefaultColourShowInTheProgrammerTableAndSurviveSaveAndLoad()
         {
             NewProject();
@@ -440,6 +457,10 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.NotEqual("", clicked);
             Assert.Equal(clicked, Wait(() => d.KernelValue("Position"), v => v == clicked));
             ProgrammerShows("Heads", "Position");
+            // a position typed in Device control in the form it shows
+            Assert.True(d.ShowDeviceControl());
+            Assert.True(Wait(() => d.TypeInDeviceControl("Position", "100/50"), ok => ok));
+            Assert.Equal("100/50", Wait(() => d.KernelValue("Position"), v => v == "100/50"));
         }
 
         /// <summary>The programmer window in front shows the group's value of the property (the GUI has taken the kernel's change).</summary>
@@ -462,6 +483,10 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.NotEqual(picked, second);
             Assert.Equal(second, Wait(() => d.KernelValue("Color"), v => v == second));
             ProgrammerShows("Pars", "Color");
+            // a pick in Device control's colour drop-down closes it and sets the colour
+            Assert.True(d.ShowDeviceControl());
+            Assert.False(d.PickInDeviceControlDropDown("Color"));
+            Assert.NotEqual(second, Wait(() => d.KernelValue("Color"), v => v != second));
         }
 
         [Fact]
@@ -477,6 +502,10 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.True(d.ShowDeviceControl());
             string[] rows = Wait(() => d.DeviceControlRows(), r => r.Contains("Gobo=Star") && r.Contains("Gobo Rotation=100"));
             Assert.True(rows.Contains("Gobo=Star") && rows.Contains("Gobo Rotation=100"), string.Join("|", rows));
+            // a gobo picked from Device control's list reaches the programmer table as a gobo
+            Assert.True(Wait(() => d.TypeInDeviceControl("Gobo", "Dots"), ok => ok));
+            Assert.True(d.ShowProgrammer());
+            Assert.Contains("Gobo=Dots", Wait(() => d.ProgrammerCellTexts("Spots"), c => c.Contains("Gobo=Dots")));
         }
 
         [Fact]

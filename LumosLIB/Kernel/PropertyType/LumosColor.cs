@@ -1,10 +1,14 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace org.symefen.lumos.Kernel.PropertyType
 {
     /// <summary>An RGB colour with components 0..1.</summary>
     [Serializable]
+    [TypeConverter(typeof(LumosColorTypeConverter))]
     public class LumosColor
     {
         public double Red { get; set; }
@@ -57,6 +61,27 @@ namespace org.symefen.lumos.Kernel.PropertyType
         public override string ToString()
         {
             return string.Format("R{0:0.###} G{1:0.###} B{2:0.###}", Red, Green, Blue);
+        }
+    }
+
+    /// <summary>Reads a colour from its text form "R1 G0.5 B0".</summary>
+    public class LumosColorTypeConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            var text = value as string;
+            if (text == null)
+                return base.ConvertFrom(context, culture, value);
+            Match m = Regex.Match(text.Trim(), @"^R(\S+)\s+G(\S+)\s+B(\S+)$", RegexOptions.IgnoreCase);
+            if (!m.Success)
+                throw new FormatException("No colour (R G B): " + text);
+            Func<int, double> part = i => double.Parse(m.Groups[i].Value, NumberStyles.Float, culture);
+            return new LumosColor { Red = part(1), Green = part(2), Blue = part(3) };
         }
     }
 }
