@@ -287,9 +287,9 @@ namespace Lumos.Kernel.StandIn
             AddCommand("appendPresetWithProgrammer", true, changeParams, (s, p) => Presets().Change(Arg<string>(p, 1), (old, prog) => old.Concat(prog.Where(e => !old.Any(c => c.GroupID == e.GroupID && c.PropertyID == e.PropertyID))), programmerEntries(p)));
             AddCommand("subtractPresetWithProgrammer", true, changeParams, (s, p) => Presets().Change(Arg<string>(p, 1), (old, prog) => old.Where(e => !prog.Any(c => c.GroupID == e.GroupID && c.PropertyID == e.PropertyID)), programmerEntries(p)));
             AddCommand("canAttachPresetToGroup", false, Params("presetID", typeof(string), "groupID", typeof(string), "type", typeof(EPresetType)),
-                (s, p) => new HashSet<string>(Presets().Applied(Arg<string>(p, 0), KernelProgrammer.Group(server, Arg<string>(p, 1)), Arg<EPresetType>(p, 2)).Select(e => e.PropertyID)));
+                (s, p) => PresetProperties(Arg<string>(p, 0), Arg<string>(p, 1), Arg<EPresetType>(p, 2)));
             AddCommand("canAttachPresetToProperty", false, Params("presetID", typeof(string), "groupID", typeof(string), "propertyID", typeof(string), "type", typeof(EPresetType)),
-                (s, p) => Presets().Applied(Arg<string>(p, 0), KernelProgrammer.Group(server, Arg<string>(p, 1)), Arg<EPresetType>(p, 3)).Any(e => e.PropertyID == Arg<string>(p, 2)));
+                (s, p) => PresetProperties(Arg<string>(p, 0), Arg<string>(p, 1), Arg<EPresetType>(p, 3)).Contains(Arg<string>(p, 2)));
             AddCommand("invokePreset", true, Params("sessionName", typeof(string), "presetID", typeof(string), "groupID", typeof(string), "type", typeof(EPresetType)), (s, p) =>
             {
                 string groupID = Arg<string>(p, 2);
@@ -298,8 +298,9 @@ namespace Lumos.Kernel.StandIn
             });
             AddCommand("invokePresetEntry", true, Params("sessionName", typeof(string), "presetID", typeof(string), "groupID", typeof(string), "propertyID", typeof(string), "type", typeof(EPresetType)), (s, p) =>
             {
-                KernelProgrammer.Get(server, Arg<string>(p, 0)).Put(Presets().Applied(Arg<string>(p, 1), KernelProgrammer.Group(server, Arg<string>(p, 2)), Arg<EPresetType>(p, 4))
-                    .Where(e => e.PropertyID == Arg<string>(p, 3)));
+                IGUIDeviceGroup group = KernelProgrammer.Group(server, Arg<string>(p, 2));
+                string name = group.GUIProperties.Where(c => c.ID == Arg<string>(p, 3)).Select(c => c.Name).FirstOrDefault();
+                KernelProgrammer.Get(server, Arg<string>(p, 0)).Put(Presets().Applied(Arg<string>(p, 1), group, Arg<EPresetType>(p, 4)).Where(e => e.PropertyName == name));
                 return null;
             });
             // the programmer holds the preset's values alone (blind: they are not output)
@@ -320,6 +321,14 @@ namespace Lumos.Kernel.StandIn
             });
             AddCommand("deletePreset", true, Params("presetID", typeof(string)), (s, p) => { Presets().Remove(Arg<string>(p, 0)); return null; });
             ProjectFile.AddSection("Presets", project => project.Part(() => new KernelPresets(server)).ToXml(), (project, e) => project.Part(() => new KernelPresets(server)).Read(e));
+        }
+
+        /// <summary>The IDs of the group's properties that the preset's values applied to it are for (by name: a value on its own group has that group's property).</summary>
+        private HashSet<string> PresetProperties(string presetID, string groupID, EPresetType type)
+        {
+            IGUIDeviceGroup group = KernelProgrammer.Group(server, groupID);
+            List<string> names = Presets().Applied(presetID, group, type).Select(e => e.PropertyName).ToList();
+            return new HashSet<string>(group.GUIProperties.Where(c => names.Contains(c.Name)).Select(c => c.ID));
         }
     }
 
@@ -387,7 +396,7 @@ namespace Lumos.Kernel.StandIn
 
         /// <summary>
         /// The preset's values as they go into the programmer: Global (or no group) for their own groups; Device for the
-        /// given group, from the values stored for groups that share devices with it; Property (and the others) for the
+        /// devices of the given group, each the values stored for it; Property (and the others) for the
         /// given group, from all values of properties the group has.
         /// </summary>
         public List<ProgrammerEntry> Applied(string presetID, IGUIDeviceGroup group, EPresetType type)
@@ -398,10 +407,15 @@ namespace Lumos.Kernel.StandIn
             {
                 var devices = new HashSet<string>(group.GUIDevices.Select(d => d.ID));
                 Dictionary<string, string> properties = group.GUIProperties.ToDictionary(c => c.Name, c => c.ID);
-                entries = entries.Where(e => properties.ContainsKey(e.PropertyName) && (type != EPresetType.Device
-                    || (KernelProgrammer.FindGroup(server, e.GroupID)?.GUIDevices ?? new ReadOnlyCollection<IGUIDevice>(new IGUIDevice[0])).Any(d => devices.Contains(d.ID))))
-                    .Select(e => { ProgrammerEntry c = e.Copy(); c.GroupID = group.ID; c.PropertyID = properties[e.PropertyName]; c.RemovedDevices.Clear(); return c; })
-                    .GroupBy(e => e.PropertyID).Select(g => g.First());
+                Func<ProgrammerEntry, IEnumerable<string>> stored = e => KernelProgrammer.Devices(server, e).Select(d => d.ID);
+                // Device: each device of the group takes the value stored for it (in the value's own group, less the devices not in the group)
+                if (type == EPresetType.Device)
+                    entries = entries.Where(e => stored(e).Any(devices.Contains))
+                        .Select(e => { ProgrammerEntry c = e.Copy(); c.RemovedDevices.AddRange(stored(e).Where(d => !devices.Contains(d))); return c; });
+                else
+                    entries = entries.Where(e => properties.ContainsKey(e.PropertyName))
+                        .Select(e => { ProgrammerEntry c = e.Copy(); c.GroupID = group.ID; c.PropertyID = properties[e.PropertyName]; c.RemovedDevices.Clear(); return c; })
+                        .GroupBy(e => e.PropertyID).Select(g => g.First());
             }
             return entries.Select(e => { ProgrammerEntry c = e.Copy(); c.FromPreset = preset.Name; return c; }).ToList();
         }

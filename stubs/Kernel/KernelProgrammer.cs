@@ -4,8 +4,9 @@
 // undoClearProgrammer, deleteProgrammerValue, setProgrammerOutputMode, setProgrammerFilterPredicate,
 // writeProgrammerSnapshot, loadProgrammerSnapshot, clearProgrammerSnapshots and the messages
 // Programmer/<session>/SceneChanged and SnapshotsChanged. It keeps what the GUI sets and shows it back (a single colour,
-// position, blades or number as the fanned value of its type, as the GUI reads them), a property without a value answers
-// its current value; it computes no output. The snapshots are kept in the project file.
+// position, blades or number as the fanned value of its type, as the GUI reads them), one value per device and property
+// (a new one replaces the device's older one, and a group reads the value that holds its devices); a property without a
+// value answers its current value; it computes no output. The snapshots are kept in the project file.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -274,6 +275,12 @@ namespace Lumos.Kernel.StandIn
                 if (entry == null)
                     entries.Add(entry = new ProgrammerEntry { ID = "E" + nextID++, GroupID = groupID, PropertyID = propertyID, PropertyName = property.Name });
                 change(entry);
+                // a value is set for all the group's devices: it replaces their older ones
+                if (type == SceneEntryChangedMessage.EChangeType.VALUE)
+                {
+                    entry.RemovedDevices.Clear();
+                    TakeOver(entry);
+                }
             }
             Changed(type, propertyID);
         }
@@ -292,7 +299,11 @@ namespace Lumos.Kernel.StandIn
             if (group == null)
                 return null;
             IGUIDeviceProperty property = Property(group, propertyID);
+            // a group without a value of its own has the value of the entry that holds all its devices (a device has one value)
             ProgrammerEntry entry = Find(groupID, propertyID);
+            lock (entries)
+                entry = entry ?? entries.LastOrDefault(c => c.PropertyName == property.Name
+                    && group.GUIDevices.Where(d => d.GUIProperties.Any(p => p.Name == property.Name)).All(d => Devices(c).Any(x => x.ID == d.ID)));
             // a property with an effect attached has a programmer value that lists it (without a relative value of its own if none was set)
             ReadOnlyCollection<AttachedAttachable> attached = KernelEffects.AttachedTo(server, SessionName, groupID, propertyID);
             if (entry == null && relative && attached.Count == 0)
@@ -353,17 +364,17 @@ namespace Lumos.Kernel.StandIn
             return Fanned(Property(Group(server, groupID), propertyID), value);
         }
 
-        /// <summary>Puts the entries into the programmer, in place of those of the same group and property.</summary>
+        /// <summary>Puts the entries into the programmer, in place of the values their devices had.</summary>
         public void Put(IEnumerable<ProgrammerEntry> put)
         {
             lock (entries)
                 foreach (ProgrammerEntry e in put)
                 {
-                    entries.RemoveAll(c => c.GroupID == e.GroupID && c.PropertyID == e.PropertyID);
                     ProgrammerEntry copy = e.Copy();
                     KernelDeviceState.Of(server).Keep(e.GroupID);
                     copy.ID = "E" + nextID++;
                     entries.Add(copy);
+                    TakeOver(copy);
                 }
             Changed(SceneEntryChangedMessage.EChangeType.DETAILS, null);
         }
@@ -375,10 +386,29 @@ namespace Lumos.Kernel.StandIn
                 return entries.Where(e => filter == null || Devices(e).Any(d => filter.Matches(d.ID, e.PropertyID))).Select(e => e.Copy()).ToList();
         }
 
+        /// <summary>The devices the entry holds a value for: those of its group that have its property, less those whose value was deleted.</summary>
         private IEnumerable<IGUIDevice> Devices(ProgrammerEntry e)
         {
+            return Devices(server, e);
+        }
+
+        internal static IEnumerable<IGUIDevice> Devices(KernelServer server, ProgrammerEntry e)
+        {
             IGUIDeviceGroup group = FindGroup(server, e.GroupID);
-            return group == null ? new IGUIDevice[0] : group.GUIDevices.Where(d => !e.RemovedDevices.Contains(d.ID));
+            return group == null ? new IGUIDevice[0] : group.GUIDevices.Where(d => !e.RemovedDevices.Contains(d.ID) && d.GUIProperties.Any(c => c.Name == e.PropertyName));
+        }
+
+        /// <summary>Each device keeps its newest value: the entry's devices leave the other entries of its property (one left without devices goes).</summary>
+        private void TakeOver(ProgrammerEntry entry)
+        {
+            List<string> devices = Devices(entry).Select(d => d.ID).ToList();
+            foreach (ProgrammerEntry e in entries.Where(c => c != entry && c.PropertyName == entry.PropertyName).ToList())
+            {
+                List<string> lost = Devices(e).Select(d => d.ID).Where(devices.Contains).ToList();
+                e.RemovedDevices.AddRange(lost);
+                if (lost.Count > 0 && !Devices(e).Any())
+                    entries.Remove(e);
+            }
         }
 
         #endregion
@@ -513,7 +543,7 @@ namespace Lumos.Kernel.StandIn
                 {
                     ID = group.ID, Name = group.Name, GroupID = group.ID, GroupName = group.Name, PropertyName = propertyName, EntryID = e.ID,
                     Value = value, FromPreset = e.FromPreset, PropertyType = property.PropertyType, Temporary = group.Temporary,
-                    DeviceStates = group.GUIDevices.Where(d => !e.RemovedDevices.Contains(d.ID)).Select(d => new DeviceState
+                    DeviceStates = Devices(e).Select(d => new DeviceState
                     {
                         ID = d.ID, Name = d.Name, GroupID = group.ID, GroupName = group.Name, PropertyName = propertyName, EntryID = e.ID,
                         Value = value, FromPreset = e.FromPreset, PropertyType = property.PropertyType

@@ -388,8 +388,8 @@ namespace Lumos.Tests.GUIProgrammer
         /// <summary>The shortcuts the Edit menu shows beside Copy Preset and Paste Preset.</summary>
         public string[] CopyPasteShortcuts() => GuiDriver.RunOnGui(() => new[] { PresetsMenu("tsbCopyPreset").ShortcutKeyDisplayString, PresetsMenu("tsbPastePreset").ShortcutKeyDisplayString });
 
-        /// <summary>The properties in the Apply button's Property menu (one property of the selected preset on the selected group).</summary>
-        public string[] ApplyPropertyItems() => GuiDriver.RunOnGui(() => PresetsMenu("tsmiProperty").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
+        /// <summary>The properties in the Apply button's Property menu (one property of the selected preset on the selected group), or in its Property on devices menu.</summary>
+        public string[] ApplyPropertyItems(bool onDevices = false) => GuiDriver.RunOnGui(() => PresetsMenu(onDevices ? "tsmiPropertyOnDevices" : "tsmiProperty").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
 
         public void ApplyProperty(string name) => GuiDriver.Current.Main.BeginInvoke(new Action(() => PresetsMenu("tsmiProperty").DropDownItems.Cast<ToolStripItem>().First(i => i.Text == name).PerformClick()));
 

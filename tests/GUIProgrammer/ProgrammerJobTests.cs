@@ -72,7 +72,7 @@ namespace Lumos.Tests.GUIProgrammer
         public void AValueSetInDeviceControlShowsInTheProgrammerTableAndIsClearedAndBack()
         {
             NewProject();
-            d.SetUpGroup(2);
+            string[] devices = d.Members(d.SetUpGroup(2));
             Assert.True(d.ShowDeviceControl());
             Assert.True(d.ShowProgrammer());
             Assert.Contains("Dimmer=", string.Join("|", Wait(() => d.DeviceControlRows(), r => r.Any(c => c.StartsWith("Dimmer=")))));
@@ -90,6 +90,18 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.Contains("Dimmer=0", Wait(() => d.DeviceControlRows(), r => r.Contains("Dimmer=0")));
             d.ProgrammerAction("ActUndoClearProgrammer");
             Assert.Equal(3, Wait(() => d.ProgrammerRows(), r => r.Length == 3).Length);
+
+            // each device selected alone (a new selection group per click, as on a stage view) takes a value of its own
+            d.Select(devices[0]);
+            Assert.True(d.SetInProgrammer("Dimmer", 60.0));
+            d.Select(devices[1]);
+            Assert.True(d.SetInProgrammer("Dimmer", 20.0));
+            Assert.Contains("Dimmer=20", Wait(() => d.DeviceControlRows(), r => r.Contains("Dimmer=20")));
+            // selected again, the first shows its value; a value set again replaces it (one value per device)
+            d.Select(devices[0]);
+            Assert.Contains("Dimmer=60", Wait(() => d.DeviceControlRows(), r => r.Contains("Dimmer=60")));
+            Assert.True(d.SetInProgrammer("Dimmer", 30.0));
+            Assert.Equal(new[] { "RGB Par: Dimmer=20", "RGB Par: Dimmer=30" }, Wait(() => d.ProgrammerRows().OrderBy(r => r).ToArray(), r => r.Length == 2 && r[1].EndsWith("=30")));
         }
     
         [Fact]
@@ -311,6 +323,26 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.Empty(Wait(() => d.ApplyPropertyItems(), i => i.Length == 0));
             d.PresetsHandlerAsync("tssbApply_ButtonClick");
             Assert.Contains("Color=", Wait(() => d.ProgrammerRows(), r => r[0].Contains("Color="))[0]);
+
+            // only on the selected devices, a preset of a colour per par: each selected par takes its own, a dimmer (without colour) none
+            string dimmer = d.Members(d.SetUpDevices("Dimmer", "Dimmers", 1))[0];
+            string[] pars = d.Members(d.SetUpGroup(2));
+            d.OnlyOnSelectedDevices(true);
+            d.Select(pars[0]);
+            Assert.True(d.SetInProgrammer("Color", new org.symefen.lumos.Kernel.PropertyType.LumosColor { Red = 1 }));
+            d.Select(pars[1]);
+            Assert.True(d.SetInProgrammer("Color", new org.symefen.lumos.Kernel.PropertyType.LumosColor { Blue = 1 }));
+            d.PresetsHandlerAsync("tsbAddPreset_Click");
+            Assert.True(Gui.Answer("Apply"));
+            Wait(() => d.PresetRows(), r => r.Length == 2);
+            d.ProgrammerAction("ActClearProgrammer");
+            Wait(() => d.ProgrammerRows(), r => r.Length == 0);
+            d.Select(pars[0], pars[1], dimmer);
+            Assert.True(d.SelectPreset(1));
+            Assert.Equal(new[] { "Color" }, Wait(() => d.ApplyPropertyItems(true), i => i.Length == 1));
+            d.PresetsHandlerAsync("tssbApply_ButtonClick");
+            Assert.Equal(new[] { "RGB Par: Color=(Preset 2) R0 G0 B1", "RGB Par: Color=(Preset 2) R1 G0 B0" },
+                Wait(() => d.ProgrammerRows().OrderBy(r => r).ToArray(), r => r.Length == 2));
         }
 
         [Fact]
