@@ -3,9 +3,10 @@
 // their graph is computed from these parameters (one second, from the middle level). It keeps the saved effect
 // presets of the project (group "Saved") and the effects the programmers of the sessions attached to the properties
 // of device groups: lookups "/AttachableManager/SavedGroupType", "/AttachableManager/AvailableAttachables[/<group>]";
-// commands canAttachToGroup, setProgrammerAttachable, saveAttachablePreset, setAttachablePresetName,
-// deleteAttachablePreset, getAttachablePreset, replaceAttachablePreset, getAttachablePrototype, getEffectCardinality,
-// getEffectGraph, getEffectGraphFromProgrammer, getEffectVectorsFromProgrammer. The programmer values list the effects
+// commands canAttachToGroup, canAttachToProperty, setProgrammerAttachable, deleteProgrammerAttachable,
+// saveAttachablePreset, setAttachablePresetName, deleteAttachablePreset, getAttachablePreset, replaceAttachablePreset,
+// getAttachablePrototype, getEffectCardinality, getEffectGraph, getEffectGraphFromProgrammer,
+// getEffectVectorsFromProgrammer. The programmer values list the effects
 // attached to them; the sessions read and set their parameters. Nothing is output.
 using System;
 using System.Collections.Generic;
@@ -45,6 +46,8 @@ namespace Lumos.Kernel.StandIn
             server.ProjectManager.CurrentChanged += () => server.Publish(new GenericStringMessage(KernelEffects.PRODUCER, KernelEffects.GROUP_CHANGED, null, KernelEffects.SAVED));
             AddCommand("canAttachToGroup", false, Params("attachable", typeof(AttachableMetadata), "groupID", typeof(string)),
                 (s, p) => new HashSet<string>(NumericProperties(Arg<string>(p, 1)).Select(c => c.ID)));
+            AddCommand("canAttachToProperty", false, Params("attachable", typeof(AttachableMetadata), "groupID", typeof(string), "propertyID", typeof(string)),
+                (s, p) => NumericProperties(Arg<string>(p, 1)).Any(c => c.ID == Arg<string>(p, 2)));
             AddCommand("setProgrammerAttachable", false, Params("sessionName", typeof(string), "groupID", typeof(string), "propertyID", typeof(string), "attachable", typeof(AttachableMetadata)),
                 (s, p) =>
                 {
@@ -52,6 +55,8 @@ namespace Lumos.Kernel.StandIn
                         throw new NotAllowedException("The effect can't be attached to the property " + Arg<string>(p, 2));
                     return effects().Attach(Arg<string>(p, 0), Arg<string>(p, 1), Arg<string>(p, 2), meta(p, 3));
                 });
+            AddCommand("deleteProgrammerAttachable", false, Params("sessionName", typeof(string), "attachableID", typeof(string)),
+                (s, p) => effects().Detach(Arg<string>(p, 0), Arg<string>(p, 1)));
             AddCommand("saveAttachablePreset", false, Params("parameters", typeof(AttachableParameterBag)), (s, p) => effects().Save(Arg<AttachableParameterBag>(p, 0)));
             AddCommand("setAttachablePresetName", true, Params("savedID", typeof(string), "name", typeof(string)), (s, p) => { effects().Rename(Arg<string>(p, 0), Arg<string>(p, 1)); return null; });
             AddCommand("deleteAttachablePreset", true, Params("savedID", typeof(string)), (s, p) => { effects().Delete(Arg<string>(p, 0)); return null; });
@@ -197,8 +202,8 @@ namespace Lumos.Kernel.StandIn
             Changed(SAVED_PARAMETER_CHANGED, "SavedParameter");
         }
 
-        /// <summary>Attaches the effect (with the preset's or the default parameters) to the property in the session's programmer, in place of one attached before; its ID.</summary>
-        internal string Attach(string sessionName, string groupID, string propertyID, AttachableMetadata m)
+        /// <summary>Attaches the effect (with the preset's or the default parameters) to the property in the session's programmer, in place of one attached before; the attached effect.</summary>
+        internal KernelEffect Attach(string sessionName, string groupID, string propertyID, AttachableMetadata m)
         {
             AttachableMetadata prototype = Prototype(m);
             var effect = new KernelEffect(new AttachableMetadata { DisplayName = prototype.DisplayName, GroupName = prototype.GroupName, Type = EFFECT, Cardinality = prototype.Cardinality, Tag = prototype.Tag, SavedID = Guid.NewGuid().ToString() },
@@ -209,9 +214,32 @@ namespace Lumos.Kernel.StandIn
                 attached.RemoveAll(c => c.Key.SequenceEqual(key));
                 attached.Add(new KeyValuePair<string[], KernelEffect>(key, effect));
             }
+            Changed(key);
+            return effect;
+        }
+
+        /// <summary>Takes the effect out of the session's programmer; false if it holds no effect with this ID.</summary>
+        internal bool Detach(string sessionName, string effectID)
+        {
+            KeyValuePair<string[], KernelEffect> entry;
+            lock (attached)
+            {
+                entry = attached.FirstOrDefault(c => c.Key[0] == sessionName && c.Value.ID == effectID);
+                if (entry.Key == null)
+                    return false;
+                attached.Remove(entry);
+            }
+            Changed(entry.Key);
+            return true;
+        }
+
+        /// <summary>Tells the GUI that the effects of the property (session, group, property) changed; its property facade, which keeps the programmer value it read, reads it again.</summary>
+        private void Changed(string[] key)
+        {
             project.Dirty = true;
-            server.Publish(new SceneEntryChangedMessage("Programmer/" + sessionName, "SceneChanged") { Type = SceneEntryChangedMessage.EChangeType.DETAILS, PropertyID = propertyID });
-            return effect.ID;
+            string fqn = KernelProgrammer.Group(server, key[1]).GUIProperties.First(c => c.ID == key[2]).FQN;
+            server.Publish(new PropertyChangedMessage("CacheManager", fqn) { FQN = fqn, Name = "ProgrammerPropValue" });
+            server.Publish(new SceneEntryChangedMessage("Programmer/" + key[0], "SceneChanged") { Type = SceneEntryChangedMessage.EChangeType.DETAILS, PropertyID = key[2] });
         }
 
         /// <summary>The effect attached to the property in the session's programmer (with this ID, if given), or null.</summary>
@@ -237,8 +265,8 @@ namespace Lumos.Kernel.StandIn
             return list.AsReadOnly();
         }
 
-        /// <summary>The effect attached in the session's programmer that the parameter belongs to.</summary>
-        internal static KernelEffect OwnerOf(KernelServer server, string sessionName, AttachableParameter parameter)
+        /// <summary>The effect attached in the session's programmer that the parameter belongs to (null if none and not <paramref name="required"/>).</summary>
+        internal static KernelEffect OwnerOf(KernelServer server, string sessionName, AttachableParameter parameter, bool required = true)
         {
             KernelProject project = server.ProjectManager.CurrentProject;
             KernelEffects effects = project == null ? null : project.Part(() => new KernelEffects(server, project));
@@ -246,7 +274,7 @@ namespace Lumos.Kernel.StandIn
             if (effects != null && parameter != null)
                 lock (effects.attached)
                     effect = effects.attached.Where(c => c.Key[0] == sessionName && c.Value.ID == parameter.AttachableID).Select(c => c.Value).FirstOrDefault();
-            if (effect == null)
+            if (effect == null && required)
                 throw new NotExistingException(parameter == null ? null : parameter.AttachableID, "There is no effect " + (parameter == null ? null : parameter.AttachableID) + " in the programmer");
             return effect;
         }

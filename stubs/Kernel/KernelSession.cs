@@ -142,7 +142,12 @@ namespace Lumos.Kernel.StandIn
         public NumericFannedValue getProgrammerDelay(string deviceGroupID, string propertyID) { return Programmer.Get(deviceGroupID, propertyID, e => e.Delay); }
         public void setProgrammerDelay(string deviceGroupID, string propertyID, NumericFannedValue delay) { Programmer.Set(deviceGroupID, propertyID, SceneEntryChangedMessage.EChangeType.DELAY, e => e.Delay = delay); }
 
-        public object getAttachableParameter(AttachableParameter parameter) { return KernelEffects.OwnerOf(server, Name, parameter).getParameter(parameter); }
+        public object getAttachableParameter(AttachableParameter parameter)
+        {
+            // the rows of an effect taken out of the programmer read nothing until their grid drops them
+            KernelEffect effect = KernelEffects.OwnerOf(server, Name, parameter, false);
+            return effect == null ? null : effect.getParameter(parameter);
+        }
 
         public bool setAttachableParameter(AttachableParameter parameter, object value) { return KernelEffects.SetParameter(server, Name, parameter, value); }
 

@@ -193,36 +193,62 @@ namespace Lumos.Tests.GUIEffects
         #region Device control's Effects tab
         private static Lumos.GUI.Windows.PropertyGridView DeviceControl => Window<Lumos.GUI.Windows.PropertyGridView>();
 
-        private static IEnumerable<VisualHint.SmartPropertyGrid.Property> EffectGridProperties()
+        private static IEnumerable<VisualHint.SmartPropertyGrid.Property> EffectGridProperties(string grid = "effectPropertyGrid")
         {
-            object grid = Field(DeviceControl, "effectPropertyGrid");
             return ((IEnumerable<VisualHint.SmartPropertyGrid.Property>)typeof(VisualHint.SmartPropertyGrid.PropertyGrid)
-                .GetMethod("AllProperties", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, null)).ToList();
+                .GetMethod("AllProperties", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Field(DeviceControl, grid), null)).ToList();
         }
 
         /// <summary>Opens Device control from the Windows menu and its Effects tab; waits for the grid to show the row <paramref name="row"/> (name=value).</summary>
-        public bool ShowEffectsTab(string row)
+        public bool ShowEffectsTab(string row, string tab = "tpEffects", string grid = "effectPropertyGrid")
         {
             string id = OnGui(() => DeviceControl.WindowID);
             GuiDriver.Current.Click("ActShowWindow/" + id);
             OnGui(() =>
             {
                 var tabs = (TabControl)Field(DeviceControl, "tabControl1");
-                tabs.SelectedTab = (TabPage)Field(DeviceControl, "tpEffects");
+                tabs.SelectedTab = (TabPage)Field(DeviceControl, tab);
                 return true;
             });
-            return Wait(() => Rows().Contains(row));
+            return Wait(() => Rows(grid).Contains(row));
         }
 
         /// <summary>The rows of the Effects tab's grid as "name=value" (value left out where the row has none).</summary>
         public string[] EffectTabRows()
         {
-            return OnGui(Rows);
+            return OnGui(() => Rows());
         }
 
-        private static string[] Rows()
+        private static string[] Rows(string grid = "effectPropertyGrid")
         {
-            return EffectGridProperties().Select(c => c.DisplayName + (c.Value != null ? "=" + Convert.ToString(c.Value.GetValue(), System.Globalization.CultureInfo.InvariantCulture) : "")).ToArray();
+            return EffectGridProperties(grid).Select(c => c.DisplayName + (c.Value != null ? "=" + Convert.ToString(c.Value.GetValue(), System.Globalization.CultureInfo.InvariantCulture) : "")).ToArray();
+        }
+
+        /// <summary>Drags the effect from the Effects and Filters window over the property's row of Device control's Properties tab and drops it there if the row takes it.</summary>
+        public void DropOnDeviceControl(string effect, string property)
+        {
+            OnGui(() =>
+            {
+                var grid = (VisualHint.SmartPropertyGrid.PropertyGrid)Field(DeviceControl, "detailPropertyGrid");
+                System.Drawing.Rectangle r = grid.GetItemRect(grid.FindProperty(EffectGridProperties("detailPropertyGrid").First(c => c.DisplayName == property).Id));
+                System.Drawing.Point at = grid.PointToScreen(new System.Drawing.Point(r.X + r.Width / 2, r.Y + r.Height / 2));
+                var e = new DragEventArgs(new DataObject(typeof(AttachableMetadata).ToString(), Select("Effect", effect).Tag), 0, at.X, at.Y, DragDropEffects.Copy | DragDropEffects.Link, DragDropEffects.None);
+                Call(grid, "OnDragOver", e);
+                return e.Effect == DragDropEffects.Link && Call(grid, "OnDragDrop", e) == null;
+            });
+        }
+
+        /// <summary>Selects the row in the Effects tab and presses Delete; the rows of the Effects and the Properties tab after.</summary>
+        public string[] DeleteInEffectsTab(string row)
+        {
+            OnGui(() =>
+            {
+                var grid = (VisualHint.SmartPropertyGrid.PropertyGrid)Field(DeviceControl, "effectPropertyGrid");
+                grid.SelectProperty(grid.FindProperty(EffectGridProperties().First(c => c.DisplayName == row).Id));
+                return Call(grid, "OnKeyUp", new KeyEventArgs(Keys.Delete));
+            });
+            Wait(() => !Rows().Concat(Rows("detailPropertyGrid")).Contains(row + "="));
+            return OnGui(() => Rows().Concat(Rows("detailPropertyGrid")).ToArray());
         }
 
         /// <summary>Enters the value into the parameter's row of the Effects tab (the grid's edit path).</summary>

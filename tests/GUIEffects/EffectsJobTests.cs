@@ -43,10 +43,23 @@ namespace Lumos.Tests.GUIEffects
         }
 
         [Fact]
+        public void EffectDroppedOnAPropertyInDeviceControlIsAttachedToIt()
+        {
+            NewProject();
+            string dimmer = fx.SelectDimmer();
+            fx.ShowAttachables();
+            Assert.True(fx.ShowEffectsTab("Dimmer=0", "tpProperties", "detailPropertyGrid"));
+            fx.DropOnDeviceControl("Sine", "Dimmer");
+            Assert.Equal(new[] { dimmer }, fx.EffectVectors("Dimmer"));
+        }
+
+        [Fact]
         public void EffectOfAProgrammerValueIsListedInDeviceControlsEffectsTabAndItsParameterEdited()
         {
             NewProject();
             fx.SelectDimmer();
+            // Device control shows the dimmer before the effect comes
+            Assert.True(fx.ShowEffectsTab("Dimmer=0", "tpProperties", "detailPropertyGrid"));
             fx.ShowAttachables();
             fx.ApplyToProperty("Effect", "Sine", "Dimmer");
             Assert.True(fx.ShowEffectsTab("Amplitude=1"), string.Join("|", fx.EffectTabRows()));
@@ -54,6 +67,9 @@ namespace Lumos.Tests.GUIEffects
             Assert.Contains("Speed=1", fx.EffectTabRows());
             Assert.True(fx.SetInEffectsTab("Amplitude", 0.5));
             Assert.Equal(new[] { 0.25, 0.75 }, fx.ProgrammerCurve("Dimmer"), new Rounded());
+            // Delete on the effect's row takes it out of the programmer
+            Assert.DoesNotContain("Sine=", fx.DeleteInEffectsTab("Sine"));
+            Assert.Null(fx.EffectVectors("Dimmer"));
         }
 
         [Fact]
