@@ -22,6 +22,8 @@ namespace VisualHint.SmartPropertyGrid
 	public class PropInPlaceTextbox : TextBox, IInPlaceControl
 	{
 		private PropertyGrid grid;
+		// the text the box was given or last committed: leaving the box commits a text typed since, not one the value changed away from
+		private string shown;
 
 		public PropInPlaceTextbox()
 		{
@@ -39,7 +41,7 @@ namespace VisualHint.SmartPropertyGrid
 		{
 			this.grid = grid;
 			EditedValue = value;
-			Text = value.DisplayString;
+			Show(value.DisplayString);
 			ReadOnly = value.ReadOnly;
 		}
 
@@ -47,8 +49,15 @@ namespace VisualHint.SmartPropertyGrid
 		public bool CommitChanges(bool force)
 		{
 			if (EditedValue == null || EditedValue.ReadOnly) return false;
-			if (!force && Text == EditedValue.DisplayString) return true;
-			return grid.CommitText(EditedValue, Text);
+			if (!force && Text == shown) return true;
+			if (!grid.CommitText(EditedValue, Text)) return false;
+			shown = Text;
+			return true;
+		}
+
+		internal void Show(string text)
+		{
+			Text = shown = text;
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e)
@@ -61,7 +70,7 @@ namespace VisualHint.SmartPropertyGrid
 			else if (e.KeyCode == Keys.Escape && EditedValue != null)
 			{
 				grid.CancelEdit(EditedValue);
-				Text = EditedValue.DisplayString;
+				Show(EditedValue.DisplayString);
 				SelectAll();
 				e.Handled = e.SuppressKeyPress = true;
 			}
@@ -178,7 +187,7 @@ namespace VisualHint.SmartPropertyGrid
 		public override string Text
 		{
 			get { return textBox.Text; }
-			set { textBox.Text = value; }
+			set { textBox.Show(value); }
 		}
 
 		void IInPlaceControl.Bind(PropertyGrid grid, PropertyValue value)

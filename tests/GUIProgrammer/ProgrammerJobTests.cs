@@ -122,6 +122,29 @@ namespace Lumos.Tests.GUIProgrammer
         }
 
         [Fact]
+        public void APresetAppliedAfterAValueTypedInDeviceControlKeepsItsValue()
+        {
+            NewProject();
+            d.SetUpGroup(1);
+            Assert.True(d.ShowPresets());
+            Assert.True(d.SetInProgrammer("Dimmer", 70.0));
+            d.PresetsHandlerAsync("tsbAddPreset_Click");
+            Assert.True(Gui.Answer("Apply"));
+            Wait(() => d.PresetRows(), r => r.Length == 1);
+            Assert.True(d.ShowDeviceControl());
+            Assert.True(d.ClickAndTypeInDeviceControl("Dimmer", "20"));
+            // applied from the Presets window, a tab beside Device control
+            Assert.True(d.ShowPresets());
+            Assert.True(d.DoubleClickPreset(0));
+            Assert.Contains("Dimmer=70", Wait(() => d.DeviceControlRows(), r => r.Contains("Dimmer=70")));
+            // Device control shown again leaves its field without putting back the text typed before
+            Assert.True(d.ShowDeviceControl());
+            Assert.True(d.ShowProgrammer());
+            Gui.Idle();
+            Assert.Equal("Pars: Dimmer=(Preset 1) 70", Wait(() => d.ProgrammerRows(), r => r.Length == 2 && r[0].Contains("Preset 1"))[0]);
+        }
+
+        [Fact]
         public void ATypedDimmerAndADefaultColourShowInTheProgrammerTableAndSurviveSaveAndLoad()
         {
             NewProject();
