@@ -610,14 +610,20 @@ namespace org.symefen.lumos.Kernel.DMX
             }
             var cdata = new byte[size];
             System.Runtime.InteropServices.Marshal.Copy(dmx_data, cdata, 0, size);
+            int node_index;
+            lock (_nodes)
+                node_index = _nodes.IndexOf(n);
+            if (node_index < 0)
+                return 0;
+            int universe = node_index * ARTNET_PORT_COUNT + port;
             // Only changed channels raise OnDMXInChanged. Since buffers start at zero, a first
             // frame of zeros raises no events.
             for (int i = 0; i < cdata.Length; i++)
             {
-                if (_mBufferRx[port][i] != cdata[i])
+                if (_mBufferRx[universe][i] != cdata[i])
                 {
-                    _mBufferRx[port][i] = cdata[i];
-                    OnDMXInChanged(port, i, cdata[i]);
+                    _mBufferRx[universe][i] = cdata[i];
+                    OnDMXInChanged(universe, i, cdata[i]);
                 }
             }
             // The handler always returns 0, including when no data could be read.
