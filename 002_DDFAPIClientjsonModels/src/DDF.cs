@@ -216,9 +216,9 @@ namespace DDFAPIClient.jsonModels
         /// </summary>
         public IEnumerable<Comment> GetComments() => GetCommentsMixed(false).GetAwaiter().GetResult();
         /// <summary>
-        /// Also passes false, so this blocks inside the call as well and returns a finished task.
+        /// Passes true, so the request is awaited instead of blocking the caller.
         /// </summary>
-        public Task<IEnumerable<Comment>> GetCommentsAsync() => GetCommentsMixed(false);
+        public Task<IEnumerable<Comment>> GetCommentsAsync() => GetCommentsMixed(true);
 
         private async Task<IEnumerable<Comment>> GetCommentsMixed(bool asyn)
         {
