@@ -66,8 +66,8 @@ namespace DDFAPIClient.jsonModels
         private string full_url => _sourceUrl + typeof(Icon).GetAttribute<ResourceAttribute>().Resource + "/" + Id.ToString();
 
         /// <summary>
-        /// Reads the whole stream as base64 into data. The stream is not closed here, so the path
-        /// overload leaves its file handle open.
+        /// Reads the whole stream as base64 into data. The stream is not closed here; the caller
+        /// owns it.
         /// </summary>
         public Icon(FileStream iconStream, string[] tags)
         {
@@ -82,9 +82,17 @@ namespace DDFAPIClient.jsonModels
         /// <summary>
         /// FileMode.Open throws if the file does not exist.
         /// </summary>
-        public Icon(string iconpath, string[] tags) : this(new FileStream(iconpath, FileMode.Open), tags)
+        public Icon(string iconpath, string[] tags)
         {
-
+            Tags = new List<Tag>();
+            using (var iconStream = new FileStream(iconpath, FileMode.Open))
+            {
+                _data = Convert.ToBase64String(iconStream.ReadAsBytes());
+            }
+            foreach (var tag in tags)
+            {
+                Tags.Add(new Tag(tag));
+            }
         }
 
         public Icon()
