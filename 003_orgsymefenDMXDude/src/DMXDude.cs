@@ -81,7 +81,7 @@ namespace org.symefen.DMXDude
 
         public void SetKeyBitmap(int keyId, KeyBitmap bitmapData)
         {
-            byte[] scaledArray = GetScaledVersion(bitmapData, 72, 72, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+            byte[] scaledArray = GetScaledVersion(bitmapData, 72, 72, System.Drawing.Imaging.PixelFormat.Format16bppRgb565) ?? new byte[72 * 72 * 2];
             Receiver.sendBmpDataToDude(ID, scaledArray, keyId);
         }
 
@@ -237,12 +237,15 @@ namespace org.symefen.DMXDude
             try
             {
                 IsConnected = true;
-                ConnectionStateChanged?.Invoke(this, new ConnectionEventArgs(IsConnected));
 
+                hbTimer?.Stop();
+                hbTimer?.Dispose();
                 hbTimer = new System.Timers.Timer();
                 hbTimer.Elapsed += sendHeartbeat;
                 hbTimer.Interval = 1000;
                 hbTimer.Enabled = true;
+
+                ConnectionStateChanged?.Invoke(this, new ConnectionEventArgs(IsConnected));
             }
             catch (Exception e)
             {
