@@ -331,9 +331,9 @@ namespace DMXLIB
 
             if (_maintainDMXUniverseCopy)
             {
-                // In FULL_UNIVERSE mode the caller's array itself is stored as the copy, so later
-                // changes to that array show in GetUniverse.
-                if (SendMode == ESendMode.FULL_UNIVERSE)
+                // In FULL_UNIVERSE mode a whole-universe array sent from address 0 is itself stored as
+                // the copy, so later changes to that array show in GetUniverse.
+                if (SendMode == ESendMode.FULL_UNIVERSE && address == 0 && values.Length == LumosDMXConstants.UNIVERSE_SIZE)
                     _universesCopies[port] = values;
                 else
                 {
@@ -432,9 +432,10 @@ namespace DMXLIB
             get
             {
                 var parameters = new List<DMXInterfaceParameter>();
+                _objectProxy.Clear();
                 // Enum values that are ObjectContainer are replaced by wrappers with new GUID
-                // names on every call; the map keeps each wrapper so SetParameter can turn it
-                // back.
+                // names on every call; the map keeps the wrappers of the latest read so
+                // SetParameter can turn them back.
                 foreach (DMXInterfaceParameter p in ParametersInternal ?? Enumerable.Empty<DMXInterfaceParameter>())
                 {
                     if (p.EnumValues == null || !p.EnumValues.OfType<ObjectContainer>().Any())
@@ -451,7 +452,7 @@ namespace DMXLIB
                         if ((oc = ev as ObjectContainer) != null)
                         {
                             var replacement = new ObjectContainerWrapper(System.Guid.NewGuid().ToString(), oc);
-                            // _objectProxy grows on each Parameters read, since every call makes
+                            // _objectProxy is cleared on each Parameters read, since every call makes
                             // new wrappers.
                             _objectProxy[replacement] = oc;
                             enums[i++] = replacement;
@@ -561,7 +562,7 @@ namespace DMXLIB
 
             try
             {
-                if (Enabled)
+                if (_enabled == true)
                 {
                     // Disabling runs on a task with a 1 s limit so a hanging driver cannot block
                     // Dispose; on timeout the task keeps running in the background.
