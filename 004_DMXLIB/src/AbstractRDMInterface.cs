@@ -158,9 +158,17 @@ namespace DMXLIB
                         aTimer.Elapsed += (sender, args) =>
                         {
                             aTimer.Stop();
-                            // force sends the whole universe even if nothing was marked dirty,
-                            // since DMX may have been withheld for the full interval.
-                            CheckBufferedDMXValuesAndSend(port, true);
+                            lock (_sendLockers[port])
+                            {
+                                if (IsDisposed)
+                                {
+                                    aTimer.Dispose();
+                                    return;
+                                }
+                                // force sends the whole universe even if nothing was marked dirty,
+                                // since DMX may have been withheld for the full interval.
+                                CheckBufferedDMXValuesAndSend(port, true);
+                            }
                         };
                         aTimer.Start();
                     }
@@ -274,11 +282,16 @@ namespace DMXLIB
                     if (dirtyAddress == null || dirtyAddress.Count == 0)
                         return;
 
-                    foreach (var address in dirtyAddress)
+                    int[] addresses;
+                    lock (_dirtyAddresses)
+                    {
+                        addresses = dirtyAddress.ToArray();
+                        dirtyAddress.Clear();
+                    }
+                    foreach (var address in addresses)
                     {
                         SendDMXInternal(port, address, universe[address]);
                     }
-                    dirtyAddress.Clear();
                 }
                 else
                 {
@@ -287,7 +300,8 @@ namespace DMXLIB
                     for (int i = 0; i < universe.Length; i++)
                         SendDMXInternal(port, i, universe[i]);
 
-                    dirtyAddress?.Clear();
+                    lock (_dirtyAddresses)
+                        dirtyAddress?.Clear();
                 }
             }
             else
@@ -325,9 +339,12 @@ namespace DMXLIB
                 // The value itself is not stored here; the flush reads it back from the universe
                 // later, so only the latest value is sent.
                 _portDmxDirty[port] = true;
-                if (_dirtyAddresses[port] == null)
-                    _dirtyAddresses[port] = new HashSet<int>();
-                _dirtyAddresses[port].Add(address);
+                lock (_dirtyAddresses)
+                {
+                    if (_dirtyAddresses[port] == null)
+                        _dirtyAddresses[port] = new HashSet<int>();
+                    _dirtyAddresses[port].Add(address);
+                }
 
             }
             return ;
