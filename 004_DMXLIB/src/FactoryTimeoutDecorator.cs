@@ -190,6 +190,7 @@ namespace DMXLIB
 
             if (task.Wait(Timeout))
                 return task.Result;
+            task.ContinueWith(t => (t.Result as IDisposable)?.Dispose(), TaskContinuationOptions.OnlyOnRanToCompletion);
             throw new TimeoutException();
         }
 
