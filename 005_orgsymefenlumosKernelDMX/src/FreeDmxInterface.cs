@@ -55,7 +55,16 @@ namespace org.symefen.lumos.Kernel.DMX
             // The local port is split into 7-bit groups, low bits first, so no data byte has its
             // top bit set; e.g. port 50000 gives 0x50, 0x06, 0x03.
             byte[] req = { 0xE5, (byte)(port & 0x7f), (byte)((port & 0x3F80) >> 7), (byte)((port & 0xC000) >> 14) };
-            this.mClient.Send(req, req.Length, this.mIp, this.mPort);
+            try
+            {
+                this.mClient.Send(req, req.Length, this.mIp, this.mPort);
+            }
+            catch (Exception)
+            {
+                this.mClient.Close();
+                this.mClient = null;
+                throw;
+            }
             IAsyncResult async = this.mClient.BeginReceive(null, null);
             // Blocks for up to three seconds waiting for the handshake reply; no reply leaves the
             // client torn down and enabling fails.
@@ -274,7 +283,18 @@ namespace org.symefen.lumos.Kernel.DMX
             }
             catch (Exception)
             {
-                //we don't care
+                //keep receiving while the client is still open
+                UdpClient client = this.mClient;
+                if (client != null)
+                {
+                    try
+                    {
+                        client.BeginReceive(this.mClient_receive, null);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
         }
 
