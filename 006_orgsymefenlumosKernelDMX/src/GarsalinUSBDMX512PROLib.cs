@@ -166,6 +166,7 @@ namespace org.symefen.lumos.Kernel.DMX
                 if (value > 512)
                     throw new Exception("Valid range for UniverseSize: 0 - 512");
 
+                buffer[5 + _universesize] = 0;
                 _universesize = value;
                 Boolean enabled = Enabled;
                 if (enabled)
@@ -185,9 +186,9 @@ namespace org.symefen.lumos.Kernel.DMX
         {
             var length = (UInt16)(data.Length);
 
-            // Cuts the data at channel 512; address 510 with 5 values copies only 2.
-            if ((length + address) > 512)
-                length = (UInt16)(512 - address);
+            // Cuts the data at the universe size; with 512 channels, address 510 with 5 values copies only 2.
+            if ((length + address) > UniverseSize)
+                length = (UInt16)Math.Max(0, UniverseSize - address);
 
             // Offset 5 skips the 4 header bytes and the start byte, so address 0 is buffer[5].
             Array.Copy(data, 0, buffer, (address + 5), length);
