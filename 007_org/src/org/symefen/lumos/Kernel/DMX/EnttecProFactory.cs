@@ -60,12 +60,17 @@ namespace org.symefen.lumos.Kernel.DMX
             switch (meta.ModelID)
             {
                 case "OPENDMXUSB":
-                    // The counter is decremented even when it is already zero and null is
-                    // returned, while dispose only increments for created interfaces, so failed
-                    // attempts lower the count.
-                    return _openInstancesLeft-- > 0 ? new EnttecOpenDmxInterface(meta) : null;
+                    // The counter is decremented only when a slot is free, since dispose only
+                    // increments for created interfaces.
+                    if (_openInstancesLeft <= 0)
+                        return null;
+                    _openInstancesLeft--;
+                    return new EnttecOpenDmxInterface(meta);
                 case "DMXUSBPRO":
-                    return _proInstancesLeft-- > 0 ? new EnttecProInterface(meta) : null;
+                    if (_proInstancesLeft <= 0)
+                        return null;
+                    _proInstancesLeft--;
+                    return new EnttecProInterface(meta);
                 default:
                     return null;
             }
