@@ -269,9 +269,9 @@ namespace Lumos.GUI.Actions
                         SetLastRefreshList(containerId, null);
                     }
 
-                    // Single throws when no container or more than one container has this ID, so
-                    // in practice the null check below is never reached with a null value.
-                    ActionContainerMetadata meta = Provider.ActionContainers.Single(c => c.ContainerID.Equals(containerId));
+                    // SingleOrDefault returns null when no container has this ID. It still throws
+                    // when more than one container has this ID.
+                    ActionContainerMetadata meta = Provider.ActionContainers.SingleOrDefault(c => c.ContainerID.Equals(containerId));
 
                     if (meta != null)
                     {
@@ -596,9 +596,9 @@ namespace Lumos.GUI.Actions
                     catch (Exception ex)
                     {
                         log.Warn("Error when updating RefreshItems: {0}", ex, ex.Message);
-                        // The first failing item ends this tick. The items after it are not
-                        // refreshed until the next tick.
-                        return;
+                        // A failing item is skipped for this tick. The remaining items are still
+                        // refreshed.
+                        continue;
                     }
                 }
             }
@@ -634,9 +634,9 @@ namespace Lumos.GUI.Actions
                     if (displayed_old.Count > 0)
                     {
                         refreshActionContainer(cont, ERefreshFlags.ALL);
-                        // This return ends the whole loop. The containers after this one are
-                        // neither refreshed nor added to actionContainersToCheck.
-                        return;
+                        // Only this container is skipped. The containers after it are still
+                        // checked.
+                        continue;
                     }
                 }
 
@@ -1270,9 +1270,10 @@ namespace Lumos.GUI.Actions
                     var combo = item as LumosToolStripComboBox;
                     combo.DropDownStyle = ComboBoxStyle.DropDownList;
                     combo.Items.AddRange(m.SubActions.Where(c => c.IsVisible(context, meta.ContainerID, meta.ContainerType)).Select(c => c.Name).ToArray());
-                    // SelectedIndex 0 throws when no sub-action is visible, because the combo box
-                    // then has no items.
-                    combo.SelectedIndex = 0;
+                    // Index 0 is selected only when at least one sub-action is visible, because the
+                    // combo box otherwise has no items.
+                    if (combo.Items.Count > 0)
+                        combo.SelectedIndex = 0;
                     // The handler is attached after the initial selection, so setting index 0 does
                     // not invoke the action.
                     combo.SelectedIndexChanged += MenuItem_SelectedIndexChanged;
@@ -1369,7 +1370,8 @@ namespace Lumos.GUI.Actions
                     var combo = item as LumosToolStripComboBox;
                     combo.DropDownStyle = ComboBoxStyle.DropDownList;
                     combo.Items.AddRange(m.SubActions.Where(c => c.IsVisible(context, meta.ContainerID, meta.ContainerType)).Select(c => c.Name).ToArray());
-                    combo.SelectedIndex = 0;
+                    if (combo.Items.Count > 0)
+                        combo.SelectedIndex = 0;
                     combo.SelectedIndexChanged += MenuItem_SelectedIndexChanged;
                     return SetToolStripItemProperties(m, item, level, meta, context);
                 }
@@ -1669,7 +1671,12 @@ namespace Lumos.GUI.Actions
                 if (bag == null || bag.PerformBeforeAction(containerId, itemMeta))
                 {
                     if (!itemMeta.Invoke(sender, button, false))
-                        actionProviders[itemMeta.ProviderID].ActionInvoked(sender, itemMeta, button, false);
+                    {
+                        if (actionProviders.ContainsKey(itemMeta.ProviderID))
+                            actionProviders[itemMeta.ProviderID].ActionInvoked(sender, itemMeta, button, false);
+                        else
+                            log.Warn("Action Provider with ID {0} is not registered for Action {1}", itemMeta.ProviderID, itemMeta.Name);
+                    }
 
                     if (bag != null)
                         bag.PerformAfterAction(containerId, itemMeta);
@@ -1874,14 +1881,13 @@ namespace Lumos.GUI.Actions
         {
             List<ActionItemMetadata> actionList;
 
+            // RefreshAllItemsCache is called before _allItemsCache is taken here, so the lock
+            // order actionProviders, then _allItemsCache is kept.
+            if (_allItemsCacheNeedsRefresh)
+                RefreshAllItemsCache();
+
             lock (_allItemsCache)
             {
-                // RefreshAllItemsCache takes actionProviders while this thread holds
-                // _allItemsCache, the reverse of its own order. This path can deadlock against a
-                // concurrent RefreshAllItemsCache call.
-                if (_allItemsCacheNeedsRefresh)
-                    RefreshAllItemsCache();
-
                 actionList = _allItemsCache.Values.SelectMany(c => c).Where(c => IsDisplayedIn(container, c, context)).ToList();
             }
 
