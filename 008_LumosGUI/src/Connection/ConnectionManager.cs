@@ -1006,6 +1006,7 @@ namespace Lumos.GUI.Connection {
                 return;
             }
             IFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new TransportBinder(this);
             using (var ms = data.ToMS()) {
                 var o = formatter.Deserialize(ms);
                 lock (transportListeners) {
@@ -1015,6 +1016,24 @@ namespace Lumos.GUI.Connection {
                 }
             }
 		}
+
+	    private bool isTransportType(Type t) {
+	        var e = t.IsArray ? t.GetElementType() : t;
+	        if (e.IsPrimitive || e == typeof(string) || e == typeof(decimal) || e == typeof(DateTime)) return true;
+	        lock (transportListeners) {
+	            return transportListeners.Keys.Any(k => k == e || (k.Assembly == e.Assembly && k.Assembly != typeof(object).Assembly));
+	        }
+	    }
+
+	    private sealed class TransportBinder : SerializationBinder {
+	        private readonly ConnectionManager owner;
+	        public TransportBinder(ConnectionManager owner) { this.owner = owner; }
+	        public override Type BindToType(string assemblyName, string typeName) {
+	            var t = Type.GetType(typeName + ", " + assemblyName, false);
+	            if (t != null && owner.isTransportType(t)) return t;
+	            throw new SerializationException("Type not allowed for transport: " + typeName);
+	        }
+	    }
 
 	    public void registerTransportListener(Type t, Action<object, string> cb) {
 	        lock (transportListeners) {
