@@ -66,14 +66,18 @@ namespace Lumos.GUI.Controls.DataGrid
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
-            // After the base handling, every key except End, Home and Return is passed to
-            // OnKeyDown and reported as handled.
+            // After the base handling, every key except End, Home, Return, Up, Down, Tab and
+            // Escape is passed to OnKeyDown and reported as handled.
             var rv = base.ProcessCmdKey(ref msg, keyData);
             switch (keyData)
             {
                 case Keys.End:
                 case Keys.Home:
                 case Keys.Return:
+                case Keys.Up:
+                case Keys.Down:
+                case Keys.Tab:
+                case Keys.Escape:
                     return rv;
             }
             OnKeyDown(new KeyEventArgs(keyData));
