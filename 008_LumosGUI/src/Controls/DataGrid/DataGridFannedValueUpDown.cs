@@ -165,6 +165,8 @@ namespace Lumos.GUI.Controls.DataGrid
                 {
                     FannedValue = newValue;
                     UpdateEditText();
+                    EditingControlValueChanged = true;
+                    EditingControlDataGridView.NotifyCurrentCellDirty(true);
                 }
             }
         }
