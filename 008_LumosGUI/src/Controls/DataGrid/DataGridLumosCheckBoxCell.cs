@@ -20,7 +20,8 @@ namespace Lumos.GUI.Controls.DataGrid
             DataGridViewPaintParts paintParts)
         {
             // tile cell background
-            graphics.FillRectangle(new SolidBrush(cellStyle.BackColor), cellBounds);
+            using (SolidBrush backBrush = new SolidBrush(cellStyle.BackColor))
+                graphics.FillRectangle(backBrush, cellBounds);
 
             AbstractGUITheme theme = ThemeManager.getInstance().SelectedTheme;
             LumosControls.Controls.LumosCheckBox.Draw(graphics,
