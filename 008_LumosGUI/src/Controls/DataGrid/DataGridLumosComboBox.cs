@@ -36,9 +36,8 @@ namespace Lumos.GUI.Controls.DataGrid
             BackColor = Theme.ComboBoxBackColor;
             ForeColor = Theme.ForeColor;
 
-            // Draws only into the clip rectangle, so a partial repaint draws a smaller box at the
-            // clip position.
-            LumosControls.Controls.LumosComboBox.Draw(e.Graphics, this.Text, e.ClipRectangle.X, e.ClipRectangle.Y, e.ClipRectangle.Width, e.ClipRectangle.Height, Theme.ComboBoxBorderColor, Theme.ComboBoxArrowColor, Theme.ComboBoxBackColor, Theme.ForeColor, Theme.ComboBoxButtonBackColor, Theme.ComboBoxHighlightColor, Font);
+            // Draws over the whole client area; the graphics clip limits a partial repaint.
+            LumosControls.Controls.LumosComboBox.Draw(e.Graphics, this.Text, this.ClientRectangle.X, this.ClientRectangle.Y, this.ClientRectangle.Width, this.ClientRectangle.Height, Theme.ComboBoxBorderColor, Theme.ComboBoxArrowColor, Theme.ComboBoxBackColor, Theme.ForeColor, Theme.ComboBoxButtonBackColor, Theme.ComboBoxHighlightColor, Font);
         }
 
 
