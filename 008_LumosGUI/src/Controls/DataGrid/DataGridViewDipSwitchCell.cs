@@ -146,7 +146,7 @@ namespace Lumos.GUI.Controls.DataGrid
         {
             // PrepareEditingCellForEdit below is empty because there is no separate editing
             // control to prepare.
-            return this.EditedFormattedValue;
+            return this.EditingCellFormattedValue;
         }
 
         /// <summary>
@@ -166,8 +166,8 @@ namespace Lumos.GUI.Controls.DataGrid
         {
             using (Brush brush = new SolidBrush(Color.White))
             {
-                Font font = new Font(FontFamily.GenericSansSerif, 6F, FontStyle.Regular);
-                graphics.DrawString("Control to small", font, brush, clipRectangle);
+                using (Font font = new Font(FontFamily.GenericSansSerif, 6F, FontStyle.Regular))
+                    graphics.DrawString("Control to small", font, brush, clipRectangle);
             }
         }
 
@@ -197,8 +197,7 @@ namespace Lumos.GUI.Controls.DataGrid
 
             using (Brush brush = new SolidBrush(Color.White))
             {
-                Font font = new Font(FontFamily.GenericSansSerif, FONT_SIZE, FontStyle.Regular);
-
+                using (Font font = new Font(FontFamily.GenericSansSerif, FONT_SIZE, FontStyle.Regular))
                 for (int i = 0; i <= this.DipCount; i++)
                 {
                     // Slot 0 carries the "On" label and slots 1..DipCount carry the switch
@@ -275,6 +274,7 @@ namespace Lumos.GUI.Controls.DataGrid
 
             // The gradient is reversed for a down switch so that the dark end sits on the side
             // where the knob is.
+            if (wireRectangle.Width > 0 && wireRectangle.Height > 0)
             using (var gradientBrush = new System.Drawing.Drawing2D.LinearGradientBrush(wireRectangle, down ? Color.Black : Color.White, down ? Color.White : Color.Black, System.Drawing.Drawing2D.LinearGradientMode.Vertical))
             {
                 graphics.FillRectangle(gradientBrush, wireRectangle);
@@ -321,8 +321,8 @@ namespace Lumos.GUI.Controls.DataGrid
 
                 int dmxValue = value;
                 // Values are wrapped into 0..UNIVERSE_SIZE-1. A nonzero multiple of UNIVERSE_SIZE
-                // is not wrapped and is stored as given.
-                if (dmxValue % LumosDMXConstants.UNIVERSE_SIZE != 0)
+                // wraps to 0.
+                if (dmxValue >= LumosDMXConstants.UNIVERSE_SIZE)
                     dmxValue %= LumosDMXConstants.UNIVERSE_SIZE;
 
                 this.Value = dmxValue;
