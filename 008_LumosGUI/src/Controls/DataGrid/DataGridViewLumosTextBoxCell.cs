@@ -46,11 +46,11 @@ namespace Lumos.GUI.Controls.DataGrid
             }
         }
 
-        private void Atb_KeyDown(object sender, KeyEventArgs e)
+        private static void Atb_KeyDown(object sender, KeyEventArgs e)
         {
             // Return and Escape both commit the edit through EndEdit.
             if (e.KeyData == Keys.Return || e.KeyData == Keys.Escape)
-                this.DataGridView?.EndEdit();
+                (sender as IDataGridViewEditingControl)?.EditingControlDataGridView?.EndEdit();
         }
 
         protected override void OnClick(DataGridViewCellEventArgs e)
