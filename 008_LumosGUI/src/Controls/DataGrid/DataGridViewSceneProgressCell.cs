@@ -223,7 +223,7 @@ namespace Lumos.GUI.Controls.DataGrid
             // neighbouring cells.
             textBounds.X--;
             textBounds.Y--;
-            using (var pen = new Pen(Themes.ThemeManager.getInstance().SelectedTheme.DataGridViewBorderColor))
+            using (var pen = new Pen(theme?.DataGridViewBorderColor ?? DataGridView.GridColor))
             { graphics.DrawRectangle(pen, textBounds); }
         }
 
