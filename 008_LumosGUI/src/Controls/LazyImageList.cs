@@ -169,6 +169,8 @@ namespace Lumos.GUI.Controls
         {
             if (string.IsNullOrEmpty(imageKey))
                 throw new ArgumentNullException("imageKey");
+            if (ParentControl != null && ParentControl.InvokeRequired)
+                return (int)ParentControl.Invoke(new Func<string, string, Image, int>(loadImage), imageKey, listKey, imageToAdd);
             lock (imageList)
             {
                 if (imageList.HandleCreated)
@@ -203,11 +205,14 @@ namespace Lumos.GUI.Controls
                                 var eventArgs = new ImageLoadEventArgs(imageKey, listKey, bufferIndex);
                                 OnImageLoaded(eventArgs);
                             }
-                            else if (!wasError)
+                            else
                             {
-                                var eventArgs = new ImageLoadEventArgs(imageKey, listKey, bufferIndex);
-                                OnImageLoadError(eventArgs);
-                                errorImageKeys.Add(Tuple.Create(imageKey, listKey, exists));
+                                if (!wasError)
+                                {
+                                    var eventArgs = new ImageLoadEventArgs(imageKey, listKey, bufferIndex);
+                                    OnImageLoadError(eventArgs);
+                                    errorImageKeys.Add(Tuple.Create(imageKey, listKey, exists));
+                                }
                                 AddImageToList(listKey ?? imageKey, ErrorImage);
                             }
                         }
@@ -284,7 +289,7 @@ namespace Lumos.GUI.Controls
                 {
                     try
                     {
-                        var image = Image.FromStream(stream);
+                        var image = Image.FromStream(data.ToMS());
                         images.Add(image);
                     }
                     catch (ArgumentException)
@@ -384,6 +389,7 @@ namespace Lumos.GUI.Controls
                 {
                     imageList.Images.RemoveByKey(key);
                     bufferedImageKeys.RemoveAll(c => Equals(c.Item1, key) || Equals(c.Item2, key));
+                    errorImageKeys.RemoveAll(c => Equals(c.Item1, key) || Equals(c.Item2, key));
                     RemoveByKeyHook(key);
                 }
             }
