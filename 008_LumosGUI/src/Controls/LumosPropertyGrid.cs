@@ -344,7 +344,8 @@ namespace Lumos.GUI.Controls
                         // Waits for the cancelled update to finish before the next one starts, so
                         // two updates never fill the grid at the same time; it stops early if the
                         // control is disposed.
-                        LumosTools.SpinTillComplete(res, null, 5, () => IsDisposed);
+                        while (!res.IsCompleted && !IsDisposed)
+                            Monitor.Wait(objectToSetStack, 5);
                     }
 
                     // Only the most recent object is applied; older pushes that piled up while
@@ -724,8 +725,8 @@ namespace Lumos.GUI.Controls
                 Rectangle propBounds;
                 PropertyEnumerator prop = PropertyItemFromPoint(e.Location, out propBounds);
                 // PropertyItemFromPoint may return an enumerator with no Property for empty space;
-                // prop.Depth and prop.Property are used without a check.
-                Rectangle? bounds = drawManager.GetPlusMinusBounds(propBounds, prop.Depth, prop.GetType());
+                // such hits are skipped.
+                Rectangle? bounds = prop != null && prop.Property != null ? drawManager.GetPlusMinusBounds(propBounds, prop.Depth, prop.GetType()) : (Rectangle?)null;
 
                 if (bounds.HasValue)
                     if (bounds.Value.IntersectsWith(new Rectangle(e.X - 2, e.Y - 2, 4, 4)))
