@@ -587,7 +587,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.DrawHandler
                 {
                     bool okay = false;
                     // A fanned clone is deleted through its parent's ID, so that ID is the one
-                    // sent to the server and removed locally.
+                    // sent to the server; the local rows are keyed by the attachable's own ID.
                     var id = pa.IsFannedClone ? pa.ParentID : pa.ID;
                     try
                     {
@@ -602,15 +602,15 @@ namespace Lumos.GUI.Controls.PropertyGrid.DrawHandler
 
                     if (okay)
                     {
-                        RemoveAttachable(id);
+                        RemoveAttachable(pa.ID);
                     }
                     else
                     {
                         var ids = propFacade.AttachedAttachables.NullToEmpty().Select(c => c.ID);
                         // A failed or offline delete still drops the local rows if the server list
                         // no longer contains the attachable.
-                        if (!ids.Contains(id))
-                            RemoveAttachable(id);
+                        if (!ids.Contains(pa.ID))
+                            RemoveAttachable(pa.ID);
                     }
                 }
             }
