@@ -21,11 +21,7 @@ namespace Lumos.GUI.Controls.PropertyGrid
 		[SuppressMessage("Microsoft.Performance", "CA1806:DoNotIgnoreMethodResults")]
 		public static int generateID(string id)
         {
-            // This first lookup takes no lock, to speed up repeat calls. It is checked again
-            // inside the lock before anything is inserted.
-            if (generatedIDs.ContainsKey(id))
-                return generatedIDs[id];
-
+            // The lookup takes the lock too, so it never reads during an insert.
             lock (generatedIDs)
             {
                 if (generatedIDs.ContainsKey(id))
