@@ -30,10 +30,17 @@ namespace Lumos.GUI.Controls.PropertyGrid.Tools
         {
             TWrappedObject wrapped = sender as TWrappedObject;
 
-            // Unchecking fires this too; only the item that became checked drives the selection,
+            // Unchecking fires this too; an item unchecked by a click is checked again so the group
+            // keeps its selection. Only the item that became checked drives the selection,
             // and the others are cleared through SetSelected.
-            if (wrapped == null || !wrapped.Checked)
+            if (wrapped == null)
                 return;
+
+            if (!wrapped.Checked)
+            {
+                SetSelected(wrapped, true);
+                return;
+            }
 
             base.Select(wrapped);
         }
