@@ -50,8 +50,9 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 //another (maybe more save) would be getting the value over the propertyenumerator
                 target = context.Instance as T ?? LumosPropertyGrid.FindTypeInPropertyEnumeratorTag<T>(ctx.OwnerPropertyEnumerator, false);
             }
-            // The handler is added on every Initialize call and is never removed here, so repeated
-            // edits add repeated subscriptions.
+            // The handler is removed before it is added, so repeated Initialize calls keep a
+            // single subscription.
+            ThemeManager.getInstance().ThemeChanged -= AbstractUIEditor_ThemeChanged;
             ThemeManager.getInstance().ThemeChanged += AbstractUIEditor_ThemeChanged;
             // A null sender sets Theme without calling OnThemeChanged. Only real theme changes
             // reach subclasses.
@@ -74,6 +75,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
 
         public virtual void Dispose()
         {
+            ThemeManager.getInstance().ThemeChanged -= AbstractUIEditor_ThemeChanged;
         }
         #endregion
     }
