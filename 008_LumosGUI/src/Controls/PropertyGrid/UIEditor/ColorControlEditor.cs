@@ -125,6 +125,11 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 // passed value even when nothing was changed.
                 ColorFannedValue result = ColorFannedValue.FromOperatorAndValues(colorControl.Operator, colorControl.Values);
                 colorControl.ValuesChanged -= ColorControl_ColorChanged;
+                colorControl.Dispose();
+                lock (this)
+                {
+                    timerBackup = null;
+                }
                 // The editor is cleared so that a late timer tick or colour change event cannot
                 // write to a closed edit.
                 DropEditor();
