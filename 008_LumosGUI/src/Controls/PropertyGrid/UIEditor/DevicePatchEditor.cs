@@ -62,6 +62,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                     result.AddPatches(form.SelectedDevices.Select(x => x.ID));
                     value = result;
                 }
+                form.Dispose();
             }
             return value;
         }
