@@ -35,7 +35,6 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
         public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
             var fd = new FontDialog();
-            fd = new FontDialog();
             // Sizes below 8 cannot be picked in the dialog.
             fd.MinSize = 8;
 
@@ -59,9 +58,11 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 // is saved as 12 px. The stored number is the point size, just relabelled as
                 // pixels.
                 f = new Font(f.FontFamily, (float)Math.Round(f.Size), f.Style, GraphicsUnit.Pixel);
-                (value as SerializableFont).FontString = font_converter.ConvertToInvariantString(f);
+                if (value is SerializableFont)
+                    (value as SerializableFont).FontString = font_converter.ConvertToInvariantString(f);
             }
 
+            fd.Dispose();
             return value;
         }
 
@@ -92,7 +93,9 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 // Falls back to black when no theme manager or theme is available.
                 Color color = ThemeManager.getInstance()?.SelectedTheme?.ForeColor ?? Color.Black;
 
-                e.Graphics.DrawString("A", value, new SolidBrush(color), e.Bounds, format);
+                using (var brush = new SolidBrush(color))
+                    e.Graphics.DrawString("A", value, brush, e.Bounds, format);
+                value.Dispose();
             }
         }
     }
