@@ -56,6 +56,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 if (dlg.DialogResult == System.Windows.Forms.DialogResult.OK) {
                     value = dlg.EditMatrix;
                 }
+                dlg.Dispose ();
                 DropEditor ();
             }
             return value;
