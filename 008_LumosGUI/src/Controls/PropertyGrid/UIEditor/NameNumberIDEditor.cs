@@ -223,6 +223,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                         // The control's final value is returned as the edited value, so the grid
                         // gets the last selection even if the handler already set it.
                         value = editorControl.Value;
+                        editorControl.Dispose();
                     }
                 }
             }
