@@ -28,8 +28,8 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
         #region Fields
 
         /// <summary>
-        /// Set once a LumosDoubleFannedValue is seen and never reset, so this instance keeps
-        /// returning that type afterwards.
+        /// Set on each edit when the edited value is a LumosDoubleFannedValue, so the result
+        /// is returned as that type.
         /// </summary>
         bool _isLumosDoubleFannedValue = false;
 
@@ -87,6 +87,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 lsc.DeviceCount = Math.Max (2, deviceCount);
                 lsc.Height = 30;
                 var doubleValue = value as NumericFannedValue;
+                _isLumosDoubleFannedValue = false;
                 if (doubleValue == null && value is LumosDoubleFannedValue) {
                     doubleValue = NumericFannedValue.FromLumosDoubleFannedValue (value as LumosDoubleFannedValue);
                     _isLumosDoubleFannedValue = true;
@@ -103,6 +104,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 NumericFannedValue retValue = NumericFannedValue.FromOperatorAndValues (lsc.Operator, lsc.Values, EUiValueType.Levels);
 
                 lsc.ValuesChanged -= NumericControl_ValuesChanged;
+                lsc.Dispose ();
 
                 DropEditor ();
 
