@@ -45,18 +45,19 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
             }
             if (edSvc != null) {
                     
-                // Shown with its own ShowDialog rather than the editor service, and not disposed
+                // Shown with its own ShowDialog rather than the editor service, and disposed
                 // afterwards.
-                System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog ();
-                folderDialog.Description = LumosLIB.Tools.I18n.T._ ("Select Path");
-                folderDialog.ShowNewFolderButton = true;
-                if (!String.IsNullOrEmpty (initialValue))
-                    folderDialog.SelectedPath = initialValue;
-                if (folderDialog.ShowDialog () == System.Windows.Forms.DialogResult.OK) {
-                    // Only OK replaces the value, and always as a plain string, even if a
-                    // PathValue came in.
-                    value = folderDialog.SelectedPath;
+                using (System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog ()) {
+                    folderDialog.Description = LumosLIB.Tools.I18n.T._ ("Select Path");
+                    folderDialog.ShowNewFolderButton = true;
+                    if (!String.IsNullOrEmpty (initialValue))
+                        folderDialog.SelectedPath = initialValue;
+                    if (folderDialog.ShowDialog () == System.Windows.Forms.DialogResult.OK) {
+                        // Only OK replaces the value, and always as a plain string, even if a
+                        // PathValue came in.
+                        value = folderDialog.SelectedPath;
 
+                    }
                 }
             }
 
