@@ -54,12 +54,14 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
             }
             if (service != null)
             {
-                RadixEditForm editForm = new RadixEditForm();
-                editForm.EditRadix = radix;
-                service.ShowDialog(editForm);
-                if (editForm.DialogResult == DialogResult.OK)
+                using (RadixEditForm editForm = new RadixEditForm())
                 {
-                    value = editForm.EditRadix;
+                    editForm.EditRadix = radix;
+                    service.ShowDialog(editForm);
+                    if (editForm.DialogResult == DialogResult.OK)
+                    {
+                        value = editForm.EditRadix;
+                    }
                 }
                 // Called on both OK and cancel, so the inline editor is released either way.
                 DropEditor();
