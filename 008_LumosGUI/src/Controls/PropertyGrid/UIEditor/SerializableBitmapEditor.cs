@@ -62,8 +62,9 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
             // Bytes that are not a readable image are ignored and nothing is drawn.
             try
             {
-                Image i = Image.FromStream(LumosTools.ToMS(bmp));
-                e.Graphics.DrawImage(i, e.Bounds);
+                using (var ms = LumosTools.ToMS(bmp))
+                using (Image i = Image.FromStream(ms))
+                    e.Graphics.DrawImage(i, e.Bounds);
             }
             catch
             {
@@ -96,6 +97,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                     // A null result from the subclass also keeps the old value.
                     if (obj != null) value = obj;
                 }
+                selector.Dispose();
             }
             return value;
         }
