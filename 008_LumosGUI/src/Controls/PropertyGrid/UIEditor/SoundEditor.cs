@@ -50,36 +50,37 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
            
             if (edSvc != null) {
                     
-                var soundSelector = new SoundSelector (rescourceType);
-                if (value != null)
-                    soundSelector.SetSelectedID (value.ToString ());
+                using (var soundSelector = new SoundSelector (rescourceType)) {
+                    if (value != null)
+                        soundSelector.SetSelectedID (value.ToString ());
                     
-                var selected = edSvc.ShowDialog (soundSelector);
+                    var selected = edSvc.ShowDialog (soundSelector);
                     
-                // Only an OK with exactly one selected sound counts; any other outcome returns the
-                // incoming value unchanged.
-                if (selected == System.Windows.Forms.DialogResult.OK && soundSelector.SelectedSounds.Exactly (1)) {
-                    var sound = soundSelector.SelectedSounds.FirstOrDefault ();
-                    sss = sound;
-                    if (typeof(SoundSelectorSound).IsAssignableFrom (typeof(T))) {
-                        return sound;
+                    // Only an OK with exactly one selected sound counts; any other outcome returns the
+                    // incoming value unchanged.
+                    if (selected == System.Windows.Forms.DialogResult.OK && soundSelector.SelectedSounds.Exactly (1)) {
+                        var sound = soundSelector.SelectedSounds.FirstOrDefault ();
+                        sss = sound;
+                        if (typeof(SoundSelectorSound).IsAssignableFrom (typeof(T))) {
+                            return sound;
 
-                    } else if (typeof(AudioFile).IsAssignableFrom (typeof(T))) {
+                        } else if (typeof(AudioFile).IsAssignableFrom (typeof(T))) {
                         
-                        IResourceManager rm = ResourceManager.getInstance ();
+                            IResourceManager rm = ResourceManager.getInstance ();
                             
-                        // SingleOrDefault throws if two track resources share the sound's ID as
-                        // their name; none found yields null.
-                        LumosDataMetadata foundMeta = rm.allResources (rescourceType).SingleOrDefault (r => string.Equals (r.Name, sound.ID));
-                        if (foundMeta == null)
-                            return value;
+                            // SingleOrDefault throws if two track resources share the sound's ID as
+                            // their name; none found yields null.
+                            LumosDataMetadata foundMeta = rm.allResources (rescourceType).SingleOrDefault (r => string.Equals (r.Name, sound.ID));
+                            if (foundMeta == null)
+                                return value;
                             
-                        return new AudioMetadata (foundMeta);
+                            return new AudioMetadata (foundMeta);
                     
-                    } else if (typeof(Sound).IsAssignableFrom (typeof(T))) {
-                        return new Sound (this.sss.ID);
-                    } else if (typeof(String).IsAssignableFrom (typeof(T))) {
-                        return sound.ToString ();
+                        } else if (typeof(Sound).IsAssignableFrom (typeof(T))) {
+                            return new Sound (this.sss.ID);
+                        } else if (typeof(String).IsAssignableFrom (typeof(T))) {
+                            return sound.ToString ();
+                        }
                     }
                 }
                     
@@ -93,9 +94,12 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
 
         public override void PaintValue (PaintValueEventArgs e)
         {
-            // Draws nothing until a pick has succeeded in this editor instance.
-            if (sss != null)
-                e.Graphics.DrawImage (this.sss.Icon, e.Bounds);
+            // Draws the icon of the painted value; other value types need a matching pick in this editor instance.
+            var shown = e.Value as SoundSelectorSound;
+            if (shown == null && sss != null && e.Value != null && string.Equals (e.Value.ToString (), sss.ID))
+                shown = sss;
+            if (shown != null)
+                e.Graphics.DrawImage (shown.Icon, e.Bounds);
         }
     }
 }
