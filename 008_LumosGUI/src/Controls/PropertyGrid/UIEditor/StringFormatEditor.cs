@@ -64,9 +64,12 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 // Clipping to the preview bounds keeps the sample inside the box; the previous
                 // clip is put back afterwards so later grid painting is not cut off.
                 e.Graphics.SetClip(e.Bounds);
-                e.Graphics.DrawString("█▄▄▄▄▄ ▄▄▄ ▐█▄▄▄▄▌ ▄▄▄▄█▄▄▄▄ ▄▌▄ █▄▄▄", font, new SolidBrush(color), e.Bounds, target);
+                using (var brush = new SolidBrush(color))
+                    e.Graphics.DrawString("█▄▄▄▄▄ ▄▄▄ ▐█▄▄▄▄▌ ▄▄▄▄█▄▄▄▄ ▄▌▄ █▄▄▄", font, brush, e.Bounds, target);
                 e.Graphics.SetClip(clip);
             }
+            font.Dispose();
+            target?.Dispose();
         }
     }
 }
