@@ -315,7 +315,9 @@ namespace Lumos.GUI.Controls {
             if (IsDisposed)
                 sl.SceneChanged -= SceneList_SceneChanged;
             else if (e.CurrentIndex >= 0)
-                _sceneChangedCache = e.CurrentIndex;
+                lock (_sceneProgressCache) {
+                    _sceneChangedCache = e.CurrentIndex;
+                }
         }
 
         private int? _sceneChangedCache = null;
@@ -395,7 +397,8 @@ namespace Lumos.GUI.Controls {
                 BeginInvoke(new Action<object, SceneBypassedEventArgs>(SceneList_SceneBypassed), sender, e);
             else {
                 lock (_grid) {
-                    ((SceneRow)_grid.Rows[e.SceneIndex]).ResetView();
+                    if (e.SceneIndex >= 0 && e.SceneIndex < RowCount)
+                        ((SceneRow)_grid.Rows[e.SceneIndex]).ResetView();
                 }
             }
         }
@@ -489,11 +492,15 @@ namespace Lumos.GUI.Controls {
 
                 // The grid is suspended here, so sceneChanged is told not to suspend and resume it
                 // again. The single ResumeGrid in finally covers both parts of the tick.
-                if (_sceneChangedCache.HasValue) {
+                int? pendingSceneIndex;
+                lock (_sceneProgressCache) {
+                    pendingSceneIndex = _sceneChangedCache;
+                    _sceneChangedCache = null;
+                }
+                if (pendingSceneIndex.HasValue) {
                     gridSuspended = true;
                     _grid.SuspendGrid();
-                    sceneChanged(_sceneChangedCache.Value, false, false);
-                    _sceneChangedCache = null;
+                    sceneChanged(pendingSceneIndex.Value, false, false);
                 }
 
                 lock (_grid) {
