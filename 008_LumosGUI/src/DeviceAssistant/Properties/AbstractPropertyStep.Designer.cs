@@ -55,6 +55,11 @@ namespace Lumos.GUI.DeviceAssistant.Properties
             // nudChannel
             // 
             this.nudChannel.Location = new System.Drawing.Point(131, 9);
+            this.nudChannel.Maximum = new decimal(new int[] {
+            512,
+            0,
+            0,
+            0});
             this.nudChannel.Name = "nudChannel";
             this.nudChannel.Size = new System.Drawing.Size(47, 20);
             this.nudChannel.TabIndex = 2;
@@ -101,6 +106,11 @@ namespace Lumos.GUI.DeviceAssistant.Properties
             // nudChannel16
             // 
             this.nudChannel16.Location = new System.Drawing.Point(291, 9);
+            this.nudChannel16.Maximum = new decimal(new int[] {
+            512,
+            0,
+            0,
+            0});
             this.nudChannel16.Name = "nudChannel16";
             this.nudChannel16.Size = new System.Drawing.Size(47, 20);
             this.nudChannel16.TabIndex = 7;
