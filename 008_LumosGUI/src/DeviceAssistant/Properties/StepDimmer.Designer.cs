@@ -50,7 +50,7 @@ namespace Lumos.GUI.DeviceAssistant.Properties
             this.labelDesc.Name = "labelDesc";
             this.labelDesc.Size = new System.Drawing.Size(367, 33);
             this.labelDesc.TabIndex = 8;
-            this.labelDesc.Text = "Provide Values when Dimmer is 0% and 100%.\\n Make sure that the Range is not inter" +
+            this.labelDesc.Text = "Provide Values when Dimmer is 0% and 100%.\r\n Make sure that the Range is not inter" +
                 "rrupted by other functions like Strobe,...";
             // 
             // label0
@@ -74,6 +74,11 @@ namespace Lumos.GUI.DeviceAssistant.Properties
             // nud0
             // 
             this.nud0.Location = new System.Drawing.Point(131, 135);
+            this.nud0.Maximum = new decimal(new int[] {
+            255,
+            0,
+            0,
+            0});
             this.nud0.Name = "nud0";
             this.nud0.Size = new System.Drawing.Size(120, 20);
             this.nud0.TabIndex = 12;
