@@ -178,7 +178,7 @@ namespace Lumos.GUI.Facade {
         /// </summary>
         protected bool reload(Exception e)
         {
-            if (e is RemotingException || e is SocketException)
+            if (fqn != null && (e is RemotingException || e is SocketException))
             {
                 reloadCounter++;
                 // Up to three consecutive reloads are allowed, each replacing value with a fresh
