@@ -511,8 +511,9 @@ namespace Lumos.GUI.Facade.DeviceProperties
                 else
                 {
                     var session = ConnectionManager.getInstance().ProgrammerSession;
-                    // Unlike ProgrammerPropValue, this getter does not check the session for null
+                    // Like ProgrammerPropValue, this getter checks the session for null
                     // before calling it.
+                    if (session == null) return null;
                     var value = session.getProgrammerFade(DeviceGroup.ID, ID);
                     // The assignment expression caches the value and returns it in one step; a
                     // null result is not cached.
@@ -543,6 +544,7 @@ namespace Lumos.GUI.Facade.DeviceProperties
                 else
                 {
                     var session = ConnectionManager.getInstance().ProgrammerSession;
+                    if (session == null) return null;
                     var value = session.getProgrammerDelay(DeviceGroup.ID, ID);
                     return (value == null) ? null : (NumericFannedValue)(this["ProgrammerDelay"] = value);
                 }
