@@ -59,6 +59,7 @@ namespace Lumos.GUI.Facade.Devices
             NameChanged = null;
             ParameterChanged = null;
             CustomImageChanged = null;
+            SubDeviceChanged = null;
         }
 
         #region Properties
@@ -708,7 +709,7 @@ namespace Lumos.GUI.Facade.Devices
                     try
                     {
                         this["GUISubDevices"] = val = Value.GUISubDevices.Select(p => new DeviceFacade(p)).Cast<IDeviceFacade>().ToList();
-                        return val.AsReadOnly();
+                        return val.ToList().AsReadOnly();
                     }
                     catch (Exception e)
                     {
