@@ -69,7 +69,9 @@ namespace Lumos.GUI.Facade.Devices
             NameChanged = null;
             ParameterChanged = null;
             DeviceListChanged = null;
+            DeviceListWithoutSubgroupsChanged = null;
             GroupListChanged = null;
+            DevicesAndGroupsListChanged = null;
         }
 
         
