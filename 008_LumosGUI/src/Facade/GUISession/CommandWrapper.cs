@@ -32,6 +32,7 @@ namespace Lumos.GUI.Facade.GUISession
         private bool disposeFlag = false;
         private bool asyncRunning = false;
         private bool isDisposed = false;
+        private readonly object asyncLock = new object();
 
         public CommandWrapper(ICommand c, bool debug, bool executeAsync)
         {
@@ -180,9 +181,14 @@ namespace Lumos.GUI.Facade.GUISession
             {
                 // Only one background run at a time. Calls made while one is running are dropped
                 // and still return null.
-                if (!asyncRunning)
+                bool startRun;
+                lock (asyncLock)
                 {
+                    startRun = !asyncRunning;
                     asyncRunning = true;
+                }
+                if (startRun)
+                {
                     ThreadPool.QueueUserWorkItem(o =>
                     {
                         try
@@ -201,10 +207,13 @@ namespace Lumos.GUI.Facade.GUISession
                         }
                         finally
                         {
-                            asyncRunning = false;
-                            // Finishes a Dispose that was requested while this run was in
-                            // progress.
-                            if (disposeFlag) ((IDisposable)this).Dispose();
+                            lock (asyncLock)
+                            {
+                                asyncRunning = false;
+                                // Finishes a Dispose that was requested while this run was in
+                                // progress.
+                                if (disposeFlag) ((IDisposable)this).Dispose();
+                            }
                         }
                     });
                 }
@@ -294,11 +303,14 @@ namespace Lumos.GUI.Facade.GUISession
         {
             // Disposal is postponed while a background run uses the wrapped command. The worker
             // completes it in its finally block.
-            if (asyncRunning) disposeFlag = true;
-            else
+            lock (asyncLock)
             {
-                isDisposed = true;
-                ((IDisposable)wrappedCommand).Dispose();
+                if (asyncRunning) disposeFlag = true;
+                else
+                {
+                    isDisposed = true;
+                    ((IDisposable)wrappedCommand).Dispose();
+                }
             }
         }
     }
