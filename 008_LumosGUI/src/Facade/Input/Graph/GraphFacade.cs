@@ -461,6 +461,7 @@ namespace Lumos.GUI.Facade.Input.Graph
         public string getNodeTitleString(GraphNodeID nodeId)
         {
             var parameters = GetNodeParameters(nodeId);
+            if (parameters == null) return Nodes.FirstOrDefault(c => c.ID.NodeID.Equals(nodeId.NodeID))?.Name;
             var nameParam = parameters.WithName(ParameterBase.PARA_NAME);
 
             string nodeName = (string) getNodeParameter(nodeId, nameParam);
