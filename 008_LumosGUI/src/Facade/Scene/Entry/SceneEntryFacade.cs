@@ -259,9 +259,9 @@ namespace Lumos.GUI.Facade.Scene.Entry
 			{
 				try
 				{
-					// The setter does not refresh the cached "GUIDelay", so the getter may keep
-					// returning the earlier value.
+					// The setter refreshes the cached "GUIDelay" from the entry after assigning it.
 					Value.GUIDelay = value;
+					this["GUIDelay"] = Value.GUIDelay;
 				}
 				catch (Exception e)
 				{
@@ -362,8 +362,9 @@ namespace Lumos.GUI.Facade.Scene.Entry
 			{
 				try
 				{
-					// As with GUIDelay, the cached "GUIFade" is not updated here.
+					// As with GUIDelay, the cached "GUIFade" is refreshed from the entry here.
 					Value.GUIFade = value;
+					this["GUIFade"] = Value.GUIFade;
 				}
 				catch (Exception e)
 				{
