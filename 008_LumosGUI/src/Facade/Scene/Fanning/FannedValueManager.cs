@@ -92,8 +92,16 @@ namespace Lumos.GUI.Facade.Scene.Fanning
 
 			var usedOp = "";
 			// Can throw ArgumentException when no operator matches and the empty operator was not
-			// reported; that exception escapes this method rather than turning into false.
-			var parts = getFannedParts(input, validOperators, out usedOp);
+			// reported; that exception is turned into false here.
+			string[] parts;
+			try
+			{
+				parts = getFannedParts(input, validOperators, out usedOp);
+			}
+			catch (ArgumentException)
+			{
+				return false;
+			}
 
 			stopwatch.Stop();
 			log.Debug("getFannedParts took {0} us", stopwatch.ElapsedMicroSeconds());
