@@ -102,6 +102,8 @@ namespace Lumos.GUI.Facade.SceneList
       IntensityChanged = null;
       FadeFactorChanged = null;
       SpeedFactorChanged = null;
+      NumberChanged = null;
+      CueCollectionChanged = null;
     }
 
     private readonly KernelEventWrapper<SceneListStoppedEventArgs> _sceneListStopped;
