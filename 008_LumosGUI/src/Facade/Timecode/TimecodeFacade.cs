@@ -44,11 +44,12 @@ namespace Lumos.GUI.Facade.Timecode
 
         /// <summary>
         /// Event handlers are dropped on dispose so that subscribers are not kept alive.
-        /// TimerChanged is not in this list.
+        /// TimerChanged is cleared as well.
         /// </summary>
         protected override void DisposeHook()
         {
             base.DisposeHook();
+            TimerChanged = null;
             NumberChanged = null;
             TrackListChanged = null;
             NameChanged = null;
@@ -253,16 +254,15 @@ namespace Lumos.GUI.Facade.Timecode
             {
                 try
                 {
-                    // The cache is updated before the remote write. If that write fails and reload
-                    // returns false, the cache keeps the new name, but the exception is still
-                    // thrown.
-                    this["TimecodeName"] = value;
+                    // The cache is updated only after the remote write succeeds. If that write
+                    // fails and reload returns false, the exception is thrown.
                     Value.Name = value;
+                    this["TimecodeName"] = value;
                 }
                 catch (Exception e)
                 {
-                    // The retry assigns the whole value again, which updates the cache a second
-                    // time before writing to Value.
+                    // The retry assigns the whole value again, which writes to Value and then
+                    // updates the cache.
                     if (reload(e)) Name = value;
                     else throw;
                 }
@@ -298,8 +298,8 @@ namespace Lumos.GUI.Facade.Timecode
             {
                 try
                 {
-                    this["TimecodeTimer"] = value;
                     Value.Timer = value;
+                    this["TimecodeTimer"] = value;
                 }
                 catch (Exception e)
                 {
