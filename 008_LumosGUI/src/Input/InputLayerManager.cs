@@ -94,7 +94,8 @@ namespace Lumos.GUI.Input
 			{
 				try
 				{
-					return KernelInputLayerManager.InputLayers;
+					var kim = KernelInputLayerManager;
+					return kim != null ? kim.InputLayers : Enumerable.Empty<InputLayerMetadata>().ToList().AsReadOnly();
 				}
 				catch (NotConnectedException ignored)
 				{
@@ -119,7 +120,8 @@ namespace Lumos.GUI.Input
 		{
 			try
 			{
-				return KernelInputLayerManager.getInputLayerByID(id);
+				var kim = KernelInputLayerManager;
+				return kim != null ? kim.getInputLayerByID(id) : null;
 			}
 			catch (NotConnectedException ignored)
 			{
@@ -131,7 +133,8 @@ namespace Lumos.GUI.Input
 		{
 			try
 			{
-				return KernelInputLayerManager.getInputChannelByID(id);
+				var kim = KernelInputLayerManager;
+				return kim != null ? kim.getInputChannelByID(id) : null;
 			}
 			catch (NotConnectedException ignored)
 			{
@@ -500,14 +503,14 @@ namespace Lumos.GUI.Input
 
 		void IManager.shutdown()
 		{
-			// The manager is shut down before the listeners are removed and the special layers
+			// The listeners are removed before the manager is shut down and the special layers
 			// saved, so no incoming message touches a half-stopped manager.
-			shutdownManager();
-
 			ConnectionManager.getInstance().deregisterMessageListener(this, "KernelInputLayerManager",
 				"InformRequired");
 			ConnectionManager.getInstance().deregisterMessageListener(this, "KernelInputLayerManager",
 				"LayerChannelChanged");
+
+			shutdownManager();
 
 			var data = new ManagedTreeItem("SpecialGuiLayers");
 			saveSpecialLayersToManagedTree(data);
