@@ -35,15 +35,15 @@ namespace Lumos.GUI.Input.v2
 
         public void setConfigParameter(GenericParameter para, object value)
         {
-            // Only an explicit true from the graph applies the value; a false or null test result
-            // leaves the parameter unchanged without any error.
-            if (((IGUIGraph)_facade).testNodeParameter(_node.ID, para, value) == true) ((IGUIGraph)_facade).setNodeParameter(_node.ID, para, value);
+            // Only an explicit false from the graph rejects the value; a true or null test result
+            // applies it, matching testConfigParameter.
+            if (((IGUIGraph)_facade).testNodeParameter(_node.ID, para, value) != false) ((IGUIGraph)_facade).setNodeParameter(_node.ID, para, value);
         }
 
         public bool testConfigParameter(GenericParameter para, object value)
         {
-            // A null test result counts as valid here, so this can report true for a value that
-            // setConfigParameter would not apply.
+            // A null test result counts as valid here, and setConfigParameter applies the value
+            // in that case too.
             return ((IGUIGraph)_facade).testNodeParameter(_node.ID, para, value) ?? true;
         }
     }
