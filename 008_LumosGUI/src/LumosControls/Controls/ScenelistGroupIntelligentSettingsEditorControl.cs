@@ -112,6 +112,11 @@ namespace LumosControls.Controls
                 lgbNumber.Visible = false;
                 lgbPropertys.Visible = false;
                 lrbNone.Checked = true;
+                if (value.Type != org.symefen.lumos.Kernel.SceneList.ESceneListIntelligent.Off)
+                {
+                    value = new org.symefen.lumos.Kernel.SceneList.SceneListGroupParameter.ScenelistGroupIntelligentSettings();
+                    ValuesChanged?.Invoke(this, EventArgs.Empty);
+                }
             }
         }
         private void lrbName_CheckedChanged(object sender, EventArgs e)
