@@ -122,7 +122,11 @@ namespace Lumos.GUI.MIDI
     {
       // Catches up on a load that was skipped because no connection existed when the project
       // opened.
-      if (ProjectManager.getInstance().IsProjectLoaded) Load();
+      if (ProjectManager.getInstance().IsProjectLoaded)
+      {
+        Close();
+        Load();
+      }
     }
 
     private void Close()
