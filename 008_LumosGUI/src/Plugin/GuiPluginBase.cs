@@ -172,7 +172,7 @@ namespace Lumos.GUI.Plugin
         /// <summary>
         /// Dispose of any resources consumed by this object.
         /// </summary>
-        public void Dispose() { Dispose(true); }
+        public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
 
         /// <summary>
         /// Dispose of any resources consumed by this object.
