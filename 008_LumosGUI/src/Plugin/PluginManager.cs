@@ -529,7 +529,13 @@ namespace Lumos.GUI.Plugin {
 					if (this._guiPlugins.TryAdd(p.ID, p) == false) {//und registrieren
 						throw new AlreadyRegisteredException("A Plugin with the same ID is already registered: " + p.ID);
 					}
-					p.initializePlugin(new PluginContext(p.ID, p.Name));
+					try {
+						p.initializePlugin(new PluginContext(p.ID, p.Name));
+					} catch {
+						IGuiPlugin removed;
+						this._guiPlugins.TryRemove(p.ID, out removed);
+						throw;
+					}
 					p.PluginError += Plugin_PluginError;
 					log.Debug("Successful registered IGuiPlugin: {0}, Plugin DLL: {1}", t.Name, Path.GetFileName(t.Assembly.GetFileLocation()));
 				}
