@@ -122,6 +122,9 @@ namespace Lumos.GUI.Resource.FileExtension
         /// <returns>Returns a value whose meaning depends on the uFlags parameter.</returns>
         [System.Runtime.InteropServices.DllImport("shell32.dll")]
         static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
+
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
         #endregion
 
         /// <summary>
@@ -153,6 +156,11 @@ namespace Lumos.GUI.Resource.FileExtension
                 return Bitmap.FromHicon(shinfo.hIcon);
             }
             catch { return null; }
+            finally
+            {
+                if (shinfo.hIcon != IntPtr.Zero)
+                    DestroyIcon(shinfo.hIcon);
+            }
         }
 
         /// <summary>
