@@ -45,7 +45,8 @@ namespace Lumos.GUI.Resource
 
                 using (var ms = new MemoryStream())
                 {
-                    GoboTools.Number2Gobo(num, rot, 32, 32).Save(ms, ImageFormat.Png);
+                    using (var bmp = GoboTools.Number2Gobo(num, rot, 32, 32))
+                        bmp.Save(ms, ImageFormat.Png);
                     return ms.ToArray();
                 }
             }
