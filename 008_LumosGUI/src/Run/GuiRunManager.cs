@@ -83,9 +83,6 @@ namespace Lumos.GUI.Run
         public void shutdownGui()
         {
 
-            // Logging shuts down first, so messages raised while the managers stop are not
-            // reported through it.
-            LumosLogger.Shutdown();
             stopManager(false);
             // With ShutdownKernel the engine is shut down; otherwise a running local engine is
             // asked to show itself.
@@ -93,6 +90,9 @@ namespace Lumos.GUI.Run
                 Connection.ConnectionManager.getInstance().RemoteShutdownServer();
             else if(IsLocalServerRunning == ELocalServerState.RUNNING)
                 Connection.ConnectionManager.getInstance().RemoteShowServer();
+            // Logging shuts down last, so messages raised while the managers stop are still
+            // reported through it.
+            LumosLogger.Shutdown();
         }
 
         protected override void beforeServiceShutdownHook()
@@ -231,7 +231,7 @@ namespace Lumos.GUI.Run
                 string parameters = NoNetwork ? (START_PARAM_HIDDEN + " " + START_PARAM_NONETWORK) : START_PARAM_MINIMIZED;
                 log.Debug("Starting local server using path and parameters: {0} [{1}]", exeFile, parameters);
 
-                System.Diagnostics.Process.Start(exeFile, parameters);
+                using (System.Diagnostics.Process.Start(exeFile, parameters)) { }
 
                 // Gives the engine five seconds to take the mutex before the state is checked
                 // again, so the result can still be STARTING.
