@@ -34,6 +34,15 @@ namespace Lumos.GUI.Run
 		/// Returns a fresh list on each read, so callers can enumerate it while IO threads keep
 		/// pushing.
 		/// </summary>
-		public IEnumerable<IOError> Errors => ioErrors.ToList();
+		public IEnumerable<IOError> Errors
+		{
+			get
+			{
+				lock (ioErrors)
+				{
+					return ioErrors.ToList();
+				}
+			}
+		}
 	}
 }
