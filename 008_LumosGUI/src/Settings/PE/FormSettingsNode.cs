@@ -6,6 +6,7 @@ using Lumos.GUI.Windows;
 using log4net;
 using LumosLIB.GUI.Windows.ProjectExplorer;
 using LumosLIB.Tools;
+using LumosLIB.Tools.I18n;
 using org.symefen.lumos.Kernel.Settings;
 using ILumosLog = LumosLIB.Kernel.Log.ILumosLog;
 using LumosLogger = LumosLIB.Kernel.Log.LumosLogger;
@@ -64,6 +65,7 @@ namespace Lumos.GUI.Settings.PE
             catch (Exception e)
             {
                 log.Debug("Error when opening Properties Form: {0}", e, e.Message);
+                MessageBox.Show(WindowManager.getInstance().MainFormWindow, T._("Error when opening Properties Form: {0}", e.Message), DisplayName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
         }
