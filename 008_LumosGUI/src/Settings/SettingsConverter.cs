@@ -235,10 +235,10 @@ namespace Lumos.GUI.Settings
 
         private SettingsMetadata getMetadata(SettingsParameter para)
         {
-            // Metadata is looked up by name only. SingleOrDefault throws if two registered
-            // settings share a name, and returns null if none matches.
-            if (_kernel.EqualsFlat(para.RootCategory)) return SettingsManager.getInstance().RegisteredSettings.SingleOrDefault(c => Equals(c.Name, para.Name));
-            else if (_gui.EqualsFlat(para.RootCategory)) return SettingsManager.getInstance().RegisteredGuiSettings.SingleOrDefault(c => Equals(c.Name, para.Name));
+            // Metadata is looked up by its unique path. SingleOrDefault returns null if none
+            // matches.
+            if (_kernel.EqualsFlat(para.RootCategory)) return SettingsManager.getInstance().RegisteredSettings.SingleOrDefault(c => Equals(c.Path, para.Path));
+            else if (_gui.EqualsFlat(para.RootCategory)) return SettingsManager.getInstance().RegisteredGuiSettings.SingleOrDefault(c => Equals(c.Path, para.Path));
             else return null;
         }
 
