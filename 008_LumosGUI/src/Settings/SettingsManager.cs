@@ -932,7 +932,7 @@ namespace Lumos.GUI.Settings
             {
                 if (_cachedRegistrations.Count > 0)
                 {
-                    foreach (var bag in _cachedRegistrations.Values)
+                    foreach (var bag in _cachedRegistrations.Values.ToList())
                     {
                         // Paths the server already knows are skipped, so the replay never
                         // registers a setting twice.
