@@ -88,7 +88,13 @@ namespace Lumos.GUI.Theme
         private static void initializeTipProvider(VisualTipProvider provider)
         {
             provider.Renderer = ThemeManager.getInstance().SelectedTheme.GetTipRenderer();
-            ThemeManager.getInstance().ThemeChanged += (o, e) => { provider.Renderer = e.GetTipRenderer(); };
+            if (provider == instance.visualTipProvider)
+                ThemeManager.getInstance().ThemeChanged += (o, e) =>
+                {
+                    provider.Renderer = e.GetTipRenderer();
+                    foreach (VisualTipProvider p in instance.visualTipProviderWithParent.Values)
+                        p.Renderer = e.GetTipRenderer();
+                };
             provider.DisplayMode = VisualTipDisplayMode.Default;
             provider.InitialDelay = VisualToolTipManager.getInstance().InitialDelay;
             provider.ReshowDelay = VisualToolTipManager.getInstance().ReshowDelay;
