@@ -529,14 +529,17 @@ namespace Lumos.GUI.Themes
                 // points. This keeps the visual size the same even when the original unit was
                 // inches or millimetres. Pixel fonts keep their pixel size and unit, so they are
                 // not reinterpreted as points.
+                Font themedFont;
                 if(e.TextFont.Unit != GraphicsUnit.Pixel)
-                    e.TextFont = new Font(theme.FontName, e.TextFont.SizeInPoints, e.TextFont.Style);
+                    themedFont = new Font(theme.FontName, e.TextFont.SizeInPoints, e.TextFont.Style);
                 else
-                    e.TextFont = new Font(theme.FontName, e.TextFont.Size, e.TextFont.Style, GraphicsUnit.Pixel);
+                    themedFont = new Font(theme.FontName, e.TextFont.Size, e.TextFont.Style, GraphicsUnit.Pixel);
+                e.TextFont = themedFont;
                 
                 // The base call must come after the changes above, because it draws with the
                 // colour and font now set in e.
-                base.OnRenderItemText(e);
+                using (themedFont)
+                    base.OnRenderItemText(e);
             }
 
             protected override void OnRenderToolStripBackground(ToolStripRenderEventArgs e)
