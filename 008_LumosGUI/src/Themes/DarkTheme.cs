@@ -397,7 +397,8 @@ namespace Lumos.GUI.Themes
                 Property eProperty = (propEnum.Property);
 
                 Region oldClip = graphics.Clip;
-                graphics.Clip = new Region(control.Bounds);
+                using (Region clip = new Region(control.Bounds))
+                    graphics.Clip = clip;
 
                 int fDepth = 4;
                 if (propEnum.Depth > 1) fDepth = 1 + Math.Max(19, (propEnum.Depth - 1) * 16);
@@ -413,6 +414,7 @@ namespace Lumos.GUI.Themes
                     graphics.DrawLine(this.forePen, plusMinusBounds.X + 4, plusMinusBounds.Top + 2, plusMinusBounds.X + 4, plusMinusBounds.Bottom - 2);
 
                 graphics.Clip = oldClip;
+                oldClip.Dispose();
             }
 
             public override void DrawPropertyLabelText(Graphics graphics, Rectangle labelColumnRect, Rectangle strRect,
@@ -470,12 +472,12 @@ namespace Lumos.GUI.Themes
                 using (System.Drawing.Brush bgBrush = new SolidBrush(theme.BackColor))
                     e.Graphics.FillRectangle(bgBrush, layout.WindowBounds);
                 using (System.Drawing.Brush fgBrush = new SolidBrush(theme.ForeColor))
-                    e.Graphics.DrawString(tip.Title, new Font(defaultFont, FontStyle.Bold), fgBrush, layout.GetElementBounds(VisualTipRenderElement.Title), format);
+                    e.Graphics.DrawString(tip.Title, titleFont, fgBrush, layout.GetElementBounds(VisualTipRenderElement.Title), format);
                 using (System.Drawing.Brush fgBrush = new SolidBrush(theme.ForeColor))
                     e.Graphics.DrawString(tip.Text, defaultFont, fgBrush, layout.GetElementBounds(VisualTipRenderElement.Text), format);
 
                 using (System.Drawing.Brush fgBrush = new SolidBrush(theme.ForeColor))
-                    e.Graphics.DrawString(tip.FooterText, new Font(defaultFont, FontStyle.Bold), fgBrush, layout.GetElementBounds(VisualTipRenderElement.FooterText), format);
+                    e.Graphics.DrawString(tip.FooterText, titleFont, fgBrush, layout.GetElementBounds(VisualTipRenderElement.FooterText), format);
                 if (tip.Image != null)
                     e.Graphics.DrawImage(tip.Image, layout.GetElementBounds(VisualTipRenderElement.Image));
 
@@ -487,6 +489,10 @@ namespace Lumos.GUI.Themes
 
                 using (System.Drawing.Pen p = new System.Drawing.Pen(theme.SelectedColor))
                     e.Graphics.DrawRectangles(p, new RectangleF[] { rect });
+
+                titleFont.Dispose();
+                defaultFont.Dispose();
+                format.Dispose();
 
             }
 
@@ -553,6 +559,9 @@ namespace Lumos.GUI.Themes
                         windowBounds.Offset(100, 100);
                         layout.ShadowBounds = windowBounds;
 
+                        titleFont.Dispose();
+                        defaultFont.Dispose();
+                        format.Dispose();
                         return layout;
                     }
                 }
