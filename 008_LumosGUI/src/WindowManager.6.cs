@@ -460,7 +460,7 @@ namespace Lumos.GUI
         {
             if (!ConnectionManager.getInstance().Connected) return;
 
-            ProjectDDFDifferences frm = new ProjectDDFDifferences();
+            using (ProjectDDFDifferences frm = new ProjectDDFDifferences())
             if (frm.ShowDialog(MainFormWindow) == DialogResult.OK)
             {
 				GuiActionManager.getInstance().tryRefreshAction(MainForm.MAIN_MENU_CONTAINER_ID, ID, "ActProjectDDFDifferences", ERefreshFlags.ENABLED);
@@ -473,7 +473,7 @@ namespace Lumos.GUI
 			ProjectMetadata data = ProjectManager.getInstance().ProjectData;
 			if (data != null)
 			{
-				ProjectProperties frm = new ProjectProperties(data);
+				using (ProjectProperties frm = new ProjectProperties(data))
 				if (frm.ShowDialog(MainFormWindow) == DialogResult.OK)
 				{
                     assignProjectName(data.ProjectName);
