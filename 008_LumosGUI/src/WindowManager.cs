@@ -148,6 +148,7 @@ namespace Lumos.GUI
 				rootMenus[MenuType.Settings].AddSubAction(settings);
 			}
 
+			menuSortNumber++;
 			{
 				// The post-increment hands out the current number and then bumps it, so live view,
 				// scene list and softdesk take consecutive numbers after the last window.
