@@ -139,7 +139,7 @@ namespace Lumos.GUI.Windows.Affinity
 
                 foreach (var gobo in dict)
                 {
-                    var icon = iconModeAffinity.Icons.FirstOrDefault(i => i.Key == gobo.ID);
+                    var icon = iconModeReference.Icons.FirstOrDefault(i => i.Key == gobo.ID);
 
                     if (icon == null)
                     {
