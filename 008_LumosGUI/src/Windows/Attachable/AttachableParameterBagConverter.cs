@@ -52,9 +52,9 @@ namespace Lumos.GUI.Windows.Attachable
 				_bag.Parameters.ForEach(p =>
 				{
 					var pp = _paras.FirstOrDefault(c => c.Name == p);
-					// Template type wins over the stored value's type; GetType on a null stored
-					// value would throw.
-					ret.Add(new GenericParameter(p, pp != null ? pp.ParameterType : _bag.GetParameter(p).GetType(),
+					// Template type wins over the stored value's type; a null stored
+					// value falls back to object.
+					ret.Add(new GenericParameter(p, pp != null ? pp.ParameterType : _bag.GetParameter(p)?.GetType() ?? typeof(object),
 						EGenericParameterOptions.UserEditable | EGenericParameterOptions.ReadOnlyInEditMode, pp != null ? pp.EnumValues : null));
 				});
 				return ret;
