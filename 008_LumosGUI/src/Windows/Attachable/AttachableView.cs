@@ -333,7 +333,11 @@ namespace Lumos.GUI.Windows.Attachable
             log.Debug("Clearing View.");
             attachableViews.Clear();
             for (var i = attachableTabControl.Controls.Count - 1; i >= 0; i--)
+            {
+                var page = attachableTabControl.Controls[i];
                 attachableTabControl.Controls.RemoveAt(i);
+                page.Dispose();
+            }
 
             _viewCleared = true;
         }
@@ -473,12 +477,11 @@ namespace Lumos.GUI.Windows.Attachable
         /// </summary>
         private void itemConfig_PropertyChanged(object sender, ItemConfig.ValueChanged e)
         {
-            var lv = attachableViews.Last(v => string.Equals(v.Key, "Saved"));
             var bag = editingAttachableParameterBag.First();
             if (bag.Value != null && SelectedAttachableChanged != null)
             {
                 bag.Value.SetParameter(e.Name, e.Value);
-                SelectedAttachableChanged(this, new SelectetAttachableChanged((AttachableMetadata)lv.Value.FocusedItem.Tag, bag.Value));
+                SelectedAttachableChanged(this, new SelectetAttachableChanged(bag.Key, bag.Value));
             }
         }
 
@@ -900,6 +903,10 @@ namespace Lumos.GUI.Windows.Attachable
                     return b.Text.EqualsIgnoreCase("effect", true) ? 0 : -1;
                 else if (a.Text.EqualsIgnoreCase("saved", true))
                     return b.Text.EqualsIgnoreCase("saved", true) ? 0 : 1;
+                else if (b.Text.EqualsIgnoreCase("effect", true))
+                    return 1;
+                else if (b.Text.EqualsIgnoreCase("saved", true))
+                    return -1;
                 else
                     return string.Compare(a.Text,
                         b.Text,
