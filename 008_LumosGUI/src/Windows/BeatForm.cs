@@ -208,7 +208,7 @@ namespace Lumos.GUI.Windows
             if (Gaverage <= 10)
                 return;
             Gaverage -= 10;
-            Interval = Gaverage;
+            Interval = (int)(Gaverage / Multi);
         }
 
         private void buttonM_Click(object sender, EventArgs e)
@@ -216,7 +216,7 @@ namespace Lumos.GUI.Windows
             if (Gaverage <= 0)
                 return;
             Gaverage += 10;
-            Interval = Gaverage;
+            Interval = (int)(Gaverage / Multi);
         }
 
         private void buttonDS_Click(object sender, EventArgs e)
@@ -278,7 +278,6 @@ namespace Lumos.GUI.Windows
         {
             if (TimerEnabled)
             {
-                panel1.BackColor = Color.Red;
                 timerReset();
             }
         }
@@ -289,6 +288,7 @@ namespace Lumos.GUI.Windows
                 BeginInvoke(new Action(timerReset));
             else
             {
+                panel1.BackColor = Color.Red;
                 timer2.Enabled = false;
                 timer2.Enabled = true;
             }
@@ -390,7 +390,7 @@ namespace Lumos.GUI.Windows
             tbBpm.Name = "tbBpm";
             tbBpm.Size = new Size(140, 20);
             tbBpm.TabIndex = 4;
-            tbBpm.ReadOnly = true;
+            tbBpm.ReadOnly = false;
             tbBpm.TextAlign = HorizontalAlignment.Center;
             tbBpm.KeyUp += new KeyEventHandler(tbBpm_KeyUp);
             // 
