@@ -73,7 +73,7 @@ namespace Lumos.GUI.Windows.DMXInterface
                 if (_getConfigParameter.ContainsKey(para.Name)) return _getConfigParameter[para.Name];
 
                 // A fetched value is cached even when it is null, so a null result is not fetched
-                // again until reloadParameters runs.
+                // again until reloadParameters runs or the parameter is set.
                 object value = PluginManager.getInstance().GetInterfaceParameter(_meta.InterfaceID, para.Name);
                 _getConfigParameter[para.Name] = value;
                                 
@@ -84,9 +84,12 @@ namespace Lumos.GUI.Windows.DMXInterface
 
         public void setConfigParameter(GenericParameter para, object value)
         {
-            // Writing does not update the cache, so getConfigParameter keeps returning the old
-            // value until reloadParameters clears it.
+            // Writing drops the cached value, so the next getConfigParameter fetches it again.
             PluginManager.getInstance().SetInterfaceParameter(_meta.InterfaceID, para.Name, value);
+            lock (_getConfigParameter)
+            {
+                _getConfigParameter.Remove(para.Name);
+            }
         }
 
         public bool testConfigParameter(GenericParameter para, object value)
