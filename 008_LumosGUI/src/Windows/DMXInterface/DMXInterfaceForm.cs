@@ -174,6 +174,8 @@ namespace Lumos.GUI.Windows.DMXInterface
                         this.RefreshInterfaceList();
                     }
                 }
+
+                newDMXForm.Dispose();
             }
         }
 
