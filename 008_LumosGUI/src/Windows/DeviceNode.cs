@@ -357,10 +357,12 @@ namespace Lumos.GUI.Windows
                 // When an address exists the dialog scrolls to the lowest start address of the
                 // fixture.
                 var dmx = Device.GetDmxAddress();
-                var dp = new DevicePatching();
-                if (dmx.HasValue)
-                    dp.EnsureVisible(dmx.Value.Adresses.Min(), Device.ID);
-                dp.ShowDialog(WindowManager.getInstance().MainFormWindow);
+                using (var dp = new DevicePatching())
+                {
+                    if (dmx.HasValue)
+                        dp.EnsureVisible(dmx.Value.Adresses.Min(), Device.ID);
+                    dp.ShowDialog(WindowManager.getInstance().MainFormWindow);
+                }
             }
         }
 
@@ -368,23 +370,25 @@ namespace Lumos.GUI.Windows
         {
             if (ConnectionManager.getInstance().Connected)
             {
-                var dr = new Windows.ProjectExplorer.DeviceReplace.DeviceReplacement(Device);
-                var res = dr.ShowDialog(WindowManager.getInstance().MainFormWindow);
-                if (res == System.Windows.Forms.DialogResult.OK)
+                using (var dr = new Windows.ProjectExplorer.DeviceReplace.DeviceReplacement(Device))
                 {
-                    var dev = dr.Replacement;
-                    if (dev != null)
+                    var res = dr.ShowDialog(WindowManager.getInstance().MainFormWindow);
+                    if (res == System.Windows.Forms.DialogResult.OK)
                     {
-                        var com = ConnectionManager.getInstance().GuiSession.getCommandInstance("Kernel", "replaceDevice");
-                        // A direct bool cast, unlike in deleteItem; the success message is shown
-                        // only when the result is true.
-                        var rt = (bool)com.execute(Device.ID, dev.ID);
-                        if (rt)
-                            System.Windows.Forms.MessageBox.Show(WindowManager.getInstance().MainFormWindow,
-                                   T._("Successfully replaced Device [{0}] with [{1}]", DisplayName, dev.Name),
-                                   T._("Success"),
-                                   System.Windows.Forms.MessageBoxButtons.OK,
-                                   System.Windows.Forms.MessageBoxIcon.Information);
+                        var dev = dr.Replacement;
+                        if (dev != null)
+                        {
+                            var com = ConnectionManager.getInstance().GuiSession.getCommandInstance("Kernel", "replaceDevice");
+                            // A direct bool cast, unlike in deleteItem; the success message is shown
+                            // only when the result is true.
+                            var rt = (bool)com.execute(Device.ID, dev.ID);
+                            if (rt)
+                                System.Windows.Forms.MessageBox.Show(WindowManager.getInstance().MainFormWindow,
+                                       T._("Successfully replaced Device [{0}] with [{1}]", DisplayName, dev.Name),
+                                       T._("Success"),
+                                       System.Windows.Forms.MessageBoxButtons.OK,
+                                       System.Windows.Forms.MessageBoxIcon.Information);
+                        }
                     }
                 }
             }
@@ -412,9 +416,9 @@ namespace Lumos.GUI.Windows
                     AddSubNode(new SubDeviceNode(device.GetSubDeviceByID(args.ID), ID));
                     break;
                 case AbstractChangedMessage.EChangeType.REMOVED:
-                    // Removal uses the ID the sub-node was built with, combining the parent ID
-                    // from the event with the sub-fixture ID.
-                    RemoveRecursive(CreateID(args.ID, args.ParentID));
+                    // Removal uses the ID the sub-node was built with, combining this node's ID
+                    // with the sub-fixture ID.
+                    RemoveRecursive(CreateID(args.ID, ID));
                     break;
             }
         }
