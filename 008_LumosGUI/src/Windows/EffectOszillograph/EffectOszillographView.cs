@@ -143,7 +143,8 @@ TabText = T._p("EffectOszillographView.TabText", "Effect Visualizer");
                     pg.SelectedPopertyEffectIDChanged += pg_SelectedPopertyEffectIDChanged;
                     pg.SelectedPopertyChanged += pg_SelectedPopertyEffectIDChanged;
                     pg.Enter += pg_Enter;
-                    av.SelectedAttachableChanged += av_SelectetAttachableChanged;
+                    if (av != null)
+                        av.SelectedAttachableChanged += av_SelectetAttachableChanged;
                 }
             }
 
@@ -175,6 +176,7 @@ TabText = T._p("EffectOszillographView.TabText", "Effect Visualizer");
         public override void connectionClosing()
         {
             base.connectionClosing();
+            ConnectionManager.getInstance().ProgrammerSessionChanged -= onProgrammerSessionChanged;
             tscbEffect.Items.Clear();
             tsddVisualize.DropDownItems.Clear();
 
@@ -447,6 +449,7 @@ EffectOszillographToolStrip.Visible = setVisible;
                             effectOszillograph1.Amplitude1 = null;
                             effectOszillograph1.Amplitude2 = null;
 
+                            if (property != null)
                             switch (property.PropertyType)
                             {
                                 case EPropertyType.INTENSITY:
