@@ -258,11 +258,12 @@ namespace Lumos.GUI.Windows.Electricity.PE
 
                 ICommand c2 = session.getCommandInstance("Kernel", "DeletePowerSource");
                 bool suc = (bool)c2.execute(PS.ID);
+                return suc;
             }
             catch (NotConnectedException) {}
             
-            // Reports the item as deleted even when the server could not be reached.
-            return true;
+            // Reports the item as not deleted when the server could not be reached.
+            return false;
         }
 
         string IConfigurable.ConfigName
