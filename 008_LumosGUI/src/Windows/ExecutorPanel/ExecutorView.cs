@@ -148,7 +148,10 @@ namespace Lumos.GUI.Windows.ExecutorPanel
                 p.ParameterChanged += new FacadeParameterChangedEvent<object>(this._pageParameterChanged);
                 ((IGUIFacade)p).FacadeParameterChanged += new FacadeParameterChangedEvent<object>(this._pageParameterChanged);
                 p.NameChanged += ExecutorPage_NameChanged;
-                this._pageFacade[p.ID] = p;
+                lock (_pageFacade)
+                {
+                    this._pageFacade[p.ID] = p;
+                }
             }
             catch (Lumos.GUI.Exceptions.NotConnectedException ex)
             {
@@ -412,6 +415,11 @@ namespace Lumos.GUI.Windows.ExecutorPanel
 
                 if (string.IsNullOrEmpty(_currentPage))
                 {
+                    foreach (var c in this.sc.Panel2.Controls.OfType<Lumos.GUI.Controls.ExecutorCtrl.Executor>().ToList())
+                    {
+                        c.ExecutorFacade = null;
+                        c.Dispose();
+                    }
                     this.sc.Panel2.Controls.Clear();
                     _executor.Clear();
                 }
@@ -473,6 +481,8 @@ namespace Lumos.GUI.Windows.ExecutorPanel
                                     var exe1 = _executor[i];
                                     _executor.Remove(exe1);
                                     this.sc.Panel2.Controls.Remove(exe1);
+                                    exe1.ExecutorFacade = null;
+                                    exe1.Dispose();
                                 }
                         }
 
