@@ -656,14 +656,22 @@ namespace Lumos.GUI.Windows.InputLayer
                 lcm.Type == InputLinkChangedMessage.EChangeType.REMOVED) {
                // The listener is searched at every depth, and a link change for a listener that is
                // not shown (for example, one filtered out) is ignored.
-               TreeNode n = FindOutputTreeNode(lcm.Listener);
-               if (n != null) {
-                  RefreshListenerNodes(n);
-               }
+               RefreshOutputListenerNode(lcm.Listener);
             }
          }
 
          #endregion
+      }
+
+      private void RefreshOutputListenerNode(InputListenerMetadataID id) {
+         if (InvokeRequired) {
+            BeginInvoke(new Action<InputListenerMetadataID>(RefreshOutputListenerNode), id);
+            return;
+         }
+         TreeNode n = FindOutputTreeNode(id);
+         if (n != null) {
+            RefreshListenerNodes(n);
+         }
       }
 
       /// <summary>
@@ -711,7 +719,7 @@ namespace Lumos.GUI.Windows.InputLayer
          if (p.Y + 20 > tv.Height) {
             SendMessage(tv.Handle, WM_VSCROLL, SB_LINEDOWN, 0);
          }
-         else if (p.Y < tv.Top + 20) {
+         else if (p.Y < 20) {
             SendMessage(tv.Handle, WM_VSCROLL, SB_LINEUP, 0);
          }
       }
