@@ -356,6 +356,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
           if (isSinkTarget)
           {
             e.Effect = DragDropEffects.Link;
+            DragScroll(sender, e);
             return;
           }
         }
@@ -441,7 +442,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         //scroll down
         SendMessage(tv.Handle, 0x115, 1, 0);
       }
-      else if (cp.Y < tv.Top + 20)
+      else if (cp.Y < 20)
       {
         //scroll up
         SendMessage(tv.Handle, 0x115, 0, 0);
