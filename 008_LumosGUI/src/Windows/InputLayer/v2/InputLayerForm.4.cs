@@ -99,7 +99,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                 // Fallback positions run along y = 100 at x = 150, 300, 450, ... for nodes without
                 // a stored position.
                 int startX = 150;
-                bool mustAutoPos = true;
+                bool mustAutoPos = false;
 
                 foreach (NodeMetadata n in graph.Nodes)
                 {
@@ -107,7 +107,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                     Node newNode = CreateNodeFromGraphNode(graph, n, new Point(startX, 100), out hasPos);
                     startX += 150;
                     cs.AddNode(newNode, true);
-                    mustAutoPos &= hasPos;
+                    mustAutoPos |= !hasPos;
                 }
 
                 // Create all the connection
