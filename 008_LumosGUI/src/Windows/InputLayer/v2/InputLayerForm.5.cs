@@ -87,8 +87,8 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         {
             // Opens properties only when something is selected, so double-clicking empty canvas
             // does nothing.
-            var selectedNodes = _samuelDrinksCokeControl.ConnectionSet.SelectedNodes;
-            if (selectedNodes.Count > 0)
+            var selectedNodes = _samuelDrinksCokeControl.ConnectionSet?.SelectedNodes;
+            if (selectedNodes != null && selectedNodes.Count > 0)
                 nodePropertiesTsmi_Click(null, EventArgs.Empty);
         }
 
