@@ -183,16 +183,18 @@ namespace Lumos.GUI.Windows.ItemList.PE
 					var types = (ReadOnlyCollection<ItemListMetadata>) lookup.execute();
 					if (types != null)
 					{
-						var dlg = new ItemSelectForm(T._("New Item List"), types);
-						// Cancelling the dialog creates nothing.
-						if (dlg.ShowDialog(WindowManager.getInstance().MainFormWindow) != DialogResult.OK)
-							return;
-
-						var metadata = dlg.SelectedItem as ItemListMetadata;
-						if (metadata != null)
+						using (var dlg = new ItemSelectForm(T._("New Item List"), types))
 						{
-							var createCmd = facade.getCommandInstance("Kernel", "createItemList");
-							var id = (string) createCmd.execute(metadata);
+							// Cancelling the dialog creates nothing.
+							if (dlg.ShowDialog(WindowManager.getInstance().MainFormWindow) != DialogResult.OK)
+								return;
+
+							var metadata = dlg.SelectedItem as ItemListMetadata;
+							if (metadata != null)
+							{
+								var createCmd = facade.getCommandInstance("Kernel", "createItemList");
+								var id = (string) createCmd.execute(metadata);
+							}
 						}
 					}
 				}
