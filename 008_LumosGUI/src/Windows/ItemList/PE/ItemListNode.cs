@@ -106,8 +106,8 @@ namespace Lumos.GUI.Windows.ItemList.PE
 		/// </summary>
 		public override void nodeDoubleClick()
 		{
-			var dlg = new ItemListView(list);
-			dlg.ShowDialog(WindowManager.getInstance().MainFormWindow);
+			using (var dlg = new ItemListView(list))
+				dlg.ShowDialog(WindowManager.getInstance().MainFormWindow);
 			OnNodePropertyChanged(this, ENodeChangedProperty.Content, string.Empty);
 		}
 
