@@ -401,6 +401,7 @@ namespace Lumos.GUI.Windows.LiveView {
 			// The new control starts with no icons, so every mapping that points at old icons is
 			// dropped. Callers re-add icons through createAllDevicesAndGroups.
 			_fixture_icon_mapping.Clear();
+			_fixtureBeam_icon_mapping.Clear();
 			_group_icon_mapping.Clear();
 			_property_bag_mapping.Clear();
 
@@ -490,6 +491,7 @@ namespace Lumos.GUI.Windows.LiveView {
 			setOptions(Metadata, Metadata.Options);
 			setColors(Metadata);
 			setGridSpace(Metadata);
+			setBeamDisplayType(Metadata);
 		}
 
 		private void createAllDevicesAndGroups() {
@@ -1106,6 +1108,7 @@ namespace Lumos.GUI.Windows.LiveView {
 				// write parameters into devices (old liveview control has to write them!)
 				WritePositionsFacadeParameters();
 				_fixture_icon_mapping.Clear();
+				_fixtureBeam_icon_mapping.Clear();
 				_group_icon_mapping.Clear();
 				_property_bag_mapping.Clear();
 				// The mappings are empty now, so the icons are removed from the control to match.
@@ -1317,12 +1320,17 @@ namespace Lumos.GUI.Windows.LiveView {
 					Metadata.DeviceRemoved += Meta_DeviceRemoved;
 
 					if (_fixture_icon == null) return null;
+					device.NameChanged -= onDeviceOrGroupNameChanged;
 					device.NameChanged += onDeviceOrGroupNameChanged;
+					device.ParameterChanged -= onDeviceParameterChanged;
 					device.ParameterChanged += onDeviceParameterChanged;
+                    device.CustomImageChanged -= onCustomImageChanged;
                     device.CustomImageChanged += onCustomImageChanged;
 					// event: facade parameter changed
+					device.FacadeParameterChanged -= onDeviceParameterChanged;
 					device.FacadeParameterChanged += onDeviceParameterChanged;
 					// subdevice changed
+					device.SubDeviceChanged -= onDeviceSubDeviceChanged;
 					device.SubDeviceChanged += onDeviceSubDeviceChanged;
 					// now register some other events
 					RecreatePropertyMapping(device, _fixture_icon);
@@ -1694,6 +1702,7 @@ namespace Lumos.GUI.Windows.LiveView {
 						device.ParameterChanged -= onDeviceParameterChanged;
                         device.CustomImageChanged -= onCustomImageChanged;
 						device.FacadeParameterChanged -= onDeviceParameterChanged;
+						device.SubDeviceChanged -= onDeviceSubDeviceChanged;
 						// The stored per-view position is cleared, so re-adding the device places
 						// it at a new free spot.
 						device.clearPositionForLiveView(Metadata.LiveViewID);
@@ -1731,6 +1740,7 @@ namespace Lumos.GUI.Windows.LiveView {
 				if (group == null)
 					throw new NotExistingException(groupID, "Group with ID " + groupID + " doesn't exist!");
 
+				if (LiveViewControl == null) return null;
 				Point position = getPositionForNewIcon(startX: 0, startY: 0);
 				var ico = new GroupIcon(group.ID, position, group.Name);
 				ico.DisplayType = EDeviceIconDisplayType.Image;
@@ -1739,8 +1749,11 @@ namespace Lumos.GUI.Windows.LiveView {
 				LiveViewControl.AddNewIcon(ico);
 
 				var ico2 = new GroupIconFacade(ico);
+				group.NameChanged -= onDeviceOrGroupNameChanged;
 				group.NameChanged += onDeviceOrGroupNameChanged;
+				group.ParameterChanged -= onGroupParameterChanged;
 				group.ParameterChanged += onGroupParameterChanged;
+				group.FacadeParameterChanged -= onGroupParameterChanged;
 				group.FacadeParameterChanged += onGroupParameterChanged;
 				var pt = group.getPositionForLiveView(Metadata.LiveViewID);
 				if (pt != null) {
@@ -1761,7 +1774,9 @@ namespace Lumos.GUI.Windows.LiveView {
 				var success = setGroupImage(group, ico2);
 				if (success) {
 					// We should additionally listen to device list changed it there's custom image for the group.
+					group.DeviceListChanged -= group_DeviceListChanged;
 					group.DeviceListChanged += group_DeviceListChanged;
+					group.GroupListChanged -= group_GroupListChanged;
 					group.GroupListChanged += group_GroupListChanged;
 				}
 
@@ -1879,6 +1894,10 @@ namespace Lumos.GUI.Windows.LiveView {
 				    IDeviceGroupFacade group = ConnectionManager.getInstance().GuiSession.GetDeviceGroupByID(groupID);
 					if (group != null) {
 						group.NameChanged -= onDeviceOrGroupNameChanged;
+						group.ParameterChanged -= onGroupParameterChanged;
+						group.FacadeParameterChanged -= onGroupParameterChanged;
+						group.DeviceListChanged -= group_DeviceListChanged;
+						group.GroupListChanged -= group_GroupListChanged;
 						group.clearPositionForLiveView(Metadata.LiveViewID);
 					}
 
@@ -2482,6 +2501,7 @@ namespace Lumos.GUI.Windows.LiveView {
 		/// <param name="sender">Sender generating the event.</param>
 		/// <param name="arg">Empty arguments.</param>
 		private void LiveStageView_Disposed(object sender, EventArgs args) {
+			Microsoft.Win32.SystemEvents.PowerModeChanged -= SystemEvents_PowerModeChanged;
 			try {
 				// Disposing runs the same cleanup as a closing connection. That cleanup saves
 				// positions and stops listening.
