@@ -104,6 +104,7 @@ namespace Lumos.GUI.Windows {
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
+            ThemeManager.getInstance().ThemeChanged -= instance.LumosSplashScreen_ThemeChanged;
             // Cleared last, so a later ShowSplashScreen call can start a new splash thread.
             instance = null;
             runThread = null;
