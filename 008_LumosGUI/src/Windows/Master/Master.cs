@@ -271,7 +271,7 @@ namespace Lumos.GUI.Windows.Master
 
         private void createGroupMaster()
         {
-            groupMasterPanel.Controls.Clear();
+            clearGroupMaster();
             foreach (IDeviceGroupFacade group in ConnectionManager.getInstance().GuiSession.DeviceGroups)
             {
                 group.PropertyChanged -= group_PropertyChanged;
@@ -314,10 +314,20 @@ namespace Lumos.GUI.Windows.Master
                 ConnectionManager.getInstance().GuiSession.getCommandInstance("Kernel", "executeGroupMasterAction")
                 .execute(group.ID, groupMasterControl.Button4.Name, groupMasterControl.Button4.Active);
 
-            group.NameChanged += (object sender, string name) => Invoke((Action)(() =>
+            group.NameChanged -= group_NameChanged;
+            group.NameChanged += group_NameChanged;
+        }
+
+        private void group_NameChanged(object sender, string name)
+        {
+            var deviceGroup = sender as IDeviceGroupFacade;
+            if (deviceGroup == null) return;
+            Invoke((Action)(() =>
             {
                 try
                 {
+                    var groupMasterControl = getGetGroupMasterTrackBar(deviceGroup.ID);
+                    if (groupMasterControl == null) return;
                     groupMasterControl.Label = string.Format("{0} {1}", name, this.Text);
                     SortMaster(groupMasterPanel);
                 }
@@ -368,7 +378,9 @@ namespace Lumos.GUI.Windows.Master
             bool isGroupMasterKnown = groupMasterPanel.Controls.OfType<MasterControl>().Any(c => c.ID.Equals(deviceGroupId));
             if ((null == group || !group.GroupMaster) && isGroupMasterKnown)
             {
+                var removedControl = groupMasterPanel.Controls[deviceGroupId];
                 groupMasterPanel.Controls.RemoveByKey(deviceGroupId);
+                if (removedControl != null) removedControl.Dispose();
                 resizeMasterPanels(groupMasterPanel);
             }
             else if (null != group && group.GroupMaster && !isGroupMasterKnown)
@@ -381,7 +393,9 @@ namespace Lumos.GUI.Windows.Master
 
         private void clearGroupMaster()
         {
+            var removedControls = groupMasterPanel.Controls.OfType<Control>().ToList();
             groupMasterPanel.Controls.Clear();
+            removedControls.ForEach(c => c.Dispose());
         }
 
         private void GroupMaster_ValueChanged(object sender, System.EventArgs e)
