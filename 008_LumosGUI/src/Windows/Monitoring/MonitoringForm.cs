@@ -78,6 +78,10 @@ namespace Lumos.GUI.Windows.Monitoring
             {
                 timer1.Enabled = false;
                 usageHistory.RemoveValues();
+                foreach (Control c in flowLayoutPanel.Controls.Cast<Control>().ToList())
+                {
+                    c.Dispose();
+                }
                 flowLayoutPanel.Controls.Clear();
             }
             else
