@@ -10,6 +10,9 @@ namespace Lumos.GUI.Windows.Playground.ToyDepartment
     {
 		/// <summary>Necessary for Windows.Forms.Designer</summary>
 		private System.ComponentModel.IContainer components = null;
+
+		/// <summary>Idle handler that refreshes the port preview values</summary>
+		private EventHandler idleHandler;
     
     	#region Constructor / Dispose ..
     	/// <summary>Initialization of form</summary>
@@ -61,7 +64,7 @@ namespace Lumos.GUI.Windows.Playground.ToyDepartment
                     else listNode.ForEach(n => n.FooterVisible = true);
                 };
 
-                Application.Idle += (o, e) =>
+                idleHandler = (o, e) =>
                 {
                     if (this.Visible)
                     {
@@ -72,6 +75,7 @@ namespace Lumos.GUI.Windows.Playground.ToyDepartment
                         }
                     }
                 };
+                Application.Idle += idleHandler;
             }
     	}
     
@@ -81,6 +85,7 @@ namespace Lumos.GUI.Windows.Playground.ToyDepartment
     	{
     		if (disposing)
     		{
+    			Application.Idle -= idleHandler;
     			if (components != null)
     			{
     				components.Dispose();
