@@ -1035,6 +1035,11 @@ namespace Lumos.GUI.Windows.Presets
                 components.Dispose();
             }
             base.Dispose(disposing);
+            if (disposing)
+            {
+                _boldFont.Dispose();
+                _normalFont.Dispose();
+            }
         }
 
         private void InitializeComponent()
