@@ -221,8 +221,9 @@ namespace Lumos.GUI.Windows.Programmer
                 case "Strobe":
                     return new StrobeWrapper(cellValue, (v) => {
                             // Unlike the other columns, the strobe text is built from the first
-                            // fanning value rather than from ToValueFormated, and this lambda has
-                            // no null check, so a strobe cell with a null Value throws here.
+                            // fanning value rather than from ToValueFormated; a strobe cell with a
+                            // null Value shows as empty text, like the other columns.
+                            if (((ProgrammerModelValue)v).Value == null) return ((ProgrammerModelValue)v).ToStringXNAProgrammer();
                             var lsfv = (Strobe)((StrobeFannedValue)((ProgrammerModelValue)v).Value).FanningValues[0];
                             string finalVal = lsfv.Speed.ToString();
                             if (!string.IsNullOrWhiteSpace(lsfv.Type.ToString()))
