@@ -168,8 +168,7 @@ namespace Lumos.GUI.Windows.Programmer
         private ProgrammerFilterPredicate _predicate;
         /// <summary>
         /// The setter sends the predicate to the kernel at once, and null clears the filter there.
-        /// It needs a connection and a SelectedSession, because SelectedSession.Name is read
-        /// without a null check.
+        /// Without a connection or a SelectedSession only the button is updated.
         /// </summary>
         private ProgrammerFilterPredicate Predicate
         {
@@ -182,6 +181,9 @@ namespace Lumos.GUI.Windows.Programmer
                 this._predicate = value;
                 // The "Clear Filter" button is shown only while a predicate is set.
                 this.tsbClearFilter.Visible = this._predicate != null;
+
+                if (!ConnectionManager.getInstance().Connected || this.SelectedSession == null)
+                    return;
 
                 ISessionFacade session = ConnectionManager.getInstance().GuiSession;
                 ICommand filterCommand = session.getCommandInstance("Kernel", "setProgrammerFilterPredicate");
@@ -785,6 +787,8 @@ namespace Lumos.GUI.Windows.Programmer
 
         private void ClearInput_Click(object sender, ActionItemMetadata m, EMouseButtons b, bool down)
         {
+            if (down || b != EMouseButtons.Left)
+                return;
             try
             {
                 ISessionFacade session = ConnectionManager.getInstance().GuiSession;
@@ -907,7 +911,7 @@ namespace Lumos.GUI.Windows.Programmer
         {
             // Index 0 is the placeholder item, so choosing it, or resetting to it in
             // RefreshSnapshotList, loads nothing.
-            if (this.cbSnapshots.SelectedIndex > 0)
+            if (this.cbSnapshots.SelectedIndex > 0 && this.SelectedSession != null && ConnectionManager.getInstance().Connected)
             {
                 string snapshot = (string)this.cbSnapshots.SelectedItem;
                 ISessionFacade session = ConnectionManager.getInstance().GuiSession;
@@ -918,9 +922,15 @@ namespace Lumos.GUI.Windows.Programmer
 
         private void tsbClearSnapshots_Click(object sender, EventArgs e)
         {
-            ISessionFacade session = ConnectionManager.getInstance().GuiSession;
-            ICommand command = session.getCommandInstance("Kernel", "clearProgrammerSnapshots");
-            command.execute(SelectedSession.Name);
+            if (!ConnectionManager.getInstance().Connected || this.SelectedSession == null)
+                return;
+            try
+            {
+                ISessionFacade session = ConnectionManager.getInstance().GuiSession;
+                ICommand command = session.getCommandInstance("Kernel", "clearProgrammerSnapshots");
+                command.execute(SelectedSession.Name);
+            }
+            catch (NotConnectedException) { }
         }
 
         private void RefreshSnapshotList()
