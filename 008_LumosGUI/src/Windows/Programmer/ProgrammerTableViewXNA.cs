@@ -980,6 +980,7 @@ namespace Lumos.GUI.Windows.Programmer
 
         private void tsbClearSnapshots_Click(object sender, EventArgs e)
         {
+            if (!ConnectionManager.getInstance().Connected || this.SelectedSession == null) return;
             var session = ConnectionManager.getInstance().GuiSession;
             ICommand c = session.getCommandInstance("Kernel", "clearProgrammerSnapshots");
             c.execute(new object[] { this.SelectedSession.Name });
@@ -1041,6 +1042,11 @@ namespace Lumos.GUI.Windows.Programmer
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                ConnectionManager.getInstance().ConnectionEstablished -= new EventHandler(ProgrammerTableViewXNA_ConnectionEstablished);
+                ConnectionManager.getInstance().ConnectionClosing -= new EventHandler(ProgrammerTableViewXNA_ConnectionClosing);
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
