@@ -208,8 +208,9 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches {
                     Stream fileHandleStream = null;
                     try {
                         fileHandleStream = new ResourceHandleStream(ResourceManager.getInstance(), lrm, EResourceType.FILE, EResourceAccess.WRITE);
+                        long offset = n.BytesWritten;
                         await LumosTools.CopyStreamAsync(fs, fileHandleStream, ResourceManager.getInstance().FileHandleBlocksize,
-                            pos => n.BytesWritten = pos);
+                            pos => n.BytesWritten = offset + pos);
                         // Metadata is added only after a completed copy, so the returned list
                         // holds just the files that were written.
                         ret.Add(lrm);
