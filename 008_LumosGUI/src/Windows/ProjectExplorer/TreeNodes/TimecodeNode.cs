@@ -106,9 +106,8 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeNodes
         {
             try
             {
-				// Passes the node ID, which carries the "parent#" prefix when there is another
-				// parent.
-				TimecodePlayerWindow.ShowPlayer (ID);
+				// Passes the plain timecode ID, without any "parent#" prefix.
+				TimecodePlayerWindow.ShowPlayer (TimecodeID);
             }
             catch (Exception ex)
             {
@@ -124,8 +123,8 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeNodes
             {
                 ISessionFacade sess = ConnectionManager.getInstance().GuiSession;
                 ICommand c = sess.getCommandInstance("Kernel", "deleteTimecode");
-                // Sends the node ID, which includes any "parent#" prefix. Returns true unless the
-                // command result is exactly true.
+                // Sends the node ID, which includes any "parent#" prefix. The command is void, so a
+                // null reply counts as a completed delete.
                 return (bool?)c.execute(this.ID) != true;
             }
             catch (NotConnectedException)
