@@ -454,8 +454,11 @@ namespace Lumos.GUI.Windows
             finally
             {
                 // Cleared even when an event throws, so later events can schedule a new pass.
-                // Events still left in the queue after an exception wait for the next trigger.
+                // Events still left in the queue, or enqueued just before the flag was cleared,
+                // get a new pass scheduled right away.
                 eventProcessFlag = false;
+                if (!eventQueue.IsEmpty)
+                    TriggerEventProcessing();
             }
 
             // Refreshing after the flag is cleared lets new events schedule their own pass instead
@@ -525,8 +528,8 @@ namespace Lumos.GUI.Windows
                 // The removed node is also dropped from the paste buffer, so a later paste does
                 // not refer to it.
                 pePasteBuffer.Remove(node);
-                var removedNode = FindTreeNode(node.ID);
                 var parentNode = FindTreeNode(parent.ID);
+                var removedNode = parentNode != null ? FindTreeNode(parentNode, node.ID) : FindTreeNode(node.ID);
                 if (removedNode != null)
                     removedNode.Remove();
 
