@@ -259,7 +259,8 @@ namespace Lumos.GUI.Windows
             var contextMenu = sender as PropertyGridContextMenu;
             if (contextMenu != null)
             {
-                detailPropertyGrid.RefreshInputContextMenu(contextMenu, e);
+                var grid = contextMenu.SourceControl as LumosPropertyGrid ?? detailPropertyGrid;
+                grid.RefreshInputContextMenu(contextMenu, e);
             }
         }
 
@@ -330,6 +331,10 @@ namespace Lumos.GUI.Windows
         /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                SettingsManager.getInstance().GUISettingChanged -= PropertyGridView_GUISettingChanged;
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
