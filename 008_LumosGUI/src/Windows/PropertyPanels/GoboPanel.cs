@@ -66,6 +66,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
 		/// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
 		protected override void Dispose(bool disposing)
         {
+            if (disposing) ThemeManager.getInstance().ThemeChanged -= GoboPanel_ThemeChanged;
             if (disposing && components != null)
             {
                 components.Dispose();
@@ -214,6 +215,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
             base.connectionEstablished();
             ISessionFacade sessionFacade = ConnectionManager.getInstance().GuiSession;
             sessionFacade.SelectedDeviceGroupChanged +=onSelectedDeviceGroupChanged;
+            onSelectedDeviceGroupChanged(this, EventArgs.Empty);
         }
 
         public override void connectionClosing()
@@ -271,6 +273,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
             {
                 tab.close();
                 this.TabContainer.TabPages.Remove(tab);
+                tab.Dispose();
             }
 
             this.tabs.Clear();
