@@ -116,6 +116,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
 			base.connectionEstablished();
 			var gs = ConnectionManager.getInstance().GuiSession;
 			gs.SelectedDeviceGroupChanged += this.onSelectedDeviceGroupChanged;
+			this.onSelectedDeviceGroupChanged(this, EventArgs.Empty);
 		}// public override void connectionEstablished()
 
 		/// <summary>
@@ -322,6 +323,8 @@ namespace Lumos.GUI.Windows.PropertyPanels
 			{
 				components.Dispose();
 			}
+			if (disposing)
+				ThemeManager.getInstance().ThemeChanged -= PositionPanel_ThemeChanged;
 			base.Dispose(disposing);
 		}// protected override void Dispose(bool disposing)
 
