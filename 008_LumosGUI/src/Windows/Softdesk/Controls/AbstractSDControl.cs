@@ -96,7 +96,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
 
         public IReadOnlyList<Softdesk.ApplyableStyle> Styles
         {
-            get => ParentSoftdesk.Styles
+            get => (ParentSoftdesk?.Styles).NullToEmpty()
                     .Where(n => n?.style?.TargetType == GetType())
                     .NullToEmpty().ToList().AsReadOnly();
         }
