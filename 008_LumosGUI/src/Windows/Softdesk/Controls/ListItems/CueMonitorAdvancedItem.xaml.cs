@@ -81,7 +81,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls.ListItems
         {
             if (_wrapper != null)
             {
-                if (e.NewValue != _wrapper.Intensity)
+                if (e.NewValue != _wrapper.SpeedFactor)
                 {
                     var facade = ConnectionManager.getInstance().GuiSession.GetSceneListByID(_wrapper.Id);
                     if (facade != null)
@@ -94,7 +94,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls.ListItems
         {
             if (_wrapper != null)
             {
-                if (e.NewValue != _wrapper.Intensity)
+                if (e.NewValue != _wrapper.FadeFactor)
                 {
                     var facade = ConnectionManager.getInstance().GuiSession.GetSceneListByID(_wrapper.Id);
                     if (facade != null)
