@@ -60,7 +60,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
 
         public double FontSize
         {
-            get { return TextLabel.FontSize; }
+            get { return TextLabel.Dispatcher.Invoke(() => TextLabel.FontSize); }
             set
             {
                 TextLabel.Dispatcher.Invoke(() => TextLabel.FontSize = value);
@@ -69,7 +69,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
 
         public FontFamily FontFamily
         {
-            get { return TextLabel.FontFamily; }
+            get { return TextLabel.Dispatcher.Invoke(() => TextLabel.FontFamily); }
             set
             {
                 TextLabel.Dispatcher.Invoke(() => TextLabel.FontFamily = value);
@@ -468,7 +468,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
             {
                 IsPressed = false;
 
-                _isTouched = false;
+                // The flag stays set until the promoted mouse-up clears it.
                 if (!IsToggleButton)
                 {
                     ReleaseTouchCapture(e.TouchDevice);
