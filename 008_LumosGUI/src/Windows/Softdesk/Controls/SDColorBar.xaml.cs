@@ -59,9 +59,9 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
 
 
             /// <summary>
-            /// Moves the bar from its current left margin to toPosition in 201 steps of one
+            /// Moves the bar from its current left margin to toPosition in 200 steps of one
             /// two-hundredth of the distance, about 10 ms apart. Example: from 0 to 400 is 2 units
-            /// per step, about 2 seconds. The 201st step overshoots by one increment.
+            /// per step, about 2 seconds.
             /// </summary>
             public Task DoFade(SDColorBar source, double toPosition)
             {
@@ -76,7 +76,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                 return Task.Run(() =>
                 {
                     
-                    for (int i = 0; i <= 200; i++)
+                    for (int i = 0; i < 200; i++)
                     {
                         // Stop only clears this flag, so a fade stops at its next step and never
                         // mid-step.
@@ -287,18 +287,32 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
 
         private void SDColorBar_OnPreviewTouchUp(object sender, TouchEventArgs e)
         {
-            // Unlike the move handler, lifting a finger past either end always gives plain black
-            // or white, whatever the colour list holds.
+            // Like the move handler, lifting a finger past either end gives the first or last list
+            // colour, or black or white when the list is empty.
             if (e.GetTouchPoint(this).Position.X <= 0)
             {
                 SelectionBar.Margin = new System.Windows.Thickness(0, 0, 0, 0);
-                Value = System.Drawing.Color.Black;
+                if (this.Colorlist == null || this.Colorlist.Count == 0)
+                {
+                    Value = System.Drawing.Color.Black;
+                }
+                else
+                {
+                    Value = this.Colorlist[0];
+                }
                 OnLinkValueChanged();
             }
             else if (e.GetTouchPoint(this).Position.X >= this.Width)
             {
                 SelectionBar.Margin = new System.Windows.Thickness(this.Width - SelectionBar.Width / 2, 0, 0, 0);
-                Value = System.Drawing.Color.White;
+                if (this.Colorlist == null || this.Colorlist.Count == 0)
+                {
+                    Value = System.Drawing.Color.White;
+                }
+                else
+                {
+                    Value = this.Colorlist[Colorlist.Count - 1];
+                }
                 OnLinkValueChanged();
             }
             else
@@ -395,7 +409,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                                                        LumosLIB.Kernel.EGenericParameterOptions.Default, null));
 
                 baseList.Add(
-                  new LumosLIB.Kernel.GenericParameter("Preset", typeof(bool),
+                  new LumosLIB.Kernel.GenericParameter("Preset", typeof(string),
                                                        LumosLIB.Kernel.EGenericParameterOptions.Default, GradientStopNames.ToArray()));
 
                 return baseList;
