@@ -228,7 +228,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                 var baseList = base.Parameters;
 
                 baseList.Add(
-                  new LumosLIB.Kernel.GenericParameter("Preset", typeof(bool),
+                  new LumosLIB.Kernel.GenericParameter("Preset", typeof(string),
                                                        LumosLIB.Kernel.EGenericParameterOptions.Default, GradientStopNames.ToArray()));
 
                 return baseList;
