@@ -270,6 +270,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                 Intensity = facade.Intensity;
                 SpeedFactor = facade.SpeedFactor;
                 FadeFactor = facade.FadeFactor;
+                Facade = facade;
                 facade.PropertyChanged += Facade_PropertyChanged;
                 facade.CueCollectionChanged += FacadeOnCueCollectionChanged;
                 parent = element;
@@ -288,12 +289,24 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                 }
             }
 
+            /// <summary>
+            /// Detaches this row from its facade once the monitor no longer lists it.
+            /// </summary>
+            private bool DetachIfStale()
+            {
+                if (parent?._elementList == null || parent._elementList.Contains(this)) return false;
+                Facade.PropertyChanged -= Facade_PropertyChanged;
+                Facade.CueCollectionChanged -= FacadeOnCueCollectionChanged;
+                return true;
+            }
+
             private void Facade_PropertyChanged(object sender, PropertyChangedEventArgs args)
             {
                 // Facade events are forwarded to the monitor's dispatcher so that bound properties
                 // change on the UI thread. Without a parent, the change is dropped.
                 parent?.Dispatcher.Invoke(() =>
                 {
+                    if (DetachIfStale()) return;
                     // Property names not listed here are ignored. Each cast assumes NewValue has
                     // the matching type.
                     switch (args.PropertyName)
