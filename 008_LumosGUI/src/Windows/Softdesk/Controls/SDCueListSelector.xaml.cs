@@ -94,9 +94,13 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                 if (!SelectionPopup.IsOpen)
                 {
                     UpdateList();
-                    // The capture is taken before opening and is released again in
-                    // CueWrapper.Select once an item is picked.
+                    // The capture is taken before opening and is released again on closing here
+                    // or in CueWrapper.Select once an item is picked.
                     SelectionPopup.CaptureMouse();
+                }
+                else
+                {
+                    SelectionPopup.ReleaseMouseCapture();
                 }
 
                 SelectionPopup.IsOpen = !SelectionPopup.IsOpen;
@@ -115,7 +119,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
         /// </summary>
         public override void SetLinkValue(object newValue)
         {
-            if (String.IsNullOrEmpty(newValue.ToString()))
+            if (String.IsNullOrEmpty(newValue?.ToString()))
             {
                 _prefilteredIDs = null;
             }
@@ -156,6 +160,10 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                     // Same flow as the click handler. The event is marked handled so the touch
                     // does not also raise Click and toggle the popup back shut.
                     SelectionPopup.CaptureMouse();
+                }
+                else
+                {
+                    SelectionPopup.ReleaseMouseCapture();
                 }
 
                 SelectionPopup.IsOpen = !SelectionPopup.IsOpen;
@@ -231,9 +239,9 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                         break;
                 }
                 // Facade events may come in off the UI thread. Invoke marshals the change to the
-                // control's dispatcher. It points the shown item at whichever wrapper changed
-                // last, even one that is not the selected cue.
-                _fireControl?.Dispatcher?.Invoke(new Action(() => { _fireControl.SelectedCueItem.DataContext = this; }));
+                // control's dispatcher. It refreshes the shown item only when this wrapper is the
+                // selected cue.
+                _fireControl?.Dispatcher?.Invoke(new Action(() => { if (_fireControl.SelectedCue == this) _fireControl.SelectedCueItem.DataContext = this; }));
             }
 
             /// <summary>
