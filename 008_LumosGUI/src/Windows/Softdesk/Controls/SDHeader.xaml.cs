@@ -91,7 +91,6 @@ namespace Lumos.GUI.src.Windows.Softdesk.Controls
                 if (b == null)
                 {
                     b = new SolidColorBrush(System.Windows.Media.Colors.Transparent);
-                    this.Background = b;
                 }
 
                 return Color.FromArgb(b.Color.A, b.Color.R, b.Color.G, b.Color.B);
@@ -100,7 +99,7 @@ namespace Lumos.GUI.src.Windows.Softdesk.Controls
             {
                 TextField.Dispatcher.Invoke(() =>
                 {
-                    Brush b = TextField.Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(value.R, value.G, value.B));
+                    Brush b = TextField.Foreground = new SolidColorBrush(System.Windows.Media.Color.FromArgb(value.A, value.R, value.G, value.B));
                     return b;
                 });
             }
@@ -114,7 +113,7 @@ namespace Lumos.GUI.src.Windows.Softdesk.Controls
                 if (b == null)
                 {
                     b = new SolidColorBrush(System.Windows.Media.Colors.White); ;
-                    this.Background = b;
+                    LeftBar.Background = b;
                 }
 
                 return Color.FromArgb(b.Color.A, b.Color.R, b.Color.G, b.Color.B);
@@ -123,7 +122,7 @@ namespace Lumos.GUI.src.Windows.Softdesk.Controls
             {
                 LeftBar.Dispatcher.Invoke(() =>
                 {
-                    Brush b = LeftBar.Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(value.R, value.G, value.B));
+                    Brush b = LeftBar.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(value.A, value.R, value.G, value.B));
                     return b;
                 });
             }
