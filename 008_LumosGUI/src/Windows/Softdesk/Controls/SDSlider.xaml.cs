@@ -50,7 +50,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                 {
                     DisplayValueRectangle.Visibility = Visibility.Visible;
                     ValueRectangle.Visibility = Visibility.Hidden;
-                    var displayHeight = LumosTools.RuleOfThree(0, Maximum, Minimum, ActualHeight, ActualWidth, LumosTools.ERuleOfThreeBehavior.Default);
+                    var displayHeight = ActualHeight - LumosTools.RuleOfThree(0, Maximum, Minimum, ActualHeight, 0, LumosTools.ERuleOfThreeBehavior.Default);
                     DisplayValueRectangle.Margin = new Thickness(0, displayHeight, 0, 0);
 
                 }
@@ -337,10 +337,11 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
 
         private void UpdateDisplay()
         {
-            // ValueRectangle.ActualHeight is the rendered height, so a Height set just before this
-            // call may not be reflected until the next layout pass. The value read here can
-            // therefore lag one input event behind the pointer.
-            var newValue = LumosTools.RuleOfThree(ValueRectangle.ActualHeight, ActualHeight, 0, Maximum, Minimum, LumosTools.ERuleOfThreeBehavior.DestinationHandlesNegatives);
+            // ValueRectangle.Height is read rather than the rendered ActualHeight, so a Height set
+            // just before this call is reflected at once. ActualHeight is used only while Height
+            // is unset.
+            var rectHeight = double.IsNaN(ValueRectangle.Height) ? ValueRectangle.ActualHeight : ValueRectangle.Height;
+            var newValue = LumosTools.RuleOfThree(rectHeight, ActualHeight, 0, Maximum, Minimum, LumosTools.ERuleOfThreeBehavior.DestinationHandlesNegatives);
             _value = newValue;
             SliderGnob.Margin = new Thickness(0, 0, 0, ValueRectangle.Height - (SliderGnob.Height / 2));
             lbl_Value.Text = $"{_value:0.00}";
@@ -494,6 +495,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
                     if (Value + increment >= Maximum)
                         SetValue(Maximum);
                 }
+                OnLinkValueChanged();
             }
         }
 
