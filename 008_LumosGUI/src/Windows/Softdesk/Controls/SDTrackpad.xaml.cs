@@ -173,7 +173,7 @@ namespace Lumos.GUI.src.Windows.Softdesk.Controls
         {
             Dispatcher.Invoke(() =>
             {
-                if (e.LeftButton == MouseButtonState.Pressed && _mode != EInputMode.None)
+                if (e.LeftButton == MouseButtonState.Pressed && _mode != EInputMode.None && relativePosition != null)
                 {
                     InfoTextBlock.Text = "Relative Position: " + string.Format("{0:0.00}", relativePosition.Pan) + ", " + string.Format("{0:0.00}", relativePosition.Tilt) + "\n";
                     var vector = startPoint - e.GetPosition(this);
