@@ -30,7 +30,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
         public Color BaseColor
         {
             // Any brush other than a SolidColorBrush, or none at all, is reported as transparent.
-            get { var brush = BoxBorder.Background as SolidColorBrush; if (brush == null) { brush = new SolidColorBrush(Colors.Transparent); Background = brush; } return Color.FromArgb(brush.Color.A, brush.Color.R, brush.Color.G, brush.Color.B); }
+            get { var brush = BoxBorder.Background as SolidColorBrush; if (brush == null) { brush = new SolidColorBrush(Colors.Transparent); BoxBorder.Background = brush; } return Color.FromArgb(brush.Color.A, brush.Color.R, brush.Color.G, brush.Color.B); }
             // Invoked on the dispatcher so parameter writes from other threads reach the UI
             // element; a new brush is created on every set.
             set { Dispatcher.Invoke(() => { var b = BoxBorder; Brush brush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(value.A, value.R, value.G, value.B)); return b.Background = brush; }); }
@@ -41,7 +41,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
         /// </summary>
         public System.Drawing.Color BorderColor
         {
-            get { var brush = BoxBorder.BorderBrush as SolidColorBrush; if (brush == null) { brush = new SolidColorBrush(Colors.Transparent); Background = brush; } return Color.FromArgb(brush.Color.A, brush.Color.R, brush.Color.G, brush.Color.B); }
+            get { var brush = BoxBorder.BorderBrush as SolidColorBrush; if (brush == null) { brush = new SolidColorBrush(Colors.Transparent); BoxBorder.BorderBrush = brush; } return Color.FromArgb(brush.Color.A, brush.Color.R, brush.Color.G, brush.Color.B); }
             set { Dispatcher.Invoke(() => { var b = BoxBorder; Brush brush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(value.A, value.R, value.G, value.B)); return b.BorderBrush = brush; }); }
         }
 
