@@ -174,7 +174,7 @@ namespace Lumos.GUI.Windows.Softdesk.Designer
                                     var RtO = n.RenderTransformOrigin;
 
                                     double top3 = n.Margin.Top + deltaVertical * Math.Cos(-angle) + RtO.Y * deltaVertical * (1 - Math.Cos(-angle));
-                                    double left3 = n.Margin.Left + deltaVertical * Math.Sin(-angle) - RtO.X * deltaVertical * Math.Sin(-angle);
+                                    double left3 = n.Margin.Left + deltaVertical * Math.Sin(-angle) - RtO.Y * deltaVertical * Math.Sin(-angle);
                                     double shrink = n.Height - deltaVertical;
                                     if (shrink > n.MinHeight)
                                     {
