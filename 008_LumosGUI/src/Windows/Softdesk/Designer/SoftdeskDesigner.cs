@@ -614,6 +614,8 @@ namespace Lumos.GUI.Windows.Softdesk.Designer {
             if (disposing && components != null) {
                 components.Dispose();
             }
+            if (disposing && Manager != null)
+                Manager.ActivatedDesigns.CollectionChanged -= ActivatedDesigns_CollectionChanged;
             base.Dispose(disposing);
         }
 
