@@ -134,7 +134,7 @@ namespace Lumos.GUI.Windows.Softdesk.Designer
         private static SDTrackpad CreateTrackpad(string id = null, string displayName = null,  double x = 0, double y = 0, double? width = 250, double? height = 150)
         {
             SDTrackpad tp = new SDTrackpad(id);
-            SetDefaultValues(tp, displayName, x, y, width ?? 250, height ?? 250);
+            SetDefaultValues(tp, displayName, x, y, width ?? 250, height ?? 150);
             return tp;
         }
 
