@@ -26,7 +26,7 @@ namespace Lumos.GUI.Windows.Softdesk.Designer
         {
             get
             {
-                RotateTransform trans = this.RenderTransform as RotateTransform;
+                RotateTransform trans = InnerControl.RenderTransform as RotateTransform;
                 return trans != null ? trans.Angle : 0;
             }
             set
@@ -97,6 +97,7 @@ namespace Lumos.GUI.Windows.Softdesk.Designer
         {
             Selector.SetIsSelected(this, false);
             DesigningControl.ParentSoftdesk.RenderTransformChanged -= ParentSoftdeskOnRenderTransformChanged;
+            DesigningControl.SizeChanged -= Control_SizeChanged;
             
         }
 
