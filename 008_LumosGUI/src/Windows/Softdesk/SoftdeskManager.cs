@@ -110,7 +110,8 @@ namespace Lumos.GUI.Windows.Softdesk
         public bool DeleteSoftdesk(String id) => DeleteSoftdesk(id, true);
         /// <summary>
         /// When save is true, the desk's layout file is overwritten with zero bytes rather than
-        /// removed; the master file is not rewritten here. Returns false for an unknown ID.
+        /// removed, and the master file is rewritten in the background without the desk. Returns
+        /// false for an unknown ID.
         /// </summary>
         private bool DeleteSoftdesk(String id, bool save)
         {
@@ -130,7 +131,14 @@ namespace Lumos.GUI.Windows.Softdesk
                 var inputSinks = InputManager.getInstance().RegisteredGuiSinks.OfType<SDControlInputSink>().Where(c => toDelete.Contains(c.ControlID));
                 InputManager.getInstance().UnregisterSinks(inputSinks, true);
                 if (save)
+                {
                     ResourceManager.getInstance().saveResource(EResourceType.ProjectData, new LumosResource(GetSoftdeskFile(target.SoftdeskID), new byte[0]));
+                    Task.Run(() =>
+                    {
+                        if (ConnectionManager.getInstance().Connected)
+                            SaveMetadataFile();
+                    });
+                }
                 OnSoftdeskRemoved(target);
                 return true;
             }
@@ -305,7 +313,10 @@ namespace Lumos.GUI.Windows.Softdesk
                 // no desks.
                 this.ClearSoftdesks();
                 if (!ResourceManager.getInstance().existsResource(EResourceType.ProjectData, SOFTDESK_META))
+                {
+                    Dirty = false;
                     return;
+                }
                 LumosResource meta = ResourceManager.getInstance().loadResource(EResourceAccess.Read, EResourceType.ProjectData, SOFTDESK_META);
                 foreach (ManagedTreeItem child in meta.ManagedData.GetChildren("Softdesk"))
                 {
@@ -357,6 +368,7 @@ namespace Lumos.GUI.Windows.Softdesk
                             load();
                     }
                 }
+                Dirty = false;
             }
         }
         public void closeProject(LumosGUIIOContext context)
@@ -374,6 +386,7 @@ namespace Lumos.GUI.Windows.Softdesk
                 // Each desk is saved separately; one failure is logged and does not stop the
                 // others.
                 this.SoftdeskModels.ForEach(SaveSoftdeskModelFile, false);
+                Dirty = false;
             }
         }
         private void SaveMetadataFile()
