@@ -58,13 +58,14 @@ namespace Lumos.GUI.Windows.TimecodePlayer
             if (Scenelist != null)
             {
                 Scenelist.NameChanged -= _Scenelist_NameChanged;
+                Scenelist.CueCollectionChanged -= Scenelist_CueCollectionChanged;
                 ChildName = string.Empty;
                 RemoveAllCues();
             }
             Scenelist = ConnectionManager.getInstance().GuiSession.GetSceneListByID(newValue[0]);
             Scenelist.NameChanged += _Scenelist_NameChanged;
-            // This subscription is not undone when the track rebinds, so an earlier list stays
-            // attached.
+            // This subscription is undone when the track rebinds, so an earlier list does not
+            // stay attached.
             Scenelist.CueCollectionChanged += Scenelist_CueCollectionChanged;
             ChildName = ((IGUISceneList)Scenelist).Name;
             loadCues();
@@ -102,15 +103,15 @@ namespace Lumos.GUI.Windows.TimecodePlayer
         #endregion
 
         /// <summary>
-        /// Enabled maps straight onto Off with no inversion: setting Enabled to true sets Off to
-        /// true.
+        /// Enabled maps onto Off inverted: setting Enabled to true sets Off to
+        /// false.
         /// </summary>
         public bool Enabled
         {
-            get { return Off; }
+            get { return !Off; }
             set
             {
-                Off = value;
+                Off = !value;
             }
         }
 
