@@ -146,8 +146,8 @@ namespace Lumos.GUI.Windows.TimecodePlayer
                     // local list.
                     if (timecodes.FirstOrDefault(t => string.Equals(t.ID, e.ID)) != null) throw new NotAllowedException("There is already one Timecode registerd with this ID.");
 
-                    // The local entry gets only the ID and an empty name.
-                    tc = new org.symefen.lumos.XNAViews.TimecodePlayerView.Timecode(newtimecode.ID, "");
+                    // The local entry gets the facade's ID and name.
+                    tc = new org.symefen.lumos.XNAViews.TimecodePlayerView.Timecode(newtimecode.ID, newtimecode.Name);
 
                     newtimecode.TrackListChanged += onTrackListChanged;
 
