@@ -107,13 +107,15 @@ namespace Lumos.GUI.Windows.TimecodePlayer
 
         this.SelectedTimecodeFacade = ConnectionManager.getInstance().GuiSession
                                                        .GetTimecodeByID(selectedTimecodeID);
+        this.setTimecodeOptions();
 
         //Check if there is already a Timecode Player Track with this ID
         var existingTimecodePlayer = TimecodePlayerManager.getInstance().Timecodes.FirstOrDefault(t => string.Equals(t.ID, selectedTimecodeID));
         if (existingTimecodePlayer == null)
         {
           //Not existing, creating a new TimecodePlayer Track
-          existingTimecodePlayer = new Timecode(selectedTimecodeID, "");
+          existingTimecodePlayer = new Timecode(selectedTimecodeID, SelectedTimecodeFacade?.Name ?? "");
+          this.SelectedTimecode = existingTimecodePlayer;
         }
         else
         {
@@ -255,7 +257,11 @@ namespace Lumos.GUI.Windows.TimecodePlayer
 
     private void TimecodePlayerViewControl_ControlIsIrreparablyDamaged(object sender, EventArgs e)
     {
+      var timecode = SelectedTimecode;
       RecreateTimecodePlayerViewControl(true);
+      SelectedTimecode = timecode;
+      if (this.theme != null)
+        Theme = this.theme;
       setTimecodeOptions();
     }
 
