@@ -114,7 +114,7 @@ namespace Lumos.GUI.Windows
                 // period entirely.
                 for (int i = 0; (i < 5) && ! renderWaitScreen; i++)
                 {
-                    renderWaitScreen = _waitTask.Wait(initialWaitTime/5);
+                    renderWaitScreen = ((IAsyncResult)_waitTask).AsyncWaitHandle.WaitOne(initialWaitTime/5);
                     // A faulted or canceled task ends the wait like a completed one; the dialog is
                     // never shown for a task that has already failed.
                     renderWaitScreen |= _waitTask.IsFaulted || _waitTask.IsCanceled;
