@@ -171,6 +171,7 @@ namespace org.symefen.lumos.Kernel.DMX
         }
 
         private volatile bool doneOut = true;
+        private readonly object myOutLock = new object();
 
         public void SendDMX(ushort address, byte[] data)
         {
@@ -179,9 +180,21 @@ namespace org.symefen.lumos.Kernel.DMX
             Marshal.Copy(data, 0, DMXTools.Offset(myBuffer, address+1), data.Length);
             // Clearing the flag makes a running output loop send one more frame with the new data
             // instead of exiting.
-            doneOut = false;
-            // Throws NullReferenceException if called before IsInput has created a worker.
-            if (!myDMXWorker.IsBusy) myDMXWorker.RunWorkerAsync();
+            lock (myOutLock)
+            {
+                doneOut = false;
+                // Throws NullReferenceException if called before IsInput has created a worker.
+                if (!myDMXWorker.IsBusy) myDMXWorker.RunWorkerAsync();
+            }
+        }
+
+        private void myDMXWorker_DMXOutCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            var worker = (BackgroundWorker) sender;
+            lock (myOutLock)
+            {
+                if (!e.Cancelled && !doneOut && worker == myDMXWorker && !worker.IsBusy) worker.RunWorkerAsync();
+            }
         }
 
         public byte[] GetDMXIn(ushort address, ushort count)
@@ -271,6 +284,7 @@ namespace org.symefen.lumos.Kernel.DMX
                     return;
                 }
             }
+            e.Cancel = true;
         }
 
         private void myDMXWorker_DoDMXIn(object sender, DoWorkEventArgs e)
@@ -356,6 +370,7 @@ namespace org.symefen.lumos.Kernel.DMX
                         myDMXWorker = new BackgroundWorker();
                         myDMXWorker.WorkerSupportsCancellation = true;
                         myDMXWorker.DoWork += myDMXWorker_DoDMXOut;
+                        myDMXWorker.RunWorkerCompleted += myDMXWorker_DMXOutCompleted;
                         doneOut = false;
                         myDMXWorker.RunWorkerAsync();
                     }
