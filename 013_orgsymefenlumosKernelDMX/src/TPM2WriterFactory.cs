@@ -9,6 +9,7 @@ namespace org.symefen.lumos.Kernel.DMX {
     public class TPM2WriterFactory : AbstractDMXInterfaceFactory {
         private const int MAX_INSTANCES = 16;
         private int _instancesLeft = MAX_INSTANCES;
+        private int _nextSerial;
 
         private DMXInterfaceMetadata GetMetadata(string serial) {
             return new DMXInterfaceMetadata(VendorID, "TPM2", serial, "File", "TPM2", String.Empty,
@@ -24,9 +25,9 @@ namespace org.symefen.lumos.Kernel.DMX {
         public override IEnumerable<DMXInterfaceMetadata> Interfaces {
             get {
                 if (_instancesLeft > 0) {
-                    // The serial is the number of live instances, so after a dispose a serial
-                    // already in use can be offered again.
-                    yield return GetMetadata((MAX_INSTANCES - _instancesLeft).ToString());
+                    // The serial counts every instance created so far, so a serial
+                    // already in use is never offered again.
+                    yield return GetMetadata(_nextSerial.ToString());
                 }
             }
         }
@@ -36,6 +37,7 @@ namespace org.symefen.lumos.Kernel.DMX {
                 // The count is not locked, so it assumes the host calls create and dispose from
                 // one thread.
                 _instancesLeft--;
+                _nextSerial++;
                 return new TPM2WriterInterface(meta);
             }
             // Returns null once all 16 instances are in use.
