@@ -60,6 +60,7 @@ namespace org.symefen.lumos.Kernel.DMX {
         protected override void OnDisable() {
             // The save timer is stopped before the lock is taken so no new ticks start writing; a
             // tick already running finishes under the lock before the stream is closed.
+            _timerStartDelay.Enabled = false;
             if (_timerSaveBlock.Enabled) {
                 _timerSaveBlock.Enabled = false;
                 lock (_locker) {
@@ -192,8 +193,8 @@ namespace org.symefen.lumos.Kernel.DMX {
                         }
                         _outDirectory = dir;
                     }
-                    if (_timerSaveBlock.Enabled) {
-                        OpenFile();
+                    if (_timerSaveBlock.Enabled && !OpenFile()) {
+                        Enabled = false;
                     }
                 }
                 return true;
