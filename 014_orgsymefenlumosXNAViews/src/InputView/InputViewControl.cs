@@ -495,7 +495,7 @@ namespace org.symefen.lumos.XNAViews.InputView
 						hoveringNode = null;
 					}
 					if (hp == null && hoveringNode != null) {
-						NodeHover?.Invoke(hn);
+						NodeLeave?.Invoke(hoveringNode);
 						hoveringNode = null;
 					}
 					if (hoveringPort != null) {
