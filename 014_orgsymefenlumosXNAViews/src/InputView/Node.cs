@@ -163,7 +163,7 @@ namespace org.symefen.lumos.XNAViews.InputView {
         {
             if (inputs == null) return;
 
-            if(inputs.Length != InputHub.Ports.Length)
+            if(inputs.Length != InputHub.Ports.Length || !inputs.Cast<object>().SequenceEqual(InputHub.Ports.Cast<object>()))
             {
                 InputHub.UpdatePorts(inputs);
                 SetRectangle();
@@ -174,7 +174,7 @@ namespace org.symefen.lumos.XNAViews.InputView {
         {
             if (outputs == null) return;
 
-            if (outputs.Length != OutputHub.Ports.Length)
+            if (outputs.Length != OutputHub.Ports.Length || !outputs.Cast<object>().SequenceEqual(OutputHub.Ports.Cast<object>()))
             {
                 OutputHub.UpdatePorts(outputs);
                 SetRectangle();
@@ -204,7 +204,7 @@ namespace org.symefen.lumos.XNAViews.InputView {
                     Parent.Parent.NodeForeColor);
             }
 
-            if (footerVisible)
+            if (FooterVisible)
             {
                 batch.Draw(pixel, FooterRect, Parent.Parent.NodeFooterColor);
 
