@@ -42,7 +42,7 @@ namespace org.symefen.lumos.XNAViews.InputView {
 
             this.ButtonRecta = new Rectangle(this.Parent.FooterRect.Right - (this.Parent.FooterRect.Height - 3), this.Parent.FooterRect.Top + 2, this.Parent.FooterRect.Height - 4, this.Parent.FooterRect.Height - 4);
             if (ports.Count() != 0) {
-                this.BoundingRectangle = Rectangle.Union(new Rectangle(ports.Min(p => p.BoundingRectangle.Right), drawRect.Top, 1, 1), this.ButtonRecta);
+                this.BoundingRectangle = Rectangle.Union(new Rectangle(ports.Max(p => p.BoundingRectangle.Right), drawRect.Top, 1, 1), this.ButtonRecta);
             }
         }
     }
