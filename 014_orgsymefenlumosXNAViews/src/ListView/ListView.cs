@@ -203,7 +203,8 @@ namespace org.symefen.lumos.XNAViews.ListView {
                         }
                     }
 
-                    this.DrawMode.Draw(clipingRectangle);
+                    if (this.drawMode != null)
+                        this.DrawMode.Draw(clipingRectangle);
                 } catch (Exception ex) {
                     log.Error(ex.Message, ex);
                 }
