@@ -258,7 +258,9 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode
 
                     var newRect = Rectangle.Union(start.Value, new Rectangle((int)coeffs.X, (int)coeffs.Y, 1, 1));
 
-                    SelectionRectangle = newRect;
+                    // A press that has not moved (a click, also with Ctrl) builds no rectangle.
+                    if (newRect != start.Value)
+                        SelectionRectangle = newRect;
                 }
 
                 Update();
@@ -306,14 +308,21 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode
                 {
                     SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied,
                         null, null, null, null, TransformMatrix);
-                    SpriteBatch.Draw(SimpleTexture, SelectionRectangle, Color.FromNonPremultiplied(new Vector4(SelectionRectangleColor.ToVector3(), 0.4f)));
-                    SpriteBatch.End();
+                    try
+                    {
+                        SpriteBatch.Draw(SimpleTexture, SelectionRectangle, Color.FromNonPremultiplied(new Vector4(SelectionRectangleColor.ToVector3(), 0.4f)));
+                    }
+                    finally
+                    {
+                        SpriteBatch.End();
+                    }
                     GraphicsDevice.BlendState = BlendState.Opaque;
 
                     DrawVerticesLineList(TransformMatrix, selectionVertexBuffer);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Log.Error(string.Empty, ex);
                 }
             }
             return ScrollBar.Draw(SpriteBatch, SimpleTexture, ControlEffect);
@@ -390,6 +399,11 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode
         #region EventHandling
         private void mouseDown(object sender, MouseEventArgs e)
         {
+            if (e.Button == MouseButtons.Left)
+            {
+                Vector2 coeffs = Vector2.Transform(new Vector2(e.X, e.Y), Matrix.Invert(TransformMatrix));
+                start = new Rectangle((int)coeffs.X, (int)coeffs.Y, 1, 1);
+            }
             try
             {
                 MouseDown(sender, e);
@@ -615,6 +629,8 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode
         {
             if (Owner.Focused && SelectionRectangle != Rectangle.Empty)
             {
+                if (selectionEffect != null)
+                    selectionEffect.Dispose();
                 selectionEffect = new BasicEffect(GraphicsDevice);
                 selectionEffect.VertexColorEnabled = true;
                 List<VertexPositionColor> lines = new List<VertexPositionColor>();
@@ -635,6 +651,8 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode
             }
             else
             {
+                if (selectionEffect != null)
+                    selectionEffect.Dispose();
                 selectionEffect = null;
 
                 if (selectionVertexBuffer != null)
