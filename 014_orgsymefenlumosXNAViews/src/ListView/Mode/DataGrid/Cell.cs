@@ -214,10 +214,8 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.DataGrid
             {
                 this.value = value;
                 if (value != null)
-                {
                     value.Owner = this;
-                    Owner.needUpdateChildBounds = Owner.needUpdateVertices = true;
-                }
+                Owner.needUpdateChildBounds = Owner.needUpdateVertices = true;
             }
         }
         /// <summary>
