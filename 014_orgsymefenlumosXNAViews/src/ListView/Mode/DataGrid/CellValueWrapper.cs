@@ -149,7 +149,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.DataGrid
 
             if (!string.IsNullOrWhiteSpace(DrawString))
             {
-                Node node = (Node)Owner.OwnerRow;
+                Node node = Owner.OwnerRow as Node;
                 Owner.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null, transformMatrix);
                 Owner.SpriteBatch.DrawString(
                             Owner.StandartFont,
@@ -253,15 +253,20 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.DataGrid
                         ShaderPositionParameter.SetValue(new Vector2(p.X, p.Y));
                     }
 
+                    bool begun = false;
                     try
                     {
                         Owner.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.LinearClamp, null, null, Effect, Matrix.Identity);
+                        begun = true;
                         Owner.SpriteBatch.Draw(Texture, dest, Color.White);
+                        begun = false;
                         Owner.SpriteBatch.End();
                         Owner.Owner.LastExpansionRectangle = dest;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        if (begun) Owner.SpriteBatch.End();
+                        Owner.Owner.Log.Error(ex.Message, ex);
                         Effect = Effect.Clone();
                     }
                 }
