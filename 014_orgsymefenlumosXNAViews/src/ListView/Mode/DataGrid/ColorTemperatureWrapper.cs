@@ -39,7 +39,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.DataGrid {
                 var code = result.GetEffectCode();
                 Effect = new Effect(Owner.Owner.Owner.GraphicsDevice, code);
             }
-            base.Update(false);
+            base.Update(force);
         }
 
         protected override void PreDraw(bool calculateShaderValues = true) {
