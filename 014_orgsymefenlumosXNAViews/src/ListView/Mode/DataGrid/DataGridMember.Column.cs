@@ -53,6 +53,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.DataGrid
                 if (animationTimerEnabled == value)
                     return;
                 animationTimerEnabled = value;
+                animationInvalidationtimer.Stop();
                 animationInvalidationtimer.Tick -= Tick;
                 Application.Idle -= Tick;
                 if (value)
@@ -120,6 +121,13 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.DataGrid
                 });
             animationInvalidationtimer = new System.Windows.Forms.Timer();
             animationInvalidationtimer.Interval = 33;
+        }
+
+        public override void Dispose()
+        {
+            AnimationTimerEnabled = false;
+            animationInvalidationtimer.Dispose();
+            base.Dispose();
         }
 
         ~Column()
