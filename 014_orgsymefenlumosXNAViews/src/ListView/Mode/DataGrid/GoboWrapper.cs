@@ -43,6 +43,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.DataGrid {
                         texture = TextureManager.getInstance().GetTexture(GraphicsDevice, ImageFile);
                         if (Texture == TextureManager.getInstance().GetEmpty(GraphicsDevice)) {
                             TextureManager.getInstance().AddTexture(GraphicsDevice, ImageFile);
+                            texture = TextureManager.getInstance().GetTexture(GraphicsDevice, ImageFile);
                         }
                     }
                 }
