@@ -26,7 +26,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.DataGrid
 
         public int PreferedHeight
         {
-            get { return this.Cells.Max(cell => cell.PreferedHeight); }
+            get { return this.Cells.Select(cell => cell.PreferedHeight).DefaultIfEmpty(this.MinHeight).Max(); }
         }
 
         public int MinHeight
