@@ -295,7 +295,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode
                 var tctXOffset = (int)RowHeaderWidth + Columns.Where(column => column.IsDocked).Sum(column => column.PreferedWidth);
                 var tctYOffset = (int)ColumnHeaderHeight + Rows.Where(row => row.IsDocked).Sum(row => row.PreferedHeight);
 
-                foreach (var column in Columns.OrderBy((column) => column.IsDocked))
+                foreach (var column in Columns.OrderByDescending((column) => column.IsDocked))
                 {
                     if (needUpdateChildBounds)
                     {
@@ -319,7 +319,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode
                     target.Add(new VertexPositionColor(new Vector3(column.Bounds.Right, column.Bounds.Bottom, 0), GridColor));
                 }
                 xOffsetFromLeft = (int)RowHeaderWidth;
-                foreach (var row in Rows.OrderBy((row) => row.IsDocked))
+                foreach (var row in Rows.OrderByDescending((row) => row.IsDocked))
                 {
                     if (needUpdateChildBounds)
                     {
