@@ -146,7 +146,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode
             if (Icons.Count(i => i.TotalBounds.IsEmpty) == 0)
             {
                 var newLastOrder = Icons.Where(i => !i.TotalBounds.IsEmpty).Select(i => i.Key).ToArray();
-                if (_lastIconOrder != null) arrangeNeeded = !newLastOrder.Equals(_lastIconOrder);
+                if (_lastIconOrder != null) arrangeNeeded = !newLastOrder.SequenceEqual(_lastIconOrder);
                 _lastIconOrder = newLastOrder;
             }
 
@@ -576,7 +576,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode
             var group = GetGroupFromScreenLocation(cursor);
             if (group != null && group.Left != null) group.Left.MouseLeave(this, e);
 
-            return base.MouseHover(sender, e);
+            return base.MouseLeave(sender, e);
         }
 
         protected override bool Resize(object sender, EventArgs e)
