@@ -48,7 +48,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.Icon_ {
         #region BackColor
         protected Color backColor = Color.Transparent;
         public virtual Color BackColor {
-            get { return Color.Transparent; }
+            get { return backColor; }
         }
         #endregion
         #region SelectedBackColor
@@ -202,11 +202,13 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.Icon_ {
                     if (fullHeight + size.Y > maxHeight)
                         return sb.ToString().Trim().TrimEnd('.') + "...";
                     if (size.X > maxLineWidth) {
-                        if (sb.ToString() == " ") {
+                        if (sb.Length == 0 || sb.ToString() == " ") {
                             sb.Append(WrapText(font, word.Insert(word.Length / 2, " ") + " ", maxLineWidth, maxHeight - fullHeight));
                         } else {
                             sb.Append("\n" + WrapText(font, word.Insert(word.Length / 2, " ") + " ", maxLineWidth, maxHeight - fullHeight));
                         }
+                        string lastLine = sb.ToString();
+                        lineWidth = font.MeasureString(lastLine.Substring(lastLine.LastIndexOf('\n') + 1)).X;
                     } else {
                         sb.Append("\n" + word + " ");
                         lineWidth = size.X + spaceWidth;
@@ -222,7 +224,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.Icon_ {
                 SpriteBatch.End();
                 if (!string.IsNullOrWhiteSpace(DrawName)) {
                     SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointClamp, null, null, null, transformMatrix);
-                    SpriteBatch.DrawString(ScaleFont, DrawName, TextPosition, Owner.ForeColor);
+                    SpriteBatch.DrawString(ScaleFont, DrawName, TextPosition, TextColor);
                     SpriteBatch.End();
                 }
                 Draw(transformMatrix);
