@@ -101,6 +101,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.Icon_ {
 			}
 			set {
 				toolTipText = value;
+				needUpdate = true;
 			}
 		}
 		protected bool needUpdate;
@@ -261,8 +262,9 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.Icon_ {
 		}
 
 		public void SetImage(string key, System.Drawing.Bitmap image = null) {
+			ImageKey = key;
 			if (image != null)
-				TextureManager.getInstance().AddTexture(GraphicsDevice, ImageKey = key, image);
+				TextureManager.getInstance().AddTexture(GraphicsDevice, key, image);
 			var oldIconBounds = IconBounds;
 			IconBounds = new Rectangle(Owner.IconPaddingSides, Owner.IconPaddingTop, Owner.IconWidth, Owner.IconHeight);
 			if (oldIconBounds != IconBounds)
