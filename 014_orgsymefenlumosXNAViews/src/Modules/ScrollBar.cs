@@ -422,6 +422,7 @@ namespace org.symefen.lumos.XNAViews.Modules
             this.ThumbPressedColor = new Color(0.8f, 0.8f, 0.8f, 1.0f);
 
             this.ScrollBarButtonColor = new Color(0.4f, 0.4f, 0.4f, 0.4f);
+            this.ScrollBarButtonHoveredColor = this.ScrollBarButtonColor;
             this.ScrollBarButtonPressedColor = new Color(0.5f, 0.5f, 0.5f, 0.4f);
             this.ScrollBarButtonForeColor = new Color(0.4f, 0.4f, 0.4f, 0.4f);
             this.ScrollBarButtonHoveredForeColor = new Color(1.0f, 0f, 0f, 0.4f);
@@ -685,7 +686,7 @@ namespace org.symefen.lumos.XNAViews.Modules
                 TransformMatrix.Decompose(out scale, out rotate, out translate);
             else
             {
-                translate = new Vector3(Scroll.X, Scroll.Y, 1);
+                transformMatrix.Decompose(out scale, out rotate, out translate);
             }
             Vector2 scrollAxisSize = MaxScroll - MinScroll;
             Vector2 ts = new Vector2(-translate.X, -translate.Y) - MinScroll;
@@ -718,7 +719,7 @@ namespace org.symefen.lumos.XNAViews.Modules
 
             if (v > 1 || VerticalScrollBar)
             {
-                TrackV = new Rectangle(TranslatebleArea.Right - ScrollBarButtonSize, (int)(TranslatebleArea.Top * scale.Y) + ScrollBarButtonSize, ScrollBarButtonSize, Owner.Height - (int)(TranslatebleArea.Top * scale.Y) - (ScrollBarButtonSize * (scrollBarBoth ? 3 : 2)));
+                TrackV = new Rectangle(TranslatebleArea.Right - ScrollBarButtonSize, (int)(TranslatebleArea.Top * scale.Y) + ScrollBarButtonSize, ScrollBarButtonSize, TranslatebleArea.Bottom - (int)(TranslatebleArea.Top * scale.Y) - (ScrollBarButtonSize * (scrollBarBoth ? 3 : 2)));
                 TrackVButtonTop = new Rectangle(TrackV.Left, TrackV.Top - ScrollBarButtonSize, ScrollBarButtonSize, ScrollBarButtonSize);
                 TrackVButtonBottom = new Rectangle(TrackV.Left, TrackV.Bottom, ScrollBarButtonSize, ScrollBarButtonSize);
                 Vector2 thumbSize = new Vector2(ScrollBarButtonSize, Math.Max(ScrollBarButtonSize * 3, (float)TrackV.Height / (v + 1)));
@@ -740,7 +741,7 @@ namespace org.symefen.lumos.XNAViews.Modules
 
         public bool Draw(SpriteBatch spriteBatch, Texture2D simpleTexture, Effect effect)
         {
-            if (effect?.GraphicsDevice != spriteBatch.GraphicsDevice)
+            if (effect != null && effect.GraphicsDevice != spriteBatch.GraphicsDevice)
                 return false;
             try
             {
