@@ -388,12 +388,12 @@ namespace org.symefen.lumos.XNAViews.StageView {
         }
         public void RemoveAliasIcon(string id) {
             aliasIcons.RemoveAll(ai => ai.ID.Equals(id));
-            ParentStageView.Invalidate();
+            ParentStageView?.Invalidate();
         }
 
         public void ClearAliasIcons() {
             aliasIcons.Clear();
-            ParentStageView.Invalidate();
+            ParentStageView?.Invalidate();
         }
 
         public abstract Effect OnGetIconEffect(Effect effect);
