@@ -64,8 +64,11 @@ namespace org.symefen.lumos.XNAViews.StageView
                 goboRotationAngle += (float)(timeDif) * (float)(2 * Math.PI * -RotationSpeed);
             }
             else
+            {
                 goboRotationAngle = 0f;
-			return (-goboIndexAngle + goboRotationAngle) % 360f;
+                lastUpdateTime = 0f;
+            }
+			return (-goboIndexAngle + goboRotationAngle) % (float)(2 * Math.PI);
         }
 	}
 }
