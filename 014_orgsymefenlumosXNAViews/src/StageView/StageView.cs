@@ -592,6 +592,7 @@ namespace org.symefen.lumos.XNAViews.StageView
                 {
                     SpriteBatch.Dispose();
                 }
+                Application.Idle -= idleHandler;
                 SelectionChanged = null;
                 LockMoveChanged = null;
                 IconClicked = null;
@@ -856,7 +857,7 @@ namespace org.symefen.lumos.XNAViews.StageView
             DragDropCursor = point;
             ret = icons.FirstOrDefault(d => d.Contains(point.X, point.Y));
             if (ret == null)
-                ret = IconsWithAlias.Select(d => ((IMasterBeam)d).SlaveBeams.Cast<AbstractIconBase>().FirstOrDefault(s => s.Contains(point.X, point.Y))).FirstOrDefault();
+                ret = IconsWithAlias.Select(d => ((IMasterBeam)d).SlaveBeams.Cast<AbstractIconBase>().FirstOrDefault(s => s.Contains(point.X, point.Y))).FirstOrDefault(b => b != null);
             return ret;
         }
 
@@ -1131,7 +1132,7 @@ namespace org.symefen.lumos.XNAViews.StageView
 
                 if (bottom < device.Bounds.Bottom)
                 {
-                    bottom = bounds.Bottom;
+                    bottom = device.Bounds.Bottom;
                 }
 
                 if (device.Intersects(bounds, ShowName))
@@ -1831,17 +1832,18 @@ namespace org.symefen.lumos.XNAViews.StageView
             thread.Start();
 
             byte counter = 0;
-            Application.Idle += (o, e) =>
+            idleHandler = (o, e) =>
             {
                 if (counter == 0)
                     doWork();
-                else if (counter >= 5)
+                if (++counter >= 5)
                     counter = 0;
-                ++counter;
             };
+            Application.Idle += idleHandler;
 
         }
 
+        private EventHandler idleHandler;
         private long lastDoWork = 0;
 
         private void doWork()
@@ -1852,8 +1854,11 @@ namespace org.symefen.lumos.XNAViews.StageView
             lastDoWork = time;
             try
             {
-                var effectedIcons1 = icons.ToList().OfType<AbstractDeviceOrBeamBase>().Where(icon => icon.Strobe > 0);
-                var effectedIcons2 = icons.ToList().OfType<DeviceOrBeamIcon>().Where(icon => icon.Gobos.Any(gobo => gobo.RotationSpeed != 0));
+                List<IIcon> iconsSnapshot;
+                lock (icons)
+                    iconsSnapshot = icons.ToList();
+                var effectedIcons1 = iconsSnapshot.OfType<AbstractDeviceOrBeamBase>().Where(icon => icon.Strobe > 0);
+                var effectedIcons2 = iconsSnapshot.OfType<DeviceOrBeamIcon>().Where(icon => icon.Gobos.Any(gobo => gobo.RotationSpeed != 0));
                 var effectedIcons = new List<IIcon>();
                 effectedIcons.AddRange(effectedIcons1);
                 effectedIcons.AddRange(effectedIcons2);
