@@ -108,6 +108,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                     BladesFannedValue result = BladesFannedValue.FromBlades(control.Value);
 
                     control.ValuesChanged -= SelectionControl_ValuesChanged;
+                    control.Dispose();
                     DropEditor();
                     value = result;
                 }

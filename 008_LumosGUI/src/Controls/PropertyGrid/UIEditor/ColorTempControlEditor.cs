@@ -133,6 +133,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 // Detached before DropEditor, so events raised later by the control no longer
                 // reach this editor.
                 numericControl.ValuesChanged -= NumericControl_ValuesChanged;
+                numericControl.Dispose();
                 DropEditor();
                 value = result;
             }

@@ -115,6 +115,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 // Detached before the editor is dropped, so later control events cannot reach a
                 // released editor.
                 posControl.ValuesChanged -= SelectionControl_ValuesChanged;
+                posControl.Dispose ();
                 DropEditor ();
                 value = retValue;
             }

@@ -100,6 +100,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 // last committed event.
                 RawFannedValue result = RawFannedValue.FromOperatorAndValues(rawControl.Operator, rawControl.Values);
                 rawControl.ValuesChanged -= RawControl_ValuesChanged;
+                rawControl.Dispose();
                 DropEditor();
                 value = result;
             }

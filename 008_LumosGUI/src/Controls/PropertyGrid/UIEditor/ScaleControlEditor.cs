@@ -83,6 +83,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
 
                 // Unhooked so a reused control cannot keep committing into this editor.
                 scaleControl.ValuesChanged -= SelectionControl_ValuesChanged;
+                scaleControl.Dispose ();
                 DropEditor ();
                 value = retValue;
             }

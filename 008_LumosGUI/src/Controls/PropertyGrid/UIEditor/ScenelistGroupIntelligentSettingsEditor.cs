@@ -52,6 +52,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                         // Any exception leaves the original value in place and the edit is ignored
                         // without notice.
                         value = selectionControl.Value;
+                        selectionControl.Dispose();
                     }
                     catch (Exception) //cannot resolve, handle silently
                     {

@@ -105,6 +105,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
                 // Unsubscribed before DropEditor, so no late change can commit to a released
                 // editor.
                 strobeControl.ValuesChanged -= StrobeControl_ValuesChanged;
+                strobeControl.Dispose();
                 DropEditor();
                 value = result;
             }
