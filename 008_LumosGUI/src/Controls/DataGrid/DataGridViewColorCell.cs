@@ -47,7 +47,7 @@ namespace Lumos.GUI.src.Controls.DataGrid
 			// Shifts the border up and left by one pixel so it overlaps the neighbouring cell's
 			// edge and gridlines do not double.
 			bounds.X--; bounds.Y--;
-			using(Pen gridLine = new Pen(Lumos.GUI.Themes.ThemeManager.getInstance().SelectedTheme.DataGridViewBorderColor))
+			using(Pen gridLine = new Pen(Lumos.GUI.Themes.ThemeManager.getInstance()?.SelectedTheme?.DataGridViewBorderColor ?? DataGridView.GridColor))
 				graphics.DrawRectangle(gridLine, bounds);
 		}
 
