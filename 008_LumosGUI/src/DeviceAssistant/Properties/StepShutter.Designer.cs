@@ -46,7 +46,7 @@ namespace Lumos.GUI.DeviceAssistant.Properties
             this.labelDesc.Name = "labelDesc";
             this.labelDesc.Size = new System.Drawing.Size(369, 33);
             this.labelDesc.TabIndex = 8;
-            this.labelDesc.Text = "Provide Values when Shutter is Open and Closed.\\n Make sure that the Range is not interrrupted by other functions like Strobe,...";
+            this.labelDesc.Text = "Provide Values when Shutter is Open and Closed.\r\n Make sure that the Range is not interrrupted by other functions like Strobe,...";
             // 
             // labelClosed
             // 
