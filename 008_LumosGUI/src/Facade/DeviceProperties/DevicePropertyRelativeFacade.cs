@@ -45,6 +45,7 @@ namespace Lumos.GUI.Facade.DeviceProperties
             get
             {
                 var session = ConnectionManager.getInstance().ProgrammerSession;
+                if (session == null) return null;
                 return session.getRelativeProgrammerValue(DeviceGroup.ID, ID);
             }
         }

@@ -267,6 +267,7 @@ namespace Lumos.GUI.Facade.PropertyValue
         public object getAttachableParameter(AttachableParameter parameter)
         {
             ISessionFacade programmerSession = ConnectionManager.getInstance().ProgrammerSession;
+            if (programmerSession == null) return null;
 
             return programmerSession.getAttachableParameter(parameter);
         }
