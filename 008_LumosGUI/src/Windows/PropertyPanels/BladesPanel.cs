@@ -59,6 +59,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
             base.connectionEstablished();
             var guiSession = ConnectionManager.getInstance().GuiSession;
             guiSession.SelectedDeviceGroupChanged += onSelectedDeviceGroupChanged;
+            onSelectedDeviceGroupChanged(this, EventArgs.Empty);
         }
 
         public override void connectionClosing()

@@ -57,6 +57,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
 			base.connectionEstablished();
 			var sess = ConnectionManager.getInstance().GuiSession;
 			sess.SelectedDeviceGroupChanged += onSelectedDeviceGroupChanged;
+			onSelectedDeviceGroupChanged(this, EventArgs.Empty);
 		}
 
 		public override void connectionClosing()
