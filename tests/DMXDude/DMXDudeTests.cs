@@ -133,5 +133,18 @@ namespace Lumos.Tests.DMXDude
                 Assert.Equal(new[] { 1 }, rig.Board.KeysWithBitmap);
             }
         }
+
+        [Fact]
+        public void KeyBitmapWithoutPixelsReachesTheBoardAsABlackKey()
+        {
+            using (var rig = new Rig(5))
+            {
+                IMacroBoard board = rig.Dude;
+                board.SetKeyBitmap(2, new KeyBitmap(72, 72, null));
+
+                Assert.True(WaitFor(() => rig.Board.GetKeyBitmap(2)?.Length == 72 * 72 * 2), "bitmap incomplete");
+                Assert.All(rig.Board.GetKeyBitmap(2), b => Assert.Equal(0, b));
+            }
+        }
     }
 }

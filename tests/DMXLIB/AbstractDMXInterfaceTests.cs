@@ -11,6 +11,7 @@ namespace Lumos.Tests.DMXLIB
         private class RecordingFactory : AbstractDMXInterfaceFactory
         {
             public ESendMode Mode;
+            public bool KeepCopy;
             public override string VendorID { get { return "Test"; } }
 
             public RecordingFactory()
@@ -20,7 +21,7 @@ namespace Lumos.Tests.DMXLIB
 
             protected override IDMXInterface CreateInterfaceInternal(DMXInterfaceMetadata meta)
             {
-                return new RecordingInterface(meta, Mode);
+                return new RecordingInterface(meta, Mode, KeepCopy);
             }
         }
 
@@ -30,7 +31,9 @@ namespace Lumos.Tests.DMXLIB
             public readonly byte[] Frame = new byte[512];
             public readonly List<int> Calls = new List<int>();
 
-            public RecordingInterface(DMXInterfaceMetadata meta, ESendMode mode) : base(meta) { _mode = mode; }
+            public RecordingInterface(DMXInterfaceMetadata meta, ESendMode mode, bool keepCopy) : base(meta, keepCopy) { _mode = mode; }
+
+            public byte[] Universe { get { return GetUniverse(0); } }
 
             public override ESendMode SendMode { get { return _mode; } }
 
@@ -47,9 +50,9 @@ namespace Lumos.Tests.DMXLIB
             }
         }
 
-        private static RecordingInterface Create(ESendMode mode)
+        private static RecordingInterface Create(ESendMode mode, bool keepCopy = false)
         {
-            var factory = new RecordingFactory { Mode = mode };
+            var factory = new RecordingFactory { Mode = mode, KeepCopy = keepCopy };
             var meta = Assert.Single(factory.Interfaces);
             return (RecordingInterface)factory.CreateInterface(meta);
         }
@@ -71,6 +74,21 @@ namespace Lumos.Tests.DMXLIB
             Assert.Equal(9, iface.Frame[511]);
             // Single-channel drivers get one call per channel, the others one call per write.
             Assert.Equal(mode == ESendMode.SINGLE_DMX ? new[] { 1, 1, 1, 1 } : new[] { 3, 1 }, iface.Calls);
+        }
+
+        [Fact]
+        public void KeptUniverseCopyTakesAShortFrameAndALaterSingleChannel()
+        {
+            var iface = Create(ESendMode.FULL_UNIVERSE, true);
+            iface.Enabled = true;
+            iface.SetOutputState(0, true);
+
+            iface.SendDMX(0, 0, new byte[] { 1, 2, 3 });
+            iface.SendDMX(0, 100, 9);
+
+            Assert.Equal(512, iface.Universe.Length);
+            Assert.Equal(new byte[] { 1, 2, 3 }, new[] { iface.Universe[0], iface.Universe[1], iface.Universe[2] });
+            Assert.Equal(9, iface.Universe[100]);
         }
 
         [Fact]

@@ -74,6 +74,54 @@ namespace Lumos.Tests.DmxPlugins
         }
 
         [Fact]
+        public void Tpm2WriterDisabledDuringItsStartDelayRecordsNothing()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "tpm2-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            using (var factory = new TPM2WriterFactory())
+            {
+                var itf = Create(factory);
+                try
+                {
+                    itf.SetParameter(TPM2WriterInterface.PARA_OUT_DIR, dir);
+                    itf.SetParameter(TPM2WriterInterface.PARA_START_DELAY, 1);
+                    itf.SetOutputState(0, true);
+                    itf.Enabled = true;
+                    itf.Enabled = false;
+                    // the delay (1 s) passes while the interface is off
+                    Thread.Sleep(1500);
+                    Assert.Empty(Directory.GetFiles(dir, "*.tp2"));
+                }
+                finally
+                {
+                    itf.Dispose();
+                }
+            }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void Tpm2FactoryOffersNoSerialThatIsInUse()
+        {
+            using (var factory = new TPM2WriterFactory())
+            {
+                factory.initialize();
+                var first = factory.CreateInterface(factory.Interfaces.Single());
+                var second = factory.CreateInterface(factory.Interfaces.Single());
+                first.Dispose();
+                try
+                {
+                    // the first one's slot is free again; the serial offered for it is not the second one's
+                    Assert.NotEqual(second.Metadata.SerialNr, factory.Interfaces.Single().SerialNr);
+                }
+                finally
+                {
+                    second.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public void FreeDmxHandsTheFrameToTheAccessPointAfterItsHandshake()
         {
             var frame = Frame(5);
@@ -176,6 +224,42 @@ namespace Lumos.Tests.DmxPlugins
                     peer.Send(dmx, dmx.Length, new IPEndPoint(IPAddress.Loopback, 6454));
                     Assert.True(WaitFor(() => received.SequenceEqual(sent)));
                     Assert.Equal(sent, itf.GetDMX(0, 0, 512));
+                    itf.Enabled = false;
+                }
+                finally
+                {
+                    itf.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void ArtNetHandsWhatTheSecondNodeReceivesBackOnItsOwnPort()
+        {
+            var sent = Frame(9);
+            var received = new Dictionary<int, byte[]> { { 0, new byte[512] }, { 4, new byte[512] } };
+            using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (var factory = new ArtNetFactory())
+            {
+                factory.initialize();
+                var itf = factory.CreateInterface(factory.Interfaces.First());
+                try
+                {
+                    ((IIPAddressUser)itf).AddressProvider = new Addresses();
+                    itf.initialize();
+                    var bindTo = itf.Parameters.Single(p => p.Name == ArtNetInterface.PARA_IP).EnumValues.Single();
+                    Assert.True(itf.TestParameter(ArtNetInterface.PARA_IP, bindTo) && itf.SetParameter(ArtNetInterface.PARA_IP, bindTo));
+                    itf.DMXInSingleChanged += (s, e) => { lock (received) if (received.ContainsKey(e.Port)) received[e.Port][e.Address] = e.Value; };
+                    itf.SetInputState(4, true);
+                    itf.Enabled = true;
+
+                    // Port 4 is port 0 of the second node, which receives universe 12 (subnet 0, receive universe 12).
+                    var dmx = System.Text.Encoding.ASCII.GetBytes("Art-Net\0").Concat(new byte[] { 0x00, 0x50, 0x00, 0x0E, 0x01, 0x00, 0x0C, 0x00, 0x02, 0x00 }).Concat(sent).ToArray();
+                    peer.Send(dmx, dmx.Length, new IPEndPoint(IPAddress.Loopback, 6454));
+                    Assert.True(WaitFor(() => { lock (received) return received[4].SequenceEqual(sent); }));
+                    Assert.Equal(sent, itf.GetDMX(4, 0, 512));
+                    lock (received)
+                        Assert.All(received[0], b => Assert.Equal(0, b));
                     itf.Enabled = false;
                 }
                 finally

@@ -141,6 +141,28 @@ namespace Lumos.Tests.GUIDMX
             return GuiDriver.RunOnGui(() => string.Join("|", parameters.Keys.Select(k => k + "=" + PluginManager.getInstance().GetInterfaceParameter(Member<global::DMXLIB.DMXInterfaceMetadata>(Grid.Rows[row], "Metadata").InterfaceID, k))));
         }
 
+        /// <summary>"Advanced Interface Settings" on the row: sets the parameter in its ItemConfig, gives the value the dialog reads back for it, then OK; null if none came up.</summary>
+        public string AdvancedReadBack(int row, string name, object value)
+        {
+            GuiDriver.RunOnGui(() => { Grid.ClearSelection(); Grid.Rows[row].Selected = true; return true; });
+            Post(() => Field<ToolStripItem>(Interfaces, "tsbAdvanced").PerformClick());
+            ItemConfig config = Dialog<ItemConfig>();
+            if (config == null)
+                return null;
+            string shown = GuiDriver.RunOnGui(() =>
+            {
+                IConfigurable adapter = Field<List<IConfigurable>>(config, "config").First();
+                var para = adapter.ConfigParameters.First(c => c.Name == name);
+                adapter.getConfigParameter(para);
+                adapter.setConfigParameter(para, value);
+                string v = Convert.ToString(adapter.getConfigParameter(para));
+                config.DialogResult = DialogResult.OK;
+                return v;
+            });
+            Gui.Idle();
+            return shown;
+        }
+
         /// <summary>Types a value into a cell of the grid (column by its name) as an edit does.</summary>
         public void SetCell(int row, string column, object value)
         {

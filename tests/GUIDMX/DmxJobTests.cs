@@ -121,6 +121,13 @@ namespace Lumos.Tests.GUIDMX
         }
 
         [Fact]
+        public void L3_AdvancedSettingsReadBackTheValueJustSet()
+        {
+            AddTpm2();
+            Assert.Equal("30", d.AdvancedReadBack(0, "Framerate  (Hz)", (byte)30));
+        }
+
+        [Fact]
         public void L4_DeleteRemovesTheInterfaceFromKernelAndList()
         {
             AddTpm2();

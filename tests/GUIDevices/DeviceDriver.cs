@@ -69,6 +69,10 @@ namespace Lumos.Tests.GUIDevices
             });
         }
 
+        /// <summary>The nodes below a node two levels down (a device in a group: its sub-devices) as "ID=name".</summary>
+        public string[] Nodes(string branchID, string nodeID, string subNodeID) => GuiDriver.RunOnGui(() =>
+            Branch(branchID).SubNodes.First(n => n.ID == nodeID).SubNodes.First(n => n.ID == subNodeID).SubNodes.Select(n => n.ID + "=" + n.DisplayName).ToArray());
+
         /// <summary>Presses the entry <paramref name="actionID"/> of the branch's menu (or of a node's) without waiting (it may show a dialog).</summary>
         public void Press(string actionID, string branchID, string nodeID = null)
         {

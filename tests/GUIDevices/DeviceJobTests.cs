@@ -244,6 +244,22 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
+        public void B7_DeletedSubDeviceLeavesTheDeviceInAGroupToo()
+        {
+            string dev = AddDevices("Dimmer", 1, "Dim").Single();
+            string group = CreateGroup();
+            d.Drop(DEVICES, new[] { dev }, GROUPS, group);
+            string inGroup = group + "#" + dev;
+            Wait(() => Ids(d.Nodes(GROUPS, group)), n => n.Contains(inGroup));
+
+            d.KernelCreateSubDevice(dev, "Generic_Strobe_Module.xml");
+            string subNode = Wait(() => Ids(d.Nodes(DEVICES, dev)), n => n.Length == 1).Single();
+            Assert.Single(Wait(() => d.Nodes(GROUPS, group, inGroup), n => n.Length == 1));
+            d.Delete(DEVICES, subNode);
+            Assert.Empty(Wait(() => d.Nodes(GROUPS, group, inGroup), n => n.Length == 0));
+        }
+
+        [Fact]
         public void B8_EditDeviceNumberAddressImageAndColour()
         {
             string dev = AddDevices("RGB Par", 1, "Par").Single();

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Lumos.Tests.GUIProject;
+using org.symefen.lumos.Kernel.Resource;
 using Xunit;
 
 namespace Lumos.Tests.GUIExplorer
@@ -214,6 +217,62 @@ namespace Lumos.Tests.GUIExplorer
                 Assert.True(first.Exit(false));
                 using (var second = new GuiWithKernel())
                     Assert.Equal("Front Wash", second.Driver<ExplorerDriver>().WaitTree("Device Groups", "Front Wash"));
+            }
+        }
+    }
+
+    /// <summary>The explorer's image list (LazyImageList), on a resource manager that holds one image.</summary>
+    public class ExplorerImageListTests
+    {
+        private sealed class OneImage : Lumos.GUI.Controls.LazyImageList
+        {
+            public OneImage(IResourceManager rm) : base(rm) { }
+            public void Reload() { ReloadImageList(); }
+        }
+
+        private sealed class Resources : IResourceManager
+        {
+            public byte[] Png;
+            public bool existsResource(EResourceDataType type, string name) { return name == "ok"; }
+            public byte[] loadResource(EResourceDataType type, string name) { return name == "ok" ? Png : null; }
+            public int FileHandleBlocksize { get { throw new NotSupportedException(); } }
+            public string getTempResourceFilename() { throw new NotSupportedException(); }
+            public string getTempResourceFilepath() { throw new NotSupportedException(); }
+            public LumosResource loadResource(EResourceAccess access, EResourceType type, LumosResourceMetadata name) { throw new NotSupportedException(); }
+            public LumosResource loadResource(EResourceAccess access, EResourceType type, ELoadFlags flags, LumosResourceMetadata name) { throw new NotSupportedException(); }
+            public string saveResource(EResourceType type, LumosResource data) { throw new NotSupportedException(); }
+            public bool existsResource(EResourceType type, LumosResourceMetadata name) { throw new NotSupportedException(); }
+            public ReadOnlyCollection<LumosResourceMetadata> allResources(EResourceType type) { throw new NotSupportedException(); }
+            public byte[] loadResource(EResourceDataType type, EResourceSource source, string name) { throw new NotSupportedException(); }
+            public bool saveResource(EResourceDataType type, string name, byte[] data) { throw new NotSupportedException(); }
+            public ReadOnlyCollection<LumosDataMetadata> allResources(EResourceDataType type) { throw new NotSupportedException(); }
+            public IEnumerable<LumosDataMetadata> diffResources(EResourceDataType type, bool compareContent) { throw new NotSupportedException(); }
+            public bool deleteResourceReference(EResourceDataType type, string name) { throw new NotSupportedException(); }
+            public string openBinaryFileHandle(EResourceAccess access, EResourceType type, LumosResourceMetadata name) { throw new NotSupportedException(); }
+            public byte[] readData(int length, string handle) { throw new NotSupportedException(); }
+            public void writeData(byte[] data, string handle) { throw new NotSupportedException(); }
+            public void closeBinaryFileHandle(string handle) { throw new NotSupportedException(); }
+        }
+
+        [Fact]
+        public void AMissingImageKeepsItsPlaceWhenTheListIsReloaded()
+        {
+            var rm = new Resources();
+            using (var bmp = new System.Drawing.Bitmap(16, 16))
+            using (var ms = new System.IO.MemoryStream())
+            {
+                bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                rm.Png = ms.ToArray();
+            }
+            using (var list = new OneImage(rm) { ErrorImage = new System.Drawing.Bitmap(16, 16) })
+            {
+                Assert.True(list.CreateHandle());
+                Assert.Equal(0, list.loadImage("missing"));
+                Assert.Equal(1, list.loadImage("ok"));
+                // a recreated handle reloads the list: the nodes keep the indexes they were given
+                list.Reload();
+                Assert.Equal(1, list.ImageList.Images.IndexOfKey("ok"));
+                Assert.Equal(1, list.loadImage("ok"));
             }
         }
     }

@@ -231,6 +231,25 @@ namespace Lumos.Tests.GUIProject
         }
 
         /// <summary>File -> Save Project As into <paramref name="file"/>; true once the handler returned with the project saved there.</summary>
+        /// <summary>Waits with a wait screen, as a project job does, for a task that fails within the screen's delay; the task's end as the caller then sees it.</summary>
+        public string WaitForQuicklyFailingTask()
+        {
+            return OnGui(() =>
+            {
+                var task = System.Threading.Tasks.Task.Run(new Action(() => { Thread.Sleep(20); throw new InvalidOperationException("the job failed"); }));
+                try
+                {
+                    using (var ws = new Lumos.GUI.Windows.WaitScreen("Loading project, please wait...", task, 200))
+                        ws.Wait();
+                    return task.Status.ToString();
+                }
+                catch (Exception e)
+                {
+                    return e.GetType().Name;
+                }
+            });
+        }
+
         public bool SaveProjectAs(string file)
         {
             // what a new or loaded project's handlers still do may come first
@@ -536,6 +555,13 @@ namespace Lumos.Tests.GUIProject
             Rename("Second Name");
             Gui.Click("ActSaveProject");
             Assert.Equal("Second Name", ProjectNameInFile(zip, "Second Name"));
+        }
+
+        [Fact]
+        public void AWaitScreenReturnsWhenItsJobFailsQuickly()
+        {
+            // the caller (load, new, save) reads the failure from the task after the wait
+            Assert.Equal("Faulted", Gui.WaitForQuicklyFailingTask());
         }
 
         [Fact]

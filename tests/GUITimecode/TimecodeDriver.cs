@@ -79,6 +79,12 @@ namespace Lumos.Tests.GUITimecode
         /// <summary>The timecodes the player mirrors, by ID.</summary>
         public string[] PlayerTimecodes => OnGui(() => TimecodePlayerManager.getInstance().Timecodes.Select(t => t.ID).ToArray());
 
+        /// <summary>The name of the player's timecode with this ID.</summary>
+        public string PlayerTimecodeName(string id) => OnGui(() => TimecodePlayerManager.getInstance().Timecodes.First(t => t.ID == id).Name);
+
+        /// <summary>The player window's tab text.</summary>
+        public string PlayerTitle => OnGui(() => TimecodePlayerWindow.getInstance().TabText);
+
         public string IdOf(string name) { return OnGui(() => ConnectionManager.getInstance().GuiSession.Timecodes.First(t => t.Name == name).ID); }
 
         /// <summary>Stores an audio file as the GUI stores resources (it goes to the kernel).</summary>

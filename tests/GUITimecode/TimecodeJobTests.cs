@@ -71,6 +71,16 @@ namespace Lumos.Tests.GUITimecode
         }
 
         [Fact]
+        public void PlayerNamesTheTimecodeItShows()
+        {
+            NewProject();
+            Assert.True(tc.Create("Timecode 1"));
+            Assert.Equal("Timecode 1", tc.PlayerTimecodeName(tc.IdOf("Timecode 1")));
+            Assert.Empty(tc.OpenPlayer("Timecode 1", 0));
+            Assert.Equal("Timecode 1", tc.PlayerTitle);
+        }
+
+        [Fact]
         public void CopyRenameAndDeleteATimecode()
         {
             NewProject();

@@ -61,5 +61,19 @@ namespace Lumos.Tests.LumosControls
 				Assert.All(control.Values, v => Assert.Equal(Color.Blue.ToArgb(), ((LumosColor)v).ColorValue.ToArgb()));
 			}
 		}
+
+		[Fact]
+		public void ScenelistGroupIntelligentSettingsEditorSelectsNone()
+		{
+			// ScenelistGroupIntelligentSettingsEditor writes Value to the property grid on ValuesChanged.
+			var byName = new org.symefen.lumos.Kernel.SceneList.SceneListGroupParameter.ScenelistGroupIntelligentSettings("Intro");
+			using (var control = new ScenelistGroupIntelligentSettingsEditorControl(null, byName)) {
+				int changes = 0;
+				control.ValuesChanged += (s, e) => changes++;
+				((RadioButton)control.Controls.Find("lrbNone", true).Single()).Checked = true;
+				Assert.Equal(1, changes);
+				Assert.Equal(org.symefen.lumos.Kernel.SceneList.ESceneListIntelligent.Off, control.Value.Type);
+			}
+		}
 	}
 }

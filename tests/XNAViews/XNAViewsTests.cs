@@ -96,6 +96,28 @@ namespace Lumos.Tests.XNAViews
 		}
 
 		[Fact]
+		public void StageView_FindsTheBeamOfTheSecondDeviceAtItsPosition()
+		{
+			StageView view = new StageView();
+			using (Form form = Show(view))
+			{
+				var spot = new DeviceIcon("1", new Point(100, 100), "Spot");
+				var wash = new DeviceIcon("2", new Point(300, 100), "Wash");
+				view.AddNewIcon(spot);
+				view.AddNewIcon(wash);
+				var spotBeam = new BeamIcon("1.1", "Beam") { MasterBeam = spot, BeamNumber = "1" };
+				var washBeam = new BeamIcon("2.1", "Beam") { MasterBeam = wash, BeamNumber = "1" };
+				spot.SlaveBeams.Add(spotBeam);
+				wash.SlaveBeams.Add(washBeam);
+				Capture(view).Dispose();
+				spot.GetBounds();
+				wash.GetBounds();
+
+				Assert.Same(washBeam, view.GetIconAtPosition((int)washBeam.Bounds.X + 2, (int)washBeam.Bounds.Y + 2));
+			}
+		}
+
+		[Fact]
 		public void ListView_DataGridShowsRows_AndAClickSelectsACell()
 		{
 			var view = new org.symefen.lumos.XNAViews.ListView.ListView();
@@ -126,6 +148,24 @@ namespace Lumos.Tests.XNAViews
 				Raise(view, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, bounds.X + 5, bounds.Y + 5, 0));
 
 				Assert.Equal(new[] { cell }, grid.SelectedCells.ToArray());
+			}
+		}
+
+		[Fact]
+		public void ListView_TreeGridWithoutColumns_LaysOutItsNodes()
+		{
+			var view = new org.symefen.lumos.XNAViews.ListView.ListView();
+			var grid = new TreeGridMode();
+			view.DrawMode = grid;
+			using (Form form = Show(view))
+			{
+				var node = grid.AddNode("Row 0");
+				view.ResumeUpdate();
+				Pump();
+				Capture(view).Dispose();
+
+				// a row without cells takes its minimal height
+				Assert.Equal(node.MinHeight, node.Bounds.Height);
 			}
 		}
 
