@@ -32,6 +32,15 @@ namespace Lumos.Tests.DmxPlugins
             return itf;
         }
 
+        /// <summary>Gives the Art-Net interface its addresses and binds it to the one offered (loopback).</summary>
+        private static void BindArtNet(IDMXInterface itf)
+        {
+            ((IIPAddressUser)itf).AddressProvider = new Addresses();
+            itf.initialize();
+            var bindTo = itf.Parameters.Single(p => p.Name == ArtNetInterface.PARA_IP).EnumValues.Single();
+            Assert.True(itf.TestParameter(ArtNetInterface.PARA_IP, bindTo) && itf.SetParameter(ArtNetInterface.PARA_IP, bindTo));
+        }
+
         private static bool WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 250 && !condition(); i++)
@@ -198,10 +207,7 @@ namespace Lumos.Tests.DmxPlugins
                 var itf = factory.CreateInterface(factory.Interfaces.First());
                 try
                 {
-                    ((IIPAddressUser)itf).AddressProvider = new Addresses();
-                    itf.initialize();
-                    var bindTo = itf.Parameters.Single(p => p.Name == ArtNetInterface.PARA_IP).EnumValues.Single();
-                    Assert.True(itf.TestParameter(ArtNetInterface.PARA_IP, bindTo) && itf.SetParameter(ArtNetInterface.PARA_IP, bindTo));
+                    BindArtNet(itf);
                     itf.DMXInSingleChanged += (s, e) => { if (e.Port == 0) received[e.Address] = e.Value; };
                     itf.SetOutputState(0, true);
                     itf.SetInputState(0, true);
@@ -245,10 +251,7 @@ namespace Lumos.Tests.DmxPlugins
                 var itf = factory.CreateInterface(factory.Interfaces.First());
                 try
                 {
-                    ((IIPAddressUser)itf).AddressProvider = new Addresses();
-                    itf.initialize();
-                    var bindTo = itf.Parameters.Single(p => p.Name == ArtNetInterface.PARA_IP).EnumValues.Single();
-                    Assert.True(itf.TestParameter(ArtNetInterface.PARA_IP, bindTo) && itf.SetParameter(ArtNetInterface.PARA_IP, bindTo));
+                    BindArtNet(itf);
                     itf.DMXInSingleChanged += (s, e) => { lock (received) if (received.ContainsKey(e.Port)) received[e.Port][e.Address] = e.Value; };
                     itf.SetInputState(4, true);
                     itf.Enabled = true;
