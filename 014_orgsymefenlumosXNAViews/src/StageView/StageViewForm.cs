@@ -33,6 +33,10 @@ namespace org.symefen.lumos.XNAViews.StageView {
         }
 
         protected override void Dispose(bool disposing) {
+            if (disposing) {
+                this.timer1.Stop();
+                this.timer1.Dispose();
+            }
             if (disposing && (this.components != null)) {
                 this.components.Dispose();
             }
