@@ -35,14 +35,12 @@ namespace org.symefen.lumos.XNAViews.StageView {
 					texture = new Texture2D(graphicsdevice, color.GetLength(0), color.GetLength(1));
 				}
 
-				int Index = 0;
 				Microsoft.Xna.Framework.Color[] the_colors = new Microsoft.Xna.Framework.Color[color.GetLength(0) * color.GetLength(1)];
 				for (int x = 0; x < color.GetLength(0); x++)
 				{
 					for (int y = 0; y < color.GetLength(1); y++)
 					{
-						the_colors[Index] = new Microsoft.Xna.Framework.Color(color[x, y].R, color[x, y].G, color[x, y].B, 0);
-						Index++;
+						the_colors[y * color.GetLength(0) + x] = new Microsoft.Xna.Framework.Color(color[x, y].R, color[x, y].G, color[x, y].B, 0);
 					}
 				}
 				texture.SetData(the_colors);
@@ -65,7 +63,7 @@ namespace org.symefen.lumos.XNAViews.StageView {
 				{
 					foo += 4;
 					color[x, y] = Color.FromArgb(255, Color.FromArgb(
-						(int)((Math.Sin(foo + time % 360) + 1) * int.MaxValue) / 3 % int.MaxValue)
+						(int)((Math.Sin(foo + time % 360) + 1) * int.MaxValue / 3) % int.MaxValue)
 					);
 				}
 			}
