@@ -131,7 +131,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Marker
             {
                 Effect effectdetail = ShaderManager.getInstance().TransparentHeaderShader;
                 effectdetail.Parameters["HEIGHT"].SetValue(1);
-                effectdetail.Parameters["TARGETHEIGHT"].SetValue(1);
+                effectdetail.Parameters["TARGETHEIGHT"].SetValue(1f);
                 effectdetail.Parameters["DETAILALPHA"].SetValue(0.2f);
                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.LinearClamp, null, null, effectdetail, ParentView.TransformationMatrix);
                 spriteBatch.Draw(ParentView.SimpleTexture, origin, null, XnaColor, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
