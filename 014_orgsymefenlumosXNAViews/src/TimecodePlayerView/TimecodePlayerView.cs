@@ -316,7 +316,7 @@ public sealed class TimecodePlayerView : XNAViews.GraphicsDeviceControl, LumosCo
         AutoScroll = true;
         Start();
         Initialized = true;
-        if (!Timecode.Initialized)
+        if (Timecode != null && !Timecode.Initialized)
             Timecode.Inittilaize(this);
     }
 
@@ -423,7 +423,7 @@ public sealed class TimecodePlayerView : XNAViews.GraphicsDeviceControl, LumosCo
 
             timecode.Markers.Where(t => !t.Initialized).ToList().ForEach(t => t.Initialize(this.Timecode));
 
-        } catch (Exception) { }
+        } catch (Exception) { isPreparing = false; }
         Thread.CurrentThread.Join(new TimeSpan(100000));
     }
 
@@ -489,6 +489,7 @@ public sealed class TimecodePlayerView : XNAViews.GraphicsDeviceControl, LumosCo
             return false;
         }
 
+        lock (this)
         try {
             bool colidated = false;
 
@@ -507,6 +508,7 @@ public sealed class TimecodePlayerView : XNAViews.GraphicsDeviceControl, LumosCo
             }
         } catch (Exception ex) {
             LOGGING.Debug("Exception in Draw: {0}", ex, ex.Message);
+            isDrawing = false;
             return false;
         }
         isDrawing = false;
@@ -1079,8 +1081,8 @@ public sealed class TimecodePlayerView : XNAViews.GraphicsDeviceControl, LumosCo
     }
 
     public static int TicksToScreen(TimecodePlayerView player, long x) {
-        int tmp = (int)(((double)x) / (100000)*player.Zoom);
-        return tmp - HeaderWidth;
+        int tmp = (int)((((double)x - player.ScrolledTicks) / 100000) * player.Zoom);
+        return tmp + HeaderWidth;
     }
 
     protected override void GraphicsDeviceChanged(Microsoft.Xna.Framework.Graphics.GraphicsDevice newGraphicsDevice) {
