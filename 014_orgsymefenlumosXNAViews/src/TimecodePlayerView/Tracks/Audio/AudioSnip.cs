@@ -144,7 +144,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks.Audio
 
         protected void ClearTextures()
         {
-            textureSpectogramm.ForEach(t => t.Dispose());
+            textureSpectogramm.ForEach(t => { if (t != null) t.Dispose(); });
             textureSpectogramm.Clear();
 
             textureWaveForme.ForEach(t => t.Dispose());
@@ -287,7 +287,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks.Audio
 
         public Vector2 WaveTextureCoordinateFromFFTBinIndex(float index)
         {
-            return new Vector2(index % 512, (int)(index / 512));
+            return new Vector2(index % 2048, (int)(index / 2048));
         }
 
         public AudioSnip[] Separate(long ticks)
@@ -410,10 +410,10 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks.Audio
                     waveBrush.Dispose();
 
                 if (textureSpectogramm != null)
-                    textureSpectogramm.ForEach(t => t.Dispose());
+                    textureSpectogramm.ForEach(t => { if (t != null) t.Dispose(); });
 
                 if (textureWaveForme != null)
-                    textureWaveForme.ForEach(t => t.Dispose());
+                    textureWaveForme.ForEach(t => { if (t != null) t.Dispose(); });
             }
             catch { }
             finally
