@@ -61,6 +61,8 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
 
         private EAdd addType;
 
+        private BlendState minBlendState = null;
+
         #endregion
 
         #region Constructor
@@ -620,7 +622,8 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
                                 if (ShowFFT)
                                 {
                                     spectogramm = s.GetTexture(pixel);
-                                    shader.Parameters["TEXTURESPECTOGRAMM"].SetValue(spectogramm.IsDisposed ? SimpleTexture : spectogramm);
+                                    if (spectogramm.IsDisposed) spectogramm = SimpleTexture;
+                                    shader.Parameters["TEXTURESPECTOGRAMM"].SetValue(spectogramm);
                                     spriteBatch.Draw(
                                         spectogramm,
                                         new Vector2(x, snip.Top + negY),
@@ -651,10 +654,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
                             {
                                 if (s.WaveFormeVertices != null && s.WaveFormeVertices.Length > 2)
                                 {
-                                    var rs = new RasterizerState();
-                                    rs.CullMode = CullMode.None;
-                                    rs.FillMode = FillMode.Solid;
-                                    GraphicsDevice.RasterizerState = rs;
+                                    GraphicsDevice.RasterizerState = RasterizerState.CullNone;
                                     GraphicsDevice.BlendState = BlendState.Additive;
                                     BasicEffect.Texture = SimpleTexture;
                                     BasicEffect.TextureEnabled = false;
@@ -683,16 +683,21 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
                                     }
                                 }
 
-                                var bs = new BlendState();
-                                bs.ColorSourceBlend = Blend.One;
-                                bs.ColorDestinationBlend = Blend.One; // Ein
-                                bs.ColorBlendFunction = BlendFunction.Min;
+                                if (this.minBlendState == null)
+                                {
+                                    var bs = new BlendState();
+                                    bs.ColorSourceBlend = Blend.One;
+                                    bs.ColorDestinationBlend = Blend.One; // Ein
+                                    bs.ColorBlendFunction = BlendFunction.Min;
 
-                                bs.AlphaSourceBlend = Blend.One;
-                                bs.AlphaDestinationBlend = Blend.One;
-                                bs.AlphaBlendFunction = BlendFunction.Min;
+                                    bs.AlphaSourceBlend = Blend.One;
+                                    bs.AlphaDestinationBlend = Blend.One;
+                                    bs.AlphaBlendFunction = BlendFunction.Min;
 
-                                var blend = bs;
+                                    this.minBlendState = bs;
+                                }
+
+                                var blend = this.minBlendState;
 
                                 if(s.TextureWaveForme != null){
                                 
@@ -1283,6 +1288,12 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
         {
             try
             {
+                if (this.minBlendState != null)
+                {
+                    this.minBlendState.Dispose();
+                    this.minBlendState = null;
+                }
+
                 #region Foreach handling for childrens
 
                 if (this.snippes != null)
