@@ -369,7 +369,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks.Cuelist
 
         public override string ToString()
         {
-            return string.Format("Start: {0:0,.}ms | Delay: {1:0,.}ms | Fade: {2:0,.}ms | End: {3:0,.}ms", this.Start, this.Delay, this.Fade, this.End);
+            return string.Format("Start: {0:0}ms | Delay: {1:0}ms | Fade: {2:0}ms | End: {3:0}ms", this.Start / TimeSpan.TicksPerMillisecond, this.Delay / TimeSpan.TicksPerMillisecond, this.Fade / TimeSpan.TicksPerMillisecond, this.End / TimeSpan.TicksPerMillisecond);
         }
 
         //@INTERACTIVES
