@@ -111,6 +111,10 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
         {
             this.HasDropDown = true;
             this.dropDown.Children = children;
+            if (this.dropDown.ActivIndex.HasValue && (children == null || this.dropDown.ActivIndex.Value >= children.Length))
+            {
+                this.dropDown.ActivIndex = null;
+            }
         }
 
         /// <summary>
@@ -153,19 +157,23 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
             {
                 if (this.dropDown.Visible)
                 {
+                    Viewport viewport = GraphicsDevice.Viewport;
                     try
                     {
-                        Viewport viewport = GraphicsDevice.Viewport;
                         int bottom = viewport.Y + viewport.Height;
                         if (bottom < GraphicsDevice.ScissorRectangle.Bottom && bottom >= 0)
                         {
                             GraphicsDevice.Viewport = new Viewport(viewport.X, bottom, (int)(this.dropDown.Width - this.Width), Math.Min(this.dropDown.Height, GraphicsDevice.ScissorRectangle.Bottom - bottom));
                             this.dropDown.Draw(GraphicsDevice, spriteBatch, this.Parent.ParentView.XnaTrackBackgroundColorHeader);
-                            GraphicsDevice.Viewport = viewport;
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        System.Diagnostics.Debug.WriteLine(ex);
+                    }
+                    finally
+                    {
+                        GraphicsDevice.Viewport = viewport;
                     }
                 }
             }
@@ -318,38 +326,42 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
             {
                 // draw the background
                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.AnisotropicWrap, null, null);
-
-                spriteBatch.Draw(this.Parent.Parent.SimpleTexture, Vector2.Zero, null, color, 0f, Vector2.Zero, new Vector2(Width, Height), SpriteEffects.None, 0);
-
-                if (this.Children != null)
+                try
                 {
-                    int y = 0;
-                    int i = 0;
-                    foreach (string c in this.Children)
+                    spriteBatch.Draw(this.Parent.Parent.SimpleTexture, Vector2.Zero, null, color, 0f, Vector2.Zero, new Vector2(Width, Height), SpriteEffects.None, 0);
+
+                    if (this.Children != null)
                     {
-                        Color? highlight = null;
-                        if (this.HoverIndex.HasValue && this.HoverIndex.Value == i)
+                        int y = 0;
+                        int i = 0;
+                        foreach (string c in this.Children)
                         {
-                            highlight = new Color(1f, 1f, 1f, 0.09f);
-                        }
+                            Color? highlight = null;
+                            if (this.HoverIndex.HasValue && this.HoverIndex.Value == i)
+                            {
+                                highlight = new Color(1f, 1f, 1f, 0.09f);
+                            }
 
-                        if (this.ActivIndex.HasValue && this.ActivIndex.Value == i)
-                        {
-                            highlight = new Color(1f, 1f, 1f, 0.125f);
-                        }
+                            if (this.ActivIndex.HasValue && this.ActivIndex.Value == i)
+                            {
+                                highlight = new Color(1f, 1f, 1f, 0.125f);
+                            }
 
-                        if (highlight.HasValue)
-                        {
-                            spriteBatch.Draw(this.Parent.Parent.SimpleTexture, new Vector2(0, i * CHILD_HEIGHT), null, highlight.Value, 0f, Vector2.Zero, new Vector2(Width, CHILD_HEIGHT), SpriteEffects.None, 0);
-                        }
+                            if (highlight.HasValue)
+                            {
+                                spriteBatch.Draw(this.Parent.Parent.SimpleTexture, new Vector2(0, i * CHILD_HEIGHT), null, highlight.Value, 0f, Vector2.Zero, new Vector2(Width, CHILD_HEIGHT), SpriteEffects.None, 0);
+                            }
 
-                        spriteBatch.DrawString(font, c, new Vector2(0, y), Color.White);
-                        y += CHILD_HEIGHT;
-                        i++;
+                            spriteBatch.DrawString(font, c, new Vector2(0, y), Color.White);
+                            y += CHILD_HEIGHT;
+                            i++;
+                        }
                     }
                 }
-
-                spriteBatch.End();
+                finally
+                {
+                    spriteBatch.End();
+                }
             }
 
             /// <summary>
