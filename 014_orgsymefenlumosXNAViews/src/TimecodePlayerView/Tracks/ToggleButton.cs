@@ -162,7 +162,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
             }
 
             spriteBatch.Draw(
-                this.Activated ? t1 : t2,
+                this.Activated ? t2 : t1,
                 Vector2.Zero,
                 null,
                 this.Parent.XnaForegroundColor,
@@ -214,6 +214,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
         /// <param name="point"> die Koordinate im MouseEvent</param>
         protected override void OnMouseUp(Point point)
         {
+            this.Pressed = false;
             base.OnMouseUp(point);
         }
 
