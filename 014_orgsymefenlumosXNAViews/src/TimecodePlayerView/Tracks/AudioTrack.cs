@@ -742,7 +742,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
                         Effect headerShader = ShaderManager.getInstance().TransparentHeaderShader;
 
                         headerShader.Parameters["HEIGHT"].SetValue(this.Height);
-                        headerShader.Parameters["TARGETHEIGHT"].SetValue(16);
+                        headerShader.Parameters["TARGETHEIGHT"].SetValue(16f);
                         headerShader.Parameters["DETAILALPHA"].SetValue(0.3f);
 
                         dx = snip.X;
