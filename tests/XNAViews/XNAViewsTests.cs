@@ -225,5 +225,25 @@ namespace Lumos.Tests.XNAViews
 				}
 			}
 		}
+
+		[Fact]
+		public void TimecodePlayerView_AButtonHeldLongerThanAClickIsNotPressedAfterItsRelease()
+		{
+			TimecodePlayerView view = new TimecodePlayerView { Timecode = new Timecode("timecode", "Show") };
+			using (Form form = Show(view))
+			{
+				CuelistTrack track = new CuelistTrack("track", "Cuelist 1");
+				view.Timecode.AddTrackToTimecode(track);
+				Pump();
+				ToggleButton off = (ToggleButton)track.Controls.First(c => c.Name == "OFF");
+				// the first track's header starts below the time line (40) and the track's title row (40)
+				MouseEventArgs at = new MouseEventArgs(MouseButtons.Left, 1, (int)off.X + 5, 81 + (int)off.Y + 5, 0);
+				Raise(view, "OnMouseDown", at);
+				Assert.True(off.Pressed);
+				Pump();
+				Raise(view, "OnMouseUp", at);
+				Assert.False(off.Pressed);
+			}
+		}
 	}
 }
