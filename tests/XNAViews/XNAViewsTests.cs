@@ -65,16 +65,20 @@ namespace Lumos.Tests.XNAViews
 			control.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
 		}
 
+		private static DeviceIcon AddIcon(StageView view, string id, int x, string name)
+		{
+			var icon = new DeviceIcon(id, new Point(x, 100), name);
+			view.AddNewIcon(icon);
+			return icon;
+		}
+
 		[Fact]
 		public void StageView_DrawsTwoDeviceIcons_AndAClickSelectsOne()
 		{
 			StageView view = new StageView();
 			using (Form form = Show(view))
 			{
-				var spot = new DeviceIcon("1", new Point(100, 100), "Spot");
-				var wash = new DeviceIcon("2", new Point(300, 100), "Wash");
-				view.AddNewIcon(spot);
-				view.AddNewIcon(wash);
+				DeviceIcon spot = AddIcon(view, "1", 100, "Spot"), wash = AddIcon(view, "2", 300, "Wash");
 				IIcon selected = null;
 				view.IconSelected += (s, e) => selected = e.Icon;
 
@@ -101,10 +105,7 @@ namespace Lumos.Tests.XNAViews
 			StageView view = new StageView();
 			using (Form form = Show(view))
 			{
-				var spot = new DeviceIcon("1", new Point(100, 100), "Spot");
-				var wash = new DeviceIcon("2", new Point(300, 100), "Wash");
-				view.AddNewIcon(spot);
-				view.AddNewIcon(wash);
+				DeviceIcon spot = AddIcon(view, "1", 100, "Spot"), wash = AddIcon(view, "2", 300, "Wash");
 				var spotBeam = new BeamIcon("1.1", "Beam") { MasterBeam = spot, BeamNumber = "1" };
 				var washBeam = new BeamIcon("2.1", "Beam") { MasterBeam = wash, BeamNumber = "1" };
 				spot.SlaveBeams.Add(spotBeam);
