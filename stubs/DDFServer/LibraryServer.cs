@@ -1,4 +1,4 @@
-// Stand-in for the online device-definition (DDF) library server that 002 DDFAPIClient talks to.
+// Stand-in for the online device-definition (DDF) library server that DDFAPIClient talks to.
 // An HttpListener on a loopback base URL with an in-memory store; every answer is built from what was stored.
 using System;
 using System.Collections.Generic;

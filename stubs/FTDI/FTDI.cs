@@ -1,5 +1,5 @@
 // Stand-in for FTDI's managed D2XX wrapper (FTD2XX_NET.FTDI), which no registry serves; only the
-// members the Enttec plug-in (007) calls, plus its two extra ones (GetConntectedDevices, FindDevice).
+// members the Enttec plug-in calls, plus its two extra ones (GetConntectedDevices, FindDevice).
 // It emulates the FTDI chips attached to this machine: an Enttec DMX USB Pro widget and an Open DMX
 // USB. The widget answers the label-10 serial request and the label-3 parameter request and keeps
 // the label-4 parameters; the DMX frames it is sent (label 6) go on its line, the file

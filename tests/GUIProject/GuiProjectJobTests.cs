@@ -313,7 +313,7 @@ namespace Lumos.Tests.GUIProject
             Opened = PutOpenerOnPath(Path.Combine(Profile, "bin"));
             Environment.SetEnvironmentVariable("LUMOS_PROFILE_DIR", Profile);
             string testDir = Path.GetDirectoryName(typeof(GuiDriver).Assembly.Location);
-            string guiDir = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "008_LumosGUI", "bin", "Debug"));
+            string guiDir = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "LumosGUI", "bin", "Debug"));
             domain = AppDomain.CreateDomain("LumosGUI-" + Guid.NewGuid().ToString("N"), null, new AppDomainSetup { ApplicationBase = guiDir });
             Gui = (GuiDriver)domain.CreateInstanceFromAndUnwrap(typeof(GuiDriver).Assembly.Location, typeof(GuiDriver).FullName);
             if (!Gui.Start(viaMain))
@@ -482,7 +482,7 @@ namespace Lumos.Tests.GUIProject
             run.Driver<GUIExplorer.ExplorerDriver>().MakeDevice(); // a device of Generic_Dimmer.xml
             Assert.False(Gui.MenuEnabled("ActProjectDDFDifferences"));
             // the library's file changes: the kernel profile's DDF folder comes before the installed one
-            string installed = Path.Combine(Path.GetDirectoryName(typeof(GuiDriver).Assembly.Location), "..", "..", "..", "008_LumosGUI", "bin", "Kernel", "DDF", "Generic_Dimmer.xml");
+            string installed = Path.Combine(Path.GetDirectoryName(typeof(GuiDriver).Assembly.Location), "..", "..", "..", "LumosGUI", "bin", "Kernel", "DDF", "Generic_Dimmer.xml");
             string library = Path.Combine(run.Profile, "Kernel", "DDF", "Generic_Dimmer.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(library));
             File.WriteAllText(library, File.ReadAllText(installed) + "<!-- changed -->");

@@ -39,7 +39,7 @@ namespace Lumos.Tests.GUISettings
 
             /// <summary>A German catalog beside the GUI (its Languages folder), so that the language setting offers German.</summary>
             public static readonly string LanguageFile = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Host).Assembly.Location),
-                "..", "..", "..", "008_LumosGUI", "bin", "Debug", "Languages", "de.po"));
+                "..", "..", "..", "LumosGUI", "bin", "Debug", "Languages", "de.po"));
 
             /// <summary>The GUI's settings file (profile GUI/Settings/GuiConfig.xml) with the theme setting "Dark";
             /// a desk lamp attached.</summary>
