@@ -1,117 +1,525 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using LumosLIB.GUI.Facade;
+using LumosLIB.Kernel;
 
+using Lumos.GUI.Connection;
+using System.Windows.Forms;
+using System.Drawing;
+using Lumos.GUI.Exceptions;
+using Lumos.GUI.Facade.DefaultConfiguration;
+using Lumos.GUI.Facade.GUISession;
 namespace Lumos.GUI.Windows.LiveView
 {
-	/// <summary>
-	/// EventArgs for AliasAdded and AliasRemoved.
-	/// </summary>
-	public class LiveViewMetadataEventArgs : EventArgs
-	{
-		/// <summary>
-		/// Holds the alias ID string that was added or removed, typed as object.
-		/// </summary>
-		public readonly object Data;
-		public LiveViewMetadataEventArgs(object data)
-		{
-			Data = data;
-		}
-	}
+    public class LiveViewMetadata : IConfigurable, IEquatable<LiveViewMetadata>
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="LiveViewMetadata"/> class.
+        /// </summary>
+        public LiveViewMetadata(String id) : this(id, new GuiLiveViewConfiguration())
+        {
+            try {
+            // default from config
+            ISessionFacade session = ConnectionManager.getInstance().GuiSession;
+            IDefaultConfigurationFacade defaultConfig = session.GetProjectDefaultConfiguration("Stageview");
+            ParameterCopyUtil.CopyParameter(_configuration.Parameters, p => defaultConfig.getParameter(p),
+                (p, o) =>
+                {
+                   _configuration.setParameter(p, o);
+                });
+            } catch (NotConnectedException ) {}
+        }
+        
+        private readonly string liveViewId;
 
-	/// <summary>
-	/// Tracks the alias IDs attached to one device and raises events when that set changes.
-	/// </summary>
-	public class LiveViewDeviceMetadata
-	{
-		/// <summary>
-		/// Represents the ID of the device this metadata is associated with.
-		/// </summary>
-		public readonly string DeviceID;
+        /// <summary>
+        /// Occurs when [name changed].
+        /// </summary>
+        public event EventHandler<LiveViewMetadataEventArgs> NameChanged;
 
-		/// <summary>
-		/// Fires when an alias is added to this device.
-		/// </summary>
-		public event EventHandler<LiveViewMetadataEventArgs> AliasAdded;
-		/// <summary>
-		/// Fires when an alias is removed from this device.
-		/// </summary>
-		public event EventHandler<LiveViewMetadataEventArgs> AliasRemoved;
+        /// <summary>
+        /// Occurs when [background changed].
+        /// </summary>
+        public event EventHandler<LiveViewMetadataEventArgs> BackgroundChanged;
 
-		/// <summary>
-		/// List of alias IDs. 
-		/// </summary>
-		private readonly List<string> _aliases = new List<string>();
+        /// <summary>
+        /// Occurs when [background layout changed].
+        /// </summary>
+        public event EventHandler<LiveViewMetadataEventArgs> BackgroundLayoutChanged;
 
-		/// <summary>
-		/// Creates a new LiveViewDeviceMetadata with the passed ID.
-		/// </summary>
-		/// <param name="deviceId"></param>
-		public LiveViewDeviceMetadata(string deviceId)
-		{
-			DeviceID = deviceId;
-		}
+        /// <summary>
+        /// Occurs when [device added].
+        /// </summary>
+        public event EventHandler<LiveViewMetadataEventArgs> DeviceAdded;
 
-		/// <summary>
-		/// Gets a read-only collection of all alias IDs.
-		/// </summary>
-		public System.Collections.Generic.ICollection<string> Aliases
-		{
-			// Each call wraps the live list, so the view reflects later adds and removes but
-			// cannot change them.
-			get { return _aliases.AsReadOnly(); }
-		}
+        /// <summary>
+        /// Occurs when [device removed].
+        /// </summary>
+        public event EventHandler<LiveViewMetadataEventArgs> DeviceRemoved;
 
-		/// <summary>
-		/// Adds an alias to this device.
-		/// </summary>
-		/// <param name="id">ID of the alias to add.</param>
-		public void AddAlias(string id)
-		{
-			// Empty IDs are rejected the same way as null, both as ArgumentNullException.
-			if (String.IsNullOrEmpty(id)) throw new ArgumentNullException("id");
-			// Adding an existing alias is a silent no-op, so no duplicate entry and no AliasAdded
-			// event.
-			if (_aliases.Contains(id)) return;
+        /// <summary>
+        /// Occurs when [device group added].
+        /// </summary>
+        public event EventHandler<LiveViewMetadataEventArgs> DeviceGroupAdded;
 
-			_aliases.Add(id);
-			// The event fires only after the list already contains the new ID, so handlers see the
-			// updated Aliases.
-			if (AliasAdded != null) AliasAdded(this, new LiveViewMetadataEventArgs(id));
-		}
-		/// <summary>
-		/// Removes an alias from this device.
-		/// </summary>
-		/// <param name="id">ID of the alias to remove.</param>
-		public void RemoveAlias(string id)
-		{
-			if (String.IsNullOrEmpty(id)) throw new ArgumentNullException("id");
-			
-			// The event is raised only when something was actually removed; removing an unknown ID
-			// does nothing.
-			if (_aliases.Remove(id))
-			{
-				if (AliasRemoved != null) AliasRemoved(this, new LiveViewMetadataEventArgs(id));
-			}
-		}
-	}
+        /// <summary>
+        /// Occurs when [device group removed].
+        /// </summary>
+        public event EventHandler<LiveViewMetadataEventArgs> DeviceGroupRemoved;
 
-	/// <summary>
-	/// Only carries the group ID; unlike devices it has no aliases or change events.
-	/// </summary>
-	public class LiveViewDeviceGroupMetadata
-	{
-		/// <summary>
-		/// Represents the ID of the device group this metadata is associated with.
-		/// </summary>
-		public readonly string DeviceGroupID;
+        /// <summary>
+        /// Occurs when [options changed].
+        /// </summary>
+        public event EventHandler<LiveViewMetadataEventArgs> OptionsChanged;
 
-		/// <summary>
-		/// Creates a new LiveViewDeviceGroupMetadata with the passed ID.
-		/// </summary>
-		/// <param name="deviceGroupId"></param>
-		public LiveViewDeviceGroupMetadata(string deviceGroupId)
-		{
-			DeviceGroupID = deviceGroupId;
-		}
-	}
+
+        public event EventHandler GridSpaceChanged;
+
+        public event EventHandler BeamDisplayTypeChanged;
+
+        public event EventHandler ColorChanged;
+
+        public event EventHandler ParameterChanged;
+        /// <summary>
+        /// Liste aller Geräte.
+        /// </summary>
+        private readonly Dictionary<string, LiveViewDeviceMetadata> deviceIcons = new Dictionary<string, LiveViewDeviceMetadata>();
+
+        // List of LiveViewDeviceGroupIcons the LiveView contains.
+        /// <summary>
+        /// Liste aller Gerätegruppen.
+        /// </summary>
+        private readonly Dictionary<string, LiveViewDeviceGroupMetadata> deviceGroupIcons = new Dictionary<string, LiveViewDeviceGroupMetadata>();
+
+        
+        public LiveViewMetadata(String id, GuiLiveViewConfiguration config)
+        {
+            if (id == null) throw new ArgumentNullException("id");
+            if (config == null) throw new ArgumentNullException("config");
+            this.liveViewId = id;
+            this._configuration = config;
+            _configuration.PropertyChanged += configuration_PropertyChanged;
+        }
+
+        void configuration_PropertyChanged(object sender, org.symefen.lumos.Kernel.Naming.PropertyChangedEventArgs args)
+        {
+            switch (args.PropertyName)
+            {
+                case "Name":
+                    OnNameChanged(new LiveViewMetadataEventArgs(Name));
+                    break;
+                case "Background":
+                    OnBackgroundChanged(new LiveViewMetadataEventArgs(Background));
+                    break;
+                case "BackgroundLayout":
+                    OnBackgroundLayoutChanged(new LiveViewMetadataEventArgs(BackgroundLayout));
+                    break;
+                case "Options":
+                    OnOptionsChanged(new LiveViewMetadataEventArgs(Options));
+                    break;
+                case "GridSpace":
+                    OnGridSpaceChanged(EventArgs.Empty);
+                    break;
+                case "BeamDisplayType":
+                    OnBeamDisplayTypeChanged(EventArgs.Empty);
+                    break;
+                case "ForeColor":
+                case "ForeColorSelected":
+                case "BackColor":
+                case "BackColorSelected":
+                case "BackColorRelatedSelected":
+                    OnColorChanged(EventArgs.Empty);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Gets the live view ID.
+        /// </summary>
+        /// <value>
+        /// The live view ID.
+        /// </value>
+        public string LiveViewID
+        {
+            get { return liveViewId; }
+        }
+
+        private readonly GuiLiveViewConfiguration _configuration;
+
+        public GuiLiveViewConfiguration Configuration
+        {
+            get { return _configuration; }
+        }
+
+        /// <summary>
+        /// Gets or sets the live view name.
+        /// </summary>
+        /// <value>
+        /// The live view name.
+        /// </value>
+        public String Name
+        {
+            get { return _configuration.Name; }
+            set { _configuration.Name = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the background image.
+        /// </summary>
+        /// <value>
+        /// The background image.
+        /// </value>
+        public String Background
+        {
+            get { return _configuration.Background; }
+            set { _configuration.Background= value; }
+        }
+
+
+        public ImageLayout BackgroundLayout
+        {
+            get { return _configuration.BackgroundLayout; }
+            set { _configuration.BackgroundLayout = value; }
+        }
+
+
+        public ELiveViewOptions Options
+        {
+            get { return _configuration.Options; }
+            set
+            {
+                _configuration.Options = value;
+            }
+        }
+
+        public bool HasOption(ELiveViewOptions option)
+        {
+            return _configuration.HasOption(option);
+        }
+
+        public void SetOption(ELiveViewOptions option)
+        {
+            _configuration.SetOption(option);
+        }
+
+        public void ClearOption(ELiveViewOptions option)
+        {
+            _configuration.ClearOption(option);
+        }
+
+
+        public double GridSpace
+        {
+            get { return _configuration.GridSpace; }
+            set { _configuration.GridSpace = value; }
+        }
+
+
+        public String BeamDisplayType
+        {
+            get { return _configuration.BeamDisplayType; }
+            set { _configuration.BeamDisplayType = value; }
+        }
+
+
+        public Color ForeColor
+        {
+            get { return _configuration.ForeColor; }
+            set { _configuration.ForeColor = value; }
+        }
+
+
+        public Color ForeColorSelected
+        {
+            get { return _configuration.ForeColorSelected; }
+            set { _configuration.ForeColorSelected = value; }
+        }
+
+
+        public Color BackColor
+        {
+            get { return _configuration.BackColor; }
+            set { _configuration.BackColor = value; }
+        }
+
+        public Color BackColorSelected
+        {
+            get { return _configuration.BackColorSelected; }
+            set { _configuration.BackColorSelected = value; }
+        }
+
+
+
+        public Color BackColorRelatedSelected
+        {
+            get { return _configuration.BackColorRelatedSelected; }
+            set { _configuration.BackColorRelatedSelected = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the index of the order.
+        /// </summary>
+        /// <value>
+        /// The index of the order.
+        /// </value>
+        public int? OrderIndex { get; set; }
+
+        #region structure
+        /// <summary>
+        /// Gets all live view device icons.
+        /// </summary>
+        /// <value>
+        /// The live view device icons.
+        /// </value>
+        public ReadOnlyCollection<LiveViewDeviceMetadata> Devices
+        {
+            get
+            {
+                return deviceIcons.Values.ToList().AsReadOnly();
+            }
+        }
+
+        /// <summary>
+        /// Gets a live view device icon by ID.
+        /// </summary>
+        /// <param name="deviceId">The device id.</param>
+        /// <returns></returns>
+        public LiveViewDeviceMetadata GetDeviceByID(string deviceId)
+        {
+            if (deviceIcons.ContainsKey(deviceId))
+                return deviceIcons[deviceId];
+            return null;
+        }
+
+        /// <summary>
+        /// Gets all device group icons.
+        /// </summary>
+        /// <value>
+        /// The device group icons.
+        /// </value>
+        public ReadOnlyCollection<LiveViewDeviceGroupMetadata> DeviceGroups
+        {
+            get
+            {
+                return deviceGroupIcons.Values.ToList().AsReadOnly();
+            }
+        }
+
+        /// <summary>
+        /// Gets a live view device group icon by ID.
+        /// </summary>
+        /// <param name="deviceGroupId">The device group id.</param>
+        /// <returns></returns>
+        public LiveViewDeviceGroupMetadata GetDeviceGroupByID(string deviceGroupId)
+        {
+            if (deviceGroupIcons.ContainsKey(deviceGroupId))
+                return deviceGroupIcons[deviceGroupId];
+            return null;
+        }
+
+
+        /// <summary>
+        /// Adds a live view device icon.
+        /// </summary>
+        /// <param name="deviceId">The device icon.</param>
+        /// <returns></returns>
+        public bool AddDevice(LiveViewDeviceMetadata deviceId)
+        {
+            lock (deviceIcons)
+            {
+                if (!deviceIcons.ContainsKey(deviceId.DeviceID))
+                {
+                    deviceIcons.Add(deviceId.DeviceID, deviceId);
+                    if (DeviceAdded != null)
+                        DeviceAdded(this, new LiveViewMetadataEventArgs(deviceId));
+                    return true;
+                }
+
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Removes a live view device icon.
+        /// </summary>
+        /// <param name="deviceId">The device id.</param>
+        /// <returns></returns>
+        public bool RemoveDevice(string deviceId)
+        {
+            lock (deviceIcons)
+            {
+                if (deviceIcons.ContainsKey(deviceId))
+                {
+                    var e = deviceIcons[deviceId];
+                    deviceIcons.Remove(deviceId);
+                    if (DeviceRemoved != null)
+                        DeviceRemoved(this, new LiveViewMetadataEventArgs(e));
+                    return true;
+                }
+
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Adds a live view device group icon.
+        /// </summary>
+        /// <param name="deviceGroupId">The device group icon.</param>
+        /// <returns></returns>
+        public bool AddDeviceGroup(LiveViewDeviceGroupMetadata deviceGroupId)
+        {
+            lock (deviceGroupIcons)
+            {
+                if (!deviceGroupIcons.ContainsKey(deviceGroupId.DeviceGroupID))
+                {
+                    deviceGroupIcons.Add(deviceGroupId.DeviceGroupID, deviceGroupId);
+                    if (DeviceGroupAdded != null)
+                        DeviceGroupAdded(this, new LiveViewMetadataEventArgs(deviceGroupId));
+                    return true;
+                }
+
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Removes a live view device group icon.
+        /// </summary>
+        /// <param name="deviceGroupId">The device group id.</param>
+        /// <returns></returns>
+        public bool RemoveDeviceGroup(string deviceGroupId)
+        {
+            lock (deviceGroupIcons)
+            {
+                if (deviceGroupIcons.ContainsKey(deviceGroupId))
+                {
+                    var e = deviceGroupIcons[deviceGroupId];
+                    deviceGroupIcons.Remove(deviceGroupId);
+                    if (DeviceGroupRemoved != null)
+                        DeviceGroupRemoved(this, new LiveViewMetadataEventArgs(e));
+                    return true;
+                }
+                return false;
+            }
+        }
+
+        #endregion
+
+
+        #region overrides
+
+        /// <summary>
+        /// Determines whether the specified <see cref="System.Object"/> is equal to this instance.
+        /// </summary>
+        /// <param name="obj">The <see cref="System.Object"/> to compare with this instance.</param>
+        /// <returns>
+        ///   <c>true</c> if the specified <see cref="System.Object"/> is equal to this instance; otherwise, <c>false</c>.
+        /// </returns>
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as LiveViewMetadata);
+        }
+
+        public bool Equals(LiveViewMetadata m)
+        {
+            return m != null && object.Equals(m.LiveViewID, LiveViewID);
+        }
+
+        public override int GetHashCode()
+        {
+            return LiveViewID.GetHashCode();
+        }
+
+        #endregion
+
+        #region OnEvents
+
+        /// <summary>
+        /// Raises the <see cref="E:NameChanged" /> event.
+        /// </summary>
+        /// <param name="args">The <see cref="LiveViewMetadataEventArgs"/> instance containing the event data.</param>
+        protected virtual void OnNameChanged(LiveViewMetadataEventArgs args)
+        {
+            if (NameChanged != null)
+                NameChanged(this, args);
+        }
+
+        /// <summary>
+        /// Raises the <see cref="E:BackgroundChanged" /> event.
+        /// </summary>
+        /// <param name="args">The <see cref="LiveViewMetadataEventArgs"/> instance containing the event data.</param>
+        protected virtual void OnBackgroundChanged(LiveViewMetadataEventArgs args)
+        {
+            if (BackgroundChanged != null)
+                BackgroundChanged(this, args);
+        }
+
+        /// <summary>
+        /// Raises the <see cref="E:BackgroundLayoutChanged" /> event.
+        /// </summary>
+        /// <param name="args">The <see cref="LiveViewMetadataEventArgs"/> instance containing the event data.</param>
+        protected virtual void OnBackgroundLayoutChanged(LiveViewMetadataEventArgs args)
+        {
+            if (BackgroundLayoutChanged != null)
+                BackgroundLayoutChanged(this, args);
+        }
+
+        /// <summary>
+        /// Raises the <see cref="E:OptionsChanged" /> event.
+        /// </summary>
+        /// <param name="args">The <see cref="LiveViewMetadataEventArgs"/> instance containing the event data.</param>
+        protected virtual void OnOptionsChanged(LiveViewMetadataEventArgs args)
+        {
+            if (OptionsChanged != null)
+                OptionsChanged(this, args);
+        }
+
+        protected virtual void OnGridSpaceChanged(EventArgs args)
+        {
+            if (GridSpaceChanged != null)
+                GridSpaceChanged(this, args);
+        }
+
+        protected virtual void OnBeamDisplayTypeChanged(EventArgs args)
+        {
+            if (BeamDisplayTypeChanged != null)
+                BeamDisplayTypeChanged(this, args);
+        }
+
+        protected virtual void OnColorChanged(EventArgs args)
+        {
+            if (ColorChanged != null)
+                ColorChanged(this, args);
+        }
+        #endregion
+
+        string IConfigurable.ConfigName
+        {
+            get { return Name; }
+        }
+
+        IEnumerable<GenericParameter> IConfigurable.ConfigParameters
+        {
+            get { return _configuration.Parameters; }
+        }
+
+        object IConfigurable.getConfigParameter(GenericParameter para)
+        {
+            return _configuration.getParameter(para);
+        }
+
+        void IConfigurable.setConfigParameter(GenericParameter para, object value)
+        {
+            bool changed = _configuration.setParameter(para, value);
+            if (changed)
+                ParameterChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        bool IConfigurable.testConfigParameter(GenericParameter para, object value)
+        {
+            return _configuration.testParameter(para, value);
+        }
+    }
 }
