@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Lumos.Tests.GUICueLists
 {
-    /// <summary>The cue-list jobs (D1-D10) through the GUI's own entries against the kernel stand-in.</summary>
+    /// <summary>The cue-list jobs through the GUI's own entries against the kernel stand-in.</summary>
     [Collection("KernelStandIn")]
     public class CueListJobTests : IClassFixture<CueListJobTests.Host>
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace Lumos.Tests.GUIDMX
 {
     /// <summary>
-    /// The DMX jobs (L1-L7) through the GUI's own windows and handlers against the kernel stand-in, which hosts the
+    /// The DMX jobs through the GUI's own windows and handlers against the kernel stand-in, which hosts the
     /// repository's DMX plug-ins: the TPM2 file writer shows in its files what reached the interface.
     /// </summary>
     [Collection("KernelStandIn")]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Lumos.Tests.GUIDevices
 {
-    /// <summary>The device, patching and group jobs (B1-B10, C1-C5), each done through the GUI's own handlers against the kernel stand-in.</summary>
+    /// <summary>The device, patching and group jobs, each done through the GUI's own handlers against the kernel stand-in.</summary>
     [Collection("KernelStandIn")]
     public partial class DeviceJobTests : IClassFixture<DeviceJobTests.Host>
     {

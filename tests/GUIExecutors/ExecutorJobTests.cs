@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Lumos.Tests.GUIExecutors
 {
-    /// <summary>The executor and master jobs (E1-E9), each done through the GUI's own handlers against the kernel stand-in.</summary>
+    /// <summary>The executor and master jobs, each done through the GUI's own handlers against the kernel stand-in.</summary>
     [Collection("KernelStandIn")]
     public partial class ExecutorJobTests : IClassFixture<ExecutorJobTests.Host>
     {
