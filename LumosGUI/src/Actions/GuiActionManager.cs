@@ -1267,16 +1267,15 @@ namespace Lumos.GUI.Actions
                     item.ToolTipText = m.ToolTipText;
                     item.ToolTipHelpURL = m.ToolTipHelpURL;
                     item.Size = new Size(225, 28);
-                    var combo = item as LumosToolStripComboBox;
-                    combo.DropDownStyle = ComboBoxStyle.DropDownList;
-                    combo.Items.AddRange(m.SubActions.Where(c => c.IsVisible(context, meta.ContainerID, meta.ContainerType)).Select(c => c.Name).ToArray());
+                    item.DropDownStyle = ComboBoxStyle.DropDownList;
+                    item.Items.AddRange(m.SubActions.Where(c => c.IsVisible(context, meta.ContainerID, meta.ContainerType)).Select(c => c.Name).ToArray());
                     // Index 0 is selected only when at least one sub-action is visible, because the
                     // combo box otherwise has no items.
-                    if (combo.Items.Count > 0)
-                        combo.SelectedIndex = 0;
+                    if (item.Items.Count > 0)
+                        item.SelectedIndex = 0;
                     // The handler is attached after the initial selection, so setting index 0 does
                     // not invoke the action.
-                    combo.SelectedIndexChanged += MenuItem_SelectedIndexChanged;
+                    item.SelectedIndexChanged += MenuItem_SelectedIndexChanged;
                     return SetToolStripItemProperties(m, item, level, meta, context);
                 }
                 else // Normal (flow or grid layout) Container
@@ -1296,7 +1295,7 @@ namespace Lumos.GUI.Actions
                         item.ToolTipTitle = m.Name;
                         item.ToolTipText = m.ToolTipText;
                         item.ToolTipHelpURL = m.ToolTipHelpURL;
-                        result = item as LumosToolStripMenuItem;
+                        result = item;
                     }
 
                     // Only top-level menus re-evaluate their names when they open. Nested menus
@@ -1367,12 +1366,11 @@ namespace Lumos.GUI.Actions
                     item.ToolTipText = m.ToolTipText;
                     item.ToolTipHelpURL = m.ToolTipHelpURL;
                     item.Size = new Size(225, 28);
-                    var combo = item as LumosToolStripComboBox;
-                    combo.DropDownStyle = ComboBoxStyle.DropDownList;
-                    combo.Items.AddRange(m.SubActions.Where(c => c.IsVisible(context, meta.ContainerID, meta.ContainerType)).Select(c => c.Name).ToArray());
-                    if (combo.Items.Count > 0)
-                        combo.SelectedIndex = 0;
-                    combo.SelectedIndexChanged += MenuItem_SelectedIndexChanged;
+                    item.DropDownStyle = ComboBoxStyle.DropDownList;
+                    item.Items.AddRange(m.SubActions.Where(c => c.IsVisible(context, meta.ContainerID, meta.ContainerType)).Select(c => c.Name).ToArray());
+                    if (item.Items.Count > 0)
+                        item.SelectedIndex = 0;
+                    item.SelectedIndexChanged += MenuItem_SelectedIndexChanged;
                     return SetToolStripItemProperties(m, item, level, meta, context);
                 }
                 else // Normal (flow or grid layout) Container
@@ -1400,7 +1398,7 @@ namespace Lumos.GUI.Actions
                         item.ToolTipTitle = m.Name;
                         item.ToolTipText = m.ToolTipText;
                         item.ToolTipHelpURL = m.ToolTipHelpURL;
-                        result = item as LumosToolStripMenuItem;
+                        result = item;
                     }
 
                     if (level == 0)
@@ -1459,7 +1457,7 @@ namespace Lumos.GUI.Actions
                 item.ToolTipTitle = m.Name;
                 item.ToolTipText = m.ToolTipText;
                 item.ToolTipHelpURL = m.ToolTipHelpURL;
-                retVal = item as LumosToolStripMenuItem;
+                retVal = item;
             }
             return SetToolStripItemProperties(m, retVal, level, meta, context);
         }

@@ -386,7 +386,7 @@ namespace Lumos.GUI.Facade {
                                 // The move is applied only when the item at the source index still
                                 // has the expected ID; a missing source index arrives as -1 and is
                                 // skipped.
-                                if (sourceIndex > -1 && ((string)(selectID(list[sourceIndex]))).Equals(name))
+                                if (sourceIndex > -1 && selectID(list[sourceIndex]).Equals(name))
                                 {
                                     K item = list[sourceIndex];
                                     list.RemoveAt(sourceIndex);

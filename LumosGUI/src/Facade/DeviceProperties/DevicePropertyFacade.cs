@@ -440,7 +440,7 @@ namespace Lumos.GUI.Facade.DeviceProperties
                     var mainValue = ProgrammerValue as ILumosValue;
                     if (mainValue != null)
                     {
-                        mainValue = (ILumosValue)mainValue.Clone();
+                        mainValue = mainValue.Clone();
                         mainValue.SetBaseValue(subValue);
                         value = mainValue;
                     }

@@ -165,7 +165,7 @@ namespace Lumos.GUI.Facade.Scene
                 try
                 {
                     this["GUIComment"] = val = Value.GUIComment;
-                    return (String) val;
+                    return val;
                 }
                 catch (Exception e)
                 {
@@ -207,7 +207,7 @@ namespace Lumos.GUI.Facade.Scene
                 try
                 {
                     this["GUINumber"] = val = Value.GUINumber;
-                    return (SceneNumber) val;
+                    return val;
                 }
                 catch (Exception e)
                 {

@@ -91,7 +91,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.Tools
             List<Pair<ParameterValueContainer, TWrappedObject>> pairs = new List<Pair<ParameterValueContainer, TWrappedObject>>();
             // EnumValues must contain ParameterValueContainer items, or Cast throws while pairs
             // are being matched.
-            IEnumerable<ParameterValueContainer> containers = ((object[])parameter.EnumValues).Cast<ParameterValueContainer>();
+            IEnumerable<ParameterValueContainer> containers = parameter.EnumValues.Cast<ParameterValueContainer>();
 
             foreach (TWrappedObject wrappedObject in objectsToWrap)
             {

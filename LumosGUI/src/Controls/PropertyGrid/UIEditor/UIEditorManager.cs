@@ -234,7 +234,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.UIEditor
 
             // A parameter with a fixed list of values shows that list instead of its type's normal
             // converter.
-            if (LumosTools.NotEmpty((object[])para.EnumValues))
+            if (LumosTools.NotEmpty(para.EnumValues))
                 attributes.Add(new TypeConverterAttribute(typeof(ParameterEnumValueConverter)));
 
             return attributes;

@@ -472,7 +472,7 @@ namespace Lumos.GUI.Facade.Input.Graph
 
             if (showInNameParams.Count == 0) return nodeName;
 
-            return nodeName + " " + showInNameParams.Select(c => getNodeParameter(nodeId, (GraphNodeParameter) c)).Implode(" ");
+            return nodeName + " " + showInNameParams.Select(c => getNodeParameter(nodeId, c)).Implode(" ");
         }
 
         public override string ToString()
