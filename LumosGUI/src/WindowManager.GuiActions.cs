@@ -193,10 +193,10 @@ namespace Lumos.GUI
 			if (meta != null)
 				actions.Add(meta);}
 
-			var jev = GuiWindows.OfType<ProgrammerTableViewXNA>().FirstOrDefault();
+			var ptv = GuiWindows.OfType<ProgrammerTableViewXNA>().FirstOrDefault();
 			// int.MinValue puts the programmer window ahead of anything else in its group.
-			if (jev != null)
-				actions.Add(GetMenuAction(null, jev, int.MinValue, "20_Programmer"));
+			if (ptv != null)
+				actions.Add(GetMenuAction(null, ptv, int.MinValue, "20_Programmer"));
 
 			actions.Add(new ActionItemMetadata("ActHighlight", ID, T._("Highlight"), "flashlight_16", EActionItemDisplayType.TOOL_STRIP, 1, "30_HighlightBlackout", null, Highlight_Click, "Highlights the Selected Devices or DeviceGroups", "symefen3-highlight")
 			{
@@ -234,16 +234,16 @@ namespace Lumos.GUI
 				};
 				fsp.AddSubAction(a);
 			}
-			// The fog button shows only while _fs reports it is available; the desk lamp below
-			// follows _dss the same way.
-			fsp.CheckDisplayFunction=((o, s, t) => _fs.IsAvailable);
+			// The fog button shows only while _fogSupport reports it is available; the desk
+			// lamp below follows _deskLampSupport the same way.
+			fsp.CheckDisplayFunction=((o, s, t) => _fogSupport.IsAvailable);
 			actions.Add(fsp);
 
 			// int.MaxValue keeps the desk lamp last in "40_SpecialFunctions".
 			var dlSP = new ActionItemMetadata("ActDeskLamp", ID, T._("DeskLamp"), "desklamp_16", EActionItemDisplayType.TOOL_STRIP, int.MaxValue, "40_SpecialFunctions", null, DeskLamp_Click);
 			ActionItemMetadata dl = new ActionItemMetadata("ActDeskLampSlider", ID, null, null, EActionItemDisplayType.TRACK_BAR, 0, "WindowManager", dlSP, DeskLampSlider_Change);
 			dlSP.AddSubAction(dl);
-			dlSP.CheckDisplayFunction=((o, s, t) => _dss.IsAvailable);
+			dlSP.CheckDisplayFunction=((o, s, t) => _deskLampSupport.IsAvailable);
 			actions.Add(dlSP);
 
 			actions.AddRange(GetStoreActions());

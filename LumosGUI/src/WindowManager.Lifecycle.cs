@@ -70,10 +70,10 @@ namespace Lumos.GUI {
         /// </summary>
         void IManager.shutdown() {
             shutdownManager();
-            _dss.Enabled = false;
-            _dss.Dispose();
-            _fs.Enabled = false;
-            _fs.Dispose();
+            _deskLampSupport.Enabled = false;
+            _deskLampSupport.Dispose();
+            _fogSupport.Enabled = false;
+            _fogSupport.Dispose();
             _statusBarRefreshTimer.Dispose();
 
             // The window manager config is written before any window is removed, while the window

@@ -78,7 +78,7 @@ namespace Lumos.GUI
             {
                 // While the left button is held down the lamp is at full brightness; on release it
                 // goes back to the slider value.
-                _dss.Brightness = 255;
+                _deskLampSupport.Brightness = 255;
                 return;
             }
 
@@ -88,7 +88,7 @@ namespace Lumos.GUI
                 trackBar.Value,
                 255,
                 0);
-            _dss.Brightness = brightness;
+            _deskLampSupport.Brightness = brightness;
         }
 
         private void DeskLampSlider_Change(object sender, ActionItemMetadata m, EMouseButtons buttons, bool down)
@@ -99,14 +99,14 @@ namespace Lumos.GUI
             // arrives several times, so each value change sets the brightness a single time.
             if (down)
             {
-                trackBar.ValueChanged -= I_ValueChanged;
-                trackBar.ValueChanged += I_ValueChanged;
+                trackBar.ValueChanged -= DeskLampTrackBar_ValueChanged;
+                trackBar.ValueChanged += DeskLampTrackBar_ValueChanged;
             }
             else
             {
                 // On release the handler is removed, so the slider stops changing the lamp until
                 // it is pressed again.
-                trackBar.ValueChanged -= I_ValueChanged;
+                trackBar.ValueChanged -= DeskLampTrackBar_ValueChanged;
             }
 
             Console.WriteLine("Slide: " + trackBar.Value);
@@ -118,11 +118,11 @@ namespace Lumos.GUI
                     trackBar.Value,
                     255,
                     0);
-                _dss.Brightness = brightness;
+                _deskLampSupport.Brightness = brightness;
             }
         }
 
-        private void I_ValueChanged(object sender, EventArgs e)
+        private void DeskLampTrackBar_ValueChanged(object sender, EventArgs e)
         {
             // Only attached while the slider is pressed, so the lamp follows the slider during a
             // drag.
@@ -132,7 +132,7 @@ namespace Lumos.GUI
                 trackBar.Value,
                 255,
                 0);
-            _dss.Brightness = brightness;
+            _deskLampSupport.Brightness = brightness;
         }
 
         #endregion

@@ -588,16 +588,16 @@ namespace Lumos.GUI
 
 			// Both handlers refresh the strip so its actions follow desk lamp and fog
 			// availability.
-			_dss.Init();
-			_dss.Enabled = true;
-			_dss.DeskLampAvailableChanged += (s, a) =>
+			_deskLampSupport.Init();
+			_deskLampSupport.Enabled = true;
+			_deskLampSupport.DeskLampAvailableChanged += (s, a) =>
 			{
 				OnActionsChanged();
 				GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);
 			};
 
-			_fs.Enabled = true;
-			_fs.FogAvailableChanged += (s, a) =>
+			_fogSupport.Enabled = true;
+			_fogSupport.FogAvailableChanged += (s, a) =>
 			{	
 				OnActionsChanged();
 				GuiActionManager.getInstance().tryRefreshActionContainer(MainForm.MAIN_STRIP_CONTROL_CONTAINER_ID, ERefreshFlags.ALL);

@@ -44,8 +44,8 @@ namespace Lumos.GUI
 		private bool highlightEnabled = false;
 		private string highlightedFQN = null;
 		private BaseWindow.BaseWindow activeContent = null;
-		private readonly Lumos.GUI.WindowManagement.WindowManagerDeskLampSupport _dss = new Lumos.GUI.WindowManagement.WindowManagerDeskLampSupport();
-		private readonly Lumos.GUI.WindowManagement.WindowManagerFogSupport _fs = new Lumos.GUI.WindowManagement.WindowManagerFogSupport();
+		private readonly Lumos.GUI.WindowManagement.WindowManagerDeskLampSupport _deskLampSupport = new Lumos.GUI.WindowManagement.WindowManagerDeskLampSupport();
+		private readonly Lumos.GUI.WindowManagement.WindowManagerFogSupport _fogSupport = new Lumos.GUI.WindowManagement.WindowManagerFogSupport();
 		private readonly System.Timers.Timer _statusBarRefreshTimer = new System.Timers.Timer();
 
 		private WindowManager()
