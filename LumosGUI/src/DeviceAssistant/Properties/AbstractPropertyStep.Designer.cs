@@ -35,11 +35,11 @@ namespace Lumos.GUI.DeviceAssistant.Properties
             this.nudChannel = new System.Windows.Forms.NumericUpDown();
             this.labelSetValue = new System.Windows.Forms.Label();
             this.labelValue = new System.Windows.Forms.Label();
-            this.trackBar1 = new System.Windows.Forms.TrackBar();
+            this.trackBarValue = new System.Windows.Forms.TrackBar();
             this.cb16Bit = new System.Windows.Forms.CheckBox();
             this.nudChannel16 = new System.Windows.Forms.NumericUpDown();
             ((System.ComponentModel.ISupportInitialize)(this.nudChannel)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.trackBar1)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.trackBarValue)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.nudChannel16)).BeginInit();
             this.SuspendLayout();
             // 
@@ -82,15 +82,15 @@ namespace Lumos.GUI.DeviceAssistant.Properties
             this.labelValue.TabIndex = 4;
             this.labelValue.Text = "0";
             // 
-            // trackBar1
+            // trackBarValue
             // 
-            this.trackBar1.Location = new System.Drawing.Point(131, 33);
-            this.trackBar1.Maximum = 255;
-            this.trackBar1.Name = "trackBar1";
-            this.trackBar1.Size = new System.Drawing.Size(120, 45);
-            this.trackBar1.TabIndex = 5;
-            this.trackBar1.TickFrequency = 30;
-            this.trackBar1.Scroll += new System.EventHandler(this.trackBar1_Scroll);
+            this.trackBarValue.Location = new System.Drawing.Point(131, 33);
+            this.trackBarValue.Maximum = 255;
+            this.trackBarValue.Name = "trackBarValue";
+            this.trackBarValue.Size = new System.Drawing.Size(120, 45);
+            this.trackBarValue.TabIndex = 5;
+            this.trackBarValue.TickFrequency = 30;
+            this.trackBarValue.Scroll += new System.EventHandler(this.trackBarValue_Scroll);
             // 
             // cb16Bit
             // 
@@ -122,20 +122,20 @@ namespace Lumos.GUI.DeviceAssistant.Properties
             this.Controls.Add(this.labelDMX);
             this.Controls.Add(this.labelValue);
             this.Controls.Add(this.cb16Bit);
-            this.Controls.Add(this.trackBar1);
+            this.Controls.Add(this.trackBarValue);
             this.Controls.Add(this.labelSetValue);
             this.Controls.Add(this.nudChannel);
             this.Name = "AbstractPropertyStep";
             this.Controls.SetChildIndex(this.nudChannel, 0);
             this.Controls.SetChildIndex(this.labelSetValue, 0);
-            this.Controls.SetChildIndex(this.trackBar1, 0);
+            this.Controls.SetChildIndex(this.trackBarValue, 0);
             this.Controls.SetChildIndex(this.cb16Bit, 0);
             this.Controls.SetChildIndex(this.labelValue, 0);
             this.Controls.SetChildIndex(this.labelDMX, 0);
             this.Controls.SetChildIndex(this.Description, 0);
             this.Controls.SetChildIndex(this.nudChannel16, 0);
             ((System.ComponentModel.ISupportInitialize)(this.nudChannel)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.trackBar1)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.trackBarValue)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.nudChannel16)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -147,7 +147,7 @@ namespace Lumos.GUI.DeviceAssistant.Properties
         private System.Windows.Forms.NumericUpDown nudChannel;
         private System.Windows.Forms.Label labelSetValue;
         private System.Windows.Forms.Label labelValue;
-        private System.Windows.Forms.TrackBar trackBar1;
+        private System.Windows.Forms.TrackBar trackBarValue;
         private System.Windows.Forms.CheckBox cb16Bit;
         private System.Windows.Forms.NumericUpDown nudChannel16;
     }

@@ -24,13 +24,13 @@ namespace Lumos.GUI.DeviceAssistant.Properties
         /// The value ranges from 0 to 255, the track bar maximum. It is sent live to the channel in
         /// nudChannel, but only when hosted by DeviceAssistant.
         /// </summary>
-        private void trackBar1_Scroll(object sender, EventArgs e)
+        private void trackBarValue_Scroll(object sender, EventArgs e)
         {
-            labelValue.Text = trackBar1.Value.ToString();
+            labelValue.Text = trackBarValue.Value.ToString();
             DeviceAssistant wizard = Wizard as DeviceAssistant;
             if (wizard != null)
             {
-                wizard.SetDMXValue((int) nudChannel.Value, trackBar1.Value);
+                wizard.SetDMXValue((int) nudChannel.Value, trackBarValue.Value);
             }
         }
     }
