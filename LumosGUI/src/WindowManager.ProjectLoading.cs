@@ -429,9 +429,7 @@ namespace Lumos.GUI
 
                     // The kernel command runs on a pool thread so the awaiting caller is not
                     // blocked while the project is loaded.
-                    var erg = await Task.Run(() => (bool)(cnp.execute(sess.Name, tmpFile)));
-
-                    return erg;
+                    return await Task.Run(() => (bool)(cnp.execute(sess.Name, tmpFile)));
 
 
                 }

@@ -310,9 +310,7 @@ namespace Lumos.GUI
 
 			// The battery item is placed first in the sequence, but its position in the menu bar
 			// comes from its sort number, not from this order.
-			var result = rootMenus.Values.Prepend(powerState);
-
-			return result;
+			return rootMenus.Values.Prepend(powerState);
 		}
 
 		private ActionItemMetadata GetMenuAction(ActionItemMetadata root, BaseWindow.BaseWindow window, int sort, string group)

@@ -2040,9 +2040,7 @@ namespace Lumos.GUI.Actions
         {
             // Works only because the numeric values of EMouseButtons are assumed to equal those of
             // MouseButtons.
-            EMouseButtons retVal = (EMouseButtons) (int) b;
-
-            return retVal;
+            return (EMouseButtons) (int) b;
         }
 
         #endregion

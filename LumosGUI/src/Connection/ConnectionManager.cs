@@ -880,8 +880,7 @@ namespace Lumos.GUI.Connection {
 						break;
 				}
 				log.Debug("Retrieving IGUISessionManager via URL: {0}.", url);
-				var manager = ((IGUISessionManager) Activator.GetObject(typeof(IGUISessionManager), url));
-				return manager;
+				return (IGUISessionManager) Activator.GetObject(typeof(IGUISessionManager), url);
 			}
 			set { embededSessionManager.Value = value; }
 		}

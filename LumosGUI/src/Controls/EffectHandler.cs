@@ -61,8 +61,7 @@ namespace Lumos.GUI.Controls {
 				if (ConnectionManager.getInstance().Connected) {
 					var session = ConnectionManager.getInstance().GuiSession;
 					var sessionCommand = session.getCommandInstance("Kernel", "getAttachableState");
-					var state = (IList<org.symefen.lumos.Kernel.PropertyValue.Attachable.AttachableState>)sessionCommand.execute(ConnectionManager.getInstance().ProgrammerSession.Name, deviceGroup != null ? deviceGroup.GUIDevices.Select(c => c.ID).ToArray() : null);
-					return state;
+					return (IList<org.symefen.lumos.Kernel.PropertyValue.Attachable.AttachableState>)sessionCommand.execute(ConnectionManager.getInstance().ProgrammerSession.Name, deviceGroup != null ? deviceGroup.GUIDevices.Select(c => c.ID).ToArray() : null);
 				} else {
 					return new List<org.symefen.lumos.Kernel.PropertyValue.Attachable.AttachableState>();
 				}

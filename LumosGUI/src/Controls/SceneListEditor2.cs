@@ -1012,12 +1012,10 @@ namespace Lumos.GUI.Controls {
             get {
                 lock (_grid) {
                     if (_grid.SelectedRows.Count >= 1) {
-                        int min = _grid.SelectedRows.Cast<DataGridViewRow>().Min(c => c.Index);
-                        return min;
+                        return _grid.SelectedRows.Cast<DataGridViewRow>().Min(c => c.Index);
                     }
                     if (_grid.SelectedCells.Count >= 1) {
-                        int min = _grid.SelectedCells.Cast<DataGridViewCell>().Min(c => c.RowIndex);
-                        return min;
+                        return _grid.SelectedCells.Cast<DataGridViewCell>().Min(c => c.RowIndex);
                     }
                     return -1;
                 }
@@ -1663,8 +1661,7 @@ namespace Lumos.GUI.Controls {
 
             public override String GetCellToolTipTitle(DataGridViewCell cell) {
                 DataGridViewColumn column = cell.OwningColumn;
-                String header = string.IsNullOrEmpty(column.ToolTipText) ? column.HeaderText : column.ToolTipText;
-                return header;
+                return string.IsNullOrEmpty(column.ToolTipText) ? column.HeaderText : column.ToolTipText;
             }
 
             /// <summary>

@@ -86,8 +86,7 @@ namespace Lumos.GUI.Monitoring
                         ISessionFacade session = ConnectionManager.getInstance().GuiSession;
 
                         ICommand lookupCmd = session.getLookupCommand("/KernelMonitoringManager");
-                        IMonitoringManager kernelManager = (IMonitoringManager)lookupCmd.execute();
-                        return kernelManager;
+                        return (IMonitoringManager)lookupCmd.execute();
                     }
                     catch (NotConnectedException)
                     {

@@ -54,8 +54,7 @@ namespace Lumos.GUI.Project
                         ISessionFacade session = ConnectionManager.getInstance().GuiSession;
 
                         ICommand lookupCmd = session.getLookupCommand("/ProjectManager");
-                        IGUIProjectManager kernelManager = (IGUIProjectManager)lookupCmd.execute();
-                        return kernelManager;
+                        return (IGUIProjectManager)lookupCmd.execute();
                     }
                     catch (Exceptions.NotConnectedException)
                     {

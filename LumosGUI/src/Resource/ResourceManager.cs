@@ -80,8 +80,7 @@ namespace Lumos.GUI.Resource
                 var resourceManager = KernelResourceManager;
                 if(resourceManager != null)
                     return resourceManager.FileHandleBlocksize;
-                var blocksize = SettingsManager.getInstance().getUnregisteredGuiSetting("RUN.RESOURCE_BLOCKSIZE", 128 * 1024);
-                return blocksize;
+                return SettingsManager.getInstance().getUnregisteredGuiSetting("RUN.RESOURCE_BLOCKSIZE", 128 * 1024);
             }
         }
 
@@ -100,8 +99,7 @@ namespace Lumos.GUI.Resource
                     {
                         ISessionFacade session = ConnectionManager.getInstance().GuiSession;
                         var cmd = session.getLookupCommand("/ResourceManager");
-                        var resourceManager = (IResourceManager) cmd.execute();
-                        return resourceManager;
+                        return (IResourceManager) cmd.execute();
                     }
                     catch(NotConnectedException)
                     {
@@ -116,8 +114,7 @@ namespace Lumos.GUI.Resource
             var tempResourceFilename = base.getTempResourceFilename();
             var rel = FileDatasourceConstants.getRelativePath(EResourceType.RES_FILE, tempResourceFilename);
             var appProfilePath = fau.getAppProfilePath();
-            var tempFilePath = Path.Combine(appProfilePath, rel);
-            return tempFilePath;
+            return Path.Combine(appProfilePath, rel);
         }
 
         protected override IFileHandle openReadFileHandle(EResourceType type, LumosResourceMetadata name)

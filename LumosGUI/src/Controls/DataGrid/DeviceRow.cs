@@ -121,8 +121,7 @@ namespace Lumos.GUI.Controls.DataGrid
 				{
 					// Any value that cannot be converted, such as an empty string or text, gives
 					// null instead of throwing.
-					uint number = Convert.ToUInt32(numberCell.Value);
-					return number;
+					return Convert.ToUInt32(numberCell.Value);
 				}
 				catch (Exception)
 				{

@@ -337,8 +337,7 @@ namespace Lumos.GUI.Facade.DeviceProperties
             {
                 try
                 {
-                    object result = Value.CurrentOutputValue;
-                    return result;
+                    return Value.CurrentOutputValue;
                 }
                 catch (Exception e)
                 {

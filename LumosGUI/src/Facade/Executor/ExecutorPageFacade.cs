@@ -64,8 +64,7 @@ namespace Lumos.GUI.Facade.Executor
 			{
 				// The cast expects the parameter value to be boxed as an int, with a default of 0.
 				// A value of any other boxed type would throw InvalidCastException here.
-				int ui_order_index = (int) getFacadeParameter(ExecutorPageFacadeParameterProvider._EXECUTOR_VIEW_ORDER_INDEX);
-				return ui_order_index;
+				return (int) getFacadeParameter(ExecutorPageFacadeParameterProvider._EXECUTOR_VIEW_ORDER_INDEX);
 			}
 			set { setFacadeParameter(ExecutorPageFacadeParameterProvider._EXECUTOR_VIEW_ORDER_INDEX, value); }
 		}

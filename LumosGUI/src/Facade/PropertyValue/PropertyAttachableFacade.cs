@@ -49,9 +49,7 @@ namespace Lumos.GUI.Facade.PropertyValue
                 ISessionFacade programmerSession = ConnectionManager.getInstance().GuiSession;
 
                 // Example: scene FQN "S" and ID "42" give "S/attachable/42".
-                string fqn = programmerSession.ProgrammerScene.FQN + "/attachable/" + ID;
-
-                return fqn;
+                return programmerSession.ProgrammerScene.FQN + "/attachable/" + ID;
             }
         }
 

@@ -79,8 +79,7 @@ namespace Lumos.GUI.Resource.FileExtension
                             if (bmp != null)
                             {
                                 bmp.Save(stream, ImageFormat.Png);
-                                byte[] b = stream.ToArray();
-                                return b;
+                                return stream.ToArray();
                             }
                         }
                     }

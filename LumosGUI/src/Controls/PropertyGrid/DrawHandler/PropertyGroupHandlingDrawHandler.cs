@@ -43,8 +43,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.DrawHandler {
 
 		private string GroupHandling2String(EPropertyValueGroupHandling handling, string format) {
 			string basic = GroupHandling2String(handling);
-			string result = string.Format(format, basic);
-			return result;
+			return string.Format(format, basic);
 		}
 
 		private string GroupHandling2String(EPropertyValueGroupHandling handling) {

@@ -59,8 +59,7 @@ namespace Lumos.GUI.Controls.PropertyGrid.Tools {
 						}
 						break;
 				}
-				object data = getD(property);
-				return data;
+				return getD(property);
 			}
 			set {
 				// A failed test drops the value silently; in READONLY mode a passing value is

@@ -331,9 +331,7 @@ namespace Lumos.GUI.Facade.Input.Graph
                     return true;
                 }
 
-                var result = Value.setNodeParameter(nodeId, parameter, value);
-
-                return result;
+                return Value.setNodeParameter(nodeId, parameter, value);
             }
             catch (Exception ex)
             {
