@@ -26,7 +26,7 @@ namespace Lumos.GUI.Input.v2
             _sink = sink;
             _proxy = proxy;
 
-            _sink.PropertyChanged += _source_PropertyChanged;
+            _sink.PropertyChanged += _sink_PropertyChanged;
 
             _proxy.SetAutoGraphIOType(sink.AutoGraphIOType);
             _proxy.SetAdditionallySupportedIOTypes(sink.AdditionallySupportedIOTypes);
@@ -68,7 +68,7 @@ namespace Lumos.GUI.Input.v2
             _sink.UpdateValue(value);
         }
 
-        private void _source_PropertyChanged(object sender, PropertyChangedEventArgs args)
+        private void _sink_PropertyChanged(object sender, PropertyChangedEventArgs args)
         {
             if (args.PropertyName == "DisplayName")
                 _proxy.SetDisplayName((args.NewValue as string) ?? _sink.DisplayName);
@@ -80,7 +80,7 @@ namespace Lumos.GUI.Input.v2
         {
             if (_sink != null)
             {
-                _sink.PropertyChanged -= _source_PropertyChanged;
+                _sink.PropertyChanged -= _sink_PropertyChanged;
             }
         }
     }
