@@ -393,8 +393,7 @@ namespace Lumos.GUI.Windows.LiveView {
 			}
 
 			// and now destroy if broken / existing
-			var destroyReturn = DestroyLiveViewControl();
-			returnValue = destroyReturn;
+			returnValue = DestroyLiveViewControl();
 
 			// write parameters into devices (old liveview control has to write them!)
 			WritePositionsFacadeParameters();
@@ -710,17 +709,15 @@ namespace Lumos.GUI.Windows.LiveView {
                         foreach (var sprop in prop.GUISubProperties.OfType<IDevicePropertyFacade>().Where(sp => properties.Contains(sp.ID)).OrderBy(sp => sp.PropertyType).ThenBy(sp => sp.Name))
                         {
                             var back = new LumosControls.Controls.ToolStrip.LumosToolStripMenuItem(sprop.Name) { Tag = sprop };
-                            var backEvent = back;
-                            backEvent.Click += handleCmsDragDropItemEvent;
-                            subitems.Add(backEvent);
+                            back.Click += handleCmsDragDropItemEvent;
+                            subitems.Add(back);
                         }
                         var select = new LumosControls.Controls.ToolStrip.LumosToolStripMenuItem(prop.Name, null, subitems.ToArray()) { Tag = propOn ? prop : null };
-                        var selectEvent = select;
                         if (propOn)
                         {
-                            selectEvent.Click += handleCmsDragDropItemEvent;
+                            select.Click += handleCmsDragDropItemEvent;
                         }
-                        items.Add(selectEvent);
+                        items.Add(select);
                     }
                     if (haveBeam)
                     {
@@ -734,8 +731,7 @@ namespace Lumos.GUI.Windows.LiveView {
                     if (beams.MoreThen(1)) {
                         var item = new LumosControls.Controls.ToolStrip.LumosToolStripMenuItem(
                             "Beam: " + beamGroup.Key, null, items.ToArray()) {Tag = cmsDragDrop.Tag};
-                        var itemEvent = item;
-                        cmsDragDrop.Items.Add(itemEvent);
+                        cmsDragDrop.Items.Add(item);
                     } else {
                         cmsDragDrop.Items.AddRange(items.ToArray());
                     }
@@ -833,8 +829,7 @@ namespace Lumos.GUI.Windows.LiveView {
 		public bool ValuePasteBufferOK
 		{
 			get {
-				var b = !string.IsNullOrEmpty(ValuePasteGroupID);
-				return b;
+				return !string.IsNullOrEmpty(ValuePasteGroupID);
 		    }
 
 		}
@@ -1381,7 +1376,7 @@ namespace Lumos.GUI.Windows.LiveView {
 							first = false;
 							continue;
 						}
-						var bam = addDeviceBeam(beam, (IMasterBeam)_fixture_icon.MemberIcon);
+						addDeviceBeam(beam, (IMasterBeam)_fixture_icon.MemberIcon);
 					}
 
 					// because when device icon Created, to set the size to MAX so mousecaption works well
@@ -2105,10 +2100,9 @@ namespace Lumos.GUI.Windows.LiveView {
 			session.SelectedDeviceGroupChanged += onSelectedDeviceGroupChangedByOtherSource;
 			IDeviceGroupFacade group = session.SelectedDeviceGroup;
 			if (group != null) {
-				string fqn = group.FQN;
 				// Highlights the new selected group in the other windows, or clears the highlight
 				// when no group is selected.
-				WindowManager.getInstance().HighlightedFQN = fqn;
+				WindowManager.getInstance().HighlightedFQN = group.FQN;
 			} else
 				WindowManager.getInstance().HighlightedFQN = null;
 			Actions.GuiActionManager.getInstance().tryRefreshActionContainer(Metadata.LiveViewID, GuiActions.ERefreshFlags.ENABLED);

@@ -203,15 +203,13 @@ namespace Lumos.GUI.Windows.LiveView {
 
             LiveViewMetadata dolly = null;
             bool changed = false;
-            GuiLiveViewConfiguration config;
             lock (liveViews) {
                 LiveViewMetadata m = getMetadataByID(liveViewId);
                 if (m != null) {
                     #region Copy View
                     // The configuration is cloned so that option or background changes on the copy
                     // do not affect the source.
-                    config = (GuiLiveViewConfiguration) m.Configuration.Clone();
-                    dolly = new LiveViewMetadata( Guid.NewGuid().ToString(), config) {
+                    dolly = new LiveViewMetadata( Guid.NewGuid().ToString(), (GuiLiveViewConfiguration) m.Configuration.Clone()) {
                         Name = LumosTools.NextName(liveViews.Values.Select(c => c.Name), T._("Copy of {0}", m.Name)),
                     };
                     
@@ -367,8 +365,7 @@ namespace Lumos.GUI.Windows.LiveView {
                     // The views after the removed one move down by one, so the indices stay
                     // 0..Count-1. For example, removing index 1 out of 0..3 gives 0..2.
                     foreach (LiveViewMetadata tmpm in liveViews.Values.Where(c => c.OrderIndex > m.OrderIndex)) {
-                        int? tmppos = tmpm.OrderIndex;
-                        tmpm.OrderIndex = tmppos - 1;
+                        tmpm.OrderIndex = tmpm.OrderIndex - 1;
                     }
                     OnLiveViewRemoved(m);
                     return true;
@@ -899,8 +896,7 @@ namespace Lumos.GUI.Windows.LiveView {
 
         private bool iconsSelected(LiveStageView sender) {
             if (sender == null) return false;
-            bool a = sender.SelectedDevices.Any() || sender.SelectedDeviceGroups.Any();
-            return a;
+            return sender.SelectedDevices.Any() || sender.SelectedDeviceGroups.Any();
         }
 
         private IEnumerable<ActionItemMetadata> GetIconActions() {
@@ -1402,37 +1398,30 @@ namespace Lumos.GUI.Windows.LiveView {
         }
 
         private void SortByName_Click() {
-            LiveStageView s = SelectedLiveView;
-            s?.SortByName();
+            SelectedLiveView?.SortByName();
         }
 
         private void SortByDMXAddress_Click() {
-            LiveStageView s = SelectedLiveView;
-            s?.SortByDMXAddress();
+            SelectedLiveView?.SortByDMXAddress();
         }
 
         private void SortByDeviceNumber_Click() {
-            LiveStageView s = SelectedLiveView;
-            s?.SortByDeviceNumber();
+            SelectedLiveView?.SortByDeviceNumber();
         }
 
         private void SortByHorizon_Click() {
-            LiveStageView s = SelectedLiveView;
-            s?.SortByHorizon();
+            SelectedLiveView?.SortByHorizon();
         }
 
         private void SortByVertical_Click() {
-            LiveStageView s = SelectedLiveView;
-            s?.SortByVertical();
+            SelectedLiveView?.SortByVertical();
         }
         private void SortByShuffle_Click() {
-            LiveStageView s = SelectedLiveView;
-            s?.SortByShuffle();
+            SelectedLiveView?.SortByShuffle();
         }
 
         private void SortByFlip_Click() {
-            LiveStageView s = SelectedLiveView;
-            s?.SortByFlip();
+            SelectedLiveView?.SortByFlip();
         }
 
         private void CreateVisCop_Action(object sender, ActionItemMetadata meta, EMouseButtons buttons, bool down) {
@@ -1541,8 +1530,7 @@ namespace Lumos.GUI.Windows.LiveView {
                 foreach (LiveViewMetadata tmpm in LiveViews.Where(c => c.Devices.Any(e => e.DeviceID.Equals(d.ID)))) {
                     yield return new FacadeParameter(FacadeParameter.PARA_DEVICE_DISPLAY_TYPE, tmpm.Name, tmpm.LiveViewID, typeof (EDeviceDisplayType));
                     yield return new FacadeParameter(FacadeParameter.PARA_POSITION, tmpm.Name, tmpm.LiveViewID, typeof (Point));
-                    FacadeParameter tmp = new FacadeParameter(FacadeParameter.PARA_SIZE, tmpm.Name, tmpm.LiveViewID, typeof (Size));
-                    yield return tmp;
+                    yield return new FacadeParameter(FacadeParameter.PARA_SIZE, tmpm.Name, tmpm.LiveViewID, typeof (Size));
                 }
             }
             var g = facade as IDeviceGroupFacade;

@@ -72,8 +72,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls.Input
         private static ParameterCategory CreateCategoryFromControl(ISDControl c)
         {
             var softdeskCategory = new ParameterCategory(c.ParentSoftdesk.Model.SoftdeskName);
-            var root = new ParameterCategory("Softdesk", T._("Softdesk"), softdeskCategory);
-            return root;
+            return new ParameterCategory("Softdesk", T._("Softdesk"), softdeskCategory);
         }
 
         protected override String DisplayNameHook()
