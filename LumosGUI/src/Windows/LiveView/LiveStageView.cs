@@ -791,7 +791,7 @@ namespace Lumos.GUI.Windows.LiveView {
 	
 			IIcon ico = null;
             try {
-                ico = LiveViewControl.GetIconAtPosition((int)p.X, (int)p.Y);
+                ico = LiveViewControl.GetIconAtPosition(p.X, p.Y);
             } catch (Exception ex) {
                 log.Error(ex.Message, ex);
             }
@@ -1167,7 +1167,7 @@ namespace Lumos.GUI.Windows.LiveView {
 			try {
 				Point p = Cursor.Position;
 				p = LiveViewControl.PointToClient(p);
-				var ico = LiveViewControl.GetIconAtPosition((int)p.X, (int)p.Y);
+				var ico = LiveViewControl.GetIconAtPosition(p.X, p.Y);
 				if (ico == null) return;
 				// The programmer opens only when the double-clicked icon is part of the current
 				// selection. It then opens for the whole selection.
