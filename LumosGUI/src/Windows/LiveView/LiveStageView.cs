@@ -1346,7 +1346,7 @@ namespace Lumos.GUI.Windows.LiveView {
 					var type = device.getDisplayTypeForLiveView(Metadata.LiveViewID);
 					if (type != null) {
 						_fixture_icon.DisplayType = type.Value;
-						if (type.Value == EDeviceDisplayType.IMAGE && type.HasValue) //LIB-31
+						if (type.Value == EDeviceDisplayType.IMAGE && type.HasValue)
 							setImageForDevice(_fixture_icon, (string)device.Image);
 					} else {
 						device.setDisplayTypeForLiveView(Metadata.LiveViewID, _fixture_icon.DisplayType);
