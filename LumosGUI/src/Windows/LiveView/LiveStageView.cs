@@ -369,25 +369,25 @@ namespace Lumos.GUI.Windows.LiveView {
 			// the method returns false. Callers therefore get false both for "not needed" and for
 			// "failed".
 			if (LiveViewControl != null) {
-                bool liveViewControlChk = false;
+                bool liveViewControlBroken = false;
 				// now check if lvcontrol is broken
 				try {
                     if (LiveViewControl.GraphicsDevice == null)
                     {
-		                    liveViewControlChk = true;
+		                    liveViewControlBroken = true;
 	                    }
                     else if (LiveViewControl.GraphicsDevice.IsDisposed)
                     {
 
-		                    liveViewControlChk = true;
+		                    liveViewControlBroken = true;
 	                }
                 } catch (Exception) {
 					// cannot say something about, leads to irreparable circumstances, so destroy it
-					liveViewControlChk = true;
+					liveViewControlBroken = true;
 				}
 
 				// now check, if no problems...
-                if (liveViewControlChk == false) {
+                if (liveViewControlBroken == false) {
 					return false;
 				}
 			}

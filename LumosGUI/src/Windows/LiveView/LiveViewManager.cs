@@ -551,9 +551,9 @@ namespace Lumos.GUI.Windows.LiveView {
                 }
                 if (create) {
                     // create one, if LiveView empty
-                    bool dirty = !Dirty;
+                    bool wasClean = !Dirty;
                     CreateDefaultLiveView();
-                    if (dirty && Dirty)
+                    if (wasClean && Dirty)
                         Dirty = false;
                 } else {
                     GuiActionManager.getInstance()?.tryRefreshActionContainer(MainForm.MAIN_MENU_CONTAINER_ID, ERefreshFlags.ALL);

@@ -323,17 +323,17 @@ namespace Lumos.GUI.Windows.LiveView
         /// <summary>
         /// Adds a live view device icon.
         /// </summary>
-        /// <param name="deviceId">The device icon.</param>
+        /// <param name="device">The device icon.</param>
         /// <returns></returns>
-        public bool AddDevice(LiveViewDeviceMetadata deviceId)
+        public bool AddDevice(LiveViewDeviceMetadata device)
         {
             lock (deviceIcons)
             {
-                if (!deviceIcons.ContainsKey(deviceId.DeviceID))
+                if (!deviceIcons.ContainsKey(device.DeviceID))
                 {
-                    deviceIcons.Add(deviceId.DeviceID, deviceId);
+                    deviceIcons.Add(device.DeviceID, device);
                     if (DeviceAdded != null)
-                        DeviceAdded(this, new LiveViewMetadataEventArgs(deviceId));
+                        DeviceAdded(this, new LiveViewMetadataEventArgs(device));
                     return true;
                 }
 
@@ -366,17 +366,17 @@ namespace Lumos.GUI.Windows.LiveView
         /// <summary>
         /// Adds a live view device group icon.
         /// </summary>
-        /// <param name="deviceGroupId">The device group icon.</param>
+        /// <param name="deviceGroup">The device group icon.</param>
         /// <returns></returns>
-        public bool AddDeviceGroup(LiveViewDeviceGroupMetadata deviceGroupId)
+        public bool AddDeviceGroup(LiveViewDeviceGroupMetadata deviceGroup)
         {
             lock (deviceGroupIcons)
             {
-                if (!deviceGroupIcons.ContainsKey(deviceGroupId.DeviceGroupID))
+                if (!deviceGroupIcons.ContainsKey(deviceGroup.DeviceGroupID))
                 {
-                    deviceGroupIcons.Add(deviceGroupId.DeviceGroupID, deviceGroupId);
+                    deviceGroupIcons.Add(deviceGroup.DeviceGroupID, deviceGroup);
                     if (DeviceGroupAdded != null)
-                        DeviceGroupAdded(this, new LiveViewMetadataEventArgs(deviceGroupId));
+                        DeviceGroupAdded(this, new LiveViewMetadataEventArgs(deviceGroup));
                     return true;
                 }
 
