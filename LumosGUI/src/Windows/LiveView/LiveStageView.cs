@@ -369,32 +369,31 @@ namespace Lumos.GUI.Windows.LiveView {
 			// the method returns false. Callers therefore get false both for "not needed" and for
 			// "failed".
 			if (LiveViewControl != null) {
-                bool liveViewControlChk = false;
+                bool liveViewControlBroken = false;
 				// now check if lvcontrol is broken
 				try {
                     if (LiveViewControl.GraphicsDevice == null)
                     {
-		                    liveViewControlChk = true;
+		                    liveViewControlBroken = true;
 	                    }
                     else if (LiveViewControl.GraphicsDevice.IsDisposed)
                     {
 
-		                    liveViewControlChk = true;
+		                    liveViewControlBroken = true;
 	                }
                 } catch (Exception) {
 					// cannot say something about, leads to irreparable circumstances, so destroy it
-					liveViewControlChk = true;
+					liveViewControlBroken = true;
 				}
 
 				// now check, if no problems...
-                if (liveViewControlChk == false) {
+                if (liveViewControlBroken == false) {
 					return false;
 				}
 			}
 
 			// and now destroy if broken / existing
-			var destroyReturn = DestroyLiveViewControl();
-			returnValue = destroyReturn;
+			returnValue = DestroyLiveViewControl();
 
 			// write parameters into devices (old liveview control has to write them!)
 			WritePositionsFacadeParameters();
@@ -710,17 +709,15 @@ namespace Lumos.GUI.Windows.LiveView {
                         foreach (var sprop in prop.GUISubProperties.OfType<IDevicePropertyFacade>().Where(sp => properties.Contains(sp.ID)).OrderBy(sp => sp.PropertyType).ThenBy(sp => sp.Name))
                         {
                             var back = new LumosControls.Controls.ToolStrip.LumosToolStripMenuItem(sprop.Name) { Tag = sprop };
-                            var backEvent = back;
-                            backEvent.Click += handleCmsDragDropItemEvent;
-                            subitems.Add(backEvent);
+                            back.Click += handleCmsDragDropItemEvent;
+                            subitems.Add(back);
                         }
                         var select = new LumosControls.Controls.ToolStrip.LumosToolStripMenuItem(prop.Name, null, subitems.ToArray()) { Tag = propOn ? prop : null };
-                        var selectEvent = select;
                         if (propOn)
                         {
-                            selectEvent.Click += handleCmsDragDropItemEvent;
+                            select.Click += handleCmsDragDropItemEvent;
                         }
-                        items.Add(selectEvent);
+                        items.Add(select);
                     }
                     if (haveBeam)
                     {
@@ -734,8 +731,7 @@ namespace Lumos.GUI.Windows.LiveView {
                     if (beams.MoreThen(1)) {
                         var item = new LumosControls.Controls.ToolStrip.LumosToolStripMenuItem(
                             "Beam: " + beamGroup.Key, null, items.ToArray()) {Tag = cmsDragDrop.Tag};
-                        var itemEvent = item;
-                        cmsDragDrop.Items.Add(itemEvent);
+                        cmsDragDrop.Items.Add(item);
                     } else {
                         cmsDragDrop.Items.AddRange(items.ToArray());
                     }
@@ -795,7 +791,7 @@ namespace Lumos.GUI.Windows.LiveView {
 	
 			IIcon ico = null;
             try {
-                ico = LiveViewControl.GetIconAtPosition((int)p.X, (int)p.Y);
+                ico = LiveViewControl.GetIconAtPosition(p.X, p.Y);
             } catch (Exception ex) {
                 log.Error(ex.Message, ex);
             }
@@ -833,8 +829,7 @@ namespace Lumos.GUI.Windows.LiveView {
 		public bool ValuePasteBufferOK
 		{
 			get {
-				var b = !string.IsNullOrEmpty(ValuePasteGroupID);
-				return b;
+				return !string.IsNullOrEmpty(ValuePasteGroupID);
 		    }
 
 		}
@@ -1172,7 +1167,7 @@ namespace Lumos.GUI.Windows.LiveView {
 			try {
 				Point p = Cursor.Position;
 				p = LiveViewControl.PointToClient(p);
-				var ico = LiveViewControl.GetIconAtPosition((int)p.X, (int)p.Y);
+				var ico = LiveViewControl.GetIconAtPosition(p.X, p.Y);
 				if (ico == null) return;
 				// The programmer opens only when the double-clicked icon is part of the current
 				// selection. It then opens for the whole selection.
@@ -1351,7 +1346,7 @@ namespace Lumos.GUI.Windows.LiveView {
 					var type = device.getDisplayTypeForLiveView(Metadata.LiveViewID);
 					if (type != null) {
 						_fixture_icon.DisplayType = type.Value;
-						if (type.Value == EDeviceDisplayType.IMAGE && type.HasValue) //LIB-31
+						if (type.Value == EDeviceDisplayType.IMAGE && type.HasValue)
 							setImageForDevice(_fixture_icon, (string)device.Image);
 					} else {
 						device.setDisplayTypeForLiveView(Metadata.LiveViewID, _fixture_icon.DisplayType);
@@ -1381,7 +1376,7 @@ namespace Lumos.GUI.Windows.LiveView {
 							first = false;
 							continue;
 						}
-						var bam = addDeviceBeam(beam, (IMasterBeam)_fixture_icon.MemberIcon);
+						addDeviceBeam(beam, (IMasterBeam)_fixture_icon.MemberIcon);
 					}
 
 					// because when device icon Created, to set the size to MAX so mousecaption works well
@@ -2105,10 +2100,9 @@ namespace Lumos.GUI.Windows.LiveView {
 			session.SelectedDeviceGroupChanged += onSelectedDeviceGroupChangedByOtherSource;
 			IDeviceGroupFacade group = session.SelectedDeviceGroup;
 			if (group != null) {
-				string fqn = group.FQN;
 				// Highlights the new selected group in the other windows, or clears the highlight
 				// when no group is selected.
-				WindowManager.getInstance().HighlightedFQN = fqn;
+				WindowManager.getInstance().HighlightedFQN = group.FQN;
 			} else
 				WindowManager.getInstance().HighlightedFQN = null;
 			Actions.GuiActionManager.getInstance().tryRefreshActionContainer(Metadata.LiveViewID, GuiActions.ERefreshFlags.ENABLED);
