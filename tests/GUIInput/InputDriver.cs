@@ -153,7 +153,7 @@ namespace Lumos.Tests.GUIInput
             Gui.Idle();
         }
 
-        private static InputViewControl GraphView => Field<InputViewControl>("_samuelDrinksCokeControl");
+        private static InputViewControl GraphView => Field<InputViewControl>("_graphControl");
 
         /// <summary>The nodes and edges the graph view shows ("nodes/edges"), or null when the table shows.</summary>
         public string GraphShown() => GuiDriver.RunOnGui(() =>
@@ -165,7 +165,7 @@ namespace Lumos.Tests.GUIInput
         public void ViewEdge(bool add) => GuiDriver.RunOnGui(() =>
         {
             Edge edge = add ? removed : removed = GraphView.ConnectionSet.Edges.First();
-            typeof(InputLayerForm).GetMethod(add ? "_samuelDrinksCokeControl_EdgeAdding" : "_samuelDrinksCokeControl_EdgeDeleting", BindingFlags.NonPublic | BindingFlags.Instance)
+            typeof(InputLayerForm).GetMethod(add ? "_graphControl_EdgeAdding" : "_graphControl_EdgeDeleting", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(Form, new object[] { GraphView, new EdgeEventArgs(edge) });
             return true;
         });
@@ -176,7 +176,7 @@ namespace Lumos.Tests.GUIInput
         public void Connect(string from, string to) => GuiDriver.RunOnGui(() =>
         {
             var edge = new Edge((OutputPort)ViewNode(from).OutputHub.Ports.First(), (InputPort)ViewNode(to).InputHub.Ports.First(), GraphView.LineFactory);
-            typeof(InputLayerForm).GetMethod("_samuelDrinksCokeControl_EdgeAdding", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { GraphView, new EdgeEventArgs(edge) });
+            typeof(InputLayerForm).GetMethod("_graphControl_EdgeAdding", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { GraphView, new EdgeEventArgs(edge) });
             return true;
         });
 

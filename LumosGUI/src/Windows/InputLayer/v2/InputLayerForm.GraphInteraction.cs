@@ -37,17 +37,17 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             if (cms == null) return;
             // The cursor position is stored so that Add Node can later place the new node where
             // the menu was opened.
-            _ctxMenuOpenPoint = _samuelDrinksCokeControl.Camera.Cursor.ToPoint();
-            if (_samuelDrinksCokeControl.ConnectionSet == null)
+            _ctxMenuOpenPoint = _graphControl.Camera.Cursor.ToPoint();
+            if (_graphControl.ConnectionSet == null)
             {
                 addNodeTsmi.Enabled = deleteNodeTsmi.Enabled = nodePropertiesTsmi.Enabled = false;
             }
             else
             {
-                var nodes = (from n in _samuelDrinksCokeControl.ConnectionSet.Nodes
+                var nodes = (from n in _graphControl.ConnectionSet.Nodes
                              where n.DrawRect.Contains(_ctxMenuOpenPoint.X, _ctxMenuOpenPoint.Y)
                              select n).ToArray();
-                var edges = (from ed in _samuelDrinksCokeControl.ConnectionSet.Edges
+                var edges = (from ed in _graphControl.ConnectionSet.Edges
                              where ed.SelectionRectangle.Contains(_ctxMenuOpenPoint.X, _ctxMenuOpenPoint.Y)
                              select ed).ToArray();
 
@@ -61,15 +61,15 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                 // selection, the whole selection is the target; otherwise only the topmost hit is.
                 if (nodes.NotEmpty())
                 {
-                    if (_samuelDrinksCokeControl.ConnectionSet.SelectedNodes.Any(n => nodes.Contains(n)))
-                        cms.Tag = _samuelDrinksCokeControl.ConnectionSet.SelectedNodes.ToArray();
+                    if (_graphControl.ConnectionSet.SelectedNodes.Any(n => nodes.Contains(n)))
+                        cms.Tag = _graphControl.ConnectionSet.SelectedNodes.ToArray();
                     else
                         cms.Tag = new Node[] { (nodes).First() };
                 }
                 else if (edges.NotEmpty())
                 {
-                    if (_samuelDrinksCokeControl.ConnectionSet.SelectedEdges.Any(ed => edges.Contains(ed)))
-                        cms.Tag = _samuelDrinksCokeControl.ConnectionSet.SelectedEdges.ToArray();
+                    if (_graphControl.ConnectionSet.SelectedEdges.Any(ed => edges.Contains(ed)))
+                        cms.Tag = _graphControl.ConnectionSet.SelectedEdges.ToArray();
                     else
                         cms.Tag = new Edge[] { (edges).First() };
                 }
@@ -80,14 +80,14 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 
         private void nodeAutoPositionTsmi_Click(object sender, EventArgs e)
         {
-            _samuelDrinksCokeControl.AutoPositionNodes();
+            _graphControl.AutoPositionNodes();
         }
 
-        private void _samuelDrinksCokeControl_DoubleClick(object sender, EventArgs e)
+        private void _graphControl_DoubleClick(object sender, EventArgs e)
         {
             // Opens properties only when something is selected, so double-clicking empty canvas
             // does nothing.
-            var selectedNodes = _samuelDrinksCokeControl.ConnectionSet?.SelectedNodes;
+            var selectedNodes = _graphControl.ConnectionSet?.SelectedNodes;
             if (selectedNodes != null && selectedNodes.Count > 0)
                 nodePropertiesTsmi_Click(null, EventArgs.Empty);
         }
@@ -98,7 +98,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         /// command runs so a quick NodesChanged is not missed, and it is always removed in the
         /// finally block, even when nothing was dropped.
         /// </summary>
-        private async void _samuelDrinksCokeControl_DragDrop(object sender, DragEventArgs e)
+        private async void _graphControl_DragDrop(object sender, DragEventArgs e)
         {
             IInputElement source = e.Data.GetData(typeof(IInputSource).ToString()) as IInputElement;
             IInputElement sink = e.Data.GetData(typeof(IInputSink).ToString()) as IInputElement;
@@ -108,7 +108,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                 return;
             }
             var node = GetNodeAtPosition(new Point(e.X, e.Y), false);
-            var g = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+            var g = _graphControl.ConnectionSet?.Tag as IGraphFacade;
             if (g == null) return;
             var t = new LumosLIB.Tools.EventBasedAwaitable<EventArgs>();
             try
@@ -132,8 +132,8 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                             // e.X and e.Y are screen coordinates. They go to client space first
                             // and then into the graph's transformed space so the node lands under
                             // the cursor whatever the pan and zoom.
-                            var clientPos = _samuelDrinksCokeControl.PointToClient(new Point(e.X, e.Y));
-                            var pos = _samuelDrinksCokeControl.ClientPointToTransformed(clientPos);
+                            var clientPos = _graphControl.PointToClient(new Point(e.X, e.Y));
+                            var pos = _graphControl.ClientPointToTransformed(clientPos);
                             g.setPositionForNode(newNode.ID, pos);
                             RefreshGraph(false);
                         }
@@ -162,7 +162,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             }
         }
 
-        private void _samuelDrinksCokeControl_DragOver(object sender, DragEventArgs e)
+        private void _graphControl_DragOver(object sender, DragEventArgs e)
         {
             IInputElement source = e.Data.GetData(typeof(IInputSource).ToString()) as IInputElement;
             IInputElement sink = e.Data.GetData(typeof(IInputSink).ToString()) as IInputElement;
@@ -197,14 +197,14 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         {
             if (!clientCoordinates)
             {
-                if (_samuelDrinksCokeControl != null)
-                    p = _samuelDrinksCokeControl.PointToClient(p);
+                if (_graphControl != null)
+                    p = _graphControl.PointToClient(p);
                 else
                     return null;
             }
-            var node = _samuelDrinksCokeControl.GetNodeAtPosition(p);
+            var node = _graphControl.GetNodeAtPosition(p);
             if (node == null) return null;
-            var g = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+            var g = _graphControl.ConnectionSet?.Tag as IGraphFacade;
             return (g?.Nodes)?.FirstOrDefault(c => object.Equals(c.ID, node.ID));
         }
 
@@ -266,7 +266,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 
         private void nodeShowTheWholeGraphTsmi_Click(object sender, EventArgs e)
         {
-            _samuelDrinksCokeControl.ShowTheWholeGraph();
+            _graphControl.ShowTheWholeGraph();
         }
 
         private void InputLayerForm_SinkDisplayNameChanged(object sender, EventArgs e)
@@ -293,7 +293,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 
         #region tooltips
 
-        private void _samuelDrinksCokeControl_NodeHover(Node node)
+        private void _graphControl_NodeHover(Node node)
         {
             try
             {
@@ -310,10 +310,10 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                     {
                         // The title and text must not be empty or the provider may not show a tip;
                         // the real text is filled in at tick time.
-                        _samuelDrinksCokeControl.ToolTipTitle = _samuelDrinksCokeControl.ToolTipText = "DUMMY";  // Temporary, is overwritten in ToolShowTipTimer_Tick
+                        _graphControl.ToolTipTitle = _graphControl.ToolTipText = "DUMMY";  // Temporary, is overwritten in ToolShowTipTimer_Tick
                         actualVisibleToolTipNode = node;
                         // Falls back to 2000 ms when no tooltip provider is available.
-                        toolShowTipTimer.Interval = _samuelDrinksCokeControl.GetToolTipProvider()?.InitialDelay ?? 2000;
+                        toolShowTipTimer.Interval = _graphControl.GetToolTipProvider()?.InitialDelay ?? 2000;
                         // Detach before attaching so repeated hovers never add the Tick handler
                         // more than once.
                         toolShowTipTimer.Tick -= ToolShowTipTimer_Tick;
@@ -328,7 +328,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             }
         }
 
-        void _samuelDrinksCokeControl_NodeLeave(Node node)
+        void _graphControl_NodeLeave(Node node)
         {
             // The remembered hover is cleared only if the leave belongs to that same node; a leave
             // from another node keeps it.
@@ -337,7 +337,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             closeToolTip();
         }
 
-        private void _samuelDrinksCokeControl_PortHover(Port port)
+        private void _graphControl_PortHover(Port port)
         {
             try
             {
@@ -351,11 +351,11 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                     {
                         // A tip that is already showing, for example a node's, is closed first so
                         // the port tip replaces it.
-                        if (_samuelDrinksCokeControl.GetToolTipProvider()?.IsTipDisplayed ?? false)
+                        if (_graphControl.GetToolTipProvider()?.IsTipDisplayed ?? false)
                             closeToolTip();
-                        _samuelDrinksCokeControl.ToolTipTitle = _samuelDrinksCokeControl.ToolTipText = "DUMMY";  // Temporary, is overwritten in ToolShowTipTimer_Tick
+                        _graphControl.ToolTipTitle = _graphControl.ToolTipText = "DUMMY";  // Temporary, is overwritten in ToolShowTipTimer_Tick
                         actualVisibleToolTipPort = port;
-                        toolShowTipTimer.Interval = _samuelDrinksCokeControl.GetToolTipProvider()?.InitialDelay ?? 2000;
+                        toolShowTipTimer.Interval = _graphControl.GetToolTipProvider()?.InitialDelay ?? 2000;
                         toolShowTipTimer.Tick -= ToolShowTipTimer_Tick;
                         toolShowTipTimer.Tick += ToolShowTipTimer_Tick;
                         toolShowTipTimer.Start();
@@ -368,7 +368,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             }
         }
 
-        private void _samuelDrinksCokeControl_PortLeave(Port port)
+        private void _graphControl_PortLeave(Port port)
         {
             if (portMouseEnterDuringReshowDelay == port)
                 portMouseEnterDuringReshowDelay = actualVisibleToolTipPort = null;
@@ -384,10 +384,10 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             if (actualVisibleToolTipNode == null && actualVisibleToolTipPort == null) return;
             try
             {
-                var toolTip = _samuelDrinksCokeControl.GetToolTipProvider();
+                var toolTip = _graphControl.GetToolTipProvider();
                 if (toolTip?.IsTipDisplayed ?? false)
                 {
-                    _samuelDrinksCokeControl.HideToolTip();
+                    _graphControl.HideToolTip();
                     toolReshowTipTimer.Interval = toolTip.ReshowDelay;
                     // The reshow timer starts only when a tip was actually hidden, so moving
                     // quickly to a neighbour within ReshowDelay is deferred.
@@ -442,26 +442,26 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             if (actualVisibleToolTipPort != null || actualVisibleToolTipNode != null)
             {
                 Rectangle rect = new Rectangle(System.Windows.Forms.Control.MousePosition, System.Drawing.Size.Empty);
-                if (_samuelDrinksCokeControl?.GetToolTipProvider() is VisualTipProvider toolTip)
+                if (_graphControl?.GetToolTipProvider() is VisualTipProvider toolTip)
                 {
                     // The port tip takes priority over the node tip when both are set.
                     if (actualVisibleToolTipPort != null)
                     {
                         var p = actualVisibleToolTipPort;
-                        _samuelDrinksCokeControl.ToolTipText = getPortToolTipText(p);
-                        _samuelDrinksCokeControl.ToolTipTitle = p?.Name;
+                        _graphControl.ToolTipText = getPortToolTipText(p);
+                        _graphControl.ToolTipTitle = p?.Name;
                     }
                     else if (actualVisibleToolTipNode != null)
                     {
                         var n = actualVisibleToolTipNode;
-                        _samuelDrinksCokeControl.ToolTipText = getNodeToolTipText(n);
-                        _samuelDrinksCokeControl.ToolTipTitle = n?.Name;
+                        _graphControl.ToolTipText = getNodeToolTipText(n);
+                        _graphControl.ToolTipTitle = n?.Name;
                     }
                     toolTip.DisplayMode = VisualTipDisplayMode.WinFormsTool;
                     // The width only grows, to at least half this form's width, so long port lists
                     // wrap less.
                     toolTip.MaximumWidth = Math.Max(toolTip.MaximumWidth, Width / 2);
-                    _samuelDrinksCokeControl.ShowToolTip(rect, true);
+                    _graphControl.ShowToolTip(rect, true);
                 }
             }
         }

@@ -42,8 +42,8 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                 panelContent.Controls.Remove(ldgvEditor);
 
             // Show graph control
-            if (!panelContent.Controls.Contains(_samuelDrinksCokeControl))
-                panelContent.Controls.Add(_samuelDrinksCokeControl);
+            if (!panelContent.Controls.Contains(_graphControl))
+                panelContent.Controls.Add(_graphControl);
 
             // Only messages for the shown graph are of interest while the graph view is open.
             SetMessageFilterForGraph(crow.Graph.ID);
@@ -57,11 +57,11 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 
             // The previous graph's handlers are detached before its set is replaced, so that graph
             // no longer refreshes this view.
-            IGraphFacade selOld = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+            IGraphFacade selOld = _graphControl.ConnectionSet?.Tag as IGraphFacade;
             AssignGraphEvents(selOld, false, true);
 
-            var cs = new ConnectionSet(_samuelDrinksCokeControl, null, null);
-            _samuelDrinksCokeControl.ConnectionSet = cs;
+            var cs = new ConnectionSet(_graphControl, null, null);
+            _graphControl.ConnectionSet = cs;
 
             // Tag links the view to its graph; every handler below finds the graph through it.
             cs.Tag = crow.Graph;
@@ -86,12 +86,12 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 
         private void RefreshGraph(bool autopos)
         {
-            ConnectionSet cs = _samuelDrinksCokeControl.ConnectionSet;
+            ConnectionSet cs = _graphControl.ConnectionSet;
             IGraphFacade graph = cs?.Tag as IGraphFacade;
             if (graph == null) return;
             try
             {
-                _samuelDrinksCokeControl.SuspendLayout();
+                _graphControl.SuspendLayout();
                 // The view is rebuilt from scratch: edges are removed first, then nodes, and both
                 // are re-added from the graph.
                 cs.RemoveEdges();
@@ -125,7 +125,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                             InputPort ip = cs.Ports.FirstOrDefault(c => Equals(c.ID, cp)) as InputPort;
                             if (ip != null)
                             {
-                                cs.AddEdge(new Edge(op, ip, _samuelDrinksCokeControl.LineFactory), true);
+                                cs.AddEdge(new Edge(op, ip, _graphControl.LineFactory), true);
                             }
                         }
                     }
@@ -137,7 +137,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                     {
                         cs.AutoPositionNodes();
                     }
-                    _samuelDrinksCokeControl.ShowTheWholeGraph();
+                    _graphControl.ShowTheWholeGraph();
                 }
 
                 try
@@ -166,7 +166,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             }
             finally
             {
-                _samuelDrinksCokeControl.ResumeLayout();
+                _graphControl.ResumeLayout();
             }
         }
 
@@ -174,7 +174,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         {
             IGraphFacade changedGraph = sender as IGraphFacade;
             if (changedGraph == null) return;
-            IGraphFacade selectedGraph = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+            IGraphFacade selectedGraph = _graphControl.ConnectionSet?.Tag as IGraphFacade;
             if (selectedGraph == null) return;
 
             if (!Equals(changedGraph.ID, selectedGraph.ID))
@@ -191,9 +191,9 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         private void Graph_NodeParameterChanged(object sender, string parameterName, object newValue)
         {
             if (!(sender is NodeMetadata n)) return;
-            Node node = _samuelDrinksCokeControl.ConnectionSet?.Nodes.FirstOrDefault(c => Equals(n.ID, c.ID));
+            Node node = _graphControl.ConnectionSet?.Nodes.FirstOrDefault(c => Equals(n.ID, c.ID));
             if (node == null) return;
-            IGraphFacade graph = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+            IGraphFacade graph = _graphControl.ConnectionSet?.Tag as IGraphFacade;
 
             // A parameter that is missing, or is not a GraphNodeParameter, leaves the node
             // unchanged.
@@ -209,16 +209,16 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         private void SwitchToTableControl()
         {
             IGraphFacade toSelect = null;
-            if (panelContent.Controls.Contains(_samuelDrinksCokeControl))
+            if (panelContent.Controls.Contains(_graphControl))
             {
-                panelContent.Controls.Remove(_samuelDrinksCokeControl);
+                panelContent.Controls.Remove(_graphControl);
                 // The graph is remembered so its row can be reselected once the table is back.
-                toSelect = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+                toSelect = _graphControl.ConnectionSet?.Tag as IGraphFacade;
 
                 AssignGraphEvents(toSelect, false, false);
                 // Clearing the set makes the other handlers, which all read its Tag, find no graph
                 // while the table is shown.
-                _samuelDrinksCokeControl.ConnectionSet = null;
+                _graphControl.ConnectionSet = null;
 
                 SetMessageFilterForGraph(null);
             }
@@ -279,7 +279,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             tsmiDeleteBank.Enabled = tcBanks.TabCount > 1;
         }
 
-        private void _samuelDrinksCokeControl_KeyDown(object sender, KeyEventArgs args)
+        private void _graphControl_KeyDown(object sender, KeyEventArgs args)
         {
             if (args.KeyCode == Keys.Delete)
             {
@@ -287,21 +287,21 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             }
         }
 
-        private void _samuelDrinksCokeControl_EdgeDeleting(object sender, EdgeEventArgs args)
+        private void _graphControl_EdgeDeleting(object sender, EdgeEventArgs args)
         {
-            IGraphFacade graph = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+            IGraphFacade graph = _graphControl.ConnectionSet?.Tag as IGraphFacade;
             if (graph == null) return;
             Edge edge = args.Edge;
 
             bool? result = graph.DeleteEdge((GraphNodePortID)edge.A.ID, (GraphNodePortID)edge.B.ID);
             // Only an explicit false keeps the edge; a null result counts as success.
             if (result != false)
-                _samuelDrinksCokeControl.ConnectionSet.RemoveEdge(edge, true);
+                _graphControl.ConnectionSet.RemoveEdge(edge, true);
         }
 
-        private void _samuelDrinksCokeControl_EdgeAdding(object sender, EdgeEventArgs args)
+        private void _graphControl_EdgeAdding(object sender, EdgeEventArgs args)
         {
-            IGraphFacade graph = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+            IGraphFacade graph = _graphControl.ConnectionSet?.Tag as IGraphFacade;
             if (graph == null) return;
             Edge edge = args.Edge;
 
@@ -312,12 +312,12 @@ namespace Lumos.GUI.Windows.InputLayer.v2
             // As with deletion, only an explicit false from the graph stops the edge being added
             // to the view.
             if (result != false)
-                _samuelDrinksCokeControl.ConnectionSet.AddEdge(edge, true);
+                _graphControl.ConnectionSet.AddEdge(edge, true);
         }
 
         private void AddNode_ContextMenuItemClick(object sender, EventArgs eventArgs)
         {
-            IGraphFacade graph = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+            IGraphFacade graph = _graphControl.ConnectionSet?.Tag as IGraphFacade;
             if (graph == null) return;
 
             ToolStripMenuItem tsmi = sender as ToolStripMenuItem;
@@ -342,7 +342,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                         bool hasPos;
                         // add the node in the UI
                         Node node = CreateNodeFromGraphNode(graph, newNode, _ctxMenuOpenPoint, out hasPos);
-                        _samuelDrinksCokeControl.ConnectionSet.AddNode(node, true);
+                        _graphControl.ConnectionSet.AddNode(node, true);
                     }
                 }
             }
@@ -360,34 +360,34 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 
         private void DeleteSelectedNodesAndEdges()
         {
-            IGraphFacade graph = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+            IGraphFacade graph = _graphControl.ConnectionSet?.Tag as IGraphFacade;
             if (graph == null) return;
 
             // Targets stored in the context menu's Tag take precedence over the current selection.
             // ToArray snapshots the selection, because RemoveEdge changes it during the loop.
             // Edges are deleted before nodes.
-            foreach (var edge in graphContextMenu.Tag as Edge[] ?? _samuelDrinksCokeControl.ConnectionSet.SelectedEdges.ToArray())
+            foreach (var edge in graphContextMenu.Tag as Edge[] ?? _graphControl.ConnectionSet.SelectedEdges.ToArray())
             {
                 bool? result = graph.DeleteEdge((GraphNodePortID)edge.A.ID, (GraphNodePortID)edge.B.ID);
                 if (result != false)
-                    _samuelDrinksCokeControl.ConnectionSet.RemoveEdge(edge, true);
+                    _graphControl.ConnectionSet.RemoveEdge(edge, true);
             }
             // Nodes go after their edges. A null Tag falls back to a snapshot of the selected
             // nodes.
-            foreach (Node node in (graphContextMenu.Tag as Node[] ?? _samuelDrinksCokeControl.ConnectionSet.SelectedNodes.ToArray()))
+            foreach (Node node in (graphContextMenu.Tag as Node[] ?? _graphControl.ConnectionSet.SelectedNodes.ToArray()))
             {
                 bool? result = graph.DeleteNode((GraphNodeID)node.ID);
                 if (result != false)
-                    _samuelDrinksCokeControl.ConnectionSet.RemoveNode(node, true);
+                    _graphControl.ConnectionSet.RemoveNode(node, true);
             }
         }
 
         private void nodePropertiesTsmi_Click(object sender, EventArgs e)
         {
-            IGraphFacade graph = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+            IGraphFacade graph = _graphControl.ConnectionSet?.Tag as IGraphFacade;
             if (graph == null) return;
             var selectedNodes =
-                _samuelDrinksCokeControl.ConnectionSet.SelectedNodes.Select(c => (GraphNodeID) c.ID).ToHashSet();
+                _graphControl.ConnectionSet.SelectedNodes.Select(c => (GraphNodeID) c.ID).ToHashSet();
             // With no selected node there is nothing to configure.
             if (selectedNodes.Empty()) return;
             var configurables =
@@ -424,11 +424,11 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 
         private void onGraphProcessedMessage(GraphProcessedMessage gpm)
         {
-            IGraphFacade graph = _samuelDrinksCokeControl.ConnectionSet?.Tag as IGraphFacade;
+            IGraphFacade graph = _graphControl.ConnectionSet?.Tag as IGraphFacade;
             // Processing messages for other graphs are ignored.
             if (graph == null || graph.ID != gpm.GraphID) return;
 
-            foreach (Port p in _samuelDrinksCokeControl.ConnectionSet.Ports)
+            foreach (Port p in _graphControl.ConnectionSet.Ports)
             {
                 // Only ports that appear in the message are updated; the rest keep their last
                 // preview.

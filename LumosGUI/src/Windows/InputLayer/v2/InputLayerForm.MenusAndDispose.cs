@@ -62,10 +62,10 @@ namespace Lumos.GUI.Windows.InputLayer.v2 {
             // A pending port hover wins over a pending node hover, and only the one that is shown
             // gets cleared.
             if ( this.portMouseEnterDuringReshowDelay != null ) {
-                _samuelDrinksCokeControl_PortHover( this.portMouseEnterDuringReshowDelay );
+                _graphControl_PortHover( this.portMouseEnterDuringReshowDelay );
                 this.portMouseEnterDuringReshowDelay = null;
             } else if ( this.nodeMouseEnterDuringReshowDelay != null ) {
-                _samuelDrinksCokeControl_NodeHover( this.nodeMouseEnterDuringReshowDelay );
+                _graphControl_NodeHover( this.nodeMouseEnterDuringReshowDelay );
                 this.nodeMouseEnterDuringReshowDelay = null;
             }
         }

@@ -50,7 +50,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 		/// <summary>
 		/// The control handling all graph involed visualization and user interaction.
 		/// </summary>
-		private readonly InputViewControl _samuelDrinksCokeControl;
+		private readonly InputViewControl _graphControl;
 
 		/// <summary>
 		/// The position of the mouse cursor in screen coordinates when opening the node context menu. 
@@ -191,7 +191,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 			MainFormMenu = MenuType.Windows;
 
 			#region ControlEvents
-			KeyDown += _samuelDrinksCokeControl_KeyDown;
+			KeyDown += _graphControl_KeyDown;
 			#endregion
 
 			ThemeManager.getInstance().ThemeChanged += InputLayerForm_ThemeChanged;
@@ -214,24 +214,24 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 			#endregion
 
 			#region InputView
-			#region Initialization of _samuelDrinksCokeControl
-			_samuelDrinksCokeControl = new InputViewControl(false);
-			_samuelDrinksCokeControl.Dock = DockStyle.Fill;
-			_samuelDrinksCokeControl.ContextMenuStrip = graphContextMenu;
-			_samuelDrinksCokeControl.AllowDrop = true;
+			#region Initialization of _graphControl
+			_graphControl = new InputViewControl(false);
+			_graphControl.Dock = DockStyle.Fill;
+			_graphControl.ContextMenuStrip = graphContextMenu;
+			_graphControl.AllowDrop = true;
 			#endregion
 
 			#region ControlEvents
-			_samuelDrinksCokeControl.KeyDown += _samuelDrinksCokeControl_KeyDown;
-			_samuelDrinksCokeControl.EdgeAdding += _samuelDrinksCokeControl_EdgeAdding;
-			_samuelDrinksCokeControl.EdgeDeleting += _samuelDrinksCokeControl_EdgeDeleting;
-			_samuelDrinksCokeControl.DoubleClick += _samuelDrinksCokeControl_DoubleClick;
-			_samuelDrinksCokeControl.NodeHover += _samuelDrinksCokeControl_NodeHover;
-			_samuelDrinksCokeControl.NodeLeave += _samuelDrinksCokeControl_NodeLeave;
-			_samuelDrinksCokeControl.PortHover += _samuelDrinksCokeControl_PortHover;
-			_samuelDrinksCokeControl.PortLeave += _samuelDrinksCokeControl_PortLeave;
-			_samuelDrinksCokeControl.DragOver += _samuelDrinksCokeControl_DragOver;
-			_samuelDrinksCokeControl.DragDrop += _samuelDrinksCokeControl_DragDrop;
+			_graphControl.KeyDown += _graphControl_KeyDown;
+			_graphControl.EdgeAdding += _graphControl_EdgeAdding;
+			_graphControl.EdgeDeleting += _graphControl_EdgeDeleting;
+			_graphControl.DoubleClick += _graphControl_DoubleClick;
+			_graphControl.NodeHover += _graphControl_NodeHover;
+			_graphControl.NodeLeave += _graphControl_NodeLeave;
+			_graphControl.PortHover += _graphControl_PortHover;
+			_graphControl.PortLeave += _graphControl_PortLeave;
+			_graphControl.DragOver += _graphControl_DragOver;
+			_graphControl.DragDrop += _graphControl_DragDrop;
 			#endregion
 			#endregion
 
@@ -330,7 +330,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 		{
 			expandTimerOutput?.Dispose();
 			_imageList?.Dispose();
-			_samuelDrinksCokeControl?.Dispose();
+			_graphControl?.Dispose();
 			InputManager.getInstance().SourceCategoryChanged -= InputLayerForm_SourceCategoryChanged;
 			InputManager.getInstance().SinkCategoryChanged -= InputLayerForm_SinkCategoryChanged;
 			InputManager.getInstance().SourceDisplayNameChanged -= InputLayerForm_SourceDisplayNameChanged;
