@@ -28,7 +28,7 @@ namespace Lumos.GUI.Windows.Programmer {
 				// Iterates backwards because RemoveColumn deletes from the list being walked.
 				for (int i = this.columns.Count - 1; i >= 0; i--) {
 					ProgrammerModelColumn col = this.columns[i];
-					if (!kernelModel.Any(d => ((DeviceOrGroupState)d).PropertyName.Equals(col.Name))) {
+					if (!kernelModel.Any(d => d.PropertyName.Equals(col.Name))) {
 						this.RemoveColumn(col);
 					}
 				}
@@ -36,7 +36,7 @@ namespace Lumos.GUI.Windows.Programmer {
 					ProgrammerModelDeviceRow deviceRow = this.deviceRows[j];
 					// Device rows only survive while some temporary group state still contains
 					// that device ID.
-					if (kernelModel.Where(c => c.Temporary).SelectMany(c => c.DeviceStates).Any(c => ((DeviceOrGroupState)c).ID.Equals(deviceRow.ID))) {
+					if (kernelModel.Where(c => c.Temporary).SelectMany(c => c.DeviceStates).Any(c => c.ID.Equals(deviceRow.ID))) {
 						deviceRow.UpdateCycle = true;
 					} else {
 						this.RemoveDeviceRow(deviceRow);
@@ -46,7 +46,7 @@ namespace Lumos.GUI.Windows.Programmer {
 					ProgrammerModelGroupRow groupRow = this.groupRows[k];
 					// Group rows match any state ID regardless of Temporary, unlike the creation
 					// step, which uses only non-temporary states.
-					if (kernelModel.Any(c => ((DeviceOrGroupState)c).ID.Equals(groupRow.ID))) {
+					if (kernelModel.Any(c => c.ID.Equals(groupRow.ID))) {
 						groupRow.UpdateCycle = true;
 					} else {
 						this.RemoveGroupRow(groupRow);
@@ -54,10 +54,10 @@ namespace Lumos.GUI.Windows.Programmer {
 				}
 				// Temporary states contribute individual device rows; non-temporary states become
 				// group rows with nested devices.
-				foreach (IGrouping<string, DeviceState> deviceStates in (from c in kernelModel.Where(c => c.Temporary).SelectMany(c => c.DeviceStates) group c by ((DeviceOrGroupState)c).ID)) {
+				foreach (IGrouping<string, DeviceState> deviceStates in (from c in kernelModel.Where(c => c.Temporary).SelectMany(c => c.DeviceStates) group c by c.ID)) {
 					this.CreateDeviceModel(deviceStates);
 				}
-				foreach (IGrouping<string, GroupState> groupStates in (from c in kernelModel where !c.Temporary group c by ((DeviceOrGroupState)c).ID)) {
+				foreach (IGrouping<string, GroupState> groupStates in (from c in kernelModel where !c.Temporary group c by c.ID)) {
 					this.CreateGroupModel(groupStates);
 				}
 				// Rows and columns must all exist before filling, because the fill methods look
@@ -84,9 +84,9 @@ namespace Lumos.GUI.Windows.Programmer {
 		/// </summary>
 		private void CreateDeviceModel(IGrouping<string, DeviceState> states) {
 			foreach (DeviceState state in states) {
-				ProgrammerModelColumn column = this.GetColumn(((DeviceOrGroupState)state).PropertyName);
+				ProgrammerModelColumn column = this.GetColumn(state.PropertyName);
 				if (column == null) {
-					column = new ProgrammerModelColumn(((DeviceOrGroupState)state).PropertyName);
+					column = new ProgrammerModelColumn(state.PropertyName);
 					this.AddColumn(column);
 				}
 			}
@@ -94,8 +94,8 @@ namespace Lumos.GUI.Windows.Programmer {
 			if (deviceRow == null) {
 				// The row name comes from the first state in the group; entry IDs from all states
 				// are passed and de-duplicated by the row.
-				deviceRow = new ProgrammerModelDeviceRow(states.Key, ((DeviceOrGroupState)states.First()).Name, from e in states
-				select ((DeviceOrGroupState)e).EntryID);
+				deviceRow = new ProgrammerModelDeviceRow(states.Key, states.First().Name, from e in states
+				select e.EntryID);
 				this.AddDeviceRow(deviceRow);
 			}
 		}
@@ -105,22 +105,22 @@ namespace Lumos.GUI.Windows.Programmer {
 		/// </summary>
 		private void CreateGroupModel(IGrouping<string, GroupState> states) {
 			foreach (GroupState state in states) {
-				ProgrammerModelColumn column = this.GetColumn(((DeviceOrGroupState)state).PropertyName);
+				ProgrammerModelColumn column = this.GetColumn(state.PropertyName);
 				if (column == null) {
-					column = new ProgrammerModelColumn(((DeviceOrGroupState)state).PropertyName);
+					column = new ProgrammerModelColumn(state.PropertyName);
 					this.AddColumn(column);
 				}
 			}
 			ProgrammerModelGroupRow groupRow = this.GetGroupRow(states.Key);
 			if (groupRow == null) {
 				List<ProgrammerModelDeviceRow> deviceRows = new List<ProgrammerModelDeviceRow>();
-				foreach (IGrouping<string, DeviceState> deviceStates in from c in states.SelectMany(e => e.DeviceStates) group c by ((DeviceOrGroupState)c).ID) {
-					ProgrammerModelDeviceRow deviceRow = new ProgrammerModelDeviceRow(deviceStates.Key, ((DeviceOrGroupState)deviceStates.First()).Name, from c in deviceStates
-					select ((DeviceOrGroupState)c).EntryID);
+				foreach (IGrouping<string, DeviceState> deviceStates in from c in states.SelectMany(e => e.DeviceStates) group c by c.ID) {
+					ProgrammerModelDeviceRow deviceRow = new ProgrammerModelDeviceRow(deviceStates.Key, deviceStates.First().Name, from c in deviceStates
+					select c.EntryID);
 					deviceRows.Add(deviceRow);
 				}
-				groupRow = new ProgrammerModelGroupRow(states.Key, ((DeviceOrGroupState)states.First()).Name, from e in states
-				select ((DeviceOrGroupState)e).EntryID, deviceRows);
+				groupRow = new ProgrammerModelGroupRow(states.Key, states.First().Name, from e in states
+				select e.EntryID, deviceRows);
 				this.AddGroupRow(groupRow);
 			}
 		}
@@ -129,25 +129,25 @@ namespace Lumos.GUI.Windows.Programmer {
 		/// GROUP_OWNED.
 		/// </summary>
 		private void FillGroupModel(GroupState state) {
-			ProgrammerModelColumn column = this.GetColumn(((DeviceOrGroupState)state).PropertyName);
-			ProgrammerModelGroupRow groupRow = this.GetGroupRow(((DeviceOrGroupState)state).ID);
-			ProgrammerModelValue value = new ProgrammerModelValue(((DeviceOrGroupState)state).Value, ((DeviceOrGroupState)state).ID, ((DeviceOrGroupState)state).ID, ((DeviceOrGroupState)state).Name, ((DeviceOrGroupState)state).EntryID, ProgrammerModelValue.EValueType.NORMAL, ((DeviceOrGroupState)state).Saved, _mapper.GetMapping(((DeviceOrGroupState)state).PropertyType));
-			value.FromPreset = ((DeviceOrGroupState)state).FromPreset;
+			ProgrammerModelColumn column = this.GetColumn(state.PropertyName);
+			ProgrammerModelGroupRow groupRow = this.GetGroupRow(state.ID);
+			ProgrammerModelValue value = new ProgrammerModelValue(state.Value, state.ID, state.ID, state.Name, state.EntryID, ProgrammerModelValue.EValueType.NORMAL, state.Saved, _mapper.GetMapping(state.PropertyType));
+			value.FromPreset = state.FromPreset;
 			groupRow[column.Name] = value;
 			foreach (ProgrammerModelDeviceRow deviceRow in groupRow.Devices) {
 				DeviceState deviceState = state[deviceRow.ID];
 				// Only devices whose GroupName equals this group's name are treated as owned by
 				// it.
-				if (deviceState is DeviceState && object.Equals(deviceState.GroupName, ((DeviceOrGroupState)state).Name)) {
-					value = new ProgrammerModelValue(((DeviceOrGroupState)deviceState).Value, ((DeviceOrGroupState)deviceState).ID, ((DeviceOrGroupState)deviceState).GroupID, deviceState.GroupName, ((DeviceOrGroupState)deviceState).EntryID, ProgrammerModelValue.EValueType.GROUP_OWNED, ((DeviceOrGroupState)deviceState).Saved, _mapper.GetMapping(((DeviceOrGroupState)deviceState).PropertyType));
-					value.FromPreset = ((DeviceOrGroupState)deviceState).FromPreset;
+				if (deviceState is DeviceState && object.Equals(deviceState.GroupName, state.Name)) {
+					value = new ProgrammerModelValue(deviceState.Value, deviceState.ID, deviceState.GroupID, deviceState.GroupName, deviceState.EntryID, ProgrammerModelValue.EValueType.GROUP_OWNED, deviceState.Saved, _mapper.GetMapping(deviceState.PropertyType));
+					value.FromPreset = deviceState.FromPreset;
 					deviceRow[column.Name] = value;
 					// The same device shown as its own top-level row gets a FOREIGN_GROUP_OWNED
 					// copy so the owning group is visible there.
 					foreach (ProgrammerModelDeviceRow _deviceRow in this.DeviceRows) {
 						if (_deviceRow.ID.Equals(deviceRow.ID)) {
-							value = new ProgrammerModelValue(((DeviceOrGroupState)deviceState).Value, ((DeviceOrGroupState)deviceState).ID, ((DeviceOrGroupState)deviceState).GroupID, deviceState.GroupName, ((DeviceOrGroupState)deviceState).EntryID, ProgrammerModelValue.EValueType.FOREIGN_GROUP_OWNED, ((DeviceOrGroupState)deviceState).Saved, _mapper.GetMapping(((DeviceOrGroupState)deviceState).PropertyType));
-							value.FromPreset = ((DeviceOrGroupState)deviceState).FromPreset;
+							value = new ProgrammerModelValue(deviceState.Value, deviceState.ID, deviceState.GroupID, deviceState.GroupName, deviceState.EntryID, ProgrammerModelValue.EValueType.FOREIGN_GROUP_OWNED, deviceState.Saved, _mapper.GetMapping(deviceState.PropertyType));
+							value.FromPreset = deviceState.FromPreset;
 							_deviceRow[column.Name] = value;
 						}
 					}
@@ -161,14 +161,14 @@ namespace Lumos.GUI.Windows.Programmer {
 		private void FillDeviceModel(DeviceState state) {
 			ProgrammerModelColumn column = this.GetColumn(state.PropertyName);
 			ProgrammerModelDeviceRow deviceRow = this.GetDeviceRow(state.ID);
-			ProgrammerModelValue value = new ProgrammerModelValue(((DeviceOrGroupState)state).Value, ((DeviceOrGroupState)state).ID, ((DeviceOrGroupState)state).GroupID, state.GroupName, ((DeviceOrGroupState)state).EntryID, ProgrammerModelValue.EValueType.NORMAL, ((DeviceOrGroupState)state).Saved, _mapper.GetMapping(((DeviceOrGroupState)state).PropertyType));
-			value.FromPreset = ((DeviceOrGroupState)state).FromPreset;
+			ProgrammerModelValue value = new ProgrammerModelValue(state.Value, state.ID, state.GroupID, state.GroupName, state.EntryID, ProgrammerModelValue.EValueType.NORMAL, state.Saved, _mapper.GetMapping(state.PropertyType));
+			value.FromPreset = state.FromPreset;
 			deviceRow[column.Name] = value;
 			foreach (ProgrammerModelGroupRow groupRow in this.GroupRows) {
 				foreach (ProgrammerModelDeviceRow _deviceRow in groupRow.Devices) {
 					if (_deviceRow.ID.Equals(state.ID)) {
-						value = new ProgrammerModelValue(((DeviceOrGroupState)state).Value, ((DeviceOrGroupState)state).ID, ((DeviceOrGroupState)state).GroupID, state.GroupName, ((DeviceOrGroupState)state).EntryID, ProgrammerModelValue.EValueType.FOREIGN_GROUP_OWNED, ((DeviceOrGroupState)state).Saved, _mapper.GetMapping(((DeviceOrGroupState)state).PropertyType));
-						value.FromPreset = ((DeviceOrGroupState)state).FromPreset;
+						value = new ProgrammerModelValue(state.Value, state.ID, state.GroupID, state.GroupName, state.EntryID, ProgrammerModelValue.EValueType.FOREIGN_GROUP_OWNED, state.Saved, _mapper.GetMapping(state.PropertyType));
+						value.FromPreset = state.FromPreset;
 						_deviceRow[column.Name] = value;
 					}
 				}
