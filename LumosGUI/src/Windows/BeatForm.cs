@@ -253,7 +253,7 @@ namespace Lumos.GUI.Windows
             if (ConnectionManager.getInstance().Connected)
             {
                 var session = ConnectionManager.getInstance().GuiSession;
-                var command = ((ICommandManager)session).getCommandInstance("Kernel", "setBeatInterval");
+                var command = session.getCommandInstance("Kernel", "setBeatInterval");
                 if (TimerEnabled)
                     command.execute(Interval);
                 else

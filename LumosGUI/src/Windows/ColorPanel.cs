@@ -148,7 +148,7 @@ namespace Lumos.GUI.Windows
                 if (_colorFacade != null || _matrixFacade != null)
                     UpdateColorPickerWithoutColorChangeEventFired(e.Color.ColorColor);
                 if (_colorFacade != null)
-                    _colorFacade.ProgrammerValue = (LumosColor)e.Color.ToWheellessValue();
+                    _colorFacade.ProgrammerValue = e.Color.ToWheellessValue();
                 if (_matrixFacade != null)
                     _matrixFacade.ProgrammerValue = Matrix.FromColor(_rows, _columns, e.Color.ColorColor);
             }

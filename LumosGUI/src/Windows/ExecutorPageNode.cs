@@ -102,7 +102,7 @@ namespace Lumos.GUI.Windows {
             try {
                 var cm = ConnectionManager.getInstance();
                 var session = cm.GuiSession;
-                var c = session.getCommandInstance("Kernel", "copyExecutorPage") as ICommand;
+                var c = session.getCommandInstance("Kernel", "copyExecutorPage");
                 string result = (string)c.execute(ExecutorPage.ID);
 
                 if (result != null) {
@@ -120,7 +120,7 @@ namespace Lumos.GUI.Windows {
                 try {
                     var cm = ConnectionManager.getInstance();
                     var session = cm.GuiSession;
-                    var c = session.getCommandInstance("Kernel", "deleteExecutorPage") as ICommand;
+                    var c = session.getCommandInstance("Kernel", "deleteExecutorPage");
                     bool? result = (bool?)c.execute(ExecutorPage.ID);
 
                     // This returns true only when the kernel result is not true, so a null result
@@ -171,7 +171,7 @@ namespace Lumos.GUI.Windows {
                 try {
                     var cm = ConnectionManager.getInstance();
                     var session = cm.GuiSession;
-                    var c = session.getCommandInstance("Kernel", "addExecutorToExecutorPage") as ICommand;
+                    var c = session.getCommandInstance("Kernel", "addExecutorToExecutorPage");
                     c.execute(ExecutorPage.ID, executorIds);
                     // refresh execs
                     RefreshExecutors();
@@ -199,10 +199,10 @@ namespace Lumos.GUI.Windows {
             try {
                 var cm = ConnectionManager.getInstance();
                 var session = cm.GuiSession;
-                var c = session.getCommandInstance("Kernel", "createExecutor") as ICommand;
+                var c = session.getCommandInstance("Kernel", "createExecutor");
                 var createdExec = c.execute() as string;
                 if (!string.IsNullOrEmpty(createdExec)) {
-                    c = session.getCommandInstance("Kernel", "addExecutorToExecutorPage") as ICommand;
+                    c = session.getCommandInstance("Kernel", "addExecutorToExecutorPage");
                     c.execute(ExecutorPage.ID, new string[] { createdExec });
                 }
             }
@@ -213,7 +213,7 @@ namespace Lumos.GUI.Windows {
             try {
                 var cm = ConnectionManager.getInstance();
                 var session = cm.GuiSession;
-                var c = session.getCommandInstance("Kernel", "createExecutorPageSet") as ICommand;
+                var c = session.getCommandInstance("Kernel", "createExecutorPageSet");
                 c.execute(this.ExecutorPage.ID);
             }
             catch (NotConnectedException) { }

@@ -589,7 +589,7 @@ namespace Lumos.GUI.Windows {
                 catch(NotConnectedException) { }
                 this.refreshGroupList();
                 if (created != null) {
-                    var devGrpID = ((GroupID) comboBoxGroupName.Items.OfType<GroupID>().FirstOrDefault(c => created.Contains(c.ID)));
+                    var devGrpID = comboBoxGroupName.Items.OfType<GroupID>().FirstOrDefault(c => created.Contains(c.ID));
                     if (devGrpID != null)
                         this.comboBoxGroupName.SelectedItem = devGrpID;
                 }

@@ -55,8 +55,8 @@ namespace Lumos.GUI.Windows
             _imageList.AppendSizeOnLoad = true;
 
             projectTree.ImageList = this._imageList.ImageList;
-            ((ListView)listView).LargeImageList = _imageList.LargeImageList;
-            ((ListView)listView).SmallImageList = _imageList.ImageList;
+            listView.LargeImageList = _imageList.LargeImageList;
+            listView.SmallImageList = _imageList.ImageList;
 
             // Create the Handle
             _imageList.CreateHandle();
@@ -70,7 +70,7 @@ namespace Lumos.GUI.Windows
             PEManager.getInstance().NodePropertyChanged += ProjectExplorerView_NodePropertyChanged;
 
             expandTimer.ReferencedTree = projectTree;
-            ((Timer)expandTimer).Interval = 1500;
+            expandTimer.Interval = 1500;
 
             initializeActionContainer();
 
@@ -84,7 +84,7 @@ namespace Lumos.GUI.Windows
         private void DisposeControl()
         {
             if (expandTimer != null)
-                ((System.ComponentModel.Component)expandTimer).Dispose();
+                expandTimer.Dispose();
             if (_imageList != null)
                 _imageList.Dispose();
         }
@@ -265,7 +265,7 @@ namespace Lumos.GUI.Windows
         private void ClearProjectExplorer()
         {
             projectTree.Nodes.Clear();
-            ((ListView)listView).Items.Clear();
+            listView.Items.Clear();
         }
 
         /// <summary>
@@ -787,7 +787,7 @@ namespace Lumos.GUI.Windows
         private ListViewItem FindListViewItem(string id)
         {
             // A linear scan over the list items. It returns the first item whose tag has the ID.
-            foreach (ListViewItem item in ((ListView)listView).Items)
+            foreach (ListViewItem item in listView.Items)
             {
                 IProjectExplorerItem peItem = item.Tag as IProjectExplorerItem;
                 if (peItem != null && peItem.ID.Equals(id))
@@ -900,9 +900,9 @@ namespace Lumos.GUI.Windows
         {
             // Only a single selection reacts. An item that has a tree node is opened by selecting
             // it in the tree, and any other item handles the double-click itself.
-            if (((ListView)listView).SelectedItems.Count == 1)
+            if (listView.SelectedItems.Count == 1)
             {
-                ListViewItem item = ((ListView)listView).SelectedItems[0];
+                ListViewItem item = listView.SelectedItems[0];
                 IProjectExplorerItem peItem = item.Tag as IProjectExplorerItem;
                 if (peItem != null)
                 {

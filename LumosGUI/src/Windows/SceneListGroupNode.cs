@@ -84,7 +84,7 @@ namespace Lumos.GUI.Windows {
             try {
                 var cm = ConnectionManager.getInstance();
                 var session = cm.GuiSession;
-                var c = session.getCommandInstance("Kernel", "copyScenelistGroup") as ICommand;
+                var c = session.getCommandInstance("Kernel", "copyScenelistGroup");
                 string result = (string)c.execute(sceneListGroup.ID);
 
                 if (result != null) {
@@ -99,7 +99,7 @@ namespace Lumos.GUI.Windows {
             try {
                 var cm = ConnectionManager.getInstance();
                 var session = cm.GuiSession;
-                var c = session.getCommandInstance("Kernel", "deleteScenelistGroup") as ICommand;
+                var c = session.getCommandInstance("Kernel", "deleteScenelistGroup");
                 bool? result = (bool?)c.execute(sceneListGroup.ID);
 
                 // This returns true when the kernel result is anything but true, including null.
@@ -155,7 +155,7 @@ namespace Lumos.GUI.Windows {
                 try {
                     var cm = ConnectionManager.getInstance();
                     var session = cm.GuiSession;
-                    var c = session.getCommandInstance("Kernel", "addScenelistToScenelistGroup") as ICommand;
+                    var c = session.getCommandInstance("Kernel", "addScenelistToScenelistGroup");
                     c.execute(sceneListGroup.ID, ids);
                     // refresh SLs
                     RefreshSceneLists();
@@ -188,13 +188,13 @@ namespace Lumos.GUI.Windows {
             // Handlers are removed before any add, so re-entering the tree never registers them
             // twice.
             this.sceneListGroup.NameChanged -= OnScenelistGroupNameChanged;
-            ((ILookupable)this.sceneListGroup).PropertyChanged -= SceneListGroup_PropertyChanged;
+            this.sceneListGroup.PropertyChanged -= SceneListGroup_PropertyChanged;
             this.sceneListGroup.SceneListGroupChanged -= SceneListGroup_SceneListGroupChanged;
             this.sceneListGroup.SceneListListChanged -= SceneListGroup_SceneListListChanged;
 
             if (register) {
                 this.sceneListGroup.NameChanged += OnScenelistGroupNameChanged;
-                ((ILookupable)this.sceneListGroup).PropertyChanged += SceneListGroup_PropertyChanged;
+                this.sceneListGroup.PropertyChanged += SceneListGroup_PropertyChanged;
                 this.sceneListGroup.SceneListGroupChanged += SceneListGroup_SceneListGroupChanged;
                 this.sceneListGroup.SceneListListChanged += SceneListGroup_SceneListListChanged;
             }

@@ -263,13 +263,13 @@ namespace Lumos.GUI.Windows
         {
             //make sure we unregister first
             this.Scenelist.NameChanged -= new FacadeChangedEvent<string>(this.OnScenelistNameChanged);
-            ((ILookupable)this.Scenelist).PropertyChanged -= new PropertyChangedEvent(SceneList_PropertyChanged);
+            this.Scenelist.PropertyChanged -= new PropertyChangedEvent(SceneList_PropertyChanged);
             this.Scenelist.SceneListChanged -= this.SceneList_SceneListChanged;
 
             if (register)
             {
                 this.Scenelist.NameChanged += new FacadeChangedEvent<string>(this.OnScenelistNameChanged);
-                ((ILookupable)this.Scenelist).PropertyChanged += new PropertyChangedEvent(this.SceneList_PropertyChanged);
+                this.Scenelist.PropertyChanged += new PropertyChangedEvent(this.SceneList_PropertyChanged);
                 this.Scenelist.SceneListChanged += this.SceneList_SceneListChanged;
             }
         }

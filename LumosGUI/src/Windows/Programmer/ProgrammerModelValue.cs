@@ -243,7 +243,7 @@ namespace Lumos.GUI.Windows.Programmer
                             // Duration stays nullable, so the wrapper receives null in the third
                             // slot when no duration is set; Type is passed as its Caption text
                             // rather than as the type itself.
-                            return new object[] { (float) val.Speed, val.Type.Caption, (float?)val.Duration };
+                            return new object[] { val.Speed, val.Type.Caption, (float?)val.Duration };
                         });
                 case "Color Temperature":
                     return new ColorTemperatureWrapper(cellValue, (v) => { return ((ProgrammerModelValue)v).ToStringXNAProgrammer(); },
@@ -251,9 +251,7 @@ namespace Lumos.GUI.Windows.Programmer
                             ProgrammerModelValue mValue = (ProgrammerModelValue)v;
                             if (mValue.Value == null) return null;
                             Kelvin val = (Kelvin)((ColorTempNumericFannedValue)mValue.Value).FanningValues[0];
-                            // The first cast converts the Kelvin value to float; the second is a
-                            // no-op.
-                            return new object[] { (float)(float)val };
+                            return new object[] { (float)val };
                         });
                 case "Gobo":
                     return new GoboWrapper(cellValue, (v) => { return ((ProgrammerModelValue)v).ToStringXNAProgrammer(); },

@@ -152,7 +152,7 @@ namespace Lumos.GUI.Windows.PropertyPanels
 		{
 			if (!this.updating && this._positionFacade != null)
 			{
-				PositionFannedValue posValue = PositionFannedValue.FromOperatorAndValues(this.posControl.Operator, (object[])this.posControl.Values);
+				PositionFannedValue posValue = PositionFannedValue.FromOperatorAndValues(this.posControl.Operator, this.posControl.Values);
 
 				// update emitter
 				this._positionFacade.ProgrammerValueChanged -= this.positionFacade_ProgrammerValueChanged;

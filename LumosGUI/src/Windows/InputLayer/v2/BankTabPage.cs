@@ -38,7 +38,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         {
             // Green underline for an active bank, red for an inactive one; the parent tab control
             // is invalidated because the underline is painted by it.
-            this.UnderlignColor = ((IGUIBank)BankFacade).Active ? Color.LawnGreen : Color.Red;
+            this.UnderlignColor = BankFacade.Active ? Color.LawnGreen : Color.Red;
 
             (this.Parent as LumosTabControl)?.Invalidate();        //Neu zeichnen erzwingen.
         }
@@ -47,12 +47,12 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         {
             get
             {
-                return ((IGUIBank)BankFacade).Name;
+                return BankFacade.Name;
             }
             set
             {
                 if (BankFacade != null)
-                    ((IGUIBank)BankFacade).Name = value;
+                    BankFacade.Name = value;
             }
         }
 

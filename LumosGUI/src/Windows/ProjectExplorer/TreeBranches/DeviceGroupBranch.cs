@@ -241,9 +241,9 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
         {
           var node = nodes[i];
           if (node is DeviceGroupNode)
-            canGroup &= base.CanDrop<DeviceNode>(((IProjectExplorerItem)node).SubNodes.ToArray());
+            canGroup &= base.CanDrop<DeviceNode>(node.SubNodes.ToArray());
           else if (node is DirectoryNode)
-            canGroup &= CanDrop(((IProjectExplorerItem)node).SubNodes.ToArray());
+            canGroup &= CanDrop(node.SubNodes.ToArray());
           else
             canGroup = false;
         }
