@@ -193,8 +193,7 @@ namespace Lumos.GUI.Windows
                     ICommand com = s.getCommandInstance("Kernel", "deleteDevice");
                     // The cast to bool? keeps a null command result from throwing; null counts the
                     // same as false here.
-                    bool ret = (bool?)com.execute(device.ID) != true;
-                    return ret;
+                    return (bool?)com.execute(device.ID) != true;
                 }
                 catch (NotConnectedException)
                 { }
@@ -206,8 +205,7 @@ namespace Lumos.GUI.Windows
                     ISessionFacade s = ConnectionManager.getInstance().GuiSession;
                     ICommand com = s.getCommandInstance("Kernel", "deleteDeviceFromDeviceGroup");
                     string pid = ((DeviceGroupNode)ParentNode).ID;
-                    bool ret = (bool?)com.execute(pid, new string[] { device.ID }) != true;
-                    return ret;
+                    return (bool?)com.execute(pid, new string[] { device.ID }) != true;
                 }
                 catch (NotConnectedException)
                 { }

@@ -650,8 +650,7 @@ namespace Lumos.GUI.Windows
         private IEnumerable<MatrixItemOverlay> FindOverlays ( String deviceId, string parentDeviceId = null )
         {
             DeviceID id = new DeviceID ( deviceId, parentDeviceId );
-            List<MatrixItemOverlay> overlays = patchMatrix.Overlays.Where ( c => Object.Equals ( c.Tag, id ) ).ToList ();
-            return overlays;
+            return patchMatrix.Overlays.Where ( c => Object.Equals ( c.Tag, id ) ).ToList ();
         }
 
         /// <summary>

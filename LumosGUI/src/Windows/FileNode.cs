@@ -18,13 +18,11 @@ namespace Lumos.GUI.Windows
         public FileNode(LumosResourceMetadata resource)
             : base(() =>
             {
-                var s = AbstractResourceManager.FILE_EXTENSION_ICON_PREFIX_SMALL + Path.GetExtension(resource.Name);
-                return s;
+                return AbstractResourceManager.FILE_EXTENSION_ICON_PREFIX_SMALL + Path.GetExtension(resource.Name);
             },
             () =>
             {
-                var s = AbstractResourceManager.FILE_EXTENSION_ICON_PREFIX_LARGE + Path.GetExtension(resource.Name);
-                return s;
+                return AbstractResourceManager.FILE_EXTENSION_ICON_PREFIX_LARGE + Path.GetExtension(resource.Name);
             })
         {
             this.resource = resource;

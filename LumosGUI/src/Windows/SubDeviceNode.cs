@@ -38,8 +38,7 @@ namespace Lumos.GUI.Windows
                 // Sends this sub-device's id first and its parent's id second. The result must be
                 // null or a Boolean, or the cast throws.
                 Boolean? success = (Boolean?)cmd.execute(Device.ID, Device.GUIParentDevice.ID);
-                Boolean s = (success != true);
-                return s;
+                return (success != true);
             }
             catch (NotConnectedException)
             {

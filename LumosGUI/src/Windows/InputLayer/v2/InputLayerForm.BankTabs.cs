@@ -342,8 +342,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2 {
                 // A null sink yields null without calling the kernel.
                 if (sink != null) {
                     ICommand command = ConnectionManager.getInstance().GuiSession.getCommandInstance("Kernel", "ReplaceOutput");
-                    GraphNodeID? id = command.execute(sink.ID, toReplace, gf.ID) as GraphNodeID?;
-                    return id;
+                    return command.execute(sink.ID, toReplace, gf.ID) as GraphNodeID?;
                 }
             } catch (NotConnectedException) {
             } finally {
@@ -358,8 +357,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2 {
                 // A null source yields null without calling the kernel.
                 if (source != null) {
                     ICommand command = ConnectionManager.getInstance().GuiSession.getCommandInstance("Kernel", "ReplaceInput");
-                    GraphNodeID? id = command.execute(source.ID, toReplace, gf.ID) as GraphNodeID?;
-                    return id;
+                    return command.execute(source.ID, toReplace, gf.ID) as GraphNodeID?;
                 }
             } catch (NotConnectedException) {
             } finally {
@@ -385,8 +383,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2 {
             var hit = ldgv.HitTest(pnt.X, pnt.Y);
             // RowIndex is -1 over headers or empty grid area, which gives no target row.
             if (hit.RowIndex >= 0) {
-                var cr = ldgv.Rows[hit.RowIndex] as ConnectionRow;
-                return cr;
+                return ldgv.Rows[hit.RowIndex] as ConnectionRow;
             }
             return null;
         }

@@ -162,8 +162,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         }
         return nodes;
       });
-      List<TreeNode> res = await resTask;
-      return res;
+      return await resTask;
     }
 
     private async Task<IEnumerable<TreeNode>> CreateTreeViewFromSinks(List<string> searchparts = null)
@@ -206,8 +205,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
         nodes.Sort((a,b) => CompareTools.Compare(a,b, (c) => c.Text));
         return nodes;
       });
-      List<TreeNode> res = await resTask;
-      return res;
+      return await resTask;
     }
 
     private TreeNode CreateTreeNodeFromElement(IInputElement f)

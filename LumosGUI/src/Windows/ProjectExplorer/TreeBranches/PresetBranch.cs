@@ -270,8 +270,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
         private static IEnumerable<PresetNode> FindPresetNodes(IProjectExplorerItem rootNode, string presetId)
         {
             if (rootNode == null) throw new ArgumentNullException("rootNode");
-            var presetNodes = rootNode.SubNodes.Traverse(c => c.SubNodes).OfType<PresetNode>().Where(c => c.Preset.ID == presetId);
-            return presetNodes;
+            return rootNode.SubNodes.Traverse(c => c.SubNodes).OfType<PresetNode>().Where(c => c.Preset.ID == presetId);
         }
         #endregion private
     }
