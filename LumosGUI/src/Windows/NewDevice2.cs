@@ -221,7 +221,7 @@ namespace Lumos.GUI.Windows {
 
                     int index = SettingsConst.PAutoGenerateGroup_E.IndexOf(groupMode);
 
-                    if (index == -1) index = 1;
+                    if (index == -1) index = valNever;
 
                     switch (index)
                     {
