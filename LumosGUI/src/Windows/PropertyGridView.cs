@@ -211,12 +211,12 @@ namespace Lumos.GUI.Windows
             }
             else
             {
-                var step1 = detailPropertyGrid.RefreshPropertyGrid(false);
-                var step2 = effectPropertyGrid.RefreshPropertyGrid(true);
-                var stepG = groupHandlingPropertyGrid.RefreshPropertyGrid(false);
+                var detailResult = detailPropertyGrid.RefreshPropertyGrid(false);
+                var effectResult = effectPropertyGrid.RefreshPropertyGrid(true);
+                var groupHandlingResult = groupHandlingPropertyGrid.RefreshPropertyGrid(false);
 
                 //somehow no handler here --> then robustness code, otherwise no property refresh resp. removed
-                if ((step1 == null || step2 == null) || stepG == null)
+                if ((detailResult == null || effectResult == null) || groupHandlingResult == null)
                 {
                     log.Debug("Handler is null, robust code resets selected Device Group");
                     ThreadPool.QueueUserWorkItem( o => onSelectedDeviceGroupChanged(this, EventArgs.Empty));
@@ -241,12 +241,12 @@ namespace Lumos.GUI.Windows
             }
             else
             {
-                var pane1 = detailPropertyGrid.RefreshProperty(propertyId);
-                var pane2 = effectPropertyGrid.RefreshProperty(propertyId);
-                var paneG = groupHandlingPropertyGrid.RefreshProperty(propertyId);
+                var detailResult = detailPropertyGrid.RefreshProperty(propertyId);
+                var effectResult = effectPropertyGrid.RefreshProperty(propertyId);
+                var groupHandlingResult = groupHandlingPropertyGrid.RefreshProperty(propertyId);
 
                 //somehow no handler here --> then robustness code, otherwise no property refresh resp. removed
-                if ((pane1 == null || pane2 == null) || paneG == null)
+                if ((detailResult == null || effectResult == null) || groupHandlingResult == null)
                 {
                     log.Debug("Handler is null, robust code resets selected Device Group");
                     ThreadPool.QueueUserWorkItem( o => onSelectedDeviceGroupChanged(this, EventArgs.Empty));
