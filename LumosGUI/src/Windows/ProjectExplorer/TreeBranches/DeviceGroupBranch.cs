@@ -283,10 +283,10 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
     {
       if(context is LiveStageView)
       {
-        var liveLiew = (LiveStageView)context;
+        var liveView = (LiveStageView)context;
         // Properties are offered only when the live view has groups selected and no single
         // devices, so they never mix with device properties.
-        return liveLiew.SelectedDevices.Empty() && liveLiew.SelectedDeviceGroups.NotEmpty();
+        return liveView.SelectedDevices.Empty() && liveView.SelectedDeviceGroups.NotEmpty();
       }
 
       return false;
