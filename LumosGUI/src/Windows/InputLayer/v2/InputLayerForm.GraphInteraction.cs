@@ -116,8 +116,8 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                 g.NodesChanged += t.Event2;
                 if (node == null)
                 {
-                    var blub = DropSinkOrSourceToGraph(sink, source, g);
-                    if (blub != null)
+                    var droppedPortId = DropSinkOrSourceToGraph(sink, source, g);
+                    if (droppedPortId != null)
                     {
                         // The node ID is known at once but the node only appears in g.Nodes after
                         // NodesChanged fires, so the position can only be set after this await. If
@@ -126,7 +126,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                         await t.Task;
                         // Looked up by ID instead of taking the newest node, since NodesChanged
                         // may also be raised by changes other than this drop.
-                        var newNode = g.Nodes.FirstOrDefault(c => object.Equals(c.ID, blub.Value.NodeID));
+                        var newNode = g.Nodes.FirstOrDefault(c => object.Equals(c.ID, droppedPortId.Value.NodeID));
                         if (newNode != null)
                         {
                             // e.X and e.Y are screen coordinates. They go to client space first
@@ -141,15 +141,15 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                 }
                 else
                 {
-                    GraphNodeID? blub = null;
+                    GraphNodeID? replacementNodeId = null;
                     // Dropping on an OUTPUT node replaces its source and dropping on an INPUT node
                     // replaces its sink, the same pairing DragOver shows as Link. Any other node
-                    // type leaves blub null, so nothing is awaited.
+                    // type leaves replacementNodeId null, so nothing is awaited.
                     if (node.Type == ENodeType.OUTPUT)
-                        blub = ReplaceSourceInGraph(source, node.ID, g);
+                        replacementNodeId = ReplaceSourceInGraph(source, node.ID, g);
                     else if (node.Type == ENodeType.INPUT)
-                        blub = ReplaceSinkInGraph(sink, node.ID, g);
-                    if (blub != null)
+                        replacementNodeId = ReplaceSinkInGraph(sink, node.ID, g);
+                    if (replacementNodeId != null)
                     {
                         await t.Task;
                         RefreshGraph(false);
