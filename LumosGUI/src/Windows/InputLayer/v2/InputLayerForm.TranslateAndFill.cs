@@ -140,7 +140,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
 
                         // Both tree loads are started before either is awaited, so sources and
                         // sinks load concurrently while the bank tabs refresh.
-                        var fromSoucesAsync = this.CreateTreeViewFromSources();
+                        var fromSourcesAsync = this.CreateTreeViewFromSources();
                         var fromSinksAsync = this.CreateTreeViewFromSinks();
 
                         this.RefreshTabsFromBanks();
@@ -149,7 +149,7 @@ namespace Lumos.GUI.Windows.InputLayer.v2
                         treeViewOutput.Enabled = true;
 
                         // The input tree is filled first, so a slow sink load does not delay it.
-                        var fromSources = await fromSoucesAsync;
+                        var fromSources = await fromSourcesAsync;
                         var fromSourcesl = fromSources.ToListIfRequired();
                         this.FillTreeWithContent(this.treeViewInput, fromSourcesl);
 
