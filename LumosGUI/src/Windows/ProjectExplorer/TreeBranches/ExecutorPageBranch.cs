@@ -195,17 +195,17 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
             bool result = base.CanDrop<ExecutorPageNode>(nodes);
             if (!result)
             {
-                bool flag2 = true;
+                bool allPagesAccepted = true;
                 // Stops at the first node that fails the check.
-                for (int i = 0; i < nodes.Length && flag2; i++)
+                for (int i = 0; i < nodes.Length && allPagesAccepted; i++)
                 {
                     ExecutorPageNode pageNode = nodes[i] as ExecutorPageNode;
-                    flag2 &= pageNode != null;
+                    allPagesAccepted &= pageNode != null;
 
-                    if (flag2 && pageNode.SubNodes.Count > 0)
-                        flag2 &= base.CanDrop<ExecutorNode>(pageNode.SubNodes.ToArray());
+                    if (allPagesAccepted && pageNode.SubNodes.Count > 0)
+                        allPagesAccepted &= base.CanDrop<ExecutorNode>(pageNode.SubNodes.ToArray());
                 }
-                result = result || flag2;
+                result = result || allPagesAccepted;
             }
             return result;
         }
