@@ -14,7 +14,7 @@ namespace Lumos.GUI.Windows.ProjectExplorer
     public class ProjectExplorerListViewItem : ListViewItem
     {
         private readonly IProjectExplorerNode item;
-        private bool _wasInTreeView = false;
+        private bool _wasInListView = false;
 
         public ProjectExplorerListViewItem(IProjectExplorerNode item)
             : base(item.DisplayName)
@@ -30,12 +30,12 @@ namespace Lumos.GUI.Windows.ProjectExplorer
             // change notification. An item never shown yet stays subscribed.
             if (ListView == null)
             {
-                if (_wasInTreeView)
+                if (_wasInListView)
                     this.item.NodePropertyChanged -= new ExplorerNodePropertyChangedEvent(item_NodePropertyChanged);
             }
             else
             {
-                _wasInTreeView = true;
+                _wasInListView = true;
                 if (!LumosTools.EqualsReferential(this.item, node))
                     return;
 
