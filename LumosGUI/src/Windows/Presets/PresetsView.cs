@@ -626,7 +626,7 @@ namespace Lumos.GUI.Windows.Presets
         {
             try
             {
-                ISessionFacade s1 = ConnectionManager.getInstance().ProgrammerSession;
+                ISessionFacade programmerSession = ConnectionManager.getInstance().ProgrammerSession;
                 ISessionFacade s = ConnectionManager.getInstance().GuiSession;
                 ICommand cmd = s.getCommandInstance("Kernel", "invokePreset");
                 String devid = null;
@@ -636,7 +636,7 @@ namespace Lumos.GUI.Windows.Presets
                 else
                     type = EPresetType.Global;
 
-                cmd.execute(s1.Name, r.Preset.ID, devid, type);
+                cmd.execute(programmerSession.Name, r.Preset.ID, devid, type);
             }
             catch (NotConnectedException) { }
         }
@@ -645,12 +645,12 @@ namespace Lumos.GUI.Windows.Presets
         {
             try
             {
-                ISessionFacade s1 = ConnectionManager.getInstance().ProgrammerSession;
+                ISessionFacade programmerSession = ConnectionManager.getInstance().ProgrammerSession;
                 ISessionFacade s = ConnectionManager.getInstance().GuiSession;
                 ICommand cmd = s.getCommandInstance("Kernel", "invokePresetEntry");
                 IDeviceGroupFacade g = s.SelectedDeviceGroup;
                 if (g != null && g.GUIDevices.Count > 0)
-                    cmd.execute(s1.Name, r.Preset.ID, g.ID, propID, type);
+                    cmd.execute(programmerSession.Name, r.Preset.ID, g.ID, propID, type);
 
             }
             catch (NotConnectedException) { }
