@@ -241,9 +241,9 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
         {
           var node = nodes[i];
           if (node is DeviceGroupNode)
-            canGroup &= base.CanDrop<DeviceNode>(((IProjectExplorerItem)node).SubNodes.ToArray());
+            canGroup &= base.CanDrop<DeviceNode>(node.SubNodes.ToArray());
           else if (node is DirectoryNode)
-            canGroup &= CanDrop(((IProjectExplorerItem)node).SubNodes.ToArray());
+            canGroup &= CanDrop(node.SubNodes.ToArray());
           else
             canGroup = false;
         }
@@ -283,10 +283,10 @@ namespace Lumos.GUI.Windows.ProjectExplorer.TreeBranches
     {
       if(context is LiveStageView)
       {
-        var liveLiew = (LiveStageView)context;
+        var liveView = (LiveStageView)context;
         // Properties are offered only when the live view has groups selected and no single
         // devices, so they never mix with device properties.
-        return liveLiew.SelectedDevices.Empty() && liveLiew.SelectedDeviceGroups.NotEmpty();
+        return liveView.SelectedDevices.Empty() && liveView.SelectedDeviceGroups.NotEmpty();
       }
 
       return false;
