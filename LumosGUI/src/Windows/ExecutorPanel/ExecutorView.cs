@@ -146,7 +146,7 @@ namespace Lumos.GUI.Windows.ExecutorPanel
                 
                 p.ExecutorListChanged += new FacadeChangedEvent<ReadOnlyCollection<IExecutorFacade>>(this._executorListChanged);
                 p.ParameterChanged += new FacadeParameterChangedEvent<object>(this._pageParameterChanged);
-                ((IGUIFacade)p).FacadeParameterChanged += new FacadeParameterChangedEvent<object>(this._pageParameterChanged);
+                p.FacadeParameterChanged += new FacadeParameterChangedEvent<object>(this._pageParameterChanged);
                 p.NameChanged += ExecutorPage_NameChanged;
                 lock (_pageFacade)
                 {
@@ -167,7 +167,7 @@ namespace Lumos.GUI.Windows.ExecutorPanel
                 {
                     _pageFacade[executorPageId].ExecutorListChanged -= new FacadeChangedEvent<ReadOnlyCollection<IExecutorFacade>>(this._executorListChanged);
                     _pageFacade[executorPageId].ParameterChanged -= new FacadeParameterChangedEvent<object>(this._pageParameterChanged);
-                    ((IGUIFacade)_pageFacade[executorPageId]).FacadeParameterChanged -= new FacadeParameterChangedEvent<object>(this._pageParameterChanged);
+                    _pageFacade[executorPageId].FacadeParameterChanged -= new FacadeParameterChangedEvent<object>(this._pageParameterChanged);
                     _pageFacade[executorPageId].NameChanged -= ExecutorPage_NameChanged;
                     _pageFacade.Remove(executorPageId);
                 }

@@ -233,7 +233,7 @@ namespace Lumos.GUI.Windows.Master
         void specialMaster_ValueChanged(object sender, System.EventArgs e)
         {
             if (!specialMasterPanel.Enabled) return;
-            switch ((string)((Control)(sender as LumosTrackBar)).Tag)
+            switch ((string)(sender as LumosTrackBar).Tag)
             {
                 case _GRANDMASTERID:
                     this.setGrandMaster(GrandMaster.FaderValue / (double)FADER_RESOLUTION);
@@ -535,7 +535,7 @@ namespace Lumos.GUI.Windows.Master
                 parameterMasterControl.FaderValue = (int)(parameter.FaderValue * FADER_RESOLUTION);
                 parameterMasterControl.Value.Text = string.Format("{0:F2}", parameter.Value);
 
-                ((LumosControls.Controls.LumosTrackBar)parameterMasterControl.Fader).ValueChanged += new System.EventHandler(this.ParameterMaster_ValueChanged);
+                (parameterMasterControl.Fader).ValueChanged += new System.EventHandler(this.ParameterMaster_ValueChanged);
 
                 parameterMasterControl.Button1.Text = I18n.T._(parameterMasterControl.Button1.Name = "Double");
                 parameterMasterControl.Button2.Text = I18n.T._(parameterMasterControl.Button2.Name = "Half");

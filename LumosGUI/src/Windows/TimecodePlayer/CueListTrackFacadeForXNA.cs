@@ -67,7 +67,7 @@ namespace Lumos.GUI.Windows.TimecodePlayer
             // This subscription is undone when the track rebinds, so an earlier list does not
             // stay attached.
             Scenelist.CueCollectionChanged += Scenelist_CueCollectionChanged;
-            ChildName = ((IGUISceneList)Scenelist).Name;
+            ChildName = Scenelist.Name;
             loadCues();
         }
 
@@ -78,7 +78,7 @@ namespace Lumos.GUI.Windows.TimecodePlayer
         /// </summary>
         private void loadCues()
         {
-            var missing = Scenelist.GUIScenes.Where(s => !Cues.OfType<CueFacadeForXNA>().Any(c => string.Equals(c.ID, ((IGUIEntryContainer)s).ID)));
+            var missing = Scenelist.GUIScenes.Where(s => !Cues.OfType<CueFacadeForXNA>().Any(c => string.Equals(c.ID, s.ID)));
             // Every entry is cast to SceneFacade, so any other type in GUIScenes throws here.
             foreach (SceneFacade cue in missing)
             {
@@ -123,17 +123,17 @@ namespace Lumos.GUI.Windows.TimecodePlayer
         {
             private ISceneFacade _facade;
             public readonly string ID;
-            public CueFacadeForXNA(ISceneFacade facade) : base(((IGUIEntryContainer)facade).Name, ((IGUIScene)facade).SceneIndex)
+            public CueFacadeForXNA(ISceneFacade facade) : base(facade.Name, facade.SceneIndex)
             {
-                ID = ((IGUIEntryContainer)facade).ID;
+                ID = facade.ID;
                 _facade = facade;
                 // Scene times are taken as milliseconds, cut to int, and stored as ticks. For
                 // example, 1500 ms becomes 15,000,000 ticks.
-                Delay = new TimeSpan(0, 0, 0, 0, (int)((IGUIScene)_facade).AbsoluteDelayTime).Ticks;
-                Fade = new TimeSpan(0, 0, 0, 0, (int)((IGUIScene)_facade).AbsoluteFadeTime).Ticks;
-                Start = new TimeSpan(0, 0, 0, 0, (int)((IGUIScene)_facade).AbsoluteStartTime).Ticks;
+                Delay = new TimeSpan(0, 0, 0, 0, (int)_facade.AbsoluteDelayTime).Ticks;
+                Fade = new TimeSpan(0, 0, 0, 0, (int)_facade.AbsoluteFadeTime).Ticks;
+                Start = new TimeSpan(0, 0, 0, 0, (int)_facade.AbsoluteStartTime).Ticks;
                 facade.NameChanged += facade_NameChanged;
-                ((ILookupable)_facade).PropertyChanged += facade_PropertyChanged;
+                _facade.PropertyChanged += facade_PropertyChanged;
             }
 
          
@@ -148,9 +148,9 @@ namespace Lumos.GUI.Windows.TimecodePlayer
             /// </summary>
             private void facade_PropertyChanged(object sender, org.symefen.lumos.Kernel.Naming.PropertyChangedEventArgs args)
             {
-                Delay = new TimeSpan(0, 0, 0, 0, (int)((IGUIScene)_facade).AbsoluteDelayTime).Ticks;
-                Fade = new TimeSpan(0, 0, 0, 0, (int)((IGUIScene)_facade).AbsoluteFadeTime).Ticks;
-                Start = new TimeSpan(0, 0, 0, 0, (int)((IGUIScene)_facade).AbsoluteStartTime).Ticks;
+                Delay = new TimeSpan(0, 0, 0, 0, (int)_facade.AbsoluteDelayTime).Ticks;
+                Fade = new TimeSpan(0, 0, 0, 0, (int)_facade.AbsoluteFadeTime).Ticks;
+                Start = new TimeSpan(0, 0, 0, 0, (int)_facade.AbsoluteStartTime).Ticks;
             }
 
             

@@ -90,7 +90,7 @@ namespace Lumos.GUI.Windows.Electricity.PE
             {
                 // Drops the parent's first headline and adds the two wattage columns, so sources
                 // and devices share the parent's column layout.
-                return ((IProjectExplorerItem)ParentBranch).DetailHeadlines.Skip(1).Append(
+                return ParentBranch.DetailHeadlines.Skip(1).Append(
                     T._(ElectricalParameter.PARA_STATIC_WATTAGE),
                     T._(ElectricalParameter.PARA_DIMMER_WATTAGE));
             }
