@@ -249,8 +249,7 @@ namespace Lumos.GUI.Windows.SceneList
     /// </summary>
     private SceneListView2 findView(string sceneListId)
     {
-      var v = _created.Where(c => Equals(c.SceneListID, sceneListId)).FirstOrDefault(c => !c.IsMain);
-      return v;
+      return _created.Where(c => Equals(c.SceneListID, sceneListId)).FirstOrDefault(c => !c.IsMain);
     }
 
     /// <summary>
@@ -452,8 +451,7 @@ namespace Lumos.GUI.Windows.SceneList
       {
         var session = ConnectionManager.getInstance().GuiSession;
         var cmd = session.getCommandInstance("Kernel", "createScenelist");
-        var x = (string)cmd.execute();
-        return x;
+        return (string)cmd.execute();
       }
       catch (NotConnectedException)
       {

@@ -148,9 +148,8 @@ namespace Lumos.GUI.Windows.Electricity.PE
             get
             {
                 List<GuiActions.ActionItemMetadata> result = new List<GuiActions.ActionItemMetadata>();
-                GuiActions.ActionItemMetadata mi;
                 result.Add(
-                    mi = new GuiActions.ActionItemMetadata(
+                    new GuiActions.ActionItemMetadata(
                         "ActCreatePowerSource",
                         ID,
                         T._("Add Power Source"),

@@ -257,8 +257,7 @@ namespace Lumos.GUI.Windows.Electricity.PE
                 ISessionFacade session = ConnectionManager.getInstance().GuiSession;
 
                 ICommand c2 = session.getCommandInstance("Kernel", "DeletePowerSource");
-                bool suc = (bool)c2.execute(PS.ID);
-                return suc;
+                return (bool)c2.execute(PS.ID);
             }
             catch (NotConnectedException) {}
             

@@ -84,8 +84,7 @@ namespace Lumos.GUI.Windows.SceneList.Model
       var session = ConnectionManager.getInstance().GuiSession;
       var cmd = session.getCommandInstance("Kernel", "getProgrammerSourceByScenelistAndIndex");
       // Anything other than a PropertyValueSource list turns into null.
-      var theClass = cmd.execute(session.Name, _sceneList.ID, _index) as List<PropertyValueSource>;
-      _list = theClass;
+      _list = cmd.execute(session.Name, _sceneList.ID, _index) as List<PropertyValueSource>;
     }
   }
 

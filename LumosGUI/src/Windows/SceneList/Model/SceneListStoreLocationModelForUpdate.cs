@@ -86,8 +86,7 @@ namespace Lumos.GUI.Windows.SceneList.Model
             var command = id.getCommandInstance("Kernel", "getProgrammerSourceByScenelistAndIndex");
             // The cast yields null if the server returns something other than a List of
             // PropertyValueSource; AllSourceInfos then returns an empty sequence.
-            var list = command.execute(id.Name, _sceneList.ID, _index) as List<PropertyValueSource>;
-            _list = list;
+            _list = command.execute(id.Name, _sceneList.ID, _index) as List<PropertyValueSource>;
         }
     }
 }
