@@ -11,7 +11,6 @@ using LumosLIB.GUI.Windows;
 using LumosLIB.Tools;
 using org.symefen.lumos.Kernel.Devices;
 using org.symefen.lumos.Kernel.Plugin;
-using DMXCell = System.Windows.Forms.DataGridViewCell;
 using LumosLIB.Tools.I18n;
 
 namespace Lumos.GUI.Windows.DMXInterface
@@ -280,7 +279,7 @@ namespace Lumos.GUI.Windows.DMXInterface
                 if (e.RowIndex < 0)
                     return;
 
-                DMXCell cell = this.interfacegrid[e.ColumnIndex, e.RowIndex];
+                DataGridViewCell cell = this.interfacegrid[e.ColumnIndex, e.RowIndex];
 
                 if (!cell.ReadOnly)
                 {
