@@ -252,9 +252,9 @@ namespace Lumos.GUI.Windows.Master
         {
             if (ConnectionManager.getInstance().Connected)
             {
-                ICommand setOwnFixtureVisibility = ConnectionManager.getInstance()
+                ICommand command = ConnectionManager.getInstance()
                     .GuiSession.getCommandInstance("Kernel", "setGrandMaster");
-                setOwnFixtureVisibility.execute(value);
+                command.execute(value);
             }
         }
 
@@ -405,9 +405,9 @@ namespace Lumos.GUI.Windows.Master
             if (ConnectionManager.getInstance().Connected)
             {
                 var _master = (LumosTrackBar)sender;
-                ICommand setOwnFixtureVisibility = ConnectionManager.getInstance()
+                ICommand command = ConnectionManager.getInstance()
                     .GuiSession.getCommandInstance("Kernel", "setGroupMasterValue");
-                setOwnFixtureVisibility.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
+                command.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
             }
         }
 
@@ -490,9 +490,9 @@ namespace Lumos.GUI.Windows.Master
             if (ConnectionManager.getInstance().Connected)
             {
                 var _master = ((LumosControls.Controls.LumosTrackBar)sender);
-                ICommand setOwnFixtureVisibility = ConnectionManager.getInstance()
+                ICommand command = ConnectionManager.getInstance()
                     .GuiSession.getCommandInstance("Kernel", "setSpeedMasterValue");
-                setOwnFixtureVisibility.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
+                command.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
             }
         }
 
@@ -569,9 +569,9 @@ namespace Lumos.GUI.Windows.Master
             if (ConnectionManager.getInstance().Connected)
             {
                 var _master = ((LumosControls.Controls.LumosTrackBar)sender);
-                ICommand setOwnFixtureVisibility = ConnectionManager.getInstance()
+                ICommand command = ConnectionManager.getInstance()
                     .GuiSession.getCommandInstance("Kernel", "setParameterMasterValue");
-                setOwnFixtureVisibility.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
+                command.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
             }
         }
 
