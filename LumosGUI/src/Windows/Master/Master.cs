@@ -326,7 +326,7 @@ namespace Lumos.GUI.Windows.Master
             {
                 try
                 {
-                    var groupMasterControl = getGetGroupMasterTrackBar(deviceGroup.ID);
+                    var groupMasterControl = getGroupMasterControl(deviceGroup.ID);
                     if (groupMasterControl == null) return;
                     groupMasterControl.Label = string.Format("{0} {1}", name, this.Text);
                     SortMaster(groupMasterPanel);
@@ -411,7 +411,7 @@ namespace Lumos.GUI.Windows.Master
             }
         }
 
-        private MasterControl getGetGroupMasterTrackBar(string groupId)
+        private MasterControl getGroupMasterControl(string groupId)
         {
             try
             {
@@ -422,7 +422,7 @@ namespace Lumos.GUI.Windows.Master
             }
             catch (Exception ex)
             {
-                Logger.Debug("Exception in getGetGroupMasterTrackBar: {0}", ex, ex.Message);
+                Logger.Debug("Exception in getGroupMasterControl: {0}", ex, ex.Message);
             }
             return null;
         }
@@ -496,7 +496,7 @@ namespace Lumos.GUI.Windows.Master
             }
         }
 
-        private MasterControl getGetSpeedMasterTrackBar(string speedId)
+        private MasterControl getSpeedMasterControl(string speedId)
         {
             try
             {
@@ -504,7 +504,7 @@ namespace Lumos.GUI.Windows.Master
             }
             catch (Exception ex)
             {
-                Logger.Debug("Exception in getGetSpeedMasterTrackBar: {0}", ex, ex.Message);
+                Logger.Debug("Exception in getSpeedMasterControl: {0}", ex, ex.Message);
             }
             return null;
         }
@@ -575,7 +575,7 @@ namespace Lumos.GUI.Windows.Master
             }
         }
 
-        private MasterControl getGetParameterMasterTrackBar(string parameterId)
+        private MasterControl getParameterMasterControl(string parameterId)
         {
             try
             {
@@ -583,7 +583,7 @@ namespace Lumos.GUI.Windows.Master
             }
             catch (Exception ex)
             {
-                Logger.Debug("Exception in getGetParameterMasterTrackBar: {0}", ex, ex.Message);
+                Logger.Debug("Exception in getParameterMasterControl: {0}", ex, ex.Message);
 
             }
             return null;
@@ -683,7 +683,7 @@ namespace Lumos.GUI.Windows.Master
                     }
                     else if (masterMsg.MasterType == MasterChangedMessage.EMasterChangeType.GroupMaster)
                     {
-                        master = getGetGroupMasterTrackBar(masterMsg.MasterID);
+                        master = getGroupMasterControl(masterMsg.MasterID);
                         if (master == null) return;
 
                         value = (double)ConnectionManager.getInstance().GuiSession
@@ -719,7 +719,7 @@ namespace Lumos.GUI.Windows.Master
                                 break;
                             case MasterChangedMessage.EChangeType.MODIFY:
 
-                                master = getGetSpeedMasterTrackBar(masterMsg.MasterID);
+                                master = getSpeedMasterControl(masterMsg.MasterID);
                                 if (master == null) return;
                                 var lumosSlider = master.Fader;
 
@@ -764,7 +764,7 @@ namespace Lumos.GUI.Windows.Master
                                 break;
                             case MasterChangedMessage.EChangeType.MODIFY:
 
-                                master = getGetParameterMasterTrackBar(masterMsg.MasterID);
+                                master = getParameterMasterControl(masterMsg.MasterID);
                                 if (master == null) return;
                                 var lumosSlider = master.Fader;
 
