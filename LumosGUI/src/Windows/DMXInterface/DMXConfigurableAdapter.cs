@@ -16,7 +16,7 @@ namespace Lumos.GUI.Windows.DMXInterface
     {
         private readonly DMXInterfaceMetadata _meta;
         private IEnumerable<GenericParameter> _configParameters;
-        private readonly Dictionary<string, object> _getConfigParameter = new Dictionary<string, object>();
+        private readonly Dictionary<string, object> _configParameterValues = new Dictionary<string, object>();
 
         public DMXConfigurableAdapter(DMXInterfaceMetadata meta)
         {
@@ -68,14 +68,14 @@ namespace Lumos.GUI.Windows.DMXInterface
         {
             // The lock covers both the lookup and the store, so concurrent readers fetch a missing
             // value only once.
-            lock (_getConfigParameter)
+            lock (_configParameterValues)
             {
-                if (_getConfigParameter.ContainsKey(para.Name)) return _getConfigParameter[para.Name];
+                if (_configParameterValues.ContainsKey(para.Name)) return _configParameterValues[para.Name];
 
                 // A fetched value is cached even when it is null, so a null result is not fetched
                 // again until reloadParameters runs or the parameter is set.
                 object value = PluginManager.getInstance().GetInterfaceParameter(_meta.InterfaceID, para.Name);
-                _getConfigParameter[para.Name] = value;
+                _configParameterValues[para.Name] = value;
                                 
                 return value;
 
@@ -86,9 +86,9 @@ namespace Lumos.GUI.Windows.DMXInterface
         {
             // Writing drops the cached value, so the next getConfigParameter fetches it again.
             PluginManager.getInstance().SetInterfaceParameter(_meta.InterfaceID, para.Name, value);
-            lock (_getConfigParameter)
+            lock (_configParameterValues)
             {
-                _getConfigParameter.Remove(para.Name);
+                _configParameterValues.Remove(para.Name);
             }
         }
 
@@ -102,9 +102,9 @@ namespace Lumos.GUI.Windows.DMXInterface
             // Clearing both caches makes the next access fetch the parameter list and values from
             // the plugin again.
             _configParameters = null;
-            lock (_getConfigParameter)
+            lock (_configParameterValues)
             {
-                _getConfigParameter.Clear();
+                _configParameterValues.Clear();
             }
         }
     }
