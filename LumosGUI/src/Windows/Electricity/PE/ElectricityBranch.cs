@@ -220,10 +220,10 @@ namespace Lumos.GUI.Windows.Electricity.PE
         public override void nodeDoubleClick()
         {
             // Does nothing if no ElectricityForm has been created yet.
-            var mainWin = WindowManager.getInstance().GuiWindows.OfType<ElectricityForm>().FirstOrDefault();
-            if (mainWin != null)
+            var electricityForm = WindowManager.getInstance().GuiWindows.OfType<ElectricityForm>().FirstOrDefault();
+            if (electricityForm != null)
             {
-                WindowManager.getInstance().ShowWindow(mainWin);
+                WindowManager.getInstance().ShowWindow(electricityForm);
             }
         }
 
@@ -294,9 +294,9 @@ namespace Lumos.GUI.Windows.Electricity.PE
                 // server never sees it under two parents at once.
                 if (ps.Parent != null)
                 {
-                    PowerSource msgSender = ps.Parent;
-                    msgSender.RemoveSubSource(ps);
-                    psAdd.execute(msgSender);
+                    PowerSource parent = ps.Parent;
+                    parent.RemoveSubSource(ps);
+                    psAdd.execute(parent);
                     psAdd.execute(ps);
                 }
             }

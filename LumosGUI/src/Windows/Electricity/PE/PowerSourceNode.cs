@@ -242,8 +242,8 @@ namespace Lumos.GUI.Windows.Electricity.PE
             {
                 ISessionFacade session = ConnectionManager.getInstance().GuiSession;
 
-                ICommand c2 = session.getCommandInstance("Kernel", "AddOrUpdatePowerSource");
-                bool suc = (bool)c2.execute(PS);
+                ICommand command = session.getCommandInstance("Kernel", "AddOrUpdatePowerSource");
+                bool suc = (bool)command.execute(PS);
                 if (suc)
                     RefreshSubSources();
             }
@@ -256,8 +256,8 @@ namespace Lumos.GUI.Windows.Electricity.PE
             {
                 ISessionFacade session = ConnectionManager.getInstance().GuiSession;
 
-                ICommand c2 = session.getCommandInstance("Kernel", "DeletePowerSource");
-                return (bool)c2.execute(PS.ID);
+                ICommand command = session.getCommandInstance("Kernel", "DeletePowerSource");
+                return (bool)command.execute(PS.ID);
             }
             catch (NotConnectedException) {}
             
