@@ -132,12 +132,12 @@ namespace Lumos.GUI.Windows.Affinity
                 var guiSession = ConnectionManager.getInstance().GuiSession;
                 var cmdGobos =
                     guiSession.getLookupCommand("/Affinity/AffinityClass/Gobo/ReferenceList");
-                var dict = (ReadOnlyCollection<Gobo>)cmdGobos.execute();
+                var gobos = (ReadOnlyCollection<Gobo>)cmdGobos.execute();
 
                 Stopwatch sw = new Stopwatch();
                 sw.Start();
 
-                foreach (var gobo in dict)
+                foreach (var gobo in gobos)
                 {
                     var icon = iconModeReference.Icons.FirstOrDefault(i => i.Key == gobo.ID);
 
@@ -168,13 +168,13 @@ namespace Lumos.GUI.Windows.Affinity
             // Wenn genau ein Icon ausgewählt wurde
             if (iconModeReference.SelectedIcons.Count == 1)
             {
-                var fixtureName = iconModeReference.SelectedIcons[0].Name;
+                var goboName = iconModeReference.SelectedIcons[0].Name;
 
                 try
                 {
                     var guiSession = ConnectionManager.getInstance().GuiSession;
                     var cmdAffinity =
-                        guiSession.getLookupCommand("/Affinity/AffinityClass/Gobo/AffinityList/" + fixtureName);
+                        guiSession.getLookupCommand("/Affinity/AffinityClass/Gobo/AffinityList/" + goboName);
                     var dict = (Dictionary<Gobo, Double>)cmdAffinity.execute();
 
                     uint pos = 0;
