@@ -82,11 +82,11 @@ namespace Lumos.GUI.Windows.SceneList.Model
             // When not connected the list stays unset, so the next read of AllSourceInfos tries
             // again instead of caching an empty result.
             if (!ConnectionManager.getInstance().Connected) return;
-            var id = ConnectionManager.getInstance().GuiSession;
-            var command = id.getCommandInstance("Kernel", "getProgrammerSourceByScenelistAndIndex");
+            var session = ConnectionManager.getInstance().GuiSession;
+            var command = session.getCommandInstance("Kernel", "getProgrammerSourceByScenelistAndIndex");
             // The cast yields null if the server returns something other than a List of
             // PropertyValueSource; AllSourceInfos then returns an empty sequence.
-            _list = command.execute(id.Name, _sceneList.ID, _index) as List<PropertyValueSource>;
+            _list = command.execute(session.Name, _sceneList.ID, _index) as List<PropertyValueSource>;
         }
     }
 }
