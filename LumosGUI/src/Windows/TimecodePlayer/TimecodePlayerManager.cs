@@ -183,7 +183,7 @@ namespace Lumos.GUI.Windows.TimecodePlayer
                 if (timecode.Tracks.FirstOrDefault(t => string.Equals(t.ID, track.ID)) == null)
                 {
                     //und zu Timecode hinzufügen
-                    timecode.AddTrackToTimecode(addTrack(track));
+                    timecode.AddTrackToTimecode(createTrack(track));
                 }
             }
         }
@@ -192,7 +192,7 @@ namespace Lumos.GUI.Windows.TimecodePlayer
         /// Maps a server track to its timeline type; any other track type yields null, which is
         /// then passed on unchanged.
         /// </summary>
-        AbstracktTrackBase addTrack(IGUITrack track)
+        AbstracktTrackBase createTrack(IGUITrack track)
         {
             AbstracktTrackBase trackFacade = null;
             // Trackrepresentation für den XNA View wird Erstellt
