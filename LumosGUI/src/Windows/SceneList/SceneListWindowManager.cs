@@ -532,10 +532,10 @@ namespace Lumos.GUI.Windows.SceneList
       if (ConnectionManager.getInstance().Connected)
       {
         int i = 0;
-        foreach (var j in ConnectionManager.getInstance().GuiSession.SceneLists.OrderBy(c => c.Name, CompareTools.StringComparer))
+        foreach (var sceneList in ConnectionManager.getInstance().GuiSession.SceneLists.OrderBy(c => c.Name, CompareTools.StringComparer))
         {
-          var tmpsl = j;
-          var norm = new ActionItemMetadata("ActShowSceneList/" + j.ID,
+          var tmpsl = sceneList;
+          var norm = new ActionItemMetadata("ActShowSceneList/" + sceneList.ID,
                                             ((IActionProvider)this).ID,
                                             null,
                                             KnownIcons.SCENELIST,
@@ -544,7 +544,7 @@ namespace Lumos.GUI.Windows.SceneList
                                             "01_SceneLists",
                                             parent,
                                             ShowSceneList_Action);
-          norm.Tag = j.ID;
+          norm.Tag = sceneList.ID;
           // Uses the loop copy so each entry shows its own list's current name, including after a
           // rename.
           norm.DisplayNameFunction = () => tmpsl.Name;
