@@ -455,8 +455,8 @@ EffectOszillographToolStrip.Visible = setVisible;
                                 case EPropertyType.INTENSITY:
                                     effectOszillograph1.DefaultStart = (uint index) =>
                                     {
-                                        NumericFannedValue itempValue = parentProperty.ProgrammerValue as NumericFannedValue;
-                                        return itempValue != null ? itempValue.Values.FirstOrDefault() : 0;
+                                        NumericFannedValue programmerValue = parentProperty.ProgrammerValue as NumericFannedValue;
+                                        return programmerValue != null ? programmerValue.Values.FirstOrDefault() : 0;
                                     };
                                     effectOszillograph1.Amplitude1 = (uint index) =>
                                     {
@@ -479,8 +479,8 @@ EffectOszillographToolStrip.Visible = setVisible;
                                     effectOszillograph1.Background = LumosControls.Controls.EffectOszillograph.BackgroundStyle.Rainbow;
                                     effectOszillograph1.HueStart = (uint index) =>
                                     {
-                                        ColorFannedValue itempValue = property.ProgrammerValue as ColorFannedValue;
-                                        return itempValue != null && itempValue.Values.NotEmpty() ? itempValue.Values.First().Hue : 0;
+                                        ColorFannedValue programmerValue = property.ProgrammerValue as ColorFannedValue;
+                                        return programmerValue != null && programmerValue.Values.NotEmpty() ? programmerValue.Values.First().Hue : 0;
                                     };
                                     effectOszillograph1.Amplitude1 = (uint index) =>
                                     {
@@ -505,18 +505,18 @@ EffectOszillographToolStrip.Visible = setVisible;
                                             {
                                                 effectOszillograph1.HueStart = (uint index) =>
                                                 {
-                                                    ColorFannedValue itempValue = parentProperty.ProgrammerValue as ColorFannedValue;
-                                                    return itempValue != null && itempValue.Values.NotEmpty() ? itempValue.Values.First().Hue : 0;
+                                                    ColorFannedValue programmerValue = parentProperty.ProgrammerValue as ColorFannedValue;
+                                                    return programmerValue != null && programmerValue.Values.NotEmpty() ? programmerValue.Values.First().Hue : 0;
                                                 };
                                                 effectOszillograph1.SaturationStart = (uint index) =>
                                                 {
-                                                    ColorFannedValue itempValue = parentProperty.ProgrammerValue as ColorFannedValue;
-                                                    return (itempValue != null && itempValue.Values.NotEmpty() ? itempValue.Values.First().Saturation : 1);
+                                                    ColorFannedValue programmerValue = parentProperty.ProgrammerValue as ColorFannedValue;
+                                                    return (programmerValue != null && programmerValue.Values.NotEmpty() ? programmerValue.Values.First().Saturation : 1);
                                                 };
                                                 effectOszillograph1.ValueStart = (uint index) =>
                                                 {
-                                                    ColorFannedValue itempValue = parentProperty.ProgrammerValue as ColorFannedValue;
-                                                    return itempValue != null && itempValue.Values.NotEmpty() ? itempValue.Values.First().Value : 1;
+                                                    ColorFannedValue programmerValue = parentProperty.ProgrammerValue as ColorFannedValue;
+                                                    return programmerValue != null && programmerValue.Values.NotEmpty() ? programmerValue.Values.First().Value : 1;
                                                 };
 
                                                 effectOszillograph1.Amplitude1 = (uint index) =>
@@ -534,8 +534,8 @@ EffectOszillographToolStrip.Visible = setVisible;
 
                                                 effectOszillograph1.DefaultStart = (uint index) =>
                                                 {
-                                                    NumericFannedValue itempValue = property.ProgrammerValue as NumericFannedValue;
-                                                    return itempValue != null ? itempValue.Values.FirstOrDefault() : 0;
+                                                    NumericFannedValue programmerValue = property.ProgrammerValue as NumericFannedValue;
+                                                    return programmerValue != null ? programmerValue.Values.FirstOrDefault() : 0;
                                                 };
                                             }
                                             effectOszillograph1.Background = (LumosControls.Controls.EffectOszillograph.BackgroundStyle)Enum.Parse(
