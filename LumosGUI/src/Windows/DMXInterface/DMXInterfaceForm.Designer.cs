@@ -197,7 +197,7 @@ namespace Lumos.GUI.Windows.DMXInterface
             this.tsbAdd.Size = new System.Drawing.Size(98, 22);
             this.tsbAdd.Text = "Add Interface";
             this.tsbAdd.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageAboveText;
-            this.tsbAdd.Click += new System.EventHandler(this.btnsearch_Click_1);
+            this.tsbAdd.Click += new System.EventHandler(this.tsbAdd_Click);
             // 
             // tsbRefresh
             // 

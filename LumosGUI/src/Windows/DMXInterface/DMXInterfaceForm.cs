@@ -139,7 +139,7 @@ namespace Lumos.GUI.Windows.DMXInterface
             }
         }
 
-        private void btnsearch_Click_1(object sender, EventArgs e)
+        private void tsbAdd_Click(object sender, EventArgs e)
         {
             if (ConnectionManager.getInstance().Connected)
             {
