@@ -13,19 +13,19 @@ namespace Lumos.GUI.Windows.Various
     /// </summary>
     public class MatrixEditForm : LumosForm
     {
-        private readonly MatrixControl matrixControl1;
+        private readonly MatrixControl matrixControl;
         private readonly LumosButton buttonOK;
         private readonly LumosButton buttonCancel;
 
         public MatrixEditForm()
         {
-            matrixControl1 = new MatrixControl { Dock = DockStyle.Fill, Color1 = Color.Blue, Color2 = Color.Red };
+            matrixControl = new MatrixControl { Dock = DockStyle.Fill, Color1 = Color.Blue, Color2 = Color.Red };
             buttonOK = new LumosButton { DialogResult = DialogResult.OK, Width = 75 };
             buttonCancel = new LumosButton { DialogResult = DialogResult.Cancel, Width = 75 };
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 35, FlowDirection = FlowDirection.RightToLeft };
             buttons.Controls.Add(buttonCancel);
             buttons.Controls.Add(buttonOK);
-            Controls.Add(matrixControl1);
+            Controls.Add(matrixControl);
             Controls.Add(buttons);
             AcceptButton = buttonOK;
             CancelButton = buttonCancel;
@@ -41,8 +41,8 @@ namespace Lumos.GUI.Windows.Various
         /// <summary>The matrix edited (the form works on a copy).</summary>
         public Matrix EditMatrix
         {
-            get { return matrixControl1.EditMatrix; }
-            set { matrixControl1.EditMatrix = value; }
+            get { return matrixControl.EditMatrix; }
+            set { matrixControl.EditMatrix = value; }
         }
     }
 }
