@@ -233,7 +233,7 @@ namespace Lumos.GUI.Windows.Master
         void specialMaster_ValueChanged(object sender, System.EventArgs e)
         {
             if (!specialMasterPanel.Enabled) return;
-            switch ((string)((Control)(sender as LumosTrackBar)).Tag)
+            switch ((string)(sender as LumosTrackBar).Tag)
             {
                 case _GRANDMASTERID:
                     this.setGrandMaster(GrandMaster.FaderValue / (double)FADER_RESOLUTION);
@@ -252,9 +252,9 @@ namespace Lumos.GUI.Windows.Master
         {
             if (ConnectionManager.getInstance().Connected)
             {
-                ICommand setOwnFixtureVisibility = ConnectionManager.getInstance()
+                ICommand command = ConnectionManager.getInstance()
                     .GuiSession.getCommandInstance("Kernel", "setGrandMaster");
-                setOwnFixtureVisibility.execute(value);
+                command.execute(value);
             }
         }
 
@@ -326,7 +326,7 @@ namespace Lumos.GUI.Windows.Master
             {
                 try
                 {
-                    var groupMasterControl = getGetGroupMasterTrackBar(deviceGroup.ID);
+                    var groupMasterControl = getGroupMasterControl(deviceGroup.ID);
                     if (groupMasterControl == null) return;
                     groupMasterControl.Label = string.Format("{0} {1}", name, this.Text);
                     SortMaster(groupMasterPanel);
@@ -405,13 +405,13 @@ namespace Lumos.GUI.Windows.Master
             if (ConnectionManager.getInstance().Connected)
             {
                 var _master = (LumosTrackBar)sender;
-                ICommand setOwnFixtureVisibility = ConnectionManager.getInstance()
+                ICommand command = ConnectionManager.getInstance()
                     .GuiSession.getCommandInstance("Kernel", "setGroupMasterValue");
-                setOwnFixtureVisibility.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
+                command.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
             }
         }
 
-        private MasterControl getGetGroupMasterTrackBar(string groupId)
+        private MasterControl getGroupMasterControl(string groupId)
         {
             try
             {
@@ -422,7 +422,7 @@ namespace Lumos.GUI.Windows.Master
             }
             catch (Exception ex)
             {
-                Logger.Debug("Exception in getGetGroupMasterTrackBar: {0}", ex, ex.Message);
+                Logger.Debug("Exception in getGroupMasterControl: {0}", ex, ex.Message);
             }
             return null;
         }
@@ -490,13 +490,13 @@ namespace Lumos.GUI.Windows.Master
             if (ConnectionManager.getInstance().Connected)
             {
                 var _master = ((LumosControls.Controls.LumosTrackBar)sender);
-                ICommand setOwnFixtureVisibility = ConnectionManager.getInstance()
+                ICommand command = ConnectionManager.getInstance()
                     .GuiSession.getCommandInstance("Kernel", "setSpeedMasterValue");
-                setOwnFixtureVisibility.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
+                command.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
             }
         }
 
-        private MasterControl getGetSpeedMasterTrackBar(string speedId)
+        private MasterControl getSpeedMasterControl(string speedId)
         {
             try
             {
@@ -504,7 +504,7 @@ namespace Lumos.GUI.Windows.Master
             }
             catch (Exception ex)
             {
-                Logger.Debug("Exception in getGetSpeedMasterTrackBar: {0}", ex, ex.Message);
+                Logger.Debug("Exception in getSpeedMasterControl: {0}", ex, ex.Message);
             }
             return null;
         }
@@ -535,7 +535,7 @@ namespace Lumos.GUI.Windows.Master
                 parameterMasterControl.FaderValue = (int)(parameter.FaderValue * FADER_RESOLUTION);
                 parameterMasterControl.Value.Text = string.Format("{0:F2}", parameter.Value);
 
-                ((LumosControls.Controls.LumosTrackBar)parameterMasterControl.Fader).ValueChanged += new System.EventHandler(this.ParameterMaster_ValueChanged);
+                (parameterMasterControl.Fader).ValueChanged += new System.EventHandler(this.ParameterMaster_ValueChanged);
 
                 parameterMasterControl.Button1.Text = I18n.T._(parameterMasterControl.Button1.Name = "Double");
                 parameterMasterControl.Button2.Text = I18n.T._(parameterMasterControl.Button2.Name = "Half");
@@ -569,13 +569,13 @@ namespace Lumos.GUI.Windows.Master
             if (ConnectionManager.getInstance().Connected)
             {
                 var _master = ((LumosControls.Controls.LumosTrackBar)sender);
-                ICommand setOwnFixtureVisibility = ConnectionManager.getInstance()
+                ICommand command = ConnectionManager.getInstance()
                     .GuiSession.getCommandInstance("Kernel", "setParameterMasterValue");
-                setOwnFixtureVisibility.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
+                command.execute(_master.Tag, _master.Value / (double)FADER_RESOLUTION);
             }
         }
 
-        private MasterControl getGetParameterMasterTrackBar(string parameterId)
+        private MasterControl getParameterMasterControl(string parameterId)
         {
             try
             {
@@ -583,7 +583,7 @@ namespace Lumos.GUI.Windows.Master
             }
             catch (Exception ex)
             {
-                Logger.Debug("Exception in getGetParameterMasterTrackBar: {0}", ex, ex.Message);
+                Logger.Debug("Exception in getParameterMasterControl: {0}", ex, ex.Message);
 
             }
             return null;
@@ -683,7 +683,7 @@ namespace Lumos.GUI.Windows.Master
                     }
                     else if (masterMsg.MasterType == MasterChangedMessage.EMasterChangeType.GroupMaster)
                     {
-                        master = getGetGroupMasterTrackBar(masterMsg.MasterID);
+                        master = getGroupMasterControl(masterMsg.MasterID);
                         if (master == null) return;
 
                         value = (double)ConnectionManager.getInstance().GuiSession
@@ -719,7 +719,7 @@ namespace Lumos.GUI.Windows.Master
                                 break;
                             case MasterChangedMessage.EChangeType.MODIFY:
 
-                                master = getGetSpeedMasterTrackBar(masterMsg.MasterID);
+                                master = getSpeedMasterControl(masterMsg.MasterID);
                                 if (master == null) return;
                                 var lumosSlider = master.Fader;
 
@@ -764,7 +764,7 @@ namespace Lumos.GUI.Windows.Master
                                 break;
                             case MasterChangedMessage.EChangeType.MODIFY:
 
-                                master = getGetParameterMasterTrackBar(masterMsg.MasterID);
+                                master = getParameterMasterControl(masterMsg.MasterID);
                                 if (master == null) return;
                                 var lumosSlider = master.Fader;
 

@@ -249,8 +249,7 @@ namespace Lumos.GUI.Windows.SceneList
     /// </summary>
     private SceneListView2 findView(string sceneListId)
     {
-      var v = _created.Where(c => Equals(c.SceneListID, sceneListId)).FirstOrDefault(c => !c.IsMain);
-      return v;
+      return _created.Where(c => Equals(c.SceneListID, sceneListId)).FirstOrDefault(c => !c.IsMain);
     }
 
     /// <summary>
@@ -452,8 +451,7 @@ namespace Lumos.GUI.Windows.SceneList
       {
         var session = ConnectionManager.getInstance().GuiSession;
         var cmd = session.getCommandInstance("Kernel", "createScenelist");
-        var x = (string)cmd.execute();
-        return x;
+        return (string)cmd.execute();
       }
       catch (NotConnectedException)
       {
@@ -534,10 +532,10 @@ namespace Lumos.GUI.Windows.SceneList
       if (ConnectionManager.getInstance().Connected)
       {
         int i = 0;
-        foreach (var j in ConnectionManager.getInstance().GuiSession.SceneLists.OrderBy(c => c.Name, CompareTools.StringComparer))
+        foreach (var sceneList in ConnectionManager.getInstance().GuiSession.SceneLists.OrderBy(c => c.Name, CompareTools.StringComparer))
         {
-          var tmpsl = j;
-          var norm = new ActionItemMetadata("ActShowSceneList/" + j.ID,
+          var tmpsl = sceneList;
+          var norm = new ActionItemMetadata("ActShowSceneList/" + sceneList.ID,
                                             ((IActionProvider)this).ID,
                                             null,
                                             KnownIcons.SCENELIST,
@@ -546,7 +544,7 @@ namespace Lumos.GUI.Windows.SceneList
                                             "01_SceneLists",
                                             parent,
                                             ShowSceneList_Action);
-          norm.Tag = j.ID;
+          norm.Tag = sceneList.ID;
           // Uses the loop copy so each entry shows its own list's current name, including after a
           // rename.
           norm.DisplayNameFunction = () => tmpsl.Name;

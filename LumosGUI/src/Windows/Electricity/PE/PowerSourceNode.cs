@@ -90,7 +90,7 @@ namespace Lumos.GUI.Windows.Electricity.PE
             {
                 // Drops the parent's first headline and adds the two wattage columns, so sources
                 // and devices share the parent's column layout.
-                return ((IProjectExplorerItem)ParentBranch).DetailHeadlines.Skip(1).Append(
+                return ParentBranch.DetailHeadlines.Skip(1).Append(
                     T._(ElectricalParameter.PARA_STATIC_WATTAGE),
                     T._(ElectricalParameter.PARA_DIMMER_WATTAGE));
             }
@@ -242,8 +242,8 @@ namespace Lumos.GUI.Windows.Electricity.PE
             {
                 ISessionFacade session = ConnectionManager.getInstance().GuiSession;
 
-                ICommand c2 = session.getCommandInstance("Kernel", "AddOrUpdatePowerSource");
-                bool suc = (bool)c2.execute(PS);
+                ICommand command = session.getCommandInstance("Kernel", "AddOrUpdatePowerSource");
+                bool suc = (bool)command.execute(PS);
                 if (suc)
                     RefreshSubSources();
             }
@@ -256,9 +256,8 @@ namespace Lumos.GUI.Windows.Electricity.PE
             {
                 ISessionFacade session = ConnectionManager.getInstance().GuiSession;
 
-                ICommand c2 = session.getCommandInstance("Kernel", "DeletePowerSource");
-                bool suc = (bool)c2.execute(PS.ID);
-                return suc;
+                ICommand command = session.getCommandInstance("Kernel", "DeletePowerSource");
+                return (bool)command.execute(PS.ID);
             }
             catch (NotConnectedException) {}
             
