@@ -548,7 +548,7 @@ namespace org.symefen.lumos.Kernel.DMX
                     // SupportsMultipleDevices() was false at that time. A port whose node is
                     // missing is logged rather than indexed.
                     if (virtual_device < _nodes.Count)
-                        ArtNetWrapper.artnet_send_dmx(_nodes[virtual_device], port % ARTNET_PORT_COUNT, 512, _bufferTx[port]);
+                        ArtNetWrapper.artnet_send_dmx(_nodes[virtual_device], port % ARTNET_PORT_COUNT, LumosDMXConstants.UNIVERSE_SIZE, _bufferTx[port]);
                     else
                         Logger.Warn("Unable to send DMX Values for Port {0} / Virtual Device {1}. Devices: {2}. Disable and Enable Interface.", port, virtual_device, _nodes.Count);
                 }

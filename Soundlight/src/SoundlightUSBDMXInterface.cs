@@ -17,7 +17,7 @@ namespace org.symefen.lumos.Kernel.DMX
             private readonly byte[] _mBuffer;
             private readonly IntPtr NULL = IntPtr.Zero;
             private const int _keepAliveTime = 230;
-            private int _keepAlive = 230;
+            private int _keepAlive = _keepAliveTime;
             private string _interfaceModel = "";
             private volatile bool _workAgain;
 

@@ -370,7 +370,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
             this.Inittilaize();
         }
 
-        private void AddControls(int TBSize = 24)
+        private void AddControls(int TBSize = ToggleButtonSize)
         {
             TextureManager.getInstance().AddTexture(GraphicsDevice, "TIMECODEPLAYER_MAXIMIZE", ContentManager.Load<Texture2D>("maximize_18px"));
             TextureManager.getInstance().AddTexture(GraphicsDevice, "TIMECODEPLAYER_MINIIMIZE", ContentManager.Load<Texture2D>("minimize_18px"));
@@ -444,7 +444,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
             }
 		}
 
-        protected virtual void OnAddControls(int TBSize = 24)
+        protected virtual void OnAddControls(int TBSize = ToggleButtonSize)
         {
             // Override
         }

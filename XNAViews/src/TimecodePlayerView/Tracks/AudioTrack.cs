@@ -376,7 +376,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
 
         #region Control Methodes
 
-        protected override void OnAddControls(int TBSize = 24)
+        protected override void OnAddControls(int TBSize = ToggleButtonSize)
         {
             TextureManager.getInstance().AddTexture(this.GraphicsDevice, "TIMECODEPLAYER_LINEAR", this.ContentManager.Load<Texture2D>("lin"));
             TextureManager.getInstance().AddTexture(this.GraphicsDevice, "TIMECODEPLAYER_WAVE", this.ContentManager.Load<Texture2D>("wave_18px"));

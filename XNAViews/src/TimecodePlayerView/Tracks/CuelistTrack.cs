@@ -95,7 +95,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
 
         }
 
-        protected override void OnAddControls(int TBSize = 24)
+        protected override void OnAddControls(int TBSize = ToggleButtonSize)
         {
             if (Controls.First(c => string.Equals(c.Name, "ADD")) is DropDownButton ddb)
                 ddb.SetDropDownChildren("Cue");

@@ -92,7 +92,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks {
         protected virtual void OnMouseEnter() { }
 
         bool IMouseInteractive.IntersectsWith(RectangleF rectangle, params float[] x) {
-            float height = (float)Math.Sqrt(17 * 17 * 2);
+            float height = (float)Math.Sqrt(SIZE * SIZE * 2);
             float width = (float)Math.Sqrt(x[1] * x[1] + x[1] * x[1]);
             RectangleF r = new RectangleF(Ticks - width / 2, x[0] - height / 2, width, height);
             return rectangle.IntersectsWith(r);

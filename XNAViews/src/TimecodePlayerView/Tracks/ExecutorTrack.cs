@@ -88,7 +88,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
         {
         }
 
-        protected override void OnAddControls(int TBSize = 24)
+        protected override void OnAddControls(int TBSize = ToggleButtonSize)
         {
             DropDownButton ddb = Controls.First(c => string.Equals(c.Name, "ADD")) as DropDownButton;
             if (ddb != null) ddb.SetDropDownChildren(new string[] { "Execute", "Fade" });
