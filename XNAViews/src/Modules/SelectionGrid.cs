@@ -145,8 +145,8 @@ namespace org.symefen.lumos.XNAViews.Modules
 
       if (this.Selecting)
         this.Bounds = RectangleF.Union(
-          new RectangleF((float)this.StartPoint.X, (float)this.StartPoint.Y, 0.001f, 0.001f),
-          new RectangleF((float)this.EndPoint.X, (float)this.EndPoint.Y, 0.001f, 0.001f));
+          new RectangleF(this.StartPoint.X, this.StartPoint.Y, 0.001f, 0.001f),
+          new RectangleF(this.EndPoint.X, this.EndPoint.Y, 0.001f, 0.001f));
       else
         this.Bounds = new RectangleF(-1, -1, 0, 0);
 

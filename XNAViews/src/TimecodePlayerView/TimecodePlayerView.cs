@@ -299,7 +299,7 @@ public sealed class TimecodePlayerView : XNAViews.GraphicsDeviceControl, LumosCo
                     Snaps = Timecode.Markers.Select(m => (long)m.Ticks).Concat(Timecode.Markers.OfType<XNAViews.TimecodePlayerView.Marker.SpanMarker>().Select(m => (long)m.Ticks_End)).Where(t => t > 0).OrderBy(t => t).ToArray();
             }, () => { if (Selection.Count == 0) tmpAddNewMarker = null; else Snaps = new long[0]; }, System.Windows.Forms.Keys.M),
             new Shortcut(() => { var childs = new List<XNAViews.TimecodePlayerView.Tracks.AbstracktTrackBase.TrackChild>(); Timecode.Tracks.ToList().ForEach(t => childs.AddRange(t.Childs));
-                var snaps = childs.Select(m => (long)m.Ticks).ToList(); snaps.AddRange(childs.Select(m => (long)m.TicksEnd));
+                var snaps = childs.Select(m => m.Ticks).ToList(); snaps.AddRange(childs.Select(m => m.TicksEnd));
                                 Snaps = snaps.Where(t => t > 0).OrderBy(t => t).ToArray();
             }, () => { Snaps = new long[0]; }, System.Windows.Forms.Keys.Oemcomma),
             new Shortcut(() => {
@@ -934,7 +934,7 @@ public sealed class TimecodePlayerView : XNAViews.GraphicsDeviceControl, LumosCo
             }
             else {
                 tmpAddNewMarker.Ticks = Math.Max(0, ScreenToTicks(this, e.X));
-                Timecode.AddMarkerToTimecode((Marker.Marker)(tmpAddNewMarker as Marker.Marker).Clone());
+                Timecode.AddMarkerToTimecode(tmpAddNewMarker.Clone());
             }
         }
         if (e.Y <= RenderOffset.Y + TimelineHeight && e.X > HeaderWidth) {

@@ -53,7 +53,7 @@ namespace org.symefen.lumos.XNAViews.ListView.Mode.DataGrid {
             }, (v) => {
                 Random random = (Random)v;
                 return (new object[] { ((float)((DateTime.Now.TimeOfDay.TotalMilliseconds / 1000d) % 100d * 0.3f)), 
-                    "linear", ((float)10f) });
+                    "linear", 10f });
             }) {
         }
 
