@@ -41,8 +41,7 @@ namespace DMXLIB
                 if (Metadata.Count <= 0)
                     return Enumerable.Empty<DMXInterfaceMetadata>();
 
-                IEnumerable<DMXInterfaceMetadata> ret = Metadata.ToList();
-                return ret;
+                return Metadata.ToList();
             }
         }
 

@@ -359,8 +359,7 @@ namespace org.symefen.lumos.XNAViews.InputView
 
 		public Node GetNodeAtPositionCoordsTransformed(int X, int Y)
 		{
-			Node node = ConnectionSet.Nodes.ToArray().LastOrDefault((p) => p.DrawRect.Contains(X, Y));
-			return node;
+			return ConnectionSet.Nodes.ToArray().LastOrDefault((p) => p.DrawRect.Contains(X, Y));
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e)

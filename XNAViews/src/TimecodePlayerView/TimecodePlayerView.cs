@@ -1076,13 +1076,11 @@ public sealed class TimecodePlayerView : XNAViews.GraphicsDeviceControl, LumosCo
     }
 
     public static long ScreenToTicks(TimecodePlayerView player, int x) {
-        long tmp = (long)((((double)x - HeaderWidth) * 100000) / player.Zoom + player.ScrolledTicks);
-        return tmp;
+        return (long)((((double)x - HeaderWidth) * 100000) / player.Zoom + player.ScrolledTicks);
     }
 
     public static int TicksToScreen(TimecodePlayerView player, long x) {
-        int tmp = (int)((((double)x - player.ScrolledTicks) / 100000) * player.Zoom);
-        return tmp + HeaderWidth;
+        return (int)((((double)x - player.ScrolledTicks) / 100000) * player.Zoom) + HeaderWidth;
     }
 
     protected override void GraphicsDeviceChanged(Microsoft.Xna.Framework.Graphics.GraphicsDevice newGraphicsDevice) {
