@@ -124,11 +124,11 @@ namespace org.symefen.lumos.Kernel.DMX {
                     // trailing byte, 517 bytes in all. Bytes 2 and 3 carry the buffer length
                     // big-endian, so 512 becomes 0x02 0x00.
                     var tpm2Start = new byte[] {0xC9, 0xDA, (byte)((_bufferTx.Length >> 8) & 0xff), (byte)(_bufferTx.Length & 0xff)};
-                    var checksum = new byte[] {0x36};
+                    var tpm2End = new byte[] {0x36};
 
                     _fwrite.Write(tpm2Start, 0, tpm2Start.Length);
                     _fwrite.Write(_bufferTx, 0, _bufferTx.Length);
-                    _fwrite.Write(checksum, 0, checksum.Length);
+                    _fwrite.Write(tpm2End, 0, tpm2End.Length);
                 }
             }
         }

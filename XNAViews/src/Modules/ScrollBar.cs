@@ -656,8 +656,8 @@ namespace org.symefen.lumos.XNAViews.Modules
                     });
                 else
                 {
-                    Vector2 idk = Vector2.Transform(new Vector2(e.X, e.Y), Matrix.Invert(TransformMatrix));
-                    start = new Rectangle((int)idk.X, (int)idk.Y, 1, 1);
+                    Vector2 position = Vector2.Transform(new Vector2(e.X, e.Y), Matrix.Invert(TransformMatrix));
+                    start = new Rectangle((int)position.X, (int)position.Y, 1, 1);
                     ScrollTrackStart = 0;
                     ThumbHPressed = ThumbVPressed = HoldTrackH = HoldTrackV = false;
                     Cursor.Clip = System.Drawing.Rectangle.Empty;

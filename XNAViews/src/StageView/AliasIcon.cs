@@ -18,7 +18,7 @@ namespace org.symefen.lumos.XNAViews.StageView
 
         #endregion
 
-        #region GraStaph fields
+        #region Bounds fields
 
         private RectangleF bounds = new RectangleF();
         private RectangleF textNameBounds = new RectangleF();

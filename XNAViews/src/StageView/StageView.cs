@@ -420,11 +420,11 @@ namespace org.symefen.lumos.XNAViews.StageView
                                 return false;
                             if (icon is AbstractDeviceOrBeamBase)
                             {
-                                var tadbb = (AbstractDeviceOrBeamBase)icon;
-                                if (currentDoneEffectsCount == 1 && ((tadbb.HasShutter && !tadbb.Shutter) || !tadbb.getStrobe()))
+                                var deviceOrBeam = (AbstractDeviceOrBeamBase)icon;
+                                if (currentDoneEffectsCount == 1 && ((deviceOrBeam.HasShutter && !deviceOrBeam.Shutter) || !deviceOrBeam.getStrobe()))
                                     return false;
                                 if (currentDoneEffectsCount == 2)
-                                    if (!tadbb.HasBlades)
+                                    if (!deviceOrBeam.HasBlades)
                                         return false;
                             }
                             return true;
@@ -1393,9 +1393,9 @@ namespace org.symefen.lumos.XNAViews.StageView
             else
             {
                 devices = new List<IIcon>();
-                int mioi = _fanIconNodes.IndexOf(_fanMoveIcon);
-                int startIndex = mioi > 0 ? devices_o.IndexOf(_fanIconNodes[mioi - 1]) : devices_o.IndexOf(_fanIconNodes[0]);
-                int endIndex = mioi < _fanIconNodes.Count - 1 ? devices_o.IndexOf(_fanIconNodes[mioi + 1]) : devices_o.IndexOf(_fanIconNodes[_fanIconNodes.Count - 1]);
+                int moveIconIndex = _fanIconNodes.IndexOf(_fanMoveIcon);
+                int startIndex = moveIconIndex > 0 ? devices_o.IndexOf(_fanIconNodes[moveIconIndex - 1]) : devices_o.IndexOf(_fanIconNodes[0]);
+                int endIndex = moveIconIndex < _fanIconNodes.Count - 1 ? devices_o.IndexOf(_fanIconNodes[moveIconIndex + 1]) : devices_o.IndexOf(_fanIconNodes[_fanIconNodes.Count - 1]);
                 for (int i = startIndex; i <= endIndex; i++)
                 {
                     devices.Add(devices_o[i]);

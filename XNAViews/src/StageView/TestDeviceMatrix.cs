@@ -55,15 +55,15 @@ namespace org.symefen.lumos.XNAViews.StageView {
 			int _Width = 32;
 			int _Height = 32;
 			System.Drawing.Color[,] color = new System.Drawing.Color[_Width, _Height];
-			int foo = id;
+			int phase = id;
 			float time = (TIME * 10f);
 			for (int x = 0; x < _Width; x++)
 			{
 				for (int y = 0; y < _Height; y++)
 				{
-					foo += 4;
+					phase += 4;
 					color[x, y] = Color.FromArgb(255, Color.FromArgb(
-						(int)((Math.Sin(foo + time % 360) + 1) * int.MaxValue / 3) % int.MaxValue)
+						(int)((Math.Sin(phase + time % 360) + 1) * int.MaxValue / 3) % int.MaxValue)
 					);
 				}
 			}

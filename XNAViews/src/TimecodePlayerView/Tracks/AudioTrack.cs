@@ -674,11 +674,11 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
                                     VertexPositionColor[] verts = null;
 
                                     verts = s.WaveFormeVertices;
-                                    var dharder = verts.Count() / (float)length> 1.5f;
+                                    var dense = verts.Count() / (float)length> 1.5f;
                                     foreach (var pass in BasicEffect.CurrentTechnique.Passes)
                                     {
                                         pass.Apply();
-                                        if (!dharder) GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, verts, 0, verts.Length - 2);
+                                        if (!dense) GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, verts, 0, verts.Length - 2);
                                         else GraphicsDevice.DrawUserPrimitives(PrimitiveType.LineStrip, verts, 0, verts.Length - 1);
                                     }
                                 }

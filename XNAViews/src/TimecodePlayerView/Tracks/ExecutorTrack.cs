@@ -321,8 +321,8 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
                     {
                         fadeTMP.SetTicks(ticks);
                         double overall = (double)Height / track.FadeTopOffset / Height;
-                        double jop = (1 - (double)point.Y / (double)Height) / overall;
-                        fadeTMP.SetValue(Math.Min(Math.Max(0, jop), 1));
+                        double fadeValue = (1 - (double)point.Y / (double)Height) / overall;
+                        fadeTMP.SetValue(Math.Min(Math.Max(0, fadeValue), 1));
                     }
                 }
             }
