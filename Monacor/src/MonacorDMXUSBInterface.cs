@@ -76,7 +76,7 @@ namespace org.symefen.lumos.Kernel.DMX
 		/// </summary>
 		public override EInterfaceOptions Options
 		{
-			get { return (EInterfaceOptions)0; }
+			get { return EInterfaceOptions.NONE; }
 		}
 
 		#region Loop Thread
