@@ -7,7 +7,7 @@ namespace org.symefen.lumos.XNAViews.InputView
 {
     public class InputViewForm : Form
     {
-        private InputViewControl spriteFontControl1;
+        private InputViewControl inputViewControl;
         private Panel panel1;
 
         private IContainer components = null;
@@ -16,19 +16,19 @@ namespace org.symefen.lumos.XNAViews.InputView
         {
             InitializeComponent();
 
-            spriteFontControl1.EdgeAdding += SpriteFontControl1_EdgeAdded;
-            spriteFontControl1.EdgeDeleting += SpriteFontControl1_EdgeDeleted;
+            inputViewControl.EdgeAdding += InputViewControl_EdgeAdding;
+            inputViewControl.EdgeDeleting += InputViewControl_EdgeDeleting;
         }
 
-        private void SpriteFontControl1_EdgeDeleted(object sender, EdgeEventArgs e)
+        private void InputViewControl_EdgeDeleting(object sender, EdgeEventArgs e)
         {
-            spriteFontControl1.ConnectionSet.RemoveEdge(e.Edge, true);
+            inputViewControl.ConnectionSet.RemoveEdge(e.Edge, true);
         }
-        private void SpriteFontControl1_EdgeAdded(object sender, EdgeEventArgs e)
+        private void InputViewControl_EdgeAdding(object sender, EdgeEventArgs e)
         {
             if (!e.Edge.A.Equals(e.Edge.B))
             {
-                spriteFontControl1.ConnectionSet.AddEdge(e.Edge, true);
+                inputViewControl.ConnectionSet.AddEdge(e.Edge, true);
             }
         }
 
@@ -36,8 +36,8 @@ namespace org.symefen.lumos.XNAViews.InputView
         {
             panel1.Location =
                     new Point(
-                        spriteFontControl1.Width - panel1.Width,
-                        spriteFontControl1.Height - panel1.Height);
+                        inputViewControl.Width - panel1.Width,
+                        inputViewControl.Height - panel1.Height);
         }
 
         protected override void Dispose(bool disposing)
@@ -53,18 +53,18 @@ namespace org.symefen.lumos.XNAViews.InputView
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.spriteFontControl1 = new org.symefen.lumos.XNAViews.InputView.InputViewControl(false);
+            this.inputViewControl = new org.symefen.lumos.XNAViews.InputView.InputViewControl(false);
             this.panel1 = new System.Windows.Forms.Panel();
             this.SuspendLayout();
             // 
-            // spriteFontControl1
+            // inputViewControl
             // 
-            this.spriteFontControl1.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.spriteFontControl1.Location = new System.Drawing.Point(0, 0);
-            this.spriteFontControl1.Name = "spriteFontControl1";
-            this.spriteFontControl1.Size = new System.Drawing.Size(792, 573);
-            this.spriteFontControl1.TabIndex = 0;
-            this.spriteFontControl1.Text = "spriteFontControl1";
+            this.inputViewControl.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.inputViewControl.Location = new System.Drawing.Point(0, 0);
+            this.inputViewControl.Name = "spriteFontControl1";
+            this.inputViewControl.Size = new System.Drawing.Size(792, 573);
+            this.inputViewControl.TabIndex = 0;
+            this.inputViewControl.Text = "spriteFontControl1";
             // 
             // panel1
             // 
@@ -79,7 +79,7 @@ namespace org.symefen.lumos.XNAViews.InputView
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.ClientSize = new System.Drawing.Size(792, 573);
             this.Controls.Add(this.panel1);
-            this.Controls.Add(this.spriteFontControl1);
+            this.Controls.Add(this.inputViewControl);
             this.Name = "MainForm";
             this.Text = "InputView";
             this.Resize += new System.EventHandler(this.MainForm_Resize);

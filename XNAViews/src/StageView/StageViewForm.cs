@@ -5,21 +5,21 @@ namespace org.symefen.lumos.XNAViews.StageView {
     using System.Drawing;
 
     public class StageViewForm : Form {
-        private StageView spriteFontControl1;
+        private StageView stageView;
         private Panel panel1;
-        private readonly Timer timer1 = new Timer();
+        private readonly Timer redrawTimer = new Timer();
         private IContainer components = null;
 
         public StageViewForm() {
             InitializeComponent();
 
-            this.timer1.Interval = 70;
-            this.timer1.Tick += this.timer1_Tick;
-            this.timer1.Enabled = true;
+            this.redrawTimer.Interval = 70;
+            this.redrawTimer.Tick += this.redrawTimer_Tick;
+            this.redrawTimer.Enabled = true;
         }
 
-        private void timer1_Tick(object sender, EventArgs e) {
-            this.spriteFontControl1.Invalidate();
+        private void redrawTimer_Tick(object sender, EventArgs e) {
+            this.stageView.Invalidate();
         }
 
         private void hScrollBar1_Scroll(object sender, ScrollEventArgs e) {
@@ -29,13 +29,13 @@ namespace org.symefen.lumos.XNAViews.StageView {
         }
 
         private void MainForm_Resize(object sender, EventArgs e) {
-            this.panel1.Location = new Point(this.spriteFontControl1.Width - this.panel1.Width, this.spriteFontControl1.Height - this.panel1.Height);
+            this.panel1.Location = new Point(this.stageView.Width - this.panel1.Width, this.stageView.Height - this.panel1.Height);
         }
 
         protected override void Dispose(bool disposing) {
             if (disposing) {
-                this.timer1.Stop();
-                this.timer1.Dispose();
+                this.redrawTimer.Stop();
+                this.redrawTimer.Dispose();
             }
             if (disposing && (this.components != null)) {
                 this.components.Dispose();
@@ -45,18 +45,18 @@ namespace org.symefen.lumos.XNAViews.StageView {
 
         private void InitializeComponent() {
             this.components = new Container();
-            this.spriteFontControl1 = new StageView();
+            this.stageView = new StageView();
             this.panel1 = new Panel();
             this.SuspendLayout();
             // 
-            // spriteFontControl1
+            // stageView
             // 
-            this.spriteFontControl1.Dock = DockStyle.Fill;
-            this.spriteFontControl1.Location = new Point(0, 0);
-            this.spriteFontControl1.Name = "spriteFontControl1";
-            this.spriteFontControl1.Size = new Size(792, 573);
-            this.spriteFontControl1.TabIndex = 0;
-            this.spriteFontControl1.Text = "spriteFontControl1";
+            this.stageView.Dock = DockStyle.Fill;
+            this.stageView.Location = new Point(0, 0);
+            this.stageView.Name = "spriteFontControl1";
+            this.stageView.Size = new Size(792, 573);
+            this.stageView.TabIndex = 0;
+            this.stageView.Text = "spriteFontControl1";
             // 
             // panel1
             // 
@@ -69,7 +69,7 @@ namespace org.symefen.lumos.XNAViews.StageView {
             this.Resize += new EventHandler(this.MainForm_Resize);
             this.ClientSize = new Size(792, 573);
             this.Controls.Add(this.panel1);
-            this.Controls.Add(this.spriteFontControl1);
+            this.Controls.Add(this.stageView);
             this.Name = "MainForm";
             this.Text = StageView.GetTitle();
             this.ResumeLayout(false);
