@@ -72,7 +72,7 @@ namespace org.symefen.DMXDude
 
         public void sendBmpDataToDude(string ID, byte[] data, int keyId)
         {
-            List<byte[]> castedData = new List<byte[]>();
+            List<byte[]> packages = new List<byte[]>();
             int bytesPerPackage = 1152;
             int InputBytesLen = data.Length;
             int currentBytesCount;
@@ -85,12 +85,12 @@ namespace org.symefen.DMXDude
                     bytesPerPackage = InputBytesLen - currentBytesCount;
                 }
                 Array.Copy(data, currentBytesCount, package, 0, bytesPerPackage);
-                castedData.Add(package);
+                packages.Add(package);
                 currentBytesCount += bytesPerPackage;
             }
             IPAddress DudeIP = broadcastedDudes.First(item => (object.Equals(item.Value, ID))).Key;
             int i = 0;
-            foreach (byte[] package in castedData.ToArray())
+            foreach (byte[] package in packages.ToArray())
             {
                 sendUDPPackage(Encoding.UTF8.GetBytes("KEY_BITMAP;" + i + ";" + keyId + ";")
                     .Concat(package)
