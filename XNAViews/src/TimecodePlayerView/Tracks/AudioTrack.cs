@@ -376,7 +376,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
 
         #region Control Methodes
 
-        protected override void OnAddControls(int TBSize = 24)
+        protected override void OnAddControls(int TBSize = ToggleButtonSize)
         {
             TextureManager.getInstance().AddTexture(this.GraphicsDevice, "TIMECODEPLAYER_LINEAR", this.ContentManager.Load<Texture2D>("lin"));
             TextureManager.getInstance().AddTexture(this.GraphicsDevice, "TIMECODEPLAYER_WAVE", this.ContentManager.Load<Texture2D>("wave_18px"));
@@ -674,11 +674,11 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
                                     VertexPositionColor[] verts = null;
 
                                     verts = s.WaveFormeVertices;
-                                    var dharder = verts.Count() / (float)length> 1.5f;
+                                    var dense = verts.Count() / (float)length> 1.5f;
                                     foreach (var pass in BasicEffect.CurrentTechnique.Passes)
                                     {
                                         pass.Apply();
-                                        if (!dharder) GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, verts, 0, verts.Length - 2);
+                                        if (!dense) GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, verts, 0, verts.Length - 2);
                                         else GraphicsDevice.DrawUserPrimitives(PrimitiveType.LineStrip, verts, 0, verts.Length - 1);
                                     }
                                 }

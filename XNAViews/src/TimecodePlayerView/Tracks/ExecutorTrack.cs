@@ -88,7 +88,7 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
         {
         }
 
-        protected override void OnAddControls(int TBSize = 24)
+        protected override void OnAddControls(int TBSize = ToggleButtonSize)
         {
             DropDownButton ddb = Controls.First(c => string.Equals(c.Name, "ADD")) as DropDownButton;
             if (ddb != null) ddb.SetDropDownChildren(new string[] { "Execute", "Fade" });
@@ -321,8 +321,8 @@ namespace org.symefen.lumos.XNAViews.TimecodePlayerView.Tracks
                     {
                         fadeTMP.SetTicks(ticks);
                         double overall = (double)Height / track.FadeTopOffset / Height;
-                        double jop = (1 - (double)point.Y / (double)Height) / overall;
-                        fadeTMP.SetValue(Math.Min(Math.Max(0, jop), 1));
+                        double fadeValue = (1 - (double)point.Y / (double)Height) / overall;
+                        fadeTMP.SetValue(Math.Min(Math.Max(0, fadeValue), 1));
                     }
                 }
             }
