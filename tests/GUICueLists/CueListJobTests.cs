@@ -85,7 +85,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D1_CreateCuelistFromExplorerAndMenuSurvivesSaveAndLoad()
+        public void CreateCuelistFromExplorerAndMenuSurvivesSaveAndLoad()
         {
             Assert.True(d.ExplorerAction("Cuelists", "ActCreateScenelist"));
             Assert.Equal("Cuelist 1", Wait(() => d.NodesUnder("Cuelists"), "Cuelist 1"));
@@ -96,7 +96,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D2_OpenCuelistFromMenuAndExplorer()
+        public void OpenCuelistFromMenuAndExplorer()
         {
             Assert.True(d.MainAction("ActAddSceneList", false));
             Assert.Equal("Cuelist 1", Wait(() => d.ListNames, "Cuelist 1"));
@@ -107,7 +107,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D3_EditCuesInTheCuelistWindow()
+        public void EditCuesInTheCuelistWindow()
         {
             string list = OpenNewList();
             StoreCue(list, "Insert from Programmer");
@@ -138,7 +138,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D3_InsertAPresetACuelistAndAnAudioFileAsCues()
+        public void InsertAPresetACuelistAndAnAudioFileAsCues()
         {
             ProgrammerDriver programmer = Programmer(30.0);
             Assert.True(programmer.ShowPresets());
@@ -165,7 +165,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D3_InsertFromProgrammerTakesTheValuesOfEarlierSelections()
+        public void InsertFromProgrammerTakesTheValuesOfEarlierSelections()
         {
             var programmer = run.Driver<ProgrammerDriver>();
             string group = programmer.SetUpGroup(2);
@@ -182,7 +182,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D3_CuesKeepTheirValuesAndTimesThroughSaveAndLoad()
+        public void CuesKeepTheirValuesAndTimesThroughSaveAndLoad()
         {
             Programmer(70.0);
             string list = OpenNewList();
@@ -199,7 +199,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D4_RunCuelistShowsStateAndProgress()
+        public void RunCuelistShowsStateAndProgress()
         {
             string list = OpenNewList();
             StoreCue(list, "Insert from Programmer");
@@ -221,7 +221,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D5_StopAllCuelistsFromTheToolbar()
+        public void StopAllCuelistsFromTheToolbar()
         {
             string list = OpenNewList();
             StoreCue(list, "Insert from Programmer");
@@ -233,7 +233,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D6_StoreProgrammerAsNewCueCreatesAndOpensTheMainCuelist()
+        public void StoreProgrammerAsNewCueCreatesAndOpensTheMainCuelist()
         {
             // no dialog: for a list without "update with fixture action" the filter is asked for only with Shift
             Assert.True(d.MainAction("ActAddCue", true));
@@ -242,7 +242,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D8_CopyAndDeleteCuelistInTheExplorer()
+        public void CopyAndDeleteCuelistInTheExplorer()
         {
             string list = OpenNewList();
             StoreCue(list, "Insert from Programmer");
@@ -256,7 +256,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D9_CuelistOptionsAreKeptAndChecked()
+        public void CuelistOptionsAreKeptAndChecked()
         {
             string list = OpenNewList();
             d.SetProperty(list, "Priority", (sbyte)5);
@@ -269,7 +269,7 @@ namespace Lumos.Tests.GUICueLists
         }
 
         [Fact]
-        public void D10_CuelistGroupsTakeListsByDragAndDropAndAreCopiedAndDeleted()
+        public void CuelistGroupsTakeListsByDragAndDropAndAreCopiedAndDeleted()
         {
             Assert.True(d.ExplorerAction("Cuelists", "ActCreateScenelist"));
             Assert.True(d.ExplorerAction("Cuelists", "ActCreateScenelist"));

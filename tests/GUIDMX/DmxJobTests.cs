@@ -76,7 +76,7 @@ namespace Lumos.Tests.GUIDMX
         }
 
         [Fact]
-        public void L2_AddInterfaceOffersThePluginsInterfacesAndEnablesTheChosenOne()
+        public void AddInterfaceOffersThePluginsInterfacesAndEnablesTheChosenOne()
         {
             string[] offered = AddTpm2();
             Assert.Contains("File", offered);
@@ -90,7 +90,7 @@ namespace Lumos.Tests.GUIDMX
         }
 
         [Fact]
-        public void L1_PortAddressAndCommentAreSetInTheKernelAndShownAgain()
+        public void PortAddressAndCommentAreSetInTheKernelAndShownAgain()
         {
             AddTpm2();
             d.SetCell(0, "columnOutaddress", "2.1");
@@ -103,7 +103,7 @@ namespace Lumos.Tests.GUIDMX
         }
 
         [Fact]
-        public void L1_OutputPortPatchedInTheGridSendsTheUniversesChannels()
+        public void OutputPortPatchedInTheGridSendsTheUniversesChannels()
         {
             AddTpm2();
             d.EditCell(0, "columnOutaddress", "2.1");
@@ -114,21 +114,21 @@ namespace Lumos.Tests.GUIDMX
         }
 
         [Fact]
-        public void L3_AdvancedSettingsSetTheDriversParameters()
+        public void AdvancedSettingsSetTheDriversParameters()
         {
             AddTpm2();
             Assert.Equal("Framerate  (Hz)=20", d.Advanced(0, new Dictionary<string, object> { { "Framerate  (Hz)", (byte)20 } }));
         }
 
         [Fact]
-        public void L3_AdvancedSettingsReadBackTheValueJustSet()
+        public void AdvancedSettingsReadBackTheValueJustSet()
         {
             AddTpm2();
             Assert.Equal("30", d.AdvancedReadBack(0, "Framerate  (Hz)", (byte)30));
         }
 
         [Fact]
-        public void L4_DeleteRemovesTheInterfaceFromKernelAndList()
+        public void DeleteRemovesTheInterfaceFromKernelAndList()
         {
             AddTpm2();
             AddTpm2();
@@ -140,7 +140,7 @@ namespace Lumos.Tests.GUIDMX
         }
 
         [Fact]
-        public void L5_L6_ChannelSetByHandInTheOverviewReachesThePatchedInterfaceAndIsShownBack()
+        public void ChannelSetByHandInTheOverviewReachesThePatchedInterfaceAndIsShownBack()
         {
             AddTpm2();
             d.SetCell(0, "columnOutaddress", "1");
@@ -157,7 +157,7 @@ namespace Lumos.Tests.GUIDMX
         }
 
         [Fact]
-        public void N10_TheMenuBarShowsTheValuesSentPerSecond()
+        public void TheMenuBarShowsTheValuesSentPerSecond()
         {
             AddTpm2();
             d.SetCell(0, "columnOutaddress", "1");
@@ -172,7 +172,7 @@ namespace Lumos.Tests.GUIDMX
         }
 
         [Fact]
-        public void L7_InToOutMappingIsKeptAndSurvivesSaveAndLoadWithTheInterfaces()
+        public void InToOutMappingIsKeptAndSurvivesSaveAndLoadWithTheInterfaces()
         {
             AddTpm2();
             d.SetCell(0, "columnOutaddress", "1");

@@ -51,7 +51,7 @@ namespace Lumos.Tests.GUIDevices
         private static string[] Ids(string[] nodes) => nodes.Select(n => n.Split('=')[0]).ToArray();
 
         [Fact]
-        public void B1_AddDevicesFromTheLibraryWithAddressesAndAGroup()
+        public void AddDevicesFromTheLibraryWithAddressesAndAGroup()
         {
             d.Press("ActDeviceManager", DEVICES);
             Gui.Idle();
@@ -77,7 +77,7 @@ namespace Lumos.Tests.GUIDevices
         }
     
         [Fact]
-        public void B2_DdfsFoundInTheOnlineLibraryAreDownloadedIntoTheTree()
+        public void DdfsFoundInTheOnlineLibraryAreDownloadedIntoTheTree()
         {
             using (var library = new DDFServer.LibraryServer(DDFServer.LibraryServer.FreeLoopbackUrl()))
             {
@@ -104,7 +104,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void B3_FavouriteDdfsAreShownUnderFavoriteAndKept()
+        public void FavouriteDdfsAreShownUnderFavoriteAndKept()
         {
             Func<bool> favourite = () => { d.Press("ActDeviceManager", DEVICES); return d.DeviceTree().Any(p => p.StartsWith("Favorite\\Generic\\Moving Head")); };
             d.Press("ActDeviceManager", DEVICES);
@@ -150,7 +150,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void B1_DevicesAddedUnderAUsedNameAreNumberedOn()
+        public void DevicesAddedUnderAUsedNameAreNumberedOn()
         {
             AddDevices("Dimmer", 1, "Par");
             AddDevices("Dimmer", 3, "Par", "10");
@@ -158,14 +158,14 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void B1_DevicesAreAddedPastTheFirstUniverse()
+        public void DevicesAreAddedPastTheFirstUniverse()
         {
             string[] dev = AddDevices("RGB Par", 3, "Par", "2.5");
             Assert.Equal(new[] { "517", "521", "525" }, dev.Select(d.DeviceAddress).OrderBy(a => a));
         }
 
         [Fact]
-        public void C1_CreateEmptyGroupFromTheGroupBranch()
+        public void CreateEmptyGroupFromTheGroupBranch()
         {
             string group = CreateGroup();
             Assert.Empty(d.KernelGroupMembers(group));
@@ -174,7 +174,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void C2_CreateGroupFromTheSelectedDevices()
+        public void CreateGroupFromTheSelectedDevices()
         {
             string[] dimmers = AddDevices("Dimmer", 3, "Dim");
             bool selected = d.Select(DEVICES, dimmers[0], dimmers[2]);
@@ -188,7 +188,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void C3_AddMoveAndRemoveGroupMembers()
+        public void AddMoveAndRemoveGroupMembers()
         {
             string[] dev = AddDevices("Dimmer", 3, "Dim");
             string group = CreateGroup();
@@ -208,7 +208,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void C4_CopyAndDeleteAGroup()
+        public void CopyAndDeleteAGroup()
         {
             string[] dev = AddDevices("Dimmer", 2, "Dim");
             string group = CreateGroup();
@@ -226,7 +226,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void B7_DeleteADeviceAndASubDevice()
+        public void DeleteADeviceAndASubDevice()
         {
             string[] dev = AddDevices("Dimmer", 2, "Dim");
             string group = CreateGroup();
@@ -244,7 +244,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void B7_DeletedSubDeviceLeavesTheDeviceInAGroupToo()
+        public void DeletedSubDeviceLeavesTheDeviceInAGroupToo()
         {
             string dev = AddDevices("Dimmer", 1, "Dim").Single();
             string group = CreateGroup();
@@ -260,7 +260,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void B8_EditDeviceNumberAddressImageAndColour()
+        public void EditDeviceNumberAddressImageAndColour()
         {
             string dev = AddDevices("RGB Par", 1, "Par").Single();
             // the list shows the device before it changes
@@ -285,7 +285,7 @@ namespace Lumos.Tests.GUIDevices
         }
     
         [Fact]
-        public void B4_CreateASubDeviceThroughTheDeviceMenu()
+        public void CreateASubDeviceThroughTheDeviceMenu()
         {
             string dev = AddDevices("Dimmer", 1, "Dim").Single();
             Assert.True(d.Select(DEVICES, dev));
@@ -300,7 +300,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void B5_PatchAnAddressInThePatchingDialogAndExportCsv()
+        public void PatchAnAddressInThePatchingDialogAndExportCsv()
         {
             string[] dev = AddDevices("RGB Par", 2, "Par", "1");
             d.Press("ActPatching", DEVICES, dev[0]);
@@ -323,7 +323,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void B6_ReplaceADeviceByAnother()
+        public void ReplaceADeviceByAnother()
         {
             string old = AddDevices("Dimmer", 1, "Old").Single();
             string spot = AddDevices("Moving Head", 1, "Spot", "10").Single();
@@ -339,7 +339,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void B9_PowerSourceWithADeviceAndDelete()
+        public void PowerSourceWithADeviceAndDelete()
         {
             string dev = AddDevices("Dimmer", 1, "Dim").Single();
             d.Press("ActCreatePowerSource", DeviceDriver.ELECTRICITY);
@@ -352,7 +352,7 @@ namespace Lumos.Tests.GUIDevices
         }
 
         [Fact]
-        public void B10_GoboAffinityListsMoveAndReset()
+        public void GoboAffinityListsMoveAndReset()
         {
             AddDevices("Moving Head", 1, "Spot");
             Assert.Equal(new[] { "Dots", "Open", "Ring", "Star" }, d.OpenAffinity().OrderBy(n => n));

@@ -62,7 +62,7 @@ namespace Lumos.Tests.GUIExecutors
         private string CreatePage() => Create("ActCreateExecutorPage", PAGES);
 
         [Fact]
-        public void E1_CreateExecutorFromTheExecutorBranchAndOnAPage()
+        public void CreateExecutorFromTheExecutorBranchAndOnAPage()
         {
             string first = CreateExecutor();
             Assert.Contains(first + "=Executor 1", d.Nodes(EXECUTORS));
@@ -77,7 +77,7 @@ namespace Lumos.Tests.GUIExecutors
         }
 
         [Fact]
-        public void E2_CreateExecutorPageAndPageSet()
+        public void CreateExecutorPageAndPageSet()
         {
             string page = CreatePage();
             Assert.Contains(page + "=Executor Page 1", d.Nodes(PAGES));
@@ -91,7 +91,7 @@ namespace Lumos.Tests.GUIExecutors
         }
 
         [Fact]
-        public void E3_AssignCueListAndExecutorsToAPageReorderAndRemove()
+        public void AssignCueListAndExecutorsToAPageReorderAndRemove()
         {
             string a = CreateExecutor(), b = CreateExecutor();
             string page = CreatePage();
@@ -124,7 +124,7 @@ namespace Lumos.Tests.GUIExecutors
         }
 
         [Fact]
-        public void E4_CopyAndDeleteAnExecutorPage()
+        public void CopyAndDeleteAnExecutorPage()
         {
             string a = CreateExecutor();
             string page = CreatePage();
@@ -143,7 +143,7 @@ namespace Lumos.Tests.GUIExecutors
         }
 
         [Fact]
-        public void E5_ExecutorWindowShowsPagesSwitchesThemAndPlaysItsExecutors()
+        public void ExecutorWindowShowsPagesSwitchesThemAndPlaysItsExecutors()
         {
             string a = CreateExecutor(), b = CreateExecutor();
             string one = CreatePage(), two = CreatePage();
@@ -184,7 +184,7 @@ namespace Lumos.Tests.GUIExecutors
         }
 
         [Fact]
-        public void E6_StoreProgrammerToAnExecutor()
+        public void StoreProgrammerToAnExecutor()
         {
             string a = CreateExecutor();
             string page = CreatePage();
@@ -208,7 +208,7 @@ namespace Lumos.Tests.GUIExecutors
         }
 
         [Fact]
-        public void E7_ExecutorAndPagePropertiesAreKeptAndAnEmptyNameIsRefused()
+        public void ExecutorAndPagePropertiesAreKeptAndAnEmptyNameIsRefused()
         {
             string a = CreateExecutor();
             string page = CreatePage();
@@ -238,7 +238,7 @@ namespace Lumos.Tests.GUIExecutors
         private static string Grand(double value) => "GRANDMASTER=" + value.ToString("P0");
 
         [Fact]
-        public void E8_MasterWindowSetsTheGrandGroupSpeedAndParameterMasters()
+        public void MasterWindowSetsTheGrandGroupSpeedAndParameterMasters()
         {
             Assert.True(d.Open("Lumos.GUI.Windows.Master.Master"));
             Wait(() => d.Masters, m => m.Any(x => x.StartsWith("GRANDMASTER=")));
@@ -277,7 +277,7 @@ namespace Lumos.Tests.GUIExecutors
         }
 
         [Fact]
-        public void E9_ManualBeatSetsTheIntervalAndTheLampBlinksOnEachBeat()
+        public void ManualBeatSetsTheIntervalAndTheLampBlinksOnEachBeat()
         {
             Assert.True(d.Open("Lumos.GUI.Windows.BeatForm"));
             Assert.Equal("500 ms / 120 bpm", d.TypeBpm("120"));

@@ -45,7 +45,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J4_BanksAreAddedAsTabsAndDeletedAfterTheQuestion()
+        public void BanksAreAddedAsTabsAndDeletedAfterTheQuestion()
         {
             d.Do("tsmiAddBank_Click");
             d.Do("tsmiAddBank_Click");
@@ -59,7 +59,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J3_ConnectionSetsAreAddedClonedAndDeletedAndSurviveSaveAndLoad()
+        public void ConnectionSetsAreAddedClonedAndDeletedAndSurviveSaveAndLoad()
         {
             d.Do("tsmiAddBank_Click");
             d.WaitTabs(1);
@@ -98,7 +98,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J2_DroppingASourceOnASinkConnectsThemAndTheSourcesValuesReachTheSink()
+        public void DroppingASourceOnASinkConnectsThemAndTheSourcesValuesReachTheSink()
         {
             DropSourceOnSinkInANewBank("J2.Source", "J2.Sink");
             Assert.Equal(1, d.WaitRows(1));
@@ -107,7 +107,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J6_AKeyPressedReachesTheSinkItIsConnectedTo()
+        public void AKeyPressedReachesTheSinkItIsConnectedTo()
         {
             d.RegisterSink("J6.Sink");
             d.Do("tsmiAddBank_Click");
@@ -132,7 +132,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J5_TheGraphViewShowsTheConnectionAndItsEdgeIsTakenAwayAndPutBack()
+        public void TheGraphViewShowsTheConnectionAndItsEdgeIsTakenAwayAndPutBack()
         {
             ShowTheGraphOfANewConnection("J5.Source", "J5.Sink");
             Assert.Equal("2/1", d.GraphShown());
@@ -148,7 +148,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J5_ANodeAddedFromTheGraphsMenuPassesTheSourcesValueOnToTheSink()
+        public void ANodeAddedFromTheGraphsMenuPassesTheSourcesValueOnToTheSink()
         {
             ShowTheGraphOfANewConnection("J5add.Source", "J5add.Sink");
             d.ViewEdge(false);
@@ -162,7 +162,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J5_ADeletedNodeIsGoneFromTheGraph()
+        public void ADeletedNodeIsGoneFromTheGraph()
         {
             ShowTheGraphOfANewConnection("J5del.Source", "J5del.Sink");
             d.SelectNode("J5del.Sink");
@@ -175,7 +175,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J5_ANodeRenamedInItsPropertiesKeepsItsNameInTheProjectFile()
+        public void ANodeRenamedInItsPropertiesKeepsItsNameInTheProjectFile()
         {
             ShowTheGraphOfANewConnection("J5prop.Source", "J5prop.Sink");
             d.AddNode("Pass Through");
@@ -196,7 +196,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J5_AutoPositionPlacesStackedNodesApartAndTheGraphKeepsTheirPlaces()
+        public void AutoPositionPlacesStackedNodesApartAndTheGraphKeepsTheirPlaces()
         {
             ShowTheGraphOfANewConnection("J5pos.Source", "J5pos.Sink");
             d.StackNodes();
@@ -208,7 +208,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J5_ShowTheWholeGraphBringsANodeFarOffIntoTheView()
+        public void ShowTheWholeGraphBringsANodeFarOffIntoTheView()
         {
             ShowTheGraphOfANewConnection("J5all.Source", "J5all.Sink");
             d.MoveNode("J5all.Sink", 5000, 4000);
@@ -218,7 +218,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J5_TheGraphShowsTheValuesOnItsPorts()
+        public void TheGraphShowsTheValuesOnItsPorts()
         {
             DropSourceOnSinkInANewBank("J5live.Source", "J5live.Sink");
             d.WaitRows(1);
@@ -233,7 +233,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J1_TheTableShowsEachConnectionsSourceAndSink()
+        public void TheTableShowsEachConnectionsSourceAndSink()
         {
             DropSourceOnSinkInANewBank("J1t.Source", "J1t.Sink");
             d.WaitRows(1);
@@ -241,7 +241,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J1_TheSourceFilterListsOnlyTheSourcesNamedByItsWords()
+        public void TheSourceFilterListsOnlyTheSourcesNamedByItsWords()
         {
             d.RegisterSource("J1f.Fader");
             d.RegisterSource("J1f.Button");
@@ -253,7 +253,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J1_AColumnHiddenFromTheColumnsMenuIsHiddenAndShownAgain()
+        public void AColumnHiddenFromTheColumnsMenuIsHiddenAndShownAgain()
         {
             d.Click("tsmiOutputColumnVisible");
             Assert.False(d.ColumnVisible("columnOutput"));
@@ -262,7 +262,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J3_AConnectionSetMovedToAnotherBankIsListedThere()
+        public void AConnectionSetMovedToAnotherBankIsListedThere()
         {
             d.Do("tsmiAddBank_Click");
             d.Do("tsmiAddBank_Click");
@@ -278,7 +278,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J3_ADisabledConnectionSetPassesNoValueUntilEnabledAgain()
+        public void ADisabledConnectionSetPassesNoValueUntilEnabledAgain()
         {
             DropSourceOnSinkInANewBank("J3on.Source", "J3on.Sink");
             d.WaitRows(1);
@@ -291,7 +291,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J3_AConnectionSetRenamedInItsCellKeepsItsNameInTheProjectFile()
+        public void AConnectionSetRenamedInItsCellKeepsItsNameInTheProjectFile()
         {
             d.Do("tsmiAddBank_Click");
             d.WaitTabs(1);
@@ -312,13 +312,13 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J4_TheBankMenuNamesItsItems()
+        public void TheBankMenuNamesItsItems()
         {
             Assert.Equal(new[] { "Add", "Delete", "Rename", "Clone", "Active" }, d.MenuTexts("tssbBank"));
         }
 
         [Fact]
-        public void J4_ABankRenamedInTheDialogKeepsItsNameInTheProjectFile()
+        public void ABankRenamedInTheDialogKeepsItsNameInTheProjectFile()
         {
             d.Do("tsmiAddBank_Click");
             d.WaitTabs(1);
@@ -335,7 +335,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J4_AClonedBankHoldsTheConnectionSetsOfTheBank()
+        public void AClonedBankHoldsTheConnectionSetsOfTheBank()
         {
             d.Do("tsmiAddBank_Click");
             d.WaitTabs(1);
@@ -349,7 +349,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J4_ADisabledBankPassesNoValueUntilEnabledAgain()
+        public void ADisabledBankPassesNoValueUntilEnabledAgain()
         {
             DropSourceOnSinkInANewBank("J4on.Source", "J4on.Sink");
             d.WaitRows(1);
@@ -361,7 +361,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J4_BanksKeepTheOrderTheirTabsWereDraggedTo()
+        public void BanksKeepTheOrderTheirTabsWereDraggedTo()
         {
             d.Do("tsmiAddBank_Click");
             d.Do("tsmiAddBank_Click");
@@ -373,7 +373,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J8_MidiRuleSetsAreSavedWithTheProjectAndLoadedWithIt()
+        public void MidiRuleSetsAreSavedWithTheProjectAndLoadedWithIt()
         {
             d.AddRuleSet("J8 Controller");
             string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
@@ -387,7 +387,7 @@ namespace Lumos.Tests.GUIInput
         }
 
         [Fact]
-        public void J8_TheMidiConsoleListsThePortsAndShowsTheMessagesAPortReceives()
+        public void TheMidiConsoleListsThePortsAndShowsTheMessagesAPortReceives()
         {
             Assert.Equal(new[] { "In/0  MIDI In (stand-in)", "Out/0  MIDI Out (stand-in)" }, d.OpenMidiConsole());
             // written beside it and moved in whole: the port takes the file as soon as it is there

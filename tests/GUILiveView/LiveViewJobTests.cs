@@ -149,7 +149,7 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
-        public void H10_TheViewsPropertiesFromItsMenuEditItsGridSpace()
+        public void TheViewsPropertiesFromItsMenuEditItsGridSpace()
         {
             OpenView();
             lv.ContextClick("Stage View", "ActShowProperties");
@@ -159,7 +159,7 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
-        public void H9_TheViewsBackgroundIsAnImageOfTheKernelsResourcesNamedInItsProperties()
+        public void TheViewsBackgroundIsAnImageOfTheKernelsResourcesNamedInItsProperties()
         {
             settings.SavePicture(org.symefen.lumos.Kernel.Resource.EResourceDataType.IMAGE_DATA, "stage.png");
             OpenView();
@@ -170,7 +170,7 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
-        public void C5_AGroupsPropertiesOpenFromItsIconsMenuAndSetItsNumber()
+        public void AGroupsPropertiesOpenFromItsIconsMenuAndSetItsNumber()
         {
             string group = lv.MakeGroup("Front Wash");
             OpenView();
@@ -183,7 +183,7 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
-        public void H11_CtrlCAndCtrlVCopyTheProgrammerValuesOfOneGroupToAnother()
+        public void CtrlCAndCtrlVCopyTheProgrammerValuesOfOneGroupToAnother()
         {
             string front = lv.MakeGroup("Front"), back = lv.MakeGroup("Back");
             OpenView();
@@ -201,7 +201,7 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
-        public void M2_H15_AnEffectDroppedOnAGroupsIconIsAttachedToTheChosenProperty()
+        public void AnEffectDroppedOnAGroupsIconIsAttachedToTheChosenProperty()
         {
             string group = lv.MakeGroup("Front");
             OpenView();
@@ -213,7 +213,7 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
-        public void H15_APresetDroppedOnAGroupsIconIsInvokedOnItWhole()
+        public void APresetDroppedOnAGroupsIconIsInvokedOnItWhole()
         {
             string group = lv.MakeGroup("Front");
             OpenView();
@@ -231,7 +231,7 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
-        public void H12_AVisualCopyOfADevicesIconIsMadeAndDeleted()
+        public void AVisualCopyOfADevicesIconIsMadeAndDeleted()
         {
             string device = lv.MakeDevice("RGB Par");
             OpenView();
@@ -244,7 +244,7 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
-        public void H13_ADevicesProcedureRunsFromItsIconsMenu()
+        public void ADevicesProcedureRunsFromItsIconsMenu()
         {
             string head = lv.MakeDevice("Moving Head");
             OpenView();
@@ -257,7 +257,7 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
-        public void H14_DoubleClickingASelectedIconOpensTheProgrammerOfTheSelection()
+        public void DoubleClickingASelectedIconOpensTheProgrammerOfTheSelection()
         {
             string device = lv.MakeDevice("RGB Par");
             OpenView();
@@ -270,7 +270,7 @@ namespace Lumos.Tests.GUILiveView
         }
 
         [Fact]
-        public void H3_H6_AClickSelectsAnIconWhichIsDraggedUnlessPositionsAreLockedFromTheViewsMenu()
+        public void AClickSelectsAnIconWhichIsDraggedUnlessPositionsAreLockedFromTheViewsMenu()
         {
             string device = lv.MakeDevice("RGB Par");
             OpenView();
