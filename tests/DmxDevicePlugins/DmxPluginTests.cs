@@ -8,7 +8,7 @@ using DMXLIB;
 using org.symefen.lumos.Kernel.DMX;
 using Xunit;
 
-namespace Lumos.Tests.DmxPlugins2
+namespace Lumos.Tests.DmxDevicePlugins
 {
     /// <summary>
     /// Points the device stand-ins' DMX lines ($DMXSTUB_DIR/&lt;device&gt;.dmx) at a temporary folder
