@@ -100,26 +100,26 @@ namespace Lumos.Tests.GUIInput
         [Fact]
         public void DroppingASourceOnASinkConnectsThemAndTheSourcesValuesReachTheSink()
         {
-            DropSourceOnSinkInANewBank("J2.Source", "J2.Sink");
+            DropSourceOnSinkInANewBank("Drop.Source", "Drop.Sink");
             Assert.Equal(1, d.WaitRows(1));
-            d.SetSource("J2.Source", 0.25);
-            Assert.Equal(new[] { "0.25" }, d.WaitSinkValues("J2.Sink", 1));
+            d.SetSource("Drop.Source", 0.25);
+            Assert.Equal(new[] { "0.25" }, d.WaitSinkValues("Drop.Sink", 1));
         }
 
         [Fact]
         public void AKeyPressedReachesTheSinkItIsConnectedTo()
         {
-            d.RegisterSink("J6.Sink");
+            d.RegisterSink("Key.Sink");
             d.Do("tsmiAddBank_Click");
             d.WaitTabs(1);
             d.SelectTab(0);
             // A key becomes a source when it is first pressed.
             d.PressKey(System.Windows.Forms.Keys.K);
-            Assert.True(d.WaitListed("Keyboard/K", "J6.Sink"), d.Forms());
-            d.Drop("Keyboard/K", "J6.Sink");
+            Assert.True(d.WaitListed("Keyboard/K", "Key.Sink"), d.Forms());
+            d.Drop("Keyboard/K", "Key.Sink");
             Assert.Equal(1, d.WaitRows(1));
             d.PressKey(System.Windows.Forms.Keys.K);
-            Assert.Equal(new[] { "True", "False" }, d.WaitSinkValues("J6.Sink", 2));
+            Assert.Equal(new[] { "True", "False" }, d.WaitSinkValues("Key.Sink", 2));
         }
 
         /// <summary>Connects the source to the sink in a new bank and shows the connection's graph.</summary>
@@ -134,53 +134,53 @@ namespace Lumos.Tests.GUIInput
         [Fact]
         public void TheGraphViewShowsTheConnectionAndItsEdgeIsTakenAwayAndPutBack()
         {
-            ShowTheGraphOfANewConnection("J5.Source", "J5.Sink");
+            ShowTheGraphOfANewConnection("Edge.Source", "Edge.Sink");
             Assert.Equal("2/1", d.GraphShown());
 
             d.ViewEdge(false);
             Assert.Equal("2/0", d.GraphShown());
-            d.SetSource("J5.Source", 1);
+            d.SetSource("Edge.Source", 1);
             d.ViewEdge(true);
             Assert.Equal("2/1", d.GraphShown());
-            d.SetSource("J5.Source", 2);
+            d.SetSource("Edge.Source", 2);
             // Only the value sent while the edge was there reaches the sink.
-            Assert.Equal(new[] { "2" }, d.WaitSinkValues("J5.Sink", 1));
+            Assert.Equal(new[] { "2" }, d.WaitSinkValues("Edge.Sink", 1));
         }
 
         [Fact]
         public void ANodeAddedFromTheGraphsMenuPassesTheSourcesValueOnToTheSink()
         {
-            ShowTheGraphOfANewConnection("J5add.Source", "J5add.Sink");
+            ShowTheGraphOfANewConnection("Added.Source", "Added.Sink");
             d.ViewEdge(false);
             d.AddNode("Pass Through");
-            Assert.Equal(new[] { "J5add.Sink", "J5add.Source", "Pass Through" }, d.ViewNodes());
-            d.Connect("J5add.Source", "Pass Through");
-            d.Connect("Pass Through", "J5add.Sink");
+            Assert.Equal(new[] { "Added.Sink", "Added.Source", "Pass Through" }, d.ViewNodes());
+            d.Connect("Added.Source", "Pass Through");
+            d.Connect("Pass Through", "Added.Sink");
             Assert.Equal("3/2", d.GraphShown());
-            d.SetSource("J5add.Source", 3);
-            Assert.Equal(new[] { "3" }, d.WaitSinkValues("J5add.Sink", 1));
+            d.SetSource("Added.Source", 3);
+            Assert.Equal(new[] { "3" }, d.WaitSinkValues("Added.Sink", 1));
         }
 
         [Fact]
         public void ADeletedNodeIsGoneFromTheGraph()
         {
-            ShowTheGraphOfANewConnection("J5del.Source", "J5del.Sink");
-            d.SelectNode("J5del.Sink");
+            ShowTheGraphOfANewConnection("Deleted.Source", "Deleted.Sink");
+            d.SelectNode("Deleted.Sink");
             d.Do("deleteNodeTsmi_Click");
             // the graph view shows the connection's graph anew from the kernel
             d.Do("tsbSwitchView_SwitchToTable_Click");
             d.Do("tsbSwitchView_SwitchToGraph_Click");
-            Assert.Equal(new[] { "J5del.Source" }, d.ViewNodes());
+            Assert.Equal(new[] { "Deleted.Source" }, d.ViewNodes());
             Assert.Equal("1/0", d.GraphShown());
         }
 
         [Fact]
         public void ANodeRenamedInItsPropertiesKeepsItsNameInTheProjectFile()
         {
-            ShowTheGraphOfANewConnection("J5prop.Source", "J5prop.Sink");
+            ShowTheGraphOfANewConnection("Renamed.Source", "Renamed.Sink");
             d.AddNode("Pass Through");
-            d.RenameNode("Pass Through", "J5 Fader Path");
-            Assert.Equal(new[] { "J5 Fader Path", "J5prop.Sink", "J5prop.Source" }, d.ViewNodes());
+            d.RenameNode("Pass Through", "Fader Path");
+            Assert.Equal(new[] { "Fader Path", "Renamed.Sink", "Renamed.Source" }, d.ViewNodes());
 
             string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
             Assert.True(run.Gui.SaveProjectAs(zip), d.Forms());
@@ -192,13 +192,13 @@ namespace Lumos.Tests.GUIInput
             d.WaitRows(1);
             d.SelectAllRows();
             d.Do("tsbSwitchView_SwitchToGraph_Click");
-            Assert.Equal(new[] { "J5 Fader Path", "J5prop.Sink", "J5prop.Source" }, d.ViewNodes());
+            Assert.Equal(new[] { "Fader Path", "Renamed.Sink", "Renamed.Source" }, d.ViewNodes());
         }
 
         [Fact]
         public void AutoPositionPlacesStackedNodesApartAndTheGraphKeepsTheirPlaces()
         {
-            ShowTheGraphOfANewConnection("J5pos.Source", "J5pos.Sink");
+            ShowTheGraphOfANewConnection("Placed.Source", "Placed.Sink");
             d.StackNodes();
             Assert.Single(d.NodePlaces().Distinct());
             d.Do("nodeAutoPositionTsmi_Click");
@@ -210,46 +210,46 @@ namespace Lumos.Tests.GUIInput
         [Fact]
         public void ShowTheWholeGraphBringsANodeFarOffIntoTheView()
         {
-            ShowTheGraphOfANewConnection("J5all.Source", "J5all.Sink");
-            d.MoveNode("J5all.Sink", 5000, 4000);
-            Assert.Equal(new[] { "J5all.Source" }, d.NodesInView());
+            ShowTheGraphOfANewConnection("Whole.Source", "Whole.Sink");
+            d.MoveNode("Whole.Sink", 5000, 4000);
+            Assert.Equal(new[] { "Whole.Source" }, d.NodesInView());
             d.Do("nodeShowTheWholeGraphTsmi_Click");
-            Assert.Equal(new[] { "J5all.Sink", "J5all.Source" }, d.NodesInView());
+            Assert.Equal(new[] { "Whole.Sink", "Whole.Source" }, d.NodesInView());
         }
 
         [Fact]
         public void TheGraphShowsTheValuesOnItsPorts()
         {
-            DropSourceOnSinkInANewBank("J5live.Source", "J5live.Sink");
+            DropSourceOnSinkInANewBank("Live.Source", "Live.Sink");
             d.WaitRows(1);
-            d.SetSource("J5live.Source", 0.5);
-            d.WaitSinkValues("J5live.Sink", 1);
+            d.SetSource("Live.Source", 0.5);
+            d.WaitSinkValues("Live.Sink", 1);
             d.SelectAllRows();
             d.Do("tsbSwitchView_SwitchToGraph_Click");
             Assert.Equal(new[] { "0.5", "0.5" }, d.WaitPortValues("0.5"));
             // a value sent while the graph shows
-            d.SetSource("J5live.Source", 0.75);
+            d.SetSource("Live.Source", 0.75);
             Assert.Equal(new[] { "0.75", "0.75" }, d.WaitPortValues("0.75"));
         }
 
         [Fact]
         public void TheTableShowsEachConnectionsSourceAndSink()
         {
-            DropSourceOnSinkInANewBank("J1t.Source", "J1t.Sink");
+            DropSourceOnSinkInANewBank("Table.Source", "Table.Sink");
             d.WaitRows(1);
-            Assert.Equal(new[] { "True", "", "J1t.Source", "", "J1t.Sink" }, d.RowCells(0));
+            Assert.Equal(new[] { "True", "", "Table.Source", "", "Table.Sink" }, d.RowCells(0));
         }
 
         [Fact]
         public void TheSourceFilterListsOnlyTheSourcesNamedByItsWords()
         {
-            d.RegisterSource("J1f.Fader");
-            d.RegisterSource("J1f.Button");
-            d.RegisterSink("J1f.Sink");
-            Assert.True(d.WaitListed("J1f.Button", "J1f.Sink"));
-            Assert.Equal(new[] { "J1f.Fader" }, d.FilterSources("fader", 1, "J1f.Fader", "J1f.Button"));
+            d.RegisterSource("Filter.Fader");
+            d.RegisterSource("Filter.Button");
+            d.RegisterSink("Filter.Sink");
+            Assert.True(d.WaitListed("Filter.Button", "Filter.Sink"));
+            Assert.Equal(new[] { "Filter.Fader" }, d.FilterSources("fader", 1, "Filter.Fader", "Filter.Button"));
             d.Do("tsbClearFilterInput_Click");
-            Assert.Equal(new[] { "J1f.Fader", "J1f.Button" }, d.WaitSourcesListed(2, "J1f.Fader", "J1f.Button"));
+            Assert.Equal(new[] { "Filter.Fader", "Filter.Button" }, d.WaitSourcesListed(2, "Filter.Fader", "Filter.Button"));
         }
 
         [Fact]
@@ -280,14 +280,14 @@ namespace Lumos.Tests.GUIInput
         [Fact]
         public void ADisabledConnectionSetPassesNoValueUntilEnabledAgain()
         {
-            DropSourceOnSinkInANewBank("J3on.Source", "J3on.Sink");
+            DropSourceOnSinkInANewBank("ActiveSet.Source", "ActiveSet.Sink");
             d.WaitRows(1);
             d.SelectAllRows();
             d.CheckConnectionSetsActive(false);
-            d.SetSource("J3on.Source", 1);
+            d.SetSource("ActiveSet.Source", 1);
             d.CheckConnectionSetsActive(true);
-            d.SetSource("J3on.Source", 2);
-            Assert.Equal(new[] { "2" }, d.WaitSinkValues("J3on.Sink", 1));
+            d.SetSource("ActiveSet.Source", 2);
+            Assert.Equal(new[] { "2" }, d.WaitSinkValues("ActiveSet.Sink", 1));
         }
 
         [Fact]
@@ -298,7 +298,7 @@ namespace Lumos.Tests.GUIInput
             d.SelectTab(0);
             d.Do("tsmiAddEmptyConnectionset_Click");
             d.WaitRows(1);
-            d.EditCell(0, 1, "J3 Faders");
+            d.EditCell(0, 1, "Faders");
 
             string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
             Assert.True(run.Gui.SaveProjectAs(zip), d.Forms());
@@ -308,7 +308,7 @@ namespace Lumos.Tests.GUIInput
             d.WaitTabs(1);
             d.SelectTab(0);
             d.WaitRows(1);
-            Assert.Equal("J3 Faders", d.RowCells(0)[1]);
+            Assert.Equal("Faders", d.RowCells(0)[1]);
         }
 
         [Fact]
@@ -323,15 +323,15 @@ namespace Lumos.Tests.GUIInput
             d.Do("tsmiAddBank_Click");
             d.WaitTabs(1);
             d.SelectTab(0);
-            d.RenameBank("J4 Drums");
-            Assert.Equal(new[] { "J4 Drums" }, d.Tabs());
+            d.RenameBank("Drums");
+            Assert.Equal(new[] { "Drums" }, d.Tabs());
 
             string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
             Assert.True(run.Gui.SaveProjectAs(zip), d.Forms());
             Assert.True(d.NewProject());
             Assert.True(run.Gui.LoadProject(zip));
             run.Gui.Idle();
-            Assert.Equal(new[] { "J4 Drums" }, d.WaitTabs(1));
+            Assert.Equal(new[] { "Drums" }, d.WaitTabs(1));
         }
 
         [Fact]
@@ -351,13 +351,13 @@ namespace Lumos.Tests.GUIInput
         [Fact]
         public void ADisabledBankPassesNoValueUntilEnabledAgain()
         {
-            DropSourceOnSinkInANewBank("J4on.Source", "J4on.Sink");
+            DropSourceOnSinkInANewBank("ActiveBank.Source", "ActiveBank.Sink");
             d.WaitRows(1);
             d.Check("tsmiEnableDisableBank", false);
-            d.SetSource("J4on.Source", 1);
+            d.SetSource("ActiveBank.Source", 1);
             d.Check("tsmiEnableDisableBank", true);
-            d.SetSource("J4on.Source", 2);
-            Assert.Equal(new[] { "2" }, d.WaitSinkValues("J4on.Sink", 1));
+            d.SetSource("ActiveBank.Source", 2);
+            Assert.Equal(new[] { "2" }, d.WaitSinkValues("ActiveBank.Sink", 1));
         }
 
         [Fact]
@@ -375,7 +375,7 @@ namespace Lumos.Tests.GUIInput
         [Fact]
         public void MidiRuleSetsAreSavedWithTheProjectAndLoadedWithIt()
         {
-            d.AddRuleSet("J8 Controller");
+            d.AddRuleSet("Controller");
             string zip = Path.Combine(run.Profile, Guid.NewGuid().ToString("N") + ".zip");
             Assert.True(run.Gui.SaveProjectAs(zip), d.Forms());
             // The GUI's resource manager keeps MidiSettings.xml in its own profile (GUI/Config), not in the project file.
@@ -383,7 +383,7 @@ namespace Lumos.Tests.GUIInput
             Assert.True(run.Gui.CloseProject());
             Assert.Empty(d.WaitRuleSets(0));
             Assert.True(run.Gui.LoadProject(zip));
-            Assert.Equal(new[] { "J8 Controller" }, d.WaitRuleSets(1));
+            Assert.Equal(new[] { "Controller" }, d.WaitRuleSets(1));
         }
 
         [Fact]
