@@ -142,7 +142,7 @@ namespace WeifenLuo.WinFormsUI.Docking
 			host.IsDockWindow ? host.DockPanel.Theme.Measures.SplitterSize : host.DockPanel.Theme.Measures.AutoHideSplitterSize;
 
 		protected override void StartDrag() =>
-			host.DockPanel.BeginDrag((ISplitterDragSource)host, ((Control)host).RectangleToScreen(Bounds));
+			host.DockPanel.BeginDrag(host, ((Control)host).RectangleToScreen(Bounds));
 	}
 
 	/// <summary>The caption of a tool window pane: its text, an auto-hide pin and a close button.</summary>

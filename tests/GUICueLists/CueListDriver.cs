@@ -243,12 +243,12 @@ namespace Lumos.Tests.GUICueLists
 
         public string State(string name) { return Gui(() => List(name).State + " " + List(name).Index); }
 
-        public string Property(string name, string parameter) { return Gui(() => Convert.ToString(((IConfigurable)List(name)).getConfigParameter(List(name).WithName(parameter)))); }
+        public string Property(string name, string parameter) { return Gui(() => Convert.ToString(List(name).getConfigParameter(List(name).WithName(parameter)))); }
 
         /// <summary>Sets a kernel parameter of the list as the properties grid does (IConfigurable).</summary>
         public void SetProperty(string name, string parameter, object value)
         {
-            Gui(() => { ((IConfigurable)List(name)).setConfigParameter(List(name).WithName(parameter), value); return true; });
+            Gui(() => { List(name).setConfigParameter(List(name).WithName(parameter), value); return true; });
         }
 
         public string GroupIntelligent(string group)
@@ -265,7 +265,7 @@ namespace Lumos.Tests.GUICueLists
             Gui(() =>
             {
                 var g = ConnectionManager.getInstance().GuiSession.SceneListGroups.First(c => c.Name == group);
-                ((IConfigurable)g).setConfigParameter(g.Parameters.First(p => p.Name == "IntelligentSettings") as GenericParameter, new ScenelistGroupIntelligentSettings(text));
+                g.setConfigParameter(g.Parameters.First(p => p.Name == "IntelligentSettings"), new ScenelistGroupIntelligentSettings(text));
                 return true;
             });
         }

@@ -435,7 +435,7 @@ namespace Lumos.Tests.GUIDevices
         public string[] GroupMembers(string groupID) => GuiDriver.RunOnGui(() => Session.GetDeviceGroupByID(groupID).GUIDevicesAndGroups.Select(c => c.ID).ToArray());
 
         /// <summary>The devices of the group as the kernel keeps them (read from its object).</summary>
-        public string[] KernelGroupMembers(string groupID) => ((IEnumerable<org.symefen.lumos.Kernel.Devices.IGUIDeviceGroup>)Session.DeviceManager.GUIDeviceGroups)
+        public string[] KernelGroupMembers(string groupID) => Session.DeviceManager.GUIDeviceGroups
             .First(g => g.ID == groupID).GUIDevicesAndGroups.Select(c => c.ID).ToArray();
 
         public string[] KernelDeviceIDs => Session.DeviceManager.GUIDevices.Select(c => c.ID).ToArray();

@@ -116,7 +116,7 @@ namespace Lumos.Tests.GUIProject
         public string LastKernelLog => ConnectionManager.getInstance().LastKernelLog;
         public string ProjectName => ProjectManager.getInstance().IsProjectLoaded ? ProjectManager.getInstance().ProjectData.ProjectName : null;
         public string Title => OnGui(() => main.Text);
-        public string ProjectID => ProjectManager.getInstance().IsProjectLoaded ? ((org.symefen.lumos.Kernel.Project.IGUIProject)ProjectManager.getInstance().CurrentProject).ID : null;
+        public string ProjectID => ProjectManager.getInstance().IsProjectLoaded ? ProjectManager.getInstance().CurrentProject.ID : null;
         public string LocalProjectFilename => ConnectionManager.getInstance().GuiSession.LocalProjectFilename;
 
         /// <summary>Clicks the main-menu action as the user does; the GUI thread is not waited for (dialogs may come up).</summary>
