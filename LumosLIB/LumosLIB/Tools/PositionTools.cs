@@ -28,11 +28,11 @@ namespace LumosLIB.Tools
 
         /// <summary>
         /// Draws a fanned position into <paramref name="bounds"/>: a frame with centre lines in <paramref name="foreColor"/>,
-        /// a dot for each device in <paramref name="faneColor"/> and the first device's dot in <paramref name="mainDotColor"/>.
+        /// a dot for each device in <paramref name="fanColor"/> and the first device's dot in <paramref name="mainDotColor"/>.
         /// Pan runs left to right, tilt bottom to top, from <paramref name="lowerBound"/> to <paramref name="upperBound"/>.
         /// </summary>
         public static void DrawPositionFannedValue(PositionFannedValue value, Graphics g, Rectangle bounds, Position upperBound, Position lowerBound,
-            int deviceCount, Color foreColor, Color mainDotColor, Color faneColor, float lineWidth, float dotRadius)
+            int deviceCount, Color foreColor, Color mainDotColor, Color fanColor, float lineWidth, float dotRadius)
         {
             if (g == null || bounds.Width <= 2 || bounds.Height <= 2)
                 return;
@@ -46,12 +46,12 @@ namespace LumosLIB.Tools
                 g.DrawLine(pen, area.Left, area.Top + area.Height / 2f, area.Right, area.Top + area.Height / 2f);
             }
             Position[] devices = value == null ? new Position[0] : FanPositions(value.TypedValues, deviceCount);
-            using (var fane = new SolidBrush(faneColor))
+            using (var fan = new SolidBrush(fanColor))
             using (var main = new SolidBrush(mainDotColor))
                 for (int i = devices.Length - 1; i >= 0; i--)
                 {
                     PointF p = PointOf(devices[i], area, upperBound, lowerBound);
-                    g.FillEllipse(i == 0 ? main : fane, p.X - dotRadius, p.Y - dotRadius, 2 * dotRadius, 2 * dotRadius);
+                    g.FillEllipse(i == 0 ? main : fan, p.X - dotRadius, p.Y - dotRadius, 2 * dotRadius, 2 * dotRadius);
                 }
             g.SmoothingMode = mode;
         }
