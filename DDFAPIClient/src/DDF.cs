@@ -183,7 +183,7 @@ namespace DDFAPIClient.jsonModels
             Filename = filename;
 
             Icons = icons ?? new List<IconType>();
-            // Only the image id is kept; the Image object itself is not stored.
+            Image = image;
             ImageId = image?.Id;
         }
 

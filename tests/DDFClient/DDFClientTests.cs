@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using DDFAPIClient;
 using DDFAPIClient.jsonModels;
 using DDFServer;
@@ -67,11 +69,15 @@ namespace Lumos.Tests.DDFClient
             client.CreateObject(new Vendor("Alpha"));
             client.CreateObject(new Vendor("Beta"));
 
-            var filtered = client.GetDataList<Vendor>(false, new Dictionary<string, string> { { "name", "Beta" } });
+            var filter = new Dictionary<string, string> { { "name", "Beta" } };
+            var filtered = client.GetDataList<Vendor>(false, filter);
             Assert.Equal(new[] { "Beta" }, filtered.Select(v => v.name));
 
+            // only a whole unfiltered list is served from the cache, and never for a filter
+            Assert.Equal(new[] { "Alpha", "Beta" }, client.GetDataList<Vendor>(true).Select(v => v.name).OrderBy(n => n));
+            Assert.Equal(new[] { "Beta" }, client.GetDataList<Vendor>(true, filter).Select(v => v.name));
             int requests = _server.Requests.Count;
-            Assert.Equal(new[] { "Beta" }, client.GetDataList<Vendor>(true).Select(v => v.name));
+            Assert.Equal(new[] { "Alpha", "Beta" }, client.GetDataList<Vendor>(true).Select(v => v.name).OrderBy(n => n));
             Assert.Equal(requests, _server.Requests.Count);
             Assert.Equal(new[] { "Alpha", "Beta" }, client.GetDataList<Vendor>().Select(v => v.name));
         }
@@ -110,6 +116,23 @@ namespace Lumos.Tests.DDFClient
             Assert.Equal("par", stored.Icons[0].Icon.Tags.Single().Text);
             Assert.Equal(device.Id, client.GetDataSingle<DDF>(second).DeviceId);
             Assert.Equal("5ch", client.GetDataSingle<DDF>(third).Mode);
+
+            // a new image is uploaded first and the definition points at it; the blocking call
+            // also returns on a thread whose context runs nothing meanwhile (a busy UI thread)
+            var withImage = Task.Factory.StartNew(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new BusyContext());
+                string path = Path.Combine(_dir, "image.png");
+                File.WriteAllBytes(path, Png);
+                return client.CreateObject(new DDF(first.DeviceId, 3, Xml, "par56.xml", mode: "img", image: new Image(new FileStream(path, FileMode.Open), new string[0])));
+            }, TaskCreationOptions.LongRunning);
+            Assert.True(withImage.Wait(10000), "CreateObject does not return");
+            Assert.NotEqual(0, client.GetDataSingle<DDF>(withImage.Result).ImageId ?? 0);
+        }
+
+        private class BusyContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { }
         }
 
         [Fact]

@@ -109,10 +109,11 @@ namespace DDFAPIClient
         private async Task<IEnumerable<T>> GetDataListMixed<T>(bool asyn, bool fromCache = false, Dictionary<string, string> filters = null)
             where T : IDDFAPIDataObject
         {
-            if (fromCache)
+            // The cache serves a list only after the whole unfiltered list was fetched.
+            if (fromCache && filters == null && cache.Contains(typeof(T).FullName))
             {
                 IEnumerable<KeyValuePair<string, object>> result =
-                    cache.Where(p => p.Key.Contains(typeof(T).Name));
+                    cache.Where(p => p.Key.Contains(typeof(T).Name) && p.Value is T);
 
                 if (result.Any())
                 {
@@ -164,6 +165,9 @@ namespace DDFAPIClient
             {
                 cache.AddOrGetExisting(new CacheItem($"{typeof(T).Name}{item.Id}", item), cachePolicy);
             }
+
+            if (filters == null)
+                cache.Set(typeof(T).FullName, true, cachePolicy);
 
             return response.Data;
         }
@@ -240,7 +244,7 @@ namespace DDFAPIClient
 
                     DDF upload_ddf = apiobject as DDF;
 
-                    IEnumerable<Device> devices = await GetDataListAsync<Device>();
+                    IEnumerable<Device> devices = asyn ? await GetDataListAsync<Device>() : GetDataList<Device>();
 
                     if (upload_ddf.DeviceId == 0 && devices.Count(c => c.Name == upload_ddf.Device.Name) == 0)
                     {
