@@ -124,10 +124,12 @@ namespace org.symefen.DMXDude
 
         private void sendUDPPackage(byte[] data, IPAddress ip)
         {
-            UdpClient uClient = new UdpClient() { ExclusiveAddressUse = false };
-            uClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            IPEndPoint ipep = new IPEndPoint(ip, port);
-            uClient.Send(data, data.Length, ipep);
+            using (UdpClient uClient = new UdpClient() { ExclusiveAddressUse = false })
+            {
+                uClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                IPEndPoint ipep = new IPEndPoint(ip, port);
+                uClient.Send(data, data.Length, ipep);
+            }
         }
 
         private void PackageParser(byte[] data, IPAddress remoteIP)
@@ -162,7 +164,8 @@ namespace org.symefen.DMXDude
                             keys.Add(new Rectangle(Convert.ToInt32(keyConfig[1]), Convert.ToInt32(keyConfig[2]), Convert.ToInt32(keyConfig[3]), Convert.ToInt32(keyConfig[4])));
                         }
                         GUID = (broadcastedDudes.First(item => (object.Equals(item.Key, remoteIP)))).Value;
-                        AddDudeToDiscovered(new DMXDude(GUID, new KeyPositionCollection(keys), this));
+                        if (!discoveredDudes.Any(d => d.ID == GUID))
+                            AddDudeToDiscovered(new DMXDude(GUID, new KeyPositionCollection(keys), this));
                         discoveredDudes.FirstOrDefault(d => d.ID == GUID).Connected();
                     }
                     break;

@@ -82,6 +82,14 @@ namespace Lumos.Tests.DMXDude
                 Assert.Equal(new Rectangle(80, 80, 72, 72), rig.Dude.Keys[4]);
                 Assert.True(WaitFor(() => rig.Board.AliveCount > 0), "no heartbeat");
                 Assert.True(rig.Dude.IsConnected);
+
+                // the key layout sent once more (as after a reconnect) keeps the one board
+                Dude first = rig.Dude;
+                byte[] keyConfig = System.Text.Encoding.UTF8.GetBytes("KEY_CFG;1;0:8.8-72-72");
+                using (var again = new UdpClient(new IPEndPoint(IPAddress.Parse("127.13.1.2"), 0)))
+                    again.Send(keyConfig, keyConfig.Length, new IPEndPoint(IPAddress.Parse("127.13.1.1"), DMXDudeBoard.Port));
+                Thread.Sleep(500);
+                Assert.Same(first, Assert.Single(rig.Receiver.DiscoveredDudes));
             }
         }
 
@@ -110,9 +118,14 @@ namespace Lumos.Tests.DMXDude
             using (var rig = new Rig(3))
             {
                 IMacroBoard board = rig.Dude;
+                int open = System.IO.Directory.GetFiles("/proc/self/fd").Length;
                 board.SetBrightness(50);
                 Assert.True(WaitFor(() => rig.Board.Brightness != null));
                 Assert.Equal(127, rig.Board.Brightness);
+                // each command's socket is closed again
+                for (int i = 0; i < 50; i++)
+                    board.SetBrightness(50);
+                Assert.InRange(System.IO.Directory.GetFiles("/proc/self/fd").Length - open, -50, 10);
             }
         }
 
