@@ -119,6 +119,28 @@ namespace Lumos.Tests.XNAViews
 		}
 
 		[Fact]
+		public void StageView_CameraTurnedPastAQuarterReportsItsAngle_AndAPositionDragHoldsAtAnOffset()
+		{
+			StageView view = new StageView();
+			using (Form form = Show(view))
+			{
+				view.Camera.DoRotation(120, false);
+				Assert.Equal(120, view.Rotation, 2);
+
+				// placed off its container's corner, a frame keeps the drag on the position control
+				view.Dock = DockStyle.None;
+				view.SetBounds(40, 0, 600, 480);
+				view.ShowCameraControlOverlay = true;
+				Capture(view).Dispose();
+				var at = new MouseEventArgs(MouseButtons.Left, 1, 80, view.Height - 70, 0);
+				Raise(view, "OnMouseDown", at);
+				Capture(view).Dispose();
+				Assert.True(view.Camera.IsMouseDownOnPositionControl);
+				Raise(view, "OnMouseUp", at);
+			}
+		}
+
+		[Fact]
 		public void ListView_DataGridShowsRows_AndAClickSelectsACell()
 		{
 			var view = new org.symefen.lumos.XNAViews.ListView.ListView();

@@ -511,7 +511,7 @@ namespace org.symefen.lumos.XNAViews.Modules
                 return euler;
             }
 
-            euler.Y = (float)Math.Atan((double)(2 * (rotation.W * rotation.Z + rotation.Y * rotation.Y) / (1 - 2 * (rotation.Y * rotation.Y + rotation.Z * rotation.Z))));
+            euler.Y = (float)Math.Atan2(2 * (rotation.W * rotation.Z + rotation.X * rotation.Y), 1 - 2 * (rotation.Y * rotation.Y + rotation.Z * rotation.Z));
             euler.Z = (float)Math.Atan((double)(2 * (rotation.W * rotation.X + rotation.Y * rotation.Z) / (1 - 2 * (rotation.X * rotation.X + rotation.Y * rotation.Y))));
             return euler;
         }
@@ -539,7 +539,7 @@ namespace org.symefen.lumos.XNAViews.Modules
 
         internal void DrawControlOverlay(SpriteBatch spriteBatch)
         {
-            if (!oldParentBounds.Equals(Parent.Bounds) || !Parent.Bounds.Contains((int)positionBounds.Left, (int)positionBounds.Bottom))
+            if (!oldParentBounds.Equals(Parent.Bounds) || !Parent.ClientRectangle.Contains((int)positionBounds.Left, (int)positionBounds.Bottom))
             {
                 IsCursorOnPositionControl = IsMouseDownOnPositionControl = false;
                 ResetCameraOverlayPositions();
