@@ -717,6 +717,10 @@ namespace Lumos.GUI
 					catch (Exception ex)
 					{
 						log.Error("Unable to load Layout from XML: {0}", ex, ex.Message);
+						// A broken layout leaves every window undocked, so the built-in default
+						// layout is loaded instead.
+						if (!data.SequenceEqual(ResourceFiles.DockPanelDefault))
+							loadLayout(ResourceFiles.DockPanelDefault, false);
 					}
 				}
 				finally

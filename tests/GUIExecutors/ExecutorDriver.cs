@@ -134,13 +134,15 @@ namespace Lumos.Tests.GUIExecutors
             GuiDriver.RunOnGui(() => { Branch(branchID).SubNodes.First(n => n.ID == nodeID).DisplayName = name; return true; });
         }
 
-        /// <summary>Sets a kernel property of the node's properties element, as the property grid does; false if refused.</summary>
+        /// <summary>Sets a property of the node's properties element, as the property grid does (typed text through the parameter type's converter); false if refused.</summary>
         public bool SetProperty(string branchID, string nodeID, string parameter, object value)
         {
             return GuiDriver.RunOnGui(() =>
             {
                 var element = Branch(branchID).SubNodes.First(n => n.ID == nodeID).PropertiesElement;
                 var p = element.ConfigParameters.First(c => c.Name == parameter);
+                if (value is string text && p.ParameterType != typeof(string))
+                    value = System.ComponentModel.TypeDescriptor.GetConverter(p.ParameterType).ConvertFromInvariantString(text);
                 if (!element.testConfigParameter(p, value))
                     return false;
                 element.setConfigParameter(p, value);
@@ -172,6 +174,7 @@ namespace Lumos.Tests.GUIExecutors
             return string.Join(",", new[] { e.FlashActive, e.SwopActive, e.StompActive, e.Button1Active, e.Button2Active, e.Button3Active, e.Button4Active }.Select(b => b ? "1" : "0"));
         }
         public int KernelColumns(string pageID) => KernelPage(pageID).ColumnCount;
+        public int PageOrder(string pageID) => GuiDriver.RunOnGui(() => Session.GetExecutorPageByID(pageID).UIOrderIndex);
         public string KernelPageName(string pageID) => KernelPage(pageID).Name;
         public string SelectedPage => GuiDriver.RunOnGui(() => Session.SelectedExecutorPage?.ID);
 

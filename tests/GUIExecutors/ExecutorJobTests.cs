@@ -225,6 +225,8 @@ namespace Lumos.Tests.GUIExecutors
             Assert.Equal(4, d.KernelColumns(page));
             Assert.False(d.SetProperty(PAGES, page, "Column Count", 0));
             Assert.Equal(4, d.KernelColumns(page));
+            Assert.True(d.SetProperty(PAGES, page, "UIOrderIndex", "3"));
+            Assert.Equal(3, d.PageOrder(page));
         }
 
         /// <summary>Waits until the Master window shows the strip text.</summary>

@@ -692,10 +692,10 @@ namespace Lumos.Tests.GUIProgrammer
         }
 
         /// <summary>Opens the Colour panel and picks the right (else left) edge of its HSV disc; the colour picked.</summary>
-        public string ColorPickRim(bool right)
+        public string ColorPickRim(bool right, string facade = "_colorFacade")
         {
             Show<ColorPanel>();
-            ColorPanel p = Panel<ColorPanel>("_colorFacade");
+            ColorPanel p = Panel<ColorPanel>(facade);
             return GuiDriver.RunOnGui(() =>
             {
                 ((TabControl)Field(p, "tabControlColors")).SelectedTab = (TabPage)Field(p, "tabPageHsv");

@@ -542,6 +542,11 @@ namespace Lumos.Tests.GUIProgrammer
             Assert.True(d.ShowDeviceControl());
             Assert.False(d.PickInDeviceControlDropDown("Color"));
             Assert.NotEqual(second, Wait(() => d.KernelValue("Color"), v => v != second));
+            // a group whose only colour is its pixel matrix takes the pick on every cell
+            d.SetUpDevices("Pixel Wash", "Washes", 1);
+            string cell = "ff" + d.ColorPickRim(true, "_matrixFacade").ToLowerInvariant();
+            string cells = cell + "," + cell + "," + cell;
+            Assert.Equal(cells + ";" + cells, Wait(() => d.KernelValue("Matrix"), v => v.StartsWith(cell)));
         }
 
         [Fact]

@@ -147,6 +147,18 @@ namespace Lumos.Tests.GUISettings
             return GuiDriver.RunOnGui(() => ((IProjectExplorerItem)Field(WindowManager.getInstance(), "layoutBranch")).SubNodes.Select(n => n.DisplayName).ToArray());
         }
 
+        /// <summary>Gives the saved layout a stream that is no layout, as a damaged project file does.</summary>
+        public void BreakLayout(string name)
+        {
+            GuiDriver.RunOnGui(() =>
+            {
+                object node = ((IProjectExplorerItem)Field(WindowManager.getInstance(), "layoutBranch")).SubNodes.First(n => n.DisplayName == name);
+                object layout = node.GetType().GetProperty("Layout").GetValue(node);
+                layout.GetType().GetProperty("LayoutStream").SetValue(layout, System.Text.Encoding.UTF8.GetBytes("no layout"));
+                return true;
+            });
+        }
+
         public void Click(string action)
         {
             Gui.Click(action);

@@ -163,6 +163,11 @@ namespace Lumos.Tests.GUISettings
             Assert.DoesNotContain("ProjectExplorerView:DockLeft", driver.DockedWindows());
             driver.Click("ActDefaultLayout");
             Assert.Contains("ProjectExplorerView:DockLeft", driver.DockedWindows());
+            // a broken layout gives the default one instead of undocking every window
+            driver.BreakLayout("Stage work");
+            driver.CloseWindow("ProjectExplorerView");
+            driver.Click("ActLoad/Stage work");
+            Assert.Contains("ProjectExplorerView:DockLeft", driver.DockedWindows());
         }
 
         [Fact]

@@ -200,9 +200,16 @@ namespace Lumos.GUI.Windows
                         removeColorTab = false;
                     }
                 }
+                _matrixFacade = selectedDeviceGroup.GUIProperties.FirstOrDefault(c => c.PropertyType == EPropertyType.MATRIX);
+                if (_matrixFacade != null)
+                {
+                    Matrix bounds = (Matrix)_matrixFacade.UpperBound;
+                    _rows = bounds.Rows;
+                    _columns = bounds.Columns;
+                }
                 if (removeColorTab && tabControlColors.TabPages.Contains(tabPageColors))
                     tabControlColors.TabPages.Remove(tabPageColors);
-                tabControlColors.Enabled = _colorFacade != null;
+                tabControlColors.Enabled = _colorFacade != null || _matrixFacade != null;
             }
 
             cp.Enabled = eccDefault.Enabled = _colorFacade != null || _matrixFacade != null;

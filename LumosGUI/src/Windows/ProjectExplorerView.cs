@@ -748,10 +748,15 @@ namespace Lumos.GUI.Windows
             if (!eventProcessFlag && !IsDisposed)
             {
                 // BeginInvoke needs a window handle. An event can arrive before the window has
-                // ever been shown, so the handle is created here rather than waiting for the form
-                // to appear.
+                // ever been shown, so the handle is created here, on the main form's thread,
+                // rather than waiting for the form to appear.
                 if (!IsHandleCreated)
-                    CreateHandle();
+                {
+                    if (WindowManager.getInstance().MainFormWindow.InvokeRequired)
+                        WindowManager.getInstance().MainFormWindow.Invoke(new MethodInvoker(CreateHandle));
+                    else
+                        CreateHandle();
+                }
 
                 // Hello, let's work
                 eventProcessFlag = true;

@@ -445,9 +445,7 @@ namespace Lumos.GUI.Facade.Executor
 		{
 			if (facade is IExecutorPageFacade)
 			{
-				// The parameter is declared with type bool, while its default value is an int and
-				// UIOrderIndex casts the stored value to int.
-				FacadeParameter ui_order_index = new FacadeParameter(_EXECUTOR_VIEW_ORDER_INDEX, null, null, typeof(bool))
+				FacadeParameter ui_order_index = new FacadeParameter(_EXECUTOR_VIEW_ORDER_INDEX, null, null, typeof(int))
 					{
 						DisplayName = EXECUTOR_VIEW_ORDER_INDEX,
 						DefaultValue = 0,

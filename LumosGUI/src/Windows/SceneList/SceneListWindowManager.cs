@@ -127,10 +127,10 @@ namespace Lumos.GUI.Windows.SceneList
           removeView(v);
           disposeView(v);
         }
-      }
 
-      // Added outside the lock, after any older window for the same role has been replaced.
-      _created.Add(view);
+        // Added after any older window for the same role has been replaced.
+        _created.Add(view);
+      }
       Dirty = true;
     }
 

@@ -1121,7 +1121,8 @@ namespace Lumos.GUI.Windows.Softdesk
                     RenderTransformChanged?.Invoke(this.RenderTransform);
                 }
             }
-            else
+            else if (e.MiddleButton == MouseButtonState.Pressed ||
+                Keyboard.IsKeyDown(Key.LeftAlt) && e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
             {
                 var newOffset = (MainScrollViewer.HorizontalOffset + (e.GetPosition(MainCanvas).X - startTranslatePoint.X));
                 MainScrollViewer.ScrollToHorizontalOffset(newOffset);

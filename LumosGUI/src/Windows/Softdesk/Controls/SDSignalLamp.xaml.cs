@@ -43,7 +43,7 @@ namespace Lumos.GUI.Windows.Softdesk.Controls
             get { return _offColor; }
             set
             {
-                OffEllipseRadialOuter.Color = GlowEffect.Color =
+                OffEllipseRadialOuter.Color =
                     new Color {A = value.A, R = value.R, G = value.G, B = value.B};
 
                 // Any off colour other than black gets a white centre, giving the dark lamp a
