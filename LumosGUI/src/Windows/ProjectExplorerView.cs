@@ -751,12 +751,7 @@ namespace Lumos.GUI.Windows
                 // ever been shown, so the handle is created here, on the main form's thread,
                 // rather than waiting for the form to appear.
                 if (!IsHandleCreated)
-                {
-                    if (WindowManager.getInstance().MainFormWindow.InvokeRequired)
-                        WindowManager.getInstance().MainFormWindow.Invoke(new MethodInvoker(CreateHandle));
-                    else
-                        CreateHandle();
-                }
+                    ControlTools.Invoke(WindowManager.getInstance().MainFormWindow, CreateHandle);
 
                 // Hello, let's work
                 eventProcessFlag = true;
